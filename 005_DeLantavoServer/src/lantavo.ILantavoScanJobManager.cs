@@ -1,0 +1,10 @@
+namespace De.Lantavo.Server
+{
+    /// <summary>
+    /// Only startup is exposed here.
+    /// </summary>
+    public interface ILantavoScanJobManager
+    {
+        void Initialize();
+    }
+}

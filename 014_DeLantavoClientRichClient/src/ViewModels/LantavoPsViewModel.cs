@@ -1,0 +1,17 @@
+using De.Lantavo.Client.XamlTools;
+using De.Lantavo.Client.XamlTools.ViewModels;
+using De.DorraRo.Model;
+using Ninject;
+
+namespace De.Lantavo.Client.RichClient.ViewModels
+{
+    [LantavoFeaturePart("Activated")]
+    public class LantavoPsViewModel : LantavoPsViewModelBase
+    {
+        [Inject]
+        public LantavoPsViewModel(ILantavoProviders providers)
+            : base(providers)
+        {
+        }
+    }
+}

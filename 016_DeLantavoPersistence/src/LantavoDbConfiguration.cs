@@ -1,0 +1,43 @@
+using System.Data.Common;
+using System.Data.Entity;
+using System.Data.Entity.Core.Common;
+using System.Data.Entity.Infrastructure;
+using System.Data.SQLite;
+using System.Data.SQLite.EF6;
+
+namespace De.Lantavo.Persistence
+{
+    public sealed class LantavoDbConfiguration : DbConfiguration
+    {
+        public LantavoDbConfiguration()
+        {
+            // Offline uses embedded SQLite; otherwise Entity Framework uses the SQL Server
+            // provider services.
+            if (De.DorraRo.LantavoNewToolsPortable.IsOffline(LantavoDatabaseManagement.ServerType))
+            {
+                var providerServices = (DbProviderServices)SQLiteProviderFactory.Instance.GetService(typeof(DbProviderServices));
+                // SQLite provider services are registered under the ADO.NET invariant name. Both
+                // invariant names are mapped so that either provider name in a connection
+                // resolves.
+                SetProviderServices("System.Data.SQLite", providerServices);
+                SetProviderFactory("System.Data.SQLite", SQLiteFactory.Instance);
+                SetProviderFactory("System.Data.SQLite.EF6", SQLiteProviderFactory.Instance);
+                SetDefaultConnectionFactory(new LantavoSqliteConnectionFactory());
+            }
+            else
+            {
+                SetProviderServices("System.Data.SqlClient", System.Data.Entity.SqlServer.SqlProviderServices.Instance);
+            }
+        }
+
+        private class LantavoSqliteConnectionFactory : IDbConnectionFactory
+        {
+            public DbConnection CreateConnection(string nameOrConnectionString)
+            {
+                // The argument is used directly as a SQLite connection string; a plain context
+                // name is not resolved here.
+                return new SQLiteConnection(nameOrConnectionString);
+            }
+        }
+    }
+}
