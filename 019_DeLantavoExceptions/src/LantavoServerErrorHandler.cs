@@ -1,6 +1,7 @@
 using System;
 
 using De.DorraRo;
+using De.DorraRo.Exceptions;
 
 using System.ServiceModel;
 using System.ServiceModel.Channels;

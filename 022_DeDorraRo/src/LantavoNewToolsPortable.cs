@@ -1,0 +1,398 @@
+namespace De.DorraRo
+{
+    using System;
+    using System.Collections.Generic;
+    using System.Collections.ObjectModel;
+    using System.Collections.Specialized;
+    using System.ComponentModel;
+    using System.Globalization;
+    using System.Linq;
+    using System.Linq.Expressions;
+    using System.Security.Principal;
+    using De.DorraRo.Model;
+
+    /// <summary>
+    /// Helpers without dependencies on the platform: formatting, events, server types, ...
+    /// Many of them are extension methods.
+    /// </summary>
+    public static class LantavoNewToolsPortable
+    {
+        #region Fields (static)
+
+        /// <summary>
+        /// The smallest and greatest date time that the database (SQL datetime) accepts.
+        /// </summary>
+        private static readonly DateTime _minimumEfDateTime = new DateTime(1753, 1, 1);
+        private static readonly DateTime _maximumEfDateTime = new DateTime(9999, 12, 31);
+
+        #endregion
+
+        #region Formatting
+
+        /// <summary>
+        /// Formats an exception message with the invariant culture.
+        /// </summary>
+        public static string ExceptionFormat(this string format, params object[] args)
+        {
+            return InvariantFormat(format, args);
+        }
+
+        /// <summary>
+        /// Formats with the invariant culture.
+        /// </summary>
+        public static string InvariantFormat(this string format, params object[] args)
+        {
+            return string.Format(CultureInfo.InvariantCulture, format, args);
+        }
+
+        /// <summary>
+        /// Formats with the invariant culture; without arguments the format is returned as it is,
+        /// and a format that does not fit its arguments is returned with them appended.
+        /// </summary>
+        public static string InvariantGuardedFormat(string format, params object[] args)
+        {
+            if (args == null || args.Length == 0)
+            {
+                return format;
+            }
+
+            return LantavoTracer.Format(format, args);
+        }
+
+        /// <summary>
+        /// Returns "message (type)" of an exception.
+        /// </summary>
+        public static string MessageAndType(this Exception exception)
+        {
+            if (exception == null)
+            {
+                return "<null>";
+            }
+
+            return InvariantFormat("{0} ({1})", exception.Message, exception.GetType().FullName);
+        }
+
+        /// <summary>
+        /// Returns "type: message" of an exception.
+        /// </summary>
+        public static string StringExceptionType(Exception exception)
+        {
+            return exception == null ? "<null>" : InvariantFormat("{0}: {1}", exception.GetType().FullName, exception.Message);
+        }
+
+        /// <summary>
+        /// Puts a text on one line: line breaks are replaced by " | ".
+        /// </summary>
+        public static string FlatLine(this string text)
+        {
+            if (text == null)
+            {
+                return null;
+            }
+
+            return string.Join(" | ", SplitLines(text).Where(line => line.Length != 0));
+        }
+
+        /// <summary>
+        /// Splits a text into its lines (CR LF, LF or CR).
+        /// </summary>
+        public static string[] SplitLines(string text)
+        {
+            return (text ?? string.Empty).Split(new[] { "\r\n", "\n", "\r" }, StringSplitOptions.None);
+        }
+
+        /// <summary>
+        /// Returns the full type name of the object, or "null".
+        /// </summary>
+        public static string GetTypeRepresentation(object value)
+        {
+            return value == null ? "null" : value.GetType().FullName;
+        }
+
+        /// <summary>
+        /// Formats a date time with the invariant culture, e.g. "2020-01-31 23:59:05.123";
+        /// fractionDigits is the number of digits of the second's fraction (0-7).
+        /// </summary>
+        public static string ToStringInvariant(this DateTime dateTime, int fractionDigits, bool withTimeZone)
+        {
+            var format = "yyyy-MM-dd HH:mm:ss" + (fractionDigits > 0 ? "." + new string('f', Math.Min(fractionDigits, 7)) : string.Empty) + (withTimeZone ? " zzz" : string.Empty);
+            return dateTime.ToString(format, CultureInfo.InvariantCulture);
+        }
+
+        /// <summary>
+        /// Replaces the selected part of a text by another text; the selection then stands behind the inserted text.
+        /// </summary>
+        public static string ReplaceString(string text, string insertingString, ref int selectionStart, ref int selectionLength)
+        {
+            text = text ?? string.Empty;
+            insertingString = insertingString ?? string.Empty;
+            var start = Math.Max(0, Math.Min(selectionStart, text.Length));
+            var length = Math.Max(0, Math.Min(selectionLength, text.Length - start));
+            var result = text.Substring(0, start) + insertingString + text.Substring(start + length);
+            selectionStart = start + insertingString.Length;
+            selectionLength = 0;
+            return result;
+        }
+
+        #endregion
+
+        #region Members
+
+        /// <summary>
+        /// Returns the name of the member in the expression, e.g. "name" for () => name.
+        /// </summary>
+        public static string GetMemberName<T>(Expression<Func<T>> memberExpression)
+        {
+            if (memberExpression == null)
+            {
+                throw new ArgumentNullException(nameof(memberExpression));
+            }
+
+            return ((MemberExpression)memberExpression.Body).Member.Name;
+        }
+
+        /// <summary>
+        /// Returns "Name=value" of a member of the object, e.g. "FileIndex=3".
+        /// </summary>
+        public static string GetMemberNameAndValue<T, TValue>(this T value, Expression<Func<T, TValue>> memberExpression)
+        {
+            if (memberExpression == null)
+            {
+                throw new ArgumentNullException(nameof(memberExpression));
+            }
+
+            var body = memberExpression.Body is UnaryExpression unary ? unary.Operand : memberExpression.Body;
+            var name = ((MemberExpression)body).Member.Name;
+            return InvariantFormat("{0}={1}", name, value == null ? "null" : (object)memberExpression.Compile()(value));
+        }
+
+        #endregion
+
+        #region Events
+
+        public static void Raise(this EventHandler handler, object sender, EventArgs e = null)
+        {
+            handler?.Invoke(sender, e ?? EventArgs.Empty);
+        }
+
+        public static void Raise<TEventArgs>(this EventHandler<TEventArgs> handler, object sender, TEventArgs e)
+        {
+            handler?.Invoke(sender, e);
+        }
+
+        public static void Raise(this PropertyChangedEventHandler handler, object sender, PropertyChangedEventArgs e)
+        {
+            handler?.Invoke(sender, e);
+        }
+
+        public static void Raise(this NotifyCollectionChangedEventHandler handler, object sender, NotifyCollectionChangedEventArgs e)
+        {
+            handler?.Invoke(sender, e);
+        }
+
+        #endregion
+
+        #region Server types
+
+        /// <summary>
+        /// True for every server type that runs inside a client (not the online server).
+        /// </summary>
+        public static bool IsOffline(this LantavoServerType serverType)
+        {
+            return serverType != LantavoServerType.Online && serverType != LantavoServerType.Unknown;
+        }
+
+        /// <summary>
+        /// True for the offline server types that print.
+        /// </summary>
+        public static bool IsOfflineWithPrint(this LantavoServerType serverType)
+        {
+            return serverType == LantavoServerType.OfflineWithPrint || serverType == LantavoServerType.StandFolder || serverType == LantavoServerType.StandIs;
+        }
+
+        /// <summary>
+        /// True for the offline server types that do not print.
+        /// </summary>
+        public static bool IsOfflineWithoutPrint(this LantavoServerType serverType)
+        {
+            return IsOffline(serverType) && !IsOfflineWithPrint(serverType);
+        }
+
+        /// <summary>
+        /// True for the standalone server types (one instance per machine).
+        /// </summary>
+        public static bool IsStandalone(this LantavoServerType serverType)
+        {
+            return serverType == LantavoServerType.StandFolder || serverType == LantavoServerType.StandIs;
+        }
+
+        #endregion
+
+        #region Conversions
+
+        /// <summary>
+        /// Converts an enum value to the enum member of the same name of another enum.
+        /// </summary>
+        public static TTo Convert<TFrom, TTo>(TFrom value) where TFrom : struct where TTo : struct
+        {
+            return (TTo)Enum.Parse(typeof(TTo), value.ToString());
+        }
+
+        /// <summary>
+        /// Converts a binary SID to its text form (e.g. "S-1-5-21-...").
+        /// </summary>
+        public static string ConvertSid(byte[] sid)
+        {
+            if (sid == null)
+            {
+                throw new ArgumentNullException(nameof(sid));
+            }
+
+            return new SecurityIdentifier(sid, 0).Value;
+        }
+
+        /// <summary>
+        /// Builds a GUID out of two longs (the first in the first eight bytes).
+        /// </summary>
+        public static Guid LongsToGuid(Tuple<long, long> longs)
+        {
+            if (longs == null)
+            {
+                throw new ArgumentNullException(nameof(longs));
+            }
+
+            var bytes = BitConverter.GetBytes(longs.Item1).Concat(BitConverter.GetBytes(longs.Item2)).ToArray();
+            return new Guid(bytes);
+        }
+
+        /// <summary>
+        /// Splits a GUID into the two longs it was built of (see <see cref="LongsToGuid"/>).
+        /// </summary>
+        public static Tuple<long, long> GuidToLongs(this Guid guid)
+        {
+            var bytes = guid.ToByteArray();
+            return new Tuple<long, long>(BitConverter.ToInt64(bytes, 0), BitConverter.ToInt64(bytes, 8));
+        }
+
+        /// <summary>
+        /// Keeps a date time in the range that the database accepts (1753-01-01 to 9999-12-31).
+        /// </summary>
+        public static DateTime GetEfDateTime(DateTime dateTime, string filePath)
+        {
+            if (dateTime < _minimumEfDateTime || dateTime > _maximumEfDateTime)
+            {
+                var adjusted = dateTime < _minimumEfDateTime ? _minimumEfDateTime : _maximumEfDateTime;
+                LantavoTracer.TraceWarning("Date time {0} of '{1}' is out of range, {2} is used.", dateTime, filePath, adjusted);
+                return adjusted;
+            }
+
+            return dateTime;
+        }
+
+        #endregion
+
+        #region Numbers
+
+        /// <summary>
+        /// True if the value differs from zero by less than epsilon.
+        /// </summary>
+        public static bool AlmostNull(double value, double epsilon)
+        {
+            return Math.Abs(value) < epsilon;
+        }
+
+        /// <summary>
+        /// Brings an angle in degrees into the range [0, 360).
+        /// </summary>
+        public static double NormalizeAngle(double angle)
+        {
+            var result = angle % 360.0;
+            return result < 0 ? result + 360.0 : result;
+        }
+
+        #endregion
+
+        #region Collections and objects
+
+        /// <summary>
+        /// Returns the single element that fits the predicate; if several fit, onMore is called
+        /// with the first and the first is returned. Null if none fits.
+        /// </summary>
+        public static T SingleOrFirstOrDefault<T>(this IEnumerable<T> source, Func<T, bool> predicate, Action<T> onMore)
+        {
+            var found = source.Where(predicate).Take(2).ToList();
+            if (found.Count > 1 && onMore != null)
+            {
+                onMore(found[0]);
+            }
+
+            return found.FirstOrDefault();
+        }
+
+        /// <summary>
+        /// Moves an item in the collection by offset places (relative) or to the index offset;
+        /// clamp keeps the target inside the collection. Returns false if the item is not in it.
+        /// </summary>
+        public static bool Move<T>(ObservableCollection<T> collection, T item, int offset, bool relative, bool clamp)
+        {
+            if (collection == null)
+            {
+                throw new ArgumentNullException(nameof(collection));
+            }
+
+            var index = collection.IndexOf(item);
+            if (index < 0)
+            {
+                return false;
+            }
+
+            var newIndex = relative ? index + offset : offset;
+            if (clamp)
+            {
+                newIndex = Math.Max(0, Math.Min(collection.Count - 1, newIndex));
+            }
+
+            collection.Move(index, newIndex);
+            return true;
+        }
+
+        /// <summary>
+        /// Disposes the object if it is disposable.
+        /// </summary>
+        public static void DisposeIfDisposable(this object value)
+        {
+            (value as IDisposable)?.Dispose();
+        }
+
+        /// <summary>
+        /// Executes the callback between a begin and an end trace; if catchExceptions is true,
+        /// an exception is traced and the default value returned, else it is passed on.
+        /// </summary>
+        public static T ExecuteCallbackWithSurroundTracing<T>(string text, bool catchExceptions, Func<T> callback)
+        {
+            LantavoTracer.TraceInfo("{0}: begin.", text);
+            try
+            {
+                var result = callback();
+                LantavoTracer.TraceInfo("{0}: end.", text);
+                return result;
+            }
+            catch (Exception ex) when (catchExceptions)
+            {
+                LantavoTracer.TraceException(ex, "{0}: failed.", text);
+                return default(T);
+            }
+        }
+
+        public static void ExecuteCallbackWithSurroundTracing(string text, bool catchExceptions, Action callback)
+        {
+            ExecuteCallbackWithSurroundTracing(text, catchExceptions, () =>
+            {
+                callback();
+                return true;
+            });
+        }
+
+        #endregion
+    }
+}
