@@ -1,0 +1,30 @@
+namespace De.DorraRo.Model
+{
+    using System;
+    using System.Runtime.Serialization;
+
+    /// <summary>
+    /// An exit tray of a printer.
+    /// </summary>
+    [DataContract]
+    public class LantavoExitTray
+    {
+        [DataMember]
+        public int Index { get; set; }
+
+        [DataMember]
+        public string DisplayName { get; set; }
+
+        [DataMember]
+        public LantavoInstallInfoBidi Installed { get; set; }
+
+        [DataMember]
+        public LantavoSizeTupleBidi MaximumSize { get; set; }
+
+        [DataMember]
+        public LantavoHardwareProductInfo ProductInfo { get; set; }
+
+        [DataMember]
+        public LantavoExitTrayState State { get; set; }
+    }
+}

@@ -1,0 +1,15 @@
+namespace De.DorraRo.Model
+{
+    using System;
+    using System.Runtime.Serialization;
+
+    /// <summary>
+    /// Id of the medium loaded in a feeder.
+    /// </summary>
+    [DataContract]
+    public class LantavoMediaIdBidi
+    {
+        [DataMember]
+        public string MediaId { get; set; }
+    }
+}

@@ -1,0 +1,34 @@
+namespace De.DorraRo.Model
+{
+    using System;
+    using System.Collections.ObjectModel;
+    using System.Runtime.Serialization;
+
+    /// <summary>
+    /// A media size a printer knows.
+    /// </summary>
+    [DataContract]
+    public class LantavoMediaSize
+    {
+        [DataMember]
+        public long Id { get; set; }
+
+        [DataMember]
+        public string DisplayName { get; set; }
+
+        [DataMember]
+        public string PrinterSpecificId { get; set; }
+
+        [DataMember]
+        public double X { get; set; }
+
+        [DataMember]
+        public double Y { get; set; }
+
+        [DataMember]
+        public LantavoMediaCutType CutType { get; set; }
+
+        [DataMember]
+        public ObservableCollection<uint> ExcludedFeeders { get; set; }
+    }
+}

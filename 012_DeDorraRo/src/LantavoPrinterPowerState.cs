@@ -1,0 +1,39 @@
+namespace De.DorraRo
+{
+    using System;
+    using System.Runtime.Serialization;
+
+    /// <summary>
+    /// Power state of a printer.
+    /// </summary>
+    [DataContract]
+    public enum LantavoPrinterPowerState
+    {
+        [EnumMember]
+        None = 0,
+
+        [EnumMember]
+        Unknown = 1,
+
+        [EnumMember]
+        Cold = 2,
+
+        [EnumMember]
+        ColdSleep = 3,
+
+        [EnumMember]
+        Idle = 4,
+
+        [EnumMember]
+        Normal = 5,
+
+        [EnumMember]
+        PowerSaveMode = 6,
+
+        [EnumMember]
+        Warm = 7,
+
+        [EnumMember]
+        WarmSleep = 8
+    }
+}
