@@ -1204,13 +1204,13 @@ namespace De.Lantavo.Client.Common
             {
             switch (standardPreviewSize)
                 {
-                case LantavoStandardPreviewSize.MiniatureSize:
+                case LantavoStandardPreviewSize.Small:
                     return new LantavoPixelSize(128, 96);
-                case LantavoStandardPreviewSize.StandardSize:
+                case LantavoStandardPreviewSize.Medium:
                     return new LantavoPixelSize(400, 300);
-                case LantavoStandardPreviewSize.LargeSize:
+                case LantavoStandardPreviewSize.Large:
                     return new LantavoPixelSize(1024, 768);
-                case LantavoStandardPreviewSize.UnknownSize:
+                case LantavoStandardPreviewSize.None:
                 default:
                     // Callers must handle null; CreatePreview dereferences it without a check.
                     return null;

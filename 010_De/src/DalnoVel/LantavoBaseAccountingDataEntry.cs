@@ -2,6 +2,7 @@ using System;
 
 namespace De.DalnoVel
 {
+    using De.DorraRo;
     using De.DorraRo.Model;
 
     /// <summary>
