@@ -13,6 +13,9 @@ namespace De.DorraRo.Model
         public int Index { get; set; }
 
         [DataMember]
+        public LantavoExitTrayLocation Location { get; set; }
+
+        [DataMember]
         public string DisplayName { get; set; }
 
         [DataMember]

@@ -1,0 +1,68 @@
+namespace De.DorraRo.Model
+{
+    using System;
+    using System.Runtime.Serialization;
+
+    /// <summary>
+    /// A printer model as the printer definitions describe it, with its live state.
+    /// </summary>
+    [DataContract]
+    [KnownType(typeof(De.Lantavo.Printer.LantavoInstalledPrinter))]
+    public class LantavoPrinterInfo
+    {
+        public LantavoPrinterInfo()
+        {
+            this.PrinterStateInfo = new LantavoPrinterStateInfo();
+        }
+
+        [DataMember]
+        public long Id { get; set; }
+
+        [DataMember]
+        public string DisplayName { get; set; }
+
+        [DataMember]
+        public DateTime Timestamp { get; set; }
+
+        [DataMember]
+        public LantavoPrinterInfoTemplate Template { get; set; }
+
+        [DataMember]
+        public LantavoPrinterDescription PrinterDescription { get; set; }
+
+        [DataMember]
+        public LantavoPrinterStateInfo PrinterStateInfo { get; set; }
+
+        [DataMember]
+        public LantavoSizeTupleBidi MaximumSize { get; set; }
+
+        [DataMember]
+        public LantavoSizeTupleBidi MinimumSize { get; set; }
+
+        [DataMember]
+        public string GffSetup { get; set; }
+
+        [DataMember]
+        public string GffSetupEx { get; set; }
+
+        [DataMember]
+        public bool IsHostPrinter { get; set; }
+
+        [DataMember]
+        public bool IsAvailable { get; set; }
+
+        [DataMember]
+        public bool IsPaused { get; set; }
+
+        [DataMember]
+        public bool IsInConfiguration { get; set; }
+
+        /// <summary>
+        /// A copy that shares no object with this printer.
+        /// </summary>
+        public virtual LantavoPrinterInfo DeepClone()
+        {
+            return LantavoDataContractCloner.Clone(this);
+        }
+    }
+}

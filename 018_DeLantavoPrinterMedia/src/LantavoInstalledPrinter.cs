@@ -1,0 +1,148 @@
+namespace De.Lantavo.Printer
+{
+    using System;
+    using System.Collections.Generic;
+    using System.Collections.ObjectModel;
+    using System.Linq;
+    using System.Runtime.Serialization;
+    using De.DorraRo.Model;
+
+    /// <summary>
+    /// A printer installed at the server: a printer model with its settings, the print service
+    /// that drives it and the media it uses by default.
+    /// </summary>
+    [DataContract]
+    public class LantavoInstalledPrinter : LantavoPrinterInfo, ILantavoTarget
+    {
+        public LantavoInstalledPrinter()
+        {
+            this.ExitTrayConfiguration = new LantavoExitTrayConfiguration();
+        }
+
+        [DataMember]
+        public Guid PrintServiceId { get; set; }
+
+        [DataMember]
+        public bool IsGuestPrinter { get; set; }
+
+        [DataMember]
+        public bool IsMetric { get; set; }
+
+        [DataMember]
+        public long DefaultColorMediaId { get; set; }
+
+        [DataMember]
+        public long DefaultMonoMediaId { get; set; }
+
+        [DataMember]
+        public LantavoMediaTypeSlots MediaTypeSlots { get; set; }
+
+        [DataMember]
+        public LantavoExitTrayConfiguration ExitTrayConfiguration { get; set; }
+
+        [DataMember]
+        public Collection<LantavoColorantColor> PossibleMonochromePlaneColorants { get; set; }
+
+        /// <summary>
+        /// The media type slots the printer offers, null without slots.
+        /// </summary>
+        public IEnumerable<LantavoMediaTypeSlot> AvailableMediaTypeSlots
+        {
+            get { return this.MediaTypeSlots?.Entry; }
+        }
+
+        /// <summary>
+        /// The locations of the installed exit trays.
+        /// </summary>
+        public LantavoExitTrayLocation GetAvailableExitTrayLocations()
+        {
+            var result = LantavoExitTrayLocation.None;
+            foreach (var exitTray in this.PrinterStateInfo?.ExitTray ?? Enumerable.Empty<LantavoExitTray>())
+            {
+                if (exitTray.Installed == null || exitTray.Installed.Installed)
+                {
+                    result |= exitTray.Location;
+                }
+            }
+
+            return result;
+        }
+
+        /// <summary>
+        /// What differs between this printer and <paramref name="other"/> (name, role, availability, state).
+        /// </summary>
+        public LantavoTargetChangeTypes ChangesBetweenPrinters(LantavoInstalledPrinter other)
+        {
+            var changes = LantavoTargetChangeTypes.None;
+            if (other == null)
+            {
+                return changes;
+            }
+
+            if (this.DisplayName != other.DisplayName)
+            {
+                changes |= LantavoTargetChangeTypes.DisplayNameChanged;
+            }
+
+            if (this.IsHostPrinter != other.IsHostPrinter)
+            {
+                changes |= LantavoTargetChangeTypes.HostPrinter;
+            }
+
+            if (this.IsAvailable != other.IsAvailable)
+            {
+                changes |= LantavoTargetChangeTypes.Availability;
+            }
+
+            if (this.PrinterStateInfo != null)
+            {
+                changes |= this.PrinterStateInfo.ChangesBetweenPrinterStates(other.PrinterStateInfo);
+            }
+
+            return changes;
+        }
+
+        /// <summary>
+        /// Takes over the properties of <paramref name="other"/> when it is an installed printer.
+        /// </summary>
+        public void CopyPropertiesFrom(ILantavoTarget other)
+        {
+            var source = other as LantavoInstalledPrinter;
+            if (source == null)
+            {
+                return;
+            }
+
+            this.Id = source.Id;
+            this.DisplayName = source.DisplayName;
+            this.Timestamp = source.Timestamp;
+            this.Template = source.Template;
+            this.PrinterDescription = source.PrinterDescription;
+            this.PrinterStateInfo = source.PrinterStateInfo;
+            this.MaximumSize = source.MaximumSize;
+            this.MinimumSize = source.MinimumSize;
+            this.GffSetup = source.GffSetup;
+            this.GffSetupEx = source.GffSetupEx;
+            this.IsHostPrinter = source.IsHostPrinter;
+            this.IsAvailable = source.IsAvailable;
+            this.IsPaused = source.IsPaused;
+            this.IsInConfiguration = source.IsInConfiguration;
+            this.PrintServiceId = source.PrintServiceId;
+            this.IsGuestPrinter = source.IsGuestPrinter;
+            this.IsMetric = source.IsMetric;
+            this.DefaultColorMediaId = source.DefaultColorMediaId;
+            this.DefaultMonoMediaId = source.DefaultMonoMediaId;
+            this.MediaTypeSlots = source.MediaTypeSlots;
+            this.ExitTrayConfiguration = source.ExitTrayConfiguration;
+            this.PossibleMonochromePlaneColorants = source.PossibleMonochromePlaneColorants;
+        }
+
+        /// <summary>
+        /// A copy that shares no object with this printer.
+        /// </summary>
+        public new LantavoInstalledPrinter DeepClone()
+        {
+            return (LantavoInstalledPrinter)base.DeepClone();
+        }
+    }
+}
