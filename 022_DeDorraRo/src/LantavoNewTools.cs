@@ -13,6 +13,7 @@ namespace De.DorraRo
     using System.Runtime.Serialization;
     using System.Security.Cryptography;
     using System.Xml;
+    using De.DorraRo.Exceptions;
 
     /// <summary>
     /// Helpers that use the platform: settings, files and directories, serialization, secrets.
@@ -258,7 +259,16 @@ namespace De.DorraRo
         }
 
         /// <summary>
+        /// Deletes a file; secure shreds it first (see <see cref="SecureOrNormalDeleteFile(string, bool)"/>).
+        /// </summary>
+        public static void SecureOrNormalDeleteFile(FileInfo file, bool secure)
+        {
+            SecureOrNormalDeleteFile(file.FullName, secure);
+        }
+
+        /// <summary>
         /// Deletes a file; secure shreds it first (with the shredding tool, or by overwriting it with zeros).
+        /// A failure is thrown as <see cref="LantavoOperationFailedException"/>.
         /// </summary>
         public static void SecureOrNormalDeleteFile(string filePath, bool secure)
         {
@@ -267,6 +277,18 @@ namespace De.DorraRo
                 return;
             }
 
+            try
+            {
+                DoSecureOrNormalDeleteFile(filePath, secure);
+            }
+            catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException)
+            {
+                throw new LantavoOperationFailedException(LantavoNewToolsPortable.InvariantFormat("Deleting '{0}' failed.", filePath), ex);
+            }
+        }
+
+        private static void DoSecureOrNormalDeleteFile(string filePath, bool secure)
+        {
             if (secure)
             {
                 if (!string.IsNullOrEmpty(SecureFileShreddingTool))

@@ -4,6 +4,7 @@ namespace De.DorraRo.FileSystem
   using System.IO;
   using System.Linq;
   using System.Security;
+  using De.DorraRo.Exceptions;
   using De.Lantavo.Exceptions;
 
   /// <summary>
@@ -274,7 +275,7 @@ namespace De.DorraRo.FileSystem
         {
           // Clear files first in order to avoid most problems, which could happen later.
           // Recursive deletion of contents
-          if (!dir.DeleteContent(useSecureFileShredding, deleteFolder))
+          if (!dir.DeleteContent(useSecureFileShredding, false))
           {
             casualty = true;
           }
