@@ -8,7 +8,7 @@ namespace De.DorraRo.Model
     /// A media size a printer knows.
     /// </summary>
     [DataContract]
-    public class LantavoMediaSize
+    public class LantavoMediaSize : LantavoSizeTuple
     {
         [DataMember]
         public long Id { get; set; }
@@ -18,12 +18,6 @@ namespace De.DorraRo.Model
 
         [DataMember]
         public string PrinterSpecificId { get; set; }
-
-        [DataMember]
-        public double X { get; set; }
-
-        [DataMember]
-        public double Y { get; set; }
 
         [DataMember]
         public LantavoMediaCutType CutType { get; set; }

@@ -8,16 +8,10 @@ namespace De.DorraRo.Model
     /// Size of the medium loaded in a feeder.
     /// </summary>
     [DataContract]
-    public class LantavoMediaSizeBidi
+    public class LantavoMediaSizeBidi : LantavoSizeTuple
     {
         [DataMember]
         public long Id { get; set; }
-
-        [DataMember]
-        public double X { get; set; }
-
-        [DataMember]
-        public double Y { get; set; }
 
         [DataMember]
         public ObservableCollection<uint> ExcludedFeeders { get; set; }

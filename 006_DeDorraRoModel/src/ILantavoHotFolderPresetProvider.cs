@@ -1,0 +1,9 @@
+namespace De.DorraRo.Model
+{
+    /// <summary>
+    /// Gives the hot-folder presets.
+    /// </summary>
+    public interface ILantavoHotFolderPresetProvider : ILantavoListEntryProvider<LantavoHotFolderPreset>
+    {
+    }
+}

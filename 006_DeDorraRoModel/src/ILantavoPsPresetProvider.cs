@@ -1,0 +1,9 @@
+namespace De.DorraRo.Model
+{
+    /// <summary>
+    /// Gives the PostScript presets.
+    /// </summary>
+    public interface ILantavoPsPresetProvider : ILantavoListEntryProvider<LantavoPsPreset>
+    {
+    }
+}
