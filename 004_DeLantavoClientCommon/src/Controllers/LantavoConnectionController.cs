@@ -682,7 +682,7 @@ namespace De.Lantavo.Client.Common.Controllers
             if ((connectionSetting.ServerMacAddress != null) && (connectionSetting.ServerMacAddress.Length == 6))
             {
                LantavoTracer.TraceInfo("Sending magic packet to {0}.", connectionSetting.ServerMacAddress.ByteArrayToHexString(":"));
-               _wakeOnLanManager.WakeupOverLan(connectionSetting.ServerMacAddress, null);
+               _wakeOnLanManager.WakeUpOverLan(connectionSetting.ServerMacAddress, null);
             }
             else
             {
