@@ -13,7 +13,6 @@ using System.Collections.ObjectModel;
 using System.Threading;
 using System.Threading.Tasks;
 using System.ComponentModel;
-using EntityFramework.Extensions;
 using De.Lantavo.Server.Logic.PlanningEDP;
 using De.DorraRo.JobTicketImport;
 using De.DorraRo.Jdf;

@@ -17,9 +17,7 @@ using GalaSoft.MvvmLight.Messaging;
 using Infragistics.Windows.DataPresenter;
 using Infragistics.Windows.DataPresenter.Events;
 using Infragistics.Windows.DockManager;
-using Infragistics.Windows.Editors;
 using Infragistics.Windows.Selection;
-using Infragistics.Windows.Themes;
 
 namespace De.Lantavo.Client.RichClient.Views
 {

@@ -1,0 +1,12 @@
+// Stand-in for the Infragistics WPF ribbon, written from the WPF client's views.
+namespace Infragistics.Windows.Ribbon
+{
+    using System.Windows.Controls;
+
+    /// <summary>
+    /// A ribbon tab; its items are ribbon groups.
+    /// </summary>
+    public class RibbonTabItem : ItemsControl
+    {
+    }
+}
