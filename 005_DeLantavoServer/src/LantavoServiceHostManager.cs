@@ -3,9 +3,6 @@ namespace De.Lantavo.Server
     #region References
     using CERTENROLLLib;
 
-    using De.Hp.SecurityProtocol;
-    using De.Hp.SecurityProtocol.PlatformIndependentSspi;
-    using De.Hp.SecurityProtocol.Sspi;
     using De.DorraRo;
     using De.DorraRo.Exceptions;
     using De.DorraRo.Model;
@@ -13,7 +10,6 @@ namespace De.Lantavo.Server
     using De.Lantavo.GraphicsEngine;
     using De.Lantavo.Infrastructure;
     using De.Lantavo.Persistence;
-    using De.Lantavo.Security.SspiWrapper;
     using De.Lantavo.Server.PublicInterface;
     using De.Lantavo.Server.Services;
 
