@@ -1,0 +1,31 @@
+using System.Runtime.Serialization;
+
+namespace De.DorraRo.Model
+{
+    /// <summary>
+    /// A position in millimetres, measured from the left and top edge.
+    /// </summary>
+    [DataContract]
+    public class LantavoMillimeterPosition
+    {
+        /// <summary>Creates the position 0, 0.</summary>
+        public LantavoMillimeterPosition()
+        {
+        }
+
+        /// <summary>Creates a position.</summary>
+        public LantavoMillimeterPosition(double left, double top)
+        {
+            this.Left = left;
+            this.Top = top;
+        }
+
+        /// <summary>Distance from the left edge in millimetres.</summary>
+        [DataMember]
+        public double Left { get; set; }
+
+        /// <summary>Distance from the top edge in millimetres.</summary>
+        [DataMember]
+        public double Top { get; set; }
+    }
+}

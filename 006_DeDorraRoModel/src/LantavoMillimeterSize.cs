@@ -1,0 +1,64 @@
+using System;
+using System.Globalization;
+using System.Runtime.Serialization;
+
+namespace De.DorraRo.Model
+{
+    /// <summary>
+    /// A size in millimetres.
+    /// </summary>
+    [DataContract]
+    public class LantavoMillimeterSize
+    {
+        #region Ctor
+
+        /// <summary>Creates the size 0 x 0.</summary>
+        public LantavoMillimeterSize()
+        {
+        }
+
+        /// <summary>Creates a size.</summary>
+        public LantavoMillimeterSize(double width, double height)
+        {
+            this.Width = width;
+            this.Height = height;
+        }
+
+        #endregion
+
+        #region Properties
+
+        /// <summary>The width in millimetres.</summary>
+        [DataMember]
+        public double Width { get; set; }
+
+        /// <summary>The height in millimetres.</summary>
+        [DataMember]
+        public double Height { get; set; }
+
+        #endregion
+
+        #region Methods
+
+        /// <summary>Sets width and height.</summary>
+        public void Update(double width, double height)
+        {
+            this.Width = width;
+            this.Height = height;
+        }
+
+        /// <summary>Converts the size into pixels at the given resolution.</summary>
+        public LantavoPixelSize ToPixelSize(LantavoResolution resolution)
+        {
+            if (resolution == null) throw new ArgumentNullException(nameof(resolution));
+            return new LantavoPixelSize(this.Width.FromMillimeterToPixel(resolution.HorizontalDpi), this.Height.FromMillimeterToPixel(resolution.VerticalDpi));
+        }
+
+        public override string ToString()
+        {
+            return string.Format(CultureInfo.InvariantCulture, "{0}x{1} mm", this.Width, this.Height);
+        }
+
+        #endregion
+    }
+}

@@ -1,0 +1,31 @@
+using System.Runtime.Serialization;
+
+namespace De.DorraRo.Model
+{
+    /// <summary>
+    /// A plain size in millimetres, e.g. a paper size of a printer.
+    /// </summary>
+    [DataContract]
+    public class LantavoMillimeterSizePlain
+    {
+        /// <summary>Creates the size 0 x 0.</summary>
+        public LantavoMillimeterSizePlain()
+        {
+        }
+
+        /// <summary>Creates a size.</summary>
+        public LantavoMillimeterSizePlain(double width, double height)
+        {
+            this.Width = width;
+            this.Height = height;
+        }
+
+        /// <summary>The width in millimetres.</summary>
+        [DataMember]
+        public double Width { get; set; }
+
+        /// <summary>The height in millimetres.</summary>
+        [DataMember]
+        public double Height { get; set; }
+    }
+}

@@ -1,0 +1,43 @@
+using System;
+using System.Globalization;
+using System.Runtime.Serialization;
+
+namespace De.DorraRo.Model
+{
+    /// <summary>
+    /// A size in pixels.
+    /// </summary>
+    [DataContract]
+    public class LantavoPixelSize
+    {
+        /// <summary>Creates the size 0 x 0.</summary>
+        public LantavoPixelSize()
+        {
+        }
+
+        /// <summary>Creates a size.</summary>
+        public LantavoPixelSize(long width, long height)
+        {
+            this.Width = width;
+            this.Height = height;
+        }
+
+        [DataMember]
+        public long Width { get; set; }
+
+        [DataMember]
+        public long Height { get; set; }
+
+        /// <summary>Converts the size into millimetres at the given resolution.</summary>
+        public LantavoMillimeterSize ToMillimeterSize(LantavoResolution resolution)
+        {
+            if (resolution == null) throw new ArgumentNullException(nameof(resolution));
+            return new LantavoMillimeterSize(this.Width.FromPixelToMillimeter(resolution.HorizontalDpi), this.Height.FromPixelToMillimeter(resolution.VerticalDpi));
+        }
+
+        public override string ToString()
+        {
+            return string.Format(CultureInfo.InvariantCulture, "{0}x{1} px", this.Width, this.Height);
+        }
+    }
+}
