@@ -4,20 +4,24 @@ namespace De.DorraRo.Model
     using System.Runtime.Serialization;
 
     /// <summary>
-    /// How a stored list is updated from the delivered one.
+    /// How a bidi value may be updated and how state is merged.
     /// </summary>
     [DataContract]
     public enum LantavoUpdateMode
     {
         [EnumMember]
-        ReadOnly,
+        ReadOnly = 0,
+
         [EnumMember]
-        InitiallyWriteable,
+        InitiallyWriteable = 1,
+
         [EnumMember]
-        MergeIfChanged,
+        ReplaceIfChanged = 2,
+
         [EnumMember]
-        ReplaceIfChanged,
+        MergeIfChanged = 3,
+
         [EnumMember]
-        AppendAndReplace
+        AppendAndReplace = 4
     }
 }

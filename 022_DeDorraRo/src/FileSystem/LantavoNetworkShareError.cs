@@ -1,25 +1,26 @@
 namespace De.DorraRo.FileSystem
 {
-    using System;
-    using System.Runtime.Serialization;
-
     /// <summary>
-    /// Why network shares could not be listed.
+    /// Why the shares of a host could not be listed.
     /// </summary>
-    [DataContract]
     public enum LantavoNetworkShareError
     {
-        [EnumMember]
+        /// <summary>No error.</summary>
         None,
-        [EnumMember]
-        AccessDenied,
-        [EnumMember]
-        HostNotFound,
-        [EnumMember]
-        InvalidHostName,
-        [EnumMember]
+
+        /// <summary>The system cannot list network shares.</summary>
         SystemNotSupported,
-        [EnumMember]
-        GeneralError
+
+        /// <summary>The host was not found.</summary>
+        HostNotFound,
+
+        /// <summary>The host name is not valid.</summary>
+        InvalidHostName,
+
+        /// <summary>Access to the host was denied.</summary>
+        AccessDenied,
+
+        /// <summary>Any other error.</summary>
+        GeneralError,
     }
 }

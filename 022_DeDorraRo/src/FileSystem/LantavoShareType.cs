@@ -1,22 +1,23 @@
+using System;
+
 namespace De.DorraRo.FileSystem
 {
-    using System;
-    using System.Runtime.Serialization;
-
     /// <summary>
-    /// The type of a network share (the STYPE values).
+    /// The type of a network share (the STYPE_* values of the Windows network API).
     /// </summary>
-    [DataContract]
     [Flags]
     public enum LantavoShareType : uint
     {
-        [EnumMember]
+        /// <summary>STYPE_PRINTQ: a print queue.</summary>
         Printer = 1,
-        [EnumMember]
+
+        /// <summary>STYPE_DEVICE: a communication device.</summary>
         Device = 2,
-        [EnumMember]
+
+        /// <summary>STYPE_IPC: interprocess communication (IPC$).</summary>
         Ipc = 3,
-        [EnumMember]
-        Special = 0x80000000
+
+        /// <summary>STYPE_SPECIAL: an administrative share (e.g. C$).</summary>
+        Special = 0x80000000,
     }
 }
