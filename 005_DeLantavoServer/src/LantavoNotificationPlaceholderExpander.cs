@@ -105,8 +105,8 @@ namespace De.Lantavo.Server
                     {
                         // Error codes are tagged 'E' and door-open codes 'U'. The door-open
                         // messages come from the printer status editor strings.
-                        LantavoLocalizationExtensions.AddLocalizedOpenApiCodeMessage(CurrentCulture, errorStrings, openApiState.CodeError, 'E');
-                        LantavoLocalizationExtensions.AddLocalizedOpenApiCodeMessage(CurrentCulture, errorStrings, openApiState.CodeDoorOpen, 'U', true, "_EditorString_PrinterStatus");
+                        DorraRoExtensions.AddLocalizedOpenApiCodeMessage(CurrentCulture, errorStrings, openApiState.CodeError, 'E');
+                        DorraRoExtensions.AddLocalizedOpenApiCodeMessage(CurrentCulture, errorStrings, openApiState.CodeDoorOpen, 'U', true, "_EditorString_PrinterStatus");
                     }
                     // When the open API adds no messages, the text falls back to the localized
                     // names of the generic printer state error flags.

@@ -528,7 +528,7 @@ namespace De.DorraRo
         /// <param name="prefix">char to be prefixed (e.g. 'D')</param>
         /// <param name="splitCode">boolean that indicates if every bit should be converted to its own value</param>
         /// <param name="localizationKeyPrefix">string that defines the localization key prefix</param>
-        public static void AddLocalizedOpenApiCodeMessage(this System.Globalization.CultureInfo culture, ICollection<string> messages, long code, char prefix, bool splitCode, string localizationKeyPrefix)
+        public static void AddLocalizedOpenApiCodeMessage(this System.Globalization.CultureInfo culture, ICollection<string> messages, long code, char prefix, bool splitCode = false, string localizationKeyPrefix = null)
         {
             if (messages == null)
             {

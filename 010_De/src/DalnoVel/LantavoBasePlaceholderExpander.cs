@@ -6,6 +6,7 @@ using System.Text.RegularExpressions;
 
 namespace De.DalnoVel
 {
+    using De.DorraRo;
     using De.DorraRo.Localization;
     using De.DorraRo.Model;
     using De.Lantavo.Printer;
