@@ -180,6 +180,14 @@ namespace De.DorraRo.Model
         }
 
         /// <summary>
+        /// True when the other entry has the same id and tag type.
+        /// </summary>
+        public bool IsSameIdAndTagType(ILantavoListEntry other)
+        {
+            return other != null && this.Id == other.Id && this.TagType == other.TagType;
+        }
+
+        /// <summary>
         /// Copies the list entry fields; derived entries copy their own content on top.
         /// </summary>
         public virtual void CopyContentFrom(ILantavoListEntry other)
