@@ -7,7 +7,6 @@ using De.DorraRo.Model;
 using De.Lantavo.GraphicsEngine;
 using De.Lantavo.ScanService;
 using System.ComponentModel;
-using LantavoJobManagement.Common.JobDefinition;
 
 namespace De.Lantavo.Scanner
 {
