@@ -4,7 +4,7 @@ namespace De.DorraRo.Model
     using System.Runtime.Serialization;
 
     /// <summary>
-    /// State of the pending queue: paused (nothing is printed), urgent jobs only, or paused without giving back the current job. Names that mean the same state share one value.
+    /// State of the pending queue: paused (nothing is printed), urgent jobs only, or paused without giving back the current job. Names that mean the same state share one value: a submitted object waiting to be printed is Waiting (also named Queued, WaitPrint).
     /// </summary>
     [Flags]
     [DataContract]

@@ -4,7 +4,7 @@ namespace De.DorraRo.Model
     using System.Runtime.Serialization;
 
     /// <summary>
-    /// Processing states of job objects (and scan states of job files). A job's status is the union of its objects' states. Names that mean the same state share one value.
+    /// Processing states of job objects (and scan states of job files). A job's status is the union of its objects' states. Names that mean the same state share one value: a submitted object waiting to be printed is Waiting (also named Queued, WaitPrint).
     /// </summary>
     [Flags]
     [DataContract]
@@ -23,121 +23,119 @@ namespace De.DorraRo.Model
         [EnumMember]
         Paused = 1L << 4,
         [EnumMember]
-        PausedFromOpened = 1L << 5,
+        Processing = 1L << 5,
         [EnumMember]
-        Processing = 1L << 6,
+        Prepare = 1L << 6,
         [EnumMember]
-        Prepare = 1L << 7,
+        PrintSetSent = 1L << 7,
         [EnumMember]
-        Queued = 1L << 8,
+        Sending = 1L << 8,
         [EnumMember]
-        PrintSetSent = 1L << 9,
+        Printing = 1L << 9,
         [EnumMember]
-        Sending = 1L << 10,
+        PreProcessing = 1L << 10,
         [EnumMember]
-        Printing = 1L << 11,
+        PreProcessingFinished = 1L << 11,
         [EnumMember]
-        PreProcessing = 1L << 12,
+        ConvertedToPrintData = 1L << 12,
         [EnumMember]
-        PreProcessingFinished = 1L << 13,
+        SkipAccounting = 1L << 13,
         [EnumMember]
-        ConvertedToPrintData = 1L << 14,
+        Printed = 1L << 14,
         [EnumMember]
-        SkipAccounting = 1L << 15,
+        Scanned = 1L << 15,
         [EnumMember]
-        Printed = 1L << 16,
+        ScanDone = 1L << 16,
         [EnumMember]
-        Scanned = 1L << 17,
+        ScanningFinished = 1L << 17,
         [EnumMember]
-        ScanDone = 1L << 18,
+        FileScanned = 1L << 18,
         [EnumMember]
-        ScanningFinished = 1L << 19,
+        NotScanned = 1L << 19,
         [EnumMember]
-        FileScanned = 1L << 20,
+        Filtered = 1L << 20,
         [EnumMember]
-        NotScanned = 1L << 21,
+        Archived = 1L << 21,
         [EnumMember]
-        Filtered = 1L << 22,
+        Exported = 1L << 22,
         [EnumMember]
-        Archived = 1L << 23,
+        Completed = 1L << 23,
         [EnumMember]
-        Exported = 1L << 24,
+        Done = 1L << 24,
         [EnumMember]
-        Completed = 1L << 25,
+        PartiallyDone = 1L << 25,
         [EnumMember]
-        Done = 1L << 26,
+        Finished = 1L << 26,
         [EnumMember]
-        PartiallyDone = 1L << 27,
+        Closed = 1L << 27,
         [EnumMember]
-        Finished = 1L << 28,
+        Canceled = 1L << 28,
         [EnumMember]
-        Closed = 1L << 29,
+        Error = 1L << 29,
         [EnumMember]
-        Canceled = 1L << 30,
+        Failed = 1L << 30,
         [EnumMember]
-        Error = 1L << 31,
+        RetainedFailed = 1L << 31,
         [EnumMember]
-        Failed = 1L << 32,
+        Aborted = 1L << 32,
         [EnumMember]
-        RetainedFailed = 1L << 33,
+        AbortRequested = 1L << 33,
         [EnumMember]
-        Aborted = 1L << 34,
+        Successful = 1L << 34,
         [EnumMember]
-        AbortRequested = 1L << 35,
+        Stopped = 1L << 35,
         [EnumMember]
-        Successful = 1L << 36,
+        Removed = 1L << 36,
         [EnumMember]
-        Stopped = 1L << 37,
+        DoNotPrint = 1L << 37,
         [EnumMember]
-        Removed = 1L << 38,
+        NeedsAttention = 1L << 38,
         [EnumMember]
-        DoNotPrint = 1L << 39,
+        AlreadyOpened = 1L << 39,
         [EnumMember]
-        NeedsAttention = 1L << 40,
+        AlreadyPrinted = 1L << 40,
         [EnumMember]
-        AlreadyOpened = 1L << 41,
+        TargetingInformationNotModifiable = 1L << 41,
         [EnumMember]
-        AlreadyPrinted = 1L << 42,
+        AllTargetingInformationAvailable = 1L << 42,
         [EnumMember]
-        TargetingInformationNotModifiable = 1L << 43,
+        WaitingForSystemResource = 1L << 43,
         [EnumMember]
-        AllTargetingInformationAvailable = 1L << 44,
+        WaitingForUserAuthentication = 1L << 44,
         [EnumMember]
-        WaitingForSystemResource = 1L << 45,
+        CutDone = 1L << 45,
         [EnumMember]
-        WaitingForUserAuthentication = 1L << 46,
+        History = 1L << 46,
         [EnumMember]
-        CutDone = 1L << 47,
+        System = 1L << 47,
         [EnumMember]
-        History = 1L << 48,
+        Unknown = 1L << 48,
         [EnumMember]
-        System = 1L << 49,
+        Warning_ImageTooLarge = 1L << 49,
         [EnumMember]
-        Unknown = 1L << 50,
+        CompletedSuccessful = 1L << 50,
         [EnumMember]
-        Warning_ImageTooLarge = 1L << 51,
+        CompletedWithError = 1L << 51,
         [EnumMember]
-        CompletedSuccessful = 1L << 52,
+        GeneratingPrintFile = 1L << 52,
         [EnumMember]
-        CompletedWithError = 1L << 53,
+        CanceledBeingProcessed = 1L << 53,
         [EnumMember]
-        GeneratingPrintFile = 1L << 54,
+        CanceledBeforeProcessing = 1L << 54,
         [EnumMember]
-        CanceledBeingProcessed = 1L << 55,
+        AwaitingPrintOut = 1L << 55,
         [EnumMember]
-        CanceledBeforeProcessing = 1L << 56,
+        PrintOut = 1L << 56,
         [EnumMember]
-        AwaitingPrintOut = 1L << 57,
+        SentToPrinter = 1L << 57,
         [EnumMember]
-        PrintOut = 1L << 58,
+        WasReopened = 1L << 58,
         [EnumMember]
-        SentToPrinter = 1L << 59,
-        [EnumMember]
-        WasReopened = 1L << 60,
-        [EnumMember]
-        AllNotCompleted = 1L << 61,
-        WaitPrint = Queued,
-        READY_FOR_PRINT = Queued,
+        AllNotCompleted = 1L << 59,
+        PausedFromOpened = Paused,
+        Queued = Waiting,
+        WaitPrint = Waiting,
+        READY_FOR_PRINT = Waiting,
         FINISHED = Finished,
         FAILED = Failed,
         PARTIALLY_DONE = PartiallyDone,

@@ -1,0 +1,35 @@
+namespace De.DorraRo.Model
+{
+    using System;
+    using System.Collections.Specialized;
+
+    /// <summary>
+    /// The children of a job definition entity: sets an added child's parent link to the owner and clears it when the
+    /// child is removed.
+    /// </summary>
+    public class LantavoChildCollection<T> : FixupCollection<T> where T : class
+    {
+        private readonly Action<T, bool> _setParent;
+
+        /// <param name="setParent">Sets (true) or clears (false) the parent link of a child.</param>
+        public LantavoChildCollection(Action<T, bool> setParent)
+        {
+            _setParent = setParent;
+        }
+
+        protected override void OnCollectionChanged(NotifyCollectionChangedEventArgs e)
+        {
+            if (e.OldItems != null)
+            {
+                foreach (T item in e.OldItems) _setParent(item, false);
+            }
+
+            if (e.NewItems != null)
+            {
+                foreach (T item in e.NewItems) _setParent(item, true);
+            }
+
+            base.OnCollectionChanged(e);
+        }
+    }
+}

@@ -1,0 +1,255 @@
+namespace De.DorraRo.Model
+{
+    using System;
+    using System.Collections.Generic;
+    using System.Collections.ObjectModel;
+    using System.Linq;
+    using System.Runtime.Serialization;
+    using De.DorraRo;
+
+    /// <summary>
+    /// A job: its files with their pages, areas, panels and objects, and the job-wide settings. The job's state is the
+    /// union of its objects' statuses; the SetStatuses* methods move objects from one state to the next.
+    /// </summary>
+    [DataContract(IsReference = true)]
+    public class LantavoJobItem : LantavoJobDefinitionEntityBase, ILantavoEntityId, ILantavoEntityId<long>, ILantavoJobDefinitionEntity<LantavoJobItem>, ILantavoDeepCloneWithoutParent<LantavoJobItem>
+    {
+        private LantavoChildCollection<LantavoJobFile> _jobFiles;
+        private LantavoChildCollection<LantavoJobPage> _jobPages;
+        private bool _isVisible;
+        private string _jobTitle;
+
+        public LantavoJobItem()
+        {
+            this.Id = LantavoIdGenerator.NewId64();
+            this.IsVisible = true;
+            this.SetCount = 1;
+            this.JobPriority = LantavoPendingJobPriority.Normal;
+        }
+
+        #region Properties
+
+        [DataMember]
+        public long Id { get; set; }
+
+        [DataMember]
+        public LantavoJobTypes JobType { get; set; }
+
+        [DataMember]
+        public string JobTitle
+        {
+            get { return _jobTitle; }
+            set { this.SetProperty(ref _jobTitle, value, nameof(this.JobTitle)); }
+        }
+
+        [DataMember]
+        public string JobOwner { get; set; }
+
+        [DataMember]
+        public bool IsVisible
+        {
+            get { return _isVisible; }
+            set { this.SetProperty(ref _isVisible, value, nameof(this.IsVisible)); }
+        }
+
+        [DataMember]
+        public DateTime LastSubmittedAt { get; set; }
+
+        [DataMember]
+        public LantavoPendingJobPriority JobPriority { get; set; }
+
+        [DataMember]
+        public LantavoSecurePrintingMode SecurePrintingMode { get; set; }
+
+        [DataMember]
+        public string SecurePrintingToken { get; set; }
+
+        /// <summary>
+        /// How often the set of all pages is printed.
+        /// </summary>
+        [DataMember]
+        public int SetCount { get; set; }
+
+        /// <summary>
+        /// True: the copies are printed set by set; false: each page's copies one after the other.
+        /// </summary>
+        [DataMember]
+        public bool SetCollate { get; set; }
+
+        [DataMember]
+        public bool DoPrintJobSeparator { get; set; }
+
+        [DataMember]
+        public bool DoPrintSetSeparator { get; set; }
+
+        [DataMember]
+        public virtual Collection<LantavoJobFile> JobFiles
+        {
+            get { return _jobFiles ?? (_jobFiles = new LantavoChildCollection<LantavoJobFile>((x, add) => x.JobItem = add ? this : null)); }
+            set { this.ReplaceChildren(this.JobFiles, value); }
+        }
+
+        /// <summary>
+        /// All pages of the job in print order (each belongs to one of <see cref="JobFiles"/>).
+        /// </summary>
+        [DataMember]
+        public virtual Collection<LantavoJobPage> JobPages
+        {
+            get { return _jobPages ?? (_jobPages = new LantavoChildCollection<LantavoJobPage>((x, add) => x.JobItem = add ? this : null)); }
+            set { this.ReplaceChildren(this.JobPages, value); }
+        }
+
+        public override IEnumerable<string> NonParentNavigationPropertyNamesWithoutFileDetail
+        {
+            get { return new[] { nameof(this.JobFiles) }; }
+        }
+
+        protected override IEnumerable<string> ParentNavigationPropertyNames
+        {
+            get { return new string[0]; }
+        }
+
+        #endregion
+
+        #region Structure
+
+        public IEnumerable<LantavoJobPage> AllJobPages()
+        {
+            return this.JobFiles.SelectMany(x => x.JobPages);
+        }
+
+        public IEnumerable<LantavoJobArea> AllJobAreas()
+        {
+            return this.AllJobPages().SelectMany(x => x.JobAreas);
+        }
+
+        public IEnumerable<LantavoJobPanel> AllJobPanels()
+        {
+            return this.AllJobAreas().SelectMany(x => x.JobPanels);
+        }
+
+        public IEnumerable<LantavoJobObject> AllJobObjects()
+        {
+            return this.AllJobPanels().SelectMany(x => x.JobObjects);
+        }
+
+        /// <summary>
+        /// A deep copy of the job with its whole structure.
+        /// </summary>
+        public LantavoJobItem DeepClone()
+        {
+            return LantavoDataContractCloner.Clone(this);
+        }
+
+        public LantavoJobItem DeepCloneWithoutParent()
+        {
+            return this.DeepClone();
+        }
+
+        #endregion
+
+        #region Statuses
+
+        /// <summary>
+        /// Sets every job object whose status fulfils <paramref name="predicate"/> to <paramref name="status"/>.
+        /// </summary>
+        /// <returns>The number of objects changed.</returns>
+        public int SetStatuses(LantavoProcessingStatuses status, Func<LantavoProcessingStatuses, bool> predicate)
+        {
+            int count = 0;
+            foreach (var jobObject in this.AllJobObjects().Where(x => predicate(x.Status)))
+            {
+                jobObject.Status = status;
+                count++;
+            }
+
+            return count;
+        }
+
+        /// <summary>
+        /// A job taken out of the pending queue (for editing or for a printer): waiting objects become open.
+        /// </summary>
+        public int SetStatusesOpenedFromWaiting()
+        {
+            return this.SetStatuses(LantavoProcessingStatuses.Open, x => x == LantavoProcessingStatuses.Waiting);
+        }
+
+        /// <summary>
+        /// A job given (back) to the pending queue: open objects wait for printing.
+        /// </summary>
+        public int SetStatusesWaitingFromOpened()
+        {
+            return this.SetStatuses(LantavoProcessingStatuses.Waiting, x => x == LantavoProcessingStatuses.Open);
+        }
+
+        /// <summary>
+        /// A job stored on hold: open objects are paused.
+        /// </summary>
+        public int SetStatusesPausedFromOpened()
+        {
+            return this.SetStatuses(LantavoProcessingStatuses.PausedFromOpened, x => x == LantavoProcessingStatuses.Open);
+        }
+
+        /// <summary>
+        /// A stored, held or finished job opened by a client: every object is marked open and keeps its other flags.
+        /// </summary>
+        public int SetStatusesOpenedFromForOpen()
+        {
+            int count = 0;
+            foreach (var jobObject in this.AllJobObjects().Where(x => !x.Status.HasFlag(LantavoProcessingStatuses.Open)))
+            {
+                jobObject.Status = jobObject.Status == LantavoProcessingStatuses.Paused ? LantavoProcessingStatuses.Open : jobObject.Status | LantavoProcessingStatuses.Open;
+                count++;
+            }
+
+            return count;
+        }
+
+        /// <summary>
+        /// Open objects that are marked not to be printed lose the open mark.
+        /// </summary>
+        public int SetStatusesDoNotPrintFromOpenedAndDoNotPrint()
+        {
+            return this.SetStatuses(LantavoProcessingStatuses.DoNotPrint, x => x == (LantavoProcessingStatuses.Open | LantavoProcessingStatuses.DoNotPrint));
+        }
+
+        /// <summary>
+        /// A job with an object being processed can be held.
+        /// </summary>
+        public bool CanPutOnHold()
+        {
+            return this.GetStatuses().HasFlag(LantavoProcessingStatuses.Processing);
+        }
+
+        public bool CanResume()
+        {
+            return this.GetStatuses().HasFlag(LantavoProcessingStatuses.Holding);
+        }
+
+        /// <summary>
+        /// A job can be removed from a queue while any object is not yet completed.
+        /// </summary>
+        public bool CanRemove()
+        {
+            return this.AllJobObjects().Any(x => (x.Status & ~LantavoProcessingStatuses.CompletedPrintOut) != LantavoProcessingStatuses.None);
+        }
+
+        /// <summary>
+        /// A job can be deleted while no object is on its way to a printer.
+        /// </summary>
+        public bool CanDelete()
+        {
+            return !this.GetStatuses().HasAny(LantavoProcessingStatuses.PrintSetSent | LantavoProcessingStatuses.Sending | LantavoProcessingStatuses.SentToPrinter | LantavoProcessingStatuses.Printing | LantavoProcessingStatuses.GeneratingPrintFile);
+        }
+
+        #endregion
+
+        private void ReplaceChildren<T>(Collection<T> target, IEnumerable<T> source)
+        {
+            if (ReferenceEquals(target, source)) return;
+            var items = source?.ToList() ?? new List<T>();
+            target.Clear();
+            items.ForEach(target.Add);
+        }
+    }
+}

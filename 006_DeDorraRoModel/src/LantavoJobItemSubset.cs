@@ -1,0 +1,97 @@
+namespace De.DorraRo.Model
+{
+    using System;
+    using System.Collections.Generic;
+    using System.Linq;
+    using System.Runtime.Serialization;
+    using De.DorraRo;
+
+    /// <summary>
+    /// The part of a job that the job queues show and sort by: its identity, owner, priority and its objects' statuses.
+    /// </summary>
+    [DataContract(IsReference = true)]
+    public class LantavoJobItemSubset : ILantavoEntityId, ILantavoEntityId<long>
+    {
+        public LantavoJobItemSubset()
+        {
+            this.JobFileSubsets = new List<LantavoJobFileSubset>();
+        }
+
+        /// <summary>
+        /// The subset of <paramref name="jobItem"/> with the subsets of its files and all their parts.
+        /// </summary>
+        public LantavoJobItemSubset(LantavoJobItem jobItem)
+            : this()
+        {
+            if (jobItem == null) throw new ArgumentNullException(nameof(jobItem));
+            this.Id = jobItem.Id;
+            this.JobType = jobItem.JobType;
+            this.JobTitle = jobItem.JobTitle;
+            this.DisplayName = jobItem.JobTitle;
+            this.JobOwner = jobItem.JobOwner;
+            this.JobPriority = jobItem.JobPriority;
+            this.SecurePrintingMode = jobItem.SecurePrintingMode;
+            this.SecurePrintingToken = jobItem.SecurePrintingToken;
+            this.LastSubmittedAt = jobItem.LastSubmittedAt;
+            this.JobFileSubsets = jobItem.JobFiles.Select(x => new LantavoJobFileSubset(x, this)).ToList();
+        }
+
+        [DataMember]
+        public long Id { get; set; }
+
+        [DataMember]
+        public LantavoJobTypes JobType { get; set; }
+
+        [DataMember]
+        public string JobTitle { get; set; }
+
+        [DataMember]
+        public string DisplayName { get; set; }
+
+        [DataMember]
+        public int DisplayNumber { get; set; }
+
+        [DataMember]
+        public string JobOwner { get; set; }
+
+        [DataMember]
+        public string UserSid { get; set; }
+
+        [DataMember]
+        public string AccountingProject { get; set; }
+
+        [DataMember]
+        public string AccountingDepartment { get; set; }
+
+        [DataMember]
+        public LantavoPendingJobPriority JobPriority { get; set; }
+
+        [DataMember]
+        public LantavoSecurePrintingMode SecurePrintingMode { get; set; }
+
+        [DataMember]
+        public string SecurePrintingToken { get; set; }
+
+        [DataMember]
+        public DateTime LastSubmittedAt { get; set; }
+
+        /// <summary>
+        /// Estimated time to print the job.
+        /// </summary>
+        [DataMember]
+        public TimeSpan PrintingTime { get; set; }
+
+        [DataMember]
+        public virtual ICollection<LantavoJobFileSubset> JobFileSubsets { get; set; }
+
+        public IEnumerable<LantavoJobAreaSubset> AllJobAreaSubsets()
+        {
+            return this.JobFileSubsets.SelectMany(x => x.JobPageSubsets).SelectMany(x => x.JobAreaSubsets);
+        }
+
+        public IEnumerable<LantavoJobObjectSubset> AllJobObjectSubsets()
+        {
+            return this.AllJobAreaSubsets().SelectMany(x => x.JobPanelSubsets).SelectMany(x => x.JobObjectSubsets);
+        }
+    }
+}

@@ -1,0 +1,84 @@
+namespace De.DorraRo.Model
+{
+    using System;
+    using System.Collections.Generic;
+    using System.Runtime.Serialization;
+
+    /// <summary>
+    /// One printed copy of a job panel: its processing status, why it waits, and what printing it cost.
+    /// </summary>
+    [DataContract(IsReference = true)]
+    public class LantavoJobObject : LantavoJobDefinitionEntityBase, ILantavoEntityId, ILantavoEntityId<long>, ILantavoJobDefinitionEntity<LantavoJobObject>, ILantavoDeepCloneWithoutParent<LantavoJobObject>
+    {
+        private LantavoProcessingStatuses _status;
+
+        public LantavoJobObject()
+        {
+            this.Id = LantavoIdGenerator.NewId64();
+            this.UsedFeederMediaSizeId = -1;
+        }
+
+        [DataMember]
+        public long Id { get; set; }
+
+        [DataMember]
+        public virtual LantavoJobPanel JobPanel { get; set; }
+
+        [DataMember]
+        public LantavoProcessingStatuses Status
+        {
+            get { return _status; }
+            set { this.SetProperty(ref _status, value, nameof(this.Status)); }
+        }
+
+        [DataMember]
+        public LantavoWaitingReasons WaitingReason { get; set; }
+
+        [DataMember]
+        public int SetNumber { get; set; }
+
+        [DataMember]
+        public int CopyNumber { get; set; }
+
+        [DataMember]
+        public DateTime? FinishedAt { get; set; }
+
+        [DataMember]
+        public long AttachedTargetId { get; set; }
+
+        [DataMember]
+        public long PrintTaskId { get; set; }
+
+        [DataMember]
+        public long UsedFeederMediaSizeId { get; set; }
+
+        [DataMember]
+        public LantavoColorantColor UsedMonochromeColorant { get; set; }
+
+        [DataMember]
+        public virtual LantavoCostTrackingData CostTrackingData { get; set; }
+
+        public override IEnumerable<string> NonParentNavigationPropertyNamesWithoutFileDetail
+        {
+            get { return new[] { nameof(this.CostTrackingData) }; }
+        }
+
+        protected override IEnumerable<string> ParentNavigationPropertyNames
+        {
+            get { return new[] { nameof(this.JobPanel) }; }
+        }
+
+        /// <summary>
+        /// A deep copy of the object (its job included).
+        /// </summary>
+        public LantavoJobObject DeepClone()
+        {
+            return LantavoDataContractCloner.Clone(this);
+        }
+
+        public LantavoJobObject DeepCloneWithoutParent()
+        {
+            return this.DeepCloneWithoutParent<LantavoJobObject>();
+        }
+    }
+}

@@ -1,0 +1,56 @@
+namespace De.DorraRo.Model
+{
+    using System;
+    using System.Collections.Generic;
+    using System.Runtime.Serialization;
+    using De.DorraRo;
+
+    /// <summary>
+    /// What lists of templates show of a template: its ID, name and job type.
+    /// </summary>
+    [DataContract]
+    public class LantavoJobTemplateSubset
+    {
+        /// <summary>
+        /// Compares template subsets by their IDs.
+        /// </summary>
+        public static readonly IEqualityComparer<LantavoJobTemplateSubset> IdComparer = new LantavoJobTemplateSubsetIdComparer();
+
+        public LantavoJobTemplateSubset()
+        {
+        }
+
+        public LantavoJobTemplateSubset(LantavoJobTemplate template)
+        {
+            this.Id = template.Id;
+            this.DisplayName = template.DisplayName;
+            this.TemplateType = template.TemplateType;
+            this.JobType = template.JobItem?.JobType ?? LantavoJobTypes.None;
+        }
+
+        [DataMember]
+        public Guid Id { get; set; }
+
+        [DataMember]
+        public string DisplayName { get; set; }
+
+        [DataMember]
+        public LantavoTemplateType TemplateType { get; set; }
+
+        [DataMember]
+        public LantavoJobTypes JobType { get; set; }
+
+        private sealed class LantavoJobTemplateSubsetIdComparer : IEqualityComparer<LantavoJobTemplateSubset>
+        {
+            public bool Equals(LantavoJobTemplateSubset x, LantavoJobTemplateSubset y)
+            {
+                return ReferenceEquals(x, y) || (x != null && y != null && x.Id == y.Id);
+            }
+
+            public int GetHashCode(LantavoJobTemplateSubset obj)
+            {
+                return obj?.Id.GetHashCode() ?? 0;
+            }
+        }
+    }
+}

@@ -1,0 +1,40 @@
+namespace De.DorraRo.Model
+{
+    using System.Runtime.Serialization;
+
+    /// <summary>
+    /// What the size detection found about one page of a file.
+    /// </summary>
+    [DataContract(IsReference = true)]
+    [KnownType(typeof(LantavoRasterPageDetail))]
+    [KnownType(typeof(LantavoPdfPageDetail))]
+    [KnownType(typeof(LantavoPostscriptPageDetail))]
+    [KnownType(typeof(LantavoHpglPageDetail))]
+    [KnownType(typeof(LantavoDwfPageDetail))]
+    public class LantavoPageDetail
+    {
+        [DataMember]
+        public long Id { get; set; }
+
+        [DataMember]
+        public virtual LantavoFileDetail FileDetail { get; set; }
+
+        [DataMember]
+        public int PageIndex { get; set; }
+
+        [DataMember]
+        public string Title { get; set; }
+
+        [DataMember]
+        public int Copies { get; set; }
+
+        [DataMember]
+        public double Coverage { get; set; }
+
+        [DataMember]
+        public string PreviewImageFile { get; set; }
+
+        [DataMember]
+        public string ScanPassCache { get; set; }
+    }
+}
