@@ -11,6 +11,14 @@ namespace De.DorraRo.Model
     {
         private readonly Action<T, bool> _setParent;
 
+        /// <summary>
+        /// A collection that links nothing (made by the serializer; the owner takes over its items).
+        /// </summary>
+        public LantavoChildCollection()
+            : this((x, add) => { })
+        {
+        }
+
         /// <param name="setParent">Sets (true) or clears (false) the parent link of a child.</param>
         public LantavoChildCollection(Action<T, bool> setParent)
         {
