@@ -1,4 +1,5 @@
 using System;
+using De.DorraRo.Model;
 
 namespace De.Lantavo.Ipc
 {
@@ -13,8 +14,8 @@ namespace De.Lantavo.Ipc
 		/// <summary>
 		/// Get-only; it is set only in the constructor.
 		/// </summary>
-		public Common.Model.LantavoPrintObject PrintObject { get; }
-		public Common.Model.LantavoIccContainer IccContainer { get; }
+		public LantavoPrintObject PrintObject { get; }
+		public LantavoIccContainer IccContainer { get; }
 
 		public LantavoIpcCommandDither(GraphicsEngine.LantavoGffCommandParameterDither command,
 			System.Guid info) : base(info)

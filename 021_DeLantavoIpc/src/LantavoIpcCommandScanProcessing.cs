@@ -1,4 +1,5 @@
 using System;
+using De.DorraRo.Model;
 
 namespace De.Lantavo.Ipc
 {
@@ -25,12 +26,12 @@ namespace De.Lantavo.Ipc
 		/// Get-only, so it is set only in the constructor and stays fixed after the command is
 		/// built.
 		/// </summary>
-		public Common.Model.LantavoJobFile JobFile
+		public LantavoJobFile JobFile
 		{
 			get;
 		}
 
-		public Common.Model.LantavoStampSetting StampSetting
+		public LantavoStampSetting StampSetting
 		{
 			get;
 		}
@@ -46,7 +47,7 @@ namespace De.Lantavo.Ipc
 			get;
 		}
 
-		public Common.Model.LantavoMillimeterBorder AdditionalBorder
+		public LantavoMillimeterBorder AdditionalBorder
 		{
 			get;
 		}

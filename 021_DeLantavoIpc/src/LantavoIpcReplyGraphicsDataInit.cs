@@ -1,0 +1,19 @@
+using System;
+using De.DorraRo.Model;
+
+namespace De.Lantavo.Ipc
+{
+	/// <summary>
+	/// Reply of the helper process: the format of the image data that follows.
+	/// </summary>
+	[Serializable]
+	public class LantavoIpcReplyGraphicsDataInit : LantavoIpcCommandBase
+	{
+		public LantavoGraphicsDataFormat DataFormat { get; }
+
+		public LantavoIpcReplyGraphicsDataInit(LantavoGraphicsDataFormat dataFormat, Guid info) : base(info)
+		{
+			this.DataFormat = dataFormat;
+		}
+	}
+}
