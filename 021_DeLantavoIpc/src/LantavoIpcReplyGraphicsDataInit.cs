@@ -1,5 +1,5 @@
 using System;
-using De.DorraRo.Model;
+using De.Lantavo.GraphicsEngine;
 
 namespace De.Lantavo.Ipc
 {
