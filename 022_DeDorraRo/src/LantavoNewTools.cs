@@ -391,7 +391,7 @@ namespace De.DorraRo
         /// <summary>
         /// Replaces the content of the target collection by the items.
         /// </summary>
-        public static void ClearAndAdd<T>(ICollection<T> target, IEnumerable<T> items)
+        public static void ClearAndAdd<T>(this ICollection<T> target, IEnumerable<T> items)
         {
             var list = items?.ToList() ?? new List<T>();
             target.Clear();
