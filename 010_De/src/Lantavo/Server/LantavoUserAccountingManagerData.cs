@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.Serialization;
-using De.DorraRo.Localization;
 using De.DorraRo;
 
 namespace De.Lantavo.Server
