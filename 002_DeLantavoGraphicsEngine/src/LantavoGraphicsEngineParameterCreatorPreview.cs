@@ -6,7 +6,6 @@ namespace De.Lantavo.GraphicsEngine
 
     using De.DorraRo;
     using De.DorraRo.Model;
-    using De.DorraRo.LantavoGfx;
 
     public static class LantavoGraphicsEngineParameterCreatorPreview
     {

@@ -1,8 +1,7 @@
 namespace De.Lantavo.GraphicsEngine
 {
 	using System;
-	using Common;
-	using Common.Logging.Operational;
+	using De.DorraRo;
 
 	/// <summary>
 	/// Command parameter for an engine call; the base class carries the type, priority, tag and

@@ -3,10 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using De.DorraRo;
-using De.Lantavo.GraphicsEngine.Contracts;
-using De.Lantavo.GraphicsEngine.Errors;
-using De.Lantavo.GraphicsEngine.Interface.BackEnd.ScanUtilities;
-using De.Lantavo.GraphicsEngine.LantavoGffUtilities.Job;
 using System.Globalization;
 using System.IO;
 using System.Threading;
@@ -622,8 +618,8 @@ namespace De.Lantavo.GraphicsEngine
             }
             bool retVal = true;
 
-            //Interactve commands will not be entered to he queue, because its one only command
-            var interactiveCommand = gffCommand.CommandType == LantavoGffCommandType.InteractiveScan || gffCommand.CommandType == LantavoGffCommandType.CreateTemplate;
+            //Interactve and scan commands run on the core reserved for the scanner
+            var interactiveCommand = gffCommand.CommandType == LantavoGffCommandType.InteractiveScan || gffCommand.CommandType == LantavoGffCommandType.CreateTemplate || gffCommand.CommandType == LantavoGffCommandType.Scan || gffCommand.CommandType == LantavoGffCommandType.ScannerCommand;
 
             // for high priority ssim and psnr command we do not want to run a second one at the same time
             if (gffCommand.CommandType == LantavoGffCommandType.GetSsimCommand || gffCommand.CommandType == LantavoGffCommandType.GetPsnrCommand)

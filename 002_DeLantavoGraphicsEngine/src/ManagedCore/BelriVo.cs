@@ -1,7 +1,7 @@
 namespace De.Lantavo.GraphicsEngine.ManagedCore
     {
     using System.Diagnostics.CodeAnalysis;
-    using Common;
+    using De.DorraRo;
 
     /// <summary>
     /// The fabrique for creating instances of <see cref="LantavoGraphicsEngineCore"/>.

@@ -6,13 +6,9 @@ namespace De.Lantavo.GraphicsEngine.ManagedCore
     using System.IO;
     using System.Linq;
     using System.Reflection;
-    using Common;
-    using Common.Model;
-    using Common.Model.FileDetail;
-    using JobDefinition.Portable;
-    using JobDefinition.Portable.Enum;
-    using JobDefinition.Portable.Enum.Parameter;
-    using Scanner.Portable;
+    using De.DorraRo;
+    using De.DorraRo.Model;
+    using De.Lantavo.Scanner;
 
     /// <summary>
     /// Managed front end to the native graphics engine: each public method builds an input and an
