@@ -853,7 +853,7 @@ namespace De.Lantavo.GraphicsEngine.ManagedCore
                 case LantavoColorMode.Color:
                     if (jobFile.ScanSetting.FilterChainColor != null)
                     {
-                        sectionFilter = LantavoGraphicsEngineParameterConverter.GetGraphicsEngineSetupFilterChain(jobFile.ScanSetting.FilterChainColor);
+                        sectionFilter = LantavoGraphicsEngineParameterConverter.GetGraphicsEngineSetupFilterChain(jobFile.ScanSetting.FilterChainColor, LantavoFilterChainColorSpace.Rgb);
                     }
 
                     break;
@@ -892,7 +892,7 @@ namespace De.Lantavo.GraphicsEngine.ManagedCore
             LantavoMillimeterSize pageSize = pageDetail.Size;
             // Stamping is clipped to the whole page, with origin 0,0 and page size in millimetres.
             LantavoMillimeterRectangle verySimpleClipRectangle = new LantavoMillimeterRectangle(0, 0, pageSize.Width, pageSize.Height);
-            string stampingInParams = LantavoGraphicsEngineParameterConverter.GetGraphicsEngineSetupStamping(commandParameter.StampSetting, verySimpleClipRectangle, 1, LantavoRotation.Rotation0, jobFile.ScanSetting.ColorMode);
+            string stampingInParams = LantavoGraphicsEngineParameterConverter.GetGraphicsEngineSetupStamping(commandParameter.StampSetting, verySimpleClipRectangle, 1, LantavoRotation.Rotation0, jobFile.ScanSetting.ColorMode, null);
 
             string evalStamp = string.Empty;
             if (commandParameter.DoDemoStamp)

@@ -42,7 +42,7 @@ namespace De.Lantavo.GraphicsEngine.ManagedCore
                 string configPara =
                 LantavoGraphicsEngineParameterCreator.CreateParameterString("bits",
                    LantavoGraphicsEngineParameterConverter.ConvertColorModeToRenderBits(
-                                scanRequest.ColorMode)) +
+                                scanRequest.ColorMode, LantavoColorManagementColorSpace.Rgb)) +
                  LantavoGraphicsEngineParameterCreator.CreateParameterString("planes", 1);
 
                 graphicsEngineScanConfig
@@ -192,7 +192,7 @@ namespace De.Lantavo.GraphicsEngine.ManagedCore
 
             string graphicsEngineScanConfig
                     = LantavoGraphicsEngineParameterCreator.CreateParameterString("bits",
-                           LantavoGraphicsEngineParameterConverter.ConvertColorModeToRenderBits(scanRequest.ColorMode))+
+                           LantavoGraphicsEngineParameterConverter.ConvertColorModeToRenderBits(scanRequest.ColorMode, LantavoColorManagementColorSpace.Rgb))+
 
                       LantavoGraphicsEngineParameterCreator.CreateParameterString("auto_x",
                              scanRequest.AutomaticWidth) +
