@@ -1,0 +1,13 @@
+namespace De.DorraRo
+{
+    using System;
+    using System.Runtime.Serialization;
+
+    /// <summary>
+    /// The kind of files a client asks the server to put into a mailbox.
+    /// </summary>
+    [DataContract]
+    public enum LantavoCustomUploadCategory
+    {
+    }
+}
