@@ -17,6 +17,9 @@ namespace De.DorraRo.Model
         ColorDepth8 = 1 << 0,
 
         [EnumMember]
-        ColorDepth32 = 1 << 1
+        ColorDepth32 = 1 << 1,
+
+        [EnumMember]
+        ColorDepth1 = 1 << 2
     }
 }

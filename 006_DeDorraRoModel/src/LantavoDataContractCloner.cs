@@ -23,5 +23,23 @@ namespace De.DorraRo.Model
                 return (T)serializer.ReadObject(stream);
             }
         }
+
+        /// <summary>
+        /// The serialized form of a data contract, e.g. to compare two contracts by content.
+        /// </summary>
+        public static string ToXml<T>(T source) where T : class
+        {
+            if (source == null)
+            {
+                return null;
+            }
+
+            var serializer = new DataContractSerializer(source.GetType());
+            using (var stream = new MemoryStream())
+            {
+                serializer.WriteObject(stream, source);
+                return System.Text.Encoding.UTF8.GetString(stream.ToArray());
+            }
+        }
     }
 }

@@ -13,5 +13,17 @@ namespace De.DorraRo.Model
 
         [DataMember]
         public double Fraction { get; set; }
+
+        /// <summary>
+        /// An adaptive point takes its colour from the histogram of the image.
+        /// </summary>
+        [DataMember]
+        public bool IsAdaptive { get; set; }
+
+        /// <summary>
+        /// Whether the point keeps its colour (true) or is treated as grey.
+        /// </summary>
+        [DataMember]
+        public bool IsColorized { get; set; }
     }
 }

@@ -13,7 +13,7 @@ namespace De.DorraRo.Model
     /// the system and user lists.
     /// </summary>
     [DataContract]
-    public abstract class LantavoListEntry : ILantavoListEntry
+    public abstract class LantavoListEntry : ILantavoListEntry, ILantavoLocalizedDisplayName
     {
         #region Comparers
 

@@ -1,0 +1,9 @@
+namespace De.DorraRo.Model
+{
+    /// <summary>
+    /// Gives the scan quality presets.
+    /// </summary>
+    public interface ILantavoScanQualityPresetProvider : ILantavoListEntryProvider<LantavoScanQualityPreset>
+    {
+    }
+}
