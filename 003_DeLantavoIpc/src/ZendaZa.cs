@@ -444,7 +444,7 @@ namespace De.Lantavo.Ipc
             {
                 this.DoStartGffCommand(commandSizeDetect);
 
-                var gffCommandParameter = new LantavoGffCommandParameterSizeDetect(LantavoGffCommandPriority.Low, commandSizeDetect.InputFile, commandSizeDetect.DoExtendedDetection, commandSizeDetect.DoDetectColor);
+                var gffCommandParameter = new LantavoGffCommandParameterSizeDetect(LantavoGffCommandPriority.Low, commandSizeDetect.InputFile, commandSizeDetect.DoExtendedDetection, commandSizeDetect.DoDetectColor, commandSizeDetect.Info, null, null, null);
                 RegisterCurrentCommandParameter(gffCommandParameter);
 
                 // Results come back only through the three callbacks; this method sends no
@@ -636,18 +636,22 @@ namespace De.Lantavo.Ipc
                 switch (commandScanner.ScannerCommand)
                 {
                     case LantavoScannerCommand.Init:
+                    case LantavoScannerCommand.InitScanner:
                         _gffCore.RunInitScanner(commandScanner.ScannerInfo);
                         resp = new LantavoIpcReplyCommandFinished(true, string.Empty, _currentRequestId);
                         break;
                     case LantavoScannerCommand.Update:
+                    case LantavoScannerCommand.SetScannerWidthDetection:
                         _gffCore.RunUpdateScanner(commandScanner.ScannerInfo, commandScanner.AdditionalJobParameter);
                         resp = new LantavoIpcReplyCommandFinished(true, string.Empty, _currentRequestId);
                         break;
                     case LantavoScannerCommand.Stop:
+                    case LantavoScannerCommand.StopScanner:
                         _gffCore.RunStopScanner();
                         resp = new LantavoIpcReplyCommandFinished(true, string.Empty, _currentRequestId);
                         break;
                     case LantavoScannerCommand.Reset:
+                    case LantavoScannerCommand.ResetScanner:
                         _gffCore.RunResetScanner();
                         resp = new LantavoIpcReplyCommandFinished(true, string.Empty, _currentRequestId);
                         break;
@@ -656,6 +660,7 @@ namespace De.Lantavo.Ipc
                         resp = new LantavoIpcReplyCommandFinished(true, string.Empty, _currentRequestId);
                         break;
                     case LantavoScannerCommand.Status:
+                    case LantavoScannerCommand.ReadScannerStatus:
                         // No engine call is made; the status cached from the last
                         // ScannerStatusReceived event is returned.
                         resp = new LantavoIpcReplyScannerStatus(_currentScannerStatus, _currentRequestId);

@@ -301,10 +301,9 @@ namespace De.Lantavo.GraphicsEngine.ManagedCore
                         throw new PlatformNotSupportedException("System architecture is not supported by GFF_DLL.");
                         }
 
-                    // The address goes into the setup string as 8 hex digits from an int cast,
-                    // e.g. 0x1A2B3C40 becomes "1A2B3C40"; higher address bits do not appear in the
-                    // string.
-                    string statisticsStructPtr = String.Format(CultureInfo.InvariantCulture, "{0:X8}", (int)structPointer.ToPointer());
+                    // The address goes into the setup string as at least 8 hex digits, e.g.
+                    // 0x1A2B3C40 becomes "1A2B3C40"; a 64-bit address keeps its higher digits.
+                    string statisticsStructPtr = String.Format(CultureInfo.InvariantCulture, "{0:X8}", structPointer.ToInt64());
 
                     //// Add filtering string if applicable
                     engineCallIn = engineCallIn + LantavoGraphicsEngineParameterCreatorPreview.CreateFilteringGffString(commandParameterHistogram);
