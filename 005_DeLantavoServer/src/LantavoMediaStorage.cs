@@ -1,7 +1,7 @@
 namespace De.Lantavo.Server
 {
-    using Common;
-    using Common.Model;
+    using De.DorraRo;
+    using De.DorraRo.Model;
     using Printer;
     using System;
     using System.Collections.Generic;

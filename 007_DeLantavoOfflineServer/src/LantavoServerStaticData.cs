@@ -5,9 +5,8 @@ namespace De.Lantavo.OfflineServer {
 	using System.Globalization;
 	using System.IO;
 
-	using Common.Components;
 	using Server;
-	using Common;
+	using De.DorraRo;
 
 	/// <summary>
 	///  Gets all static data of the Offline-Server. 

@@ -5,17 +5,12 @@ using System.Linq;
 
 namespace De.Lantavo.Server.Logic
 {
-    using Common;
-    using Common.Components;
-    using Common.Enumeration;
-    using Common.Exceptions;
-    using Common.Model;
-    using JobDefinition;
+    using De.DorraRo;
+    using De.DorraRo.Exceptions;
+    using De.DorraRo.Model;
+    using De.DalnoVel;
     using Ninject;
     using Printer;
-    using ServiceInterface;
-    using ServiceInterface.ServiceContract;
-    using SystemTool;
 
 
     /// <summary>
