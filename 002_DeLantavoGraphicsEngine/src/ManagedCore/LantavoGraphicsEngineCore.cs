@@ -6,13 +6,9 @@ namespace De.Lantavo.GraphicsEngine.ManagedCore
     using System.IO;
     using System.Linq;
     using System.Reflection;
-    using Common;
-    using Common.Model;
-    using Common.Model.FileDetail;
-    using JobDefinition.Portable;
-    using JobDefinition.Portable.Enum;
-    using JobDefinition.Portable.Enum.Parameter;
-    using Scanner.Portable;
+    using De.DorraRo;
+    using De.DorraRo.Model;
+    using De.Lantavo.Scanner;
 
     /// <summary>
     /// Managed front end to the native graphics engine: each public method builds an input and an
@@ -301,10 +297,9 @@ namespace De.Lantavo.GraphicsEngine.ManagedCore
                         throw new PlatformNotSupportedException("System architecture is not supported by GFF_DLL.");
                         }
 
-                    // The address goes into the setup string as 8 hex digits from an int cast,
-                    // e.g. 0x1A2B3C40 becomes "1A2B3C40"; higher address bits do not appear in the
-                    // string.
-                    string statisticsStructPtr = String.Format(CultureInfo.InvariantCulture, "{0:X8}", (int)structPointer.ToPointer());
+                    // The address goes into the setup string as at least 8 hex digits, e.g.
+                    // 0x1A2B3C40 becomes "1A2B3C40"; a 64-bit address keeps its higher digits.
+                    string statisticsStructPtr = String.Format(CultureInfo.InvariantCulture, "{0:X8}", structPointer.ToInt64());
 
                     //// Add filtering string if applicable
                     engineCallIn = engineCallIn + LantavoGraphicsEngineParameterCreatorPreview.CreateFilteringGffString(commandParameterHistogram);
@@ -857,7 +852,7 @@ namespace De.Lantavo.GraphicsEngine.ManagedCore
                 case LantavoColorMode.Color:
                     if (jobFile.ScanSetting.FilterChainColor != null)
                     {
-                        sectionFilter = LantavoGraphicsEngineParameterConverter.GetGraphicsEngineSetupFilterChain(jobFile.ScanSetting.FilterChainColor);
+                        sectionFilter = LantavoGraphicsEngineParameterConverter.GetGraphicsEngineSetupFilterChain(jobFile.ScanSetting.FilterChainColor, LantavoFilterChainColorSpace.Rgb);
                     }
 
                     break;
@@ -896,7 +891,7 @@ namespace De.Lantavo.GraphicsEngine.ManagedCore
             LantavoMillimeterSize pageSize = pageDetail.Size;
             // Stamping is clipped to the whole page, with origin 0,0 and page size in millimetres.
             LantavoMillimeterRectangle verySimpleClipRectangle = new LantavoMillimeterRectangle(0, 0, pageSize.Width, pageSize.Height);
-            string stampingInParams = LantavoGraphicsEngineParameterConverter.GetGraphicsEngineSetupStamping(commandParameter.StampSetting, verySimpleClipRectangle, 1, LantavoRotation.Rotation0, jobFile.ScanSetting.ColorMode);
+            string stampingInParams = LantavoGraphicsEngineParameterConverter.GetGraphicsEngineSetupStamping(commandParameter.StampSetting, verySimpleClipRectangle, 1, LantavoRotation.Rotation0, jobFile.ScanSetting.ColorMode, null);
 
             string evalStamp = string.Empty;
             if (commandParameter.DoDemoStamp)
