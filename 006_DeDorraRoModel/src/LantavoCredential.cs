@@ -56,8 +56,8 @@ namespace De.DorraRo.Model
             if (this.Password != null && masterSecretEncryptionProvider != null)
             {
                 var encrypted = masterSecretEncryptionProvider.Encrypt(this.Password);
-                this.PasswordEncrypted = encrypted.Item1;
-                this.PasswordPublicKey = encrypted.Item2;
+                this.PasswordEncrypted = encrypted.Item2;
+                this.PasswordPublicKey = encrypted.Item1;
                 this.PasswordNonce = encrypted.Item3;
                 this.PasswordSalt = encrypted.Item4;
                 this.Password = null;

@@ -133,8 +133,8 @@ namespace De.DorraRo
       }
 
       var encrypted = masterSecretEncryptionProvider.Encrypt(Password);
-      PasswordEncrypted = encrypted.Item1;
-      PasswordPublicKey = encrypted.Item2;
+      PasswordEncrypted = encrypted.Item2;
+      PasswordPublicKey = encrypted.Item1;
       PasswordNonce = encrypted.Item3;
       PasswordSalt = encrypted.Item4;
       Password = null;

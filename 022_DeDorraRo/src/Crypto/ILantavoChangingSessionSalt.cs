@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 
 namespace De.DorraRo.Crypto
@@ -26,5 +27,10 @@ namespace De.DorraRo.Crypto
         /// Ends the changing of the salts.
         /// </summary>
         void FinalSalt();
+
+        /// <summary>
+        /// Raised when a new session salt has come.
+        /// </summary>
+        event EventHandler<EventArgs> SessionSaltChanged;
     }
 }

@@ -17,7 +17,7 @@ namespace De.Lantavo.Client.Common.Controllers
         /// <summary>
         /// The strong random number generator for the salts
         /// </summary>
-        private readonly LantavoStrongRandomNumberProvider _strongRandomNumberProvider;
+        private readonly LantavoStrongNumberProvider _strongRandomNumberProvider;
 
         /// <summary>
         /// The container class for many providers
@@ -71,7 +71,7 @@ namespace De.Lantavo.Client.Common.Controllers
             // The random provider is built on the salt generator's crypto provider, and this
             // controller disposes it.
             var saltGenerator = new LantavoStandardSaltGenerator();
-            _strongRandomNumberProvider = new LantavoStrongRandomNumberProvider(saltGenerator.CryptoProvider);
+            _strongRandomNumberProvider = new LantavoStrongNumberProvider(saltGenerator.CryptoProvider);
             _providers = providers;
             _executorUpdatePublicServerMasterKey =
                 new LantavoTaskExecutionHelper("UserAccountingController-UpdatePublicServerMasterKey").SetWorker(
@@ -122,15 +122,15 @@ namespace De.Lantavo.Client.Common.Controllers
 
             // PublicServerMasterKey is null until the change handler has run while logged on, and
             // it returns to null after a failed query or while logged off.
-            var tmp = LantavoCryptoHelper.EncryptStringToBase64DHAesWithNonce(
+            var tmp = LantavoCryptoHelper.EncryptStringToBase64DhAesWithNonce(
                 _strongRandomNumberProvider,
                 plainText,
                 PublicServerMasterKey,
                 salt);
 
-            // The salt is handed back as the third item so the receiver can rebuild the key; the
-            // fourth item is the third result of the crypto helper.
-            return new Tuple<string, string, byte[], byte[]>(tmp.Item1, tmp.Item2, salt, tmp.Item3);
+            // The nonce of the crypto helper comes third and the salt fourth, as the receiver
+            // (LantavoMasterSecretServerProvider) reads them.
+            return new Tuple<string, string, byte[], byte[]>(tmp.Item1, tmp.Item2, tmp.Item3, salt);
         }
 
         /// <summary>
