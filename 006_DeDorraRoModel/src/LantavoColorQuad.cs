@@ -52,6 +52,12 @@ namespace De.DorraRo.Model
         [DataMember]
         public short Value3 { get; set; }
 
+        /// <summary>True when the first three channels have one value (black, white or a grey).</summary>
+        public bool IsAllTheSame
+        {
+            get { return this.Value0 == this.Value1 && this.Value0 == this.Value2; }
+        }
+
         /// <summary>
         /// Pure white is what the graphics engine leaves out as background; a white colour is
         /// therefore moved one step off white so that it is still drawn.

@@ -27,5 +27,12 @@ namespace De.DorraRo.Model
         /// <summary>Distance from the top edge in millimetres.</summary>
         [DataMember]
         public double Top { get; set; }
+
+        /// <summary>Converts the position into pixels at the given resolution.</summary>
+        public LantavoPixelPosition ToPixelPosition(LantavoResolution resolution)
+        {
+            if (resolution == null) throw new System.ArgumentNullException(nameof(resolution));
+            return new LantavoPixelPosition(this.Left.FromMillimeterToPixel(resolution.HorizontalDpi), this.Top.FromMillimeterToPixel(resolution.VerticalDpi));
+        }
     }
 }

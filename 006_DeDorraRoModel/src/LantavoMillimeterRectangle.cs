@@ -65,6 +65,12 @@ namespace De.DorraRo.Model
 
         #region Methods
 
+        /// <summary>Creates an independent copy of the rectangle.</summary>
+        public LantavoMillimeterRectangle DeepClone()
+        {
+            return new LantavoMillimeterRectangle(this);
+        }
+
         /// <summary>
         /// Scales the rectangle by a factor around the given origin: the distance of its position
         /// to the origin and its size are multiplied.

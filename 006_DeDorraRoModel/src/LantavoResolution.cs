@@ -47,6 +47,12 @@ namespace De.DorraRo.Model
         [DataMember]
         public double VerticalDpi { get; set; }
 
+        /// <summary>Horizontal divided by vertical resolution; 0 when the vertical resolution is 0.</summary>
+        public double AspectRatio
+        {
+            get { return this.VerticalDpi == 0 ? 0 : this.HorizontalDpi / this.VerticalDpi; }
+        }
+
         #endregion
 
         public override string ToString()
