@@ -38,6 +38,11 @@ namespace De.Lantavo.Server
 
         void AddMediaPackage(string filePath, long printerId);
 
+        /// <summary>
+        /// Writes every media file of a media templates folder again in the current format; gives the files written.
+        /// </summary>
+        IEnumerable<string> UpgradeExistingMediaToLatestVersion(string mediaTemplatesPath, long mediaGroupId);
+
         IEnumerable<LantavoMediaInfoSubset> GetMediaTemplateSubsetsByTargetId(long targetId);
 
         /// <summary>

@@ -1,6 +1,7 @@
 using De.DorraRo;
 using De.DorraRo.Model;
 using De.Lantavo.SspiClientServer;
+using De.Lantavo.Exceptions;
 using Ninject;
 using System;
 using System.ServiceModel;

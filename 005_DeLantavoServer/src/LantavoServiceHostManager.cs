@@ -6,12 +6,8 @@ namespace De.Lantavo.Server
     using De.DorraRo;
     using De.DorraRo.Exceptions;
     using De.DorraRo.Model;
-    using De.Lantavo.Components;
     using De.Lantavo.GraphicsEngine;
-    using De.Lantavo.Infrastructure;
     using De.Lantavo.Persistence;
-    using De.Lantavo.Server.PublicInterface;
-    using De.Lantavo.Server.Services;
 
     using Ninject;
     using Ninject.Parameters;
@@ -836,13 +832,11 @@ namespace De.Lantavo.Server
 
                     if (staticPrinterDirs.EnumerateDirectories().Any())
                     {
-                        var extraTypes = new[] { typeof(LantavoPrinterStatePrinterSpecificOpenApi) };
-                        // The extra type is needed so printer state of that subtype can be
-                        // deserialized. One serializer is reused for all printer folders.
-                        var serializer = new XmlSerializer(typeof(LantavoPrinterInfo), extraTypes);
+                        // The target manager reads each printer definition itself, with the printer
+                        // state of the OpenApi subtype.
                         foreach (var printerDir in staticPrinterDirs.GetDirectories())
                         {
-                            _targetManager.AddOrUpdateAvailablePrinter(printerDir.FullName, serializer);
+                            _targetManager.AddOrUpdateAvailablePrinter(printerDir.FullName);
                         }
                         LantavoTracer.TraceInfo("Successfully merged the static printer data.");
                     }
@@ -1074,7 +1068,7 @@ namespace De.Lantavo.Server
             if (this._powerSaveManager != null)
             {
                 LantavoTracer.TraceInfo("call _powerSaveManager.InformPowerModeChanged(): " + mode.ToString());
-                this._powerSaveManager.InformPowerModeChanged(mode);
+                this._powerSaveManager.InformPowerModeChanged((Microsoft.Win32.PowerModes)Enum.Parse(typeof(Microsoft.Win32.PowerModes), mode.ToString()));
             }
         }
 
@@ -1124,12 +1118,12 @@ namespace De.Lantavo.Server
                     }
                     var isActiveDirectoryEnabled = this._userAccountingManager.DomainSetting.IsActive();
                     LantavoTracer.TraceInfo($"DomainSetting.IsActive()={isActiveDirectoryEnabled}");
-                    // Windows client credentials are used only when the machine is in a domain and
-                    // the domain setting is active.
+                    // Windows client credentials would apply only when the machine is in a domain and
+                    // the domain setting is active; the binding authenticates no client, so it is traced only.
                     var useClientCredentialTypeWindows = isPartOfDomain == true && isActiveDirectoryEnabled;
                     LantavoTracer.TraceInfo($"useClientCredentialTypeWindows={useClientCredentialTypeWindows}");
-                    // An offline or missing certificate is passed as null.
-                    this._serviceHost.SetupTcpEndpointAndBinding(this._serverSetting.SystemSetting.UseTransportSecurity, useClientCredentialTypeWindows, this._serviceCertificate);
+                    // The configured thumbprint picks the certificate; a missing certificate is passed as null.
+                    this._serviceHost.SetupTcpEndpointAndBinding(this._serverSetting.SystemSetting.UseTransportSecurity, this._serverSetting.CertificateThumbprint, this._serviceCertificate);
                 }
                 else
                 {

@@ -40,6 +40,10 @@ namespace De.Lantavo.Server
         LantavoSystemSettingResult SetNetworkSetting(LantavoNetworkSetting setting);
         bool RefreshNetworkSetting();
         void DoReboot();
+        /// <summary>
+        /// Whether the machine is part of a domain (null when unknown) and the domain's name.
+        /// </summary>
+        (bool? isPartOfDomain, string domainName) GetDomainInformation();
         event EventHandler<EventArgs> ServerTimeChanged;
         /// <summary>
         /// Builds a certificate valid for the name, alternate name and IPv4 address, lasting for

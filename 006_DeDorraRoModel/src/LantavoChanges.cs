@@ -106,6 +106,12 @@ namespace De.DorraRo
         Userinfo = 1L << 45,
         [EnumMember]
         Users = 1L << 46,
+        [EnumMember]
+        ScanCounter = 1L << 47,
+        [EnumMember]
+        ScannerFirmware = 1L << 48,
+        [EnumMember]
+        SystemSetting = 1L << 49,
         PrintServices = PrintService,
         ServerStatusChanged = ServerStatus,
         UpdateTemplates = Templates_Changed,

@@ -560,7 +560,7 @@ namespace De.Lantavo.Server.Logic
             }
             // The counter only moves forward when the action returns without throwing; a failure
             // leaves it on this step so the next retry runs it again.
-            return LantavoServiceHostManager.ExecuteCallbackWithSurroundTracing(
+            return LantavoNewToolsPortable.ExecuteCallbackWithSurroundTracing(
                 stepText, true,
                 () =>
                 {

@@ -648,6 +648,33 @@ namespace De.Lantavo.Server.Logic
 			return newMedia.MediaId;
 		}
 
+		/// <summary>
+		/// Reads every media file of the media templates folder with the media manager of the group and writes it
+		/// again in the current format; files that cannot be read are left as they are.
+		/// </summary>
+		[LantavoTraceEntryExit()]
+		public IEnumerable<string> UpgradeExistingMediaToLatestVersion(string mediaTemplatesPath, long mediaGroupId)
+		{
+			var upgradedFiles = new List<string>();
+			var printerMediaManager = _printerModuleManager.GetPrinterMediaManager(mediaGroupId);
+			if (printerMediaManager == null || !Directory.Exists(mediaTemplatesPath))
+			{
+				return upgradedFiles;
+			}
+
+			foreach (var mediaFile in Directory.GetFiles(mediaTemplatesPath, "*.XML").Where(x => string.Equals(Path.GetExtension(x), ".XML", StringComparison.OrdinalIgnoreCase)))
+			{
+				var mediaInfo = _mediaStorage.ReadMediaFromFile(mediaFile, printerMediaManager);
+				if (mediaInfo != null)
+				{
+					_mediaStorage.WriteMediaToFile(mediaFile, printerMediaManager, mediaInfo);
+					upgradedFiles.Add(mediaFile);
+				}
+			}
+
+			return upgradedFiles;
+		}
+
 		[LantavoTraceEntryExit()]
 		public void AddMediaPackage(string filePath, long printerId)
 		{
