@@ -14,6 +14,7 @@ namespace De.DorraRo
     using System.Security.Cryptography;
     using System.Xml;
     using De.DorraRo.Exceptions;
+    using De.DorraRo.Model;
 
     /// <summary>
     /// Helpers that use the platform: settings, files and directories, serialization, secrets.
@@ -481,6 +482,49 @@ namespace De.DorraRo
 
             return (sessionSalt != null && CreateToken(sessionSalt, secret).SequenceEqual(token))
                 || (sessionSalt2 != null && CreateToken(sessionSalt2, secret).SequenceEqual(token));
+        }
+
+        #endregion
+
+        #region Devices
+
+        /// <summary>
+        /// Sets whether a device function is available with the firmware version: always without a
+        /// minimum version, else when the version is at least the minimum (compared number by number,
+        /// e.g. "1.10" after "1.9"); never with an unknown version.
+        /// </summary>
+        public static void UpdateAvailableProperty(LantavoAvailableProperty availableProperty, string firmwareVersion)
+        {
+            if (availableProperty == null)
+            {
+                return;
+            }
+
+            if (string.IsNullOrWhiteSpace(availableProperty.MinimumFirmwareVersion))
+            {
+                availableProperty.Available = true;
+                return;
+            }
+
+            var actual = ParseVersionNumbers(firmwareVersion);
+            var minimum = ParseVersionNumbers(availableProperty.MinimumFirmwareVersion);
+            int compared = 0;
+            for (int i = 0; compared == 0 && i < Math.Max(actual.Count, minimum.Count); i++)
+            {
+                string a = i < actual.Count ? actual[i] : string.Empty, m = i < minimum.Count ? minimum[i] : string.Empty;
+                compared = a.Length != m.Length ? a.Length.CompareTo(m.Length) : string.CompareOrdinal(a, m);
+            }
+
+            availableProperty.Available = actual.Count > 0 && compared >= 0;
+        }
+
+        /// <summary>
+        /// The numbers of a version without leading zeros, e.g. "V1.02b3" gives "1", "2", "3".
+        /// </summary>
+        private static List<string> ParseVersionNumbers(string version)
+        {
+            return System.Text.RegularExpressions.Regex.Matches(version ?? string.Empty, "[0-9]+").Cast<System.Text.RegularExpressions.Match>()
+                .Select(match => match.Value.TrimStart('0')).ToList();
         }
 
         #endregion

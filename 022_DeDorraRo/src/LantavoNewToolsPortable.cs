@@ -9,6 +9,7 @@ namespace De.DorraRo
     using System.Linq;
     using System.Linq.Expressions;
     using System.Security.Principal;
+    using De.DorraRo.FileSystem;
     using De.DorraRo.Model;
 
     /// <summary>
@@ -391,6 +392,55 @@ namespace De.DorraRo
                 callback();
                 return true;
             });
+        }
+
+        #endregion
+
+        #region Reading streams
+
+        /// <summary>
+        /// Reads up to maxReadData bytes from the stream into the buffer; returns how many
+        /// (0 marks the buffer's stream as ended).
+        /// </summary>
+        public static int ReadNextPart(ILantavoFileStreamWrapper stream, LantavoBuffer buffer, int maxReadData)
+        {
+            if (stream == null)
+            {
+                throw new ArgumentNullException(nameof(stream));
+            }
+            if (buffer == null)
+            {
+                throw new ArgumentNullException(nameof(buffer));
+            }
+
+            var data = new byte[maxReadData];
+            int bytesRead = stream.Read(data, 0, data.Length);
+            buffer.Append(data, bytesRead);
+            buffer.EndOfStream = bytesRead == 0;
+            return bytesRead;
+        }
+
+        /// <summary>
+        /// The next line of the buffer without its line break, reading parts of maxReadData bytes
+        /// as needed; at the end of the stream the rest of the buffer (empty when none is left).
+        /// </summary>
+        public static string ReadEncodedLine(ILantavoFileStreamWrapper stream, LantavoBuffer buffer, int maxReadData)
+        {
+            if (buffer == null)
+            {
+                throw new ArgumentNullException(nameof(buffer));
+            }
+
+            string line;
+            while ((line = buffer.TakeLine()) == null)
+            {
+                if (buffer.EndOfStream || ReadNextPart(stream, buffer, maxReadData) == 0)
+                {
+                    return buffer.TakeAll();
+                }
+            }
+
+            return line;
         }
 
         #endregion
