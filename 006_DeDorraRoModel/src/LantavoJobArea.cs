@@ -19,6 +19,10 @@ namespace De.DorraRo.Model
             this.RequestedFeederMediaSizeId = -1;
             this.NeededMediaSizeId = -1;
             this.ImageEnhancement = -1;
+            this.Rectangle = new LantavoRelativeRectangle(0, 0, 1, 1);
+            this.PrintSetting = new LantavoPrintSetting();
+            this.PanelSetting = new LantavoPanelSetting();
+            this.EffectiveScalingPlacement = new LantavoEffectiveScalingPlacement();
         }
 
         [DataMember]
@@ -61,13 +65,13 @@ namespace De.DorraRo.Model
         public bool UseDefaultMedia { get; set; }
 
         [DataMember]
-        public long RequestedFeederMediaSizeId { get; set; }
+        public int RequestedFeederMediaSizeId { get; set; }
 
         [DataMember]
         public LantavoFeederType RequestedFeederType { get; set; }
 
         [DataMember]
-        public long NeededMediaSizeId { get; set; }
+        public int NeededMediaSizeId { get; set; }
 
         [DataMember]
         public long StampId { get; set; }
@@ -83,6 +87,59 @@ namespace De.DorraRo.Model
 
         [DataMember]
         public LantavoTechnicalLabel TechnicalLabel { get; set; }
+
+        /// <summary>
+        /// The part of the page this area covers, in fractions of the page (0..1).
+        /// </summary>
+        [DataMember]
+        public LantavoRelativeRectangle Rectangle { get; set; }
+
+        /// <summary>
+        /// The rotation the user asked for; <see cref="EffectiveScalingPlacement"/> holds the one printed.
+        /// </summary>
+        [DataMember]
+        public LantavoRotation UserRotation { get; set; }
+
+        [DataMember]
+        public LantavoPrintSetting PrintSetting { get; set; }
+
+        [DataMember]
+        public LantavoPrintQualitySetting PrintQualitySetting { get; set; }
+
+        [DataMember]
+        public LantavoHpglSetting HpglSetting { get; set; }
+
+        [DataMember]
+        public LantavoPsSetting PsSetting { get; set; }
+
+        [DataMember]
+        public LantavoPanelSetting PanelSetting { get; set; }
+
+        [DataMember]
+        public LantavoEffectiveScalingPlacement EffectiveScalingPlacement { get; set; }
+
+        /// <summary>
+        /// The media chosen for the area, as the client resolved it.
+        /// </summary>
+        [DataMember]
+        public LantavoMediaInfoSubset UnitaryMediaInfoSubset { get; set; }
+
+        /// <summary>
+        /// The area in mm on the page, scaled by the effective scaling factor.
+        /// </summary>
+        public LantavoMillimeterRectangle EffectiveAbsoluteRectangle
+        {
+            get
+            {
+                var pageSize = this.JobPage?.PageDetail?.Size ?? new LantavoMillimeterSize();
+                var factor = this.EffectiveScalingPlacement?.ScalingFactor ?? 1.0d;
+                return new LantavoMillimeterRectangle(
+                    this.Rectangle.Position.Left * pageSize.Width * factor,
+                    this.Rectangle.Position.Top * pageSize.Height * factor,
+                    this.Rectangle.Size.Width * pageSize.Width * factor,
+                    this.Rectangle.Size.Height * pageSize.Height * factor);
+            }
+        }
 
         [DataMember]
         public virtual Collection<LantavoJobPanel> JobPanels
@@ -110,6 +167,22 @@ namespace De.DorraRo.Model
         public IEnumerable<LantavoJobObject> AllJobObjects()
         {
             return this.JobPanels.SelectMany(x => x.JobObjects);
+        }
+
+        /// <summary>
+        /// The colour mode the area is printed in: the print quality's mode, or for Auto the mode the
+        /// page detection found (colour when nothing was found).
+        /// </summary>
+        public LantavoColorMode CalculateEffectiveColorMode()
+        {
+            var colorMode = this.PrintQualitySetting?.ColorMode ?? LantavoColorMode.Auto;
+            if (colorMode != LantavoColorMode.Auto && colorMode != LantavoColorMode.Undefined)
+            {
+                return colorMode;
+            }
+
+            var detected = this.JobPage?.PageDetail?.ColorMode ?? LantavoColorMode.Undefined;
+            return detected == LantavoColorMode.Undefined || detected == LantavoColorMode.Auto ? LantavoColorMode.Color : detected;
         }
 
         public LantavoJobArea DeepCloneWithoutParent()

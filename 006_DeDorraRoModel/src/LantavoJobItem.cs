@@ -25,6 +25,8 @@ namespace De.DorraRo.Model
             this.IsVisible = true;
             this.SetCount = 1;
             this.JobPriority = LantavoPendingJobPriority.Normal;
+            this.PrintSetting = new LantavoPrintSetting();
+            this.AccountingSetting = new LantavoAccountingSetting();
         }
 
         #region Properties
@@ -44,6 +46,30 @@ namespace De.DorraRo.Model
 
         [DataMember]
         public string JobOwner { get; set; }
+
+        /// <summary>
+        /// The kind of client that created the job.
+        /// </summary>
+        [DataMember]
+        public LantavoClientTypes JobCreatorType { get; set; }
+
+        /// <summary>
+        /// The hot folder or e-mail print preset the job came from.
+        /// </summary>
+        [DataMember]
+        public int PresetId { get; set; }
+
+        [DataMember]
+        public LantavoMediaSizeGroup MediaSizeGroup { get; set; }
+
+        [DataMember]
+        public LantavoJobOrdering JobOrdering { get; set; }
+
+        [DataMember]
+        public LantavoPrintSetting PrintSetting { get; set; }
+
+        [DataMember]
+        public LantavoAccountingSetting AccountingSetting { get; set; }
 
         [DataMember]
         public bool IsVisible

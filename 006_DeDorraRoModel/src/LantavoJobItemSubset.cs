@@ -33,6 +33,14 @@ namespace De.DorraRo.Model
             this.SecurePrintingMode = jobItem.SecurePrintingMode;
             this.SecurePrintingToken = jobItem.SecurePrintingToken;
             this.LastSubmittedAt = jobItem.LastSubmittedAt;
+            this.JobCreatorType = jobItem.JobCreatorType;
+            if (jobItem.AccountingSetting != null)
+            {
+                var basicJobData = LantavoBasicJobData.Create(jobItem);
+                this.UserSid = basicJobData.UserSid;
+                this.AccountingProject = basicJobData.AccountingProject;
+                this.AccountingDepartment = basicJobData.AccountingDepartment;
+            }
             this.JobFileSubsets = jobItem.JobFiles.Select(x => new LantavoJobFileSubset(x, this)).ToList();
         }
 
@@ -53,6 +61,9 @@ namespace De.DorraRo.Model
 
         [DataMember]
         public string JobOwner { get; set; }
+
+        [DataMember]
+        public LantavoClientTypes JobCreatorType { get; set; }
 
         [DataMember]
         public string UserSid { get; set; }

@@ -50,7 +50,13 @@ namespace De.DorraRo.Model
         public long PrintTaskId { get; set; }
 
         [DataMember]
-        public long UsedFeederMediaSizeId { get; set; }
+        public int UsedFeederMediaSizeId { get; set; }
+
+        /// <summary>
+        /// The rotation the object was printed with.
+        /// </summary>
+        [DataMember]
+        public LantavoRotation EffectiveRotation { get; set; }
 
         [DataMember]
         public LantavoColorantColor UsedMonochromeColorant { get; set; }

@@ -17,6 +17,7 @@ namespace De.DorraRo.Model
         {
             this.Id = LantavoIdGenerator.NewId64();
             this.Copies = 1;
+            this.Rectangle = new LantavoRelativeRectangle(0, 0, 1, 1);
         }
 
         [DataMember]
@@ -33,6 +34,46 @@ namespace De.DorraRo.Model
 
         [DataMember]
         public int Copies { get; set; }
+
+        /// <summary>
+        /// The part of the area this panel covers, in fractions of the area (0..1).
+        /// </summary>
+        [DataMember]
+        public LantavoRelativeRectangle Rectangle { get; set; }
+
+        /// <summary>
+        /// The panel in mm on the scaled page (the area's effective rectangle cut by <see cref="Rectangle"/>).
+        /// </summary>
+        public LantavoMillimeterRectangle ScaledAbsoluteRectangle
+        {
+            get
+            {
+                var area = this.JobArea?.EffectiveAbsoluteRectangle ?? new LantavoMillimeterRectangle();
+                return new LantavoMillimeterRectangle(
+                    area.Left + this.Rectangle.Position.Left * area.Size.Width,
+                    area.Top + this.Rectangle.Position.Top * area.Size.Height,
+                    this.Rectangle.Size.Width * area.Size.Width,
+                    this.Rectangle.Size.Height * area.Size.Height);
+            }
+        }
+
+        /// <summary>
+        /// <see cref="ScaledAbsoluteRectangle"/> as it leaves the printer: width and height swap under a quarter turn.
+        /// </summary>
+        public LantavoMillimeterRectangle ScaledAbsoluteOutputRectangle
+        {
+            get
+            {
+                var rectangle = this.ScaledAbsoluteRectangle;
+                var rotation = this.JobArea?.EffectiveScalingPlacement?.OutputRotation ?? LantavoRotation.None;
+                if (rotation == LantavoRotation.Rotate90 || rotation == LantavoRotation.Rotate270)
+                {
+                    rectangle.Size = new LantavoMillimeterSize(rectangle.Size.Height, rectangle.Size.Width);
+                }
+
+                return rectangle;
+            }
+        }
 
         [DataMember]
         public virtual Collection<LantavoJobObject> JobObjects

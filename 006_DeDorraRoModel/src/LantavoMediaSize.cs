@@ -11,7 +11,7 @@ namespace De.DorraRo.Model
     public class LantavoMediaSize : LantavoSizeTuple
     {
         [DataMember]
-        public long Id { get; set; }
+        public int Id { get; set; }
 
         [DataMember]
         public string DisplayName { get; set; }

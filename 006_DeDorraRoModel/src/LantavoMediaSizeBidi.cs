@@ -11,7 +11,7 @@ namespace De.DorraRo.Model
     public class LantavoMediaSizeBidi : LantavoSizeTuple
     {
         [DataMember]
-        public long Id { get; set; }
+        public int Id { get; set; }
 
         [DataMember]
         public ObservableCollection<uint> ExcludedFeeders { get; set; }

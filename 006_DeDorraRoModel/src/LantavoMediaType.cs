@@ -14,5 +14,10 @@ namespace De.DorraRo.Model
 
         [DataMember]
         public string MediaSubTypeParameter { get; set; }
+
+        public LantavoMediaType DeepClone()
+        {
+            return LantavoDataContractCloner.Clone(this);
+        }
     }
 }

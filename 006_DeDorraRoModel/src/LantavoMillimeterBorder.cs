@@ -52,6 +52,22 @@ namespace De.DorraRo.Model
 
         #region Methods
 
+        /// <summary>Takes over the four edges of another border.</summary>
+        public void CopyContent(LantavoMillimeterBorder other)
+        {
+            if (other == null) throw new ArgumentNullException(nameof(other));
+            this.Top = other.Top;
+            this.Left = other.Left;
+            this.Bottom = other.Bottom;
+            this.Right = other.Right;
+        }
+
+        /// <summary>Takes over the four edges of another border (same as <see cref="CopyContent"/>).</summary>
+        public void UpdateFrom(LantavoMillimeterBorder other)
+        {
+            this.CopyContent(other);
+        }
+
         /// <summary>
         /// Turns the border counterclockwise by the given rotation, e.g. by 90 degrees the top edge
         /// becomes the left edge.

@@ -13,9 +13,9 @@ namespace De.DorraRo.Model
         public int MediaType { get; set; }
 
         [DataMember]
-        public double ColorSpeed { get; set; }
+        public int ColorSpeed { get; set; }
 
         [DataMember]
-        public double MonoSpeed { get; set; }
+        public int MonoSpeed { get; set; }
     }
 }

@@ -36,5 +36,17 @@ namespace De.DorraRo.Model
 
         [DataMember]
         public string ScanPassCache { get; set; }
+
+        /// <summary>
+        /// The colour mode the detection found (Undefined when it was not detected).
+        /// </summary>
+        [DataMember]
+        public LantavoColorMode ColorMode { get; set; }
+
+        /// <summary>
+        /// The page size in mm.
+        /// </summary>
+        [DataMember]
+        public LantavoMillimeterSize Size { get; set; }
     }
 }

@@ -47,6 +47,18 @@ namespace De.DorraRo.Model
         [DataMember]
         public double VerticalDpi { get; set; }
 
+        /// <summary>
+        /// Vertical to horizontal dpi (1 for square pixels); a ratio the engine reports is kept as given.
+        /// </summary>
+        [DataMember]
+        public double AspectRatio
+        {
+            get { return _aspectRatio ?? (this.HorizontalDpi > 0 ? this.VerticalDpi / this.HorizontalDpi : 0); }
+            set { _aspectRatio = value; }
+        }
+
+        private double? _aspectRatio;
+
         #endregion
 
         public override string ToString()

@@ -330,6 +330,21 @@ namespace De.DorraRo
         }
 
         /// <summary>
+        /// Reverses the order of the items in place (the collection object stays the same).
+        /// </summary>
+        public static void ReverseCollection<T>(this Collection<T> collection)
+        {
+            if (collection == null)
+            {
+                throw new ArgumentNullException(nameof(collection));
+            }
+
+            var items = collection.Reverse().ToList();
+            collection.Clear();
+            items.ForEach(collection.Add);
+        }
+
+        /// <summary>
         /// Moves an item in the collection by offset places (relative) or to the index offset;
         /// clamp keeps the target inside the collection. Returns false if the item is not in it.
         /// </summary>

@@ -1,5 +1,6 @@
 namespace De.DalnoVel
 {
+    using De.DorraRo;
     using De.DorraRo.Model;
     using De.Lantavo.Printer;
     using System;

@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Security;
 
+using De.DorraRo;
 using De.DorraRo.Model;
 
 using Microsoft.VisualBasic.FileIO;
@@ -254,14 +255,14 @@ namespace De.DalnoVel
                                 fieldValue = fields.ElementAtOrDefault(1);
                                 if (!string.IsNullOrWhiteSpace(fieldValue))
                                 {
-                                    accountingItem.ServerAuthenticationSecret = fieldValue.Trim().HexToByteArray();
+                                    accountingItem.ServerAuthenticationSecret = fieldValue.Trim().HexStringToBytes();
                                 }
 
                                 // Read server authentication salt.
                                 fieldValue = fields.ElementAtOrDefault(2);
                                 if (!string.IsNullOrWhiteSpace(fieldValue))
                                 {
-                                    accountingItem.ServerAuthenticationSalt = fieldValue.Trim().HexToByteArray();
+                                    accountingItem.ServerAuthenticationSalt = fieldValue.Trim().HexStringToBytes();
                                 }
 
                                 // Read password
@@ -289,14 +290,14 @@ namespace De.DalnoVel
                                 fieldValue = fields.ElementAtOrDefault(5);
                                 if (!string.IsNullOrWhiteSpace(fieldValue))
                                 {
-                                    accountingItem.ClientAuthenticationSecret = fieldValue.Trim().HexToByteArray();
+                                    accountingItem.ClientAuthenticationSecret = fieldValue.Trim().HexStringToBytes();
                                 }
 
                                 // Read client authentication salt.
                                 fieldValue = fields.ElementAtOrDefault(6);
                                 if (!string.IsNullOrWhiteSpace(fieldValue))
                                 {
-                                    accountingItem.ClientAuthenticationSalt = fieldValue.Trim().HexToByteArray();
+                                    accountingItem.ClientAuthenticationSalt = fieldValue.Trim().HexStringToBytes();
                                 }
 
                                 success = true;
@@ -598,14 +599,14 @@ namespace De.DalnoVel
                                 fieldValue = fields.ElementAtOrDefault(1);
                                 if (!string.IsNullOrWhiteSpace(fieldValue))
                                 {
-                                    user.ServerAuthenticationSecret = fieldValue.Trim().HexToByteArray();
+                                    user.ServerAuthenticationSecret = fieldValue.Trim().HexStringToBytes();
                                 }
 
                                 // Read server authentication salt.
                                 fieldValue = fields.ElementAtOrDefault(2);
                                 if (!string.IsNullOrWhiteSpace(fieldValue))
                                 {
-                                    user.ServerAuthenticationSalt = fieldValue.Trim().HexToByteArray();
+                                    user.ServerAuthenticationSalt = fieldValue.Trim().HexStringToBytes();
                                 }
 
                                 // Read password
@@ -663,14 +664,14 @@ namespace De.DalnoVel
                                 fieldValue = fields.ElementAtOrDefault(10);
                                 if (!string.IsNullOrWhiteSpace(fieldValue))
                                 {
-                                    user.ClientAuthenticationSecret = fieldValue.Trim().HexToByteArray();
+                                    user.ClientAuthenticationSecret = fieldValue.Trim().HexStringToBytes();
                                 }
 
                                 // Read client authentication salt.
                                 fieldValue = fields.ElementAtOrDefault(11);
                                 if (!string.IsNullOrWhiteSpace(fieldValue))
                                 {
-                                    user.ClientAuthenticationSalt = fieldValue.Trim().HexToByteArray();
+                                    user.ClientAuthenticationSalt = fieldValue.Trim().HexStringToBytes();
                                 }
 
                                 // Read active state.
