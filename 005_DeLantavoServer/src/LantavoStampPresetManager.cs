@@ -16,7 +16,7 @@ namespace De.Lantavo.Server
     /// Stamp presets: three built-in system presets plus a fixed set of text placeholders, guarded
     /// by the shared reader-writer lock.
     /// </summary>
-    public class LantavoStampPresetManager : LantavoPresetManager<LantavoStampPreset>, ILantavoStampPresetManager
+    public class LantavoStampPresetManager : LantavoPresetManager<LantavoStampPreset>, ILantavoStampPresetManager, ILantavoStampPresetProvider
     {
         public ReadOnlyCollection<LantavoPlaceholder> Placeholders
         {

@@ -32,5 +32,10 @@ namespace De.DorraRo
         /// When the file was written.
         /// </summary>
         public DateTime CreationDate { get; set; }
+
+        /// <summary>
+        /// The version of the layout of a preset export file.
+        /// </summary>
+        public string HeaderVersion { get; set; }
     }
 }
