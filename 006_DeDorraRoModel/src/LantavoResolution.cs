@@ -47,17 +47,11 @@ namespace De.DorraRo.Model
         [DataMember]
         public double VerticalDpi { get; set; }
 
-        /// <summary>
-        /// Vertical to horizontal dpi (1 for square pixels); a ratio the engine reports is kept as given.
-        /// </summary>
-        [DataMember]
+        /// <summary>Horizontal divided by vertical resolution; 0 when the vertical resolution is 0.</summary>
         public double AspectRatio
         {
-            get { return _aspectRatio ?? (this.HorizontalDpi > 0 ? this.VerticalDpi / this.HorizontalDpi : 0); }
-            set { _aspectRatio = value; }
+            get { return this.VerticalDpi == 0 ? 0 : this.HorizontalDpi / this.VerticalDpi; }
         }
-
-        private double? _aspectRatio;
 
         #endregion
 
