@@ -62,5 +62,7 @@ namespace De.DorraRo.Model
         AudioFile,
         [EnumMember]
         FixedAudioFile,
+        [EnumMember]
+        FileException,
     }
 }

@@ -125,6 +125,22 @@ namespace De.DorraRo.Model
         public LantavoMediaInfoSubset UnitaryMediaInfoSubset { get; set; }
 
         /// <summary>
+        /// The area in mm on the page.
+        /// </summary>
+        public LantavoMillimeterRectangle AbsoluteRectangle
+        {
+            get
+            {
+                var pageSize = this.JobPage?.PageDetail?.Size ?? new LantavoMillimeterSize();
+                return new LantavoMillimeterRectangle(
+                    this.Rectangle.Position.Left * pageSize.Width,
+                    this.Rectangle.Position.Top * pageSize.Height,
+                    this.Rectangle.Size.Width * pageSize.Width,
+                    this.Rectangle.Size.Height * pageSize.Height);
+            }
+        }
+
+        /// <summary>
         /// The area in mm on the page, scaled by the effective scaling factor.
         /// </summary>
         public LantavoMillimeterRectangle EffectiveAbsoluteRectangle

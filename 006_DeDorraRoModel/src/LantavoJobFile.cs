@@ -52,6 +52,12 @@ namespace De.DorraRo.Model
             set { this.SetProperty(ref _fileDetail, value, nameof(this.FileDetail)); }
         }
 
+        /// <summary>
+        /// How the file is scanned and written when it comes from a scanner.
+        /// </summary>
+        [DataMember]
+        public LantavoScanSetting ScanSetting { get; set; }
+
         [DataMember]
         public virtual Collection<LantavoJobPage> JobPages
         {

@@ -37,6 +37,13 @@ namespace De.DorraRo.Model
         [DataMember]
         public string ScanPassCache { get; set; }
 
+        public LantavoPageDetail()
+        {
+            this.Size = new LantavoMillimeterSize();
+            this.InkedArea = new LantavoMillimeterRectangle();
+            this.ColorSpaceInfos = new TrackableCollection<LantavoColorSpaceInfo>();
+        }
+
         /// <summary>
         /// The colour mode the detection found (Undefined when it was not detected).
         /// </summary>
@@ -48,5 +55,29 @@ namespace De.DorraRo.Model
         /// </summary>
         [DataMember]
         public LantavoMillimeterSize Size { get; set; }
+
+        /// <summary>
+        /// The inked area of the page in mm.
+        /// </summary>
+        [DataMember]
+        public LantavoMillimeterRectangle InkedArea { get; set; }
+
+        /// <summary>
+        /// The corner where the page's legend is.
+        /// </summary>
+        [DataMember]
+        public LantavoCorner LegendLocation { get; set; }
+
+        /// <summary>
+        /// The colour spaces the page uses.
+        /// </summary>
+        [DataMember]
+        public TrackableCollection<LantavoColorSpaceInfo> ColorSpaceInfos { get; set; }
+
+        /// <summary>
+        /// The error the graphics engine reported for the page, if any.
+        /// </summary>
+        [DataMember]
+        public LantavoPageGraphicsEngineError PageGraphicsEngineError { get; set; }
     }
 }

@@ -8,5 +8,15 @@ namespace De.DorraRo.Model
     [DataContract(IsReference = true)]
     public class LantavoPdfPageDetail : LantavoPageDetail
     {
+        public LantavoPdfPageDetail()
+        {
+            this.Fonts = new TrackableCollection<LantavoFont>();
+        }
+
+        /// <summary>
+        /// The fonts of the page and what replaced them.
+        /// </summary>
+        [DataMember]
+        public TrackableCollection<LantavoFont> Fonts { get; set; }
     }
 }

@@ -58,6 +58,12 @@ namespace De.DorraRo.Model
         public bool IsInConfiguration { get; set; }
 
         /// <summary>
+        /// How the printer is reached for printing.
+        /// </summary>
+        [DataMember]
+        public LantavoConnectionBase ActiveConnection { get; set; }
+
+        /// <summary>
         /// A copy that shares no object with this printer.
         /// </summary>
         public virtual LantavoPrinterInfo DeepClone()

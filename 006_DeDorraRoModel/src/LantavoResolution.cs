@@ -9,6 +9,8 @@ namespace De.DorraRo.Model
     [DataContract]
     public class LantavoResolution
     {
+        private double _aspectRatio;
+
         #region Ctor
 
         /// <summary>Creates a resolution of 0 dpi.</summary>
@@ -47,10 +49,12 @@ namespace De.DorraRo.Model
         [DataMember]
         public double VerticalDpi { get; set; }
 
-        /// <summary>Horizontal divided by vertical resolution; 0 when the vertical resolution is 0.</summary>
+        /// <summary>Vertical divided by horizontal resolution, as a file reported it when set; else computed, 0 when the horizontal resolution is 0.</summary>
+        [DataMember]
         public double AspectRatio
         {
-            get { return this.VerticalDpi == 0 ? 0 : this.HorizontalDpi / this.VerticalDpi; }
+            get { return this._aspectRatio != 0 ? this._aspectRatio : (this.HorizontalDpi == 0 ? 0 : this.VerticalDpi / this.HorizontalDpi); }
+            set { this._aspectRatio = value; }
         }
 
         #endregion
