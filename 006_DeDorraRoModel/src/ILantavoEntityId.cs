@@ -3,8 +3,7 @@ namespace De.DorraRo.Model
     /// <summary>
     /// An entity of the job database with a numeric ID.
     /// </summary>
-    public interface ILantavoEntityId
+    public interface ILantavoEntityId : ILantavoEntityId<long>
     {
-        long Id { get; }
     }
 }

@@ -29,5 +29,12 @@ namespace De.DorraRo.Model
         /// each object it refers to through its non-parent navigation properties, except those <paramref name="excludeObject"/> picks.
         /// </summary>
         void CallOnObjectGraph(Action<ILantavoJobDefinitionEntity> action, Func<ILantavoJobDefinitionEntity, bool> predicate, Action<object> actionOnObject, Func<object, bool> excludeObject);
+
+        /// <summary>
+        /// Makes this entity equal to <paramref name="other"/> value-wise: values are copied, children and owned
+        /// objects with the same ID are equalized in turn, new ones are taken over, and each one that is in this entity
+        /// but not in <paramref name="other"/> is removed and given to <paramref name="onRemoved"/>. Parents stay.
+        /// </summary>
+        void ValueEqualizeTo(object other, Action<object> onRemoved);
     }
 }

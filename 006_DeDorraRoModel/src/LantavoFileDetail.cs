@@ -9,7 +9,7 @@ namespace De.DorraRo.Model
     /// What the size detection found about a print file (type, pages) and where the file is kept.
     /// </summary>
     [DataContract(IsReference = true)]
-    public class LantavoFileDetail
+    public class LantavoFileDetail : LantavoJobDefinitionEntityBase, ILantavoEntityId, ILantavoJobDefinitionEntity<LantavoFileDetail>
     {
         public LantavoFileDetail()
         {
@@ -51,6 +51,16 @@ namespace De.DorraRo.Model
 
         [DataMember]
         public virtual ICollection<LantavoPageDetail> PageDetails { get; set; }
+
+        public override IEnumerable<string> NonParentNavigationPropertyNamesWithoutFileDetail
+        {
+            get { return new[] { nameof(this.PageDetails) }; }
+        }
+
+        protected override IEnumerable<string> ParentNavigationPropertyNames
+        {
+            get { return new string[0]; }
+        }
 
         public int TotalNumberOfPages
         {

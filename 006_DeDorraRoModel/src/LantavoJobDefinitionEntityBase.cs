@@ -66,6 +66,15 @@ namespace De.DorraRo.Model
             }
         }
 
+        public void ValueEqualizeTo(object other, Action<object> onRemoved)
+        {
+            if (other == null)
+                throw new ArgumentNullException(nameof(other));
+            if (other.GetType() != this.GetType())
+                throw new ArgumentException(string.Format("A {0} cannot be equalized to a {1}.", this.GetType().Name, other.GetType().Name), nameof(other));
+            EqualizeValues(this, other, onRemoved, new HashSet<object>(LantavoReferenceComparer.Instance));
+        }
+
         public void FixTemporaryIdsOnObjectGraph()
         {
             this.CallOnObjectGraph(null, null, FixTemporaryId, null);
@@ -117,13 +126,114 @@ namespace De.DorraRo.Model
             }
 
             actionOnObject?.Invoke(obj);
-            if (entity != null)
+            foreach (var child in entity != null ? entity.GetNavigationObjects() : GetOwnedObjects(obj))
             {
-                foreach (var child in entity.GetNavigationObjects())
+                this.Walk(child, visited, action, predicate, actionOnObject, excludeObject);
+            }
+        }
+
+        /// <summary>
+        /// Copies the data members of <paramref name="source"/> into <paramref name="target"/> (parents left out):
+        /// values and objects without ID are taken over, objects with ID (children, owned settings) are matched by ID.
+        /// The file details are shared, not owned: the reference is taken over.
+        /// </summary>
+        private static void EqualizeValues(object target, object source, Action<object> onRemoved, HashSet<object> visited)
+        {
+            if (!visited.Add(target))
+            {
+                return;
+            }
+
+            var entity = target as LantavoJobDefinitionEntityBase;
+            var parents = entity?.ParentNavigationPropertyNames.ToList() ?? new List<string>();
+            var owned = entity?.NonParentNavigationPropertyNamesWithoutFileDetail.ToList();
+            foreach (var property in target.GetType().GetProperties())
+            {
+                if (!property.CanRead || !property.CanWrite || property.GetIndexParameters().Length != 0 || parents.Contains(property.Name)
+                    || !Attribute.IsDefined(property, typeof(DataMemberAttribute)))
                 {
-                    this.Walk(child, visited, action, predicate, actionOnObject, excludeObject);
+                    continue;
+                }
+
+                var targetValue = property.GetValue(target);
+                var sourceValue = property.GetValue(source);
+                var targetList = targetValue as IList;
+                if (targetList != null && !(targetValue is Array))
+                {
+                    EqualizeList(targetList, sourceValue as IEnumerable, onRemoved, visited);
+                }
+                else if (targetValue != null && sourceValue != null && HasId(targetValue) && (owned == null || owned.Contains(property.Name))
+                    && targetValue.GetType() == sourceValue.GetType() && Equals(GetId(targetValue), GetId(sourceValue)))
+                {
+                    EqualizeValues(targetValue, sourceValue, onRemoved, visited);
+                }
+                else if (!Equals(targetValue, sourceValue))
+                {
+                    if (targetValue != null && HasId(targetValue) && (owned == null || owned.Contains(property.Name)))
+                    {
+                        onRemoved?.Invoke(targetValue);
+                    }
+
+                    property.SetValue(target, sourceValue);
                 }
             }
+        }
+
+        private static void EqualizeList(IList target, IEnumerable source, Action<object> onRemoved, HashSet<object> visited)
+        {
+            var sourceItems = source?.Cast<object>().Where(x => x != null).ToList() ?? new List<object>();
+            if (!target.Cast<object>().Concat(sourceItems).All(HasId))
+            {
+                target.Clear();
+                sourceItems.ForEach(x => target.Add(x));
+                return;
+            }
+
+            foreach (var item in target.Cast<object>().ToList())
+            {
+                var sourceItem = sourceItems.FirstOrDefault(x => x.GetType() == item.GetType() && Equals(GetId(x), GetId(item)));
+                if (sourceItem == null)
+                {
+                    target.Remove(item);
+                    onRemoved?.Invoke(item);
+                }
+                else
+                {
+                    EqualizeValues(item, sourceItem, onRemoved, visited);
+                }
+            }
+
+            foreach (var sourceItem in sourceItems.Where(x => !target.Cast<object>().Any(y => y.GetType() == x.GetType() && Equals(GetId(y), GetId(x)))))
+            {
+                target.Add(sourceItem);
+            }
+        }
+
+        /// <summary>
+        /// The objects with ID that an owned object (a setting) holds in its data members, collections enumerated.
+        /// </summary>
+        private static IEnumerable<object> GetOwnedObjects(object obj)
+        {
+            foreach (var property in obj.GetType().GetProperties().Where(x => x.CanRead && x.GetIndexParameters().Length == 0 && Attribute.IsDefined(x, typeof(DataMemberAttribute))))
+            {
+                var value = property.GetValue(obj);
+                var collection = value as IEnumerable;
+                var items = collection != null && !(value is string) ? collection.Cast<object>().ToList() : new List<object> { value };
+                foreach (var item in items.Where(HasId))
+                {
+                    yield return item;
+                }
+            }
+        }
+
+        private static bool HasId(object obj)
+        {
+            return obj != null && !(obj is string) && obj.GetType().GetProperty("Id") != null;
+        }
+
+        private static object GetId(object obj)
+        {
+            return obj.GetType().GetProperty("Id").GetValue(obj);
         }
 
         private static void FixTemporaryId(object obj)

@@ -52,6 +52,12 @@ namespace De.DorraRo.Model
             set { this.SetProperty(ref _fileDetail, value, nameof(this.FileDetail)); }
         }
 
+        /// <summary>
+        /// The scan that produces this file (scan jobs only).
+        /// </summary>
+        [DataMember]
+        public virtual LantavoScanSetting ScanSetting { get; set; }
+
         [DataMember]
         public virtual Collection<LantavoJobPage> JobPages
         {
@@ -67,12 +73,12 @@ namespace De.DorraRo.Model
 
         public override IEnumerable<string> NonParentNavigationPropertyNamesWithoutFileDetail
         {
-            get { return new[] { nameof(this.JobPages) }; }
+            get { return new[] { nameof(this.JobPages), nameof(this.ScanSetting) }; }
         }
 
         public override IEnumerable<string> NonParentNavigationPropertyNamesWithFileDetail
         {
-            get { return new[] { nameof(this.JobPages), nameof(this.FileDetail) }; }
+            get { return new[] { nameof(this.JobPages), nameof(this.ScanSetting), nameof(this.FileDetail) }; }
         }
 
         protected override IEnumerable<string> ParentNavigationPropertyNames

@@ -313,7 +313,7 @@ namespace De.Lantavo.Persistence
       {
          if (!_renewSqlServer.HasValue)
          {
-            databaseManagementHelper.StartDatabaseServer(renewDatabaseServer: false);
+            databaseManagementHelper.StartDatabaseServer(renew: false);
 
             _initializeSqlServer = true;
          }
@@ -333,7 +333,7 @@ namespace De.Lantavo.Persistence
             }
             else if (_renewSqlServer.Value)
             {
-               databaseManagementHelper.StartDatabaseServer(renewDatabaseServer: true);
+               databaseManagementHelper.StartDatabaseServer(renew: true);
 
                _initializeSqlServer = true;
                _renewSqlServer = false;

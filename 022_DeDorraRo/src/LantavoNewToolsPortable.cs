@@ -96,9 +96,35 @@ namespace De.DorraRo
         /// <summary>
         /// Splits a text into its lines (CR LF, LF or CR).
         /// </summary>
-        public static string[] SplitLines(string text)
+        public static string[] SplitLines(this string text)
         {
             return (text ?? string.Empty).Split(new[] { "\r\n", "\n", "\r" }, StringSplitOptions.None);
+        }
+
+        /// <summary>
+        /// Calls the action on every item of the collection that is not null; a null collection is skipped.
+        /// </summary>
+        public static void CallOnItems<T>(this IEnumerable<T> items, Action<T> action)
+        {
+            if (items == null)
+            {
+                return;
+            }
+
+            foreach (var item in items.Where(x => x != null).ToList())
+            {
+                action(item);
+            }
+        }
+
+        /// <summary>
+        /// Reads the public property with the name from the object; false if the object has no such property.
+        /// </summary>
+        public static bool ReflectionTryGetValueObject(this object obj, string propertyName, out object value)
+        {
+            var property = obj?.GetType().GetProperty(propertyName);
+            value = property != null && property.GetIndexParameters().Length == 0 ? property.GetValue(obj) : null;
+            return value != null || (property != null && property.GetIndexParameters().Length == 0);
         }
 
         /// <summary>
