@@ -117,5 +117,22 @@ namespace De.Lantavo.Tests.Model
             Assert.Equal("tif", setting.GraphicsEngineIdentifier);
             Assert.True(setting.MultipageAllowed);
         }
+
+
+        [Fact]
+        public void UnitaryScalingReadsSharedValuesAndWritesAll()
+        {
+            var first = new LantavoScalingSetting { ScaleBy = LantavoScaleBy.Factor, Factor = 0.5 };
+            var second = new LantavoScalingSetting { ScaleBy = LantavoScaleBy.Factor, Factor = 2.0 };
+            var unitary = new LantavoUnitaryScalingSetting(new[] { first, second });
+
+            Assert.Equal(LantavoScaleBy.Factor, unitary.ScaleBy);
+            Assert.Equal(LantavoUnitaryScalingSetting.NonUnitaryFactor, unitary.Factor);
+
+            unitary.Factor = 1.5;
+
+            Assert.Equal(1.5, first.Factor);
+            Assert.Equal(1.5, unitary.Factor);
+        }
     }
 }
