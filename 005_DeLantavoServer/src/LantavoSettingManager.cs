@@ -264,7 +264,7 @@ namespace De.Lantavo.Server
         /// </summary>
         /// <param name="setting"> The system setting.</param>
         [LantavoTraceEntryExit]
-        public void UpdateSystemSetting(Common.Model.LantavoSystemSetting setting)
+        public void UpdateSystemSetting(LantavoSystemSetting setting)
         {
             if (_disposed)
             {
@@ -283,7 +283,7 @@ namespace De.Lantavo.Server
 
             if (_sessionManager != null)
             {
-                _sessionManager.AddChangeInfoToAllClients(Common.LantavoChanges.SystemSetting);
+                _sessionManager.AddChangeInfoToAllClients(LantavoChanges.SystemSetting);
             }
         }
 
@@ -309,7 +309,7 @@ namespace De.Lantavo.Server
             LantavoXmlManager.SerializeInto(_scanCounterFile, ScanCounter);
             if (_sessionManager != null)
             {
-                _sessionManager.AddChangeInfoToAllClients(Common.LantavoChanges.ScanCounter);
+                _sessionManager.AddChangeInfoToAllClients(LantavoChanges.ScanCounter);
             }
         }
 
@@ -327,7 +327,7 @@ namespace De.Lantavo.Server
             ScannerFirmware = scannerFirmware;
             if (_sessionManager != null)
             {
-                _sessionManager.AddChangeInfoToAllClients(Common.LantavoChanges.ScannerFirmware);
+                _sessionManager.AddChangeInfoToAllClients(LantavoChanges.ScannerFirmware);
             }
         }
 
@@ -345,7 +345,7 @@ namespace De.Lantavo.Server
             ScannerSerialNumber = scannerSerialNumber;
             if (_sessionManager != null)
             {
-                _sessionManager.AddChangeInfoToAllClients(Common.LantavoChanges.ScannerFirmware);
+                _sessionManager.AddChangeInfoToAllClients(LantavoChanges.ScannerFirmware);
             }
         }
 
