@@ -980,6 +980,17 @@ namespace De.Lantavo.Server
         }
 
         /// <summary>
+        /// Tells whether the machine is part of a domain: a machine outside a domain is its own domain, so its
+        /// domain name is the machine name.
+        /// </summary>
+        public (bool? isPartOfDomain, string domainName) GetDomainInformation()
+        {
+            var domainName = Environment.UserDomainName;
+            var isPartOfDomain = !string.IsNullOrEmpty(domainName) && !string.Equals(domainName, Environment.MachineName, StringComparison.OrdinalIgnoreCase);
+            return (isPartOfDomain, isPartOfDomain ? domainName : null);
+        }
+
+        /// <summary>
         /// Creates a server setting holding the static values from the app settings.
         /// </summary>
         /// <param name="isOfflineServer">Whether the server is an offline server.</param>
