@@ -53,10 +53,10 @@ namespace De.DorraRo.Model
         }
 
         /// <summary>
-        /// How the file is scanned and written when it comes from a scanner.
+        /// The scan that produces this file (scan jobs only).
         /// </summary>
         [DataMember]
-        public LantavoScanSetting ScanSetting { get; set; }
+        public virtual LantavoScanSetting ScanSetting { get; set; }
 
         [DataMember]
         public virtual Collection<LantavoJobPage> JobPages
@@ -73,12 +73,12 @@ namespace De.DorraRo.Model
 
         public override IEnumerable<string> NonParentNavigationPropertyNamesWithoutFileDetail
         {
-            get { return new[] { nameof(this.JobPages) }; }
+            get { return new[] { nameof(this.JobPages), nameof(this.ScanSetting) }; }
         }
 
         public override IEnumerable<string> NonParentNavigationPropertyNamesWithFileDetail
         {
-            get { return new[] { nameof(this.JobPages), nameof(this.FileDetail) }; }
+            get { return new[] { nameof(this.JobPages), nameof(this.ScanSetting), nameof(this.FileDetail) }; }
         }
 
         protected override IEnumerable<string> ParentNavigationPropertyNames
