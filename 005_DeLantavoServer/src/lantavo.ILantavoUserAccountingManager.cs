@@ -18,5 +18,9 @@ namespace De.Lantavo.Server
         /// </summary>
         LantavoUser CreateUserFromDomain(System.DirectoryServices.AccountManagement.UserPrincipal userPrincipal, Tuple<IEnumerable<LantavoRole>, IEnumerable<LantavoFeature>> rolesFeatures);
         IEnumerable<string> GetDomainGroups();
+        /// <summary>
+        /// Authenticates the user of the credentials for the session and gives its claims and session token.
+        /// </summary>
+        LantavoAuthenticationContainer AuthenticateUser(LantavoCredential credentials, LantavoSessionInfo session);
     }
 }

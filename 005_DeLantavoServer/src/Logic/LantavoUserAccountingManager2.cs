@@ -26,6 +26,8 @@ namespace De.Lantavo.Server.Logic
 
         private readonly LantavoUserDomainProvider _userDomainProvider;
 
+        private readonly ILantavoAuthorizationService _authorizationService;
+
         public LantavoDomainSetting DomainSetting => Data.DomainSetting;
 
         public override LantavoConnectionState ConnectionState => _userDomainProvider.ConnectionState;
@@ -37,9 +39,10 @@ namespace De.Lantavo.Server.Logic
 
         [Inject]
         [LantavoTraceEntryExit]
-        public LantavoUserAccountingManager2(ILantavoSettingManager settingManager, ILantavoSessionManager sessionManager, ILantavoProviders providers)
+        public LantavoUserAccountingManager2(ILantavoSettingManager settingManager, ILantavoSessionManager sessionManager, ILantavoProviders providers, ILantavoAuthorizationService authorizationService)
             : base(settingManager, sessionManager, providers)
         {
+            _authorizationService = authorizationService;
             _userDomainProvider = new LantavoUserDomainProvider(Data.DomainSetting, ConnectionStateChanged);
 
             // One-shot timer: UpdateDomainUsers restarts it after each run, so two updates never
@@ -172,6 +175,24 @@ namespace De.Lantavo.Server.Logic
             }
 
             return user;
+        }
+
+        /// <summary>
+        /// Authenticates the user of the credentials for the session: the container holds the user,
+        /// the claims of its features and the claim of the session token; null when the user is refused.
+        /// </summary>
+        public LantavoAuthenticationContainer AuthenticateUser(LantavoCredential credentials, LantavoSessionInfo session)
+        {
+            var user = GetAuthenticatedUser(credentials);
+            if (user == null)
+            {
+                return null;
+            }
+
+            var token = session.AddAuthentication(user);
+            var claims = _authorizationService.AuthorizeFeaturesFor(user).ToList();
+            claims.Add(new LantavoClaim(LantavoClaim.AuthenticationClaimType, token.ToString(), "Possess"));
+            return new LantavoAuthenticationContainer(user, claims);
         }
 
         public override bool AuthenticateUser(LantavoUser user, ILantavoCredential credential)

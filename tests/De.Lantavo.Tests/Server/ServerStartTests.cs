@@ -1,0 +1,102 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.ServiceModel;
+using System.Threading;
+using De.DorraRo;
+using De.DorraRo.Model;
+using De.Lantavo.Server;
+using Xunit;
+
+namespace De.Lantavo.Tests.Server
+{
+    /// <summary>
+    /// The server starts the way its program starts it (host manager for the online server type, Create, Shutdown),
+    /// with its settings file naming a temporary data folder, and a duplex client logs on and off through the service.
+    /// </summary>
+    public class ServerStartTests
+    {
+        private const string Address = "net.tcp://localhost:9888/LantavoServiceTcp/1.0.0.0";
+
+        private static readonly NetTcpBinding Binding = new NetTcpBinding(SecurityMode.None) { MaxReceivedMessageSize = int.MaxValue };
+
+        /// <summary>
+        /// Runs the server in its own application domain, whose settings file is the one given.
+        /// </summary>
+        public sealed class ServerRunner : MarshalByRefObject
+        {
+            private LantavoServiceHostManager _hostManager;
+
+            public void Start()
+            {
+                _hostManager = new LantavoServiceHostManager(LantavoServerType.Online);
+                _hostManager.Create();
+            }
+
+            public void Shutdown()
+            {
+                _hostManager.Shutdown();
+                _hostManager.Dispose();
+            }
+        }
+
+        [Fact]
+        public void ClientLogsOnGetsTheVersionClaimAndLogsOff()
+        {
+            var dataDirectory = Path.Combine(Path.GetTempPath(), "lantavo-server-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dataDirectory);
+            var configurationFile = Path.Combine(dataDirectory, "server.config");
+            File.WriteAllText(configurationFile,
+                "<?xml version=\"1.0\" encoding=\"utf-8\"?><configuration><appSettings>" +
+                "<add key=\"ServerDataDirectory\" value=\"" + Path.Combine(dataDirectory, "Data") + "\" />" +
+                "<add key=\"UseTransportSecurity\" value=\"False\" />" +
+                "</appSettings></configuration>");
+            var serverDomain = AppDomain.CreateDomain("LantavoServer", null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory, ConfigurationFile = configurationFile });
+            var server = (ServerRunner)serverDomain.CreateInstanceAndUnwrap(typeof(ServerRunner).Assembly.FullName, typeof(ServerRunner).FullName);
+            try
+            {
+                server.Start();
+
+                var printService = new DuplexChannelFactory<ILantavoService>(new InstanceContext(new LantavoStandardServiceCallback()), Binding, new EndpointAddress(Address));
+                var client = new DuplexChannelFactory<ILantavoService>(new InstanceContext(new LantavoStandardServiceCallback()), Binding, new EndpointAddress(Address));
+                try
+                {
+                    var printServiceChannel = printService.CreateChannel();
+                    var clientChannel = client.CreateChannel();
+                    var printServiceId = Guid.NewGuid();
+
+                    var claims = printServiceChannel.ServiceLogOn(printServiceId, LantavoClientTypes.PrinterHosting).ToList();
+                    var versionClaim = claims.Single(x => x.ClaimType == LantavoClaim.VersionClaimType);
+                    Assert.Equal(typeof(LantavoServiceHostManager).Assembly.GetName().Version, new Version((string)versionClaim.Resource));
+                    Assert.NotEmpty(printServiceChannel.ServiceGetStatus());
+
+                    clientChannel.ServiceLogOn(Guid.NewGuid(), LantavoClientTypes.RichClient);
+                    Assert.Contains(clientChannel.ServiceGetPrintServiceInfos(), x => x.ClientId == printServiceId);
+
+                    // Log-off closes the print service's session; the server then drops it.
+                    printServiceChannel.ServiceLogOff();
+                    var stopwatch = Stopwatch.StartNew();
+                    while (clientChannel.ServiceGetPrintServiceInfos().Any(x => x.ClientId == printServiceId) && stopwatch.Elapsed < TimeSpan.FromSeconds(10))
+                    {
+                        Thread.Sleep(100);
+                    }
+                    Assert.DoesNotContain(clientChannel.ServiceGetPrintServiceInfos(), x => x.ClientId == printServiceId);
+
+                    clientChannel.ServiceLogOff();
+                }
+                finally
+                {
+                    printService.Abort();
+                    client.Abort();
+                }
+            }
+            finally
+            {
+                server.Shutdown();
+                AppDomain.Unload(serverDomain);
+                Directory.Delete(dataDirectory, true);
+            }
+        }
+    }
+}
