@@ -7,6 +7,7 @@ namespace De.DorraRo.Model
     /// An observable collection whose Clear reports each removed item (so change trackers see
     /// every removal) and which holds each item once.
     /// </summary>
+    [System.Serializable]
     public class TrackableCollection<T> : ObservableCollection<T>
     {
         protected override void ClearItems()

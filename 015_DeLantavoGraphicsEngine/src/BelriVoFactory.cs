@@ -32,9 +32,12 @@ namespace De.Lantavo.GraphicsEngine
             return Path.Combine(ApplicationFolder(), ClientProcessFileName);
         }
 
+        /// <summary>
+        /// The folder the assembly was loaded from (not its shadow copy).
+        /// </summary>
         private static string ApplicationFolder()
         {
-            return Path.GetDirectoryName(typeof(BelriVoFactory).Assembly.Location);
+            return Path.GetDirectoryName(new Uri(typeof(BelriVoFactory).Assembly.CodeBase).LocalPath);
         }
     }
 }
