@@ -7,8 +7,6 @@ using System.Linq;
 using System.Runtime.Serialization;
 using De.DorraRo;
 using De.DorraRo.Model;
-using De.DorraRo.ServiceInterface;
-using De.DorraRo.VisualisationModel;
 
 
 namespace De.Lantavo.Client.Common

@@ -98,6 +98,11 @@ namespace De.DorraRo.Model
             return (changes & flags) != LantavoChanges.None;
         }
 
+        public static bool HasAny(this LantavoClientTypes clientTypes, LantavoClientTypes flags)
+        {
+            return (clientTypes & flags) != LantavoClientTypes.Undefined;
+        }
+
         #endregion
     }
 }

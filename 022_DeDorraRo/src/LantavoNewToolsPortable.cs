@@ -50,7 +50,7 @@ namespace De.DorraRo
         /// Formats with the invariant culture; without arguments the format is returned as it is,
         /// and a format that does not fit its arguments is returned with them appended.
         /// </summary>
-        public static string InvariantGuardedFormat(string format, params object[] args)
+        public static string InvariantGuardedFormat(this string format, params object[] args)
         {
             if (args == null || args.Length == 0)
             {
@@ -195,11 +195,101 @@ namespace De.DorraRo
 
         #endregion
 
+        #region Collections
+
+        /// <summary>
+        /// Makes the collection hold the source's entries: entries matched by the comparer stay and take over the
+        /// source's content through copy, the others are removed or added. Returns whether anything changed.
+        /// </summary>
+        public static bool UpdateFrom<T>(this ObservableCollection<T> target, IEnumerable<T> source, IEqualityComparer<T> comparer, Action<T, T> copy)
+        {
+            var sourceList = source?.ToList() ?? new List<T>();
+            var changed = false;
+            foreach (var entry in target.Where(x => !sourceList.Contains(x, comparer)).ToList())
+            {
+                changed |= target.Remove(entry);
+            }
+            foreach (var other in sourceList)
+            {
+                var entry = target.FirstOrDefault(x => comparer.Equals(x, other));
+                if (entry == null)
+                {
+                    target.Add(other);
+                    changed = true;
+                }
+                else if (!ReferenceEquals(entry, other))
+                {
+                    copy?.Invoke(entry, other);
+                }
+            }
+            return changed;
+        }
+
+        /// <summary>
+        /// Makes the collection hold exactly the source's entries, keeping those matched by the comparer. Returns
+        /// whether anything changed.
+        /// </summary>
+        public static bool UpdateCollectionFrom<T>(this ObservableCollection<T> target, IEnumerable<T> source, IEqualityComparer<T> comparer)
+        {
+            return UpdateFrom(target, source, comparer, null);
+        }
+
+        /// <summary>
+        /// Sorts the collection in place with moves, so observers keep their items.
+        /// </summary>
+        public static void ReorderCollection<T>(this ObservableCollection<T> target, IComparer<T> comparer)
+        {
+            var sorted = target.OrderBy(x => x, comparer).ToList();
+            for (var index = 0; index < sorted.Count; index++)
+            {
+                var oldIndex = target.IndexOf(sorted[index]);
+                if (oldIndex != index)
+                {
+                    target.Move(oldIndex, index);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Compares two byte arrays by content; two nulls are equal.
+        /// </summary>
+        public static bool ArraysEqual(this byte[] array, byte[] other)
+        {
+            if (array == null || other == null)
+            {
+                return array == other;
+            }
+            return array.SequenceEqual(other);
+        }
+
+        /// <summary>
+        /// Gives a copy of the array.
+        /// </summary>
+        public static byte[] ArrayCopy(this byte[] array)
+        {
+            return (byte[])array.Clone();
+        }
+
+        /// <summary>
+        /// Gives the bytes as hex text, e.g. "0A:FF" with separator ":".
+        /// </summary>
+        public static string ByteArrayToHexString(this byte[] bytes, string separator = "")
+        {
+            return bytes == null ? string.Empty : string.Join(separator, bytes.Select(b => b.ToString("X2", CultureInfo.InvariantCulture)));
+        }
+
+        #endregion
+
         #region Events
 
         public static void Raise(this EventHandler handler, object sender, EventArgs e = null)
         {
             handler?.Invoke(sender, e ?? EventArgs.Empty);
+        }
+
+        public static void Raise(this EventHandler<EventArgs> handler, object sender)
+        {
+            handler?.Invoke(sender, EventArgs.Empty);
         }
 
         public static void Raise<TEventArgs>(this EventHandler<TEventArgs> handler, object sender, TEventArgs e)

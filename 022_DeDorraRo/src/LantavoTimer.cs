@@ -17,6 +17,7 @@ namespace De.DorraRo
         private Timer _timer;
         private CancellationTokenSource _cancellation;
         private int _busy;
+        private long _iterationNumber;
 
         public LantavoTimer(string name, int dueTime, int period, bool startImmediately, Func<CancellationToken, Task> timerAction)
         {
@@ -33,24 +34,35 @@ namespace De.DorraRo
         public string Name { get; }
 
         /// <summary>
+        /// Gets the number of the current run of the timer action since the last start (1 for the first run).
+        /// </summary>
+        public long IterationNumber
+        {
+            get { return Interlocked.Read(ref this._iterationNumber); }
+        }
+
+        /// <summary>
         /// True between Start and Stop.
         /// </summary>
+
         public bool IsRunning
         {
             get { return this._timer != null; }
         }
 
-        public void Start()
+        public bool Start()
         {
             lock (this._syncRoot)
             {
                 if (this._timer != null)
                 {
-                    return;
+                    return false;
                 }
 
+                this._iterationNumber = 0;
                 this._cancellation = new CancellationTokenSource();
                 this._timer = new Timer(this.OnTick, this._cancellation.Token, this._dueTime, this._period > 0 ? this._period : Timeout.Infinite);
+                return true;
             }
         }
 
@@ -78,6 +90,7 @@ namespace De.DorraRo
                 return;
             }
 
+            Interlocked.Increment(ref this._iterationNumber);
             try
             {
                 await this._timerAction(token).ConfigureAwait(false);

@@ -14,5 +14,10 @@ namespace De.Lantavo.Client.Common.Controllers
         /// Name of the ServerStatusTextTuple
         /// </summary>
         public const string ServerStatusTextTuplePropertyName = "ServerStatusTextTuple";
+
+        /// <summary>
+        /// Gets or sets the name of the user working at this client; by default the user of the process.
+        /// </summary>
+        public static string CurrentUserName { get; set; } = System.Environment.UserName;
     }
 }

@@ -66,7 +66,7 @@ namespace De.Lantavo.Client.Common.Controllers {
 			_executorUpdateCollections = new LantavoTaskExecutionHelper("ListEntryController-UpdateCollections").SetWorker(UpdateCollectionsViaExecutionHelperAsync);
 		}
 
-		protected override bool FinalizeConstructor(Func<System.Threading.Tasks.Task> doSomethingAsync, ChangeDictionary changeDictionary, params LantavoTaskExecutionHelper[] additionalExecutionHelpers) {
+		protected override bool FinalizeConstructor(Func<System.Threading.Tasks.Task> doSomethingAsync = null, ChangeDictionary changeDictionary = null, params LantavoTaskExecutionHelper[] additionalExecutionHelpers) {
 			// The own update change is added first; a caller dictionary holding the same key makes
 			// Add throw.
 			var changeDictionary2 = new ChangeDictionary {{_updateChange, _executorUpdateCollections}};

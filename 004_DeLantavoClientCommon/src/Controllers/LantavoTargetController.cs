@@ -9,7 +9,6 @@ using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using De.DorraRo;
 using De.DorraRo.Model;
-using De.DorraRo.Resources;
 using De.Lantavo.Printer;
 
 namespace De.Lantavo.Client.Common.Controllers

@@ -61,15 +61,15 @@ namespace De.Lantavo.Client.Common
                 }
                 else
                 {
-                    // Connection types other than TCP and NP leave the binding null, and the error
+                    // Connection types other than NetTcp and Pipes leave the binding null, and the error
                     // trace below reports it.
                     switch (setting.ClientConnectionType)
                     {
-                        case LantavoClientConnectionType.TCP:
+                        case LantavoClientConnectionType.NetTcp:
                             binding = BindingConfiguratorLocator.GetConfiguratorFor<NetTcpBinding>().CreateAndConfigureBinding(setting);
                             break;
 
-                        case LantavoClientConnectionType.NP:
+                        case LantavoClientConnectionType.Pipes:
                             binding = BindingConfiguratorLocator.GetConfiguratorFor<NetNamedPipeBinding>().CreateAndConfigureBinding(setting);
                             break;
                     }

@@ -1,0 +1,30 @@
+namespace De.DorraRo.Model
+{
+    using System.Collections.Generic;
+    using System.Collections.ObjectModel;
+    using De.Lantavo.Printer;
+
+    /// <summary>
+    /// Gives the targets (printers) and the sizes, borders and placement their media allow.
+    /// </summary>
+    public interface ILantavoTargetProvider
+    {
+        ObservableCollection<ILantavoTarget> Targets { get; }
+
+        ILantavoTarget GetTargetById(long targetId);
+
+        LantavoMillimeterSizePlain GetMaximumSize(long targetId, LantavoMediaIdentifier mediaIdentifier);
+
+        LantavoMillimeterSize GetMaximumSize(long targetId, LantavoMediaIdentifier mediaIdentifier, int mediaSizeId, LantavoFeederType feederType, bool? doCropOnPrinterMargins);
+
+        IEnumerable<LantavoMillimeterSizePlain> GetSizes(long targetId, LantavoMediaIdentifier mediaIdentifier, LantavoFeederType feederType, int mediaSizeId);
+
+        IEnumerable<LantavoMillimeterSizePlain> GetAvailableSizes(long targetId, LantavoMediaIdentifier mediaIdentifier, LantavoFeederType feederType, int mediaSizeId);
+
+        IEnumerable<LantavoMillimeterSizePlain> GetPossibleSizes(long targetId, LantavoFeederType feederType, int mediaSizeId);
+
+        LantavoMillimeterBorder GetPrinterBorder(long targetId, LantavoMarginType marginType);
+
+        LantavoPlacement GetPlacement(long targetId);
+    }
+}
