@@ -20,5 +20,25 @@ namespace De.DorraRo.Model
         ILantavoPageSizeProvider PageSizeProvider { get; set; }
 
         ILantavoPsPresetProvider PsPresetProvider { get; set; }
+
+        ILantavoWorkflowSettingsProvider WorkflowSettingProvider { get; set; }
+
+        ILantavoTargetProvider TargetProvider { get; set; }
+
+        ILantavoMediaSizeProvider MediaSizeProvider { get; set; }
+
+        ILantavoFileDetailsProvider FileDetailsProvider { get; set; }
+
+        ILantavoPreviewProvider PreviewProvider { get; set; }
+
+        ILantavoPreviewSourceProvider PreviewSourceProvider { get; set; }
+
+        ILantavoStampPresetProvider StampPresetProvider { get; set; }
+
+        ILantavoListEntryProvider<LantavoFileFormatOutputPreset> FileFormatOutputPresetProvider { get; set; }
+
+        ILantavoListEntryProvider<LantavoFoldingPreset> FoldingPresetProvider { get; set; }
+
+        ILantavoListEntryProvider<LantavoFontEntry> FontPresetProvider { get; set; }
     }
 }
