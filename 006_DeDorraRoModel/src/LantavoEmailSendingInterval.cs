@@ -1,22 +1,18 @@
-using System.Runtime.Serialization;
-
 namespace De.DorraRo.Model
 {
+    using System.Runtime.Serialization;
+
     /// <summary>
-    /// How often a metered report is sent.
+    /// How often a metered notification (meter report) is sent.
     /// </summary>
     [DataContract]
     public enum LantavoEmailSendingInterval
     {
         [EnumMember]
-        Daily = 0,
+        Daily,
         [EnumMember]
-        Weekly = 1,
+        Weekly,
         [EnumMember]
-        Monthly = 2,
-        [EnumMember]
-        Quarterly = 3,
-        [EnumMember]
-        Yearly = 4,
+        Monthly,
     }
 }

@@ -1,9 +1,9 @@
-using System.Runtime.Serialization;
-
 namespace De.DorraRo.Model
 {
+    using System.Runtime.Serialization;
+
     /// <summary>
-    /// A notification for job events (received, done, failed), as preset exports keep them apart.
+    /// A notification sent on job events, as presets are exported.
     /// </summary>
     [DataContract]
     public class LantavoJobNotificationEntry : LantavoNotificationEntry

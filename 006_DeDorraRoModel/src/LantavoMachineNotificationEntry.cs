@@ -1,9 +1,9 @@
-using System.Runtime.Serialization;
-
 namespace De.DorraRo.Model
 {
+    using System.Runtime.Serialization;
+
     /// <summary>
-    /// A notification for machine events (paper, toner, waste, web, errors), as preset exports keep them apart.
+    /// A notification sent on printer events, as presets are exported.
     /// </summary>
     [DataContract]
     public class LantavoMachineNotificationEntry : LantavoNotificationEntry

@@ -1,9 +1,9 @@
-using System.Runtime.Serialization;
-
 namespace De.DorraRo.Model
 {
+    using System.Runtime.Serialization;
+
     /// <summary>
-    /// A notification for metered reports (meter and maintenance reports), as preset exports keep them apart.
+    /// A notification sent as periodic meter report, as presets are exported.
     /// </summary>
     [DataContract]
     public class LantavoMeteredNotificationEntry : LantavoNotificationEntry

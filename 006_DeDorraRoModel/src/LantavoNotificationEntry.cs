@@ -1,13 +1,13 @@
-using System;
-using System.Collections.Generic;
-using System.Linq;
-using System.Runtime.Serialization;
-
 namespace De.DorraRo.Model
 {
+    using System;
+    using System.Collections.Generic;
+    using System.Linq;
+    using System.Runtime.Serialization;
+
     /// <summary>
-    /// A notification e-mail: the events it is sent for, its recipients, subject and text (both
-    /// may hold placeholders) and, for metered reports, their schedule and counter threshold.
+    /// A notification: the e-mail (subject, text with placeholders, recipients) sent on the printer and job
+    /// events it names.
     /// </summary>
     [DataContract]
     [KnownType(typeof(LantavoJobNotificationEntry))]
@@ -17,13 +17,16 @@ namespace De.DorraRo.Model
     {
         private LantavoNotificationTypes _notifications;
         private List<string> _recipients = new List<string>();
-        private string _subject;
-        private string _text;
+        private string _subject = string.Empty;
+        private string _text = string.Empty;
         private bool _includeJobOwner;
         private bool _attachRawInfo;
-        private LantavoEmailSendingInterval _emailSendingInterval = LantavoEmailSendingInterval.Monthly;
         private long _maintenanceThreshold;
+        private LantavoEmailSendingInterval _emailSendingInterval;
 
+        /// <summary>
+        /// The events the notification is sent on.
+        /// </summary>
         [DataMember]
         public LantavoNotificationTypes Notifications
         {
@@ -45,6 +48,9 @@ namespace De.DorraRo.Model
             set { this.SetField(ref this._subject, value); }
         }
 
+        /// <summary>
+        /// The text of the mail; placeholders in braces are expanded when it is sent.
+        /// </summary>
         [DataMember]
         public string Text
         {
@@ -53,7 +59,7 @@ namespace De.DorraRo.Model
         }
 
         /// <summary>
-        /// Whether the owner of the job is a recipient of job notifications, too.
+        /// Whether the owner of the job is a recipient too.
         /// </summary>
         [DataMember]
         public bool IncludeJobOwner
@@ -63,13 +69,23 @@ namespace De.DorraRo.Model
         }
 
         /// <summary>
-        /// Whether a metered report carries the raw accounting data as attachment.
+        /// Whether a meter report carries the raw accounting data as attachment.
         /// </summary>
         [DataMember]
         public bool AttachRawInfo
         {
             get { return this._attachRawInfo; }
             set { this.SetField(ref this._attachRawInfo, value); }
+        }
+
+        /// <summary>
+        /// By how much the printer's total counter advances between two maintenance notifications.
+        /// </summary>
+        [DataMember]
+        public long MaintenanceThreshold
+        {
+            get { return this._maintenanceThreshold; }
+            set { this.SetField(ref this._maintenanceThreshold, value); }
         }
 
         [DataMember]
@@ -80,17 +96,7 @@ namespace De.DorraRo.Model
         }
 
         /// <summary>
-        /// The number of printed pages after which the maintenance report is sent again.
-        /// </summary>
-        [DataMember]
-        public long MaintenanceThreshold
-        {
-            get { return this._maintenanceThreshold; }
-            set { this.SetField(ref this._maintenanceThreshold, value); }
-        }
-
-        /// <summary>
-        /// When the metered report is due again after it was last sent.
+        /// When the metered notification is due again after it was sent at <paramref name="lastSendingTime"/>.
         /// </summary>
         public DateTime NextMeteredEmailSendingTime(DateTime lastSendingTime)
         {
@@ -100,32 +106,25 @@ namespace De.DorraRo.Model
                     return lastSendingTime.AddDays(1);
                 case LantavoEmailSendingInterval.Weekly:
                     return lastSendingTime.AddDays(7);
-                case LantavoEmailSendingInterval.Quarterly:
-                    return lastSendingTime.AddMonths(3);
-                case LantavoEmailSendingInterval.Yearly:
-                    return lastSendingTime.AddYears(1);
                 default:
                     return lastSendingTime.AddMonths(1);
             }
         }
 
-        /// <summary>
-        /// Copies the entry; the recipients of another notification are copied, not shared.
-        /// </summary>
         public override void CopyContentFrom(ILantavoListEntry other)
         {
             base.CopyContentFrom(other);
-            var notification = other as LantavoNotificationEntry;
-            if (notification != null)
+            var entry = other as LantavoNotificationEntry;
+            if (entry != null)
             {
-                this.Notifications = notification.Notifications;
-                this.Recipients = notification.Recipients?.ToList();
-                this.Subject = notification.Subject;
-                this.Text = notification.Text;
-                this.IncludeJobOwner = notification.IncludeJobOwner;
-                this.AttachRawInfo = notification.AttachRawInfo;
-                this.EmailSendingInterval = notification.EmailSendingInterval;
-                this.MaintenanceThreshold = notification.MaintenanceThreshold;
+                this.Notifications = entry.Notifications;
+                this.Recipients = (entry.Recipients ?? new List<string>()).ToList();
+                this.Subject = entry.Subject;
+                this.Text = entry.Text;
+                this.IncludeJobOwner = entry.IncludeJobOwner;
+                this.AttachRawInfo = entry.AttachRawInfo;
+                this.MaintenanceThreshold = entry.MaintenanceThreshold;
+                this.EmailSendingInterval = entry.EmailSendingInterval;
             }
         }
     }

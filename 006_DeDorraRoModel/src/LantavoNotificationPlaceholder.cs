@@ -1,12 +1,12 @@
-using System.Runtime.Serialization;
-
 namespace De.DorraRo.Model
 {
+    using System.Runtime.Serialization;
+
     /// <summary>
-    /// A placeholder that notification texts may contain, for the events it has a value for.
+    /// A placeholder that the text of a notification may hold in braces, and the events it has a value for.
     /// </summary>
     [DataContract]
-    public class LantavoNotificationPlaceholder : LantavoPlaceholder
+    public class LantavoNotificationPlaceholder : LantavoListEntry
     {
         private LantavoNotificationTypes _notificationEvents;
 
