@@ -20,5 +20,7 @@ namespace De.DorraRo.Model
         ILantavoPageSizeProvider PageSizeProvider { get; set; }
 
         ILantavoPsPresetProvider PsPresetProvider { get; set; }
+
+        ILantavoFoldingPresetProvider FoldingPresetProvider { get; set; }
     }
 }

@@ -1,5 +1,6 @@
 namespace De.DorraRo.Model
 {
+    using System;
     using System.Collections.Generic;
     using System.Collections.ObjectModel;
     using System.Linq;
@@ -22,6 +23,9 @@ namespace De.DorraRo.Model
             this.Rectangle = new LantavoRelativeRectangle(0, 0, 1, 1);
             this.PrintSetting = new LantavoPrintSetting();
             this.PanelSetting = new LantavoPanelSetting();
+            this.ScalingSetting = new LantavoScalingSetting();
+            this.PlacementSetting = new LantavoPlacementSetting();
+            this.Finishing = new LantavoFinishingSetting();
             this.EffectiveScalingPlacement = new LantavoEffectiveScalingPlacement();
         }
 
@@ -116,6 +120,18 @@ namespace De.DorraRo.Model
         public LantavoPanelSetting PanelSetting { get; set; }
 
         [DataMember]
+        public LantavoScalingSetting ScalingSetting { get; set; }
+
+        [DataMember]
+        public LantavoPlacementSetting PlacementSetting { get; set; }
+
+        [DataMember]
+        public LantavoFinishingSetting Finishing { get; set; }
+
+        /// <summary>
+        /// The result of <see cref="CalculateEffectiveScalingPlacement"/>.
+        /// </summary>
+        [DataMember]
         public LantavoEffectiveScalingPlacement EffectiveScalingPlacement { get; set; }
 
         /// <summary>
@@ -170,6 +186,109 @@ namespace De.DorraRo.Model
         }
 
         /// <summary>
+        /// Works out <see cref="EffectiveScalingPlacement"/> from the scaling, placement, rotation and
+        /// folding settings and the page size. The calculation has no cache, so it runs whether or not
+        /// <paramref name="force"/> is set.
+        /// </summary>
+        public void CalculateEffectiveScalingPlacement(bool force)
+        {
+            var pageSize = this.JobPage?.PageDetail?.Size ?? new LantavoMillimeterSize();
+            double width = this.Rectangle.Size.Width * pageSize.Width;
+            double height = this.Rectangle.Size.Height * pageSize.Height;
+
+            var result = new LantavoEffectiveScalingPlacement
+            {
+                ScalingFactor = this.CalculateScalingFactor(width, height),
+                OutputRotation = ResolveRotation(this.UserRotation, width, height),
+                OutputAnchorRoll = this.PlacementSetting?.AnchorRoll ?? LantavoAnchorRoll.Default,
+            };
+            if (this.PlacementSetting?.Border != null)
+            {
+                result.OutputWhiteBorder.CopyContent(this.PlacementSetting.Border);
+            }
+
+            // A folded area takes program, delay, alignment and (for an automatic rotation) the
+            // rotation of the roll width mapping its scaled short and long edge fall into.
+            var folding = this.Finishing?.Folding;
+            if (folding != null && folding.DoFolding && folding.RollWidthMappings != null)
+            {
+                double shortEdge = Math.Min(width, height) * result.ScalingFactor;
+                double longEdge = Math.Max(width, height) * result.ScalingFactor;
+                var mapping = folding.RollWidthMappings.FirstOrDefault(x => IsInRange(x.ShortEdgeRange, shortEdge) && IsInRange(x.LongEdgeRange, longEdge));
+                if (mapping != null)
+                {
+                    result.OutputFoldingProgramNumber = mapping.FoldingProgramNumber;
+                    result.OutputDelayForNextPage = mapping.DelayForNextPage;
+                    result.OutputAnchorRoll = mapping.Alignment;
+                    if (this.UserRotation == LantavoRotation.Document || this.UserRotation == LantavoRotation.Undefined)
+                    {
+                        result.OutputRotation = height >= width ? mapping.FallbackRotationPortrait : mapping.FallbackRotationLandscape;
+                    }
+                }
+            }
+
+            this.EffectiveScalingPlacement = result;
+        }
+
+        private double CalculateScalingFactor(double width, double height)
+        {
+            var scaling = this.ScalingSetting;
+            if (scaling == null || width <= 0 || height <= 0)
+            {
+                return scaling?.Factor > 0 ? scaling.Factor : 1.0d;
+            }
+
+            switch (scaling.ScaleBy)
+            {
+                case LantavoScaleBy.StandardSize:
+                    double targetWidth = scaling.Width, targetHeight = scaling.Height;
+                    var pageSize = this.Providers?.PageSizeProvider?.PageSizeHelperProvider?.FindAllListEntryById(scaling.PageSizeId);
+                    if ((targetWidth <= 0 || targetHeight <= 0) && pageSize != null)
+                    {
+                        targetWidth = pageSize.Width;
+                        targetHeight = pageSize.Height;
+                    }
+
+                    if (targetWidth <= 0 || targetHeight <= 0)
+                    {
+                        return 1.0d;
+                    }
+
+                    // The page may be turned to fit, so the better of both orientations counts.
+                    return Math.Max(Math.Min(targetWidth / width, targetHeight / height), Math.Min(targetWidth / height, targetHeight / width));
+
+                case LantavoScaleBy.ScaleToFit:
+                case LantavoScaleBy.ScaleToPrinter:
+                    var panelWidth = this.PanelSetting?.PanelWidth ?? 0;
+                    return panelWidth > 0 ? panelWidth / width : 1.0d;
+
+                default:
+                    return scaling.Factor > 0 ? scaling.Factor : 1.0d;
+            }
+        }
+
+        private static LantavoRotation ResolveRotation(LantavoRotation userRotation, double width, double height)
+        {
+            switch (userRotation)
+            {
+                case LantavoRotation.None:
+                case LantavoRotation.Rotate90:
+                case LantavoRotation.Rotate180:
+                case LantavoRotation.Rotate270:
+                    return userRotation;
+                case LantavoRotation.ToLand:
+                    return height > width ? LantavoRotation.Rotate90 : LantavoRotation.None;
+                default:
+                    return LantavoRotation.None;
+            }
+        }
+
+        private static bool IsInRange(LantavoMillimeterRange range, double value)
+        {
+            return range == null || (value >= range.Minimum && value <= range.Maximum);
+        }
+
+        /// <summary>
         /// The colour mode the area is printed in: the print quality's mode, or for Auto the mode the
         /// page detection found (colour when nothing was found).
         /// </summary>
@@ -183,6 +302,15 @@ namespace De.DorraRo.Model
 
             var detected = this.JobPage?.PageDetail?.ColorMode ?? LantavoColorMode.Undefined;
             return detected == LantavoColorMode.Undefined || detected == LantavoColorMode.Auto ? LantavoColorMode.Color : detected;
+        }
+
+        protected override void SetProviders(ILantavoProviders providers)
+        {
+            base.SetProviders(providers);
+            if (this.Finishing != null)
+            {
+                this.Finishing.Providers = providers;
+            }
         }
 
         public LantavoJobArea DeepCloneWithoutParent()

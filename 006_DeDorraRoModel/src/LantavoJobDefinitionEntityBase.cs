@@ -66,6 +66,37 @@ namespace De.DorraRo.Model
             }
         }
 
+        /// <summary>
+        /// The providers the entity resolves presets and validations with; not part of the contract.
+        /// </summary>
+        public ILantavoProviders Providers { get; set; }
+
+        /// <summary>
+        /// Gives the providers to this entity and every entity below it.
+        /// </summary>
+        public void SetProvidersRecursively(ILantavoProviders providers)
+        {
+            this.CallOnObjectGraph(x => ((LantavoJobDefinitionEntityBase)x).SetProviders(providers));
+        }
+
+        /// <summary>
+        /// Completes this entity and every entity below it after it arrived or was created (e.g. checks
+        /// values with the providers); call it after <see cref="SetProvidersRecursively"/>.
+        /// </summary>
+        public void InitializeManuallyRecursively()
+        {
+            this.CallOnObjectGraph(x => ((LantavoJobDefinitionEntityBase)x).InitializeManually());
+        }
+
+        protected virtual void SetProviders(ILantavoProviders providers)
+        {
+            this.Providers = providers;
+        }
+
+        protected virtual void InitializeManually()
+        {
+        }
+
         public void FixTemporaryIdsOnObjectGraph()
         {
             this.CallOnObjectGraph(null, null, FixTemporaryId, null);

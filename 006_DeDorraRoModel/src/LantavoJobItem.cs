@@ -174,6 +174,20 @@ namespace De.DorraRo.Model
 
         #endregion
 
+        protected override void SetProviders(ILantavoProviders providers)
+        {
+            base.SetProviders(providers);
+            if (this.AccountingSetting != null)
+            {
+                this.AccountingSetting.Providers = providers;
+            }
+        }
+
+        protected override void InitializeManually()
+        {
+            this.AccountingSetting?.Refresh();
+        }
+
         #region Statuses
 
         /// <summary>

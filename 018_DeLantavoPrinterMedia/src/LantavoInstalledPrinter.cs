@@ -44,6 +44,38 @@ namespace De.Lantavo.Printer
         public Collection<LantavoColorantColor> PossibleMonochromePlaneColorants { get; set; }
 
         /// <summary>
+        /// The edges of the sheet the printer cannot print on (mm); null when the printer reports none.
+        /// </summary>
+        [DataMember]
+        public LantavoMargin HardwareMargin { get; set; }
+
+        /// <summary>
+        /// The margin of the given type: the hardware margin for the printable-area types, no margin
+        /// for the sheet (paper edge) types.
+        /// </summary>
+        public LantavoMargin PrinterMargin(LantavoMarginType marginType)
+        {
+            switch (marginType)
+            {
+                case LantavoMarginType.Hardware:
+                case LantavoMarginType.PrintMargin:
+                case LantavoMarginType.Printable:
+                    return this.HardwareMargin ?? new LantavoMargin();
+                default:
+                    return new LantavoMargin();
+            }
+        }
+
+        /// <summary>
+        /// <see cref="PrinterMargin"/> as a border.
+        /// </summary>
+        public LantavoMillimeterBorder PrinterMillimeterBorder(LantavoMarginType marginType)
+        {
+            var margin = this.PrinterMargin(marginType);
+            return new LantavoMillimeterBorder(margin.Top, margin.Left, margin.Bottom, margin.Right);
+        }
+
+        /// <summary>
         /// The media type slots the printer offers, null without slots.
         /// </summary>
         public IEnumerable<LantavoMediaTypeSlot> AvailableMediaTypeSlots
