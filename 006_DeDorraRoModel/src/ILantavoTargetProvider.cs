@@ -2,10 +2,9 @@ namespace De.DorraRo.Model
 {
     using System.Collections.Generic;
     using System.Collections.ObjectModel;
-    using De.Lantavo.Printer;
 
     /// <summary>
-    /// Gives the targets (printers) and the sizes, borders and placement their media allow.
+    /// Gives the model the targets (printers) and the sizes and borders they can print.
     /// </summary>
     public interface ILantavoTargetProvider
     {
@@ -25,6 +24,9 @@ namespace De.DorraRo.Model
 
         LantavoMillimeterBorder GetPrinterBorder(long targetId, LantavoMarginType marginType);
 
+        /// <summary>
+        /// The placement the target uses.
+        /// </summary>
         LantavoPlacement GetPlacement(long targetId);
     }
 }
