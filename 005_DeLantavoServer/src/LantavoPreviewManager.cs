@@ -10,7 +10,6 @@ using De.DorraRo.Exceptions;
 using De.DorraRo.FileSystem;
 using De.DorraRo.Model;
 using De.Lantavo.GraphicsEngine;
-using De.Lantavo.GraphicsEngine.Exceptions;
 using Ninject;
 
 namespace De.Lantavo.Server

@@ -9,11 +9,8 @@ using System.Threading.Tasks;
 using De.DorraRo;
 using De.DorraRo.Exceptions;
 using De.DorraRo.FileSystem;
-using De.DorraRo.Mailbox;
 using De.DorraRo.Model;
-using De.DorraRo.Network;
 using De.MidaNor;
-using De.Lantavo.Server.Mailbox;
 
 namespace De.Lantavo.Server
 {

@@ -10,7 +10,6 @@ using System.Threading.Tasks;
 using Ninject;
 using De.DorraRo;
 using De.DalnoVel;
-using De.DorraRo.Interop;
 using De.DorraRo.Localization;
 using De.DorraRo.Model;
 using De.Lantavo.Printer;

@@ -9,11 +9,7 @@ namespace De.Lantavo.Server.Logic
 
     using Ninject;
 
-    using De.Lantavo.Api;
     using De.DorraRo;
-    using De.DorraRo.NetTools;
-    using De.Lantavo.Server.Interface;
-    using De.Lantavo.Server.Logic.JobManagerLogic.JobManagerCallback.JobManagerCallbackParameters;
 
     /// <summary>
     /// This splits the existing manager and puts some runtime functions into this((internal) class.

@@ -6,17 +6,7 @@ using System.Security;
 using System.ServiceModel;
 using De.DorraRo;
 using De.DorraRo.Exceptions;
-using De.DorraRo.Job.Encryption;
-using De.DorraRo.Messages;
 using De.DorraRo.Model;
-using De.DorraRo.NotificationMessages;
-using De.DorraRo.Pdf;
-using De.DorraRo.PrintTicket;
-using De.DorraRo.Protocols;
-using De.DorraRo.LantavoGraphic;
-using De.Lantavo.Server.Execution.JobFileProcessing;
-using De.Lantavo.Server.Protocol;
-using De.Lantavo.TargetManagement;
 using Ninject;
 
 namespace De.Lantavo.Server.Logic

@@ -8,14 +8,8 @@ using System.Data.Entity.Core;
 using System.Linq;
 using System.Threading.Tasks;
 using De.DorraRo;
-using De.DorraRo.BasicExtensions;
-using De.DorraRo.ClustePrinting;
 using De.DorraRo.Exceptions;
 using De.DorraRo.Model;
-using De.Lantavo.PublicDecoder;
-using De.Lantavo.Server.Properties;
-using De.Lantavo.Server.Utilities;
-using De.DorraRo.Configuration;
 using De.Lantavo.Printer;
 using De.Lantavo.Persistence;
 

@@ -1,7 +1,6 @@
 using De.DorraRo;
 using De.DorraRo.Model;
 using De.Lantavo.Persistence;
-using De.Lantavo.Server.Logic.TemplateEDP;
 using Ninject;
 using System;
 using System.Collections.Generic;
@@ -13,9 +12,6 @@ using System.Collections.ObjectModel;
 using System.Threading;
 using System.Threading.Tasks;
 using System.ComponentModel;
-using De.Lantavo.Server.Logic.PlanningEDP;
-using De.DorraRo.JobTicketImport;
-using De.DorraRo.Jdf;
 
 namespace De.Lantavo.Server.Logic
 {

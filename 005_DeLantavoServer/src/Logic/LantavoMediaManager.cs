@@ -2,7 +2,6 @@ using De.DorraRo;
 using De.DorraRo.FileSystem;
 using De.DorraRo.Localization;
 using De.DorraRo.Model;
-using De.DorraRo.Tags;
 using De.Lantavo.Printer;
 using Ninject;
 using System;

@@ -15,7 +15,6 @@ namespace De.Lantavo.Server.Logic
     using De.DorraRo;
     using De.DorraRo.Localization;
     using De.DorraRo.Model;
-    using De.Lantavo.JobDefinition;
     using De.Lantavo.Printer;
     using Ninject;
     using PdfSharp.Pdf;

@@ -8,7 +8,6 @@ using De.DalnoVel;
 using De.DorraRo.Exceptions;
 using De.DorraRo.FileSystem;
 using De.DorraRo.Model;
-using De.DorraRo.Model.Process;
 using De.Lantavo.GraphicsEngine;
 using De.MidaNor;
 using De.Lantavo.Printer;

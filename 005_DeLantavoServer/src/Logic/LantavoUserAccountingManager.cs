@@ -3,7 +3,6 @@ using De.DalnoVel;
 using De.DorraRo.Crypto;
 using De.DorraRo.Model;
 using De.Lantavo.Persistence;
-using De.Lantavo.ServiceInterface;
 using Ninject;
 using System;
 using System.Collections.Generic;

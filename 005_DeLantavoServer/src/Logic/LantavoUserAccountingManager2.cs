@@ -1,7 +1,6 @@
 using De.DorraRo;
 using De.DorraRo.Crypto;
 using De.DorraRo.Model;
-using De.Lantavo.Server.Logic.Job;
 using Ninject;
 using System;
 using System.Collections.Generic;
