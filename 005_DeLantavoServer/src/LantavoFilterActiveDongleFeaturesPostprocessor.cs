@@ -6,7 +6,6 @@ namespace De.Lantavo.Server
 
     using De.DorraRo;
     using De.DorraRo.Model;
-    using De.Lantavo.Server.LantavoAuthorizationService;
     using De.Lantavo.Server.Mappings;
 
     /// <summary>

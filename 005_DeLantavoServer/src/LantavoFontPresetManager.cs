@@ -160,7 +160,8 @@ namespace De.Lantavo.Server
       }
       if (listEntry != null)
       {
-        listEntry.CopyContentFrom(fontEntry, true);
+        fontEntry.Id = listEntry.Id;
+        listEntry.CopyContentFrom(fontEntry);
         listEntry.IsVisible = true;
         return true;
       }

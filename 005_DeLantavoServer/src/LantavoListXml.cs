@@ -217,14 +217,85 @@ namespace De.Lantavo.Server
 
         public event EventHandler<EventArgs> ListChanged;
 
-        private void OnListChanged(EventArgs e)
+        protected void OnListChanged(EventArgs e)
         {
             ListChanged.Raise(this, e);
         }
 
-        private void OnListChanged()
+        protected void OnListChanged()
         {
             OnListChanged(EventArgs.Empty);
+        }
+
+        /// <summary>
+        /// Adds an entry and writes the file; an entry without id (0) gets the next free id of the list's range.
+        /// False when an entry with its id is already in the list or the range is full.
+        /// </summary>
+        public virtual bool AddListEntry(T listEntry)
+        {
+            if (listEntry == null)
+                throw new ArgumentNullException("listEntry");
+
+            _readerWriterLock.EnterWriteLock();
+            try
+            {
+                if (listEntry.Id == 0)
+                {
+                    var nextId = _list.Count > 0 ? Math.Max(_list.Max(e => e.Id) + 1, _baseId) : _baseId;
+                    if (nextId - _baseId >= _maximumCountEntries)
+                    {
+                        LantavoTracer.TraceWarning("The list {0} is full.", _targetXmlPath);
+                        return false;
+                    }
+                    listEntry.Id = nextId;
+                }
+                else if (_list.Any(e => e.Id == listEntry.Id))
+                {
+                    return false;
+                }
+
+                listEntry.ReaderWriterLock = _readerWriterLock;
+                _list.Add(listEntry);
+                _list.Sort((x, y) => x.Id.CompareTo(y.Id));
+                WriteXmlFile();
+            }
+            finally
+            {
+                _readerWriterLock.ExitWriteLock();
+            }
+
+            OnListChanged();
+            return true;
+        }
+
+        /// <summary>
+        /// Replaces the entry with the same id and writes the file; false when the list has no entry with its id.
+        /// </summary>
+        public virtual bool UpdateListEntry(T listEntry)
+        {
+            if (listEntry == null)
+                throw new ArgumentNullException("listEntry");
+
+            _readerWriterLock.EnterWriteLock();
+            try
+            {
+                var index = _list.FindIndex(e => e.Id == listEntry.Id);
+                if (index < 0)
+                {
+                    return false;
+                }
+
+                listEntry.ReaderWriterLock = _readerWriterLock;
+                _list[index] = listEntry;
+                WriteXmlFile();
+            }
+            finally
+            {
+                _readerWriterLock.ExitWriteLock();
+            }
+
+            OnListChanged();
+            return true;
         }
 
         /// <summary>

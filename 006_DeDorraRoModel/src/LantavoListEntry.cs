@@ -168,6 +168,7 @@ namespace De.DorraRo.Model
 
         [XmlIgnore]
         [IgnoreDataMember]
+        [System.ComponentModel.DataAnnotations.Schema.NotMapped]
         public ReaderWriterLockSlim ReaderWriterLock { get; set; }
 
         #endregion Properties

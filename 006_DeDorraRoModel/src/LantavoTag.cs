@@ -5,24 +5,11 @@ namespace De.DorraRo.Model
     using De.DorraRo;
 
     /// <summary>
-    /// A tag of media or print modes.
+    /// A tag of media or print modes: a list entry (id, display name, localization key, active flag, tag type) of the
+    /// tag presets.
     /// </summary>
     [DataContract]
-    public class LantavoTag
+    public class LantavoTag : LantavoListEntry
     {
-        [DataMember]
-        public long Id { get; set; }
-
-        [DataMember]
-        public string DisplayName { get; set; }
-
-        [DataMember]
-        public string LocalizationKey { get; set; }
-
-        [DataMember]
-        public bool IsActive { get; set; }
-
-        [DataMember]
-        public LantavoTagType TagType { get; set; }
     }
 }
