@@ -1,5 +1,3 @@
-using De.DorraRo.Interface;
-
 namespace De.Lantavo.Client.Common.Controllers {
     /// <summary>
     /// Contains all possible <see cref="ILantavoJobInfo"/> ChangedActions.

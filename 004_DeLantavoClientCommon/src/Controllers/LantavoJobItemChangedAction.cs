@@ -1,5 +1,3 @@
-using De.DorraRo.Interface;
-
 namespace De.Lantavo.Client.Common.Controllers {
     /// <summary>
     /// Contains all possible <see cref="ILantavoJobItem"/> ChangedActions.
@@ -19,5 +17,9 @@ namespace De.Lantavo.Client.Common.Controllers {
         /// If an item got replaced.
         /// </summary>
         Replace,
+
+        ItemAdded = Add,
+        ItemRemoved = Remove,
+        ItemChanged = Replace,
     }
 }
