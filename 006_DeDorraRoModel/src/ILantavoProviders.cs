@@ -21,6 +21,24 @@ namespace De.DorraRo.Model
 
         ILantavoPsPresetProvider PsPresetProvider { get; set; }
 
-        ILantavoFoldingPresetProvider FoldingPresetProvider { get; set; }
+        ILantavoWorkflowSettingsProvider WorkflowSettingProvider { get; set; }
+
+        ILantavoTargetProvider TargetProvider { get; set; }
+
+        ILantavoMediaSizeProvider MediaSizeProvider { get; set; }
+
+        ILantavoFileDetailsProvider FileDetailsProvider { get; set; }
+
+        ILantavoPreviewProvider PreviewProvider { get; set; }
+
+        ILantavoPreviewSourceProvider PreviewSourceProvider { get; set; }
+
+        ILantavoStampPresetProvider StampPresetProvider { get; set; }
+
+        ILantavoListEntryProvider<LantavoFileFormatOutputPreset> FileFormatOutputPresetProvider { get; set; }
+
+        ILantavoListEntryProvider<LantavoFoldingPreset> FoldingPresetProvider { get; set; }
+
+        ILantavoListEntryProvider<LantavoFontEntry> FontPresetProvider { get; set; }
     }
 }
