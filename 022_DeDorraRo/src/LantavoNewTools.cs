@@ -407,16 +407,19 @@ namespace De.DorraRo
         #region Platform and network
 
         /// <summary>
-        /// The platform this process runs on.
+        /// The platform this process runs on, by its bitness: the graphics engine runs in 64-bit processes of any system.
         /// </summary>
         public static LantavoPlatform GetPlatform()
         {
-            if (Environment.OSVersion.Platform != PlatformID.Win32NT)
-            {
-                return LantavoPlatform.Other;
-            }
-
             return Environment.Is64BitProcess ? LantavoPlatform.Win64 : LantavoPlatform.Win32;
+        }
+
+        /// <summary>
+        /// Whether this process runs on Windows.
+        /// </summary>
+        public static bool IsWindows()
+        {
+            return Environment.OSVersion.Platform == PlatformID.Win32NT;
         }
 
         /// <summary>

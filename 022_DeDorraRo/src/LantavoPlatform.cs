@@ -5,13 +5,10 @@ namespace De.DorraRo
     /// </summary>
     public enum LantavoPlatform
     {
-        /// <summary>Windows, 32-bit process.</summary>
+        /// <summary>32-bit process.</summary>
         Win32,
 
-        /// <summary>Windows, 64-bit process.</summary>
+        /// <summary>64-bit process.</summary>
         Win64,
-
-        /// <summary>Any other platform (e.g. Linux).</summary>
-        Other,
     }
 }

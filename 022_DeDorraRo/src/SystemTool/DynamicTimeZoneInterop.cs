@@ -18,7 +18,7 @@ namespace De.DorraRo.SystemTool
                 throw new ArgumentNullException(nameof(timeZone));
             }
 
-            if (LantavoNewTools.GetPlatform() == LantavoPlatform.Other)
+            if (!LantavoNewTools.IsWindows())
             {
                 throw new PlatformNotSupportedException("The time zone of the computer cannot be set here.");
             }

@@ -120,7 +120,7 @@ namespace De.DorraRo.SystemTool
         /// </summary>
         public static LantavoWmiResult Reboot()
         {
-            bool isWindows = LantavoNewTools.GetPlatform() != LantavoPlatform.Other;
+            bool isWindows = LantavoNewTools.IsWindows();
             LantavoTracer.TraceInfo("Restarting the computer.");
             using (Process.Start("shutdown", isWindows ? "/r /t 0" : "-r now"))
             {

@@ -13,7 +13,7 @@ namespace De.DorraRo.SystemTool
         /// </summary>
         public static void SetTime(DateTime time)
         {
-            if (LantavoNewTools.GetPlatform() == LantavoPlatform.Other)
+            if (!LantavoNewTools.IsWindows())
             {
                 throw new PlatformNotSupportedException("The clock of the computer cannot be set here.");
             }

@@ -1,4 +1,6 @@
 using System.Collections.Generic;
+using System.Drawing;
+using System.IO;
 using System.Linq;
 using De.DorraRo.Model;
 using De.Lantavo.GraphicsEngine;
@@ -37,6 +39,68 @@ namespace De.Lantavo.Tests.Engine
             Assert.Equal(300 / page.Resolution.VerticalDpi * 25.4, page.Size.Height, 1);
             Assert.Equal(LantavoColorMode.FullColor, page.ColorMode);
             Assert.Single(finished.PageDetails);
+        }
+
+        [Fact]
+        public void PreviewWritesAnImageOfThePreviewSize()
+        {
+            string png = this._engine.CreatePng("preview.png", 400, 200, 100);
+            string output = Path.Combine(this._engine.Folder, "preview-out.png");
+            var parameter = new LantavoGffCommandParameterPreview(LantavoGffCommandPriority.Normal, png, LantavoFileType.PixelBasedFile, LantavoImageDataFormat.Png, 0,
+                new LantavoMillimeterRectangle(0, 0, 101.6, 50.8), "preview", 100, 50, output, new LantavoResolution(100), null);
+
+            LantavoExecutingCommandEventArgs result;
+            Assert.True(this._engine.Run(parameter, out result));
+
+            using (var preview = new Bitmap(output))
+            {
+                Assert.Equal(100, preview.Width);
+                Assert.Equal(50, preview.Height);
+                Assert.Equal(Color.Red.ToArgb(), preview.GetPixel(10, 25).ToArgb());
+                Assert.Equal(Color.Blue.ToArgb(), preview.GetPixel(90, 25).ToArgb());
+            }
+        }
+
+        [Fact]
+        public void PreviewTilesWriteOneFilePerTile()
+        {
+            string png = this._engine.CreatePng("tiles.png", 200, 100, 100);
+            var tiles = new[]
+            {
+                new LantavoGffPreviewTile(new LantavoPixelRectangle(0, 0, 100, 100), 1, Path.Combine(this._engine.Folder, "tile-left"), "png"),
+                new LantavoGffPreviewTile(new LantavoPixelRectangle(100, 0, 100, 100), 0.5, Path.Combine(this._engine.Folder, "tile-right"), "png"),
+            };
+            var parameter = new LantavoGffCommandParameterPreviewTiles(LantavoGffCommandPriority.Normal, png, LantavoFileType.PixelBasedFile, LantavoColorManagementColorSpace.RGB,
+                LantavoImageDataFormat.Png, 0, new LantavoMillimeterRectangle(0, 0, 50.8, 25.4), "tiles", 200, 100, tiles, new LantavoResolution(100), null,
+                new LantavoResolution(100), null, null, null, null, null, LantavoColorMode.FullColor, null, null, null, null, 1, 1);
+
+            LantavoExecutingCommandEventArgs result;
+            Assert.True(this._engine.Run(parameter, out result));
+
+            using (var left = new Bitmap(Directory.GetFiles(this._engine.Folder, "tile-left*").Single()))
+            using (var right = new Bitmap(Directory.GetFiles(this._engine.Folder, "tile-right*").Single()))
+            {
+                Assert.Equal(100, left.Width);
+                Assert.Equal(Color.Red.ToArgb(), left.GetPixel(50, 50).ToArgb());
+                Assert.Equal(50, right.Width);
+                Assert.Equal(Color.Blue.ToArgb(), right.GetPixel(25, 25).ToArgb());
+            }
+        }
+
+        [Fact]
+        public void HistogramCountsTheColoursOfTheImage()
+        {
+            string png = this._engine.CreatePng("histogram.png", 100, 10, 100);
+            var parameter = new LantavoGffCommandParameterHistogram(LantavoGffCommandPriority.Normal, png, LantavoFileType.PixelBasedFile, LantavoImageDataFormat.Png, 0,
+                new LantavoMillimeterRectangle(0, 0, 25.4, 2.54), "histogram", new LantavoResolution(100), LantavoColorManagementColorSpace.RGB, null, null);
+
+            LantavoExecutingCommandEventArgs result;
+            Assert.True(this._engine.Run(parameter, out result));
+
+            var histogram = Assert.IsType<LantavoHistogramRgb>(result.Result);
+            Assert.Equal(500, histogram.RedChannel.HistogramData[255]);
+            Assert.Equal(500, histogram.BlueChannel.HistogramData[255]);
+            Assert.Equal(1000, histogram.GreenChannel.HistogramData[0]);
         }
     }
 }
