@@ -3,6 +3,7 @@ namespace De.Lantavo.Server
     using System;
 
     using De.DorraRo;
+    using De.DorraRo.Model;
 
     /// <summary>
     /// Event data for a job item deletion query; it carries the target, the item and the requested
