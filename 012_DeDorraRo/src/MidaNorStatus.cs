@@ -4,18 +4,19 @@ namespace De.DorraRo
     using System.Runtime.Serialization;
 
     /// <summary>
-    /// The state of a mailbox.
+    /// The state of a mailbox; a valid authentication is a flag besides the state.
     /// </summary>
+    [Flags]
     [DataContract]
     public enum MidaNorStatus
     {
         [EnumMember]
-        NotInitialized,
+        NotInitialized = 0,
         [EnumMember]
-        Ready,
+        Ready = 1,
         [EnumMember]
-        Busy,
+        Busy = 2,
         [EnumMember]
-        HasValidAuthentication
+        HasValidAuthentication = 4
     }
 }
