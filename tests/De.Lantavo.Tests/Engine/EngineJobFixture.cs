@@ -32,7 +32,7 @@ namespace De.Lantavo.Tests.Engine
         public string Folder { get; }
 
         /// <summary>
-        /// A PNG of the given pixel size and resolution: left half red, right half blue.
+        /// A PNG (a TIFF for a name ending ".tif") of the given pixel size and resolution: left half red, right half blue.
         /// </summary>
         public string CreatePng(string name, int width, int height, float dpi)
         {
@@ -45,7 +45,7 @@ namespace De.Lantavo.Tests.Engine
                     graphics.FillRectangle(Brushes.Red, 0, 0, width / 2, height);
                     graphics.FillRectangle(Brushes.Blue, width / 2, 0, width - width / 2, height);
                 }
-                bitmap.Save(path, ImageFormat.Png);
+                bitmap.Save(path, name.EndsWith(".tif", StringComparison.Ordinal) ? ImageFormat.Tiff : ImageFormat.Png);
             }
             return path;
         }
@@ -56,7 +56,7 @@ namespace De.Lantavo.Tests.Engine
         public bool Run(LantavoGffCommandParameter parameter, out LantavoExecutingCommandEventArgs result)
         {
             this.Manager.AddCommandFromParameter(parameter);
-            var deadline = DateTime.UtcNow.AddSeconds(60);
+            var deadline = DateTime.UtcNow.AddSeconds(30);
             while (!this._finished.TryGetValue(parameter.Tag, out result))
             {
                 Assert.True(DateTime.UtcNow < deadline, "The engine did not finish " + parameter.Tag);

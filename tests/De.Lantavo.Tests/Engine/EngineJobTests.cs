@@ -102,5 +102,47 @@ namespace De.Lantavo.Tests.Engine
             Assert.Equal(500, histogram.BlueChannel.HistogramData[255]);
             Assert.Equal(1000, histogram.GreenChannel.HistogramData[0]);
         }
+
+        [Fact]
+        public void DitheringWritesThePrintObjectAsPgfFile()
+        {
+            var printObject = this.PrintObject(this._engine.CreatePng("dither.tif", 200, 100, 100));
+            string output = Path.Combine(this._engine.Folder, "dither.pgf");
+            var parameter = new LantavoGffCommandParameterDither(LantavoGffCommandPriority.Normal, printObject, output, new LantavoIccContainer(), "dither", null);
+
+            LantavoExecutingCommandEventArgs result;
+            Assert.True(this._engine.Run(parameter, out result), result.Result?.ToString());
+
+            Assert.True(new FileInfo(output).Length > 0);
+        }
+
+        /// <summary>
+        /// A print object of the whole first page of a raster file, printed at its own resolution.
+        /// </summary>
+        private LantavoPrintObject PrintObject(string file)
+        {
+            var page = new LantavoRasterPageDetail { Resolution = new LantavoResolution(100), ColorMode = LantavoColorMode.Color };
+            page.Size.Update(50.8, 25.4);
+            var printObject = new LantavoPrintObject
+            {
+                CoreDetail = new LantavoPrintObjectCoreDetail { LocalFileName = file },
+                FileType = LantavoFileType.Tiff,
+                ImageDataFormat = LantavoImageDataFormat.Tif,
+                PageDetail = page,
+                MediaPrintModeVersionPath = new LantavoMediaPrintModeVersionPath
+                {
+                    PrintMode = new LantavoPrintMode(),
+                    PrintModeVersion = new LantavoPrintModeVersion { ResolutionX = 100, ResolutionY = 100, RenderDpi = 100, Planes = 1 },
+                },
+                AreaRectangle = new LantavoMillimeterRectangle(0, 0, 50.8, 25.4),
+                PanelRectangle = new LantavoMillimeterRectangle(0, 0, 50.8, 25.4),
+                PrinterBorder = new LantavoMillimeterBorderPlain(),
+                Scaling = 1,
+                JobTitle = "engine test",
+            };
+            printObject.PrintQualitySetting.ColorMode = LantavoColorMode.Color;
+            new LantavoPrintTask().PrintObjects.Add(printObject);
+            return printObject;
+        }
     }
 }
