@@ -97,7 +97,7 @@ namespace De.Lantavo.Server
                         {
                             // build an image from the stream
                             stream = new MemoryStream(imageData);
-                            image = XImage.FromGdiPlusImage(Image.FromStream(stream));
+                            image = XImage.FromStream(stream);
                             // Pixels are converted to points at 72 points per inch. For example,
                             // 300 px at 150 dpi gives 144 pt. Both dimensions use the horizontal
                             // resolution.
@@ -117,7 +117,7 @@ namespace De.Lantavo.Server
                     }
 
                     // create title font and text formatter
-                    var fontTitle = new XFont(fontName, 20, XFontStyle.Regular, options);
+                    var fontTitle = new XFont(fontName, 20, XFontStyleEx.Regular, options);
                     var formatter = new XTextFormatter(gfx);
 
                     // draw the title
@@ -137,7 +137,7 @@ namespace De.Lantavo.Server
                     
 
                     // create text font and draw content
-                    var fontText = new XFont(fontName, 14, XFontStyle.Regular, options);
+                    var fontText = new XFont(fontName, 14, XFontStyleEx.Regular, options);
                     var boundingRect = new XRect(50, headerHeight + 20, pageWidth - 100, pageHeight - headerHeight - 50);
                     formatter.DrawString(text, fontText, XBrushes.Black, boundingRect, XStringFormats.TopLeft);
                 }
