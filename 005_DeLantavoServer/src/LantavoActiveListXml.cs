@@ -18,19 +18,53 @@ namespace De.Lantavo.Server
         public LantavoActiveListXml(string listDirectory, string listFileName, int version, bool enableRead, bool enableWrite, int baseId, int maximumCountEntries, ReaderWriterLockSlim readerWriterLock)
             : base(listDirectory, listFileName, version, enableRead, enableWrite, baseId, maximumCountEntries, true, readerWriterLock)
         {
-            this._idActiveList = new LantavoIdActiveListXml(listDirectory, "active_" + listFileName, readWrite: true, createIfNotFound: true, readerWriterLock: readerWriterLock);
+            this._idActiveList = new LantavoIdActiveListXml(listDirectory, "active_" + listFileName, enableRead: true, enableWrite: true, readerWriterLock: readerWriterLock);
+            foreach (var listEntry in this.List)
+            {
+                this.ApplyIsActive(listEntry);
+            }
         }
 
-        public event EventHandler<EventArgs> ListChanged;
-
-        private void OnListChanged(EventArgs e)
+        /// <summary>
+        /// Adds an entry; its active flag and order come from the "active_" file when that file
+        /// knows its id.
+        /// </summary>
+        public override bool AddListEntry(T listEntry)
         {
-            LantavoNewToolsPortable.Raise(ListChanged, this, e);
+            var result = base.AddListEntry(listEntry);
+            if (result)
+            {
+                this.ApplyIsActive(listEntry);
+            }
+
+            return result;
         }
 
-        private void OnListChanged()
+        /// <summary>
+        /// Replaces an entry and keeps its active flag and order in the "active_" file.
+        /// </summary>
+        public override bool UpdateListEntry(T listEntry)
         {
-            OnListChanged(EventArgs.Empty);
+            var result = base.UpdateListEntry(listEntry);
+            if (result)
+            {
+                this._idActiveList.SetIsActive(listEntry.Id, listEntry.IsActive, listEntry.Order);
+            }
+
+            return result;
+        }
+
+        private void ApplyIsActive(T listEntry)
+        {
+            if (this._idActiveList.CheckIsActive(listEntry.Id))
+            {
+                listEntry.IsActive = this._idActiveList.GetIsActive(listEntry.Id);
+                listEntry.Order = this._idActiveList.GetOrder(listEntry.Id);
+            }
+            else
+            {
+                this._idActiveList.SetIsActive(listEntry.Id, listEntry.IsActive, listEntry.Order);
+            }
         }
 
         /// <summary>
@@ -50,7 +84,7 @@ namespace De.Lantavo.Server
             this.ReaderWriterLock.EnterUpgradeableReadLock();
             try
             {
-                result = this.List.Remove(listEntrySource);
+                result = this.RemoveFromList(listEntrySource);
             }
             finally
             {

@@ -6,9 +6,7 @@ namespace De.Lantavo.Server
     using System.IO;
 
     using De.DorraRo;
-    using De.DorraRo.CollectorVisitor;
     using De.DorraRo.Model;
-    using De.DorraRo.WS;
 
     /// <summary>
     /// Holds the built-in ICC colour profiles plus any custom .icm/.icc files found in the

@@ -4,9 +4,7 @@ namespace De.Lantavo.Server
     using System.Linq.Expressions;
 
     using De.DorraRo;
-    using De.DorraRo.CollectorVisitor;
     using De.DorraRo.Model;
-    using De.DorraRo.WS;
 
     /// <summary>
     /// Manages the e-mail print presets. No built-in presets are added; all entries come through

@@ -28,7 +28,7 @@ namespace De.Lantavo.Server
 		/// </summary>
 		[Inject]
 		public LantavoFileFormatOutputPresetManager(ILantavoSessionManager sessionManager, ILantavoSettingManager settingManager)
-			: base(LantavoChanges.FileFormatOutputPresets, "file_format_output_presets.xml", sessionManager, settingManager)
+			: base(LantavoChanges.FileFormatOutputPresets, "file_format_output_presets.xml", sessionManager, settingManager, true, null, true)
 		{
 			// do nothing
 		}

@@ -1,9 +1,7 @@
 using System;
 using System.Linq;
 using De.DorraRo;
-using De.DorraRo.Module.JobManagement;
 using De.DorraRo.Model;
-using De.Lantavo.Localization;
 
 namespace De.Lantavo.Server
 {

@@ -13,7 +13,7 @@ namespace De.Lantavo.Server
     /// every read or write of the list and the lock flag goes through the shared reader/writer
     /// lock.
     /// </summary>
-    public class LantavoListXml<T> : ILantavoList<T> 
+    public partial class LantavoListXml<T> : ILantavoList<T> 
         where T : ILantavoListEntry
     {
         private readonly string _targetXmlPath;
@@ -222,7 +222,7 @@ namespace De.Lantavo.Server
             ListChanged.Raise(this, e);
         }
 
-        private void OnListChanged()
+        protected void OnListChanged()
         {
             OnListChanged(EventArgs.Empty);
         }

@@ -2,13 +2,8 @@ using System;
 using System.Globalization;
 using System.Xml.Serialization;
 using De.DorraRo;
-using De.DorraRo.Processes;
 using De.DorraRo.Exceptions;
 using De.DorraRo.Model;
-using De.DorraRo.PrintSettings;
-using De.DorraRo.Collections;
-using De.DorraRo.Jobs;
-using De.DorraRo.DataCarriers;
 using Ninject;
 
 namespace De.Lantavo.Server

@@ -1,13 +1,8 @@
 using System;
 using System.Xml.Serialization;
 using De.DorraRo;
-using De.DorraRo.Processes;
 using De.DorraRo.Exceptions;
-using De.DorraRo.Jobs;
 using De.DorraRo.Model;
-using De.DorraRo.PrintSettings;
-using De.DorraRo.Collections;
-using De.DorraRo.DataCarriers;
 using Ninject;
 
 namespace De.Lantavo.Server
@@ -194,7 +189,7 @@ namespace De.Lantavo.Server
             linePhotoColorGamma.Gamma.Value2 = 1.0;
             linePhotoColor.SnapGrey.InputSaturationLow = 15;
             var linePhotoColorSs = linePhotoColor.SharpSmooth;
-            linePhotoColorSs.Mode = LantavoSharpSmoothMode.AdaptiveSharp;
+            linePhotoColorSs.Mode = LantavoSharpSmoothMode.Adaptive;
             linePhotoColorSs.AdaptiveSharpLevel = 200.0;
             // These adaptive sharpen and smooth limits are the same in Line/Photo and Photo, so
             // changing one of them leaves the two presets out of line.
@@ -277,7 +272,7 @@ namespace De.Lantavo.Server
             photoColorGamma.Gamma.Value2 = 1.0;
             photoColor.SnapGrey.InputSaturationLow = 0;
             var photoColorSs = photoColor.SharpSmooth;
-            photoColorSs.Mode = LantavoSharpSmoothMode.AdaptiveSharp;
+            photoColorSs.Mode = LantavoSharpSmoothMode.Adaptive;
             photoColorSs.AdaptiveSharpLevel = 200.0;
             photoColorSs.AdaptiveSharpLimit = 21.8262349908638;
             photoColorSs.AdaptiveSmoothLevel = -100.0;

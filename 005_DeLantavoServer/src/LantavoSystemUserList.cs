@@ -35,8 +35,8 @@ namespace De.Lantavo.Server
 
             // System ids start at 1 and user ids start right after the system range, so the two
             // lists never hand out the same id.
-            _systemList = new LantavoActiveListXml<T>(listDirectory, $"system_{listFileName}", version, isEditable: false, customList: false, baseId: SYSTEM_BASE_ID, SYSTEM_MAXIMUM_COUNT_ENTRIES, readerWriterLock: readerWriterLock);
-            _userList = new LantavoActiveListXml<T>(listDirectory, $"user_{listFileName}", version, isEditable: userFileEnabled, customList: userFileEnabled, baseId: USER_BASE_ID, USER_MAXIMUM_COUNT_ENTRIES, readerWriterLock: readerWriterLock);
+            _systemList = new LantavoActiveListXml<T>(listDirectory, $"system_{listFileName}", version, enableRead: false, enableWrite: false, baseId: SYSTEM_BASE_ID, SYSTEM_MAXIMUM_COUNT_ENTRIES, readerWriterLock: readerWriterLock);
+            _userList = new LantavoActiveListXml<T>(listDirectory, $"user_{listFileName}", version, enableRead: userFileEnabled, enableWrite: userFileEnabled, baseId: USER_BASE_ID, USER_MAXIMUM_COUNT_ENTRIES, readerWriterLock: readerWriterLock);
 
             _enforceOneActiveItem = enforceOneActiveItem;
             _readerWriterLock = readerWriterLock;

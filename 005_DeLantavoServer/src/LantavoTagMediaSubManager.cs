@@ -37,7 +37,7 @@ namespace De.Lantavo.Server {
         /// </summary>
         [Ninject.Inject]
         public LantavoTagMediaSubManager( ILantavoSessionManager sessionManager, ILantavoSettingManager settingManager )
-            : base( LantavoChanges.LantavoTagMedia, "media_tags.xml", sessionManager, settingManager, maxOneActiveItem: true, readerWriterLock: null, userFileEnabled: true ) {
+            : base( LantavoChanges.LantavoTagMedia, "media_tags.xml", sessionManager, settingManager, enforceOneActiveItem: true, readerWriterLock: null, userFileEnabled: true ) {
         }
 
         /// <summary>

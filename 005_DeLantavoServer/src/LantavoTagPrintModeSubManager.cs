@@ -12,7 +12,7 @@ namespace De.Lantavo.Server {
 
         [Ninject.Inject]
         public LantavoTagPrintModeSubManager( ILantavoSessionManager sessionManager, ILantavoSettingManager settingManager )
-            : base( LantavoChanges.LantavoTagPrintMode, "printmode_tags.xml", sessionManager, settingManager, maxOneActiveItem: true, readerWriterLock: null, userFileEnabled: true ) {
+            : base( LantavoChanges.LantavoTagPrintMode, "printmode_tags.xml", sessionManager, settingManager, enforceOneActiveItem: true, readerWriterLock: null, userFileEnabled: true ) {
         }
 
         protected override void InitSystemList() {

@@ -5,24 +5,10 @@ namespace De.DorraRo.Model
     using De.DorraRo;
 
     /// <summary>
-    /// A tag of media or print modes.
+    /// A tag of media or print modes: an entry of the media and print-mode tag lists.
     /// </summary>
     [DataContract]
-    public class LantavoTag
+    public class LantavoTag : LantavoListEntry
     {
-        [DataMember]
-        public long Id { get; set; }
-
-        [DataMember]
-        public string DisplayName { get; set; }
-
-        [DataMember]
-        public string LocalizationKey { get; set; }
-
-        [DataMember]
-        public bool IsActive { get; set; }
-
-        [DataMember]
-        public LantavoTagType TagType { get; set; }
     }
 }

@@ -1,6 +1,7 @@
 namespace De.DorraRo
 {
     using System;
+    using System.Runtime.Serialization;
     using System.Xml.Serialization;
 
     /// <summary>
@@ -8,6 +9,7 @@ namespace De.DorraRo
     /// written when, and which module reads it.
     /// </summary>
     [Serializable]
+    [DataContract]
     [XmlType(Namespace = "http://tempuri.org/LantavoXml.xsd")]
     [XmlRoot(Namespace = "http://tempuri.org/LantavoXml.xsd")]
     public class LantavoHeader
@@ -21,21 +23,25 @@ namespace De.DorraRo
         /// <summary>
         /// The name and version of the file.
         /// </summary>
+        [DataMember]
         public LantavoHeaderXmlFile XmlFile { get; set; }
 
         /// <summary>
         /// The module that reads the file.
         /// </summary>
+        [DataMember]
         public LantavoHeaderReaderModule ReaderModule { get; set; }
 
         /// <summary>
         /// When the file was written.
         /// </summary>
+        [DataMember]
         public DateTime CreationDate { get; set; }
 
         /// <summary>
         /// The version of the layout of a preset export file.
         /// </summary>
+        [DataMember]
         public string HeaderVersion { get; set; }
     }
 }

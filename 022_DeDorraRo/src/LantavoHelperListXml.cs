@@ -7,9 +7,10 @@ namespace De.DorraRo
 {
     /// <summary>
     /// The content of a list XML file (presets, activation lists, job templates): the header and
-    /// the list, written and read as a data contract.
+    /// the list, written and read as a data contract. The root element is named
+    /// "LantavoHelperListXml" for every list, as the preset file migration expects.
     /// </summary>
-    [DataContract]
+    [DataContract(Name = "LantavoHelperListXml")]
     public class LantavoHelperListXml<T>
     {
         [DataMember]
