@@ -26,8 +26,7 @@ namespace De.Lantavo.Server
         }
 
         /// <summary>
-        /// Adds an entry; its active flag and order come from the "active_" file when that file
-        /// knows its id.
+        /// Adds an entry; its active flag and order come from the "active_" file when that file knows its id.
         /// </summary>
         public override bool AddListEntry(T listEntry)
         {
@@ -80,7 +79,7 @@ namespace De.Lantavo.Server
 
             var result = false;
 
-            // The removal happens while only an upgradeable read lock is held, not a write lock.
+            // RemoveFromList takes the write lock for the removal inside this upgradeable read lock.
             this.ReaderWriterLock.EnterUpgradeableReadLock();
             try
             {

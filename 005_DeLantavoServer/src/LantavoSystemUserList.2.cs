@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 
+using De.DorraRo;
 using De.DorraRo.Model;
 
 namespace De.Lantavo.Server
@@ -10,8 +11,7 @@ namespace De.Lantavo.Server
         #region AddListEntry
 
         /// <summary>
-        /// Adds an entry to the system list (an id of the system range, or a new system entry) or
-        /// to the user list (all others).
+        /// Adds an entry to the system list (system entries) or the user list (all others).
         /// </summary>
         public bool AddListEntry(T listEntry)
         {
@@ -52,11 +52,9 @@ namespace De.Lantavo.Server
             return GetList(listEntry).UpdateListEntry(listEntry);
         }
 
-        /// <summary>
-        /// The list of an entry: the id range decides; a new entry (id 0) goes by its classification.
-        /// </summary>
         private LantavoActiveListXml<T> GetList(T listEntry)
         {
+            // An id decides by its range (system ids lie below the user range); a new entry (id 0) by its classification.
             bool isSystem = listEntry.Id != 0 ? listEntry.Id < USER_BASE_ID : listEntry.Classification == LantavoClassificationType.System;
             return isSystem ? _systemList : _userList;
         }

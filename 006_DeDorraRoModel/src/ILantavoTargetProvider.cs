@@ -23,5 +23,10 @@ namespace De.DorraRo.Model
         IEnumerable<LantavoMillimeterSizePlain> GetPossibleSizes(long targetId, LantavoFeederType feederType, int mediaSizeId);
 
         LantavoMillimeterBorder GetPrinterBorder(long targetId, LantavoMarginType marginType);
+
+        /// <summary>
+        /// The placement the target uses.
+        /// </summary>
+        LantavoPlacement GetPlacement(long targetId);
     }
 }

@@ -5,7 +5,8 @@ namespace De.DorraRo.Model
     using De.DorraRo;
 
     /// <summary>
-    /// A tag of media or print modes: an entry of the media and print-mode tag lists.
+    /// A tag of media or print modes: a list entry (id, display name, localization key, active flag, tag type) of the
+    /// tag presets.
     /// </summary>
     [DataContract]
     public class LantavoTag : LantavoListEntry
