@@ -3,7 +3,7 @@ namespace De.DorraRo
     using System.Runtime.Serialization;
 
     /// <summary>
-    /// A failed mailbox request as the client is told about it: why, the message and the mailbox.
+    /// The error of a mailbox operation, as it is reported to the client.
     /// </summary>
     [DataContract]
     public class MidaNorException
@@ -23,10 +23,5 @@ namespace De.DorraRo
 
         [DataMember]
         public int MailboxId { get; private set; }
-
-        public override string ToString()
-        {
-            return string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0} (mailbox {1}): {2}", this.ExceptionType, this.MailboxId, this.Message);
-        }
     }
 }

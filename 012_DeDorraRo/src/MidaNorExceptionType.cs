@@ -1,10 +1,9 @@
 namespace De.DorraRo
 {
-    using System;
     using System.Runtime.Serialization;
 
     /// <summary>
-    /// Why a mailbox request failed.
+    /// What went wrong in a mailbox operation.
     /// </summary>
     [DataContract]
     public enum MidaNorExceptionType
@@ -12,15 +11,16 @@ namespace De.DorraRo
         [EnumMember]
         Generic,
         [EnumMember]
-        EntryPointInvalid,
+        Timeout,
+        /// <summary>The same as <see cref="Timeout"/> (both spellings are used).</summary>
+        TimeOut = Timeout,
         [EnumMember]
         PathNotFound,
         [EnumMember]
-        Timeout,
+        EntryPointInvalid,
         [EnumMember]
         SslFailure,
         [EnumMember]
         Unauthorized,
-        TimeOut = Timeout,
     }
 }

@@ -1,57 +1,55 @@
 namespace De.DorraRo
 {
-    using System;
-    using System.Collections.Generic;
-    using System.Globalization;
-    using System.Linq;
     using System.Runtime.Serialization;
     using De.DorraRo.Model;
 
     /// <summary>
-    /// A mailbox: a place (cloud storage, share, e-mail, the local file system) that scans and log
-    /// files are delivered to, kept as a list entry with the settings of its mailbox type.
+    /// A mailbox: where files of the server go to (a folder, a server or a cloud service) and how to reach it.
     /// </summary>
     [DataContract]
     public class MidaNorInfo : LantavoListEntry
     {
+        private int _mailboxTypeId;
+        private MidaNorGroup _group;
         private MidaNorStatus _status;
+        private bool _isLocal;
+        private string _userName;
+        private string _password;
+        private int _port;
+        private bool _useSsl;
+        private bool _useUserEmailAsRecipient;
+        private bool _canBeWritten = true;
+        private bool _canBeCleaned = true;
+        private MidaNorObject _defaultScanTargetFolder;
 
         public MidaNorInfo()
         {
         }
 
-        public MidaNorInfo(MidaNorType mailboxType)
-        {
-            if (mailboxType == null) throw new ArgumentNullException(nameof(mailboxType));
-            this.MailboxTypeId = mailboxType.MailboxTypeId;
-            this.Group = mailboxType.Group;
-            this.Port = mailboxType.DefaultPort;
-            this.CanBeWritten = true;
-            this.CanBeCleaned = true;
-        }
-
+        /// <summary>
+        /// A copy of <paramref name="other"/>.
+        /// </summary>
         public MidaNorInfo(MidaNorInfo other)
         {
-            if (other == null) throw new ArgumentNullException(nameof(other));
-            this.CopyContentFrom(other);
+            this.CopyContentFrom(other, false);
         }
 
-        public MidaNorInfo(int id, string displayName, bool isActive, MidaNorGroup group, string defaultScanTargetFolder)
+        /// <summary>
+        /// The kind of mailbox (local folder, network share, cloud service, ...); its module handles it.
+        /// </summary>
+        [DataMember]
+        public int MailboxTypeId
         {
-            this.Id = id;
-            this.DisplayName = displayName;
-            this.IsActive = isActive;
-            this.Group = group;
-            this.DefaultScanTargetFolder = defaultScanTargetFolder;
-            this.CanBeWritten = true;
-            this.CanBeCleaned = true;
+            get { return this._mailboxTypeId; }
+            set { this.SetField(ref this._mailboxTypeId, value); }
         }
 
         [DataMember]
-        public int MailboxTypeId { get; set; }
-
-        [DataMember]
-        public MidaNorGroup Group { get; set; }
+        public MidaNorGroup Group
+        {
+            get { return this._group; }
+            set { this.SetField(ref this._group, value); }
+        }
 
         [DataMember]
         public MidaNorStatus Status
@@ -60,55 +58,86 @@ namespace De.DorraRo
             set { this.SetField(ref this._status, value); }
         }
 
-        [DataMember]
-        public string UserName { get; set; }
-
-        [DataMember]
-        public string Password { get; set; }
-
-        [DataMember]
-        public int Port { get; set; }
-
-        [DataMember]
-        public string DefaultScanTargetFolder { get; set; }
-
-        [DataMember]
-        public bool CanBeWritten { get; set; }
-
-        [DataMember]
-        public bool CanBeCleaned { get; set; }
-
-        [DataMember]
-        public string LocalCallbackAddress { get; set; }
-
-        [DataMember]
-        public string CloudServicesProxyAddress { get; set; }
-
-        [DataMember]
-        public string DirectAuthorizationCompletedCallbackUrl { get; set; }
-
-        [DataMember]
-        public LantavoEmailAddressMode EmailRecipientMode { get; set; }
-
-        [DataMember]
-        public string RecipientEmailAddress { get; set; }
-
         /// <summary>
-        /// The key mailbox lists are sorted by: the group, then the display name.
+        /// Whether the mailbox is a folder of the computer the server runs on.
         /// </summary>
-        public static string CreateSortKey(MidaNorInfo mailbox)
+        [DataMember]
+        public bool IsLocal
         {
-            if (mailbox == null) throw new ArgumentNullException(nameof(mailbox));
-            return string.Format(CultureInfo.InvariantCulture, "{0:D2}_{1}", (int)mailbox.Group, mailbox.DisplayName);
+            get { return this._isLocal; }
+            set { this.SetField(ref this._isLocal, value); }
+        }
+
+        [DataMember]
+        public string UserName
+        {
+            get { return this._userName; }
+            set { this.SetField(ref this._userName, value); }
+        }
+
+        [DataMember]
+        public string Password
+        {
+            get { return this._password; }
+            set { this.SetField(ref this._password, value); }
+        }
+
+        [DataMember]
+        public int Port
+        {
+            get { return this._port; }
+            set { this.SetField(ref this._port, value); }
+        }
+
+        [DataMember]
+        public bool UseSsl
+        {
+            get { return this._useSsl; }
+            set { this.SetField(ref this._useSsl, value); }
+        }
+
+        [DataMember]
+        public bool UseUserEmailAsRecipient
+        {
+            get { return this._useUserEmailAsRecipient; }
+            set { this.SetField(ref this._useUserEmailAsRecipient, value); }
+        }
+
+        [DataMember]
+        public bool CanBeWritten
+        {
+            get { return this._canBeWritten; }
+            set { this.SetField(ref this._canBeWritten, value); }
+        }
+
+        [DataMember]
+        public bool CanBeCleaned
+        {
+            get { return this._canBeCleaned; }
+            set { this.SetField(ref this._canBeCleaned, value); }
         }
 
         /// <summary>
-        /// True when another mailbox of <paramref name="mailboxes"/> has the same display name (case ignored).
+        /// The folder scans go to unless the scan names another.
         /// </summary>
-        public bool CollectionContainsEqualElement(IEnumerable<MidaNorInfo> mailboxes)
+        [DataMember]
+        public MidaNorObject DefaultScanTargetFolder
         {
-            return mailboxes != null && mailboxes.Any(x => !ReferenceEquals(x, this) && x.Id != this.Id
-                && string.Equals(x.DisplayName, this.DisplayName, StringComparison.OrdinalIgnoreCase));
+            get { return this._defaultScanTargetFolder; }
+            set { this.SetField(ref this._defaultScanTargetFolder, value); }
+        }
+
+        /// <summary>
+        /// Takes the content of <paramref name="other"/> over; with <paramref name="ignoreId"/> this mailbox keeps its id.
+        /// </summary>
+        public void CopyContentFrom(MidaNorInfo other, bool ignoreId)
+        {
+            int id = this.Id;
+            this.CopyContentFrom(other);
+            if (ignoreId)
+            {
+                this.Id = id;
+            }
         }
 
         public override void CopyContentFrom(ILantavoListEntry other)
@@ -120,17 +149,15 @@ namespace De.DorraRo
                 this.MailboxTypeId = mailbox.MailboxTypeId;
                 this.Group = mailbox.Group;
                 this.Status = mailbox.Status;
+                this.IsLocal = mailbox.IsLocal;
                 this.UserName = mailbox.UserName;
                 this.Password = mailbox.Password;
                 this.Port = mailbox.Port;
-                this.DefaultScanTargetFolder = mailbox.DefaultScanTargetFolder;
+                this.UseSsl = mailbox.UseSsl;
+                this.UseUserEmailAsRecipient = mailbox.UseUserEmailAsRecipient;
                 this.CanBeWritten = mailbox.CanBeWritten;
                 this.CanBeCleaned = mailbox.CanBeCleaned;
-                this.LocalCallbackAddress = mailbox.LocalCallbackAddress;
-                this.CloudServicesProxyAddress = mailbox.CloudServicesProxyAddress;
-                this.DirectAuthorizationCompletedCallbackUrl = mailbox.DirectAuthorizationCompletedCallbackUrl;
-                this.EmailRecipientMode = mailbox.EmailRecipientMode;
-                this.RecipientEmailAddress = mailbox.RecipientEmailAddress;
+                this.DefaultScanTargetFolder = mailbox.DefaultScanTargetFolder;
             }
         }
     }

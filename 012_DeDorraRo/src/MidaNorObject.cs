@@ -2,14 +2,15 @@ namespace De.DorraRo
 {
     using System;
     using System.Runtime.Serialization;
+    using De.DorraRo.FileSystem;
 
     /// <summary>
-    /// A file or folder of a mailbox: where it is, its size and time, and how it is shown.
+    /// A file or folder in a mailbox.
     /// </summary>
     [DataContract]
-    public class MidaNorObject
+    public class MidaNorObject : ILantavoFileInfoBasic
     {
-        public MidaNorObject(int mailboxId, string fullPath, long size, string displayName, bool isFile, bool isRoot, DateTime? timestamp, string name)
+        public MidaNorObject(int mailboxId, string fullPath, long size, string displayName, bool isFile, bool isRoot, DateTime? timeStamp, string displayFullPath)
         {
             this.MailboxId = mailboxId;
             this.FullPath = fullPath;
@@ -17,8 +18,8 @@ namespace De.DorraRo
             this.DisplayName = displayName;
             this.IsFile = isFile;
             this.IsRoot = isRoot;
-            this.Timestamp = timestamp;
-            this.Name = name;
+            this.TimeStamp = timeStamp;
+            this.DisplayFullPath = displayFullPath;
         }
 
         [DataMember]
@@ -28,21 +29,24 @@ namespace De.DorraRo
         public string FullPath { get; private set; }
 
         [DataMember]
-        public long Size { get; private set; }
+        public string DisplayFullPath { get; private set; }
 
         [DataMember]
         public string DisplayName { get; private set; }
+
+        [DataMember]
+        public long Size { get; private set; }
+
+        [DataMember]
+        public string Fingerprint { get; set; }
+
+        [DataMember]
+        public DateTime? TimeStamp { get; private set; }
 
         [DataMember]
         public bool IsFile { get; private set; }
 
         [DataMember]
         public bool IsRoot { get; private set; }
-
-        [DataMember]
-        public DateTime? Timestamp { get; private set; }
-
-        [DataMember]
-        public string Name { get; private set; }
     }
 }

@@ -5,11 +5,12 @@ namespace De.DorraRo
     using De.DorraRo.FileSystem;
 
     /// <summary>
-    /// A request to a mailbox module: what to do with which source and target object. Each request
-    /// gets its own id, which the answer names.
+    /// A request to a mailbox: the operation, the mailbox object it starts from and, for copies and uploads,
+    /// the one it goes to.
     /// </summary>
     [DataContract]
     [KnownType(typeof(LantavoFileInfoBasic))]
+    [KnownType(typeof(MidaNorObject))]
     public class MidaNorRequest
     {
         public MidaNorRequest(MidaNorRequestType requestType, ILantavoFileInfoBasic sourceMailboxObject, ILantavoFileInfoBasic targetMailboxObject)
@@ -32,14 +33,14 @@ namespace De.DorraRo
         [DataMember]
         public ILantavoFileInfoBasic TargetMailboxObject { get; private set; }
 
+        /// <summary>
+        /// The path to check, for <see cref="MidaNorRequestType.TestPath"/>.
+        /// </summary>
         [DataMember]
         public MidaNorTestPathObject TestPathObject { get; set; }
 
-        [DataMember]
-        public Guid? CustomId { get; set; }
-
         /// <summary>
-        /// The e-mail address a mail mailbox sends the file to.
+        /// The recipient of a mailbox that sends the file by e-mail.
         /// </summary>
         [DataMember]
         public string CurrentRecipientEmailAddress { get; set; }

@@ -1,10 +1,9 @@
 namespace De.DorraRo
 {
-    using System;
     using System.Runtime.Serialization;
 
     /// <summary>
-    /// What a mailbox request asks the mailbox module to do.
+    /// The operation a mailbox request asks for.
     /// </summary>
     [DataContract]
     public enum MidaNorRequestType
@@ -19,17 +18,17 @@ namespace De.DorraRo
         Download,
         [EnumMember]
         Upload,
-        [EnumMember]
-        FileUpload,
+        /// <summary>The same as <see cref="Upload"/> (both spellings are used).</summary>
+        FileUpload = Upload,
         [EnumMember]
         Copy,
-        [EnumMember]
-        CopyFile,
+        /// <summary>The same as <see cref="Copy"/> (both spellings are used).</summary>
+        CopyFile = Copy,
         [EnumMember]
         TestConnection,
         [EnumMember]
-        TestPath,
-        [EnumMember]
         ShowDialog,
+        [EnumMember]
+        TestPath,
     }
 }

@@ -3,8 +3,8 @@ namespace De.DorraRo
     using System.Runtime.Serialization;
 
     /// <summary>
-    /// What a path test checks: the folder and file name in a mailbox, with the naming schema and
-    /// extension of the file to be written there.
+    /// The path a file is to be written to in a mailbox (folder, name and naming schema), to be checked before
+    /// the file is written.
     /// </summary>
     [DataContract]
     public class MidaNorTestPathObject
@@ -12,6 +12,9 @@ namespace De.DorraRo
         [DataMember]
         public int MailboxId { get; set; }
 
+        /// <summary>
+        /// Whether the destination folder is a folder below the mailbox's root.
+        /// </summary>
         [DataMember]
         public bool IsChild { get; set; }
 

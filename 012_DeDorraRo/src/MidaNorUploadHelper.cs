@@ -1,30 +1,30 @@
 namespace De.DorraRo
 {
-    using System.IO;
+    using System.Runtime.Serialization;
 
     /// <summary>
-    /// Where a file goes on its way into a mailbox: a temporary file (when one is needed) and the
-    /// final name and folder in the mailbox.
+    /// Where a file that is put into a mailbox is written first (a temporary file, if the mailbox needs one)
+    /// and where it ends up.
     /// </summary>
+    [DataContract]
     public class MidaNorUploadHelper
     {
-        public MidaNorUploadHelper(bool temporaryFilePathNeeded, string temporaryFullFilePath, string finalFileNameWithExtension, string finalFolder, int finalMailboxId)
-        {
-            this.TemporaryFilePathNeeded = temporaryFilePathNeeded;
-            this.TemporaryFullFilePath = temporaryFullFilePath;
-            this.FinalFileNameWithExtension = finalFileNameWithExtension;
-            this.FinalFullFilePath = string.IsNullOrEmpty(finalFolder) ? finalFileNameWithExtension : Path.Combine(finalFolder, finalFileNameWithExtension);
-            this.FinalMailboxId = finalMailboxId;
-        }
+        [DataMember]
+        public int FinalMailboxId { get; set; }
 
-        public bool TemporaryFilePathNeeded { get; private set; }
+        [DataMember]
+        public string FinalFullFilePath { get; set; }
 
-        public string TemporaryFullFilePath { get; private set; }
+        [DataMember]
+        public string FinalFileNameWithExtension { get; set; }
 
-        public string FinalFileNameWithExtension { get; private set; }
+        /// <summary>
+        /// Whether the file is written to <see cref="TemporaryFullFilePath"/> and then copied into the mailbox.
+        /// </summary>
+        [DataMember]
+        public bool TemporaryFilePathNeeded { get; set; }
 
-        public string FinalFullFilePath { get; private set; }
-
-        public int FinalMailboxId { get; private set; }
+        [DataMember]
+        public string TemporaryFullFilePath { get; set; }
     }
 }
