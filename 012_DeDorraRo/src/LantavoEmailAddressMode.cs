@@ -1,21 +1,20 @@
 namespace De.DorraRo
 {
+    using System;
     using System.Runtime.Serialization;
 
     /// <summary>
-    /// Where the recipient of a mailbox that sends files by e-mail comes from.
+    /// Where the recipient address of a mail mailbox comes from: fixed in the mailbox, from the
+    /// user's accounting data, or typed in by the user.
     /// </summary>
     [DataContract]
     public enum LantavoEmailAddressMode
     {
-        /// <summary>The address set in the mailbox.</summary>
         [EnumMember]
         Specific,
-        /// <summary>The address of the user the job is accounted to.</summary>
         [EnumMember]
         UserAccounting,
-        /// <summary>The address the user entered for the job.</summary>
         [EnumMember]
-        UserInput
+        UserInput,
     }
 }

@@ -49,7 +49,7 @@ namespace De.DorraRo
         /// A new mailbox of the given type.
         /// </summary>
         public MidaNorInfo(MidaNorType mailboxType)
-            : this(mailboxType.MailboxTypeId, mailboxType.DisplayName, mailboxType.IsLocal, mailboxType.Group, string.Empty)
+            : this(mailboxType.MailboxTypeId, mailboxType.DisplayName, false, mailboxType.Group, string.Empty)
         {
         }
 

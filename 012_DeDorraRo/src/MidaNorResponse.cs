@@ -5,68 +5,62 @@ namespace De.DorraRo
     using System.Runtime.Serialization;
 
     /// <summary>
-    /// The answer to a mailbox request: the objects found, whether a test succeeded or, for a path test, whether
-    /// the path is taken and the free name found instead.
+    /// The answer to a mailbox request: the objects found, whether a test succeeded, or the result
+    /// of a path test (the folder path, naming schema and file name used, and the counter).
     /// </summary>
     [DataContract]
     public class MidaNorResponse
     {
         public MidaNorResponse(MidaNorRequestType requestType, MidaNorObject mailboxObject, int mailboxId)
-            : this(requestType, new[] { mailboxObject }, mailboxId)
+            : this(requestType, mailboxObject == null ? new MidaNorObject[0] : new[] { mailboxObject }, mailboxId)
         {
         }
 
         public MidaNorResponse(MidaNorRequestType requestType, IEnumerable<MidaNorObject> mailboxObjects, int mailboxId)
         {
             this.RequestType = requestType;
-            this.MailboxObjects = mailboxObjects.ToList();
-            this.Success = true;
+            this.MailboxObjects = mailboxObjects?.ToList() ?? new List<MidaNorObject>();
             this.MailboxId = mailboxId;
+            this.Succeeded = true;
         }
 
-        public MidaNorResponse(MidaNorRequestType requestType, bool success, int mailboxId)
+        public MidaNorResponse(MidaNorRequestType requestType, bool succeeded, int mailboxId)
+            : this(requestType, (IEnumerable<MidaNorObject>)null, mailboxId)
         {
-            this.RequestType = requestType;
-            this.Success = success;
-            this.MailboxId = mailboxId;
+            this.Succeeded = succeeded;
         }
 
-        public MidaNorResponse(MidaNorRequestType requestType, bool pathExists, string freeFilePath, string namingSchema, string requestedFilePath, int namingSchemaCounter, int mailboxId)
+        public MidaNorResponse(MidaNorRequestType requestType, bool succeeded, string folderPath, string namingSchema, string fileName, int counter, int mailboxId)
+            : this(requestType, succeeded, mailboxId)
         {
-            this.RequestType = requestType;
-            this.Success = pathExists;
-            this.FreeFilePath = freeFilePath;
+            this.FolderPath = folderPath;
             this.NamingSchema = namingSchema;
-            this.RequestedFilePath = requestedFilePath;
-            this.NamingSchemaCounter = namingSchemaCounter;
-            this.MailboxId = mailboxId;
+            this.FileName = fileName;
+            this.Counter = counter;
         }
 
         [DataMember]
         public MidaNorRequestType RequestType { get; private set; }
 
         [DataMember]
+        public List<MidaNorObject> MailboxObjects { get; private set; }
+
+        [DataMember]
         public int MailboxId { get; private set; }
 
         [DataMember]
-        public List<MidaNorObject> MailboxObjects { get; private set; }
-
-        /// <summary>
-        /// Whether the test succeeded; for a path test, whether the path is taken.
-        /// </summary>
-        [DataMember]
-        public bool Success { get; private set; }
+        public bool Succeeded { get; private set; }
 
         [DataMember]
-        public string FreeFilePath { get; private set; }
-
-        [DataMember]
-        public string RequestedFilePath { get; private set; }
+        public string FolderPath { get; private set; }
 
         [DataMember]
         public string NamingSchema { get; private set; }
 
         [DataMember]
-        public int NamingSchemaCounter { get; private set; }
+        public string FileName { get; private set; }
+
+        [DataMember]
+        public int Counter { get; private set; }
     }
 }

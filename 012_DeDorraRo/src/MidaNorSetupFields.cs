@@ -6,8 +6,8 @@ namespace De.DorraRo
     /// <summary>
     /// The fields a mailbox type needs to be set up.
     /// </summary>
-    [Flags]
     [DataContract]
+    [Flags]
     public enum MidaNorSetupFields
     {
         [EnumMember]
@@ -17,6 +17,6 @@ namespace De.DorraRo
         [EnumMember]
         Password = 2,
         [EnumMember]
-        Port = 4
+        Port = 4,
     }
 }

@@ -3,7 +3,8 @@ namespace De.DorraRo
     using System.Runtime.Serialization;
 
     /// <summary>
-    /// A kind of mailbox that a mailbox module offers, and what a new mailbox of this kind gets.
+    /// A kind of mailbox a module offers: its id, the group its mailboxes belong to, the default
+    /// port, the fields a mailbox of this kind needs and whether its connection can be tested.
     /// </summary>
     [DataContract]
     public class MidaNorType
@@ -17,21 +18,12 @@ namespace De.DorraRo
         [DataMember]
         public MidaNorGroup Group { get; set; }
 
-        /// <summary>
-        /// Whether mailboxes of this kind are folders of the computer the server runs on.
-        /// </summary>
         [DataMember]
-        public bool IsLocal { get; set; }
+        public int DefaultPort { get; set; }
 
         [DataMember]
         public MidaNorSetupFields RequiredFields { get; set; }
 
-        [DataMember]
-        public uint DefaultPort { get; set; }
-
-        /// <summary>
-        /// Whether a connection to mailboxes of this kind can be tested; until then they are not ready.
-        /// </summary>
         [DataMember]
         public bool CanTestConnection { get; set; }
     }
