@@ -7,7 +7,8 @@ namespace De.DorraRo.Model
         where T : class
     {
         /// <summary>
-        /// Gives every object of the graph that still has a temporary (negative) ID a final one.
+        /// Gives every object of the graph that still has a temporary (negative) ID a final one, and every missing value
+        /// without ID (size, rectangle, identifier) its default, as the job storage needs them.
         /// </summary>
         void FixTemporaryIdsOnObjectGraph();
     }

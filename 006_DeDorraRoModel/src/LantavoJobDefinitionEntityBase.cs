@@ -243,6 +243,30 @@ namespace De.DorraRo.Model
             {
                 id.SetValue(obj, LantavoIdGenerator.FixTemporary((long)id.GetValue(obj)));
             }
+
+            FillMissingValues(obj, 0);
+        }
+
+        /// <summary>
+        /// Values without ID (sizes, rectangles, identifiers) are stored as part of their owner and
+        /// cannot be missing there: a missing one is stored as its default.
+        /// </summary>
+        private static void FillMissingValues(object obj, int depth)
+        {
+            foreach (var property in obj.GetType().GetProperties().Where(x => x.CanRead && x.CanWrite && x.GetIndexParameters().Length == 0
+                && Attribute.IsDefined(x, typeof(DataMemberAttribute)) && x.PropertyType.IsClass && !x.PropertyType.IsAbstract && x.PropertyType != typeof(string)
+                && !typeof(IEnumerable).IsAssignableFrom(x.PropertyType) && x.PropertyType.GetProperty("Id") == null && x.PropertyType.GetConstructor(Type.EmptyTypes) != null))
+            {
+                if (property.GetValue(obj) == null)
+                {
+                    property.SetValue(obj, Activator.CreateInstance(property.PropertyType));
+                }
+
+                if (depth < 8)
+                {
+                    FillMissingValues(property.GetValue(obj), depth + 1);
+                }
+            }
         }
 
         private sealed class LantavoReferenceComparer : IEqualityComparer<object>

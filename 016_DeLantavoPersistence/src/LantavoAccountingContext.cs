@@ -49,10 +49,9 @@ namespace De.Lantavo.Persistence
         #region public --- ---------------------------------------------------------------------------
         public static void SetConnectionString(string databaseName, string databaseDirectory)
         {
-            // The same IsOffline test also picks the initializer in OnModelCreating and gates
-            // FixMigrationIdOfInitialCreate. If ServerType changes between calls, the connection
-            // string and the initializer can disagree.
-            if (!LantavoNewToolsPortable.IsOffline(LantavoDatabaseManagement.ServerType))
+            // The same UsesSQLite test also picks the initializer in OnModelCreating and gates
+            // FixMigrationIdOfInitialCreate.
+            if (!LantavoDatabaseManagement.UsesSQLite)
             {
                 ConnectionString = LantavoDatabaseManagementHelperSQLServer.GetConnectionString(databaseName, databaseDirectory);
                 return;
@@ -62,9 +61,9 @@ namespace De.Lantavo.Persistence
 
         public static void FixMigrationIdOfInitialCreate(string databaseName)
         {
-            // The history repair applies to SQL Server only; in offline mode nothing is touched
+            // The history repair applies to SQL Server only; with SQLite nothing is touched
             // and nothing is logged.
-            if (LantavoNewToolsPortable.IsOffline(LantavoDatabaseManagement.ServerType))
+            if (LantavoDatabaseManagement.UsesSQLite)
             {
                 return;
             }
@@ -127,12 +126,12 @@ namespace De.Lantavo.Persistence
         #region protected ----------------------------------------------------------------------------
         protected override void OnModelCreating(DbModelBuilder modelBuilder)
         {
-            if (!LantavoNewToolsPortable.IsOffline(LantavoDatabaseManagement.ServerType))
+            if (!LantavoDatabaseManagement.UsesSQLite)
             {
                 // The initializer is set per context type, so this choice holds for every later
-                // LantavoAccountingContext in the process. Online mode migrates to the latest
-                // version on first use; offline mode uses NullDatabaseInitializer, so the local
-                // file is never created or changed by Entity Framework.
+                // LantavoAccountingContext in the process. SQL Server migrates to the latest
+                // version on first use; SQLite uses NullDatabaseInitializer, so the local
+                // file is never created or changed by Entity Framework (its scripts do that).
                 Database.SetInitializer<LantavoAccountingContext>(new MigrateDatabaseToLatestVersion<LantavoAccountingContext, Migrations.Configuration>());
             }
             else
@@ -150,9 +149,8 @@ namespace De.Lantavo.Persistence
             modelBuilder.Entity<LantavoAccountingTag>().ToTable("AccountingTags");
 
             modelBuilder.Entity<LantavoAccountingItem>().ToTable("AccountingItems");
-            // IsActive, IsDeleted and Password are ignored and get no columns in AccountingItems.
-            modelBuilder.Entity<LantavoAccountingItem>().Ignore(x => x.IsActive);
-            modelBuilder.Entity<LantavoAccountingItem>().Ignore(x => x.IsDeleted);
+            // Password is ignored and gets no column in AccountingItems; IsActive and IsDeleted
+            // are stored, as the authentication checks read them after a reload.
             modelBuilder.Entity<LantavoAccountingItem>().Ignore(x => x.Password);
             // Every accounting item needs a tag through AccountingTagId, and the tag has no
             // collection back to its items, hence the empty WithMany.
@@ -161,8 +159,6 @@ namespace De.Lantavo.Persistence
             modelBuilder.Entity<LantavoFeature>().ToTable("Features");
 
             modelBuilder.Entity<LantavoRole>().ToTable("Roles");
-            modelBuilder.Entity<LantavoRole>().Ignore(x => x.IsActive);
-            modelBuilder.Entity<LantavoRole>().Ignore(x => x.IsDeleted);
             // A one-way many-to-many link: the RolesFeatures table uses RoleId as the left key and
             // FeatureId as the right key, and features have no navigation back to roles.
             modelBuilder.Entity<LantavoRole>().HasMany(r => r.Features).WithMany().Map(model =>
@@ -174,11 +170,8 @@ namespace De.Lantavo.Persistence
 
             modelBuilder.Entity<LantavoUser>().ToTable("Users");
             // These ignored members are never read from or written to the Users table, so their
-            // values are lost on every save and load.
-            modelBuilder.Entity<LantavoUser>().Ignore(x => x.IsActive);
-            modelBuilder.Entity<LantavoUser>().Ignore(x => x.IsDeleted);
+            // values are lost on every save and load. IsActive, IsDeleted and Sid are stored.
             modelBuilder.Entity<LantavoUser>().Ignore(x => x.Password);
-            modelBuilder.Entity<LantavoUser>().Ignore(x => x.Sid);
             modelBuilder.Entity<LantavoUser>().Ignore(x => x.DistinguishedName);
             // A one-way many-to-many link: the UsersRoles table holds UserId and RoleId, and roles
             // have no navigation back to users.

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Configuration;
 using System.Data;
 using System.Data.Common;
 using System.IO;
@@ -23,6 +24,12 @@ namespace De.Lantavo.Persistence
       #region Public properties
 
       public static LantavoServerType ServerType { get; private set; }
+
+      /// <summary>
+      /// True when the databases are SQLite files: on offline server types, and on online ones when no SQL Server
+      /// is configured (the app setting "DataSource" is empty or missing). Set by <see cref="Initialize"/>.
+      /// </summary>
+      public static Boolean UsesSQLite { get; private set; }
 
       #endregion
 
@@ -50,12 +57,13 @@ namespace De.Lantavo.Persistence
          }
 
          ServerType = serverType;
+         UsesSQLite = LantavoNewToolsPortable.IsOffline(serverType) || String.IsNullOrEmpty(LantavoNewTools.ReadNonEnumValue(new AppSettingsReader(), "DataSource", String.Empty));
       }
 
       [LantavoTraceEntryExit]
       public static Boolean InitializeAccountingDatabase(String databaseName, String databaseDirectory)
       {
-         var databaseManagementHelper = LantavoNewToolsPortable.IsOffline(ServerType)
+         var databaseManagementHelper = UsesSQLite
             ? new LantavoAccountingManagementHelperSQLite(databaseName, databaseDirectory) as LantavoDatabaseManagementHelper
             : new LantavoAccountingManagementHelperSQLServer(databaseName, databaseDirectory);
          return InitializeDatabase(databaseManagementHelper);
@@ -64,7 +72,7 @@ namespace De.Lantavo.Persistence
       [LantavoTraceEntryExit]
       public static Boolean InitializeJobDatabase(String databaseName, String databaseDirectory, out Int64 maxId)
       {
-         var databaseManagementHelper = LantavoNewToolsPortable.IsOffline(ServerType)
+         var databaseManagementHelper = UsesSQLite
             ? new LantavoJobDefinitionManagementHelperSQLite(databaseName, databaseDirectory) as LantavoDatabaseManagementHelper
             : new LantavoJobDefinitionManagementHelperSQLServer(databaseName, databaseDirectory);
          var databaseInitialized = InitializeDatabase(databaseManagementHelper);

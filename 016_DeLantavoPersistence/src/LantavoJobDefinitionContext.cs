@@ -112,11 +112,14 @@ namespace De.Lantavo.Persistence
             {
                 // The metadata resources are named after LantavoJobDefinitionModel. Renaming the
                 // edmx without renaming this breaks model loading at the first query.
+                // Without a configured SQL Server the job database is a SQLite file, described by
+                // its own store model (LantavoJobDefinitionModel.sqlite.ssdl).
+                var useSQLite = LantavoDatabaseManagement.UsesSQLite;
                 ConnectionString = new EntityConnectionStringBuilder
                 {
-                    Metadata = LantavoNewToolsPortable.InvariantFormat("res://*/{0}.csdl|res://*/{0}.ssdl|res://*/{0}.msl", "LantavoJobDefinitionModel"),
-                    Provider = "System.Data.SqlClient",
-                    ProviderConnectionString = LantavoDatabaseManagementHelperSQLServer.GetConnectionString(databaseName, null)
+                    Metadata = LantavoNewToolsPortable.InvariantFormat("res://*/{0}.csdl|res://*/{0}{1}.ssdl|res://*/{0}.msl", "LantavoJobDefinitionModel", useSQLite ? ".sqlite" : null),
+                    Provider = useSQLite ? "System.Data.SQLite" : "System.Data.SqlClient",
+                    ProviderConnectionString = useSQLite ? LantavoDatabaseManagementHelperSQLite.GetConnectionString(databaseName, databaseDirectory) : LantavoDatabaseManagementHelperSQLServer.GetConnectionString(databaseName, null)
                 }.ConnectionString;
                 return;
             }
