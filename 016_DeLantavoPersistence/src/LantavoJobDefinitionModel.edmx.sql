@@ -74,9 +74,53 @@ CREATE TABLE [LantavoPageDetails] (
     [ColorMode] int NOT NULL,
     [Size_Width] float NOT NULL,
     [Size_Height] float NOT NULL,
+    [InkedArea_Position_Left] float NOT NULL,
+    [InkedArea_Position_Top] float NOT NULL,
+    [InkedArea_Size_Width] float NOT NULL,
+    [InkedArea_Size_Height] float NOT NULL,
+    [LegendLocation] int NOT NULL,
+    [PageGraphicsEngineError_ExceptionNumber] int NOT NULL,
+    [PageGraphicsEngineError_ExceptionMessage] nvarchar(max)(max) NULL,
+    [HasRasterContents] bit NULL,
+    [HasVectorContents] bit NULL,
+    [TargetResolution] float NULL,
+    [IsMergeControlSeen] bit NULL,
+    [IsNoNegativeMotion] bit NULL,
+    [DocumentSize_Position_Left] float NULL,
+    [DocumentSize_Position_Top] float NULL,
+    [DocumentSize_Size_Width] float NULL,
+    [DocumentSize_Size_Height] float NULL,
+    [SizePixel_Width] bigint NULL,
+    [SizePixel_Height] bigint NULL,
+    [InkedAreaPixel_Position_Left] bigint NULL,
+    [InkedAreaPixel_Position_Top] bigint NULL,
+    [InkedAreaPixel_Size_Width] bigint NULL,
+    [InkedAreaPixel_Size_Height] bigint NULL,
+    [BitsPerSample] tinyint NULL,
+    [Resolution_HorizontalDpi] float NULL,
+    [Resolution_VerticalDpi] float NULL,
+    [Resolution_AspectRatio] float NULL,
+    [ResolutionIsGuessed] bit NULL,
     [Discriminator] nvarchar(128) NOT NULL,
     [FileDetail_Id] bigint NULL,
     CONSTRAINT [PK_LantavoPageDetails] PRIMARY KEY ([Id])
+);
+GO
+CREATE TABLE [LantavoColorSpaceInfoes] (
+    [Id] bigint NOT NULL,
+    [ColorSpace] int NOT NULL,
+    [EmbeddedProfileAvailable] bit NOT NULL,
+    [LantavoPageDetail_Id] bigint NULL,
+    CONSTRAINT [PK_LantavoColorSpaceInfoes] PRIMARY KEY ([Id])
+);
+GO
+CREATE TABLE [LantavoFonts] (
+    [Id] bigint NOT NULL,
+    [Name] nvarchar(max)(max) NULL,
+    [ReplaceFontName] nvarchar(max)(max) NULL,
+    [LantavoPdfPageDetail_Id] bigint NULL,
+    [LantavoPostscriptPageDetail_Id] bigint NULL,
+    CONSTRAINT [PK_LantavoFonts] PRIMARY KEY ([Id])
 );
 GO
 CREATE TABLE [LantavoJobPages] (
@@ -138,6 +182,8 @@ CREATE TABLE [LantavoJobAreas] (
     [PanelSetting_HorizontalPanelMode] int NOT NULL,
     [PanelSetting_HorizontalCount] int NOT NULL,
     [PanelSetting_PanelWidth] float NOT NULL,
+    [Finishing_FoldingId] int NOT NULL,
+    [Finishing_ExitTray] int NOT NULL,
     [EffectiveScalingPlacement_ScalingFactor] float NOT NULL,
     [EffectiveScalingPlacement_OutputRotation] int NOT NULL,
     [EffectiveScalingPlacement_OutputAnchorRoll] int NOT NULL,
@@ -472,13 +518,6 @@ CREATE TABLE [LantavoScanSettings] (
     CONSTRAINT [PK_LantavoScanSettings] PRIMARY KEY ([Id])
 );
 GO
-CREATE TABLE [LantavoColorSpaceInfoes] (
-    [Id] bigint NOT NULL,
-    [ColorSpace] int NOT NULL,
-    [EmbeddedProfileAvailable] bit NOT NULL,
-    CONSTRAINT [PK_LantavoColorSpaceInfoes] PRIMARY KEY ([Id])
-);
-GO
 CREATE TABLE [LantavoSetupStringKeyValues] (
     [Id] bigint NOT NULL,
     [Key] nvarchar(max)(max) NULL,
@@ -553,10 +592,16 @@ CREATE TABLE [LantavoJobObjectSubsets] (
 );
 GO
 CREATE TABLE [LantavoTags] (
-    [Id] bigint NOT NULL,
+    [Id] int NOT NULL,
+    [BaseIndex] int NOT NULL,
     [DisplayName] nvarchar(max)(max) NULL,
     [LocalizationKey] nvarchar(max)(max) NULL,
+    [Description] nvarchar(max)(max) NULL,
     [IsActive] bit NOT NULL,
+    [IsVisible] bit NOT NULL,
+    [IsPrivate] bit NOT NULL,
+    [Order] int NOT NULL,
+    [UserSid] nvarchar(max)(max) NULL,
     [TagType] int NOT NULL,
     [GraphicsMode] nvarchar(max)(max) NULL,
     [QualityMode] nvarchar(max)(max) NULL,
@@ -573,13 +618,6 @@ CREATE TABLE [LantavoJobTemplates] (
     CONSTRAINT [PK_LantavoJobTemplates] PRIMARY KEY ([Id])
 );
 GO
-CREATE TABLE [LantavoFonts] (
-    [Id] bigint NOT NULL,
-    [Name] nvarchar(max)(max) NULL,
-    [ReplaceFontName] nvarchar(max)(max) NULL,
-    CONSTRAINT [PK_LantavoFonts] PRIMARY KEY ([Id])
-);
-GO
 ALTER TABLE [LantavoJobItems] ADD CONSTRAINT [LantavoJobItem_AccountingSetting] FOREIGN KEY ([AccountingSetting_Id]) REFERENCES [LantavoAccountingSettings] ([Id]);
 GO
 ALTER TABLE [LantavoAccountingValues] ADD CONSTRAINT [LantavoAccountingSetting_AccountingValues] FOREIGN KEY ([LantavoAccountingSetting_Id]) REFERENCES [LantavoAccountingSettings] ([Id]);
@@ -591,6 +629,12 @@ GO
 ALTER TABLE [LantavoJobFiles] ADD CONSTRAINT [LantavoJobFile_ScanSetting] FOREIGN KEY ([ScanSetting_Id]) REFERENCES [LantavoScanSettings] ([Id]);
 GO
 ALTER TABLE [LantavoPageDetails] ADD CONSTRAINT [LantavoPageDetail_FileDetail] FOREIGN KEY ([FileDetail_Id]) REFERENCES [LantavoFileDetails] ([Id]);
+GO
+ALTER TABLE [LantavoColorSpaceInfoes] ADD CONSTRAINT [LantavoPageDetail_ColorSpaceInfos] FOREIGN KEY ([LantavoPageDetail_Id]) REFERENCES [LantavoPageDetails] ([Id]);
+GO
+ALTER TABLE [LantavoFonts] ADD CONSTRAINT [LantavoPdfPageDetail_Fonts] FOREIGN KEY ([LantavoPdfPageDetail_Id]) REFERENCES [LantavoPageDetails] ([Id]);
+GO
+ALTER TABLE [LantavoFonts] ADD CONSTRAINT [LantavoPostscriptPageDetail_Fonts] FOREIGN KEY ([LantavoPostscriptPageDetail_Id]) REFERENCES [LantavoPageDetails] ([Id]);
 GO
 ALTER TABLE [LantavoJobPages] ADD CONSTRAINT [LantavoJobPage_JobFile] FOREIGN KEY ([JobFile_Id]) REFERENCES [LantavoJobFiles] ([Id]);
 GO

@@ -79,10 +79,57 @@ CREATE TABLE [LantavoPageDetails] (
     [ColorMode] int NOT NULL,
     [Size_Width] float NOT NULL,
     [Size_Height] float NOT NULL,
+    [InkedArea_Position_Left] float NOT NULL,
+    [InkedArea_Position_Top] float NOT NULL,
+    [InkedArea_Size_Width] float NOT NULL,
+    [InkedArea_Size_Height] float NOT NULL,
+    [LegendLocation] int NOT NULL,
+    [PageGraphicsEngineError_ExceptionNumber] int NOT NULL,
+    [PageGraphicsEngineError_ExceptionMessage] nvarchar NULL,
+    [HasRasterContents] bit NULL,
+    [HasVectorContents] bit NULL,
+    [TargetResolution] float NULL,
+    [IsMergeControlSeen] bit NULL,
+    [IsNoNegativeMotion] bit NULL,
+    [DocumentSize_Position_Left] float NULL,
+    [DocumentSize_Position_Top] float NULL,
+    [DocumentSize_Size_Width] float NULL,
+    [DocumentSize_Size_Height] float NULL,
+    [SizePixel_Width] integer NULL,
+    [SizePixel_Height] integer NULL,
+    [InkedAreaPixel_Position_Left] integer NULL,
+    [InkedAreaPixel_Position_Top] integer NULL,
+    [InkedAreaPixel_Size_Width] integer NULL,
+    [InkedAreaPixel_Size_Height] integer NULL,
+    [BitsPerSample] tinyint NULL,
+    [Resolution_HorizontalDpi] float NULL,
+    [Resolution_VerticalDpi] float NULL,
+    [Resolution_AspectRatio] float NULL,
+    [ResolutionIsGuessed] bit NULL,
     [Discriminator] nvarchar NOT NULL,
     [FileDetail_Id] integer NULL,
     PRIMARY KEY ([Id]),
     FOREIGN KEY ([FileDetail_Id]) REFERENCES [LantavoFileDetails] ([Id])
+);
+GO
+CREATE TABLE [LantavoColorSpaceInfoes] (
+    [Id] integer NOT NULL,
+    [ColorSpace] int NOT NULL,
+    [EmbeddedProfileAvailable] bit NOT NULL,
+    [LantavoPageDetail_Id] integer NULL,
+    PRIMARY KEY ([Id]),
+    FOREIGN KEY ([LantavoPageDetail_Id]) REFERENCES [LantavoPageDetails] ([Id])
+);
+GO
+CREATE TABLE [LantavoFonts] (
+    [Id] integer NOT NULL,
+    [Name] nvarchar NULL,
+    [ReplaceFontName] nvarchar NULL,
+    [LantavoPdfPageDetail_Id] integer NULL,
+    [LantavoPostscriptPageDetail_Id] integer NULL,
+    PRIMARY KEY ([Id]),
+    FOREIGN KEY ([LantavoPdfPageDetail_Id]) REFERENCES [LantavoPageDetails] ([Id]),
+    FOREIGN KEY ([LantavoPostscriptPageDetail_Id]) REFERENCES [LantavoPageDetails] ([Id])
 );
 GO
 CREATE TABLE [LantavoJobPages] (
@@ -146,6 +193,8 @@ CREATE TABLE [LantavoJobAreas] (
     [PanelSetting_HorizontalPanelMode] int NOT NULL,
     [PanelSetting_HorizontalCount] int NOT NULL,
     [PanelSetting_PanelWidth] float NOT NULL,
+    [Finishing_FoldingId] int NOT NULL,
+    [Finishing_ExitTray] int NOT NULL,
     [EffectiveScalingPlacement_ScalingFactor] float NOT NULL,
     [EffectiveScalingPlacement_OutputRotation] int NOT NULL,
     [EffectiveScalingPlacement_OutputAnchorRoll] int NOT NULL,
@@ -505,13 +554,6 @@ CREATE TABLE [LantavoScanSettings] (
     PRIMARY KEY ([Id])
 );
 GO
-CREATE TABLE [LantavoColorSpaceInfoes] (
-    [Id] integer NOT NULL,
-    [ColorSpace] int NOT NULL,
-    [EmbeddedProfileAvailable] bit NOT NULL,
-    PRIMARY KEY ([Id])
-);
-GO
 CREATE TABLE [LantavoSetupStringKeyValues] (
     [Id] integer NOT NULL,
     [Key] nvarchar NULL,
@@ -591,10 +633,16 @@ CREATE TABLE [LantavoJobObjectSubsets] (
 );
 GO
 CREATE TABLE [LantavoTags] (
-    [Id] integer NOT NULL,
+    [Id] int NOT NULL,
+    [BaseIndex] int NOT NULL,
     [DisplayName] nvarchar NULL,
     [LocalizationKey] nvarchar NULL,
+    [Description] nvarchar NULL,
     [IsActive] bit NOT NULL,
+    [IsVisible] bit NOT NULL,
+    [IsPrivate] bit NOT NULL,
+    [Order] int NOT NULL,
+    [UserSid] nvarchar NULL,
     [TagType] int NOT NULL,
     [GraphicsMode] nvarchar NULL,
     [QualityMode] nvarchar NULL,
@@ -610,12 +658,5 @@ CREATE TABLE [LantavoJobTemplates] (
     [JobItem_Id] integer NULL,
     PRIMARY KEY ([Id]),
     FOREIGN KEY ([JobItem_Id]) REFERENCES [LantavoJobItems] ([Id])
-);
-GO
-CREATE TABLE [LantavoFonts] (
-    [Id] integer NOT NULL,
-    [Name] nvarchar NULL,
-    [ReplaceFontName] nvarchar NULL,
-    PRIMARY KEY ([Id])
 );
 GO
