@@ -116,6 +116,56 @@ namespace De.Lantavo.Tests.Engine
             Assert.True(new FileInfo(output).Length > 0);
         }
 
+        [Fact]
+        public void PrintWritesThePrintTaskToAFolderPrinter()
+        {
+            var printObject = this.PrintObject(this._engine.CreatePng("print.tif", 200, 100, 100));
+            printObject.CoreDetail.PgfFileName = Path.Combine(this._engine.Folder, "print.pgf");
+            LantavoExecutingCommandEventArgs result;
+            Assert.True(this._engine.Run(new LantavoGffCommandParameterDither(LantavoGffCommandPriority.Normal, printObject, printObject.CoreDetail.PgfFileName, new LantavoIccContainer(), "print dither", null), out result));
+            var costs = new List<LantavoCostTrackingData>();
+            var parameter = new LantavoGffCommandParameterPrint(LantavoGffCommandPriority.Normal, this.Printer("print-target"), printObject.PrintTask, false, string.Empty, "print",
+                (s, e) => costs.Add(e.CostTrackingData), null);
+
+            Assert.True(this._engine.Run(parameter, out result), result.Result?.ToString());
+
+            Assert.Single(Directory.GetFiles(Path.Combine(this._engine.Folder, "print-target")));
+            Assert.InRange(costs.Single().Coverage, 1, 100);
+            Assert.IsType<LantavoPrinterReturnInfo>(result.Result);
+        }
+
+        [Fact]
+        public void SeparatorSheetIsPrintedToAFolderPrinter()
+        {
+            var printObject = this.PrintObject(this._engine.CreatePng("separator.tif", 200, 100, 100));
+            var parameter = new LantavoGffCommandParameterSeparatorSheet(LantavoGffCommandPriority.Normal, this.Printer("separator-target"), printObject.PrintTask, "Job 42" + System.Environment.NewLine + "engine test",
+                50, string.Empty, "separator", null);
+
+            LantavoExecutingCommandEventArgs result;
+            Assert.True(this._engine.Run(parameter, out result), result.Result?.ToString());
+
+            Assert.Single(Directory.GetFiles(Path.Combine(this._engine.Folder, "separator-target")));
+        }
+
+        /// <summary>
+        /// A printer whose output goes to a folder.
+        /// </summary>
+        private LantavoPrinterInfo Printer(string folder)
+        {
+            var printer = new LantavoPrinterInfo
+            {
+                ActiveConnection = new LantavoConnectionFolder { FolderName = Path.Combine(this._engine.Folder, folder) },
+                GffSetup = string.Empty,
+                GffSetupEx = string.Empty,
+                Template = new LantavoPrinterInfoTemplate { ResourcePath = this._engine.Folder },
+                MaximumSize = new LantavoSizeTupleBidi { X = 1000, Y = 10000 },
+            };
+            printer.PrinterStateInfo.Feeders = new System.Collections.ObjectModel.ObservableCollection<LantavoFeeder>();
+            printer.PrinterStateInfo.ExitTray = new System.Collections.ObjectModel.ObservableCollection<LantavoExitTray>();
+            printer.PrinterStateInfo.MediaSizes = new LantavoMediaSizeList();
+            return printer;
+        }
+
         /// <summary>
         /// A print object of the whole first page of a raster file, printed at its own resolution.
         /// </summary>
