@@ -13,6 +13,6 @@ namespace De.DorraRo.Model
         public double Value { get; set; }
 
         [DataMember]
-        public string Unit { get; set; }
+        public long Unit { get; set; }
     }
 }
