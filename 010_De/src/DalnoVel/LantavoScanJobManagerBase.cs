@@ -78,7 +78,7 @@ namespace De.DalnoVel
         {
             if (jobItem == null) throw new ArgumentNullException("jobItem");
 
-            var jobFiles = jobItem.JobFiles.Where(x => x.ScanSetting != null && x.ScanSetting.ScanStatus != LantavoProcessingStatuses.ScanToFileSkipped).ToList();
+            var jobFiles = jobItem.JobFiles.Where(x => x.ScanSetting != null).ToList();
             if (jobFiles.Count == 0)
             {
                 LantavoTracer.TraceInfo("Scan job {0} has no file to process.", jobItem.Id);
