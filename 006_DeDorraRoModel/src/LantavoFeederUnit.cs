@@ -19,6 +19,12 @@ namespace De.DorraRo.Model
         Millimeter = 2,
 
         [EnumMember]
-        Sheets = 3
+        Sheets = 3,
+
+        /// <summary>
+        /// A remaining length of roll media (mm).
+        /// </summary>
+        [EnumMember]
+        Length = 4
     }
 }

@@ -14,6 +14,12 @@ namespace De.DorraRo.Model
         None = 0,
 
         [EnumMember]
-        LowPaper = 1 << 0
+        LowPaper = 1 << 0,
+
+        /// <summary>
+        /// The size of the loaded media is not known, so nothing is placed on this feeder.
+        /// </summary>
+        [EnumMember]
+        MediaSizeCanNotBeCalculated = 1 << 1
     }
 }

@@ -24,5 +24,11 @@ namespace De.DorraRo.Model
 
         [DataMember]
         public ObservableCollection<uint> ExcludedFeeders { get; set; }
+
+        /// <summary>
+        /// Whether the size is one of the favourites offered for automatic media selection.
+        /// </summary>
+        [DataMember]
+        public bool IsFavorite { get; set; }
     }
 }

@@ -13,6 +13,7 @@ namespace De.DorraRo.Model
         public LantavoPrinterInfo()
         {
             this.PrinterStateInfo = new LantavoPrinterStateInfo();
+            this.Placement = new LantavoPlacement();
         }
 
         [DataMember]
@@ -62,6 +63,20 @@ namespace De.DorraRo.Model
         /// </summary>
         [DataMember]
         public LantavoConnectionBase ActiveConnection { get; set; }
+
+        /// <summary>
+        /// How jobs are placed on the media of the printer (maximum wastage).
+        /// </summary>
+        [DataMember]
+        public LantavoPlacement Placement { get; set; }
+
+        /// <summary>
+        /// The margin of the given type; a printer model without margins has none.
+        /// </summary>
+        public virtual LantavoMargin PrinterMargin(LantavoMarginType marginType)
+        {
+            return new LantavoMargin();
+        }
 
         /// <summary>
         /// A copy that shares no object with this printer.

@@ -53,7 +53,7 @@ namespace De.Lantavo.Printer
         /// The margin of the given type: the hardware margin for the printable-area types, no margin
         /// for the sheet (paper edge) types.
         /// </summary>
-        public LantavoMargin PrinterMargin(LantavoMarginType marginType)
+        public override LantavoMargin PrinterMargin(LantavoMarginType marginType)
         {
             switch (marginType)
             {
