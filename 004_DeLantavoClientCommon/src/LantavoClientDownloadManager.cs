@@ -6,6 +6,7 @@ using De.Lantavo.Client.Common.Controllers;
 using De.DorraRo;
 using De.DorraRo.Exceptions;
 using De.DorraRo.FileSystem;
+using De.Lantavo.Exceptions;
 
 namespace De.Lantavo.Client.Common
 {

@@ -20,6 +20,14 @@ namespace De.DorraRo.Model
             this.Height = height;
         }
 
+        /// <summary>The id of the media size this size stands for.</summary>
+        [DataMember]
+        public int Id { get; set; }
+
+        /// <summary>The name of the media size.</summary>
+        [DataMember]
+        public string DisplayName { get; set; }
+
         /// <summary>The width in millimetres.</summary>
         [DataMember]
         public double Width { get; set; }

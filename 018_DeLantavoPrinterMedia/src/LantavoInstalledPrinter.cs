@@ -50,6 +50,12 @@ namespace De.Lantavo.Printer
         public LantavoMargin HardwareMargin { get; set; }
 
         /// <summary>
+        /// How jobs are placed on the media of this printer (anchor roll, auto rotation, wastage).
+        /// </summary>
+        [DataMember]
+        public LantavoPlacement Placement { get; set; }
+
+        /// <summary>
         /// The margin of the given type: the hardware margin for the printable-area types, no margin
         /// for the sheet (paper edge) types.
         /// </summary>
@@ -81,6 +87,64 @@ namespace De.Lantavo.Printer
         public IEnumerable<LantavoMediaTypeSlot> AvailableMediaTypeSlots
         {
             get { return this.MediaTypeSlots?.Entry; }
+        }
+
+        /// <summary>
+        /// The media sizes the installed feeders of the type can take (all types for
+        /// <see cref="LantavoFeederType.None"/>); only the size with the id when it is not negative.
+        /// </summary>
+        public IEnumerable<LantavoMillimeterSizePlain> GetPossibleSizes(LantavoFeederType feederType, int mediaSizeId)
+        {
+            var feeders = this.GetInstalledFeeders(feederType).ToList();
+            return (this.PrinterStateInfo?.MediaSizes?.MediaSizes ?? Enumerable.Empty<LantavoMediaSize>())
+                .Where(x => (mediaSizeId < 0 || x.Id == mediaSizeId)
+                            && feeders.Any(f => x.ExcludedFeeders == null || !x.ExcludedFeeders.Contains(f.Index)))
+                .Select(x => new LantavoMillimeterSizePlain(x.X, x.Y) { Id = x.Id, DisplayName = x.DisplayName })
+                .ToList();
+        }
+
+        /// <summary>
+        /// The sizes loaded in the installed feeders of the type, of the media with the id (any media
+        /// when null); only the size with the id when it is not negative.
+        /// </summary>
+        public IEnumerable<LantavoMillimeterSizePlain> GetAvailableSizes(string mediaId, LantavoFeederType feederType, int mediaSizeId)
+        {
+            var mediaSizes = this.PrinterStateInfo?.MediaSizes?.MediaSizes ?? Enumerable.Empty<LantavoMediaSize>();
+            return this.GetInstalledFeeders(feederType)
+                .Select(x => x.LoadedMedia)
+                .Where(x => x?.MediaSize != null
+                            && (mediaId == null || x.MediaIdBidi?.MediaId == mediaId)
+                            && (mediaSizeId < 0 || x.MediaSize.Id == mediaSizeId))
+                .Select(x => new LantavoMillimeterSizePlain(x.MediaSize.X, x.MediaSize.Y)
+                {
+                    Id = x.MediaSize.Id,
+                    DisplayName = mediaSizes.FirstOrDefault(m => m.Id == x.MediaSize.Id)?.DisplayName
+                })
+                .ToList();
+        }
+
+        /// <summary>
+        /// The loaded sizes (<see cref="GetAvailableSizes"/>), or the possible ones when none is loaded.
+        /// </summary>
+        public IEnumerable<LantavoMillimeterSizePlain> GetSizes(string mediaId, LantavoFeederType feederType, int mediaSizeId)
+        {
+            var sizes = this.GetAvailableSizes(mediaId, feederType, mediaSizeId);
+            return sizes.Any() ? sizes : this.GetPossibleSizes(feederType, mediaSizeId);
+        }
+
+        /// <summary>
+        /// The widest size loaded with the media in any feeder; the printer's maximum size when none is loaded.
+        /// </summary>
+        public LantavoMillimeterSizePlain GetMaximumSize(string mediaId)
+        {
+            return this.GetAvailableSizes(mediaId, LantavoFeederType.None, -1).OrderByDescending(x => x.Width).FirstOrDefault()
+                   ?? new LantavoMillimeterSizePlain(this.MaximumSize?.X ?? 0, this.MaximumSize?.Y ?? 0);
+        }
+
+        private IEnumerable<LantavoFeeder> GetInstalledFeeders(LantavoFeederType feederType)
+        {
+            return (this.PrinterStateInfo?.Feeders ?? Enumerable.Empty<LantavoFeeder>())
+                .Where(x => (x.Installed == null || x.Installed.Installed) && (feederType == LantavoFeederType.None || x.Type == feederType));
         }
 
         /// <summary>
@@ -167,6 +231,7 @@ namespace De.Lantavo.Printer
             this.MediaTypeSlots = source.MediaTypeSlots;
             this.ExitTrayConfiguration = source.ExitTrayConfiguration;
             this.PossibleMonochromePlaneColorants = source.PossibleMonochromePlaneColorants;
+            this.Placement = source.Placement;
         }
 
         /// <summary>

@@ -47,7 +47,7 @@ namespace De.DorraRo
         /// <summary>
         /// Reads a setting of the application configuration; a missing or unreadable setting gives the default value.
         /// </summary>
-        public static T ReadNonEnumValue<T>(AppSettingsReader reader, string key, T defaultValue)
+        public static T ReadNonEnumValue<T>(this AppSettingsReader reader, string key, T defaultValue)
         {
             if (reader == null || ConfigurationManager.AppSettings[key] == null)
             {
@@ -68,7 +68,7 @@ namespace De.DorraRo
         /// <summary>
         /// Reads an enum setting (names, combined with ',' for flags); a missing or unreadable setting gives the default value.
         /// </summary>
-        public static T ReadEnumValue<T>(AppSettingsReader reader, string key, T defaultValue) where T : struct
+        public static T ReadEnumValue<T>(this AppSettingsReader reader, string key, T defaultValue) where T : struct
         {
             var text = ReadNonEnumValue(reader, key, (string)null);
             if (text == null)
@@ -159,6 +159,14 @@ namespace De.DorraRo
             }
 
             return Path.Combine(basePath ?? string.Empty, path);
+        }
+
+        /// <summary>
+        /// <see cref="GetRootedPath(string, string)"/>; without a base path the special folder is the base.
+        /// </summary>
+        public static string GetRootedPath(string path, string basePath, Environment.SpecialFolder folder, Environment.SpecialFolderOption option)
+        {
+            return GetRootedPath(path, basePath ?? Environment.GetFolderPath(folder, option));
         }
 
         /// <summary>

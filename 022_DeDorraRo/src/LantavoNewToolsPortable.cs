@@ -199,15 +199,18 @@ namespace De.DorraRo
 
         /// <summary>
         /// Makes the collection hold the source's entries: entries matched by the comparer stay and take over the
-        /// source's content through copy, the others are removed or added. Returns whether anything changed.
+        /// source's content through copy, the others are removed or added (each reported to removed or added).
+        /// Returns whether anything changed.
         /// </summary>
-        public static bool UpdateFrom<T>(this ObservableCollection<T> target, IEnumerable<T> source, IEqualityComparer<T> comparer, Action<T, T> copy)
+        public static bool UpdateFrom<T>(this ObservableCollection<T> target, IEnumerable<T> source, IEqualityComparer<T> comparer, Action<T, T> copy,
+                                         Action<T> added = null, Action<T> removed = null)
         {
             var sourceList = source?.ToList() ?? new List<T>();
             var changed = false;
             foreach (var entry in target.Where(x => !sourceList.Contains(x, comparer)).ToList())
             {
                 changed |= target.Remove(entry);
+                removed?.Invoke(entry);
             }
             foreach (var other in sourceList)
             {
@@ -215,6 +218,7 @@ namespace De.DorraRo
                 if (entry == null)
                 {
                     target.Add(other);
+                    added?.Invoke(other);
                     changed = true;
                 }
                 else if (!ReferenceEquals(entry, other))

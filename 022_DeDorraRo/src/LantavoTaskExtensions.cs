@@ -1,6 +1,7 @@
 namespace De.DorraRo
 {
     using System;
+    using System.Threading;
     using System.Threading.Tasks;
 
     /// <summary>
@@ -17,6 +18,22 @@ namespace De.DorraRo
         }
 
         /// <summary>
+        /// A task that has already completed with the result.
+        /// </summary>
+        public static Task<T> CreateCompletedTask<T>(this T result)
+        {
+            return Task.FromResult(result);
+        }
+
+        /// <summary>
+        /// The task function as one that takes a cancellation token (and ignores it).
+        /// </summary>
+        public static Func<CancellationToken, Task> ExtendByCancellationToken(this Func<Task> function)
+        {
+            return token => function();
+        }
+
+        /// <summary>
         /// A task function that runs the action synchronously and returns a completed task.
         /// </summary>
         public static Func<Task> CreateCompletedTaskFunction(Action action)
@@ -28,9 +45,6 @@ namespace De.DorraRo
             };
         }
 
-        /// <summary>
-        /// Lets the task run without waiting for it; a failure is traced with the name.
-        /// </summary>
         /// <summary>
         /// Waits for the task and throws its first exception itself.
         /// </summary>
@@ -47,6 +61,9 @@ namespace De.DorraRo
             return task.GetAwaiter().GetResult();
         }
 
+        /// <summary>
+        /// Lets the task run without waiting for it; a failure is traced with the name.
+        /// </summary>
         public static void WaitNot(this Task task, string name)
         {
             task?.ContinueWith(t => LantavoTracer.TraceException(t.Exception, "Task '{0}' failed.", name), TaskContinuationOptions.OnlyOnFaulted);

@@ -8,6 +8,7 @@ using System.Management;
 using De.DorraRo;
 using De.DorraRo.Exceptions;
 using De.DorraRo.FileSystem;
+using De.Lantavo.Exceptions;
 
 namespace De.Lantavo.Client.Common
 {

@@ -8,6 +8,7 @@ using System.Timers;
 using De.DorraRo;
 using De.DorraRo.Exceptions;
 using De.DorraRo.FileSystem;
+using De.Lantavo.Exceptions;
 using De.DorraRo.Model;
 using De.Lantavo.GraphicsEngine;
 

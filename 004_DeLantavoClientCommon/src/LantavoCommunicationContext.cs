@@ -1,0 +1,310 @@
+using System;
+using System.Collections.Generic;
+using System.ServiceModel;
+using System.Threading.Tasks;
+using De.DorraRo;
+using De.DorraRo.Model;
+
+namespace De.Lantavo.Client.Common
+{
+  /// <summary>
+  /// The duplex channel to the server: a <see cref="DuplexChannelFactory{TChannel}"/> of <see cref="ILantavoService"/>
+  /// whose callback instance is a <see cref="LantavoStandardServiceCallback"/> forwarding to the registered handlers.
+  /// </summary>
+  public class LantavoCommunicationContext : ILantavoCommunicationContext, IDisposable
+  {
+    private readonly object _channelLock = new object();
+    private readonly ILantavoBindingFactory _bindingFactory;
+    private readonly ILantavoAddressUriFactory _addressUriFactory;
+    private readonly ILantavoClientOfflineServerManager _offlineServerManager;
+    private readonly ILantavoProviders _providers;
+    private readonly LantavoStandardServiceCallback _serviceCallback;
+    private readonly List<EventHandler> _closedCallbacks = new List<EventHandler>();
+    private readonly List<EventHandler> _faultedCallbacks = new List<EventHandler>();
+    private readonly List<object> _callbackHandlers = new List<object>();
+
+    private ILantavoClientConnectionSettingReadOnly _connectionSetting;
+    private DuplexChannelFactory<ILantavoService> _channelFactory;
+    private ILantavoService _service;
+
+    /// <summary>
+    /// Initializes a new instance with the standard binding and address factories.
+    /// </summary>
+    public LantavoCommunicationContext(ILantavoProviders providers, ILantavoClientOfflineServerManager offlineServerManager)
+      : this(new LantavoBindingFactory(), new LantavoAddressUriFactory(), providers, offlineServerManager)
+    {
+    }
+
+    /// <summary>
+    /// Initializes a new instance.
+    /// </summary>
+    public LantavoCommunicationContext(ILantavoBindingFactory bindingFactory, ILantavoAddressUriFactory addressUriFactory,
+      ILantavoProviders providers, ILantavoClientOfflineServerManager offlineServerManager)
+    {
+      if (bindingFactory == null) throw new ArgumentNullException(nameof(bindingFactory));
+      if (addressUriFactory == null) throw new ArgumentNullException(nameof(addressUriFactory));
+
+      _bindingFactory = bindingFactory;
+      _addressUriFactory = addressUriFactory;
+      _providers = providers;
+      _offlineServerManager = offlineServerManager;
+      _serviceCallback = new LantavoStandardServiceCallback();
+      _serviceCallback.InitializeServiceCallbackHandlers(null, null, null, null, null, null, null, null, null, null, null, _providers);
+    }
+
+    #region channel
+
+    /// <inheritdoc />
+    public IClientChannel CommunicationChannel
+    {
+      get { return _service as IClientChannel; }
+    }
+
+    /// <inheritdoc />
+    public LantavoServerType ServerType
+    {
+      get { return (_connectionSetting != null && _connectionSetting.WorkingOffline) ? LantavoServerType.Offline : LantavoServerType.Online; }
+    }
+
+    /// <inheritdoc />
+    public bool UpdateCommunicationLayerViaExistingChannelBuilderAndNewSetting(ILantavoClientConnectionSettingReadOnly connectionSetting, bool onlyIfChanged)
+    {
+      lock (_channelLock)
+      {
+        var valuesChanged = _connectionSetting == null || !LantavoClientConnectionSetting.ConnectionValueEquals(_connectionSetting, connectionSetting);
+        if (onlyIfChanged && !valuesChanged)
+        {
+          return false;
+        }
+
+        var channel = CommunicationChannel;
+        var channelUsable = channel != null && (channel.State == CommunicationState.Created || channel.State == CommunicationState.Opened);
+        if (valuesChanged || !channelUsable)
+        {
+          _connectionSetting = connectionSetting == null ? null : new LantavoClientConnectionSetting(connectionSetting);
+          CreateChannel();
+        }
+
+        return onlyIfChanged ? valuesChanged : CommunicationChannel != null;
+      }
+    }
+
+    private void CreateChannel()
+    {
+      DropChannel();
+
+      var binding = _bindingFactory.CreateBindingFor(_connectionSetting);
+      var address = _addressUriFactory.CreateAddressFor(_connectionSetting);
+      if (binding == null || address == null)
+      {
+        return;
+      }
+
+      // Callbacks are handled on worker threads and may arrive while a service call waits.
+      _channelFactory = new DuplexChannelFactory<ILantavoService>(new InstanceContext(_serviceCallback), binding, new EndpointAddress(address));
+      _channelFactory.Endpoint.Behaviors.Add(new CallbackBehaviorAttribute { UseSynchronizationContext = false, ConcurrencyMode = ConcurrencyMode.Multiple });
+      _service = _channelFactory.CreateChannel();
+
+      var channel = CommunicationChannel;
+      channel.Closed += Channel_Closed;
+      channel.Faulted += Channel_Faulted;
+      LantavoTracer.TraceInfo("Channel to {0} created.", address);
+    }
+
+    private void DropChannel()
+    {
+      var channel = CommunicationChannel;
+      if (channel != null)
+      {
+        channel.Closed -= Channel_Closed;
+        channel.Faulted -= Channel_Faulted;
+        channel.Abort();
+      }
+      if (_channelFactory != null)
+      {
+        _channelFactory.Abort();
+      }
+      _service = null;
+      _channelFactory = null;
+    }
+
+    private void Channel_Closed(object sender, EventArgs e)
+    {
+      RaiseAll(_closedCallbacks, sender, e);
+    }
+
+    private void Channel_Faulted(object sender, EventArgs e)
+    {
+      RaiseAll(_faultedCallbacks, sender, e);
+    }
+
+    private static void RaiseAll(List<EventHandler> handlers, object sender, EventArgs e)
+    {
+      EventHandler[] copy;
+      lock (handlers)
+      {
+        copy = handlers.ToArray();
+      }
+      foreach (var handler in copy)
+      {
+        try
+        {
+          handler(sender, e);
+        }
+        catch (Exception ex)
+        {
+          LantavoTracer.TraceException(ex);
+        }
+      }
+    }
+
+    /// <inheritdoc />
+    public void RegisterClosedCallback(EventHandler handler)
+    {
+      lock (_closedCallbacks)
+      {
+        _closedCallbacks.Add(handler);
+      }
+    }
+
+    /// <inheritdoc />
+    public void RegisterFaultedCallback(EventHandler handler)
+    {
+      lock (_faultedCallbacks)
+      {
+        _faultedCallbacks.Add(handler);
+      }
+    }
+
+    /// <inheritdoc />
+    public void RegisterServiceCallbackHandler(object handler)
+    {
+      lock (_callbackHandlers)
+      {
+        if (handler == null || _callbackHandlers.Contains(handler))
+        {
+          return;
+        }
+        _callbackHandlers.Add(handler);
+        _serviceCallback.InitializeServiceCallbackHandlers(Find<ILantavoServiceCallbackFileDetail>(), Find<ILantavoServiceCallbackFileTransfer>(),
+          Find<ILantavoServiceCallbackPrintServiceJob>(), Find<ILantavoServiceCallbackPrintServicePrinter>(), Find<ILantavoServiceCallbackChanges>(),
+          Find<ILantavoServiceCallbackConnection>(), Find<ILantavoServiceCallbackJobManagement>(), Find<ILantavoServiceCallbackSetting>(),
+          Find<ILantavoServiceCallbackMailbox>(), Find<ILantavoServiceCallbackSoftwareUpdate>(), Find<ILantavoServiceCallbackPowerManagement>(), _providers);
+      }
+    }
+
+    // The handler registered first for an interface receives its callbacks.
+    private T Find<T>() where T : class
+    {
+      foreach (var handler in _callbackHandlers)
+      {
+        var typed = handler as T;
+        if (typed != null)
+        {
+          return typed;
+        }
+      }
+      return null;
+    }
+
+    #endregion
+
+    #region execute
+
+    /// <inheritdoc />
+    public T ExecuteNoCatch<T>(Func<ILantavoService, T> operation, string operationText = null, string caller = null)
+    {
+      var service = _service;
+      if (service == null)
+      {
+        throw new InvalidOperationException("There is no channel to the server for {0}.".ExceptionFormat(operationText ?? caller));
+      }
+      return operation(service);
+    }
+
+    /// <inheritdoc />
+    public void ExecuteNoCatch(Action<ILantavoService> operation, string operationText = null, string caller = null)
+    {
+      ExecuteNoCatch<object>(service => { operation(service); return null; }, operationText, caller);
+    }
+
+    /// <inheritdoc />
+    public T Execute<T>(Func<ILantavoService, T> operation, string operationText = null, string caller = null)
+    {
+      try
+      {
+        return ExecuteNoCatch(operation, operationText, caller);
+      }
+      catch (Exception ex)
+      {
+        LantavoTracer.TraceExceptionMessageAndType(ex, "{0} failed ({1}).", operationText ?? "Service operation", caller);
+        return default(T);
+      }
+    }
+
+    /// <inheritdoc />
+    public void Execute(Action<ILantavoService> operation, string operationText = null, string caller = null)
+    {
+      Execute<object>(service => { operation(service); return null; }, operationText, caller);
+    }
+
+    /// <inheritdoc />
+    public Task<T> ExecuteAsync<T>(Func<ILantavoService, T> operation, string operationText = null, string caller = null)
+    {
+      return Task.Run(() => Execute(operation, operationText, caller));
+    }
+
+    /// <inheritdoc />
+    public Task ExecuteAsync(Action<ILantavoService> operation, string operationText = null, string caller = null)
+    {
+      return Task.Run(() => Execute(operation, operationText, caller));
+    }
+
+    #endregion
+
+    #region offline server data
+
+    /// <inheritdoc />
+    public bool? CopyImageFile(string sourcePath, LantavoTagType tagType, bool overwrite)
+    {
+      return _offlineServerManager?.CopyImageFile(sourcePath, tagType, overwrite);
+    }
+
+    /// <inheritdoc />
+    public bool? WriteXmlFile<T>(T item)
+    {
+      return _offlineServerManager?.WriteXmlFile(item);
+    }
+
+    /// <inheritdoc />
+    public bool? WriteXmlFile<T>(IEnumerable<T> items)
+    {
+      return _offlineServerManager?.WriteXmlFile(items);
+    }
+
+    /// <inheritdoc />
+    public bool? WriteXmlFiles<T>(IEnumerable<T> items) where T : ILantavoListEntry
+    {
+      return _offlineServerManager?.WriteXmlFiles(items);
+    }
+
+    /// <inheritdoc />
+    public bool? WriteCsvFile<T>(string fileNameSuffix, IEnumerable<T> items)
+    {
+      return _offlineServerManager?.WriteCsvFile(fileNameSuffix, items);
+    }
+
+    #endregion
+
+    /// <summary>
+    /// Closes the channel.
+    /// </summary>
+    public void Dispose()
+    {
+      lock (_channelLock)
+      {
+        DropChannel();
+      }
+    }
+  }
+}
