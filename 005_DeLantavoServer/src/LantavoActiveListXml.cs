@@ -79,11 +79,11 @@ namespace De.Lantavo.Server
 
             var result = false;
 
-            // The removal happens while only an upgradeable read lock is held, not a write lock.
+            // RemoveFromList takes the write lock for the removal inside this upgradeable read lock.
             this.ReaderWriterLock.EnterUpgradeableReadLock();
             try
             {
-                result = this.List.Remove(listEntrySource);
+                result = this.RemoveFromList(listEntrySource);
             }
             finally
             {

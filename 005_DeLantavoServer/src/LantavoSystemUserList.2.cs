@@ -54,7 +54,9 @@ namespace De.Lantavo.Server
 
         private LantavoActiveListXml<T> GetList(T listEntry)
         {
-            return listEntry.Classification == LantavoClassificationType.System ? _systemList : _userList;
+            // An id decides by its range (system ids lie below the user range); a new entry (id 0) by its classification.
+            bool isSystem = listEntry.Id != 0 ? listEntry.Id < USER_BASE_ID : listEntry.Classification == LantavoClassificationType.System;
+            return isSystem ? _systemList : _userList;
         }
 
         #endregion // DoUpdateListEntry
