@@ -162,6 +162,14 @@ namespace De.DorraRo
         }
 
         /// <summary>
+        /// <see cref="GetRootedPath(string, string)"/>; without a base path the special folder is the base.
+        /// </summary>
+        public static string GetRootedPath(string path, string basePath, Environment.SpecialFolder folder, Environment.SpecialFolderOption option)
+        {
+            return GetRootedPath(path, basePath ?? Environment.GetFolderPath(folder, option));
+        }
+
+        /// <summary>
         /// Combines a directory with a file name.
         /// </summary>
         public static string CombinePathWithFileName(string path, string fileName)
