@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
@@ -145,6 +146,37 @@ namespace De.Lantavo.Tests.Engine
             Assert.True(this._engine.Run(parameter, out result), result.Result?.ToString());
 
             Assert.Single(Directory.GetFiles(Path.Combine(this._engine.Folder, "separator-target")));
+        }
+
+        [Fact]
+        public void MultipagePostScriptSeparationReportsEachPage()
+        {
+            string pdf = Path.Combine(this._engine.Folder, "multipage.pdf");
+            File.WriteAllText(pdf, "%PDF-1.4\n1 0 obj <</Type/Catalog/Pages 2 0 R>> endobj\n2 0 obj <</Type/Pages/Kids[3 0 R 4 0 R]/Count 2>> endobj\n" +
+                "3 0 obj <</Type/Page/Parent 2 0 R/MediaBox[0 0 144 72]>> endobj\n4 0 obj <</Type/Page/Parent 2 0 R/MediaBox[0 0 72 144]>> endobj\ntrailer <</Root 1 0 R>>\n%%EOF\n");
+            var printObject = this.PrintObject(pdf);
+            printObject.FileType = LantavoFileType.Pdf;
+            var pages = new List<string>();
+            var parameter = new LantavoGffCommandParameterMultipagePsSeparation(LantavoGffCommandPriority.Normal, printObject, new LantavoIccContainer(), "multipage",
+                (EventHandler<LantavoMultipagePsEventArgs>)((s, e) => pages.Add(e.PageFilePath)));
+
+            LantavoExecutingCommandEventArgs result;
+            Assert.True(this._engine.Run(parameter, out result), result.Result?.ToString());
+
+            Assert.Equal(2, pages.Count);
+            Assert.All(pages, page => Assert.True(File.Exists(page)));
+        }
+
+        [Fact]
+        public void InterruptFromTheProgressHandlerStopsTheEngineCall()
+        {
+            var printObject = this.PrintObject(this._engine.CreatePng("interrupt.tif", 2000, 1000, 100));
+            string output = Path.Combine(this._engine.Folder, "interrupt.pgf");
+            var parameter = new LantavoGffCommandParameterDither(LantavoGffCommandPriority.Normal, printObject, output, new LantavoIccContainer(), "interrupt",
+                (s, e) => e.DoInterrupt = true);
+
+            LantavoExecutingCommandEventArgs result;
+            Assert.False(this._engine.Run(parameter, out result));
         }
 
         /// <summary>
