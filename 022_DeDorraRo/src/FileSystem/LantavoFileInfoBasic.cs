@@ -11,10 +11,10 @@ namespace De.DorraRo.FileSystem
     public class LantavoFileInfoBasic : ILantavoFileInfoBasic
     {
         /// <summary>
-        /// A local file.
+        /// A local file: a file of the server's local file system, mailbox 5 (as <see cref="LantavoFileInfo"/>).
         /// </summary>
         public LantavoFileInfoBasic(string fullPath)
-            : this(0, fullPath)
+            : this(5, fullPath)
         { }
 
         /// <summary>
