@@ -292,7 +292,7 @@ namespace De.Lantavo.Server
             LantavoNewToolsPortable.Raise(PageSizesChanged, this, e);
             // Besides the local event, all connected client sessions are told that page size
             // entries changed; the any-list event has no client notice of its own.
-            _sessionManager.AddChangeInfoToAllClients(LantavoChanges.AdPageSizeEntryChanged);
+            _sessionManager.AddChangeInfoToAllClients(LantavoChanges.PageSizeHelperUpdate);
         }
 
         private void OnPageSizeAnyListChanged(EventArgs e)
@@ -307,7 +307,7 @@ namespace De.Lantavo.Server
             if (_disposed)
                 return;
             LantavoNewToolsPortable.Raise(PageSizeGroupsChanged, this, e);
-            _sessionManager.AddChangeInfoToAllClients(LantavoChanges.AdPageSizeGroupEntryChanged);
+            _sessionManager.AddChangeInfoToAllClients(LantavoChanges.PageSizeGroupHelperUpdate);
         }
 
         private void OnPageSizeMainGroupsChanged(EventArgs e)
@@ -315,7 +315,7 @@ namespace De.Lantavo.Server
             if (_disposed)
                 return;
             LantavoNewToolsPortable.Raise(PageSizeMainGroupsChanged, this, e);
-            _sessionManager.AddChangeInfoToAllClients(LantavoChanges.AdPageSizeMainGroupEntryChanged);
+            _sessionManager.AddChangeInfoToAllClients(LantavoChanges.PageSizeMainGroupUpdate);
         }
 
         /// <summary>

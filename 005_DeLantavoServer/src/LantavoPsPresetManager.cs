@@ -15,7 +15,7 @@ namespace De.Lantavo.Server
 
     [Inject]
     public LantavoPsPresetManager(ILantavoSessionManager sessionManager, ILantavoSettingManager settingManager)
-      : base(LantavoChanges.ServicePsPreset, @"ps_presets.xml", sessionManager, settingManager, true, null, true)
+      : base(LantavoChanges.LantavoPsPresetChanged, @"ps_presets.xml", sessionManager, settingManager, true, null, true)
     {
     }
     #endregion
