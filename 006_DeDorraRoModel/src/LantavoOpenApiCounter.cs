@@ -12,7 +12,11 @@ namespace De.DorraRo.Model
         [DataMember]
         public double Value { get; set; }
 
+        /// <summary>
+        /// The unit code of the counter (0 metre, 1 decimetre, 2 square metre, 3 square decimetre, 4 number, 8 feet,
+        /// 9 square feet).
+        /// </summary>
         [DataMember]
-        public string Unit { get; set; }
+        public long Unit { get; set; }
     }
 }
