@@ -18,7 +18,7 @@ namespace De.DorraRo
             this.DisplayName = displayName;
             this.IsFile = isFile;
             this.IsRoot = isRoot;
-            this.TimeStamp = timeStamp;
+            this.Timestamp = timeStamp;
             this.DisplayFullPath = displayFullPath;
         }
 
@@ -41,7 +41,7 @@ namespace De.DorraRo
         public string Fingerprint { get; set; }
 
         [DataMember]
-        public DateTime? TimeStamp { get; private set; }
+        public DateTime? Timestamp { get; private set; }
 
         [DataMember]
         public bool IsFile { get; private set; }

@@ -18,7 +18,7 @@ namespace De.DorraRo.FileSystem
 
         DirectoryInfo Directory { get; }
 
-        new DateTime? TimeStamp { get; set; }
+        new DateTime? Timestamp { get; set; }
 
         string DirectoryName { get; }
 

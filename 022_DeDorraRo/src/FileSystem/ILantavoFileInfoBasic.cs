@@ -23,6 +23,6 @@ namespace De.DorraRo.FileSystem
 
         string Fingerprint { get; set; }
 
-        DateTime? TimeStamp { get; }
+        DateTime? Timestamp { get; }
     }
 }

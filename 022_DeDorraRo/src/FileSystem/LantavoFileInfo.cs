@@ -132,7 +132,7 @@ namespace De.DorraRo.FileSystem
             }
         }
 
-        public DateTime? TimeStamp {
+        public DateTime? Timestamp {
             get
             {
                 // FileInfo caches its state, so this value and Size, Exists and Attributes can be

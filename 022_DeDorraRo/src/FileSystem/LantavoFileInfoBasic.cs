@@ -68,7 +68,7 @@ namespace De.DorraRo.FileSystem
         public string Fingerprint { get; set; }
 
         [DataMember]
-        public DateTime? TimeStamp { get; private set; }
+        public DateTime? Timestamp { get; private set; }
 
         /// <summary>
         /// Copies the basic information of any file info (e.g. a <see cref="LantavoFileInfo"/>).
@@ -86,7 +86,7 @@ namespace De.DorraRo.FileSystem
                 _displayName = fileInfo.DisplayName,
                 Size = fileInfo.Size,
                 Fingerprint = fileInfo.Fingerprint,
-                TimeStamp = fileInfo.TimeStamp,
+                Timestamp = fileInfo.Timestamp,
             };
         }
     }
