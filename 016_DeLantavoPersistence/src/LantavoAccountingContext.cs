@@ -54,6 +54,9 @@ namespace De.Lantavo.Persistence
             if (!LantavoDatabaseManagement.UsesSQLite)
             {
                 ConnectionString = LantavoDatabaseManagementHelperSQLServer.GetConnectionString(databaseName, databaseDirectory);
+                // The migrations of the initializer make their contexts through the factory, so
+                // they reach the configured database rather than the developer one.
+                MigrationsContextFactory.SetConnectionString(ConnectionString);
                 return;
             }
             ConnectionString = LantavoDatabaseManagementHelperSQLite.GetConnectionString(databaseName, databaseDirectory);

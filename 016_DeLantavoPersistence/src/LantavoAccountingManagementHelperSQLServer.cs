@@ -23,7 +23,7 @@ namespace De.Lantavo.Persistence
         public override int DetectMigrationNumber(DbConnection dbConnection)
         {
             LantavoTracer.TraceThisCannotHappen("Detecting the migration number of database '{0}' is not implemented.", DatabaseName);
-            throw new NotImplementedException("Detecting the migration number of a SQLite database is not implemented.");
+            throw new NotImplementedException("Detecting the migration number of a SQL Server accounting database is not implemented.");
         }
     }
 }
