@@ -160,14 +160,24 @@ namespace De.Lantavo.Persistence
                 // AsNoTracking is used because the result is never saved through this context. The
                 // object graph is loaded eagerly with Include here, so RetrieveEntities is called
                 // with loadObjectGraph false.
-                IQueryable<LantavoJobItem> query = context.LantavoJobItems.AsNoTracking()
+                // SQLite has no APPLY join, which the page details' Include next to the others needs: there the file details
+                // are loaded with their page details first, and the tracked query below fixes the job files up to them.
+                var useSQLite = LantavoDatabaseManagement.UsesSQLite;
+                if (useSQLite)
+                {
+                    context.LantavoJobItems.Where(predicate).SelectMany(ji => ji.JobFiles).Select(jf => jf.FileDetail).Include(fd => fd.PageDetails).Load();
+                }
+                IQueryable<LantavoJobItem> query = (useSQLite ? context.LantavoJobItems : context.LantavoJobItems.AsNoTracking())
                                                 .Include(ji => ji.JobFiles.Select(jf => jf.JobPages.Select(jp => jp.JobAreas.Select(ja => ja.JobPanels.Select(jq => jq.JobObjects)))))
                                                 .Include(ji => ji.JobFiles.Select(jf => jf.ScanSetting))
                                                 .Where(predicate)
                                                 .Include(ji => ji.AccountingSetting.AccountingValues)
                                                 .Include(ji => ji.JobFiles.Select(jf => jf.FileDetail))
-                                                .Include(ji => ji.JobFiles.Select(jf => jf.FileDetail.PageDetails))
                                                 .Include(ji => ji.JobFiles.Select(jf => jf.JobPages.Select(jp => jp.JobAreas.Select(ja => ja.PrintQualitySetting))));
+                if (!useSQLite)
+                {
+                    query = query.Include(ji => ji.JobFiles.Select(jf => jf.FileDetail.PageDetails));
+                }
                 if (orderDescendingByDate != null)
                 {
                     Expression<Func<LantavoJobItem, DateTime>> orderByExpression = ji => ji.LastSubmittedAt;

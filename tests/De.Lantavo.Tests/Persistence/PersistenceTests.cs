@@ -119,7 +119,8 @@ namespace De.Lantavo.Tests.Persistence
             LantavoIdGenerator.InitializeNonTemporary(maxId, 0);
 
             var jobItem = new LantavoJobItem { JobTitle = "Site plan", JobOwner = "jdoe" };
-            var jobFile = new LantavoJobFile { DisplayName = "plan.pdf" };
+            var jobFile = new LantavoJobFile { DisplayName = "plan.pdf", FileDetail = new LantavoFileDetail { HashCode = "0815", FileType = LantavoFileType.Pdf } };
+            jobFile.FileDetail.PageDetails.Add(new LantavoPdfPageDetail { PageIndex = 0, Size = new LantavoMillimeterSize(420, 297) });
             var jobPage = new LantavoJobPage { PageIndex = 0 };
             var jobArea = new LantavoJobArea();
             var jobPanel = new LantavoJobPanel();
@@ -129,6 +130,8 @@ namespace De.Lantavo.Tests.Persistence
             jobPage.JobAreas.Add(jobArea);
             jobArea.JobPanels.Add(jobPanel);
             jobPanel.JobObjects.Add(new LantavoJobObject { Status = LantavoProcessingStatuses.Waiting });
+            // The file detail is stored on its own (file pool), the job refers to it.
+            LantavoJobStorage.StoreFileDetail(jobFile.FileDetail);
             LantavoJobStorage.StoreJobItemEvadingCache(jobItem);
 
             // A restart: the database is initialized again, and the job is read from it, not from the cache.
@@ -139,6 +142,10 @@ namespace De.Lantavo.Tests.Persistence
             Assert.Equal("Site plan", stored.JobTitle);
             Assert.Equal("plan.pdf", stored.JobFiles.Single().DisplayName);
             Assert.Equal(LantavoProcessingStatuses.Waiting, stored.AllJobObjects().Single().Status);
+            // The job queue load at the server's start reads the whole graph with the page details.
+            var queued = LantavoDatabaseManagement.FetchJobItemsForPendingQueue().Single();
+            Assert.Equal(420, queued.JobFiles.Single().FileDetail.PageDetails.Single().Size.Width);
+            Assert.Equal(LantavoProcessingStatuses.Waiting, queued.AllJobObjects().Single().Status);
             var byId = LantavoJobStorage.RetrieveJobItemById(jobItem.Id);
             Assert.Equal(jobPanel.Id, byId.AllJobPanels().Single().Id);
         }
