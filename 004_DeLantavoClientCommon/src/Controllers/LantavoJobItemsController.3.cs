@@ -8,7 +8,6 @@ using System.ServiceModel;
 using System.Threading.Tasks;
 using De.DorraRo;
 using De.DorraRo.Model;
-using De.DorraRo.ServiceDefinitions;
 
 #endregion
 
@@ -241,30 +240,6 @@ namespace De.Lantavo.Client.Common.Controllers
             });
 
             return RequestJobItemPost(jobType, jobItemId, onlyNotPrintedItems, overrideTemplateType, overrideTemplateId, securityToken, newCustomId);
-        }
-
-        private async Task<bool> RequestJobItemAsync(Guid jobKey, LantavoJobTypes jobType, long? jobItemId, bool? onlyNotPrintedItems, LantavoTemplateType overrideTemplateType,
-            Guid overrideTemplateId, string securityToken, bool doColorDetection, bool ignoreFileExtensionCheck)
-        {
-            MethodDiagnosticTracer.TraceInAsync(THIS_CLASS, nameof(RequestJobItemAsync));
-
-            var newCustomId = Guid.NewGuid();
-
-            // The catalog update is awaited before the request is sent.
-            await LantavoDispatcherHelper.RunAsync(() =>
-             {
-                 lock (_jobCatalogLock)
-                 {
-                     AddOrUpdateJobInfo(jobKey, null, Guid.Empty, null, LantavoJobItemResult.Success, doColorDetection, ignoreFileExtensionCheck);
-                     _jobInfoCatalog[jobKey].CustomId = newCustomId;
-                 }
-             });
-
-            await RequestJobItemPostAsync(jobType, jobItemId, onlyNotPrintedItems, overrideTemplateType, overrideTemplateId, securityToken, newCustomId);
-
-            MethodDiagnosticTracer.TraceOutAsync(THIS_CLASS, nameof(RequestJobItemAsync));
-            // Returns true whenever the awaited calls finish without throwing.
-            return true;
         }
 
 

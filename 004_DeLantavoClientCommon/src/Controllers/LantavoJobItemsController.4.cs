@@ -242,27 +242,6 @@ namespace De.Lantavo.Client.Common.Controllers
             }
         }
 
-        private Task InitiateFilesAddingAsync(Guid jobKey, IEnumerable<ILantavoFileInfoBasic> fileInfos, Guid templateId, LantavoJobPage neighborJobPage)
-        {
-            return Task.Run(async () =>
-            {
-                foreach (var fileInfo in fileInfos)
-                {
-                    // Every file gets its own placeholder page next to neighborJobPage.
-                    InitiateFileAdding(jobKey, fileInfo, templateId, GeneratePlaceholderJobPage(null, neighborJobPage), true);
-                }
-
-                await Task.Delay(25); // give the requests time to take effect
-
-                // The task ends only when no transfer at all is in progress, including transfers
-                // not started here.
-                while (_fileTransferController.IsTransferInProgress)
-                {
-                    await Task.Delay(25);
-                }
-            });
-        }
-
         protected virtual void InitiateFileAdding(Guid jobKey, ILantavoFileInfoBasic fileInfo, Guid templateId,
             LantavoJobPage placeholderJobPage, bool doColorDetection)
         {
@@ -567,20 +546,5 @@ namespace De.Lantavo.Client.Common.Controllers
             OnJobTemplateSubsetsChanged();
         }
 
-        private async Task<IEnumerable<LantavoJobTemplateSubset>> GetLatestTemplatesAsync()
-        {
-            return await QueryServiceObjectAsync((service) =>
-            {
-                return service.ServiceGetAllTemplates();
-            });
-        }
-
-        private async Task<IEnumerable<LantavoJobTemplate>> GetTemplatesAsync(IEnumerable<Guid> templateIds)
-        {
-            return await QueryServiceObjectAsync((service) =>
-            {
-                return service.ServiceGetTemplates(templateIds);
-            });
-        }
     }
 }

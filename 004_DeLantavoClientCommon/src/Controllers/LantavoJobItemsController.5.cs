@@ -9,7 +9,6 @@ using System.ServiceModel;
 using System.Threading.Tasks;
 using De.DorraRo;
 using De.DorraRo.Model;
-using De.Lantavo.Engine.Common;
 using De.Lantavo.Printer;
 using De.Lantavo.Scanner;
 using InfoSetsReferenceMapping = System.Collections.Concurrent.ConcurrentDictionary<string, System.Collections.Generic.Dictionary<int, int>>;
@@ -138,42 +137,6 @@ namespace De.Lantavo.Client.Common.Controllers
                     }
                 }
             );
-        }
-
-        private async Task WriteScanTemplatesIfRequiredAsync(IEnumerable<LantavoJobTemplateSubset> latestTemplates)
-        {
-            bool isModified = false;
-            // Templates are written only for offline servers without print, and only when a
-            // template list was given.
-            if (LantavoNewToolsPortable.IsOfflineWithoutPrint(ServerType) && latestTemplates != null)
-            {
-                try
-                {
-                    var templates = LantavoXmlExtensions.Serialize(latestTemplates.ToList());
-                    var path = ConfigurationIo.GetConfigFilePath(LantavoScanner.ScanTemplatesFilename, false, LantavoConnectionController.CurrentUserName);
-                    var currentPath = ConfigurationIo.GetConfigFilePath(LantavoScanner.ScanTemplatesFilename, false, LantavoConnectionController.CurrentUserName);
-
-                    // The same path is passed as both the new and the current file location.
-                    isModified = LantavoScanner.HasChanges(templates, path, currentPath);
-                    if (isModified)
-                    {
-                        var saveTask = LantavoScanner.SaveTemplatesAsync(templates, LantavoScanner.ScanTemplatesFilename,
-                            LantavoConnectionController.CurrentUserName, true);
-                        await saveTask;
-                    }
-                }
-                catch (Exception ex)
-                {
-                    LantavoTracer.TraceException(ex);
-                }
-
-                // Job infos are rebuilt only after a save, and even when the save failed, because
-                // isModified is set before saving.
-                if (isModified)
-                {
-                    ReconstructJobInfosForScan();
-                }
-            }
         }
 
         private void UpdateTemplateSettings()

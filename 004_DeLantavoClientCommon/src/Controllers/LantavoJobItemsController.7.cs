@@ -1,13 +1,6 @@
-using De.Lantavo.Client.Common.Model;
 using De.DorraRo;
-using De.DorraRo.Collections;
 using De.DorraRo.FileSystem;
 using De.DorraRo.Model;
-using De.DorraRo.Patterns;
-using De.DorraRo.LantavoEvents;
-using De.Lantavo.Service.Interface;
-using De.Lantavo.Service.Interface.PeriodicalXmlSerializer;
-using De.Lantavo.Utilities;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;

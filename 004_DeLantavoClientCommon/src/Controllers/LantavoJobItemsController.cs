@@ -11,7 +11,6 @@ using De.DorraRo;
 using De.DorraRo.FileSystem;
 using De.DorraRo.Model;
 using De.Lantavo.Printer;
-using De.Lantavo.ServiceCommon.Packages;
 
 #endregion
 namespace De.Lantavo.Client.Common.Controllers

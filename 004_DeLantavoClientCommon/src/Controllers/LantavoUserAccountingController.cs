@@ -10,13 +10,8 @@ namespace De.Lantavo.Client.Common.Controllers
     using De.DorraRo;
     using De.DorraRo.Crypto;
     using De.DorraRo.Model;
-    using De.Lantavo.Jobs.Definition;
-    using De.Lantavo.Print.Interface;
-    using De.Lantavo.Scanner.Job.Definition;
-    using De.Lantavo.Service.Interface;
 
 
-    using Collections;
 
     public sealed class LantavoUserAccountingController : LantavoController, ILantavoUserAccountingController, ILantavoAuthenticationProvider
     {

@@ -14,7 +14,6 @@ namespace De.Lantavo.Client.Common
     using De.DorraRo;
     using De.DorraRo.FileSystem;
     using De.DorraRo.Model;
-    using De.DorraRo.Translatables;
     using De.Lantavo.GraphicsEngine;
 
     /// <summary>

@@ -1,4 +1,3 @@
-using De.Lantavo.Engine.JobDefinition;
 
 namespace De.DorraRo.Model {
 
