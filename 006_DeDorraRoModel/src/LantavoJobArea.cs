@@ -320,6 +320,85 @@ namespace De.DorraRo.Model
             return detected == LantavoColorMode.Undefined || detected == LantavoColorMode.Auto ? LantavoColorMode.Color : detected;
         }
 
+        /// <summary>
+        /// Takes over the print settings, target and media choice of another area (settings are copied).
+        /// </summary>
+        internal void CopySettingsFrom(LantavoJobArea other)
+        {
+            this.TargetId = other.TargetId;
+            this.MediaIdentifier = LantavoDataContractCloner.Clone(other.MediaIdentifier);
+            this.PrintModeIdentifier = LantavoDataContractCloner.Clone(other.PrintModeIdentifier);
+            this.UseDefaultMedia = other.UseDefaultMedia;
+            this.RequestedFeederType = other.RequestedFeederType;
+            this.RequestedFeederMediaSizeId = other.RequestedFeederMediaSizeId;
+            this.StampId = other.StampId;
+            this.ImageEnhancement = other.ImageEnhancement;
+            this.IgnoreWastage = other.IgnoreWastage;
+            this.Mirroring = other.Mirroring;
+            this.UserRotation = other.UserRotation;
+            this.TechnicalLabel = LantavoDataContractCloner.Clone(other.TechnicalLabel);
+            this.PrintSetting = LantavoDataContractCloner.Clone(other.PrintSetting);
+            this.PrintQualitySetting = other.PrintQualitySetting?.DeepClone();
+            this.HpglSetting = LantavoDataContractCloner.Clone(other.HpglSetting);
+            this.PsSetting = LantavoDataContractCloner.Clone(other.PsSetting);
+            this.PanelSetting = LantavoDataContractCloner.Clone(other.PanelSetting);
+            this.ScalingSetting = LantavoDataContractCloner.Clone(other.ScalingSetting);
+            this.PlacementSetting = LantavoDataContractCloner.Clone(other.PlacementSetting);
+            this.Finishing = LantavoDataContractCloner.Clone(other.Finishing);
+            if (this.Finishing != null)
+            {
+                this.Finishing.Providers = this.Providers;
+            }
+        }
+
+        /// <summary>
+        /// Splits the area across the roll into as many panels as its output width needs: one for
+        /// Crop, otherwise enough panels of the panel width (or the target's maximum width), at
+        /// least the panel count set. Panels are kept when their number does not change.
+        /// </summary>
+        internal void ConsolidateJobPanels(ILantavoTargetProvider targetProvider)
+        {
+            var rotation = this.EffectiveScalingPlacement?.OutputRotation ?? LantavoRotation.None;
+            bool rotated = rotation == LantavoRotation.Rotate90 || rotation == LantavoRotation.Rotate270;
+            var rectangle = this.EffectiveAbsoluteRectangle;
+            double outputWidth = rotated ? rectangle.Size.Height : rectangle.Size.Width;
+
+            int count = Math.Max(1, this.PanelSetting?.HorizontalCount ?? 1);
+            if (this.PanelSetting?.HorizontalPanelMode == LantavoPanelMode.Crop)
+            {
+                count = 1;
+            }
+            else
+            {
+                double panelWidth = this.PanelSetting?.PanelWidth ?? 0;
+                if (panelWidth <= 0)
+                {
+                    panelWidth = targetProvider?.GetMaximumSize(this.TargetId, this.MediaIdentifier)?.Width ?? 0;
+                }
+
+                if (panelWidth > 0 && outputWidth > 0)
+                {
+                    count = Math.Max(count, (int)Math.Ceiling(Math.Round(outputWidth / panelWidth, 6)));
+                }
+            }
+
+            if (this.JobPanels.Count == count)
+            {
+                return;
+            }
+
+            int copies = this.JobPanels.FirstOrDefault()?.Copies ?? 1;
+            this.JobPanels.Clear();
+            for (int i = 0; i < count; i++)
+            {
+                var panel = new LantavoJobPanel { Copies = copies, DisplayNumber = i + 1 };
+                panel.Rectangle = rotated
+                    ? new LantavoRelativeRectangle(0, (double)i / count, 1, 1.0 / count)
+                    : new LantavoRelativeRectangle((double)i / count, 0, 1.0 / count, 1);
+                this.JobPanels.Add(panel);
+            }
+        }
+
         protected override void SetProviders(ILantavoProviders providers)
         {
             base.SetProviders(providers);

@@ -188,6 +188,97 @@ namespace De.DorraRo.Model
             this.AccountingSetting?.Refresh();
         }
 
+        /// <summary>
+        /// Forgets the values calculated for adaptive filters, so they are worked out again for the next pages.
+        /// </summary>
+        public void ClearCalculatedAdaptiveValues()
+        {
+            foreach (var jobArea in this.AllJobAreas())
+            {
+                jobArea.PrintQualitySetting?.ClearCalculatedAdaptiveValues();
+            }
+
+            foreach (var jobFile in this.JobFiles)
+            {
+                jobFile.ScanSetting?.ClearCalculatedAdaptiveValues();
+            }
+        }
+
+        /// <summary>
+        /// This template job takes over the settings of <paramref name="jobItem"/>: the job-wide settings, the
+        /// scan setting of the reference file and the area settings of the reference page (the first
+        /// file and page of the job when none is given).
+        /// </summary>
+        public void UpdateJobTemplateFromJobItem(LantavoJobItem jobItem, LantavoJobFile referenceJobFile, LantavoJobPage referenceJobPage)
+        {
+            if (jobItem == null) throw new ArgumentNullException(nameof(jobItem));
+            LantavoJobItemHelperStatic.FillJobItemFromJobTemplate(this, jobItem);
+
+            var scanSetting = (referenceJobFile ?? jobItem.JobFiles.FirstOrDefault())?.ScanSetting;
+            if (scanSetting != null)
+            {
+                foreach (var jobFile in this.JobFiles)
+                {
+                    jobFile.ScanSetting = LantavoDataContractCloner.Clone(scanSetting);
+                }
+            }
+
+            var referenceArea = (referenceJobPage ?? jobItem.AllJobPages().FirstOrDefault())?.JobAreas.FirstOrDefault();
+            if (referenceArea != null)
+            {
+                foreach (var jobArea in this.AllJobAreas())
+                {
+                    jobArea.CopySettingsFrom(referenceArea);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Splits every area into the panels its output width needs (see <see cref="LantavoJobArea"/>).
+        /// </summary>
+        public void ConsolidateJobPanels(ILantavoTargetProvider targetProvider)
+        {
+            foreach (var jobArea in this.AllJobAreas().ToList())
+            {
+                jobArea.ConsolidateJobPanels(targetProvider);
+            }
+        }
+
+        /// <summary>
+        /// Gives every panel one object per set and copy (set count x panel copies): missing objects are
+        /// added with the status of the panel's first object (open for a panel without objects), surplus ones removed.
+        /// </summary>
+        public void ConsolidateJobObjects()
+        {
+            int setCount = Math.Max(1, this.SetCount);
+            foreach (var jobPanel in this.AllJobPanels().ToList())
+            {
+                int copies = Math.Max(1, jobPanel.Copies);
+                var template = jobPanel.JobObjects.FirstOrDefault();
+                foreach (var surplus in jobPanel.JobObjects.Where(x => x.SetNumber >= setCount || x.CopyNumber >= copies).ToList())
+                {
+                    jobPanel.JobObjects.Remove(surplus);
+                }
+
+                for (int set = 0; set < setCount; set++)
+                {
+                    for (int copy = 0; copy < copies; copy++)
+                    {
+                        if (!jobPanel.JobObjects.Any(x => x.SetNumber == set && x.CopyNumber == copy))
+                        {
+                            jobPanel.JobObjects.Add(new LantavoJobObject
+                            {
+                                SetNumber = set,
+                                CopyNumber = copy,
+                                Status = template?.Status ?? LantavoProcessingStatuses.Open,
+                                WaitingReason = template?.WaitingReason ?? LantavoWaitingReasons.None,
+                            });
+                        }
+                    }
+                }
+            }
+        }
+
         #region Statuses
 
         /// <summary>

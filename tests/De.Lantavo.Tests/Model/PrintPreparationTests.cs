@@ -75,5 +75,31 @@ namespace De.Lantavo.Tests.Model
             Assert.Equal(200, jobPanel.ScaledAbsoluteOutputRectangle.Size.Width, 6);
             Assert.Equal(100, jobPanel.ScaledAbsoluteOutputRectangle.Size.Height, 6);
         }
+        [Fact]
+        public void AnAreaWiderThanThePanelWidthIsSplitAndEveryPanelGetsAnObjectPerSetAndCopy()
+        {
+            var jobItem = new LantavoJobItem { SetCount = 2 };
+            var jobFile = new LantavoJobFile { FileDetail = new LantavoFileDetail() };
+            jobFile.FileDetail.PageDetails.Add(new LantavoPageDetail { Size = new LantavoMillimeterSize(200, 400) });
+            var jobPage = new LantavoJobPage();
+            var jobArea = new LantavoJobArea();
+            var jobPanel = new LantavoJobPanel { Copies = 2 };
+            jobItem.JobFiles.Add(jobFile);
+            jobFile.JobPages.Add(jobPage);
+            jobPage.JobAreas.Add(jobArea);
+            jobArea.JobPanels.Add(jobPanel);
+            jobPanel.JobObjects.Add(new LantavoJobObject { Status = LantavoProcessingStatuses.Open });
+            jobArea.PanelSetting.PanelWidth = 150;
+
+            jobItem.ConsolidateJobPanels(null);
+            jobItem.ConsolidateJobObjects();
+
+            Assert.Equal(new[] { 0d, 100d }, jobArea.JobPanels.Select(x => x.ScaledAbsoluteRectangle.Left));
+            Assert.All(jobArea.JobPanels, x => Assert.Equal(100, x.ScaledAbsoluteRectangle.Size.Width, 6));
+            Assert.All(jobArea.JobPanels, x => Assert.Equal(
+                new[] { (0, 0), (0, 1), (1, 0), (1, 1) },
+                x.JobObjects.Select(o => (o.SetNumber, o.CopyNumber)).OrderBy(o => o).ToArray()));
+            Assert.All(jobItem.AllJobObjects(), x => Assert.Equal(LantavoProcessingStatuses.Open, x.Status));
+        }
     }
 }
