@@ -3,6 +3,7 @@ using De.DorraRo.FileSystem;
 using De.DorraRo.Model;
 using De.Lantavo.GraphicsEngine;
 using De.Lantavo.Printer;
+using De.Lantavo.Server.Logic;
 using System;
 using System.Collections.Generic;
 using System.IO;

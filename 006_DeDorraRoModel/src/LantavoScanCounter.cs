@@ -14,5 +14,16 @@ namespace De.DorraRo.Model
 
         [DataMember]
         public double RunLength { get; set; }
+
+        /// <summary>
+        /// Takes the count and run length of the other counter over.
+        /// </summary>
+        public void Merge(LantavoScanCounter other)
+        {
+            if (other == null)
+                throw new ArgumentNullException(nameof(other));
+            this.Count = other.Count;
+            this.RunLength = other.RunLength;
+        }
     }
 }

@@ -9,5 +9,16 @@ namespace De.DorraRo
     [DataContract]
     public enum LantavoCustomUploadCategory
     {
+        /// <summary>
+        /// The log files of the system.
+        /// </summary>
+        [EnumMember]
+        SystemLogFiles = 0,
+
+        /// <summary>
+        /// The accounting log files.
+        /// </summary>
+        [EnumMember]
+        AccountingLogFiles = 1,
     }
 }

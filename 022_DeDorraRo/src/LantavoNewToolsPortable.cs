@@ -284,6 +284,26 @@ namespace De.DorraRo
 
         #endregion
 
+        #region Collections
+
+        /// <summary>
+        /// Replaces the items of the collection by the given ones; with skipIfEqual an equal sequence leaves the
+        /// collection untouched (no change is reported).
+        /// </summary>
+        public static void ReplaceCollection<T>(this ICollection<T> collection, IEnumerable<T> items, bool skipIfEqual)
+        {
+            if (collection == null)
+                throw new ArgumentNullException(nameof(collection));
+            var newItems = items?.ToList() ?? new List<T>();
+            if (skipIfEqual && collection.SequenceEqual(newItems))
+                return;
+            collection.Clear();
+            foreach (var item in newItems)
+                collection.Add(item);
+        }
+
+        #endregion
+
         #region Events
 
         public static void Raise(this EventHandler handler, object sender, EventArgs e = null)

@@ -68,5 +68,27 @@ namespace De.DorraRo
         {
             task?.ContinueWith(t => LantavoTracer.TraceException(t.Exception, "Task '{0}' failed.", name), TaskContinuationOptions.OnlyOnFaulted);
         }
+
+        /// <summary>
+        /// Lets the task run without waiting for it; a failure is traced with the name when asked and handed to
+        /// onError, and onCompleted runs after the task whatever its end.
+        /// </summary>
+        public static void WaitNot(this Task task, string name, bool traceException, Action<Exception> onError, Action<Task> onCompleted)
+        {
+            task?.ContinueWith(t =>
+            {
+                if (t.IsFaulted)
+                {
+                    if (traceException)
+                    {
+                        LantavoTracer.TraceException(t.Exception, "Task '{0}' failed.", name);
+                    }
+
+                    onError?.Invoke(t.Exception);
+                }
+
+                onCompleted?.Invoke(t);
+            });
+        }
     }
 }
