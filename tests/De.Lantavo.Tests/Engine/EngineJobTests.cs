@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using De.DorraRo;
 using De.DorraRo.Model;
 using De.Lantavo.GraphicsEngine;
 using Xunit;
@@ -177,6 +178,19 @@ namespace De.Lantavo.Tests.Engine
 
             LantavoExecutingCommandEventArgs result;
             Assert.False(this._engine.Run(parameter, out result));
+        }
+
+        [Fact]
+        public void ScannerControlInitializesTheScannerAndReadsItsStatus()
+        {
+            var scanner = new LantavoScannerInfo { MaximumSize = new LantavoSizeTuple { X = 914, Y = 10000 } };
+            LantavoExecutingCommandEventArgs result;
+            Assert.True(this._engine.Run(new LantavoGffCommandParameterScanner(LantavoGffCommandPriority.ImmediateHighPriority, LantavoScannerCommand.InitScanner, scanner, "scanner init", null, string.Empty), out result),
+                result.Result?.ToString());
+
+            Assert.True(this._engine.Run(new LantavoGffCommandParameterScanner(LantavoGffCommandPriority.ImmediateHighPriority, LantavoScannerCommand.ReadScannerStatus, scanner, "scanner status", null, string.Empty), out result));
+
+            Assert.Equal(LantavoScannerHardwareStatus.Ready, Assert.IsType<LantavoScannerStatus>(result.Result).HardwareStatus);
         }
 
         /// <summary>
