@@ -12,6 +12,7 @@ namespace De.DorraRo.Model
     /// information and, for PDF, passwords and permissions.
     /// </summary>
     [DataContract]
+    [System.ComponentModel.DataAnnotations.Schema.ComplexType]
     public class LantavoFileFormatOutputSetting : INotifyPropertyChanged
     {
         private LantavoImageDataOutputFormat _imageDataFormat;

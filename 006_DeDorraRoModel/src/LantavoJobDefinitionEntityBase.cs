@@ -279,14 +279,15 @@ namespace De.DorraRo.Model
         }
 
         /// <summary>
-        /// Values without ID (sizes, rectangles, identifiers) are stored as part of their owner and
-        /// cannot be missing there: a missing one is stored as its default.
+        /// Values without ID (sizes, rectangles, identifiers) and complex types (scaling, placement, output settings) are
+        /// stored as part of their owner and cannot be missing there: a missing one is stored as its default.
         /// </summary>
         private static void FillMissingValues(object obj, int depth)
         {
             foreach (var property in obj.GetType().GetProperties().Where(x => x.CanRead && x.CanWrite && x.GetIndexParameters().Length == 0
                 && Attribute.IsDefined(x, typeof(DataMemberAttribute)) && x.PropertyType.IsClass && !x.PropertyType.IsAbstract && x.PropertyType != typeof(string)
-                && !typeof(IEnumerable).IsAssignableFrom(x.PropertyType) && x.PropertyType.GetProperty("Id") == null && x.PropertyType.GetConstructor(Type.EmptyTypes) != null))
+                && !typeof(IEnumerable).IsAssignableFrom(x.PropertyType) && (x.PropertyType.GetProperty("Id") == null || Attribute.IsDefined(x.PropertyType, typeof(System.ComponentModel.DataAnnotations.Schema.ComplexTypeAttribute)))
+                && x.PropertyType.GetConstructor(Type.EmptyTypes) != null))
             {
                 if (property.GetValue(obj) == null)
                 {

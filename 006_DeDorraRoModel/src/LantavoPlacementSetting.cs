@@ -6,6 +6,7 @@ namespace De.DorraRo.Model
     /// Where the image of a job area is placed on the roll and with which white border.
     /// </summary>
     [DataContract]
+    [System.ComponentModel.DataAnnotations.Schema.ComplexType]
     public class LantavoPlacementSetting
     {
         [DataMember]

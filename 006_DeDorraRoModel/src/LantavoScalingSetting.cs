@@ -6,6 +6,7 @@ namespace De.DorraRo.Model
     /// How the image of a job area is scaled.
     /// </summary>
     [DataContract]
+    [System.ComponentModel.DataAnnotations.Schema.ComplexType]
     public class LantavoScalingSetting
     {
         [DataMember]

@@ -123,6 +123,10 @@ namespace De.Lantavo.Tests.Persistence
             jobFile.FileDetail.PageDetails.Add(new LantavoPdfPageDetail { PageIndex = 0, Size = new LantavoMillimeterSize(420, 297) });
             var jobPage = new LantavoJobPage { PageIndex = 0 };
             var jobArea = new LantavoJobArea();
+            jobArea.ScalingSetting.Factor = 0.5;
+            jobArea.PlacementSetting.DoCropOnPrinterMargins = true;
+            jobFile.ScanSetting = new LantavoScanSetting();
+            jobFile.ScanSetting.FileFormatOutputSetting.ImageDataFormat = LantavoImageDataOutputFormat.Jpeg;
             var jobPanel = new LantavoJobPanel();
             jobItem.JobFiles.Add(jobFile);
             jobFile.JobPages.Add(jobPage);
@@ -146,6 +150,10 @@ namespace De.Lantavo.Tests.Persistence
             var queued = LantavoDatabaseManagement.FetchJobItemsForPendingQueue().Single();
             Assert.Equal(420, queued.JobFiles.Single().FileDetail.PageDetails.Single().Size.Width);
             Assert.Equal(LantavoProcessingStatuses.Waiting, queued.AllJobObjects().Single().Status);
+            // What printing and scan processing read from the stored job: scaling, placement and the output file format.
+            Assert.Equal(0.5, queued.AllJobAreas().Single().ScalingSetting.Factor);
+            Assert.True(queued.AllJobAreas().Single().PlacementSetting.DoCropOnPrinterMargins);
+            Assert.Equal(LantavoImageDataOutputFormat.Jpeg, queued.JobFiles.Single().ScanSetting.FileFormatOutputSetting.ImageDataFormat);
             var byId = LantavoJobStorage.RetrieveJobItemById(jobItem.Id);
             Assert.Equal(jobPanel.Id, byId.AllJobPanels().Single().Id);
         }
