@@ -230,6 +230,56 @@ namespace De.DorraRo
         }
 
         /// <summary>
+        /// <see cref="UpdateFrom{T}(ObservableCollection{T}, IEnumerable{T}, IEqualityComparer{T}, Action{T, T}, Action{T}, Action{T})"/>
+        /// where copy tells whether it changed the entry; a change by copy counts as a change.
+        /// </summary>
+        public static bool UpdateFrom<T>(this ObservableCollection<T> target, IEnumerable<T> source, IEqualityComparer<T> comparer, Func<T, T, bool> copy)
+        {
+            var copied = false;
+            var changed = UpdateFrom(target, source, comparer, (entry, other) => copied |= copy(entry, other));
+            return changed || copied;
+        }
+
+        /// <summary>
+        /// Makes the list hold exactly the source's entries in the source's order. Returns whether anything changed.
+        /// </summary>
+        public static bool UpdateFromList<T>(this List<T> target, IEnumerable<T> source, IEqualityComparer<T> comparer)
+        {
+            var sourceList = source?.ToList() ?? new List<T>();
+            if (target.SequenceEqual(sourceList, comparer))
+            {
+                return false;
+            }
+
+            target.Clear();
+            target.AddRange(sourceList);
+            return true;
+        }
+
+        /// <summary>
+        /// Makes the dictionary hold exactly the source's entries: adds and changes the source's, removes the others.
+        /// Returns whether anything changed.
+        /// </summary>
+        public static bool MergeDictionaries<TKey, TValue>(this IDictionary<TKey, TValue> target, IDictionary<TKey, TValue> source)
+        {
+            var changed = false;
+            foreach (var key in target.Keys.Where(x => source == null || !source.ContainsKey(x)).ToList())
+            {
+                changed |= target.Remove(key);
+            }
+            foreach (var entry in source ?? new Dictionary<TKey, TValue>())
+            {
+                TValue value;
+                if (!target.TryGetValue(entry.Key, out value) || !EqualityComparer<TValue>.Default.Equals(value, entry.Value))
+                {
+                    target[entry.Key] = entry.Value;
+                    changed = true;
+                }
+            }
+            return changed;
+        }
+
+        /// <summary>
         /// Makes the collection hold exactly the source's entries, keeping those matched by the comparer. Returns
         /// whether anything changed.
         /// </summary>

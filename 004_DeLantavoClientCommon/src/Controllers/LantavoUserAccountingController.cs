@@ -13,7 +13,8 @@ namespace De.Lantavo.Client.Common.Controllers
 
 
 
-    public sealed class LantavoUserAccountingController : LantavoController, ILantavoUserAccountingController, ILantavoAuthenticationProvider
+    public sealed class LantavoUserAccountingController : LantavoController, ILantavoUserAccountingController, ILantavoAuthenticationProvider,
+        ILantavoAccountingValidationProvider, ILantavoUserAccountingProvider, ILantavoChangingSessionSalt
     {
         #region Private fields
 
@@ -1357,7 +1358,7 @@ namespace De.Lantavo.Client.Common.Controllers
                     {
                         // Each accounting field is written to a CSV file named after its TagId in
                         // invariant format, for example tag 3 gives "3".
-                        if (!CommunicationContext.WriteCsvFile(InvariantFormat("{0}",accountingField.TagId) , accountingField.Items).HasValue)
+                        if (!CommunicationContext.WriteCsvFile(LantavoNewToolsPortable.InvariantFormat("{0}",accountingField.TagId) , accountingField.Items).HasValue)
                         {
                             LantavoTracer.TraceDebug("{0}: writing XML file not possible for '{1}'.", nameof(LantavoAccountingItem), accountingField.DisplayName);
                         }
