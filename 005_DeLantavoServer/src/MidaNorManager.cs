@@ -77,7 +77,7 @@ namespace De.Lantavo.Server
 		/// </exception>
 		public MidaNorManager(ILantavoSessionManager sessionManager, ILantavoSettingManager settingManager, 
 			ILantavoFileTransferManager fileTransferManager, ILantavoCallbackManager callbackManager) :
-			base(LantavoChanges.Mailboxes, "mailboxes.xml", sessionManager, settingManager)
+			base(LantavoChanges.Mailboxes, "mailboxes.xml", sessionManager, settingManager, false, null, true)
 		{
 			if (fileTransferManager == null)
 			{
@@ -460,7 +460,7 @@ namespace De.Lantavo.Server
 						LantavoNewTools.CreateOrClearDirectory(Path.Combine(SettingManager.ServerSetting.MailboxDirectory, directory.Name), false);
 					}
 
-					LantavoNewTools.Copy(staticMailboxContentFolder, SettingManager.ServerSetting.MailboxDirectory, true);
+					LantavoNewTools.Copy(staticMailboxContentFolder, SettingManager.ServerSetting.MailboxDirectory, true, true);
 					LantavoTracer.TraceInfo("Successfully copied the static mailbox content.");
 				}
 				else
@@ -1528,7 +1528,7 @@ namespace De.Lantavo.Server
 							                 var fileInfo = new LantavoFileInfo(tmpFile);
 							                 _fileTransferManager.InitiateFileInteraction(clientId, transferId,
 							                                                              LantavoInteractionCategory.
-									                                                              MailboxTransfer, fileInfo);
+									                                                              MailboxTransfer, fileInfo, null, null);
 						                 }
 					                 }
 					                 , MidaNorStatus.Busy, module);

@@ -9,6 +9,15 @@ namespace De.DorraRo.Model
     [DataContract]
     public class LantavoColorantCartridge
     {
+        /// <summary>
+        /// The position of the cartridge in the printer; notifications name cartridges by it.
+        /// </summary>
+        [DataMember]
+        public int Index { get; set; }
+
+        [DataMember]
+        public string Name { get; set; }
+
         [DataMember]
         public LantavoInstallInfoBidi Installed { get; set; }
 

@@ -1,5 +1,6 @@
 namespace De.DorraRo.Model
 {
+    using System;
     using System.Runtime.Serialization;
 
     /// <summary>
@@ -8,6 +9,11 @@ namespace De.DorraRo.Model
     [DataContract]
     public class LantavoNetworkSetting
     {
+        /// <summary>
+        /// Raised when <see cref="Merge"/> changed a value.
+        /// </summary>
+        public event EventHandler MergeChangedProperties;
+
         [DataMember]
         public string HostName { get; set; }
 
@@ -69,6 +75,11 @@ namespace De.DorraRo.Model
 
             bool changed = LantavoDataContractCloner.ToXml(this) != LantavoDataContractCloner.ToXml(other);
             LantavoDataContractCloner.CopyDataMembers(other, this);
+            if (changed)
+            {
+                this.MergeChangedProperties?.Invoke(this, EventArgs.Empty);
+            }
+
             return changed;
         }
     }
