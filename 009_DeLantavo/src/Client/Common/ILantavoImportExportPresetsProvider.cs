@@ -1,4 +1,5 @@
 using De.DorraRo;
+using De.DorraRo.PresetImportExport;
 
 namespace De.Lantavo.Client.Common
 {

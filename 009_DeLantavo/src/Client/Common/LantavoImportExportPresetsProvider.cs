@@ -38,9 +38,9 @@ namespace De.Lantavo.Client.Common
         /// meet more than one mask is written into each matching container. An entry whose flags
         /// meet none of them is not exported at all.
         /// </summary>
-        private const int JOB_NOTIFICATIONS_MASK = 224;
-        private const int MACHINE_NOTIFICATIONS_MASK = 3103;
-        private const int METERED_NOTIFICATIONS_MASK = 768;
+        private const int JOB_NOTIFICATIONS_MASK = (int)LantavoNotificationTypes.JobNotifications;
+        private const int MACHINE_NOTIFICATIONS_MASK = (int)(LantavoNotificationTypes.EVERYTHING & ~LantavoNotificationTypes.MaskValidation & ~LantavoNotificationTypes.JobNotifications & ~(LantavoNotificationTypes)METERED_NOTIFICATIONS_MASK);
+        private const int METERED_NOTIFICATIONS_MASK = (int)(LantavoNotificationTypes.MeterReport | LantavoNotificationTypes.MeteredEmailSending);
 
         /// <summary>
         /// All types that are deserialized from import/export preset file. Without this list, the deserializing procedure fails sometimes.
