@@ -784,6 +784,14 @@ namespace De.Lantavo.Server
 			{
 				lock (_mailboxIdToMailboxModule)
 				{
+					// Storing a new mailbox's default scan folder changes the list, which activates the mailbox again
+					// before this module is added: the module added then is kept.
+					if (_mailboxIdToMailboxModule.ContainsKey(mailboxModule.GetMailboxInfo().Id))
+					{
+						mailboxModule.Dispose();
+						return;
+					}
+
 					_mailboxIdToMailboxModule.Add(mailboxModule.GetMailboxInfo().Id, mailboxModule);
 
 					mailboxModule.DownloadFinished += MailboxModule_DownloadFinished;

@@ -1,0 +1,101 @@
+using System;
+using System.Collections.Concurrent;
+using System.IO;
+using System.Runtime.Remoting.Messaging;
+using System.Runtime.Remoting.Proxies;
+using De.DorraRo;
+using De.DorraRo.Model;
+using De.Lantavo.Server;
+
+namespace De.Lantavo.Tests.Server
+{
+    /// <summary>
+    /// What the mailbox, notification and log managers get from the running online server: its settings naming a
+    /// temporary data and mailbox directory, and a callback manager that records what is called back to clients.
+    /// </summary>
+    public sealed class MailboxServerContext : IDisposable
+    {
+        public MailboxServerContext()
+        {
+            this.DataDirectory = Path.Combine(Path.GetTempPath(), "lantavo-mailbox-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(this.DataDirectory);
+            this.ServerSetting = new LantavoServerSetting
+            {
+                DatabaseDirectory = this.DataDirectory,
+                MailboxDirectory = Path.Combine(this.DataDirectory, "Mailbox"),
+                MailboxAuthenticationTimer = 1000
+            };
+            var networkSetting = new LantavoNetworkSetting { IpAddress = "127.0.0.1" };
+            this.SettingManager = Answer<ILantavoSettingManager>(call =>
+            {
+                switch (call.MethodName)
+                {
+                    case "get_ServerSetting": return this.ServerSetting;
+                    case "get_ServerType": return LantavoServerType.Online;
+                    case "get_NetworkSetting": return networkSetting;
+                    case "get_ServerDataDirectory": return this.DataDirectory;
+                    case "RefreshNetworkSetting": return false;
+                    default: return null;
+                }
+            });
+            this.SessionManager = Answer<ILantavoSessionManager>(call => null);
+            this.FileTransferManager = Answer<ILantavoFileTransferManager>(call => null);
+            var callback = Answer<ILantavoServiceCallback>(call =>
+            {
+                this.Callbacks.Enqueue(call);
+                return null;
+            });
+            this.CallbackManager = Answer<ILantavoCallbackManager>(call =>
+            {
+                if (call.MethodName == "Execute")
+                {
+                    ((Action<ILantavoServiceCallback>)call.InArgs[1])(callback);
+                }
+
+                return null;
+            });
+        }
+
+        public string DataDirectory { get; }
+
+        public LantavoServerSetting ServerSetting { get; }
+
+        public ILantavoSettingManager SettingManager { get; }
+
+        public ILantavoSessionManager SessionManager { get; }
+
+        public ILantavoFileTransferManager FileTransferManager { get; }
+
+        public ILantavoCallbackManager CallbackManager { get; }
+
+        /// <summary> The calls of the client callback, in their order. </summary>
+        public ConcurrentQueue<IMethodCallMessage> Callbacks { get; } = new ConcurrentQueue<IMethodCallMessage>();
+
+        public void Dispose()
+        {
+            Directory.Delete(this.DataDirectory, true);
+        }
+
+        private static T Answer<T>(Func<IMethodCallMessage, object> answer)
+        {
+            return (T)new InterfaceAnswer(typeof(T), answer).GetTransparentProxy();
+        }
+
+        private sealed class InterfaceAnswer : RealProxy
+        {
+            private readonly Func<IMethodCallMessage, object> _answer;
+
+            public InterfaceAnswer(Type type, Func<IMethodCallMessage, object> answer)
+                : base(type)
+            {
+                _answer = answer;
+            }
+
+            public override IMessage Invoke(IMessage message)
+            {
+                var call = (IMethodCallMessage)message;
+                return new ReturnMessage(_answer(call), null, 0, call.LogicalCallContext, call);
+            }
+        }
+    }
+}
