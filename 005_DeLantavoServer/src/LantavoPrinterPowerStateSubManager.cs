@@ -364,7 +364,7 @@ namespace De.Lantavo.Server
 
       try
       {
-        _targetManager.ExecuteHostPrinterAction(function);
+        _targetManager.ExecuteHostPrinterAction(function, 0);
         success = true;
       }
       catch (Exception ex)

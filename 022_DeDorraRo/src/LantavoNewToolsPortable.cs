@@ -257,6 +257,75 @@ namespace De.DorraRo
         }
 
         /// <summary>
+        /// Makes the list hold exactly the source's entries in the source's order; an entry matched by the comparer
+        /// stays and gets the new content through copy (which tells whether it changed). Returns whether anything
+        /// changed.
+        /// </summary>
+        public static bool UpdateFromList<T>(this List<T> target, IEnumerable<T> source, IEqualityComparer<T> comparer, Func<T, T, bool> copy)
+        {
+            var sourceList = source?.ToList() ?? new List<T>();
+            var changed = !target.SequenceEqual(sourceList, comparer);
+            var result = new List<T>();
+            foreach (var entry in sourceList)
+            {
+                var existing = target.FirstOrDefault(x => comparer.Equals(x, entry));
+                if (existing != null)
+                {
+                    changed |= copy(existing, entry);
+                    result.Add(existing);
+                }
+                else
+                {
+                    result.Add(entry);
+                }
+            }
+
+            target.Clear();
+            target.AddRange(result);
+            return changed;
+        }
+
+        /// <summary>
+        /// The keys of the dictionary (a copy).
+        /// </summary>
+        public static TKey[] GetKeys<TKey, TValue>(this IDictionary<TKey, TValue> dictionary)
+        {
+            return dictionary.Keys.ToArray();
+        }
+
+        /// <summary>
+        /// Splits a person's name into first and last name: "Last, First" or "First Middle Last"; a single word is the
+        /// last name.
+        /// </summary>
+        public static Tuple<string, string> NameToFirstAndLastName(this string name)
+        {
+            var trimmed = (name ?? string.Empty).Trim();
+            var comma = trimmed.IndexOf(',');
+            if (comma >= 0)
+            {
+                return Tuple.Create(trimmed.Substring(comma + 1).Trim(), trimmed.Substring(0, comma).Trim());
+            }
+
+            var space = trimmed.LastIndexOf(' ');
+            return space < 0 ? Tuple.Create(string.Empty, trimmed) : Tuple.Create(trimmed.Substring(0, space).Trim(), trimmed.Substring(space + 1));
+        }
+
+        /// <summary>
+        /// The relative id (the last part) of a security identifier below the given base (domain) identifier; -1 when
+        /// it is not below the base or does not fit an int.
+        /// </summary>
+        public static int GetRelativeIdFromSid(this SecurityIdentifier sid, string baseSid)
+        {
+            if (sid == null || string.IsNullOrEmpty(baseSid) || !sid.Value.StartsWith(baseSid + "-", StringComparison.OrdinalIgnoreCase))
+            {
+                return -1;
+            }
+
+            int relativeId;
+            return int.TryParse(sid.Value.Substring(baseSid.Length + 1), NumberStyles.None, CultureInfo.InvariantCulture, out relativeId) ? relativeId : -1;
+        }
+
+        /// <summary>
         /// Makes the dictionary hold exactly the source's entries: adds and changes the source's, removes the others.
         /// Returns whether anything changed.
         /// </summary>

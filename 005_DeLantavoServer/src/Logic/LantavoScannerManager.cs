@@ -114,7 +114,7 @@ namespace De.Lantavo.Server.Logic
             // Each link of the chain may be null; any null means no scanner is supported.
             if (hostPrinter != null && hostPrinter.PrinterStateInfo.PrinterSpecific != null && hostPrinter.PrinterStateInfo.PrinterSpecific.PrinterStatePrinterSpecificOpenApi != null)
             {
-                supportedScannerIds.AddRange(hostPrinter.PrinterStateInfo.PrinterSpecific.PrinterStatePrinterSpecificOpenApi.SupportedScannerIds);
+                supportedScannerIds.AddRange(hostPrinter.PrinterStateInfo.PrinterSpecific.PrinterStatePrinterSpecificOpenApi.SupportedScannerIds.Select(x => (int)x));
             }
 
             // Clear and refill happen under one write lock, so a reader never sees the list half
