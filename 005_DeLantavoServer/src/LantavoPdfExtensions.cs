@@ -2,7 +2,9 @@ using De.DorraRo;
 using De.DorraRo.Localization;
 using PdfSharp.Drawing;
 using PdfSharp.Drawing.Layout;
+using PdfSharp.Fonts;
 using PdfSharp.Pdf;
+using PdfSharp.Snippets.Font;
 using System;
 using System.Drawing;
 using System.IO;
@@ -56,6 +58,10 @@ namespace De.Lantavo.Server
             // rule below the header, an optional gray background, and a text block.
             if (document == null)
                 throw new ArgumentNullException(nameof(document));
+
+            // Where the system gives PDFsharp no fonts (Linux), its failsafe fonts are used.
+            if (GlobalFontSettings.FontResolver == null)
+                GlobalFontSettings.FontResolver = new FailsafeFontResolver();
 
             // create page
             var page = document.AddPage();

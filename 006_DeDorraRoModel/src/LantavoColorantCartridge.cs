@@ -13,7 +13,7 @@ namespace De.DorraRo.Model
         /// The position of the cartridge in the printer; notifications name cartridges by it.
         /// </summary>
         [DataMember]
-        public int Index { get; set; }
+        public uint Index { get; set; }
 
         [DataMember]
         public string Name { get; set; }

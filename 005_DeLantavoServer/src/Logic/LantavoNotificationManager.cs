@@ -79,7 +79,7 @@ namespace De.Lantavo.Server.Logic
         /// <param name="emailSender">Email sender instance</param>
         [Inject, LantavoTraceEntryExit]
         public LantavoNotificationManager(ILantavoSessionManager sessionManager, ILantavoSettingManager settingManager, ILantavoTargetManager targetManager, ILantavoJobManager jobManager, ILantavoAccountingLogManager accountingLogManager, ILantavoUserAccountingProvider userAccountingProvider, ILantavoListEntryProvider<LantavoAccountingTierEntry> accountingTierProvider, ILantavoEmailSender emailSender)
-            : base(LantavoChanges.NotificationConfigurationChanged, "notifications.xml", sessionManager, settingManager)
+            : base(LantavoChanges.NotificationConfigurationChanged, "notifications.xml", sessionManager, settingManager, false, null, true)
         {
             if (userAccountingProvider == null)
                 throw new ArgumentNullException("userAccountingProvider");
@@ -332,7 +332,7 @@ namespace De.Lantavo.Server.Logic
         /// <summary>
         /// Called when a printer state property changed
         /// </summary>
-        /// <param name="sender">Event source of type <see cref="LantavoPrinterStateCounter"/></param>
+        /// <param name="sender">Event source of type <see cref="LantavoOpenApiCounters"/></param>
         /// <param name="e">Event arguments</param>
         [LantavoTraceEntryExit]
         private void PrinterStateCounter_PropertyChanged(object sender, PropertyChangedEventArgs e)
@@ -341,11 +341,11 @@ namespace De.Lantavo.Server.Logic
             {
                 // Any TotalCounter change triggers a MaintenanceComplete check. DoNotify filters
                 // by threshold, so most changes send nothing.
-                if (e.PropertyName == LantavoIdHelper.GetPropertyNameOrEmpty<LantavoPrinterStateCounter>(x => x.TotalCounter))
+                if (e.PropertyName == LantavoIdHelper.GetPropertyNameOrEmpty<LantavoOpenApiCounters>(x => x.TotalCounter))
                 {
                     DoNotify(LantavoNotificationTypes.MaintenanceComplete, 0);
                 }
-                else if (e.PropertyName == LantavoIdHelper.GetPropertyNameOrEmpty<LantavoPrinterStateCounter>(x => x.SupportedCounters))
+                else if (e.PropertyName == LantavoIdHelper.GetPropertyNameOrEmpty<LantavoOpenApiCounters>(x => x.SupportedCounters))
                 {
                     UpdateCounterPlaceholders();
                 }
@@ -1328,7 +1328,7 @@ namespace De.Lantavo.Server.Logic
             {
                 if (_hostPrinter.PrinterStateInfo.PrinterSpecific.PrinterStatePrinterSpecificOpenApi != null)
                 {
-                    currentTotal = _hostPrinter.PrinterStateInfo.PrinterSpecific.PrinterStatePrinterSpecificOpenApi.Counter.TotalCounter;
+                    currentTotal = (long)_hostPrinter.PrinterStateInfo.PrinterSpecific.PrinterStatePrinterSpecificOpenApi.Counter.TotalCounter;
                 }
             }
 
@@ -1515,7 +1515,7 @@ namespace De.Lantavo.Server.Logic
 
                                     var docTitle = GetTitleFromSubject(subject, notification);
                                     pdfDocument.ApplyDocumentSettings("DORRELOR", docTitle, subject, null, dateTimeNow, "DORRELOR System K");
-                                    pdfDocument.CreatePage(docTitle, expandedText, this.SettingManager.ServerSetting.SystemSetting.DealerInfoSetting.DealerLogoData, fontName);
+                                    pdfDocument.CreatePage(docTitle, expandedText, this.SettingManager.ServerSetting.SystemSetting.DealerInfoSetting.DealerLogoData, fontName, false);
 
                                     pdfDocument.Save(destPath);
                                     LantavoTracer.TraceInfo("Created PDF \"{0}\" using font \"{1}\".", pdfFileName, fontName);
