@@ -26,6 +26,8 @@ namespace De.DorraRo.Model
             this.ScalingSetting = new LantavoScalingSetting();
             this.PlacementSetting = new LantavoPlacementSetting();
             this.Finishing = new LantavoFinishingSetting();
+            this.Label = new LantavoLabel();
+            this.Watermark = new LantavoWatermark();
             this.EffectiveScalingPlacement = new LantavoEffectiveScalingPlacement();
         }
 
@@ -127,6 +129,12 @@ namespace De.DorraRo.Model
 
         [DataMember]
         public LantavoFinishingSetting Finishing { get; set; }
+
+        [DataMember]
+        public LantavoLabel Label { get; set; }
+
+        [DataMember]
+        public LantavoWatermark Watermark { get; set; }
 
         /// <summary>
         /// The result of <see cref="CalculateEffectiveScalingPlacement"/>.
