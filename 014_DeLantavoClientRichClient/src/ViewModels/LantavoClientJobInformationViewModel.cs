@@ -1,4 +1,3 @@
-using De.Lantavo.Client.Caching;
 using De.Lantavo.Client.Common.Controllers;
 using De.Lantavo.Client.XamlTools.ViewModels;
 using De.DorraRo;

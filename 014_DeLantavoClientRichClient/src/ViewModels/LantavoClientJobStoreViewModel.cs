@@ -1,5 +1,4 @@
 using Ninject;
-using De.Lantavo.Client.Ninject;
 using De.Lantavo.Client.XamlTools;
 using De.Lantavo.Client.Common.Controllers;
 using De.Lantavo.Client.XamlTools.ViewModels;

@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Linq;
 using System.Windows;
 using De.Lantavo.Client.Common.Controllers;
-using De.Lantavo.Client.LantavoXamlTools.ViewHelpers;
 using De.Lantavo.Client.XamlTools.ViewHelpers;
 using De.DorraRo;
 using De.DorraRo.Model;

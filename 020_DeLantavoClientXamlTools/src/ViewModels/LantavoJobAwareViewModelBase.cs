@@ -1,0 +1,202 @@
+using System;
+using De.DorraRo;
+using De.DorraRo.Model;
+using De.Lantavo.Client.Common.Controllers;
+
+namespace De.Lantavo.Client.XamlTools.ViewModels
+{
+    /// <summary>
+    /// Base of the view models that work on one job of the job items controller (the current job): they follow its
+    /// job item and job info as the controller changes them.
+    /// </summary>
+    public abstract class LantavoJobAwareViewModelBase : LantavoControlViewModel
+    {
+        private Guid currentJobKey;
+
+        /// <summary>
+        /// Initializes the view model with the job items controller.
+        /// </summary>
+        protected LantavoJobAwareViewModelBase(ILantavoJobItemsController jobItemsController)
+        {
+            this.JobItemsController = jobItemsController;
+            if (jobItemsController != null)
+            {
+                jobItemsController.JobItemChanged += this.JobItemsController_JobItemChanged;
+                jobItemsController.JobInfoChanged += this.JobItemsController_JobInfoChanged;
+            }
+        }
+
+        /// <summary>
+        /// Gets the job items controller.
+        /// </summary>
+        public ILantavoJobItemsController JobItemsController { get; private set; }
+
+        /// <summary>
+        /// Gets or sets the key of the current job.
+        /// </summary>
+        public Guid CurrentJobKey
+        {
+            get
+            {
+                return this.currentJobKey;
+            }
+
+            set
+            {
+                if (this.currentJobKey != value)
+                {
+                    this.currentJobKey = value;
+                    this.RaisePropertyChanged(nameof(this.CurrentJobKey));
+                    this.SetCurrentJobItem(this.JobItemsController?.GetJobItemOrNullByKey(value));
+                    this.SetCurrentJobInfo(this.JobItemsController?.GetJobInfoOrNullByKey(value));
+                }
+            }
+        }
+
+        /// <summary>
+        /// Gets the job item of the current job, or null.
+        /// </summary>
+        public LantavoJobItem CurrentJobItem { get; private set; }
+
+        /// <summary>
+        /// Gets the job info of the current job, or null.
+        /// </summary>
+        public ILantavoClientJobInfoReadOnly CurrentJobInfo { get; private set; }
+
+        /// <summary>
+        /// Stops following the controller.
+        /// </summary>
+        public override void Cleanup()
+        {
+            if (this.JobItemsController != null)
+            {
+                this.JobItemsController.JobItemChanged -= this.JobItemsController_JobItemChanged;
+                this.JobItemsController.JobInfoChanged -= this.JobItemsController_JobInfoChanged;
+            }
+
+            this.SetCurrentJobItem(null);
+            this.SetCurrentJobInfo(null);
+            base.Cleanup();
+        }
+
+        /// <summary>
+        /// Called when a job item becomes the current one.
+        /// </summary>
+        protected virtual void RegisterJobItem(LantavoJobItem jobItem)
+        {
+        }
+
+        /// <summary>
+        /// Called when a job item stops being the current one.
+        /// </summary>
+        protected virtual void UnregisterJobItem(LantavoJobItem jobItem)
+        {
+        }
+
+        /// <summary>
+        /// Called after the current job item has changed.
+        /// </summary>
+        protected virtual void HandleJobItemChanged()
+        {
+        }
+
+        /// <summary>
+        /// Called when a job info becomes the current one.
+        /// </summary>
+        protected virtual void RegisterJobInfo(ILantavoClientJobInfoReadOnly jobInfo)
+        {
+        }
+
+        /// <summary>
+        /// Called when a job info stops being the current one.
+        /// </summary>
+        protected virtual void UnregisterJobInfo(ILantavoClientJobInfoReadOnly jobInfo)
+        {
+        }
+
+        /// <summary>
+        /// Called after the current job info has changed.
+        /// </summary>
+        protected virtual void HandleJobInfoChanged()
+        {
+        }
+
+        /// <summary>
+        /// Called after the current job info has changed, with the change; calls <see cref="HandleJobInfoChanged()"/>.
+        /// </summary>
+        protected virtual void HandleJobInfoChanged(LantavoJobInfoChangedAction action, Guid jobKey, ILantavoClientJobInfoReadOnly newJobInfo)
+        {
+            this.HandleJobInfoChanged();
+        }
+
+        private void SetCurrentJobItem(LantavoJobItem jobItem)
+        {
+            if (!ReferenceEquals(this.CurrentJobItem, jobItem))
+            {
+                if (this.CurrentJobItem != null)
+                {
+                    this.UnregisterJobItem(this.CurrentJobItem);
+                }
+
+                this.CurrentJobItem = jobItem;
+                if (jobItem != null)
+                {
+                    this.RegisterJobItem(jobItem);
+                }
+
+                this.RaisePropertyChanged(nameof(this.CurrentJobItem));
+            }
+        }
+
+        private void SetCurrentJobInfo(ILantavoClientJobInfoReadOnly jobInfo)
+        {
+            if (!ReferenceEquals(this.CurrentJobInfo, jobInfo))
+            {
+                if (this.CurrentJobInfo != null)
+                {
+                    this.UnregisterJobInfo(this.CurrentJobInfo);
+                }
+
+                this.CurrentJobInfo = jobInfo;
+                if (jobInfo != null)
+                {
+                    this.RegisterJobInfo(jobInfo);
+                }
+
+                this.RaisePropertyChanged(nameof(this.CurrentJobInfo));
+            }
+        }
+
+        private void JobItemsController_JobItemChanged(object sender, LantavoJobItemChangedEventArgs e)
+        {
+            try
+            {
+                if (e.JobKey == this.currentJobKey)
+                {
+                    this.SetCurrentJobItem(e.NewJobItem);
+                    this.HandleJobItemChanged();
+                }
+            }
+            catch (Exception ex)
+            {
+                LantavoTracer.TraceException(ex);
+            }
+        }
+
+        private void JobItemsController_JobInfoChanged(object sender, LantavoJobInfoChangedEventArgs e)
+        {
+            try
+            {
+                if (e.JobKey == this.currentJobKey)
+                {
+                    this.SetCurrentJobInfo(e.JobInfo);
+                    this.HandleJobInfoChanged(e.Action, e.JobKey, e.JobInfo);
+                }
+            }
+            catch (Exception ex)
+            {
+                LantavoTracer.TraceException(ex);
+            }
+        }
+    }
+}

@@ -1,0 +1,32 @@
+using System;
+using De.DorraRo.Model;
+using De.Lantavo.Client.XamlTools.ViewModelHelpers;
+
+namespace De.Lantavo.Client.XamlTools.ViewModels
+{
+    /// <summary>
+    /// Base of the view models that work on the items (files, pages, areas) selected in the active job.
+    /// </summary>
+    public abstract class LantavoJobSelectedItemsHolderViewModelBase : LantavoControlViewModel
+    {
+        /// <summary>
+        /// Initializes the view model with the program's providers.
+        /// </summary>
+        protected LantavoJobSelectedItemsHolderViewModelBase(ILantavoProviders providers)
+        {
+            this.Providers = providers;
+            this.SelectedItemsHolder = LantavoSelectedItemsHolder.Current;
+            this.SelectedItemsHolder.SelectedItemsChanged += (sender, e) => this.SelectedItemsHolder.UpdateUnitaryValues(this.Providers);
+        }
+
+        /// <summary>
+        /// Gets the program's providers.
+        /// </summary>
+        public ILantavoProviders Providers { get; private set; }
+
+        /// <summary>
+        /// Gets the holder of the selected job items, shared by all view models.
+        /// </summary>
+        public LantavoSelectedItemsHolder SelectedItemsHolder { get; private set; }
+    }
+}
