@@ -1,6 +1,7 @@
 namespace De.Lantavo.Tests.Foundation
 {
     using System;
+    using System.Collections.Generic;
     using System.IO;
     using System.Linq;
     using System.Threading;
@@ -55,21 +56,36 @@ namespace De.Lantavo.Tests.Foundation
             using (var sessionSalt = new LantavoPeriodicChangingSessionSalt(_dataDirectory, TimeSpan.FromSeconds(1), new LantavoStandardSaltGenerator()))
             {
                 var first = sessionSalt.GetActualSalt();
+                List<byte[]> salts = null;
+                byte[] actual = null;
                 sessionSalt.SessionSaltChanged += (sender, e) =>
                 {
                     sessionSalt.FinalSalt();
-                    changed.Set();
+                    lock (sessionSalt.SessionSaltLock)
+                    {
+                        // Under load a second tick may already run: only the first change is looked at.
+                        if (salts == null)
+                        {
+                            salts = sessionSalt.SessionSalts.ToList();
+                            actual = sessionSalt.GetActualSalt();
+                            changed.Set();
+                        }
+                    }
                 };
                 Assert.True(changed.Wait(TimeSpan.FromSeconds(10)));
 
-                var salts = sessionSalt.SessionSalts.ToList();
                 Assert.Equal(2, salts.Count);
                 Assert.Equal(first, salts[1]);
-                Assert.Equal(sessionSalt.GetActualSalt(), salts[0]);
+                Assert.Equal(actual, salts[0]);
 
+                List<byte[]> saved;
+                lock (sessionSalt.SessionSaltLock)
+                {
+                    saved = sessionSalt.SessionSalts.ToList();
+                }
                 using (var restarted = new LantavoPeriodicChangingSessionSalt(_dataDirectory, null, new LantavoStandardSaltGenerator()))
                 {
-                    Assert.Equal(salts, restarted.SessionSalts.ToList());
+                    Assert.Equal(saved, restarted.SessionSalts.ToList());
                 }
             }
         }
