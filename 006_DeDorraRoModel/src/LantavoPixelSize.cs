@@ -28,6 +28,14 @@ namespace De.DorraRo.Model
         [DataMember]
         public long Height { get; set; }
 
+        /// <summary>
+        /// The number of pixels (width times height).
+        /// </summary>
+        public long Area
+        {
+            get { return this.Width * this.Height; }
+        }
+
         /// <summary>Converts the size into millimetres at the given resolution.</summary>
         public LantavoMillimeterSize ToMillimeterSize(LantavoResolution resolution)
         {

@@ -39,6 +39,22 @@ namespace De.DorraRo
         }
 
         /// <summary>
+        /// Formats the text with the arguments in the invariant culture.
+        /// </summary>
+        public static string ToFormat(this string format, params object[] args)
+        {
+            return InvariantFormat(format, args);
+        }
+
+        /// <summary>
+        /// Formats the text with the arguments in the culture.
+        /// </summary>
+        public static string ToFormat(this string format, IFormatProvider provider, params object[] args)
+        {
+            return string.Format(provider, format, args);
+        }
+
+        /// <summary>
         /// Formats with the invariant culture.
         /// </summary>
         public static string InvariantFormat(this string format, params object[] args)
@@ -238,6 +254,24 @@ namespace De.DorraRo
             var copied = false;
             var changed = UpdateFrom(target, source, comparer, (entry, other) => copied |= copy(entry, other));
             return changed || copied;
+        }
+
+        /// <summary>
+        /// Finds the key of the first entry holding the value; false (and the default key) if none does.
+        /// </summary>
+        public static bool TryGetKey<TKey, TValue>(this IDictionary<TKey, TValue> dictionary, TValue value, out TKey key)
+        {
+            foreach (var entry in dictionary)
+            {
+                if (EqualityComparer<TValue>.Default.Equals(entry.Value, value))
+                {
+                    key = entry.Key;
+                    return true;
+                }
+            }
+
+            key = default(TKey);
+            return false;
         }
 
         /// <summary>
