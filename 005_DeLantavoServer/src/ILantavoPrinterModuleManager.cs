@@ -9,9 +9,9 @@ namespace De.Lantavo.Server
     public interface ILantavoPrinterModuleManager
     {
         /// <summary>
-        /// Makes the media group of an installed printer known.
+        /// Makes the media group of a printer (model or installed printer) known.
         /// </summary>
-        void RegisterPrinter(LantavoInstalledPrinter installedPrinter);
+        void RegisterPrinter(LantavoPrinterInfo installedPrinter);
 
         /// <summary>
         /// Gives the media manager of a media group.

@@ -143,10 +143,9 @@ namespace De.Lantavo.Server
             var printerMediaManager = _printerModuleManager.GetPrinterMediaManager(mediaGroupId);
             if (printerMediaManager != null)
             {
-                // The pattern match is case-insensitive on Windows, and a three-letter extension
-                // pattern can also match longer extensions, so the extension is checked again
-                // exactly below.
-                var media = Directory.GetFiles(path, "*.XML");
+                // All files are listed (a pattern matches case-sensitively on other systems) and
+                // the extension is checked without case below.
+                var media = Directory.GetFiles(path, "*.*");
                 foreach (var medium in media)
                 {
                     var extension = Path.GetExtension(medium);

@@ -11,5 +11,11 @@ namespace De.DorraRo.Model
     {
         [DataMember]
         public string MediaId { get; set; }
+
+        /// <summary>
+        /// How the value may be updated by the clients.
+        /// </summary>
+        [DataMember]
+        public LantavoUpdateMode UpdateMode { get; set; }
     }
 }

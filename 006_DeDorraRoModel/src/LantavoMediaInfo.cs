@@ -13,6 +13,17 @@ namespace De.DorraRo.Model
     [DataContract]
     public class LantavoMediaInfo
     {
+        public LantavoMediaInfo()
+        {
+            this.Header = new LantavoHeader();
+        }
+
+        /// <summary>
+        /// The header of the media file (file name, version, creation date).
+        /// </summary>
+        [DataMember]
+        public LantavoHeader Header { get; set; }
+
         [DataMember]
         public long MediaId { get; set; }
 
@@ -38,6 +49,9 @@ namespace De.DorraRo.Model
         public List<int> UserTags { get; set; }
 
         [DataMember]
+        public List<int> SystemTags { get; set; }
+
+        [DataMember]
         public Collection<LantavoMediaInfoVersion> MediaInfoVersions { get; set; }
 
         /// <summary>
@@ -46,6 +60,37 @@ namespace De.DorraRo.Model
         public LantavoMediaInfoVersion ActiveMediaInfoVersion()
         {
             return this.MediaInfoVersions?.OrderByDescending(x => x.Id).FirstOrDefault();
+        }
+
+        /// <summary>
+        /// Takes over the identity, naming and tags of <paramref name="other"/>, and the naming of its
+        /// versions with the same id; the settings of this medium stay.
+        /// </summary>
+        public void Merge(LantavoMediaInfo other)
+        {
+            if (other == null)
+            {
+                return;
+            }
+
+            this.MediaId = other.MediaId;
+            this.DisplayName = other.DisplayName;
+            this.LocalizationKey = other.LocalizationKey;
+            this.Creator = other.Creator;
+            this.IsFavorite = other.IsFavorite;
+            this.Order = other.Order;
+            this.UserTags = other.UserTags != null ? new List<int>(other.UserTags) : this.UserTags;
+            this.SystemTags = other.SystemTags != null ? new List<int>(other.SystemTags) : this.SystemTags;
+            this.Header = other.Header ?? this.Header;
+            foreach (var version in this.MediaInfoVersions ?? Enumerable.Empty<LantavoMediaInfoVersion>())
+            {
+                var otherVersion = other.MediaInfoVersions?.FirstOrDefault(x => x.Id == version.Id);
+                if (otherVersion != null)
+                {
+                    version.DisplayName = otherVersion.DisplayName;
+                    version.LocalizationKey = otherVersion.LocalizationKey;
+                }
+            }
         }
 
         /// <summary>

@@ -45,9 +45,52 @@ namespace De.DorraRo.Model
         public List<LantavoPrintModeSubset> PrintModeSubsets { get; set; }
 
         /// <summary>
+        /// The path of the media file.
+        /// </summary>
+        public string MediaXmlPath
+        {
+            get { return this.PhysicalPath; }
+        }
+
+        /// <summary>
+        /// A copy of this subset that offers each print mode also once per print-mode tag it carries
+        /// (identified by tag id and tag type), so a job can choose a print mode by its tag.
+        /// </summary>
+        public LantavoMediaInfoSubset CreateNewSubsetWithVirtualizedPrintModes(IEnumerable<LantavoPrintModeTag> printModeTags)
+        {
+            var result = (LantavoMediaInfoSubset)this.MemberwiseClone();
+            var tags = (printModeTags ?? Enumerable.Empty<LantavoPrintModeTag>()).ToList();
+            result.PrintModeSubsets = new List<LantavoPrintModeSubset>();
+            foreach (var printMode in this.PrintModeSubsets ?? Enumerable.Empty<LantavoPrintModeSubset>())
+            {
+                result.PrintModeSubsets.Add(printMode);
+                var tagged = tags.Where(x => x.TagType == LantavoTagType.System && (printMode.SystemTagIds?.Contains((int)x.Id) ?? false)).Select(x => Tuple.Create(x, LantavoTagType.SystemTag))
+                    .Concat(tags.Where(x => x.TagType != LantavoTagType.System && (printMode.UserTagIds?.Contains((int)x.Id) ?? false)).Select(x => Tuple.Create(x, LantavoTagType.UserTag)));
+                foreach (var tag in tagged)
+                {
+                    result.PrintModeSubsets.Add(new LantavoPrintModeSubset
+                    {
+                        Identifier = new LantavoPrintModeIdentifier
+                        {
+                            PrintModeId = printMode.Identifier.PrintModeId,
+                            PrintModeVersionId = printMode.Identifier.PrintModeVersionId,
+                            TagId = tag.Item1.Id,
+                            TagType = tag.Item2
+                        },
+                        DisplayName = tag.Item1.DisplayName,
+                        SystemTagIds = printMode.SystemTagIds,
+                        UserTagIds = printMode.UserTagIds
+                    });
+                }
+            }
+
+            return result;
+        }
+
+        /// <summary>
         /// One subset for each colorant compatibility of the active version of <paramref name="mediaInfo"/>.
         /// </summary>
-        public static IEnumerable<LantavoMediaInfoSubset> CreateMediaInfoSubsets(LantavoMediaInfo mediaInfo, string physicalPath, int mediaGroupId)
+        public static IEnumerable<LantavoMediaInfoSubset> CreateMediaInfoSubsets(LantavoMediaInfo mediaInfo, string physicalPath, long mediaGroupId)
         {
             if (mediaInfo == null)
             {
@@ -60,7 +103,7 @@ namespace De.DorraRo.Model
             {
                 Identifier = new LantavoMediaIdentifier
                 {
-                    MediaGroupId = mediaGroupId,
+                    MediaGroupId = (int)mediaGroupId,
                     MediaId = mediaInfo.MediaId,
                     MediaVersionId = version.Id,
                     ColorantType = compatibility.ColorantTypes
@@ -71,7 +114,7 @@ namespace De.DorraRo.Model
                 IsFavorite = mediaInfo.IsFavorite,
                 Order = mediaInfo.Order,
                 PhysicalPath = physicalPath,
-                SystemTagIds = new List<int>(),
+                SystemTagIds = new List<int>(mediaInfo.SystemTags ?? new List<int>()),
                 UserTagIds = new List<int>(mediaInfo.UserTags ?? new List<int>()),
                 PrintModeSubsets = (compatibility.PrintModes ?? Enumerable.Empty<LantavoPrintMode>()).SelectMany(
                     printMode => (printMode.PrintModeVersions ?? Enumerable.Empty<LantavoPrintModeVersion>()).Select(

@@ -17,6 +17,9 @@ namespace De.DorraRo.Model
         public string DisplayName { get; set; }
 
         [DataMember]
+        public string LocalizationKey { get; set; }
+
+        [DataMember]
         public string GffMediaId { get; set; }
 
         [DataMember]

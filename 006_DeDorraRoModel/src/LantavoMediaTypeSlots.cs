@@ -1,6 +1,7 @@
 namespace De.DorraRo.Model
 {
     using System.Collections.ObjectModel;
+    using System.Linq;
     using System.Runtime.Serialization;
 
     /// <summary>
@@ -11,6 +12,14 @@ namespace De.DorraRo.Model
     {
         [DataMember]
         public ObservableCollection<LantavoMediaTypeSlot> Entry { get; set; }
+
+        /// <summary>
+        /// True when the slots exist and no slot number is used twice.
+        /// </summary>
+        public bool IsValid()
+        {
+            return this.Entry != null && this.Entry.Select(x => x.SlotNumber).Distinct().Count() == this.Entry.Count;
+        }
 
         /// <summary>
         /// An instance without slots that is valid to use.

@@ -19,6 +19,12 @@ namespace De.DorraRo.Model
         [DataMember]
         public long Id { get; set; }
 
+        /// <summary>
+        /// The header of the printer definition file (version of the definition).
+        /// </summary>
+        [DataMember]
+        public LantavoHeader LantavoHeader { get; set; }
+
         [DataMember]
         public string DisplayName { get; set; }
 
@@ -76,6 +82,34 @@ namespace De.DorraRo.Model
         public virtual LantavoMargin PrinterMargin(LantavoMarginType marginType)
         {
             return new LantavoMargin();
+        }
+
+        /// <summary>
+        /// A new installed printer made from a copy of this printer model.
+        /// </summary>
+        public De.Lantavo.Printer.LantavoInstalledPrinter ToInstalledPrinter()
+        {
+            var model = LantavoDataContractCloner.Clone(this);
+            return new De.Lantavo.Printer.LantavoInstalledPrinter
+            {
+                Id = model.Id,
+                LantavoHeader = model.LantavoHeader,
+                DisplayName = model.DisplayName,
+                Timestamp = model.Timestamp,
+                Template = model.Template,
+                PrinterDescription = model.PrinterDescription,
+                PrinterStateInfo = model.PrinterStateInfo ?? new LantavoPrinterStateInfo(),
+                MaximumSize = model.MaximumSize,
+                MinimumSize = model.MinimumSize,
+                GffSetup = model.GffSetup,
+                GffSetupEx = model.GffSetupEx,
+                IsHostPrinter = model.IsHostPrinter,
+                IsAvailable = model.IsAvailable,
+                IsPaused = model.IsPaused,
+                IsInConfiguration = model.IsInConfiguration,
+                ActiveConnection = model.ActiveConnection,
+                Placement = model.Placement ?? new LantavoPlacement()
+            };
         }
 
         /// <summary>

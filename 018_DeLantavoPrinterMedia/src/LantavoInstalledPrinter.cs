@@ -17,7 +17,14 @@ namespace De.Lantavo.Printer
         public LantavoInstalledPrinter()
         {
             this.ExitTrayConfiguration = new LantavoExitTrayConfiguration();
+            this.Connections = new Collection<LantavoConnectionBase>();
         }
+
+        /// <summary>
+        /// The connections the printer can be reached by.
+        /// </summary>
+        [DataMember]
+        public Collection<LantavoConnectionBase> Connections { get; set; }
 
         [DataMember]
         public Guid PrintServiceId { get; set; }

@@ -22,5 +22,13 @@ namespace De.Lantavo.Printer
         {
             return targets?.OfType<LantavoInstalledPrinter>().FirstOrDefault(x => x.IsHostPrinter);
         }
+
+        /// <summary>
+        /// The installed printers of the targets that are guest printers.
+        /// </summary>
+        public static IEnumerable<LantavoInstalledPrinter> GuestPrinter(this IEnumerable<ILantavoTarget> targets)
+        {
+            return targets?.OfType<LantavoInstalledPrinter>().Where(x => x.IsGuestPrinter).ToList() ?? new List<LantavoInstalledPrinter>();
+        }
     }
 }

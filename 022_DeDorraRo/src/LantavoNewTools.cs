@@ -2,6 +2,7 @@ namespace De.DorraRo
 {
     using System;
     using System.Collections.Generic;
+    using System.Collections.ObjectModel;
     using System.Configuration;
     using System.Diagnostics;
     using System.IO;
@@ -408,6 +409,14 @@ namespace De.DorraRo
             {
                 target.Add(item);
             }
+        }
+
+        /// <summary>
+        /// Takes over the items of the source collection (none when it is null).
+        /// </summary>
+        public static void UpdateFrom<T>(this Collection<T> target, IEnumerable<T> source)
+        {
+            target.ClearAndAdd(source);
         }
 
         #endregion

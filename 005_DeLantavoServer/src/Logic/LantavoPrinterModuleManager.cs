@@ -22,9 +22,9 @@ namespace De.Lantavo.Server.Logic
         #region ***** Public Methods  ****************************************************
 
         /// <summary>
-        /// Makes the media group of an installed printer known.
+        /// Makes the media group of a printer (model or installed printer) known.
         /// </summary>
-        public void RegisterPrinter(LantavoInstalledPrinter installedPrinter)
+        public void RegisterPrinter(LantavoPrinterInfo installedPrinter)
         {
             if (installedPrinter == null) throw new ArgumentNullException("installedPrinter");
 
