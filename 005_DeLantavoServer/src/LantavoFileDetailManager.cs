@@ -84,7 +84,7 @@ namespace De.Lantavo.Server
                     return;
             }
 
-            var detectionCard = AddDetectionCard(interactionCard, filePath, masterFileInfo);
+            var detectionCard = AddDetectionCard(interactionCard, filePath, masterFileInfo, false);
             // A null card means a card for this InteractionId already exists, so no second
             // detection is started.
             if (detectionCard == null)

@@ -627,7 +627,7 @@ namespace De.Lantavo.Server
                 lock (fileDetail.PageDetails)
                 {
                     for (int i = 0; i < fileDetail.PageDetails.Count; ++i)
-                        AdjustPageDetailData(fileDetail.PageDetails[i], i, adjustFileDetail);
+                        AdjustPageDetailData(fileDetail.PageDetails.ElementAt(i), i, adjustFileDetail);
                 }
 
                 // Only the init step, passing true, can attach a detail to the card, and only the

@@ -263,7 +263,7 @@ namespace De.Lantavo.Server
         /// <param name="margin">the given margin</param>
         /// <param name="sizingThresholdInMM">A threshold that is used for min. sizes on some printers. Feeders may not be detected as possible, even when the size is just a little too small. Now they will be considered similar.</param>
         /// <returns></returns>
-        public static IEnumerable<LantavoMediaSize> MediaSizesFittingBySize(LantavoMillimeterRectangle rect, LantavoJobObject jobObject, IEnumerable<LantavoMediaSize> mediaSizes, LantavoMargin margin, double sizingThresholdInMM, double maximumWastage)
+        public static IEnumerable<LantavoMediaSize> MediaSizesFittingBySize(this LantavoMillimeterRectangle rect, LantavoJobObject jobObject, IEnumerable<LantavoMediaSize> mediaSizes, LantavoMargin margin, double sizingThresholdInMM, double maximumWastage)
         {
             List<LantavoMediaSize> result = new List<LantavoMediaSize>();
 

@@ -12,6 +12,12 @@ namespace De.DorraRo.Model
         [DataMember]
         public int Index { get; set; }
 
+        /// <summary>
+        /// The order in which the sheets leave into this tray (first page on top or last).
+        /// </summary>
+        [DataMember]
+        public LantavoPaperOrder PaperOrder { get; set; }
+
         [DataMember]
         public LantavoExitTrayLocation Location { get; set; }
 

@@ -27,6 +27,8 @@ namespace De.DorraRo.Model
             this.PlacementSetting = new LantavoPlacementSetting();
             this.Finishing = new LantavoFinishingSetting();
             this.EffectiveScalingPlacement = new LantavoEffectiveScalingPlacement();
+            this.Label = new LantavoLabelSetting();
+            this.Watermark = new LantavoWatermarkSetting();
         }
 
         [DataMember]
@@ -91,6 +93,12 @@ namespace De.DorraRo.Model
 
         [DataMember]
         public LantavoTechnicalLabel TechnicalLabel { get; set; }
+
+        [DataMember]
+        public LantavoLabelSetting Label { get; set; }
+
+        [DataMember]
+        public LantavoWatermarkSetting Watermark { get; set; }
 
         /// <summary>
         /// The part of the page this area covers, in fractions of the page (0..1).

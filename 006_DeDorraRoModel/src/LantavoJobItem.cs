@@ -172,6 +172,112 @@ namespace De.DorraRo.Model
             return this.DeepClone();
         }
 
+        /// <summary>
+        /// Gives every area that has no panel one panel covering the whole area.
+        /// </summary>
+        /// <param name="targetProvider">The targets (not needed for whole-area panels; may be null).</param>
+        public void ConsolidateJobPanels(ILantavoTargetProvider targetProvider)
+        {
+            foreach (var jobArea in this.AllJobAreas().Where(x => !x.JobPanels.Any()))
+            {
+                jobArea.JobPanels.Add(new LantavoJobPanel { DisplayNumber = 1 });
+            }
+        }
+
+        /// <summary>
+        /// Gives every panel one object per set and copy (<see cref="SetCount"/> x panel copies): missing objects are
+        /// added open, surplus objects that are still open are removed.
+        /// </summary>
+        public void ConsolidateJobObjects()
+        {
+            foreach (var jobPanel in this.AllJobPanels())
+            {
+                for (int set = 1; set <= Math.Max(1, this.SetCount); set++)
+                {
+                    for (int copy = 1; copy <= Math.Max(1, jobPanel.Copies); copy++)
+                    {
+                        if (!jobPanel.JobObjects.Any(x => x.SetNumber == set && x.CopyNumber == copy))
+                        {
+                            var jobObject = LantavoJobItemHelperStatic.ConstructOneJobObject();
+                            jobObject.SetNumber = set;
+                            jobObject.CopyNumber = copy;
+                            jobObject.Status = LantavoProcessingStatuses.Open;
+                            jobPanel.JobObjects.Add(jobObject);
+                        }
+                    }
+                }
+
+                foreach (var surplus in jobPanel.JobObjects.Where(x => (x.SetNumber > Math.Max(1, this.SetCount) || x.CopyNumber > Math.Max(1, jobPanel.Copies)) && x.Status == LantavoProcessingStatuses.Open).ToList())
+                {
+                    jobPanel.JobObjects.Remove(surplus);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Clears the values calculated adaptively from a file (print and scan quality), so a template does not carry them.
+        /// </summary>
+        public void ClearCalculatedAdaptiveValues()
+        {
+            foreach (var jobArea in this.AllJobAreas())
+            {
+                jobArea.PrintQualitySetting?.ClearCalculatedAdaptiveValues();
+            }
+
+            foreach (var jobFile in this.JobFiles)
+            {
+                jobFile.ScanSetting?.ClearCalculatedAdaptiveValues();
+            }
+        }
+
+        /// <summary>
+        /// Takes the settings of <paramref name="jobItem"/> into this template job: the job-wide settings, the scan setting of
+        /// the reference file (else of the reference page's file) and the settings of the reference page's first area into
+        /// every area.
+        /// </summary>
+        public void UpdateJobTemplateFromJobItem(LantavoJobItem jobItem, LantavoJobFile referenceFile, LantavoJobPage referencePage)
+        {
+            if (jobItem == null) throw new ArgumentNullException(nameof(jobItem));
+            this.FillJobItemFromJobTemplate(jobItem);
+            var scanSetting = (referenceFile ?? referencePage?.JobFile)?.ScanSetting;
+            if (scanSetting != null)
+            {
+                foreach (var jobFile in this.JobFiles.Where(x => x.ScanSetting != null))
+                {
+                    jobFile.ScanSetting.CopyContentFromForTemplate(scanSetting);
+                }
+            }
+
+            var referenceArea = referencePage?.JobAreas.FirstOrDefault();
+            if (referenceArea != null)
+            {
+                foreach (var jobArea in this.AllJobAreas())
+                {
+                    var copy = referenceArea.DeepCloneWithoutParent();
+                    jobArea.TargetId = copy.TargetId;
+                    jobArea.MediaIdentifier = copy.MediaIdentifier;
+                    jobArea.PrintModeIdentifier = copy.PrintModeIdentifier;
+                    jobArea.UseDefaultMedia = copy.UseDefaultMedia;
+                    jobArea.RequestedFeederMediaSizeId = copy.RequestedFeederMediaSizeId;
+                    jobArea.RequestedFeederType = copy.RequestedFeederType;
+                    jobArea.StampId = copy.StampId;
+                    jobArea.ImageEnhancement = copy.ImageEnhancement;
+                    jobArea.IgnoreWastage = copy.IgnoreWastage;
+                    jobArea.Mirroring = copy.Mirroring;
+                    jobArea.TechnicalLabel = copy.TechnicalLabel;
+                    jobArea.UserRotation = copy.UserRotation;
+                    jobArea.PrintSetting = copy.PrintSetting;
+                    jobArea.PrintQualitySetting = copy.PrintQualitySetting;
+                    jobArea.HpglSetting = copy.HpglSetting;
+                    jobArea.PsSetting = copy.PsSetting;
+                    jobArea.PanelSetting = copy.PanelSetting;
+                    jobArea.ScalingSetting = copy.ScalingSetting;
+                    jobArea.PlacementSetting = copy.PlacementSetting;
+                    jobArea.Finishing = copy.Finishing;
+                }
+            }
+        }
+
         #endregion
 
         protected override void SetProviders(ILantavoProviders providers)

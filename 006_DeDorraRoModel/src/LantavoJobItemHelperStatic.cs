@@ -101,7 +101,7 @@ namespace De.DorraRo.Model
         /// <summary>
         /// Takes over the job-wide settings of the template's job (not its files or type).
         /// </summary>
-        public static void FillJobItemFromJobTemplate(LantavoJobItem jobItem, LantavoJobItem templateJobItem)
+        public static void FillJobItemFromJobTemplate(this LantavoJobItem jobItem, LantavoJobItem templateJobItem)
         {
             if (jobItem == null) throw new ArgumentNullException(nameof(jobItem));
             if (templateJobItem == null) throw new ArgumentNullException(nameof(templateJobItem));

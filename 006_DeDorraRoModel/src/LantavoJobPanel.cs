@@ -75,6 +75,22 @@ namespace De.DorraRo.Model
             }
         }
 
+        /// <summary>
+        /// False when the host printer setting leaves the panel unprinted: its output length exceeds the maximum image
+        /// length and the setting skips such prints or disables them by the job status.
+        /// </summary>
+        public bool IsPrintable(LantavoHostPrinterSetting hostPrinterSetting)
+        {
+            if (hostPrinterSetting == null || hostPrinterSetting.MaximumImageLength <= 0
+                || (hostPrinterSetting.MaximumImageLengthBehavior != LantavoMaximumImageLengthBehavior.SkipPrint
+                    && hostPrinterSetting.MaximumImageLengthBehavior != LantavoMaximumImageLengthBehavior.DisableByJobStatus))
+            {
+                return true;
+            }
+
+            return this.ScaledAbsoluteOutputRectangle.Size.Height <= hostPrinterSetting.MaximumImageLength;
+        }
+
         [DataMember]
         public virtual Collection<LantavoJobObject> JobObjects
         {

@@ -28,6 +28,12 @@ namespace De.DorraRo.Model
             this.Right = right;
         }
 
+        /// <summary>A plain copy of a border (null stays null).</summary>
+        public static implicit operator LantavoMillimeterBorderPlain(LantavoMillimeterBorder border)
+        {
+            return border == null ? null : new LantavoMillimeterBorderPlain(border.Top, border.Left, border.Bottom, border.Right);
+        }
+
         [DataMember]
         public double Top { get; set; }
 

@@ -79,5 +79,43 @@ namespace De.DorraRo.Model
         /// </summary>
         [DataMember]
         public LantavoPageGraphicsEngineError PageGraphicsEngineError { get; set; }
+
+        /// <summary>
+        /// Runs <paramref name="action"/> with this detail detached from its file detail (so only the page travels) and
+        /// its index in the file detail's pages (-1 without one); the file detail is attached again afterwards.
+        /// </summary>
+        public void ExecuteWithoutParent(System.Action<LantavoPageDetail, int> action)
+        {
+            var fileDetail = this.FileDetail;
+            var index = fileDetail?.PageDetails == null ? -1 : System.Linq.Enumerable.ToList(fileDetail.PageDetails).IndexOf(this);
+            this.FileDetail = null;
+            try
+            {
+                action(this, index);
+            }
+            finally
+            {
+                this.FileDetail = fileDetail;
+            }
+        }
+
+        /// <summary>
+        /// Takes the detected values of another detail of the same page; values that detail leaves unset stay.
+        /// </summary>
+        public void Merge(LantavoPageDetail other)
+        {
+            if (other == null || ReferenceEquals(other, this)) return;
+            this.Title = string.IsNullOrEmpty(other.Title) ? this.Title : other.Title;
+            this.Copies = other.Copies != 0 ? other.Copies : this.Copies;
+            this.Coverage = other.Coverage != 0 ? other.Coverage : this.Coverage;
+            this.PreviewImageFile = string.IsNullOrEmpty(other.PreviewImageFile) ? this.PreviewImageFile : other.PreviewImageFile;
+            this.ScanPassCache = string.IsNullOrEmpty(other.ScanPassCache) ? this.ScanPassCache : other.ScanPassCache;
+            this.ColorMode = other.ColorMode != LantavoColorMode.Undefined ? other.ColorMode : this.ColorMode;
+            this.Size = other.Size ?? this.Size;
+            this.InkedArea = other.InkedArea ?? this.InkedArea;
+            this.LegendLocation = other.LegendLocation;
+            this.ColorSpaceInfos = other.ColorSpaceInfos ?? this.ColorSpaceInfos;
+            this.PageGraphicsEngineError = other.PageGraphicsEngineError ?? this.PageGraphicsEngineError;
+        }
     }
 }

@@ -78,6 +78,18 @@ namespace De.DorraRo.Model
         }
 
         /// <summary>
+        /// True when the preset describes the given setting: the same colour mode and colour management space, for the
+        /// given print mode tag (a preset without tag, -1, fits every tag).
+        /// </summary>
+        public bool IsFitting(LantavoPrintQualitySetting printQualitySetting, long printModeTagId)
+        {
+            return printQualitySetting != null && this.Setting != null
+                && (this.PrintModeTagId == -1 || this.PrintModeTagId == printModeTagId)
+                && this.Setting.ColorMode == printQualitySetting.ColorMode
+                && this.Setting.ColorManagementColorSpace == printQualitySetting.ColorManagementColorSpace;
+        }
+
+        /// <summary>
         /// Copies the entry; the setting of another print quality preset is copied, not shared.
         /// </summary>
         public override void CopyContentFrom(ILantavoListEntry other)

@@ -26,6 +26,18 @@ namespace De.DorraRo.Model
         [DataMember]
         public Collection<long> SupportedScannerIds { get; set; }
 
+        private LantavoOpenApiServerStatus _serverStatus;
+
+        /// <summary>
+        /// What the server reports to the printer (made on first use).
+        /// </summary>
+        [DataMember]
+        public LantavoOpenApiServerStatus ServerStatus
+        {
+            get { return this._serverStatus ?? (this._serverStatus = new LantavoOpenApiServerStatus()); }
+            set { this._serverStatus = value; }
+        }
+
         /// <summary>
         /// Builds the 128-bit media guid of an OpenApi printer: the media type number gives the
         /// first eight bytes, the media id the last eight.

@@ -59,6 +59,16 @@ namespace De.DorraRo.Model
 
         #endregion
 
+        /// <summary>
+        /// The resolution as shown to a user: "300 dpi", or "300x600 dpi" when both directions differ.
+        /// </summary>
+        public string ToInformation()
+        {
+            return this.HorizontalDpi == this.VerticalDpi
+                ? string.Format(CultureInfo.InvariantCulture, "{0} dpi", this.HorizontalDpi)
+                : this.ToString();
+        }
+
         public override string ToString()
         {
             return string.Format(CultureInfo.InvariantCulture, "{0}x{1} dpi", this.HorizontalDpi, this.VerticalDpi);

@@ -436,6 +436,14 @@ namespace De.DorraRo
         #region Collections and objects
 
         /// <summary>
+        /// The keys under which <paramref name="dictionary"/> holds <paramref name="value"/> (a copy, so the dictionary can be changed while they are used).
+        /// </summary>
+        public static TKey[] GetKeys<TKey, TValue>(this IDictionary<TKey, TValue> dictionary, TValue value)
+        {
+            return dictionary.Where(x => EqualityComparer<TValue>.Default.Equals(x.Value, value)).Select(x => x.Key).ToArray();
+        }
+
+        /// <summary>
         /// Returns the single element that fits the predicate; if several fit, onMore is called
         /// with the first and the first is returned. Null if none fits.
         /// </summary>

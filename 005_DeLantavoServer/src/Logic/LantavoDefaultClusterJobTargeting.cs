@@ -54,7 +54,7 @@ namespace De.Lantavo.Server.Logic
                         // A media entry matches only if it carries the tag, has a real MediaId (-1
                         // or lower is excluded) and offers a print mode with the same tag id and
                         // type.
-                        matchingMedia = mediaInfoSubsets.Where(x => x.SystemTagIds.Contains(jobArea.MediaIdentifier.TagId) && x.Identifier.MediaId > -1
+                        matchingMedia = mediaInfoSubsets.Where(x => x.SystemTagIds.Contains((int)jobArea.MediaIdentifier.TagId) && x.Identifier.MediaId > -1
                                                                 &&
                                                                 x.PrintModeSubsets.Any(
                                                                     y =>
@@ -64,7 +64,7 @@ namespace De.Lantavo.Server.Logic
                                                                     jobArea.PrintModeIdentifier.TagType)).ToList();
                         break;
                     case LantavoTagType.UserTag:
-                        matchingMedia = mediaInfoSubsets.Where(x => x.UserTagIds.Contains(jobArea.MediaIdentifier.TagId) && x.Identifier.MediaId > -1
+                        matchingMedia = mediaInfoSubsets.Where(x => x.UserTagIds.Contains((int)jobArea.MediaIdentifier.TagId) && x.Identifier.MediaId > -1
                                                                 &&
                                                                 x.PrintModeSubsets.Any(
                                                                     y =>

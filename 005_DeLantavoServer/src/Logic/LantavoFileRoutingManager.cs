@@ -259,7 +259,7 @@ namespace De.Lantavo.Server.Logic
 
             try
             {
-                this._fileDetailManager.StartAsynchronousFileSizeDetection(interactionCard);
+                this._fileDetailManager.StartAsynchronousFileSizeDetection(interactionCard, MailboxManager.GetServerFullPath(interactionCard.FileInfoBasic));
             }
             catch (KeyNotFoundException)
             {

@@ -260,7 +260,7 @@ namespace De.Lantavo.Server.Logic
         }
 
         [LantavoTraceEntryExit]
-        public static void ApplyDefaultTargetToJobArea(ILantavoTargetManager targetManager, ILantavoMediaManager mediaManager, LantavoJobArea jobArea, int printModeTagId, bool useHostPrinter, bool isColor)
+        public static void ApplyDefaultTargetToJobArea(ILantavoTargetManager targetManager, ILantavoMediaManager mediaManager, LantavoJobArea jobArea, long printModeTagId, bool useHostPrinter, bool isColor)
         {
             if (targetManager == null)
             {
@@ -308,7 +308,7 @@ namespace De.Lantavo.Server.Logic
                 // A print mode is matched only by the preset's tag ID with a known tag type, so
                 // the -1 passed when no quality preset exists never matches and the first print
                 // mode of the media is used.
-                LantavoPrintModeSubset tmpPrintModeSubset = tmpMediaInfo.PrintModeSubsets.FirstOrDefault(x => x.Identifier.TagId == printModeTagId && x.Identifier.TagType != LantavoPrintModeTagType.Unknown);
+                LantavoPrintModeSubset tmpPrintModeSubset = tmpMediaInfo.PrintModeSubsets.FirstOrDefault(x => x.Identifier.TagId == printModeTagId && x.Identifier.TagType != LantavoTagType.None);
                 if (tmpPrintModeSubset == null)
                 {
                     // First() throws InvalidOperationException when the chosen media lists no

@@ -63,7 +63,7 @@ namespace De.Lantavo.Server.Logic
             {
                 _callbackManager.Execute(sessionInfo.ClientId, service =>
                 {
-                    service.ServiceCallbackHandleJobItemResult(LantavoJobItemResult.ErrorTokenMismatch, customId);
+                    service.ServiceCallbackHandleJobItemResult(LantavoJobItemResult.ErrorTokenMismatch, customId, null, Guid.Empty, null);
                 });
                 return;
             }
@@ -108,7 +108,7 @@ namespace De.Lantavo.Server.Logic
                 }
                 _callbackManager.Execute(sessionInfo.ClientId, service =>
                 {
-                    service.ServiceCallbackHandleJobItemResult(LantavoJobItemResult.ErrorTemplateMissing, customId);
+                    service.ServiceCallbackHandleJobItemResult(LantavoJobItemResult.ErrorTemplateMissing, customId, null, Guid.Empty, null);
                 });
                 LantavoTracer.TraceError("No template available for the given job type '{1}' (customID '{0}').", customId, jobItem.JobType);
             }
@@ -452,7 +452,7 @@ namespace De.Lantavo.Server.Logic
                 {
                     _callbackManager.Execute(clientId, service =>
                     {
-                        service.ServiceCallbackHandleJobItemResult(result, customId, jobItem, template.Id);
+                        service.ServiceCallbackHandleJobItemResult(result, customId, jobItem, template.Id, null);
                     });
                 }
             }
@@ -624,7 +624,7 @@ namespace De.Lantavo.Server.Logic
 
                 // The first store happens before panels and objects are consolidated, while the
                 // job is still in the opened state.
-                StoreJobItemViaCache(jobItem);
+                StoreJobItemViaCache(jobItem, false);
                 LantavoTracer.TraceInfo("1st StoreJobItemViaCache done. ID={0}" + (jobItem.Id == id1 ? "" : " (Id before storing: {1})"), jobItem.Id, id1);
 
                 jobItem.ConsolidateJobPanels(LantavoDb.Providers?.TargetProvider);

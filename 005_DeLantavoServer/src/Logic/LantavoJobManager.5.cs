@@ -362,8 +362,8 @@ namespace De.Lantavo.Server.Logic
 
                 if (_serverType.IsOffline())
                 {
-                    // An offline server evicts the cache entry of every known job, whether stored,
-                    // pending or in history.
+                    // An offline server evicts every cache entry except those of the known jobs,
+                    // whether stored, pending or in history.
                     LantavoJobStorage.RemoveJobItemsFromCache(_storedQueue.Union(_pendingJobs)
                         .Union(_jobHistoryQueue.Select(x => x.JobItemSubset)).Select(x => x.Id).Distinct().ToArray(), true);
                 }

@@ -172,7 +172,7 @@ namespace De.Lantavo.Server.Logic
                                  ja => contains(ja.TargetId, printerId)).SelectMany(
                                      ja => ja.JobPanelSubsets.SelectMany(
                                          jq => jq.JobObjectSubsets.Where(
-                                             jo => jo.Status != LantavoJobStatus.Printed))))).ToList();
+                                             jo => jo.Status != LantavoProcessingStatuses.Printed))))).ToList();
 
             // The returned count is the number of objects checked, not the number whose reason
             // actually changed.

@@ -247,9 +247,9 @@ namespace De.Lantavo.Server.Logic
             // assuming we are nearly to be killed because of service shutdown
             if (LantavoNewToolsPortable.IsOffline(this._serverType))
             {
-                // In offline mode nothing enters the queue. The stored jobs are dropped from the
-                // cache instead, and null is returned.
-                LantavoJobStorage.RemoveJobItemsFromCache(this._storedQueue.Select(x => x.Id), deepSearch: true);
+                // In offline mode nothing enters the queue. Every cached job except the stored ones
+                // is dropped from the cache instead, and null is returned.
+                LantavoJobStorage.RemoveJobItemsFromCache(this._storedQueue.Select(x => x.Id), allExceptSpecified: true);
                 return null;
             }
 

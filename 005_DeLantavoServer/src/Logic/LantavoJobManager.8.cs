@@ -59,7 +59,7 @@ namespace De.Lantavo.Server.Logic
                 IEnumerable<int> stampIds = from x in jobItem.JobFiles
                                         from y in x.JobPages
                                         from z in y.JobAreas
-                                        select z.StampId;
+                                        select (int)z.StampId;
 
                 var customstamps = from x in _stampPresetManager.Presets
                               where stampIds.Contains(x.Id) && x.TagType == LantavoTagType.Custom

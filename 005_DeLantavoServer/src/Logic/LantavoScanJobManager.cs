@@ -244,8 +244,8 @@ namespace De.Lantavo.Server.Logic
             var printerSetting = _serverSetting.SystemSetting.HostPrinterSetting;
             var edge  = new LantavoMillimeterBorder(0);
             // Lead and trail copy margins are added only if at least one job object is not
-            // Reserved; with all reserved or no objects the edge stays 0 on every side.
-            if (jobFile.AllJobObjects().Any(x => x.Status != LantavoJobObjectStatus.Reserved))
+            // DoNotPrint; with all such or no objects the edge stays 0 on every side.
+            if (jobFile.AllJobObjects().Any(x => x.Status != LantavoProcessingStatuses.DoNotPrint))
             {
                 edge.Top = printerSetting.MasterLeadCopy;
                 edge.Bottom = printerSetting.MasterTrailCopy;
