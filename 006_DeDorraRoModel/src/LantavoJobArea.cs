@@ -29,8 +29,6 @@ namespace De.DorraRo.Model
             this.Label = new LantavoLabel();
             this.Watermark = new LantavoWatermark();
             this.EffectiveScalingPlacement = new LantavoEffectiveScalingPlacement();
-            this.Label = new LantavoLabelSetting();
-            this.Watermark = new LantavoWatermarkSetting();
         }
 
         [DataMember]
@@ -95,12 +93,6 @@ namespace De.DorraRo.Model
 
         [DataMember]
         public LantavoTechnicalLabel TechnicalLabel { get; set; }
-
-        [DataMember]
-        public LantavoLabelSetting Label { get; set; }
-
-        [DataMember]
-        public LantavoWatermarkSetting Watermark { get; set; }
 
         /// <summary>
         /// The part of the page this area covers, in fractions of the page (0..1).
