@@ -188,7 +188,7 @@ namespace De.DorraRo.Model
 
         public override IEnumerable<string> NonParentNavigationPropertyNamesWithoutFileDetail
         {
-            get { return new[] { nameof(this.JobPanels) }; }
+            get { return new[] { nameof(this.JobPanels), nameof(this.PrintQualitySetting), nameof(this.HpglSetting), nameof(this.PsSetting) }; }
         }
 
         protected override IEnumerable<string> ParentNavigationPropertyNames

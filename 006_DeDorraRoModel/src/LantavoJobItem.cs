@@ -127,7 +127,7 @@ namespace De.DorraRo.Model
 
         public override IEnumerable<string> NonParentNavigationPropertyNamesWithoutFileDetail
         {
-            get { return new[] { nameof(this.JobFiles) }; }
+            get { return new[] { nameof(this.JobFiles), nameof(this.AccountingSetting) }; }
         }
 
         protected override IEnumerable<string> ParentNavigationPropertyNames

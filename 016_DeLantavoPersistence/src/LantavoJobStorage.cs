@@ -1078,7 +1078,7 @@ namespace De.Lantavo.Persistence
             entity.CallOnObjectGraph(obj =>
                                      {
                                          LoadNonParentNavigationPropertiesWithoutFileDetails(context, obj);
-                                     });
+                                     }, null, obj => LoadNavigationPropertiesOfOwnedObject(context, obj), null);
         }
 
         private static void LoadObjectGraphWithFileDetails(LantavoJobDefinitionContext context, ILantavoJobDefinitionEntity entity)
@@ -1086,7 +1086,7 @@ namespace De.Lantavo.Persistence
             entity.CallOnObjectGraph(obj =>
                                      {
                                          LoadNonParentNavigationPropertiesWithFileDetails(context, obj);
-                                     });
+                                     }, null, obj => LoadNavigationPropertiesOfOwnedObject(context, obj), null);
         }
 
         private static void LoadNonParentNavigationPropertiesWithFileDetails(LantavoJobDefinitionContext context, ILantavoJobDefinitionEntity entity)
@@ -1096,6 +1096,22 @@ namespace De.Lantavo.Persistence
             foreach (var propertyName in entity.NonParentNavigationPropertyNamesWithFileDetail)
             {
                 context.ObjectContext.LoadProperty(entity, propertyName);
+            }
+        }
+
+        /// <summary>
+        /// Owned settings (print quality with its filter chains, accounting, pens, cost tracking, page details) name no
+        /// navigation properties: all of theirs are loaded.
+        /// </summary>
+        private static void LoadNavigationPropertiesOfOwnedObject(LantavoJobDefinitionContext context, Object obj)
+        {
+            ObjectStateEntry entry;
+            if (!(obj is ILantavoJobDefinitionEntity) && context.ObjectContext.ObjectStateManager.TryGetObjectStateEntry(obj, out entry) && entry.State != EntityState.Added)
+            {
+                foreach (var relatedEnd in entry.RelationshipManager.GetAllRelatedEnds().Where(x => !x.IsLoaded))
+                {
+                    relatedEnd.Load();
+                }
             }
         }
 

@@ -118,13 +118,15 @@ namespace De.Lantavo.Tests.Persistence
             Assert.True(LantavoDatabaseManagement.InitializeJobDatabase("Jobs", directory, out maxId));
             LantavoIdGenerator.InitializeNonTemporary(maxId, 0);
 
-            var jobItem = new LantavoJobItem { JobTitle = "Site plan", JobOwner = "jdoe" };
+            var jobItem = new LantavoJobItem { JobTitle = "Draft", JobOwner = "jdoe" };
             var jobFile = new LantavoJobFile { DisplayName = "plan.pdf", FileDetail = new LantavoFileDetail { HashCode = "0815", FileType = LantavoFileType.Pdf } };
             jobFile.FileDetail.PageDetails.Add(new LantavoPdfPageDetail { PageIndex = 0, Size = new LantavoMillimeterSize(420, 297) });
             var jobPage = new LantavoJobPage { PageIndex = 0 };
             var jobArea = new LantavoJobArea();
             jobArea.ScalingSetting.Factor = 0.5;
             jobArea.PlacementSetting.DoCropOnPrinterMargins = true;
+            jobArea.PrintQualitySetting = new LantavoPrintQualitySetting { FilterChainRgb = new LantavoFilterChain() };
+            jobArea.PrintQualitySetting.FilterChainRgb.GammaAdjust.Brightness = 7;
             jobFile.ScanSetting = new LantavoScanSetting();
             jobFile.ScanSetting.FileFormatOutputSetting.ImageDataFormat = LantavoImageDataOutputFormat.Jpeg;
             var jobPanel = new LantavoJobPanel();
@@ -136,6 +138,9 @@ namespace De.Lantavo.Tests.Persistence
             jobPanel.JobObjects.Add(new LantavoJobObject { Status = LantavoProcessingStatuses.Waiting });
             // The file detail is stored on its own (file pool), the job refers to it.
             LantavoJobStorage.StoreFileDetail(jobFile.FileDetail);
+            LantavoJobStorage.StoreJobItemEvadingCache(jobItem);
+            // A changed job is stored again over the stored one, its owned settings matched by their IDs.
+            jobItem.JobTitle = "Site plan";
             LantavoJobStorage.StoreJobItemEvadingCache(jobItem);
 
             // A restart: the database is initialized again, and the job is read from it, not from the cache.
@@ -156,6 +161,8 @@ namespace De.Lantavo.Tests.Persistence
             Assert.Equal(LantavoImageDataOutputFormat.Jpeg, queued.JobFiles.Single().ScanSetting.FileFormatOutputSetting.ImageDataFormat);
             var byId = LantavoJobStorage.RetrieveJobItemById(jobItem.Id);
             Assert.Equal(jobPanel.Id, byId.AllJobPanels().Single().Id);
+            // Printing reads the job with its owned settings, down to the filters of the print quality.
+            Assert.Equal(7, byId.AllJobAreas().Single().PrintQualitySetting.FilterChainRgb.GammaAdjust.Brightness);
         }
     }
 }
