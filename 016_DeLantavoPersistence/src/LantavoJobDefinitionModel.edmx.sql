@@ -203,6 +203,8 @@ CREATE TABLE [LantavoJobAreas] (
     [PlacementSetting_PageSizeOrientation] int NOT NULL,
     [Finishing_FoldingId] int NOT NULL,
     [Finishing_ExitTray] int NOT NULL,
+    [Label_Text] nvarchar(max)(max) NULL,
+    [Watermark_Dummy] nvarchar(max)(max) NULL,
     [EffectiveScalingPlacement_ScalingFactor] float NOT NULL,
     [EffectiveScalingPlacement_OutputRotation] int NOT NULL,
     [EffectiveScalingPlacement_OutputAnchorRoll] int NOT NULL,
@@ -545,7 +547,15 @@ CREATE TABLE [LantavoScanSettings] (
     [RecipientEmail] nvarchar(max)(max) NULL,
     [ResultingFileSize] bigint NOT NULL,
     [FinishedAt] datetime NULL,
+    [ScanQuality_Id] bigint NULL,
     CONSTRAINT [PK_LantavoScanSettings] PRIMARY KEY ([Id])
+);
+GO
+CREATE TABLE [LantavoScanQualitySettings] (
+    [Id] bigint NOT NULL,
+    [FilterChainColor_Id] bigint NULL,
+    [FilterChainMono_Id] bigint NULL,
+    CONSTRAINT [PK_LantavoScanQualitySettings] PRIMARY KEY ([Id])
 );
 GO
 CREATE TABLE [LantavoSetupStringKeyValues] (
@@ -719,6 +729,12 @@ GO
 ALTER TABLE [LantavoColorExchanges] ADD CONSTRAINT [LantavoFilterColorExchange_ColorExchanges] FOREIGN KEY ([LantavoFilterColorExchange_Id]) REFERENCES [LantavoFilterColorExchanges] ([Id]);
 GO
 ALTER TABLE [LantavoGreyCorrections] ADD CONSTRAINT [LantavoFilterGreyCorrection_GreyCorrections] FOREIGN KEY ([LantavoFilterGreyCorrection_Id]) REFERENCES [LantavoFilterGreyCorrections] ([Id]);
+GO
+ALTER TABLE [LantavoScanSettings] ADD CONSTRAINT [LantavoScanSetting_ScanQuality] FOREIGN KEY ([ScanQuality_Id]) REFERENCES [LantavoScanQualitySettings] ([Id]);
+GO
+ALTER TABLE [LantavoScanQualitySettings] ADD CONSTRAINT [LantavoScanQualitySetting_FilterChainColor] FOREIGN KEY ([FilterChainColor_Id]) REFERENCES [LantavoFilterChains] ([Id]);
+GO
+ALTER TABLE [LantavoScanQualitySettings] ADD CONSTRAINT [LantavoScanQualitySetting_FilterChainMono] FOREIGN KEY ([FilterChainMono_Id]) REFERENCES [LantavoFilterChains] ([Id]);
 GO
 ALTER TABLE [LantavoJobFileSubsets] ADD CONSTRAINT [LantavoJobFileSubset_JobItemSubset] FOREIGN KEY ([JobItemSubset_Id]) REFERENCES [LantavoJobItemSubsets] ([Id]);
 GO

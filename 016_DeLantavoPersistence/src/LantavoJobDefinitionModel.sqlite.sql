@@ -214,6 +214,8 @@ CREATE TABLE [LantavoJobAreas] (
     [PlacementSetting_PageSizeOrientation] int NOT NULL,
     [Finishing_FoldingId] int NOT NULL,
     [Finishing_ExitTray] int NOT NULL,
+    [Label_Text] nvarchar NULL,
+    [Watermark_Dummy] nvarchar NULL,
     [EffectiveScalingPlacement_ScalingFactor] float NOT NULL,
     [EffectiveScalingPlacement_OutputRotation] int NOT NULL,
     [EffectiveScalingPlacement_OutputAnchorRoll] int NOT NULL,
@@ -581,7 +583,18 @@ CREATE TABLE [LantavoScanSettings] (
     [RecipientEmail] nvarchar NULL,
     [ResultingFileSize] integer NOT NULL,
     [FinishedAt] datetime NULL,
-    PRIMARY KEY ([Id])
+    [ScanQuality_Id] integer NULL,
+    PRIMARY KEY ([Id]),
+    FOREIGN KEY ([ScanQuality_Id]) REFERENCES [LantavoScanQualitySettings] ([Id])
+);
+GO
+CREATE TABLE [LantavoScanQualitySettings] (
+    [Id] integer NOT NULL,
+    [FilterChainColor_Id] integer NULL,
+    [FilterChainMono_Id] integer NULL,
+    PRIMARY KEY ([Id]),
+    FOREIGN KEY ([FilterChainColor_Id]) REFERENCES [LantavoFilterChains] ([Id]),
+    FOREIGN KEY ([FilterChainMono_Id]) REFERENCES [LantavoFilterChains] ([Id])
 );
 GO
 CREATE TABLE [LantavoSetupStringKeyValues] (

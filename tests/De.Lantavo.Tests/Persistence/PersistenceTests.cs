@@ -129,6 +129,8 @@ namespace De.Lantavo.Tests.Persistence
             jobArea.PrintQualitySetting.FilterChainRgb.GammaAdjust.Brightness = 7;
             jobFile.ScanSetting = new LantavoScanSetting();
             jobFile.ScanSetting.FileFormatOutputSetting.ImageDataFormat = LantavoImageDataOutputFormat.Jpeg;
+            jobFile.ScanSetting.FilterChainMono = new LantavoFilterChain();
+            jobFile.ScanSetting.FilterChainMono.GammaAdjust.Brightness = 3;
             var jobPanel = new LantavoJobPanel();
             jobItem.JobFiles.Add(jobFile);
             jobFile.JobPages.Add(jobPage);
@@ -161,8 +163,9 @@ namespace De.Lantavo.Tests.Persistence
             Assert.Equal(LantavoImageDataOutputFormat.Jpeg, queued.JobFiles.Single().ScanSetting.FileFormatOutputSetting.ImageDataFormat);
             var byId = LantavoJobStorage.RetrieveJobItemById(jobItem.Id);
             Assert.Equal(jobPanel.Id, byId.AllJobPanels().Single().Id);
-            // Printing reads the job with its owned settings, down to the filters of the print quality.
+            // Printing and scan processing read the job with its owned settings, down to the filters of print and scan.
             Assert.Equal(7, byId.AllJobAreas().Single().PrintQualitySetting.FilterChainRgb.GammaAdjust.Brightness);
+            Assert.Equal(3, byId.JobFiles.Single().ScanSetting.FilterChainMono.GammaAdjust.Brightness);
         }
     }
 }
