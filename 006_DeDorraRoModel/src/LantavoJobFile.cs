@@ -13,6 +13,8 @@ namespace De.DorraRo.Model
     {
         private LantavoChildCollection<LantavoJobPage> _jobPages;
         private LantavoFileDetail _fileDetail;
+        private LantavoPreparationStatuses _preparationStatus;
+        private int _preparationProgress;
         private string _displayName;
 
         public LantavoJobFile()
@@ -50,6 +52,68 @@ namespace De.DorraRo.Model
         {
             get { return _fileDetail; }
             set { this.SetProperty(ref _fileDetail, value, nameof(this.FileDetail)); }
+        }
+
+        /// <summary>
+        /// How far the client has prepared the file; not part of the contract.
+        /// </summary>
+        public LantavoPreparationStatuses PreparationStatus
+        {
+            get { return _preparationStatus; }
+            set
+            {
+                if (_preparationStatus == value) return;
+                this.SetProperty(ref _preparationStatus, value, nameof(this.PreparationStatus));
+                this.JobItem?.OnPreparationStatusChanged();
+            }
+        }
+
+        /// <summary>
+        /// Progress of the preparation in percent.
+        /// </summary>
+        public int PreparationProgress
+        {
+            get { return _preparationProgress; }
+            set { this.SetProperty(ref _preparationProgress, value, nameof(this.PreparationProgress)); }
+        }
+
+        /// <summary>
+        /// The file name without its folder.
+        /// </summary>
+        public string OriginalFileNameOnly
+        {
+            get { return string.IsNullOrEmpty(this.OriginalFileName) ? this.OriginalFileName : System.IO.Path.GetFileName(this.OriginalFileName); }
+        }
+
+        /// <summary>
+        /// Marks the file prepared (100 %); a file whose preparation failed stays failed and false is returned.
+        /// </summary>
+        public bool SetPreparationStatusFinished()
+        {
+            if (this.PreparationStatus == LantavoPreparationStatuses.NotPrepared)
+            {
+                return false;
+            }
+
+            this.PreparationProgress = 100;
+            this.PreparationStatus = LantavoPreparationStatuses.Finished;
+            return true;
+        }
+
+        /// <summary>
+        /// A file that arrives with its page details is prepared; one without is not prepared yet.
+        /// </summary>
+        public void AdjustPreparationProgressRelatedPropertiesFromFileDetail()
+        {
+            if (this.FileDetail?.PageDetails?.Any() == true)
+            {
+                this.SetPreparationStatusFinished();
+            }
+            else
+            {
+                this.PreparationProgress = 0;
+                this.PreparationStatus = LantavoPreparationStatuses.None;
+            }
         }
 
         /// <summary>

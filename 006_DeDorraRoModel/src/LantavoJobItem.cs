@@ -111,7 +111,7 @@ namespace De.DorraRo.Model
         [DataMember]
         public virtual Collection<LantavoJobFile> JobFiles
         {
-            get { return _jobFiles ?? (_jobFiles = new LantavoChildCollection<LantavoJobFile>((x, add) => x.JobItem = add ? this : null)); }
+            get { return _jobFiles ?? (_jobFiles = new LantavoChildCollection<LantavoJobFile>((x, add) => { x.JobItem = add ? this : null; this.OnPreparationStatusChanged(); })); }
             set { this.ReplaceChildren(this.JobFiles, value); }
         }
 
@@ -123,6 +123,25 @@ namespace De.DorraRo.Model
         {
             get { return _jobPages ?? (_jobPages = new LantavoChildCollection<LantavoJobPage>((x, add) => x.JobItem = add ? this : null)); }
             set { this.ReplaceChildren(this.JobPages, value); }
+        }
+
+        /// <summary>
+        /// AllReady when the job has files and all are prepared; NotPrepared when one failed; otherwise
+        /// Preparing (None for a job without files).
+        /// </summary>
+        public LantavoPreparationStatuses PreparationStatus
+        {
+            get
+            {
+                if (!this.JobFiles.Any()) return LantavoPreparationStatuses.None;
+                if (this.JobFiles.All(x => x.PreparationStatus == LantavoPreparationStatuses.Finished)) return LantavoPreparationStatuses.AllReady;
+                return this.JobFiles.Any(x => x.PreparationStatus == LantavoPreparationStatuses.NotPrepared) ? LantavoPreparationStatuses.NotPrepared : LantavoPreparationStatuses.Preparing;
+            }
+        }
+
+        internal void OnPreparationStatusChanged()
+        {
+            this.OnPropertyChanged(nameof(this.PreparationStatus));
         }
 
         public override IEnumerable<string> NonParentNavigationPropertyNamesWithoutFileDetail

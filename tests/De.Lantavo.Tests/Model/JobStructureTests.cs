@@ -35,5 +35,24 @@ namespace De.Lantavo.Tests.Model
             Assert.Null(jobFile.JobItem);
             Assert.Same(template, templatePage.JobItem);
         }
+        [Fact]
+        public void AJobIsReadyOnceEveryFileIsPreparedAndAFailedFileCannotBeFinished()
+        {
+            var jobItem = new LantavoJobItem();
+            var prepared = new LantavoJobFile();
+            var failed = new LantavoJobFile { PreparationStatus = LantavoPreparationStatuses.NotPrepared };
+            jobItem.JobFiles.Add(prepared);
+            jobItem.JobFiles.Add(failed);
+            var changes = 0;
+            jobItem.PropertyChanged += (sender, e) => changes += e.PropertyName == nameof(LantavoJobItem.PreparationStatus) ? 1 : 0;
+
+            Assert.True(prepared.SetPreparationStatusFinished());
+            Assert.False(failed.SetPreparationStatusFinished());
+            Assert.Equal(LantavoPreparationStatuses.NotPrepared, jobItem.PreparationStatus);
+
+            jobItem.JobFiles.Remove(failed);
+            Assert.Equal(LantavoPreparationStatuses.AllReady, jobItem.PreparationStatus);
+            Assert.Equal(2, changes);
+        }
     }
 }
