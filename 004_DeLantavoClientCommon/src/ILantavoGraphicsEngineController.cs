@@ -1,4 +1,4 @@
-namespace De.Lantavo.Client.Common
+namespace De.Lantavo.Client.Common.Controllers
 {
     using De.Lantavo.Client.Common.Controllers;
 

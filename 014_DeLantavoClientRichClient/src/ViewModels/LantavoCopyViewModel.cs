@@ -11,7 +11,6 @@ using System.Windows;
 using System.Windows.Media.Imaging;
 using De.Lantavo.Client.Common;
 using De.Lantavo.Client.Common.Controllers;
-using De.Lantavo.Client.RichClient.Properties;
 using De.Lantavo.Client.XamlTools;
 using De.Lantavo.Client.XamlTools.ViewModelHelpers;
 using De.DorraRo;

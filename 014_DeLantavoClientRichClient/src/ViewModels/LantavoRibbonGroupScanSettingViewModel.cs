@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel;
 using System.Diagnostics.CodeAnalysis;
 using De.DorraRo;
-using De.DorraRo.GraphicsIO.Dtos;
 using De.DorraRo.Localization;
 using De.DorraRo.Model;
 using Ninject;

@@ -13,7 +13,6 @@ using De.Lantavo.Client.XamlTools;
 using De.Lantavo.Client.XamlTools.ViewHelpers;
 using De.Lantavo.Client.XamlTools.ViewModels;
 using De.Lantavo.Client.XamlTools.ViewModelHelpers;
-using De.Lantavo.Client.RichClient.Properties;
 using De.DorraRo;
 using De.DalnoVel;
 using De.DorraRo.Localization;

@@ -1,5 +1,4 @@
 using De.Lantavo.Client.Common.Controllers;
-using De.Lantavo.Client.Common.UI;
 using De.Lantavo.Client.XamlTools;
 using De.DorraRo;
 using De.DorraRo.Localization;

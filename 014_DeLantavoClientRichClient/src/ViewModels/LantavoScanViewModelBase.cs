@@ -1,17 +1,12 @@
 using De.Lantavo.Client.Common;
 using De.Lantavo.Client.Common.Controllers;
-using De.Lantavo.Client.RichClient.Common;
 using De.Lantavo.Client.XamlTools;
-using De.Lantavo.Client.XamlTools.Controls;
-using De.Lantavo.Client.XamlTools.Convert;
-using De.Lantavo.Client.XamlTools.Models;
 using De.Lantavo.Client.XamlTools.ViewModelHelpers;
 using De.Lantavo.Client.XamlTools.ViewModels;
 using De.DorraRo;
 using De.DorraRo.FileSystem;
 using De.DorraRo.Localization;
 using De.DorraRo.Model;
-using De.ZendaZa;
 using De.Lantavo.Scanner;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;

@@ -4,7 +4,6 @@ namespace De.Lantavo.Client.RichClient.ViewModels {
   using De.Lantavo.Client.Common.Controllers;
   using De.Lantavo.Client.RichClient.Views;
   using De.Lantavo.Client.XamlTools;
-  using De.Lantavo.Client.XamlTools.Utility;
   using De.Lantavo.Client.XamlTools.ViewModels;
   using De.DorraRo;
 

@@ -1,12 +1,10 @@
 using System;
 using System.Linq;
 using System.Collections.Specialized;
-using BaseClient = De.Lantavo.Client.Base;
 using De.Lantavo.Client.XamlTools;
 using De.Lantavo.Client.XamlTools.ViewHelpers;
 using De.Lantavo.Client.XamlTools.ViewModels;
 using De.DorraRo;
-using De.DorraRo.EventArgs;
 using De.DorraRo.Model;
 using GalaSoft.MvvmLight.Command;
 using Ninject;

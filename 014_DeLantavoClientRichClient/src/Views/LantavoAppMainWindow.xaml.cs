@@ -8,10 +8,7 @@ using Infragistics.Windows.DockManager;
 
 using Ninject;
 
-using De.Lantavo.Client.Common.Configuration;
-using De.Lantavo.Client.Common.Interfaces;
 using De.Lantavo.Client.Common.Views;
-using De.Lantavo.Client.Services;
 using De.Lantavo.Client.XamlTools;
 using De.Lantavo.Client.XamlTools.ViewModelHelpers;
 using De.Lantavo.Client.XamlTools.Views;

@@ -9,7 +9,6 @@ using System.Windows.Input;
 using Infragistics.Windows.DataPresenter.Events;
 using Infragistics.Windows.Selection;
 using De.Lantavo.Client.RichClient.ViewModels;
-using De.Lantavo.Client.XamlTools.Commands;
 using De.DorraRo;
 using De.DorraRo.Model;
 using GalaSoft.MvvmLight.Command;

@@ -11,7 +11,7 @@ namespace De.Lantavo.Client.XamlTools.ViewModels
     /// </summary>
     public abstract class LantavoJobAwareViewModelBase : LantavoControlViewModel
     {
-        private Guid currentJobKey;
+        private Guid jobKey;
 
         /// <summary>
         /// Initializes the view model with the job items controller.
@@ -34,19 +34,19 @@ namespace De.Lantavo.Client.XamlTools.ViewModels
         /// <summary>
         /// Gets or sets the key of the current job.
         /// </summary>
-        public Guid CurrentJobKey
+        public Guid JobKey
         {
             get
             {
-                return this.currentJobKey;
+                return this.jobKey;
             }
 
             set
             {
-                if (this.currentJobKey != value)
+                if (this.jobKey != value)
                 {
-                    this.currentJobKey = value;
-                    this.RaisePropertyChanged(nameof(this.CurrentJobKey));
+                    this.jobKey = value;
+                    this.RaisePropertyChanged(nameof(this.JobKey));
                     this.SetCurrentJobItem(this.JobItemsController?.GetJobItemOrNullByKey(value));
                     this.SetCurrentJobInfo(this.JobItemsController?.GetJobInfoOrNullByKey(value));
                 }
@@ -171,7 +171,7 @@ namespace De.Lantavo.Client.XamlTools.ViewModels
         {
             try
             {
-                if (e.JobKey == this.currentJobKey)
+                if (e.JobKey == this.jobKey)
                 {
                     this.SetCurrentJobItem(e.NewJobItem);
                     this.HandleJobItemChanged();
@@ -187,7 +187,7 @@ namespace De.Lantavo.Client.XamlTools.ViewModels
         {
             try
             {
-                if (e.JobKey == this.currentJobKey)
+                if (e.JobKey == this.jobKey)
                 {
                     this.SetCurrentJobInfo(e.JobInfo);
                     this.HandleJobInfoChanged(e.Action, e.JobKey, e.JobInfo);

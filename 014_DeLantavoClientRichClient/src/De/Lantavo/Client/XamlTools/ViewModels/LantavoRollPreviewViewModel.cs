@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using De.Lantavo.Client.Common.Controllers;
-using De.Lantavo.Client.Common.ViewModel;
 using De.Lantavo.Client.RichClient;
 using De.Lantavo.Client.XamlTools.ViewModelHelpers;
 using De.DorraRo;
