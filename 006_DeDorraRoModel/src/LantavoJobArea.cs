@@ -26,6 +26,8 @@ namespace De.DorraRo.Model
             this.ScalingSetting = new LantavoScalingSetting();
             this.PlacementSetting = new LantavoPlacementSetting();
             this.Finishing = new LantavoFinishingSetting();
+            this.Label = new LantavoLabel();
+            this.Watermark = new LantavoWatermark();
             this.EffectiveScalingPlacement = new LantavoEffectiveScalingPlacement();
         }
 
@@ -128,6 +130,12 @@ namespace De.DorraRo.Model
         [DataMember]
         public LantavoFinishingSetting Finishing { get; set; }
 
+        [DataMember]
+        public LantavoLabel Label { get; set; }
+
+        [DataMember]
+        public LantavoWatermark Watermark { get; set; }
+
         /// <summary>
         /// The result of <see cref="CalculateEffectiveScalingPlacement"/>.
         /// </summary>
@@ -188,7 +196,7 @@ namespace De.DorraRo.Model
 
         public override IEnumerable<string> NonParentNavigationPropertyNamesWithoutFileDetail
         {
-            get { return new[] { nameof(this.JobPanels) }; }
+            get { return new[] { nameof(this.JobPanels), nameof(this.PrintQualitySetting), nameof(this.HpglSetting), nameof(this.PsSetting) }; }
         }
 
         protected override IEnumerable<string> ParentNavigationPropertyNames
