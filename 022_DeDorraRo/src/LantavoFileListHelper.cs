@@ -22,7 +22,7 @@ namespace De.DorraRo
             var fileList = LantavoXmlManager.XmlToEntity<LantavoFileList>(fileListXml, new XmlSerializer(typeof(LantavoFileList)));
             var basePath = Path.GetFullPath(baseFolder).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
 
-            using (var archive = ZipFile.Open(archivePath, ZipArchiveMode.Create))
+            using (var archive = new ZipArchive(new FileStream(archivePath, FileMode.Create), ZipArchiveMode.Create))
             {
                 var added = new HashSet<string>(StringComparer.Ordinal);
                 foreach (var file in fileList.Entries.SelectMany(x => GetFiles(basePath, x)))

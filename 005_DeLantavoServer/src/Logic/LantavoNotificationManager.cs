@@ -1770,7 +1770,7 @@ namespace De.Lantavo.Server.Logic
             // Each send gets its own GUID work directory, so concurrent sends never share or
             // overwrite attachment files. DoSendNotification always removes the directory because
             // deleteAttachments is true.
-            var tmpPath = LantavoNewTools.GetTempFileName(Guid.NewGuid().ToString());
+            var tmpPath = LantavoNewTools.GetTempFileName(Guid.NewGuid().ToString(), false);
             var workPath = Directory.CreateDirectory(tmpPath);
             string additionalReceiptPath = string.Empty;
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Globalization;
 using System.IO;
 using System.Runtime.Remoting.Messaging;
 using System.Runtime.Remoting.Proxies;
@@ -11,7 +12,8 @@ namespace De.Lantavo.Tests.Server
 {
     /// <summary>
     /// What the mailbox, notification and log managers get from the running online server: its settings naming a
-    /// temporary data and mailbox directory, and a callback manager that records what is called back to clients.
+    /// temporary data and mailbox directory, and a session and callback manager that record what is called back to
+    /// the client.
     /// </summary>
     public sealed class MailboxServerContext : IDisposable
     {
@@ -35,16 +37,27 @@ namespace De.Lantavo.Tests.Server
                     case "get_NetworkSetting": return networkSetting;
                     case "get_ServerDataDirectory": return this.DataDirectory;
                     case "RefreshNetworkSetting": return false;
+                    case "get_ScanCounter": return new LantavoScanCounter();
+                    case "get_CurrentCulture": return CultureInfo.GetCultureInfo("en-US");
                     default: return null;
                 }
             });
-            this.SessionManager = Answer<ILantavoSessionManager>(call => null);
-            this.FileTransferManager = Answer<ILantavoFileTransferManager>(call => null);
             var callback = Answer<ILantavoServiceCallback>(call =>
             {
                 this.Callbacks.Enqueue(call);
                 return null;
             });
+            var session = new LantavoSessionInfo(Guid.NewGuid(), LantavoClientTypes.RichClient, null);
+            this.SessionManager = Answer<ILantavoSessionManager>(call =>
+            {
+                switch (call.MethodName)
+                {
+                    case "GetCurrentSessionInfo": return session;
+                    case "GetCallbackChannel": return callback;
+                    default: return null;
+                }
+            });
+            this.FileTransferManager = Answer<ILantavoFileTransferManager>(call => null);
             this.CallbackManager = Answer<ILantavoCallbackManager>(call =>
             {
                 if (call.MethodName == "Execute")
@@ -76,7 +89,10 @@ namespace De.Lantavo.Tests.Server
             Directory.Delete(this.DataDirectory, true);
         }
 
-        private static T Answer<T>(Func<IMethodCallMessage, object> answer)
+        /// <summary>
+        /// An implementation of <typeparamref name="T"/> whose calls <paramref name="answer"/> answers.
+        /// </summary>
+        public static T Answer<T>(Func<IMethodCallMessage, object> answer)
         {
             return (T)new InterfaceAnswer(typeof(T), answer).GetTransparentProxy();
         }
