@@ -78,6 +78,83 @@ namespace De.DorraRo.Model
         }
 
         /// <summary>
+        /// Adds a page (and its page detail, when given) to this file and puts it into the job's print
+        /// order after the pages of this file that are already there.
+        /// </summary>
+        public void MergeJobPageIntoJobFile(LantavoJobPage jobPage, LantavoPageDetail pageDetail)
+        {
+            if (jobPage == null) throw new System.ArgumentNullException(nameof(jobPage));
+            if (pageDetail != null)
+            {
+                if (this.FileDetail != null && this.FileDetail.GetPageDetailByIndex(pageDetail.PageIndex) == null)
+                {
+                    this.FileDetail.PageDetails.Add(pageDetail);
+                }
+
+                jobPage.PageIndex = pageDetail.PageIndex;
+            }
+
+            if (!this.JobPages.Contains(jobPage))
+            {
+                this.JobPages.Add(jobPage);
+            }
+
+            var jobItem = this.JobItem;
+            if (jobItem != null && !jobItem.JobPages.Contains(jobPage))
+            {
+                var last = jobItem.JobPages.LastOrDefault(x => ReferenceEquals(x.JobFile, this));
+                jobItem.JobPages.Insert(last == null ? jobItem.JobPages.Count : jobItem.JobPages.IndexOf(last) + 1, jobPage);
+            }
+        }
+
+        /// <summary>
+        /// Takes over the detected file <paramref name="jobFile"/>: its details and settings, and its pages
+        /// in place of this file's placeholder pages.
+        /// </summary>
+        public void MergeJobFileIntoJobFile(LantavoJobFile jobFile)
+        {
+            if (jobFile == null) throw new System.ArgumentNullException(nameof(jobFile));
+            if (ReferenceEquals(jobFile, this)) return;
+            this.FileDetail = jobFile.FileDetail ?? this.FileDetail;
+            this.OriginalFileName = jobFile.OriginalFileName ?? this.OriginalFileName;
+            this.HashCode = jobFile.HashCode ?? this.HashCode;
+            this.ScanSetting = jobFile.ScanSetting ?? this.ScanSetting;
+
+            // The real pages take the place of the first placeholder page in the job's print order.
+            var jobItem = this.JobItem;
+            var placeholders = this.JobPages.Where(x => x.IsPlaceholderItem).ToList();
+            int position = jobItem != null && placeholders.Any() ? jobItem.JobPages.IndexOf(placeholders[0]) : -1;
+            foreach (var placeholder in placeholders)
+            {
+                this.JobPages.Remove(placeholder);
+                jobItem?.JobPages.Remove(placeholder);
+            }
+
+            foreach (var jobPage in jobFile.JobPages.OrderBy(x => x.PageIndex).ToList())
+            {
+                jobFile.JobPages.Remove(jobPage);
+                jobPage.JobItem?.JobPages.Remove(jobPage);
+                if (position >= 0)
+                {
+                    this.JobPages.Add(jobPage);
+                    jobItem.JobPages.Insert(position++, jobPage);
+                }
+                else
+                {
+                    this.MergeJobPageIntoJobFile(jobPage, null);
+                }
+            }
+        }
+
+        /// <summary>
+        /// A file that only holds the placeholder pages of a template.
+        /// </summary>
+        public bool IsPlaceholderItem
+        {
+            get { return this.JobPages.Any() && this.JobPages.All(x => x.IsPlaceholderItem); }
+        }
+
+        /// <summary>
         /// The file name without its folder.
         /// </summary>
         public string OriginalFileNameOnly

@@ -58,6 +58,25 @@ namespace De.DorraRo.Model
             get { return this.JobFile?.FileDetail?.GetPageDetailByIndex(this.PageIndex); }
         }
 
+        /// <summary>
+        /// Set on a template page that stands for a file still to be added.
+        /// </summary>
+        [DataMember]
+        public LantavoJobPagePlaceholderSetting PlaceholderSetting { get; set; }
+
+        public bool IsPlaceholderItem
+        {
+            get { return this.PlaceholderSetting != null; }
+        }
+
+        /// <summary>
+        /// Tells listeners that <see cref="PageDetail"/> may have changed (after the file's details were replaced).
+        /// </summary>
+        public void RefreshPageDetail()
+        {
+            this.OnPropertyChanged(nameof(this.PageDetail));
+        }
+
         [DataMember]
         public virtual Collection<LantavoJobArea> JobAreas
         {

@@ -54,5 +54,36 @@ namespace De.Lantavo.Tests.Model
             Assert.Equal(LantavoPreparationStatuses.AllReady, jobItem.PreparationStatus);
             Assert.Equal(2, changes);
         }
+        [Fact]
+        public void ADetectedFileTakesThePlaceOfItsPlaceholderPageInThePrintOrder()
+        {
+            var jobItem = new LantavoJobItem();
+            var before = new LantavoJobPage();
+            var placeholder = new LantavoJobPage { PlaceholderSetting = new LantavoJobPagePlaceholderSetting { FileIndex = 1 } };
+            var after = new LantavoJobPage();
+            var otherFile = new LantavoJobFile();
+            jobItem.JobFiles.Add(otherFile);
+            otherFile.JobPages.Add(before);
+            otherFile.JobPages.Add(after);
+            jobItem.JobPages.Add(before);
+            jobItem.JobPages.Add(placeholder);
+            jobItem.JobPages.Add(after);
+            var storedFile = new LantavoJobFile { FileIndex = 1 };
+            jobItem.JobFiles.Add(storedFile);
+            storedFile.MergeJobPageIntoJobFile(placeholder, null);
+            var detected = new LantavoJobFile { FileDetail = new LantavoFileDetail(), OriginalFileName = "/in/plan.pdf" };
+            var first = new LantavoJobPage { PageIndex = 0 };
+            var second = new LantavoJobPage { PageIndex = 1 };
+            detected.JobPages.Add(second);
+            detected.JobPages.Add(first);
+
+            storedFile.MergeJobFileIntoJobFile(detected);
+
+            Assert.Equal(new[] { before, first, second, after }, jobItem.JobPages);
+            Assert.Equal(new[] { first, second }, storedFile.JobPages);
+            Assert.Equal("plan.pdf", storedFile.OriginalFileNameOnly);
+            Assert.Null(placeholder.JobItem);
+            Assert.Empty(detected.JobPages);
+        }
     }
 }
