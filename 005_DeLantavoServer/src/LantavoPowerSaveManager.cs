@@ -339,7 +339,7 @@ namespace De.Lantavo.Server
 			LantavoTracer.TraceInfo("Errors: {0} -> {1}", _hostPrinterErrors, curErrors);
 			// Warm goes back to Idle only on the edge from some errors to no errors. If the
 			// printer is Warm and never had errors, it stays Warm.
-			if (_printerPowerStateSubManager.PrinterPowerState == LantavoPrinterPowerState.Warm 
+			if (_printerPowerStateSubManager?.PrinterPowerState == LantavoPrinterPowerState.Warm 
 				&& _hostPrinterErrors != LantavoPrinterErrors.None
 				&& curErrors == LantavoPrinterErrors.None)
 			{

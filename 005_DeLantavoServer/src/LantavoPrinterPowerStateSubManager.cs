@@ -135,9 +135,9 @@ namespace De.Lantavo.Server
           // retrieve current value
           LantavoPrinterPowerState oldPrinterPowerState = PrinterPowerState;
 
-          // From ColdSleep, WarmSleep cannot be reached directly; the call returns without sending
+          // From Cold (cold sleep), Warm (warm sleep) cannot be reached directly; the call returns without sending
           // a command.
-          if (newPrinterPowerState == LantavoPrinterPowerState.WarmSleep && oldPrinterPowerState == LantavoPrinterPowerState.ColdSleep)
+          if (newPrinterPowerState == LantavoPrinterPowerState.Warm && oldPrinterPowerState == LantavoPrinterPowerState.Cold)
           {
             success = false;
             LantavoTracer.TraceWarning("Power state cannot be switched from {0} to {1}.", oldPrinterPowerState, newPrinterPowerState);
@@ -153,17 +153,17 @@ namespace De.Lantavo.Server
             {
               switch (newPrinterPowerState)
               {
-                case LantavoPrinterPowerState.Warm:
+                case LantavoPrinterPowerState.Idle:
                   LantavoTracer.TraceInfo("Call CancelSleep");
                   success = ExecuteHostPrinterAction(LantavoOpenApiExecuteFunction.CancelSleep);
                   break;
 
-                case LantavoPrinterPowerState.WarmSleep:
+                case LantavoPrinterPowerState.Warm:
                   LantavoTracer.TraceInfo("Call WarmSleep");
                   success = ExecuteHostPrinterAction(LantavoOpenApiExecuteFunction.WarmSleep);
                   break;
 
-                case LantavoPrinterPowerState.ColdSleep:
+                case LantavoPrinterPowerState.Cold:
                   LantavoTracer.TraceInfo("Call ColdSleep");
                   success = ExecuteHostPrinterAction(LantavoOpenApiExecuteFunction.ColdSleep);
                   break;
@@ -387,22 +387,22 @@ namespace De.Lantavo.Server
         // If printer is unresponsive - like cold sleep
         if (stateInfo.BidiState.State == LantavoBidiState.BidiOnUnresponsive)
         {
-          state = LantavoPrinterPowerState.ColdSleep;
+          state = LantavoPrinterPowerState.Cold;
         }
         // else if update is ongoing - like cold sleep
         else if ((stateInfo.State.Activities & LantavoPrinterActivities.WritingFlashRom) != 0)
         {
-          state = LantavoPrinterPowerState.ColdSleep;
+          state = LantavoPrinterPowerState.Cold;
         }
         // else if print engine is asleep - like warm sleep
         else if ((stateInfo.State.Activities & LantavoPrinterActivities.PrintEngineAsleep) != 0)
         {
-          state = LantavoPrinterPowerState.WarmSleep;
+          state = LantavoPrinterPowerState.Warm;
         }
-        // else - like warm
+        // else - awake (idle)
         else
         {
-          state = LantavoPrinterPowerState.Warm;
+          state = LantavoPrinterPowerState.Idle;
         }
       }
 
