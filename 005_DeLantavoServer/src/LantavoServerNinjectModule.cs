@@ -104,6 +104,7 @@ namespace De.Lantavo.Server
             Bind<LantavoFileFormatOutputPresetManager>().ToSelf().InSingletonScope();
             Bind<ILantavoPresetManager<LantavoFileFormatOutputPreset>>().ToMethod(c => c.Kernel.Get<LantavoFileFormatOutputPresetManager>());
             Bind<ILantavoListEntryProvider<LantavoFileFormatOutputPreset>>().ToMethod(c => c.Kernel.Get<LantavoFileFormatOutputPresetManager>());
+            Bind<ILantavoScaleFactorsProvider>().To<LantavoScaleFactorsProvider>().InSingletonScope();
             Bind<ILantavoPresetManager<LantavoScalingPlacementPreset>>().To<LantavoScalingPlacementPresetManager>().InSingletonScope();
             Bind<ILantavoPresetManager<LantavoTechnicalLabelPreset>>().To<LantavoTechnicalLabelPresetManager>().InSingletonScope();
             Bind<LantavoAccountingTierEntryManager>().ToSelf().InSingletonScope();
