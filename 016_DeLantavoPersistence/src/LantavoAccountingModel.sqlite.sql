@@ -57,7 +57,7 @@ CREATE TABLE [Users] (
     [ServerAuthenticationSecret] blob NULL,
     [ClientAuthenticationSalt] blob NULL,
     [ClientAuthenticationSecret] blob NULL,
-    [DisplayName] nvarchar NULL,
+    [DisplayName] nvarchar NULL COLLATE NOCASE,
     [DeactivatedAt] datetime NULL,
     [DeletedAt] datetime NULL,
     [IsActive] bit NOT NULL,
