@@ -36,6 +36,12 @@ namespace De.DorraRo.Model
         [DataMember]
         public double Height { get; set; }
 
+        /// <summary>The area in square millimetres (width times height).</summary>
+        public double Area
+        {
+            get { return this.Width * this.Height; }
+        }
+
         #endregion
 
         #region Methods

@@ -18,5 +18,13 @@ namespace De.DorraRo.Model
         /// </summary>
         [DataMember]
         public long Unit { get; set; }
+
+        /// <summary>
+        /// The unit of <see cref="Unit"/>'s code.
+        /// </summary>
+        public LantavoOpenApiCounterUnitInfo UnitInfo
+        {
+            get { return new LantavoOpenApiCounterUnitInfo(this.Unit); }
+        }
     }
 }

@@ -36,6 +36,16 @@ namespace De.DorraRo.Model
             get { return this.Width * this.Height; }
         }
 
+        /// <summary>
+        /// Exchanges width and height (the size turned by 90°).
+        /// </summary>
+        public void Swap()
+        {
+            var width = this.Width;
+            this.Width = this.Height;
+            this.Height = width;
+        }
+
         /// <summary>Converts the size into millimetres at the given resolution.</summary>
         public LantavoMillimeterSize ToMillimeterSize(LantavoResolution resolution)
         {
