@@ -147,6 +147,23 @@ namespace De.DorraRo.Model
         }
 
         /// <summary>
+        /// Gives every area of the file the print quality of <paramref name="printQualityPreset"/>.
+        /// </summary>
+        public void ApplyPrintQualityPreset(LantavoPrintQualityPreset printQualityPreset)
+        {
+            if (printQualityPreset == null) throw new System.ArgumentNullException(nameof(printQualityPreset));
+            foreach (var jobArea in this.AllJobAreas())
+            {
+                if (jobArea.PrintQualitySetting == null)
+                {
+                    jobArea.PrintQualitySetting = new LantavoPrintQualitySetting().CreateFilters();
+                }
+
+                printQualityPreset.ApplySettingTo(jobArea.PrintQualitySetting);
+            }
+        }
+
+        /// <summary>
         /// A file that only holds the placeholder pages of a template.
         /// </summary>
         public bool IsPlaceholderItem
