@@ -64,8 +64,8 @@ namespace De.DorraRo.Model
             foreach (var printMode in this.PrintModeSubsets ?? Enumerable.Empty<LantavoPrintModeSubset>())
             {
                 result.PrintModeSubsets.Add(printMode);
-                var tagged = tags.Where(x => x.TagType == LantavoTagType.System && (printMode.SystemTagIds?.Contains((int)x.Id) ?? false)).Select(x => Tuple.Create(x, LantavoTagType.SystemTag))
-                    .Concat(tags.Where(x => x.TagType != LantavoTagType.System && (printMode.UserTagIds?.Contains((int)x.Id) ?? false)).Select(x => Tuple.Create(x, LantavoTagType.UserTag)));
+                var tagged = tags.Where(x => printMode.SystemTagIds?.Contains(x.Id) ?? false).Select(x => Tuple.Create(x, LantavoTagType.SystemTag))
+                    .Concat(tags.Where(x => printMode.UserTagIds?.Contains(x.Id) ?? false).Select(x => Tuple.Create(x, LantavoTagType.UserTag)));
                 foreach (var tag in tagged)
                 {
                     result.PrintModeSubsets.Add(new LantavoPrintModeSubset

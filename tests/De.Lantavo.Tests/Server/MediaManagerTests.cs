@@ -1,0 +1,39 @@
+using System.IO;
+using System.Threading;
+using System.Linq;
+using De.DorraRo.Model;
+using Xunit;
+
+namespace De.Lantavo.Tests.Server
+{
+    /// <summary>
+    /// The media of a printer model are read from its media folder; a user clones and renames a medium.
+    /// </summary>
+    public class MediaManagerTests
+    {
+        [Fact]
+        public void MediumIsClonedAndRenamed()
+        {
+            using (var context = new DeviceServerContext())
+            {
+                var media = context.MediaManager;
+                Assert.Equal("Paper", media.GetMediaInfoSubsetsByMediaGroupId(DeviceServerContext.MediaGroupId).Single().DisplayName);
+
+                var cloneId = media.CloneMedia(DeviceServerContext.MediumId, DeviceServerContext.MediaGroupId, "My paper", null, true, 3);
+
+                Assert.NotEqual(DeviceServerContext.MediumId, cloneId);
+                // The medium file is written in the background.
+                Assert.True(SpinWait.SpinUntil(() => Directory.GetFiles(context.MediaDirectory).Length == 2, 5000));
+                var clone = media.GetMediaInfoSubsetsByMediaGroupId(DeviceServerContext.MediaGroupId).Single(x => x.Identifier.MediaId == cloneId);
+                Assert.Equal("My paper", clone.DisplayName);
+                Assert.Equal(LantavoMediaCreator.User, clone.Creator);
+
+                media.RenameMedia(cloneId, DeviceServerContext.MediaGroupId, "Our paper");
+
+                var renamed = media.GetMediaInfo(new LantavoMediaIdentifier { MediaGroupId = DeviceServerContext.MediaGroupId, MediaId = cloneId, MediaVersionId = 1 });
+                Assert.Equal("Our paper", renamed.DisplayName);
+                Assert.Equal("Paper", media.GetMediaInfoSubsetsByMediaGroupId(DeviceServerContext.MediaGroupId).Single(x => x.Identifier.MediaId == DeviceServerContext.MediumId).DisplayName);
+            }
+        }
+    }
+}

@@ -1,0 +1,45 @@
+using System.IO;
+using System.Linq;
+using De.DorraRo;
+using De.Lantavo.Printer;
+using Xunit;
+
+namespace De.Lantavo.Tests.Server
+{
+    /// <summary>
+    /// Printers are installed from the printer models of the static printer folder, kept as files in the printer
+    /// folder and given to the clients as copies.
+    /// </summary>
+    public class TargetManagerTests
+    {
+        [Fact]
+        public void PrinterIsAddedUpdatedListedAndDeleted()
+        {
+            using (var context = new DeviceServerContext())
+            {
+                var targets = context.TargetManager;
+                var model = targets.AvailablePrinterInfos.Single();
+                var printer = model.ToInstalledPrinter();
+                printer.DisplayName = "Plotter";
+
+                var id = targets.AddTarget(printer);
+
+                Assert.Equal(DeviceServerContext.MediumId, printer.DefaultColorMediaId);
+                Assert.Single(Directory.GetFiles(context.ServerSetting.PrinterDirectory));
+                var copy = targets.ClonedInstalledPrinters.Single();
+                Assert.NotSame(printer, copy);
+                copy.DisplayName = "Plotter 2";
+                targets.UpdateTarget(copy);
+                Assert.Equal("Plotter 2", targets.GetTarget(id).DisplayName);
+                Assert.Equal("Plotter 2", targets.InstalledPrinters.Single().DisplayName);
+                Assert.Contains(context.SessionCalls, x => x.MethodName == "AddChangeInfoToAllClients" && (LantavoChanges)x.InArgs[0] == LantavoChanges.Printer);
+
+                targets.DeleteTarget(id);
+
+                Assert.Empty(targets.InstalledPrinters);
+                Assert.Null(targets.GetTarget(id));
+                Assert.Empty(Directory.GetFiles(context.ServerSetting.PrinterDirectory));
+            }
+        }
+    }
+}
