@@ -49,6 +49,12 @@ namespace De.DorraRo.Model
         [DataMember]
         public Guid UploaderClientId { get; set; }
 
+        /// <summary>
+        /// Where the source file is kept.
+        /// </summary>
+        [DataMember]
+        public LantavoFileLocationType LocationType { get; set; }
+
         [DataMember]
         public virtual ICollection<LantavoPageDetail> PageDetails { get; set; }
 

@@ -106,6 +106,38 @@ namespace De.DorraRo.Model
             EqualizeValues(this, other, onRemoved, new HashSet<object>(LantavoReferenceComparer.Instance));
         }
 
+        /// <summary>
+        /// Takes over the content of <paramref name="other"/> (an entity of the same type) as the mode says; with
+        /// <paramref name="forceUseBackAndForth"/> a copy of it is taken over, so that no object is shared with it.
+        /// </summary>
+        public void CopyContentFrom(LantavoJobDefinitionEntityBase other, LantavoCopyContentMode copyContentMode = LantavoCopyContentMode.Full, bool forceUseBackAndForth = false)
+        {
+            if (other == null)
+                throw new ArgumentNullException(nameof(other));
+            if (other.GetType() != this.GetType())
+                throw new ArgumentException(string.Format("A {0} cannot take the content of a {1}.", this.GetType().Name, other.GetType().Name), nameof(other));
+
+            var source = forceUseBackAndForth ? (LantavoJobDefinitionEntityBase)other.GetType().GetMethod("DeepCloneWithoutParent", Type.EmptyTypes).Invoke(other, null) : other;
+            var idProperty = this.GetType().GetProperty("Id");
+            var ownId = idProperty?.GetValue(this);
+            switch (copyContentMode)
+            {
+                case LantavoCopyContentMode.KeepNonRelatedPropertiesAndRelationships:
+                    var relations = new HashSet<string>(this.NonParentNavigationPropertyNamesWithFileDetail.Concat(this.ParentNavigationPropertyNames)) { "Id" };
+                    foreach (var property in this.GetType().GetProperties().Where(x => x.CanRead && x.CanWrite && x.GetIndexParameters().Length == 0
+                                                                                    && !relations.Contains(x.Name) && Attribute.IsDefined(x, typeof(DataMemberAttribute))))
+                    {
+                        property.SetValue(this, property.GetValue(source));
+                    }
+                    break;
+                default:
+                    EqualizeValues(this, source, null, new HashSet<object>(LantavoReferenceComparer.Instance));
+                    if (copyContentMode == LantavoCopyContentMode.IgnoreStorage)
+                        idProperty?.SetValue(this, ownId);
+                    break;
+            }
+        }
+
         public void FixTemporaryIdsOnObjectGraph()
         {
             this.CallOnObjectGraph(null, null, FixTemporaryId, null);

@@ -158,6 +158,45 @@ namespace De.DorraRo.Model
 
         #region Structure
 
+        /// <summary>
+        /// True: files added to the job are put before the others, in reverse order.
+        /// </summary>
+        [DataMember]
+        public bool ReverseImportOrder { get; set; }
+
+        /// <summary>
+        /// The number of files not added to the job because of their extension.
+        /// </summary>
+        public int ExcludedCount { get; set; }
+
+        /// <summary>
+        /// The files of the job.
+        /// </summary>
+        public IEnumerable<LantavoJobFile> Children
+        {
+            get { return this.JobFiles; }
+        }
+
+        /// <summary>
+        /// Whether the job has files.
+        /// </summary>
+        public bool HasChildren
+        {
+            get { return this.JobFiles.Count > 0; }
+        }
+
+        /// <summary>
+        /// Gives a job without title the name of its first file (without folder) as title.
+        /// </summary>
+        public void CalculateDefaultJobTitle()
+        {
+            if (string.IsNullOrWhiteSpace(this.JobTitle))
+            {
+                var firstFile = this.JobFiles.OrderBy(x => x.FileIndex).FirstOrDefault();
+                this.JobTitle = firstFile == null ? this.JobTitle : System.IO.Path.GetFileName(firstFile.DisplayName ?? firstFile.OriginalFileName ?? string.Empty);
+            }
+        }
+
         public IEnumerable<LantavoJobPage> AllJobPages()
         {
             return this.JobFiles.SelectMany(x => x.JobPages);

@@ -3,6 +3,7 @@ namespace De.DorraRo.Model
     using System;
     using System.Collections.Generic;
     using System.Runtime.Serialization;
+    using De.DorraRo;
 
     /// <summary>
     /// One printed copy of a job panel: its processing status, why it waits, and what printing it cost.
@@ -77,6 +78,14 @@ namespace De.DorraRo.Model
         /// <summary>
         /// A deep copy of the object (its job included).
         /// </summary>
+        /// <summary>
+        /// Whether the object may still be changed: nothing of it went to a printer yet.
+        /// </summary>
+        public bool CanBeChanged
+        {
+            get { return !this.Status.HasAny(LantavoProcessingStatuses.PrintSetSent | LantavoProcessingStatuses.Sending | LantavoProcessingStatuses.SentToPrinter | LantavoProcessingStatuses.Printing | LantavoProcessingStatuses.GeneratingPrintFile | LantavoProcessingStatuses.CompletedPrintOut); }
+        }
+
         public LantavoJobObject DeepClone()
         {
             return LantavoDataContractCloner.Clone(this);

@@ -45,6 +45,12 @@ namespace De.DorraRo.Model
         public int DisplayNumber { get; set; }
 
         /// <summary>
+        /// The position of the page in the job while it is placed; negative: not placed yet.
+        /// </summary>
+        [DataMember]
+        public int OrderIndex { get; set; }
+
+        /// <summary>
         /// True: only the inked area of the page is printed.
         /// </summary>
         [DataMember]

@@ -40,6 +40,18 @@ namespace De.DorraRo.Model
         [DataMember]
         public LantavoJobTypes JobType { get; set; }
 
+        /// <summary>
+        /// Takes over the values of another subset.
+        /// </summary>
+        public void CopyContentFrom(LantavoJobTemplateSubset other)
+        {
+            if (other == null) throw new ArgumentNullException(nameof(other));
+            this.Id = other.Id;
+            this.DisplayName = other.DisplayName;
+            this.TemplateType = other.TemplateType;
+            this.JobType = other.JobType;
+        }
+
         private sealed class LantavoJobTemplateSubsetIdComparer : IEqualityComparer<LantavoJobTemplateSubset>
         {
             public bool Equals(LantavoJobTemplateSubset x, LantavoJobTemplateSubset y)

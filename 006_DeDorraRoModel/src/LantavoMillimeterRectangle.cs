@@ -71,6 +71,14 @@ namespace De.DorraRo.Model
             return new LantavoMillimeterRectangle(this);
         }
 
+        /// <summary>Takes over the position and size of another rectangle.</summary>
+        public void CopyContent(LantavoMillimeterRectangle other)
+        {
+            if (other == null) throw new ArgumentNullException(nameof(other));
+            this.Position = new LantavoMillimeterPosition(other.Position.Left, other.Position.Top);
+            this.Size = new LantavoMillimeterSize(other.Size.Width, other.Size.Height);
+        }
+
         /// <summary>
         /// Scales the rectangle by a factor around the given origin: the distance of its position
         /// to the origin and its size are multiplied.
