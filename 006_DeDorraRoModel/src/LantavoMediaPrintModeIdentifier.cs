@@ -16,6 +16,9 @@ namespace De.DorraRo.Model
         public long MediaId { get; set; }
 
         [DataMember]
+        public long MediaVersionId { get; set; }
+
+        [DataMember]
         public LantavoColorantTypes ColorantType { get; set; }
 
         [DataMember]

@@ -6,6 +6,7 @@ using De.Lantavo.Client.Common;
 using De.Lantavo.Client.Common.Controllers;
 using De.DorraRo;
 using De.DorraRo.Exceptions;
+using De.Lantavo.Exceptions;
 using De.DorraRo.FileSystem;
 using De.DorraRo.Model;
 

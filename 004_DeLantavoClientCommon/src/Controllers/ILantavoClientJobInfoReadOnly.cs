@@ -31,6 +31,6 @@ namespace De.Lantavo.Client.Common.Controllers {
 
         bool IgnoreFileExtensionCheck { get; }
 
-        bool RequiresValidation { get; }
+        bool RequiresValidation { get; set; }
     }
 }

@@ -5,18 +5,25 @@ namespace De.Lantavo.Client.RichClient.ViewModels
   /// </summary>
   class LantavoEnhancedPreviewVisibilityMessageObject
   {
-    public bool ShowPreview
+    public string PreviewSpecifier
+    {
+      get;
+      private set;
+    }
+
+    public bool PreviewVisible
     {
       get;
       private set;
     }
 
     /// <summary>
-    /// Parameter visible maps directly to ShowPreview; true shows the preview.
+    /// Parameter previewSpecifier names the view ("Print", "Scan", "Copy", "Rename"); visible maps directly to PreviewVisible; true shows the preview.
     /// </summary>
-    public LantavoEnhancedPreviewVisibilityMessageObject(bool visible)
+    public LantavoEnhancedPreviewVisibilityMessageObject(string previewSpecifier, bool visible)
     {
-      ShowPreview = visible;
+      PreviewSpecifier = previewSpecifier;
+      PreviewVisible = visible;
     }
   }
 }

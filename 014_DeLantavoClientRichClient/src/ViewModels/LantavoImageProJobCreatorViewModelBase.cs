@@ -38,10 +38,10 @@ namespace De.Lantavo.Client.RichClient.ViewModels
                 {
                     // Only the tab visibility properties affect the active state; other property
                     // changes are ignored.
-                    case nameof(ImageProUiViewModel.IsPrintTabVisible):
-                    case nameof(ImageProUiViewModel.IsScanTabVisible):
-                    case nameof(ImageProUiViewModel.IsCopyTabVisible):
-                    case nameof(ImageProUiViewModel.IsRenameTabVisible):
+                    case nameof(LantavoImageProUiViewModel.IsPrintTabVisible):
+                    case nameof(LantavoImageProUiViewModel.IsScanTabVisible):
+                    case nameof(LantavoImageProUiViewModel.IsCopyTabVisible):
+                    case nameof(LantavoImageProUiViewModel.IsRenameTabVisible):
                         UpdateIsActive();
                         break;
                 }

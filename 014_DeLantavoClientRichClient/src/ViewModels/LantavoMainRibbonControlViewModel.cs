@@ -8,6 +8,7 @@ namespace De.Lantavo.Client.RichClient.ViewModels {
   using De.Lantavo.Client.XamlTools;
   using De.Lantavo.Client.XamlTools.ViewModels;
   using De.DorraRo;
+  using De.DorraRo.Model;
 
   using Ninject;
 

@@ -1,3 +1,4 @@
+using De.Lantavo.Client.Common;
 using De.Lantavo.Client.Common.Controllers;
 using De.Lantavo.Client.XamlTools;
 using De.DorraRo;

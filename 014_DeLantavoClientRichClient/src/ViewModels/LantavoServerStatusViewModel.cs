@@ -105,7 +105,7 @@ namespace De.Lantavo.Client.RichClient.ViewModels {
       this._scanJobManager = scanJobManager;
       // Subscription to the shared history collection; Cleanup must remove it or the manager keeps
       // this instance alive.
-      this._scanJobManager.JobHistory.CollectionChanged += this.JobHistory_CollectionChanged;
+      ((INotifyCollectionChanged)this._scanJobManager.JobHistory).CollectionChanged += this.JobHistory_CollectionChanged;
     }
 
     /// <summary>
@@ -176,7 +176,7 @@ namespace De.Lantavo.Client.RichClient.ViewModels {
         this._lastSubmittedJobFile.PropertyChanged -= this.LastSubmittedScanSetting_PropertyChanged;
       }
 
-      this._scanJobManager.JobHistory.CollectionChanged -= this.JobHistory_CollectionChanged;
+      ((INotifyCollectionChanged)this._scanJobManager.JobHistory).CollectionChanged -= this.JobHistory_CollectionChanged;
 
       base.Cleanup();
     }

@@ -17,7 +17,7 @@ namespace De.Lantavo.Client.XamlTools.ViewHelpers
         public LantavoCheckablePreset(T value, T currentValue)
         {
             this.Value = value;
-            this.isChecked = currentValue != null && EqualityComparer<T>.Default.Equals(value, currentValue);
+            this.AdjustIsChecked(currentValue);
         }
 
         /// <summary>
@@ -39,6 +39,15 @@ namespace De.Lantavo.Client.XamlTools.ViewHelpers
             {
                 this.Set(nameof(this.IsChecked), ref this.isChecked, value);
             }
+        }
+    
+
+        /// <summary>
+        /// Checks the entry when its value equals the value in use, else unchecks it.
+        /// </summary>
+        public void AdjustIsChecked(T currentValue)
+        {
+            this.IsChecked = currentValue != null && EqualityComparer<T>.Default.Equals(this.Value, currentValue);
         }
     }
 }

@@ -64,6 +64,11 @@ namespace De.Lantavo.Client.XamlTools.ViewModels
         }
 
         /// <summary>
+        /// Gets or sets the name of the view whose enhanced preview the view model drives.
+        /// </summary>
+        public string ShowEnhancedPreviewSpecifier { get; set; }
+
+        /// <summary>
         /// Gets or sets whether the job can be reset.
         /// </summary>
         public bool IsResetJobEnabled

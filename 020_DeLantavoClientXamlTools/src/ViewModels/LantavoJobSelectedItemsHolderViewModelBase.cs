@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using De.DorraRo.Model;
 using De.Lantavo.Client.XamlTools.ViewModelHelpers;
 
@@ -28,5 +29,18 @@ namespace De.Lantavo.Client.XamlTools.ViewModels
         /// Gets the holder of the selected job items, shared by all view models.
         /// </summary>
         public LantavoSelectedItemsHolder SelectedItemsHolder { get; private set; }
+    
+
+        /// <summary>
+        /// Gets the job item the first selected file, page or area belongs to, or null.
+        /// </summary>
+        protected LantavoJobItem GetCurrentJobItemFromSelection()
+        {
+            var selectedItem = this.SelectedItemsHolder.SelectedItems.FirstOrDefault();
+            var jobArea = selectedItem as LantavoJobArea;
+            var jobPage = jobArea != null ? jobArea.JobPage : selectedItem as LantavoJobPage;
+            var jobFile = jobPage != null ? jobPage.JobFile : selectedItem as LantavoJobFile;
+            return jobFile?.JobItem;
+        }
     }
 }

@@ -1,0 +1,49 @@
+using System;
+using De.Lantavo.Client.RichClient.ViewModels;
+using Ninject;
+
+namespace De.Lantavo.Client.RichClient
+{
+    /// <summary>
+    /// Gives the views the program's view models, built once by the program's kernel (see <see cref="App"/>).
+    /// </summary>
+    public static class LantavoViewModelLocator
+    {
+        /// <summary>
+        /// Gets or sets the kernel that builds the view models; the program sets it at its start.
+        /// </summary>
+        public static IKernel Kernel { get; set; }
+
+        /// <summary>
+        /// Gets the view model of the program's window: visible tabs, server type, panes.
+        /// </summary>
+        public static LantavoImageProUiViewModel ImageProUiViewModelStatic
+        {
+            get { return Kernel.Get<LantavoImageProUiViewModel>(); }
+        }
+
+        /// <summary>
+        /// Gets the view model of the connection to the server.
+        /// </summary>
+        public static LantavoServerConnectionViewModel ServerConnectionViewModelStatic
+        {
+            get { return Kernel.Get<LantavoServerConnectionViewModel>(); }
+        }
+
+        /// <summary>
+        /// Gets the view model of the print job creator.
+        /// </summary>
+        public static LantavoClientJobCreatorViewModel ClientJobCreatorViewModelStatic
+        {
+            get { return Kernel.Get<LantavoClientJobCreatorViewModel>(); }
+        }
+
+        /// <summary>
+        /// Gets the view model of the main ribbon.
+        /// </summary>
+        public static LantavoMainRibbonControlViewModel MainRibbonControlViewModelStatic
+        {
+            get { return Kernel.Get<LantavoMainRibbonControlViewModel>(); }
+        }
+    }
+}
