@@ -28,6 +28,24 @@ namespace De.DorraRo.Model
         [DataMember]
         public long Height { get; set; }
 
+        /// <summary>
+        /// The number of pixels (width times height).
+        /// </summary>
+        public long Area
+        {
+            get { return this.Width * this.Height; }
+        }
+
+        /// <summary>
+        /// Exchanges width and height (the size turned by 90°).
+        /// </summary>
+        public void Swap()
+        {
+            var width = this.Width;
+            this.Width = this.Height;
+            this.Height = width;
+        }
+
         /// <summary>Converts the size into millimetres at the given resolution.</summary>
         public LantavoMillimeterSize ToMillimeterSize(LantavoResolution resolution)
         {
