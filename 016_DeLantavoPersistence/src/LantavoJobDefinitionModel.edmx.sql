@@ -130,6 +130,7 @@ CREATE TABLE [LantavoJobPages] (
     [DisplayName] nvarchar(max)(max) NULL,
     [DisplayNumber] int NOT NULL,
     [IsInkedArea] bit NOT NULL,
+    [PlaceholderSetting_FileIndex] int NOT NULL,
     [JobFile_Id] bigint NULL,
     [JobItem_Id] bigint NULL,
     CONSTRAINT [PK_LantavoJobPages] PRIMARY KEY ([Id])

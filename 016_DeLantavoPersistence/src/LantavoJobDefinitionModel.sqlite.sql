@@ -139,6 +139,7 @@ CREATE TABLE [LantavoJobPages] (
     [DisplayName] nvarchar NULL,
     [DisplayNumber] int NOT NULL,
     [IsInkedArea] bit NOT NULL,
+    [PlaceholderSetting_FileIndex] int NOT NULL,
     [JobFile_Id] integer NULL,
     [JobItem_Id] integer NULL,
     PRIMARY KEY ([Id]),
