@@ -1,18 +1,14 @@
 namespace De.Lantavo.Server
 {
     /// <summary>
-    /// Licence feature indexes (<see cref="ILantavoLicenseManager.IsFeatureLicensed"/>) the accounting log asks for.
+    /// Numbers of licensed features, as <see cref="ILantavoLicenseManager.IsFeatureLicensed"/> takes them.
     /// </summary>
     public static class LantavoFeatureFlags
     {
-        /// <summary>
-        /// The PostScript emulation (the feature of PostScript senders).
-        /// </summary>
+        /// <summary> PostScript emulation (the feature PostScript senders need). </summary>
         public const int EmulationPostScript = 7;
 
-        /// <summary>
-        /// The job accounting.
-        /// </summary>
+        /// <summary> Writing jobs to the accounting log. </summary>
         public const int JobAccounting = 2;
     }
 }

@@ -36,7 +36,7 @@ namespace De.DorraRo.Model
         [DataMember]
         public double Height { get; set; }
 
-        /// <summary>The area in square millimetres.</summary>
+        /// <summary>The area in square millimetres (width times height).</summary>
         public double Area
         {
             get { return this.Width * this.Height; }

@@ -20,7 +20,7 @@ namespace De.DorraRo.Model
         public long Unit { get; set; }
 
         /// <summary>
-        /// The description of the unit code.
+        /// The unit of <see cref="Unit"/>'s code.
         /// </summary>
         public LantavoOpenApiCounterUnitInfo UnitInfo
         {

@@ -1,38 +1,34 @@
 namespace De.DorraRo.Model
 {
+    using System.Collections.Generic;
+
     /// <summary>
-    /// The unit of an OpenApi counter: its code and the name the accounting log writes for it.
+    /// The unit of an OpenApi counter (code 0 m, 1 dm, 2 m², 3 dm², 4 pieces, 8 ft, 9 ft²) as the accounting log
+    /// writes it.
     /// </summary>
     public class LantavoOpenApiCounterUnitInfo
     {
+        private static readonly Dictionary<long, string> _accountingLogStrings = new Dictionary<long, string>
+        {
+            { 0, "m" }, { 1, "dm" }, { 2, "m2" }, { 3, "dm2" }, { 4, "pcs" }, { 8, "ft" }, { 9, "ft2" }
+        };
+
         public LantavoOpenApiCounterUnitInfo(long unit)
         {
             this.Unit = unit;
         }
 
-        /// <summary>
-        /// The unit code (0 metre, 1 decimetre, 2 square metre, 3 square decimetre, 4 number, 8 feet, 9 square feet).
-        /// </summary>
         public long Unit { get; private set; }
 
         /// <summary>
-        /// The unit as the accounting log writes it; empty for an unknown code.
+        /// The unit in the accounting log; empty for an unknown code.
         /// </summary>
         public string AccountingLogString
         {
             get
             {
-                switch (this.Unit)
-                {
-                    case 0: return "m";
-                    case 1: return "dm";
-                    case 2: return "m2";
-                    case 3: return "dm2";
-                    case 4: return "number";
-                    case 8: return "ft";
-                    case 9: return "ft2";
-                    default: return string.Empty;
-                }
+                string text;
+                return _accountingLogStrings.TryGetValue(this.Unit, out text) ? text : string.Empty;
             }
         }
     }

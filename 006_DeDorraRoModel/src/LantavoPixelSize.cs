@@ -36,7 +36,9 @@ namespace De.DorraRo.Model
             get { return this.Width * this.Height; }
         }
 
-        /// <summary>Exchanges width and height (the size turned by 90 degrees).</summary>
+        /// <summary>
+        /// Exchanges width and height (the size turned by 90°).
+        /// </summary>
         public void Swap()
         {
             var width = this.Width;
