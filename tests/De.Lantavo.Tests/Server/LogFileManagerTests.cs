@@ -4,14 +4,17 @@ using System.IO.Compression;
 using System.Linq;
 using System.Threading;
 using De.DorraRo;
+using De.DorraRo.Model;
 using De.Lantavo.Server;
+using De.Lantavo.Server.Logic;
 using Xunit;
 
 namespace De.Lantavo.Tests.Server
 {
     /// <summary>
-    /// The system log archive (the files SystemLogFolders.xml names in the server data directory) is uploaded
-    /// into a mailbox of the mailbox manager, and the client is told that the upload succeeded.
+    /// The system log archive (the files SystemLogFolders.xml names in the server data directory) and the
+    /// accounting log archive are uploaded into a mailbox of the mailbox manager, and the client is told that the
+    /// upload succeeded.
     /// </summary>
     public class LogFileManagerTests
     {
@@ -31,15 +34,7 @@ namespace De.Lantavo.Tests.Server
                 var requestId = Guid.NewGuid();
                 logFileManager.UploadSystemLogFilesToMailbox(requestId, Guid.NewGuid(), mailbox.Id, string.Empty);
 
-                System.Runtime.Remoting.Messaging.IMethodCallMessage reply = null;
-                for (var i = 0; i < 200 && reply == null; i++)
-                {
-                    Thread.Sleep(100);
-                    reply = context.Callbacks.FirstOrDefault(x => x.MethodName == "ServiceCallbackHandleServerFileUpload" && (Guid)x.InArgs[0] == requestId);
-                }
-
-                Assert.NotNull(reply);
-                Assert.True((bool)reply.InArgs[1]);
+                Assert.True((bool)WaitForUploadReply(context, requestId).InArgs[1]);
                 var archive = Directory.GetFiles(context.ServerSetting.MailboxDirectory, "SystemLog*.zip", SearchOption.AllDirectories).Single();
                 using (var zip = ZipFile.OpenRead(archive))
                 {
@@ -47,6 +42,61 @@ namespace De.Lantavo.Tests.Server
                     Assert.Contains(zip.Entries, x => x.FullName == "user_mailboxes.xml");
                 }
             }
+        }
+    
+        [Fact]
+        public void AccountingLogArchiveIsUploadedIntoTheMailbox()
+        {
+            using (var context = new MailboxServerContext())
+            using (var mailboxManager = new MidaNorManager(context.SessionManager, context.SettingManager, context.FileTransferManager, context.CallbackManager))
+            {
+                mailboxManager.Initialize();
+                var mailbox = mailboxManager.CreateMailbox(mailboxManager.AvailableMailboxModules.Single(x => x.MailboxTypeId == 1));
+                context.ServerSetting.AccountingLogDirectory = Path.Combine(context.DataDirectory, "AccountingLog");
+                Directory.CreateDirectory(context.ServerSetting.AccountingLogDirectory);
+                using (var accountingLogManager = new LantavoAccountingLogManager(
+                    MailboxServerContext.Answer<ILantavoUserAccountingManager>(call => null),
+                    MailboxServerContext.Answer<ILantavoTagManager>(call => null),
+                    MailboxServerContext.Answer<ILantavoMediaManager>(call => null),
+                    MailboxServerContext.Answer<ILantavoPageSizeManager>(call => null),
+                    MailboxServerContext.Answer<ILantavoJobManager>(call => null),
+                    MailboxServerContext.Answer<ILantavoTargetManager>(call => null),
+                    mailboxManager, context.SettingManager,
+                    MailboxServerContext.Answer<ILantavoLicenseManager>(call => null),
+                    MailboxServerContext.Answer<ILantavoStampPresetManager>(call => null),
+                    MailboxServerContext.Answer<ILantavoHotFolderPresetProvider>(call => null),
+                    MailboxServerContext.Answer<ILantavoEmailPrintPresetProvider>(call => null)))
+                {
+                    accountingLogManager.Initialize();
+                    var logFileManager = new LantavoLogFileManager(context.SettingManager, accountingLogManager, mailboxManager, context.CallbackManager);
+
+                    var requestId = Guid.NewGuid();
+                    logFileManager.UploadAccountingLogFilesToMailbox(requestId, Guid.NewGuid(), mailbox.Id, string.Empty);
+
+                    Assert.True((bool)WaitForUploadReply(context, requestId).InArgs[1]);
+                    var archive = Directory.GetFiles(context.ServerSetting.MailboxDirectory, accountingLogManager.AccountingArchiveName(DateTime.Now), SearchOption.AllDirectories).Single();
+                    using (var zip = ZipFile.OpenRead(archive))
+                    {
+                        Assert.Contains(zip.Entries, x => x.FullName.StartsWith("MonoLog-", StringComparison.Ordinal));
+                    }
+                }
+            }
+        }
+
+        private static System.Runtime.Remoting.Messaging.IMethodCallMessage WaitForUploadReply(MailboxServerContext context, Guid requestId)
+        {
+            for (var i = 0; i < 200; i++)
+            {
+                var reply = context.Callbacks.FirstOrDefault(x => x.MethodName == "ServiceCallbackHandleServerFileUpload" && (Guid)x.InArgs[0] == requestId);
+                if (reply != null)
+                {
+                    return reply;
+                }
+
+                Thread.Sleep(100);
+            }
+
+            return null;
         }
     }
 }

@@ -110,7 +110,9 @@ namespace De.Lantavo.Tests.Server
             public override IMessage Invoke(IMessage message)
             {
                 var call = (IMethodCallMessage)message;
-                return new ReturnMessage(_answer(call), null, 0, call.LogicalCallContext, call);
+                var returnType = ((System.Reflection.MethodInfo)call.MethodBase).ReturnType;
+                var result = _answer(call) ?? (returnType.IsValueType && returnType != typeof(void) ? Activator.CreateInstance(returnType) : null);
+                return new ReturnMessage(result, null, 0, call.LogicalCallContext, call);
             }
         }
     }
