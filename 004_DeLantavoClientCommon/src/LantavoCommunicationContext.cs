@@ -93,6 +93,16 @@ namespace De.Lantavo.Client.Common
     {
       DropChannel();
 
+      // Working offline, the channel leads to the offline server that runs inside this client; online it is not needed.
+      if (ServerType.IsOffline())
+      {
+        _offlineServerManager?.StartOfflineServer(ServerType);
+      }
+      else
+      {
+        _offlineServerManager?.StopOfflineServer();
+      }
+
       var binding = _bindingFactory.CreateBindingFor(_connectionSetting);
       var address = _addressUriFactory.CreateAddressFor(_connectionSetting);
       if (binding == null || address == null)
@@ -297,13 +307,14 @@ namespace De.Lantavo.Client.Common
     #endregion
 
     /// <summary>
-    /// Closes the channel.
+    /// Closes the channel and stops the offline server.
     /// </summary>
     public void Dispose()
     {
       lock (_channelLock)
       {
         DropChannel();
+        _offlineServerManager?.StopOfflineServer();
       }
     }
   }

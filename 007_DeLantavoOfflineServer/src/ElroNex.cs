@@ -1,5 +1,6 @@
 namespace De.Lantavo.OfflineServer {
-	using Common;
+	using De.DorraRo;
+	using De.DorraRo.Model;
 	using Server;
 	using System;
 	using System.Diagnostics.CodeAnalysis;

@@ -1,6 +1,6 @@
 namespace De.Lantavo.OfflineServer {
-	using Common;
-	using Common.Components;
+	using De.DorraRo;
+	using De.DorraRo.Model;
 	using System;
 	using System.Threading;
 	using System.Threading.Tasks;
