@@ -26,6 +26,7 @@ namespace De.DorraRo.Model
             this.ScalingSetting = new LantavoScalingSetting();
             this.PlacementSetting = new LantavoPlacementSetting();
             this.Finishing = new LantavoFinishingSetting();
+            this.TechnicalLabel = new LantavoTechnicalLabel();
             this.Label = new LantavoLabel();
             this.Watermark = new LantavoWatermark();
             this.EffectiveScalingPlacement = new LantavoEffectiveScalingPlacement();

@@ -106,6 +106,9 @@ namespace De.Lantavo.Persistence
                 ForeignKeys = true,
                 // https://system.data.sqlite.org/index.html/doc/trunk/www/journal.wiki
                 JournalMode = SQLiteJournalModeEnum.Wal,
+                // Guids are kept as text: the Entity Framework provider passes a Guid key in a query
+                // as text, so a Guid stored as a blob would never be found.
+                BinaryGUID = false,
             };
             if (databaseName != null && databaseDirectory != null)
             {

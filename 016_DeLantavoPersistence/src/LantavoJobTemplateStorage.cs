@@ -157,7 +157,7 @@ namespace De.Lantavo.Persistence
 				}
 				else
 				{
-					// A template that is no longer visible, or is not Sheet or Head, leaves the
+					// A template that is no longer visible, or is no user or last-used template, leaves the
 					// cache, and with it the XML file.
 					LantavoJobTemplateStorage._cache.Remove(template.Id);
 				}
@@ -240,7 +240,7 @@ namespace De.Lantavo.Persistence
 		private static bool IsCacheTemplate(LantavoJobTemplate template)
 		{
 			// JobItem must not be null; the check throws otherwise.
-			return (template.TemplateType == LantavoTemplateType.Sheet || template.TemplateType == LantavoTemplateType.Head) && template.JobItem.IsVisible;
+			return (template.TemplateType == LantavoTemplateType.Template || template.TemplateType == LantavoTemplateType.LastUsed) && template.JobItem.IsVisible;
 		}
 		private static LantavoHelperListXml<LantavoJobTemplate> ReadXmlFile()
 		{

@@ -244,8 +244,9 @@ namespace De.Lantavo.Server.Logic
             _printQualityPresetManager = printQualityPresetManager;
             _colorProfileManager = colorProfileManager;
 
-            // The timer is created stopped and starts only in Initialize. Ticks then run
-            // ScheduleJobsForPrintersTimerDoWork.
+            // The timer is created stopped, with the interval of the server setting, and starts only
+            // in Initialize. Ticks then run ScheduleJobsForPrintersTimerDoWork.
+            _jobManagerPollingInterval = _serverSetting.JobManagerPollingInterval;
             _timerScheduleJobsForPrinters = new LantavoTimer(String.Format("EngineJobManager-ScheduleJobs{0}", GetHashCode()),
                 _jobManagerPollingInterval, _jobManagerPollingInterval, startImmediately: false,
                 timerAction: ScheduleJobsForPrintersTimerDoWork);
@@ -1940,9 +1941,6 @@ namespace De.Lantavo.Server.Logic
             {
                 throw new ObjectDisposedException(GetType().FullName);
             }
-            // The interval is read from the server setting here, after the timer was already built
-            // with the default of 30000 ms in the constructor.
-            _jobManagerPollingInterval = _serverSetting.JobManagerPollingInterval;
             // The timer starts before the event handlers are attached. Its first tick still
             // reaches all printers even if no job event ever arrives.
             _timerScheduleJobsForPrinters.Start();

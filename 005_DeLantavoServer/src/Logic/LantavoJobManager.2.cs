@@ -630,11 +630,13 @@ namespace De.Lantavo.Server.Logic
                 jobItem.ConsolidateJobPanels(LantavoDb.Providers?.TargetProvider);
                 jobItem.ConsolidateJobObjects();
 
-                // Pool and Print set the job waiting, and Pool also lowers its priority to
-                // background. Store and Workflow set it paused. Any other mode leaves the opened
-                // statuses as set above.
+                // Pool (and the low-priority job ticket import) and Print (and a restart with
+                // Default, a client's Immediately and PrintPreferActive) set the job waiting; Pool
+                // also lowers its priority to background. Store and Workflow set it paused. Any
+                // other mode leaves the opened statuses as set above.
                 switch (submissionMode)
                 {
+                    case LantavoSubmissionMode.LowPriorityInputTray:
                     case LantavoSubmissionMode.Pool:
                         {
                             jobItem.JobPriority = LantavoPendingJobPriority.BackgroundProcess;
@@ -642,6 +644,9 @@ namespace De.Lantavo.Server.Logic
                             jobItem.SetStatusesDoNotPrintFromOpenedAndDoNotPrint();
                         }
                         break;
+                    case LantavoSubmissionMode.Default:
+                    case LantavoSubmissionMode.Immediately:
+                    case LantavoSubmissionMode.PrintPreferActive:
                     case LantavoSubmissionMode.Print:
                         {
                             jobItem.SetStatusesWaitingFromOpened();

@@ -421,8 +421,9 @@ namespace De.Lantavo.Server.Logic
                 }
                    return false;
             });
-            // These are the requested ids that the update above did not report as changed. Each
-            // one is then removed from the pending, history and stored queues by id.
+            // These are the requested ids that the update above did not report as failed (Item1
+            // holds the failed ids, Item2 the ones not found). Each one is then removed from the
+            // pending, history and stored queues by id.
             var notUpdatedItems = jobItemIds.Except(updatedIdsAndNotUpdatedIds.Item1);
             // Scan-only jobs are left out here, so their files are never deleted by this method.
             // The list is built before any queue is searched, and each queue below only removes

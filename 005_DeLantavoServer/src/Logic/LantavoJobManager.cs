@@ -908,6 +908,7 @@ namespace De.Lantavo.Server.Logic
                 LantavoJobTemplate template;
                 switch (templateOptions.RequestedTemplateType)
                 {
+                    case LantavoTemplateType.SelectedByServer:
                     case LantavoTemplateType.Default:
                         template = _templateManager.GetDefaultTemplate(templateOptions.JobType);
                         break;

@@ -14,6 +14,7 @@ namespace De.Lantavo.Tests.Persistence
     /// The accounting and job databases as the server keeps them without a configured SQL Server: SQLite files created
     /// and migrated by the database management, written and read back by new contexts on the same file.
     /// </summary>
+    [Collection("Job database")]
     public class PersistenceTests
     {
         static PersistenceTests()

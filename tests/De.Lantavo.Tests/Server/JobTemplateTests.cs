@@ -1,0 +1,41 @@
+using System;
+using System.Linq;
+using De.DorraRo;
+using De.DorraRo.Model;
+using De.Lantavo.Server.Logic;
+using Xunit;
+
+namespace De.Lantavo.Tests.Server
+{
+    /// <summary>
+    /// Job templates kept by the server's template manager.
+    /// </summary>
+    [Collection("Job database")]
+    public class JobTemplateTests
+    {
+        [Fact]
+        public void TemplateCreatedFromAJobIsReadBackAfterARestart()
+        {
+            using (var context = new JobServerContext())
+            {
+                var scanDefault = context.TemplateManager.GetDefaultTemplate(LantavoJobTypes.JobScan);
+                Assert.NotNull(scanDefault);
+                var jobItem = scanDefault.JobItem.DeepClone();
+                jobItem.SetCount = 3;
+
+                var id = context.TemplateManager.CreateTemplate(jobItem, 0, "Three sets", "S-1-5-21-7-500", false);
+
+                var template = context.TemplateManager.GetTemplate(id);
+                Assert.Equal("Three sets", template.DisplayName);
+                Assert.Equal(3, template.JobItem.SetCount);
+                Assert.Contains(context.TemplateManager.CalculateUserTemplateSubsetList(), x => x.Id == id);
+
+                // A restart reads the template from the data directory.
+                var restarted = context.NewTemplateManager();
+                restarted.Initialize();
+                Assert.Equal(3, restarted.GetTemplate(id).JobItem.SetCount);
+                restarted.Dispose();
+            }
+        }
+    }
+}
