@@ -1,10 +1,15 @@
-// Stand-in for System.DirectoryServices.AccountManagement under Mono, written from the server's member signatures that name its types.
 namespace System.DirectoryServices.AccountManagement
 {
     /// <summary>
-    /// A domain group (the domain provider's fields name it).
+    /// A group of the directory.
     /// </summary>
-    public class GroupPrincipal
+    public class GroupPrincipal : Principal
     {
+        public GroupPrincipal(PrincipalContext context)
+        {
+            this.Members = new PrincipalCollection();
+        }
+
+        public PrincipalCollection Members { get; private set; }
     }
 }

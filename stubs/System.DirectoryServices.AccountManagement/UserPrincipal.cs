@@ -1,10 +1,31 @@
-// Stand-in for System.DirectoryServices.AccountManagement under Mono, written from the server's member signatures that name its types.
 namespace System.DirectoryServices.AccountManagement
 {
+    using System.Linq;
+
     /// <summary>
-    /// A domain user (the user accounting's signatures name it).
+    /// A user of the directory.
     /// </summary>
-    public class UserPrincipal
+    public class UserPrincipal : AuthenticablePrincipal
     {
+        public UserPrincipal(PrincipalContext context)
+        {
+        }
+
+        public string GivenName { get; set; }
+
+        public string MiddleName { get; set; }
+
+        public string Surname { get; set; }
+
+        public string EmailAddress { get; set; }
+
+        public string VoiceTelephoneNumber { get; set; }
+
+        public string EmployeeId { get; set; }
+
+        public PrincipalSearchResult<Principal> GetAuthorizationGroups()
+        {
+            return new PrincipalSearchResult<Principal>(Enumerable.Empty<Principal>());
+        }
     }
 }

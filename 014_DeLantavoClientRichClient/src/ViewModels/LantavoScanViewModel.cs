@@ -1,5 +1,5 @@
+using De.Lantavo.Client.Common;
 using De.Lantavo.Client.Common.Controllers;
-using De.Lantavo.Client.Common.UI;
 using De.Lantavo.Client.XamlTools;
 using De.DorraRo;
 using De.DorraRo.Localization;

@@ -15,14 +15,6 @@ using Xunit;
 namespace De.Lantavo.Tests.Server
 {
     /// <summary>
-    /// Tests that point the job database (a process-wide connection) at their own directory run one after another.
-    /// </summary>
-    [CollectionDefinition("Job database")]
-    public sealed class JobDatabaseCollection
-    {
-    }
-
-    /// <summary>
     /// The job flow of an online server on SQLite in a temporary data directory: the server's job manager, template
     /// manager and cluster targeting; the managers of other parts (settings, sessions, callbacks, printers, media, user
     /// accounting) answer as the running server's do, and the client callback records what the server calls back.

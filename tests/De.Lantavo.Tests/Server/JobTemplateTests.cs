@@ -10,7 +10,7 @@ namespace De.Lantavo.Tests.Server
     /// <summary>
     /// Job templates kept by the server's template manager.
     /// </summary>
-    [Collection("Job database")]
+    [Collection(AccountingDatabaseCollection.Name)]
     public class JobTemplateTests
     {
         [Fact]
