@@ -169,7 +169,7 @@ namespace De.Lantavo.Tests.Persistence
             Assert.Equal(3, byId.JobFiles.Single().ScanSetting.FilterChainMono.GammaAdjust.Brightness);
 
             // A job template (ID a GUID) is stored with its job and read back when the template storage starts again.
-            var template = new LantavoJobTemplate(new LantavoJobItem { JobTitle = "Sheet" }, Guid.NewGuid(), LantavoTemplateType.Sheet);
+            var template = new LantavoJobTemplate(new LantavoJobItem { JobTitle = "Sheet" }, Guid.NewGuid(), LantavoTemplateType.Template);
             LantavoJobTemplateStorage.Initialize(directory, null);
             LantavoJobTemplateStorage.StoreJobTemplate(template);
             LantavoJobTemplateStorage.Initialize(directory, null);
