@@ -45,5 +45,22 @@ namespace De.Lantavo.Client.RichClient
         {
             get { return Kernel.Get<LantavoMainRibbonControlViewModel>(); }
         }
+    
+
+        /// <summary>
+        /// Gets the view model of the job monitor (the pending jobs).
+        /// </summary>
+        public static LantavoClientJobMonitorViewModel ClientJobMonitorViewModelStatic
+        {
+            get { return Kernel.Get<LantavoClientJobMonitorViewModel>(); }
+        }
+
+        /// <summary>
+        /// Gets the view model of the job history (the finished jobs).
+        /// </summary>
+        public static LantavoClientJobHistoryViewModel ClientJobHistoryViewModelStatic
+        {
+            get { return Kernel.Get<LantavoClientJobHistoryViewModel>(); }
+        }
     }
 }

@@ -1,0 +1,64 @@
+using System;
+using System.Configuration;
+using System.Windows;
+using De.DorraRo;
+using De.Lantavo.Client.Common;
+using De.Lantavo.Client.Common.Controllers;
+using Ninject;
+
+namespace De.Lantavo.Client.RichClient
+{
+    /// <summary>
+    /// The WPF client: loads the client setting, builds the kernel with the client's bindings for the view models and
+    /// logs on to the active server; the main window opens from the start URI.
+    /// </summary>
+    public partial class App : Application
+    {
+        private IKernel _kernel;
+
+        private void Application_Startup(object sender, StartupEventArgs e)
+        {
+            var clientSetting = LoadClientSetting();
+            _kernel = new StandardKernel(new LantavoRichClientNinjectModule(clientSetting));
+            LantavoViewModelLocator.Kernel = _kernel;
+            _kernel.Get<ILantavoConnectionController>().BeginLogOn();
+        }
+
+        private void Application_Exit(object sender, ExitEventArgs e)
+        {
+            try
+            {
+                var connectionController = _kernel?.Get<ILantavoConnectionController>();
+                if (connectionController != null && connectionController.IsLoggedOn)
+                {
+                    connectionController.LogOff();
+                }
+
+                var clientSetting = _kernel?.Get<LantavoImageProClientSetting>();
+                if (clientSetting != null)
+                {
+                    LantavoClientSetting.SaveToFile(clientSetting, LantavoClientSetting.SettingFilePath);
+                }
+            }
+            catch (Exception ex)
+            {
+                LantavoTracer.TraceException(ex);
+            }
+            finally
+            {
+                _kernel?.Dispose();
+            }
+        }
+
+        /// <summary>
+        /// Loads the client setting from its file, or creates it from the defaults when there is none.
+        /// </summary>
+        private static LantavoImageProClientSetting LoadClientSetting()
+        {
+            var staticData = new LantavoImageProClientSetting().GetExternalInitializationData();
+            var basicData = LantavoClientSetting.DetermineBasicData(new AppSettingsReader(), staticData);
+            var clientSetting = basicData.Item1 ? LantavoClientSetting.LoadFromFile<LantavoImageProClientSetting>(staticData, basicData.Item2) : null;
+            return clientSetting ?? LantavoClientSetting.CreateFromDefault<LantavoImageProClientSetting>(staticData);
+        }
+    }
+}

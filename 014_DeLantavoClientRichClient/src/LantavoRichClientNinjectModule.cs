@@ -1,0 +1,97 @@
+using De.DalnoVel;
+using De.DorraRo;
+using De.DorraRo.Crypto;
+using De.DorraRo.FileSystem;
+using De.DorraRo.Model;
+using De.Lantavo.Client.Common;
+using De.Lantavo.Client.Common.Controllers;
+using De.Lantavo.Client.Common.Views;
+using De.Lantavo.Client.RichClient.ViewModels;
+using De.Lantavo.Client.XamlTools;
+using De.Lantavo.GraphicsEngine;
+using Ninject;
+using Ninject.Modules;
+
+namespace De.Lantavo.Client.RichClient
+{
+    /// <summary>
+    /// Binds the services of the WPF client: the client setting, the communication context and the client library's
+    /// controllers are singletons, as are the view models the views share through <see cref="LantavoViewModelLocator"/>.
+    /// An offline server manager or a wake-on-LAN manager is used when one is bound.
+    /// </summary>
+    public sealed class LantavoRichClientNinjectModule : NinjectModule
+    {
+        private readonly LantavoImageProClientSetting _clientSetting;
+
+        /// <summary>
+        /// Initializes a new instance of the <see cref="LantavoRichClientNinjectModule"/> class for the loaded client setting.
+        /// </summary>
+        public LantavoRichClientNinjectModule(LantavoImageProClientSetting clientSetting)
+        {
+            _clientSetting = clientSetting;
+        }
+
+        /// <summary>
+        /// Loads the bindings.
+        /// </summary>
+        public override void Load()
+        {
+            Bind<LantavoImageProClientSetting>().ToConstant(_clientSetting);
+            Bind<LantavoClientSettingController<LantavoImageProClientSetting>>().ToMethod(c => new LantavoClientSettingController<LantavoImageProClientSetting>(
+                _clientSetting, c.Kernel.TryGet<ILantavoClientOfflineServerManager>())).InSingletonScope();
+            Bind<ILantavoClientSettingController<LantavoImageProClientSetting>>().ToMethod(c => c.Kernel.Get<LantavoClientSettingController<LantavoImageProClientSetting>>());
+            Bind<ILantavoClientSettingController<LantavoWpfClientSettingBase>>().ToMethod(c => c.Kernel.Get<LantavoClientSettingController<LantavoImageProClientSetting>>());
+            Bind<ILantavoClientSettingController<IZendaZaSetting>>().ToMethod(c => c.Kernel.Get<LantavoClientSettingController<LantavoImageProClientSetting>>());
+
+            Bind<ILantavoProviders>().To<LantavoProviders>().InSingletonScope();
+            Bind<ILantavoCommunicationContext>().ToMethod(c => new LantavoCommunicationContext(
+                c.Kernel.Get<ILantavoProviders>(), c.Kernel.TryGet<ILantavoClientOfflineServerManager>())).InSingletonScope();
+            Bind<ILantavoChangesManager>().To<LantavoChangesManager>().InSingletonScope();
+            Bind<ILantavoConnectionController>().ToMethod(c => new LantavoConnectionController<LantavoImageProClientSetting>(
+                c.Kernel.Get<ILantavoCommunicationContext>(), c.Kernel.Get<ILantavoClientSettingController<LantavoImageProClientSetting>>(),
+                c.Kernel.TryGet<ILantavoWakeOnLANManager>(), c.Kernel.Get<ILantavoChangesManager>())).InSingletonScope();
+            Bind<ILantavoSettingController>().To<LantavoSettingController>().InSingletonScope();
+            Bind<ILantavoTargetController>().To<LantavoTargetController>().InSingletonScope();
+            Bind<ILantavoJobQueuesController>().To<LantavoJobQueuesController>().InSingletonScope();
+            Bind<ILantavoMasterSecretEncryptionProvider>().To<LantavoMasterSecretClientController>().InSingletonScope();
+            Bind<LantavoUserAccountingController>().ToSelf().InSingletonScope();
+            Bind<ILantavoUserAccountingController>().ToMethod(c => c.Kernel.Get<LantavoUserAccountingController>());
+            Bind<ILantavoAuthenticationProvider>().ToMethod(c => c.Kernel.Get<LantavoUserAccountingController>());
+            Bind<ILantavoFileSystemFactory>().To<LantavoFileSystemFactory>().InSingletonScope();
+            Bind<ILantavoFileTransferController>().To<LantavoFileTransferController>().InSingletonScope();
+            Bind<ILantavoMediaInfoController>().To<LantavoMediaInfoController>().InSingletonScope();
+            Bind<ILantavoPageSizeController>().To<LantavoPageSizeController>().InSingletonScope();
+            Bind<ILantavoListEntryController<LantavoPsPreset>>().To<LantavoPsPresetController>().InSingletonScope();
+            Bind<ILantavoImportExportPresetsProvider>().ToMethod(c => new LantavoImportExportPresetsProvider(
+                c.Kernel.Get<ILantavoPageSizeController>(),
+                c.Kernel.TryGet<ILantavoListEntryController<LantavoPrintQualityPreset>>(),
+                c.Kernel.TryGet<ILantavoListEntryController<LantavoStampPreset>>(),
+                c.Kernel.TryGet<ILantavoListEntryController<LantavoScalingPlacementPreset>>(),
+                c.Kernel.TryGet<ILantavoListEntryController<LantavoScanQualityPreset>>(),
+                c.Kernel.TryGet<ILantavoListEntryController<LantavoHpglPreset>>(),
+                c.Kernel.Get<ILantavoListEntryController<LantavoPsPreset>>(),
+                c.Kernel.TryGet<ILantavoListEntryController<LantavoFoldingPreset>>(),
+                c.Kernel.TryGet<ILantavoFileFormatOutputPresetController>(),
+                c.Kernel.TryGet<ILantavoListEntryController<LantavoNotificationEntry>>(),
+                c.Kernel.TryGet<ILantavoListEntryController<LantavoFontEntry>>(),
+                c.Kernel.TryGet<ILantavoListEntryController<LantavoImageEntry>>(),
+                c.Kernel.Get<ILantavoFileTransferController>(),
+                c.Kernel.TryGet<ILantavoListEntryController<LantavoTechnicalLabelPreset>>())).InSingletonScope();
+
+            Bind<ILantavoFeatureManager>().To<LantavoFeatureManager>().InSingletonScope();
+            Bind<ILantavoFilePickerWindowProvider>().To<LantavoFilePickerWindowProvider>().InSingletonScope();
+            Bind<ILantavoScannerListManager>().To<LantavoScannerListManager>().InSingletonScope();
+            Bind<ILantavoScannerController>().To<LantavoScannerControllerLocal>().InSingletonScope();
+            Bind<ILantavoGraphicsCoreCommandManager>().To<LantavoGraphicsCoreCommandManager>().InSingletonScope();
+            Bind<ILantavoClientMediaIccManager>().To<LantavoClientMediaIccManager>().InSingletonScope();
+            Bind<ILantavoScanAccountingController>().To<LantavoScanAccountingManager>().InSingletonScope();
+
+            Bind<LantavoImageProUiViewModel>().ToSelf().InSingletonScope();
+            Bind<LantavoServerConnectionViewModel>().ToSelf().InSingletonScope();
+            Bind<LantavoMainRibbonControlViewModel>().ToSelf().InSingletonScope();
+            Bind<LantavoClientJobCreatorViewModel>().ToSelf().InSingletonScope();
+            Bind<LantavoClientJobMonitorViewModel>().ToSelf().InSingletonScope();
+            Bind<LantavoClientJobHistoryViewModel>().ToSelf().InSingletonScope();
+        }
+    }
+}

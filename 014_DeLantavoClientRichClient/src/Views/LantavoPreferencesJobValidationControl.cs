@@ -1,0 +1,11 @@
+using System.Windows.Controls;
+
+namespace De.Lantavo.Client.RichClient.Views
+{
+    /// <summary>
+    /// The "preferences job validation" part of the application menu's system settings.
+    /// </summary>
+    public class LantavoPreferencesJobValidationControl : UserControl
+    {
+    }
+}
