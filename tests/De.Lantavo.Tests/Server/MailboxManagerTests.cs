@@ -58,5 +58,37 @@ namespace De.Lantavo.Tests.Server
                 Assert.Equal("report.txt", Assert.Single(response.MailboxObjects).DisplayName);
             }
         }
-    }
+    
+        [Fact]
+        public void PathTestOfATakenNameAnswersTheNextFreeNameOfTheNamingSchema()
+        {
+            using (var context = new MailboxServerContext())
+            using (var manager = new MidaNorManager(context.SessionManager, context.SettingManager, context.FileTransferManager, context.CallbackManager))
+            {
+                manager.Initialize();
+                var mailbox = manager.CreateMailbox(manager.AvailableMailboxModules.Single(x => x.MailboxTypeId == 1));
+                var folder = Path.GetDirectoryName(manager.FileUploadPreparations(string.Empty, "scan", "pdf", mailbox.Id, false).FinalFullFilePath);
+                File.WriteAllText(Path.Combine(folder, "scan.pdf"), string.Empty);
+                File.WriteAllText(Path.Combine(folder, "scan001.pdf"), string.Empty);
+
+                var request = new MidaNorRequest(MidaNorRequestType.TestPath, null, null)
+                {
+                    TestPathObject = new MidaNorTestPathObject { MailboxId = mailbox.Id, FileDestinationFolder = string.Empty, FileName = "scan", NamingSchema = "scan###", OutputFileTypeExtension = "pdf" }
+                };
+                manager.MailboxRequest(request, Guid.NewGuid());
+                MidaNorResponse response = null;
+                for (var i = 0; i < 200 && response == null; i++)
+                {
+                    Thread.Sleep(100);
+                    response = context.Callbacks.Where(x => x.MethodName == "ServiceCallbackHandleMailboxResponseMailboxObjects" && (Guid)x.InArgs[0] == request.RequestId)
+                        .Select(x => (MidaNorResponse)x.InArgs[1]).FirstOrDefault();
+                }
+
+                Assert.NotNull(response);
+                Assert.True(response.Succeeded);
+                Assert.Equal("scan002", response.FileName);
+                Assert.Equal(2, response.Counter);
+            }
+        }
+}
 }
