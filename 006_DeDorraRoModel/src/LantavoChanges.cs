@@ -61,8 +61,6 @@ namespace De.DorraRo
         [EnumMember]
         NotificationPlaceholdersChanged = 1L << 23,
         [EnumMember]
-        OnlyTargets = 1L << 24,
-        [EnumMember]
         PageSizeGroupHelperUpdate = 1L << 25,
         [EnumMember]
         PageSizeHelperUpdate = 1L << 26,
@@ -89,8 +87,6 @@ namespace De.DorraRo
         [EnumMember]
         ServicePsPreset = 1L << 37,
         [EnumMember]
-        SessionSalt = 1L << 38,
-        [EnumMember]
         SettingsDomain = 1L << 39,
         [EnumMember]
         StampPreset = 1L << 40,
@@ -103,8 +99,6 @@ namespace De.DorraRo
         [EnumMember]
         UserClientPublicServerMasterKey = 1L << 44,
         [EnumMember]
-        Userinfo = 1L << 45,
-        [EnumMember]
         Users = 1L << 46,
         [EnumMember]
         ScanCounter = 1L << 47,
@@ -115,5 +109,8 @@ namespace De.DorraRo
         PrintServices = PrintService,
         ServerStatusChanged = ServerStatus,
         UpdateTemplates = Templates_Changed,
+        OnlyTargets = Printer,
+        SessionSalt = Accounting,
+        Userinfo = Users,
     }
 }
