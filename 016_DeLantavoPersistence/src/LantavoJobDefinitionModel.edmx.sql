@@ -18,6 +18,7 @@ CREATE TABLE [LantavoJobItems] (
     [SetCollate] bit NOT NULL,
     [DoPrintJobSeparator] bit NOT NULL,
     [DoPrintSetSeparator] bit NOT NULL,
+    [ReverseImportOrder] bit NOT NULL,
     [AccountingSetting_Id] bigint NULL,
     CONSTRAINT [PK_LantavoJobItems] PRIMARY KEY ([Id])
 );
@@ -60,6 +61,7 @@ CREATE TABLE [LantavoFileDetails] (
     [DownloadFilePath] nvarchar(max)(max) NULL,
     [DownloadingSourceFile] bit NOT NULL,
     [UploaderClientId] uniqueidentifier NOT NULL,
+    [LocationType] int NOT NULL,
     CONSTRAINT [PK_LantavoFileDetails] PRIMARY KEY ([Id])
 );
 GO
@@ -129,6 +131,7 @@ CREATE TABLE [LantavoJobPages] (
     [Title] nvarchar(max)(max) NULL,
     [DisplayName] nvarchar(max)(max) NULL,
     [DisplayNumber] int NOT NULL,
+    [OrderIndex] int NOT NULL,
     [IsInkedArea] bit NOT NULL,
     [PlaceholderSetting_FileIndex] int NOT NULL,
     [JobFile_Id] bigint NULL,

@@ -18,6 +18,7 @@ CREATE TABLE [LantavoJobItems] (
     [SetCollate] bit NOT NULL,
     [DoPrintJobSeparator] bit NOT NULL,
     [DoPrintSetSeparator] bit NOT NULL,
+    [ReverseImportOrder] bit NOT NULL,
     [AccountingSetting_Id] integer NULL,
     PRIMARY KEY ([Id]),
     FOREIGN KEY ([AccountingSetting_Id]) REFERENCES [LantavoAccountingSettings] ([Id])
@@ -65,6 +66,7 @@ CREATE TABLE [LantavoFileDetails] (
     [DownloadFilePath] nvarchar NULL,
     [DownloadingSourceFile] bit NOT NULL,
     [UploaderClientId] uniqueidentifier NOT NULL,
+    [LocationType] int NOT NULL,
     PRIMARY KEY ([Id])
 );
 GO
@@ -138,6 +140,7 @@ CREATE TABLE [LantavoJobPages] (
     [Title] nvarchar NULL,
     [DisplayName] nvarchar NULL,
     [DisplayNumber] int NOT NULL,
+    [OrderIndex] int NOT NULL,
     [IsInkedArea] bit NOT NULL,
     [PlaceholderSetting_FileIndex] int NOT NULL,
     [JobFile_Id] integer NULL,
