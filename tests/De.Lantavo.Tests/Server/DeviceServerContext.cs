@@ -95,6 +95,7 @@ namespace De.Lantavo.Tests.Server
                     case "get_ServerSetting": return this.ServerSetting;
                     case "get_ServerDataDirectory": return this.DataDirectory;
                     case "get_ServerType": return LantavoServerType.Online;
+                    case "get_NetworkSetting": return new LantavoNetworkSetting { HostName = "controller" };
                     default: return null;
                 }
             });

@@ -1,6 +1,7 @@
 using System.IO;
 using System.Linq;
 using De.DorraRo;
+using De.DorraRo.Model;
 using De.Lantavo.Printer;
 using Xunit;
 
@@ -39,6 +40,29 @@ namespace De.Lantavo.Tests.Server
                 Assert.Empty(targets.InstalledPrinters);
                 Assert.Null(targets.GetTarget(id));
                 Assert.Empty(Directory.GetFiles(context.ServerSetting.PrinterDirectory));
+            }
+        }
+
+        [Fact]
+        public void HostPrinterCountersAreResetToThePrinterValuesWithATrace()
+        {
+            using (var context = new DeviceServerContext())
+            {
+                var targets = context.TargetManager;
+                var printer = targets.AvailablePrinterInfos.Single().ToInstalledPrinter();
+                printer.IsHostPrinter = true;
+                printer.PrinterStateInfo.PrinterSpecific = new LantavoPrinterSpecific
+                {
+                    PrinterStatePrinterSpecificOpenApi = new LantavoPrinterStatePrinterSpecificOpenApi { Status = new LantavoOpenApiStatus(), Setting = new LantavoOpenApiSetting(), Counter = new LantavoOpenApiCounters { TotalCounter = 42 } }
+                };
+                targets.AddTarget(printer);
+                Assert.Same(printer, targets.HostPrinter);
+
+                targets.ResetHostPrinterCounter(LantavoHostPrinterCounterReset.SetToZero);
+
+                Assert.Single(Directory.GetFiles(context.ServerSetting.PrinterDirectory, "*.ctr").Where(x => Path.GetFileName(x) != "hostprinter.ctr"));
+                var counter = LantavoXmlManager.DeserializeFrom<LantavoOpenApiCounters>(Path.Combine(context.ServerSetting.PrinterDirectory, "hostprinter.ctr"));
+                Assert.Equal(42, counter.TotalCounter);
             }
         }
     }
