@@ -17,6 +17,8 @@ namespace De.DorraRo.Model
         {
             this.Id = LantavoIdGenerator.NewId64();
             this.UsedFeederMediaSizeId = -1;
+            // A new object belongs to a job being edited (opened); submitting sets it waiting.
+            this._status = LantavoProcessingStatuses.Open;
         }
 
         [DataMember]

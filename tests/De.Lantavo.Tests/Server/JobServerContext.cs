@@ -162,12 +162,12 @@ namespace De.Lantavo.Tests.Server
         public ConcurrentQueue<IMethodCallMessage> Callbacks { get; } = new ConcurrentQueue<IMethodCallMessage>();
 
         /// <summary>
-        /// Waits for the first callback of the given name and returns its arguments.
+        /// Waits for the first callback of the given name whose arguments fit and returns its arguments.
         /// </summary>
-        public object[] WaitForCallback(string methodName)
+        public object[] WaitForCallback(string methodName, Func<object[], bool> predicate)
         {
             IMethodCallMessage call = null;
-            Assert.True(SpinWait.SpinUntil(() => (call = this.Callbacks.FirstOrDefault(x => x.MethodName == methodName)) != null, TimeSpan.FromSeconds(30)), methodName);
+            Assert.True(SpinWait.SpinUntil(() => (call = this.Callbacks.FirstOrDefault(x => x.MethodName == methodName && predicate(x.InArgs))) != null, TimeSpan.FromSeconds(30)), methodName);
             return call.InArgs;
         }
 

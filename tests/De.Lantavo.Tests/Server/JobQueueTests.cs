@@ -1,0 +1,80 @@
+using System;
+using System.IO;
+using System.Linq;
+using De.DorraRo;
+using De.DorraRo.Model;
+using De.Lantavo.Server;
+using Xunit;
+
+namespace De.Lantavo.Tests.Server
+{
+    /// <summary>
+    /// Print jobs through the server's job manager: built from a template, given a file, submitted into the pending
+    /// queue, moved, held back by a paused queue and handed to their printer.
+    /// </summary>
+    [Collection(AccountingDatabaseCollection.Name)]
+    public class JobQueueTests
+    {
+        private const long PrinterId = 5;
+
+        private static LantavoJobItem SubmitPrintJob(JobServerContext context, Guid templateId, string fileName)
+        {
+            var customId = Guid.NewGuid();
+            context.JobManager.ConstructNewJobItem(customId, new LantavoTemplateRequestOption { JobType = LantavoJobTypes.Print, RequestedTemplateType = LantavoTemplateType.Specific, TemplateId = templateId });
+            var result = context.WaitForCallback("ServiceCallbackHandleJobItemResult", x => (Guid)x[1] == customId);
+            Assert.Equal(LantavoJobItemResult.Success, (LantavoJobItemResult)result[0]);
+            var jobItem = (LantavoJobItem)result[2];
+
+            // The file as the size detection describes it: one A3 page.
+            var fileDetail = new LantavoFileDetail { HashCode = fileName, OriginalFileName = fileName, FilePoolFileName = Path.Combine(context.ServerSetting.FilePoolDirectory, fileName), FileType = LantavoFileType.Pdf };
+            fileDetail.PageDetails.Add(new LantavoPdfPageDetail { PageIndex = 0, Size = new LantavoMillimeterSize(420, 297) });
+            context.JobManager.StoreFileDetail(fileDetail);
+            var jobFile = context.JobManager.ConstructNewJobFile(context.JobManager.RetrieveFileDetailByFingerprint(fileName), fileName, templateId);
+            jobItem.JobFiles.Add(jobFile);
+            foreach (var jobPage in jobFile.JobPages)
+            {
+                jobItem.JobPages.Add(jobPage);
+            }
+
+            foreach (var jobArea in jobItem.AllJobAreas())
+            {
+                jobArea.TargetId = PrinterId;
+            }
+
+            context.JobManager.StoreSubmittedJobItem(jobItem, LantavoSubmissionMode.Print, new LantavoSessionAuthenticationInfo(null));
+            return jobItem;
+        }
+
+        [Fact]
+        public void SubmittedPrintJobIsQueuedMovedPausedAndHandedToItsPrinter()
+        {
+            using (var context = new JobServerContext())
+            {
+                var templateId = context.TemplateManager.CreateTemplate(context.TemplateManager.GetDefaultTemplate(LantavoJobTypes.JobScan).JobItem, 0, "Print", "-1", false);
+
+                var first = SubmitPrintJob(context, templateId, "plan.pdf");
+                var second = SubmitPrintJob(context, templateId, "site.pdf");
+
+                var pending = context.JobManager.RetrievePendingJobs().ToList();
+                Assert.Equal(new[] { first.Id, second.Id }, pending.Select(x => x.Id).Take(2));
+                Assert.Equal("-", pending[0].JobOwner);
+                Assert.All(context.JobManager.GetJobItem(first.Id).AllJobObjects(), x => Assert.Equal(LantavoProcessingStatuses.Waiting, x.Status));
+
+                // The second job is moved to the front.
+                context.JobManager.MovePendingJobs(new[] { second.Id }, 0, false);
+                Assert.Equal(new[] { second.Id, first.Id }, context.JobManager.RetrievePendingJobs().Select(x => x.Id));
+
+                // A paused queue is reported as such; released again, the printer gets the first job of the queue.
+                context.JobManager.PendingJobsQueueStatus = LantavoPendingJobsQueueStatus.Pause;
+                Assert.True(context.ServerSetting.ServerSettingDynamic.IsJobManagerPaused);
+                context.JobManager.PendingJobsQueueStatus = LantavoPendingJobsQueueStatus.None;
+                Assert.False(context.ServerSetting.ServerSettingDynamic.IsJobManagerPaused);
+
+                context.JobManager.ResetNextJobItemForPrinter(PrinterId);
+                var next = context.JobManager.GetNextJobItemForPrinter(PrinterId);
+                Assert.Equal(second.Id, next.Id);
+                Assert.All(next.AllJobObjects(), x => Assert.Equal(LantavoProcessingStatuses.Open, x.Status));
+            }
+        }
+    }
+}
