@@ -107,35 +107,33 @@ namespace De.DorraRo.Model
         }
 
         /// <summary>
-        /// Takes over the content of <paramref name="other"/> (an entity of the same type) as the mode says; with
+        /// Takes over the content of <paramref name="source"/> (an entity of the same type) as the mode says; with
         /// <paramref name="forceUseBackAndForth"/> a copy of it is taken over, so that no object is shared with it.
         /// </summary>
-        public void CopyContentFrom(LantavoJobDefinitionEntityBase other, LantavoCopyContentMode copyContentMode = LantavoCopyContentMode.Full, bool forceUseBackAndForth = false)
+        public void CopyContentFrom(LantavoJobDefinitionEntityBase source, LantavoCopyContentMode copyMode = LantavoCopyContentMode.Full, bool forceUseBackAndForth = false)
         {
-            if (other == null)
-                throw new ArgumentNullException(nameof(other));
-            if (other.GetType() != this.GetType())
-                throw new ArgumentException(string.Format("A {0} cannot take the content of a {1}.", this.GetType().Name, other.GetType().Name), nameof(other));
+            if (source == null)
+                throw new ArgumentNullException(nameof(source));
+            if (source.GetType() != this.GetType())
+                throw new ArgumentException(string.Format("A {0} cannot take the content of a {1}.", this.GetType().Name, source.GetType().Name), nameof(source));
 
-            var source = forceUseBackAndForth ? (LantavoJobDefinitionEntityBase)other.GetType().GetMethod("DeepCloneWithoutParent", Type.EmptyTypes).Invoke(other, null) : other;
+            var content = forceUseBackAndForth ? (LantavoJobDefinitionEntityBase)source.GetType().GetMethod("DeepCloneWithoutParent", Type.EmptyTypes).Invoke(source, null) : source;
             var idProperty = this.GetType().GetProperty("Id");
             var ownId = idProperty?.GetValue(this);
-            switch (copyContentMode)
+            if (copyMode == LantavoCopyContentMode.KeepNonRelatedPropertiesAndRelationships)
             {
-                case LantavoCopyContentMode.KeepNonRelatedPropertiesAndRelationships:
-                    var relations = new HashSet<string>(this.NonParentNavigationPropertyNamesWithFileDetail.Concat(this.ParentNavigationPropertyNames)) { "Id" };
-                    foreach (var property in this.GetType().GetProperties().Where(x => x.CanRead && x.CanWrite && x.GetIndexParameters().Length == 0
-                                                                                    && !relations.Contains(x.Name) && Attribute.IsDefined(x, typeof(DataMemberAttribute))))
-                    {
-                        property.SetValue(this, property.GetValue(source));
-                    }
-                    break;
-                default:
-                    EqualizeValues(this, source, null, new HashSet<object>(LantavoReferenceComparer.Instance));
-                    if (copyContentMode == LantavoCopyContentMode.IgnoreStorage)
-                        idProperty?.SetValue(this, ownId);
-                    break;
+                var relations = new HashSet<string>(this.NonParentNavigationPropertyNamesWithFileDetail.Concat(this.ParentNavigationPropertyNames)) { "Id" };
+                foreach (var property in this.GetType().GetProperties().Where(x => x.CanRead && x.CanWrite && x.GetIndexParameters().Length == 0
+                                                                                && !relations.Contains(x.Name) && Attribute.IsDefined(x, typeof(DataMemberAttribute))))
+                {
+                    property.SetValue(this, property.GetValue(content));
+                }
+                return;
             }
+
+            EqualizeValues(this, content, null, new HashSet<object>(LantavoReferenceComparer.Instance));
+            if (copyMode == LantavoCopyContentMode.IgnoreStorage)
+                idProperty?.SetValue(this, ownId);
         }
 
         public void FixTemporaryIdsOnObjectGraph()

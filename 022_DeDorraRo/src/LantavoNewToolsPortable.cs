@@ -257,6 +257,14 @@ namespace De.DorraRo
         }
 
         /// <summary>
+        /// The keys of the entries whose value meets the predicate (a copy).
+        /// </summary>
+        public static TKey[] GetKeys<TKey, TValue>(this IDictionary<TKey, TValue> dictionary, Func<TValue, bool> predicate)
+        {
+            return dictionary.Where(x => predicate(x.Value)).Select(x => x.Key).ToArray();
+        }
+
+        /// <summary>
         /// Finds the key of the first entry holding the value; false (and the default key) if none does.
         /// </summary>
         public static bool TryGetKey<TKey, TValue>(this IDictionary<TKey, TValue> dictionary, TValue value, out TKey key)

@@ -18,6 +18,7 @@ namespace De.DorraRo
         private readonly Func<Action, Task> _executor;
         private readonly Func<LantavoProcessSynchronizer<TKey>, Task> _startingTask;
         private readonly Func<LantavoProcessSynchronizer<TKey>, Task> _completingTask;
+        private readonly List<TKey> _blockingProcesses;
         private int _nextOrderNumber = 1;
         private int? _finalOrderNumber;
         private bool _started;
@@ -32,7 +33,8 @@ namespace De.DorraRo
             Func<LantavoProcessSynchronizer<TKey>, Task> startingTask, Func<LantavoProcessSynchronizer<TKey>, Task> completingTask)
         {
             this.IsConcurrent = concurrent;
-            this.BlockingProcesses = (blockingProcesses ?? Enumerable.Empty<TKey>()).ToList().AsReadOnly();
+            this._blockingProcesses = (blockingProcesses ?? Enumerable.Empty<TKey>()).ToList();
+            this.BlockingProcesses = this._blockingProcesses.AsReadOnly();
             this._executor = executor;
             this._startingTask = startingTask;
             this._completingTask = completingTask;
@@ -74,6 +76,18 @@ namespace De.DorraRo
 
             this.Pump();
             return true;
+        }
+
+        /// <summary>
+        /// Drops a process from the blocking processes (e.g. because it ended); once this process has ended only
+        /// with <paramref name="force"/>. Returns whether it was dropped.
+        /// </summary>
+        public bool RemoveBlocker(TKey blockingProcess, bool force)
+        {
+            lock (this._syncRoot)
+            {
+                return (force || !this.IsProcessCompleted) && this._blockingProcesses.Remove(blockingProcess);
+            }
         }
 
         /// <summary>

@@ -40,7 +40,7 @@ namespace De.Lantavo.Client.Common.Controllers
                     // steps. The non-successive path below uses a flat 3.
                     var subProcessTotalSteps = 4 + jobFile.FileDetail.TotalNumberOfPages;
 
-                    this.AddSubProcessForFileInteraction(interactionId, addFileOrPage: true, totalSteps: subProcessTotalSteps,
+                    this.AddSubProcessForFileInteraction(interactionId, isFinalSubProcess: true, orderNumber: subProcessTotalSteps,
                         action: (jf, fileIndex) =>
                         {
                             // Both callbacks lock the same job file object, so merges of file and
@@ -119,7 +119,7 @@ namespace De.Lantavo.Client.Common.Controllers
                 }
                 else
                 {
-                    this.AddSubProcessForFileInteraction(interactionId, addFileOrPage: true, totalSteps: 3,
+                    this.AddSubProcessForFileInteraction(interactionId, isFinalSubProcess: true, orderNumber: 3,
                         action: (jf, fileIndex) =>
                         {
                             lock (jf)
@@ -192,7 +192,7 @@ namespace De.Lantavo.Client.Common.Controllers
                 {
                     // The step total grows with the page's position. For example, the page at
                     // index 2 gives 6 steps.
-                    this.AddSubProcessForFileInteraction(interactionId, addFileOrPage: false, totalSteps: 4 + indexWithinPageDetails,
+                    this.AddSubProcessForFileInteraction(interactionId, isFinalSubProcess: false, orderNumber: 4 + indexWithinPageDetails,
                         action: (jf, fileIndex) =>
                         {
                             // first set all providers, Maps... in page fore use inside other threads

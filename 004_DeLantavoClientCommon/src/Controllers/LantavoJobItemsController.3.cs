@@ -29,7 +29,7 @@ namespace De.Lantavo.Client.Common.Controllers
         /// </summary>
         private bool CopyContentFromBackup(Guid jobKey, int fileIndex, LantavoJobFile jobFile, IEnumerable<LantavoJobPage> jobPages)
         {
-            LantavoJobItem backupLantavoJobItem;
+            LantavoJobItem backupLantavoJobItem = null;
             var jobBackuped = _jobTransferManager != null && _jobTransferManager.TryGetJobForBackup(jobKey, out backupLantavoJobItem);
 
             if (jobBackuped)

@@ -91,7 +91,7 @@ namespace De.Lantavo.Client.Common.Controllers
                 {
                     foreach (var key in jobKeysToDelete)
                     {
-                        RemoveJobInfo(key);
+                        RemoveJobInfo(key, false, false);
                     }
                 });
             }
@@ -183,7 +183,7 @@ namespace De.Lantavo.Client.Common.Controllers
 
             // Blocks until the job item exists. The content copy is then posted to the dispatcher
             // and runs later.
-            var jobItem = RequestJobItemAsync(jobKey, jobType, null, null).WaitSync();
+            var jobItem = RequestJobItemAsync(jobKey, jobType, null, null, LantavoTemplateType.SelectedByServer, Guid.Empty, string.Empty).WaitSync();
             if (jobItem != null)
             {
                 LantavoDispatcherHelper.RunNormalPriorityAsync(() => jobItem.CopyContentFrom(backupJobItem,LantavoCopyContentMode.KeepNonRelatedPropertiesAndRelationships, true));

@@ -164,7 +164,7 @@ namespace De.Lantavo.Client.Common.Controllers
                     var affectedInfos = new List<KeyValuePair<Guid, LantavoJobItemsControllerJobInfo>>();
                     lock (_jobCatalogLock)
                     {
-                        affectedInfos.AddRange(_jobInfoCatalog.Where(e => e.Value.JobItem != null && e.Value.JobItem.JobType == templateSetting.JobType));
+                        affectedInfos.AddRange(_jobInfoCatalog.Where(e => e.Value.JobItem != null && e.Value.JobItem.JobType == templateSetting.JobTypes));
                     }
 
                     foreach (var info in affectedInfos)

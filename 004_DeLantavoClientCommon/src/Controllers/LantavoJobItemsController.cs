@@ -466,9 +466,9 @@ namespace De.Lantavo.Client.Common.Controllers
     /// <param name="neighborJobPage">Optional jobPage which is next to job files to be added.</param>
     /// <param name="ignoreFileExtensionCheckOption">Optional flag to decide, if file extension check should be applied to specific job files or not.</param>
     /// <returns></returns>
-    public async Task<int> TriggerAddFilesToJobItemAsync(Guid jobKey, LantavoJobTypes jobType, IEnumerable<ILantavoFileInfoBasic> fileInfos, LantavoJobPage neighborJobPage, bool? ignoreFileExtensionCheckOption)
+    public async Task<int> TriggerAddFilesToJobItemAsync(Guid jobKey, LantavoJobTypes jobType, IEnumerable<ILantavoFileInfoBasic> fileInfos, LantavoJobPage neighborJobPage = null, bool? ignoreFileExtensionCheckOption = null)
     {
-      var result = await TriggerAddFilesToJobItemCoreAsync(jobKey, jobType, fileInfos, neighborJobPage, ignoreFileExtensionCheckOption);
+      var result = await AddFilesAsync(jobKey, fileInfos, jobType, neighborJobPage, ignoreFileExtensionCheckOption);
 
       // Only the reference is read under the lock, because awaiting is not allowed inside a lock.
       // The task awaited may belong to another caller, and this call returns only after that
