@@ -340,6 +340,11 @@ namespace De.Lantavo.Client.Common.Controllers
         }
 
         /// <summary>
+        /// The class name the asynchronous methods are traced with.
+        /// </summary>
+        private const string THIS_CLASS = nameof(LantavoJobItemsController);
+
+        /// <summary>
         /// Runs on the thread pool. It creates the entry without color detection and without
         /// skipping the file extension check, and sends the request only when logged on. It returns
         /// the item stored for the key afterwards, which can still be null.

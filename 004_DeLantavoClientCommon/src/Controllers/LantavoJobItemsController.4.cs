@@ -227,7 +227,7 @@ namespace De.Lantavo.Client.Common.Controllers
             }
         }
 
-        private static void ReorderDuringReconstruction(LantavoJobItem jobItem, bool gotBackup)
+        private void ReorderDuringReconstruction(LantavoJobItem jobItem, bool gotBackup)
         {
             if (jobItem != null && gotBackup)
             {
