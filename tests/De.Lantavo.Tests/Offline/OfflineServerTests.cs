@@ -27,6 +27,7 @@ namespace De.Lantavo.Tests.Offline
             File.WriteAllText(configurationFile,
                 "<?xml version=\"1.0\" encoding=\"utf-8\"?><configuration><appSettings>" +
                 "<add key=\"ServerDataDirectory\" value=\"" + Path.Combine(dataDirectory, "Data") + "\" />" +
+                "<add key=\"NumberOfGffThreads\" value=\"1\" />" +
                 "<add key=\"TraceDevice_File\" value=\"FILENAME=" + Path.Combine(dataDirectory, "trace.log") + "\" />" +
                 "</appSettings></configuration>");
             var manager = new LantavoClientOfflineServerManager(configurationFile);
