@@ -6,6 +6,7 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Data.Entity;
 using System.Data.Entity.Core;
+using System.Data.Entity.Core.Metadata.Edm;
 using System.Data.Entity.Core.Objects;
 using System.Data.Entity.Validation;
 using System.IO;
@@ -1101,16 +1102,20 @@ namespace De.Lantavo.Persistence
 
         /// <summary>
         /// Owned settings (print quality with its filter chains, accounting, pens, cost tracking, page details) name no
-        /// navigation properties: all of theirs are loaded.
+        /// navigation properties: all of theirs are loaded (their constructors' default objects are replaced by the stored ones).
         /// </summary>
         private static void LoadNavigationPropertiesOfOwnedObject(LantavoJobDefinitionContext context, Object obj)
         {
             ObjectStateEntry entry;
             if (!(obj is ILantavoJobDefinitionEntity) && context.ObjectContext.ObjectStateManager.TryGetObjectStateEntry(obj, out entry) && entry.State != EntityState.Added)
             {
-                foreach (var relatedEnd in entry.RelationshipManager.GetAllRelatedEnds().Where(x => !x.IsLoaded))
+                foreach (var navigation in context.ObjectContext.MetadataWorkspace.GetItem<EntityType>(obj.GetType().FullName, DataSpace.OSpace).NavigationProperties)
                 {
-                    relatedEnd.Load();
+                    var relatedEnd = entry.RelationshipManager.GetRelatedEnd(navigation.RelationshipType.FullName, navigation.ToEndMember.Name);
+                    if (!relatedEnd.IsLoaded)
+                    {
+                        relatedEnd.Load();
+                    }
                 }
             }
         }
