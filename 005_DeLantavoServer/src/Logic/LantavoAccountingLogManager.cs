@@ -1066,9 +1066,9 @@ namespace De.Lantavo.Server.Logic
             try
             {
                 // The helper is started on the parent folder of the accounting log directory, and
-                // that same path is passed to both -d and -k. The executable is found through the
-                // normal process search path.
-                var startInfo = new ProcessStartInfo(IPS_SERVE_FILE_NAME, string.Format(CultureInfo.InvariantCulture, "-v -m -d \"{0}\" -k \"{0}\"", Path.GetDirectoryName(_currentSetting.AccountingLogDirectory)))
+                // that same path is passed to both -d and -k. The executable is the one next to the
+                // server, where Windows looks first (Mono only searches the path).
+                var startInfo = new ProcessStartInfo(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, IPS_SERVE_FILE_NAME), string.Format(CultureInfo.InvariantCulture, "-v -m -d \"{0}\" -k \"{0}\"", Path.GetDirectoryName(_currentSetting.AccountingLogDirectory)))
                 {
                     UseShellExecute = false
                 };
