@@ -908,15 +908,16 @@ namespace De.Lantavo.Server
                 // When the server starts the temporary folder will be recreated to delete any resources that might be still in use by other applications.
                 LantavoNewTools.CreateOrClearDirectory(LantavoNewTools.GetTempPath(), false);
                 LantavoNewTools.CreateOrClearDirectory(this._serverSetting.UpdateRepository, false);
-                LantavoNewTools.CheckOrCreateDirectory(this._serverSetting.PrinterDirectory);
                 LantavoNewTools.CheckOrCreateDirectory(this._serverSetting.PreviewDirectory);
                 LantavoNewTools.CheckOrCreateDirectory(this._serverSetting.JobDataDirectory);
                 LantavoNewTools.CheckOrCreateDirectory(this._serverSetting.MailboxDirectory);
-                LantavoNewTools.CheckOrCreateDirectory(this._serverSetting.AccountingLogDirectory);
                 LantavoNewTools.CheckOrCreateDirectory(this._serverSetting.GraphicsEngineDataPath);
                 LantavoLogFileManager.TryCreateProgramDataFiles(baseFolder);
             }
             // These folders are needed by every server type, including offline types.
+            // The target and accounting log managers, which every server type initializes, need these two as well.
+            LantavoNewTools.CheckOrCreateDirectory(this._serverSetting.PrinterDirectory);
+            LantavoNewTools.CheckOrCreateDirectory(this._serverSetting.AccountingLogDirectory);
             LantavoNewTools.CheckOrCreateDirectory(this._serverSetting.ScannerDirectory);
             LantavoNewTools.CheckOrCreateDirectory(this._serverSetting.DatabaseDirectory);
             LantavoNewTools.CheckOrCreateDirectory(this._serverSetting.FilePoolDirectory);

@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using System.Linq;
 using System.Threading;
 using De.DorraRo.Model;
 using De.Lantavo.Client.Common;
@@ -11,12 +10,16 @@ namespace De.Lantavo.Tests.Offline
 {
     /// <summary>
     /// The client's offline server manager runs the offline server (ElroNex) in a second application domain whose settings
-    /// file names a temporary data folder, where the offline server keeps its SQLite database.
+    /// file names a temporary data folder, where the offline server keeps its SQLite database and its trace.
+    /// It runs alone: unloading an application domain under Mono must not meet the other tests' threads.
     /// </summary>
+    [Collection(nameof(OfflineServerTests))]
     public class OfflineServerTests
     {
-        // Mono listens on a net.pipe address through a Unix socket of this name in the temporary folder.
-        private static readonly string OfflineEndpointSocket = Path.Combine(Path.GetTempPath(), "CoreFxPipe_LantavoServiceOffline\\1.0.0.0");
+        [CollectionDefinition(nameof(OfflineServerTests), DisableParallelization = true)]
+        public sealed class Alone
+        {
+        }
 
         [Fact]
         public void OfflineServerStartsInItsDomainWithItsDatabaseAndStops()
@@ -24,25 +27,27 @@ namespace De.Lantavo.Tests.Offline
             var dataDirectory = Path.Combine(Path.GetTempPath(), "lantavo-offline-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dataDirectory);
             var configurationFile = Path.Combine(dataDirectory, "offline.config");
+            var traceFile = Path.Combine(dataDirectory, "trace.log");
             File.WriteAllText(configurationFile,
                 "<?xml version=\"1.0\" encoding=\"utf-8\"?><configuration><appSettings>" +
                 "<add key=\"ServerDataDirectory\" value=\"" + Path.Combine(dataDirectory, "Data") + "\" />" +
-                "<add key=\"NumberOfGffThreads\" value=\"1\" />" +
-                "<add key=\"TraceDevice_File\" value=\"FILENAME=" + Path.Combine(dataDirectory, "trace.log") + "\" />" +
+                "<add key=\"TraceDevice_File\" value=\"FILENAME=" + traceFile + "\" />" +
+                "<add key=\"DirectFlush\" value=\"True\" />" +
                 "</appSettings></configuration>");
             var manager = new LantavoClientOfflineServerManager(configurationFile);
             try
             {
-                manager.StartOfflineServer(LantavoServerType.OfflineWithPrint);
+                manager.StartOfflineServer(LantavoServerType.Offline);
                 Assert.True(manager.IsOfflineServerRunning);
 
-                // The server starts in its domain's worker thread: it creates its database, then opens its endpoint.
+                // The server starts in its domain's worker thread: it creates its database, then opens its endpoint
+                // (under Mono net.pipe listens, though no duplex client can use it).
                 var stopwatch = Stopwatch.StartNew();
-                while (!File.Exists(OfflineEndpointSocket) && stopwatch.Elapsed < TimeSpan.FromSeconds(60))
+                while (!TraceContains(traceFile, "StartServiceHostManager: create OK.") && stopwatch.Elapsed < TimeSpan.FromSeconds(60))
                 {
                     Thread.Sleep(200);
                 }
-                Assert.True(File.Exists(OfflineEndpointSocket));
+                Assert.True(TraceContains(traceFile, "StartServiceHostManager: create OK."));
                 Assert.True(File.Exists(Path.Combine(dataDirectory, "Data", "Database", "LantavoAccounting.sqlite")));
             }
             finally
@@ -50,8 +55,20 @@ namespace De.Lantavo.Tests.Offline
                 manager.StopOfflineServer();
             }
             Assert.False(manager.IsOfflineServerRunning);
-            Assert.False(File.Exists(OfflineEndpointSocket));
+            Assert.True(TraceContains(traceFile, "StopServiceHostManager: dispose OK."));
             Directory.Delete(dataDirectory, true);
+        }
+
+        private static bool TraceContains(string traceFile, string text)
+        {
+            if (!File.Exists(traceFile))
+            {
+                return false;
+            }
+            using (var reader = new StreamReader(new FileStream(traceFile, FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete)))
+            {
+                return reader.ReadToEnd().Contains(text);
+            }
         }
     }
 }
