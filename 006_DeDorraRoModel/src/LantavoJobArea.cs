@@ -10,7 +10,7 @@ namespace De.DorraRo.Model
     /// An area of a page that is printed with one set of settings on one target; its panels are the pieces printed.
     /// </summary>
     [DataContract(IsReference = true)]
-    public class LantavoJobArea : LantavoJobDefinitionEntityBase, ILantavoEntityId, ILantavoEntityId<long>, ILantavoJobDefinitionEntity<LantavoJobArea>, ILantavoDeepCloneWithoutParent<LantavoJobArea>
+    public class LantavoJobArea : LantavoJobDefinitionEntityBase, ILantavoEntityId, ILantavoEntityId<long>, ILantavoJobDefinitionEntity<LantavoJobArea>, ILantavoDeepCloneWithoutParent<LantavoJobArea>, ILantavoJobCreationListItem
     {
         private LantavoChildCollection<LantavoJobPanel> _jobPanels;
 

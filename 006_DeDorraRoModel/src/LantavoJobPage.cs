@@ -9,7 +9,7 @@ namespace De.DorraRo.Model
     /// A page of a job file with its areas. A page belongs to its file and, in print order, to the job.
     /// </summary>
     [DataContract(IsReference = true)]
-    public class LantavoJobPage : LantavoJobDefinitionEntityBase, ILantavoEntityId, ILantavoEntityId<long>, ILantavoJobDefinitionEntity<LantavoJobPage>, ILantavoDeepCloneWithoutParent<LantavoJobPage>
+    public class LantavoJobPage : LantavoJobDefinitionEntityBase, ILantavoEntityId, ILantavoEntityId<long>, ILantavoJobDefinitionEntity<LantavoJobPage>, ILantavoDeepCloneWithoutParent<LantavoJobPage>, ILantavoJobCreationListItem
     {
         private LantavoChildCollection<LantavoJobArea> _jobAreas;
         private string _displayName;

@@ -2,6 +2,8 @@ namespace De.DorraRo
 {
     using System.Collections.Generic;
     using System.Collections.ObjectModel;
+    using System.Collections.Specialized;
+    using System.ComponentModel;
 
     /// <summary>
     /// An observable collection of the project (<see cref="LantavoNewTools.ClearAndAdd{T}"/> refills it).
@@ -15,6 +17,23 @@ namespace De.DorraRo
         public LantavoObservableCollection(IEnumerable<T> items)
             : base(items)
         {
+        }
+
+        /// <summary>
+        /// Replaces all items by the given ones and tells the listeners once (a reset).
+        /// </summary>
+        public void ReplaceAllRange(IEnumerable<T> items)
+        {
+            this.CheckReentrancy();
+            this.Items.Clear();
+            foreach (var item in items)
+            {
+                this.Items.Add(item);
+            }
+
+            this.OnPropertyChanged(new PropertyChangedEventArgs("Count"));
+            this.OnPropertyChanged(new PropertyChangedEventArgs("Item[]"));
+            this.OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
         }
     }
 }

@@ -41,7 +41,7 @@ namespace De.Lantavo.Client.Common.Controllers
 
         void SetActiveScanner(LantavoScannerInfo newActiveScanner);
 
-        void SetScanSpeed(LantavoScanSpeed newScanSpeed, bool store);
+        void SetScanSpeed(LantavoScanSpeed newScanSpeed, bool store = true);
 
         void SetStartButtonEnabled(bool newStartButtonEnabled);
     }

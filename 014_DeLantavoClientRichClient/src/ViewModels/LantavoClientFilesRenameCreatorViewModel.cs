@@ -19,6 +19,7 @@ using De.DorraRo.Exceptions;
 using De.DorraRo.FileSystem;
 using De.DorraRo.Localization;
 using De.DorraRo.Model;
+using De.Lantavo.Exceptions;
 using GalaSoft.MvvmLight.CommandWpf;
 using GalaSoft.MvvmLight.Messaging;
 using Ninject;

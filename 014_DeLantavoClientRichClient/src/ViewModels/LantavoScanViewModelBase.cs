@@ -1427,7 +1427,7 @@ namespace De.Lantavo.Client.RichClient.ViewModels
                         case "ScannerButtonStatus":
 
                             if (_scannerController.StartButtonEnabled &&
-                                _scanController.ScannerButtonStatus == LantavoScannerButtonStatus.Start)
+                                _scanController.ScannerButtonStatus == LantavoScannerButtonStatus.ScanRequest)
                             {
                                 DoScan();
                             }
@@ -2320,7 +2320,7 @@ namespace De.Lantavo.Client.RichClient.ViewModels
                 {
                     if (!String.IsNullOrEmpty(scanResult.FullFileName))
                     {
-                        LantavoNewTools.SecureOrNormalDeleteFile(scanResult.FullFileName);
+                        LantavoNewTools.SecureOrNormalDeleteFile(scanResult.FullFileName, false);
                     }
 
                     HandleCanceledScan();

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.Linq;
+using De.DorraRo;
 using De.DorraRo.Model;
 using GalaSoft.MvvmLight;
 
@@ -21,7 +22,7 @@ namespace De.Lantavo.Client.XamlTools.ViewModelHelpers
         /// </summary>
         public LantavoSelectedItemsHolder()
         {
-            this.SelectedItems = new ObservableCollection<object>();
+            this.SelectedItems = new LantavoObservableCollection<ILantavoJobCreationListItem>();
             this.UnitaryScalingSetting = new LantavoUnitaryScalingSetting();
             this.SelectedItems.CollectionChanged += this.SelectedItems_CollectionChanged;
         }
@@ -42,7 +43,7 @@ namespace De.Lantavo.Client.XamlTools.ViewModelHelpers
         /// <summary>
         /// Gets the selected items.
         /// </summary>
-        public ObservableCollection<object> SelectedItems { get; private set; }
+        public LantavoObservableCollection<ILantavoJobCreationListItem> SelectedItems { get; private set; }
 
         /// <summary>
         /// Gets the selected pages: the pages selected and the pages of the selected files.

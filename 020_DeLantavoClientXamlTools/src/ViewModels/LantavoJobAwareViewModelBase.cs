@@ -12,6 +12,7 @@ namespace De.Lantavo.Client.XamlTools.ViewModels
     public abstract class LantavoJobAwareViewModelBase : LantavoControlViewModel
     {
         private Guid jobKey;
+        private ILantavoClientJobInfoReadOnly currentJobInfo;
 
         /// <summary>
         /// Initializes the view model with the job items controller.
@@ -59,9 +60,20 @@ namespace De.Lantavo.Client.XamlTools.ViewModels
         public LantavoJobItem CurrentJobItem { get; private set; }
 
         /// <summary>
-        /// Gets the job info of the current job, or null.
+        /// Gets or sets (derived view models that follow several jobs) the job info of the current job, or null.
         /// </summary>
-        public ILantavoClientJobInfoReadOnly CurrentJobInfo { get; private set; }
+        public ILantavoClientJobInfoReadOnly CurrentJobInfo
+        {
+            get
+            {
+                return this.currentJobInfo;
+            }
+
+            protected set
+            {
+                this.SetCurrentJobInfo(value);
+            }
+        }
 
         /// <summary>
         /// Stops following the controller.
@@ -150,14 +162,14 @@ namespace De.Lantavo.Client.XamlTools.ViewModels
 
         private void SetCurrentJobInfo(ILantavoClientJobInfoReadOnly jobInfo)
         {
-            if (!ReferenceEquals(this.CurrentJobInfo, jobInfo))
+            if (!ReferenceEquals(this.currentJobInfo, jobInfo))
             {
-                if (this.CurrentJobInfo != null)
+                if (this.currentJobInfo != null)
                 {
-                    this.UnregisterJobInfo(this.CurrentJobInfo);
+                    this.UnregisterJobInfo(this.currentJobInfo);
                 }
 
-                this.CurrentJobInfo = jobInfo;
+                this.currentJobInfo = jobInfo;
                 if (jobInfo != null)
                 {
                     this.RegisterJobInfo(jobInfo);

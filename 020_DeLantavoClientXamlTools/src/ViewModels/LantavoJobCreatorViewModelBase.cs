@@ -1,11 +1,14 @@
 using System;
 using System.Collections.ObjectModel;
+using System.ComponentModel;
+using System.Linq;
 using System.Threading.Tasks;
 using De.DorraRo;
 using De.DorraRo.Model;
 using De.Lantavo.Client.Common;
 using De.Lantavo.Client.Common.Controllers;
 using De.Lantavo.Client.XamlTools.ViewModelHelpers;
+using GalaSoft.MvvmLight.Command;
 
 namespace De.Lantavo.Client.XamlTools.ViewModels
 {
@@ -16,7 +19,8 @@ namespace De.Lantavo.Client.XamlTools.ViewModels
     public abstract class LantavoJobCreatorViewModelBase : LantavoJobAwareViewModelBase, ILantavoDirtyIssuesProvider
     {
         private LantavoJobTypes jobType;
-        private bool isResetJobEnabled;
+        private bool resetJobEnabled;
+        private bool isFeatureEnabled = true;
 
         /// <summary>
         /// Initializes the view model with the controllers it works with.
@@ -27,6 +31,41 @@ namespace De.Lantavo.Client.XamlTools.ViewModels
             this.Providers = providers;
             this.SelectedItemsHolder = LantavoSelectedItemsHolder.Current;
             this.SelectedItemsHolder.SelectedItemsChanged += this.SelectedItemsHolder_SelectedItemsChanged;
+            this.ResetJobCommand = new RelayCommand(() => this.ResetJob(), () => this.ResetJobEnabled);
+        }
+
+        /// <summary>
+        /// Gets the lock that guards changes of <see cref="SelectedItems"/>.
+        /// </summary>
+        public object SelectedItemsLock { get; } = new object();
+
+        /// <summary>
+        /// Gets the command that resets the job.
+        /// </summary>
+        public RelayCommand ResetJobCommand { get; private set; }
+
+        /// <summary>
+        /// Gets or sets whether the user may use the view's feature (add files and create jobs).
+        /// </summary>
+        public bool IsFeatureEnabled
+        {
+            get
+            {
+                return this.isFeatureEnabled;
+            }
+
+            set
+            {
+                this.Set(nameof(this.IsFeatureEnabled), ref this.isFeatureEnabled, value);
+            }
+        }
+
+        /// <summary>
+        /// Gets the file of the job's working template: the settings new files of the job get (e.g. the scan setting).
+        /// </summary>
+        public LantavoJobFile WorkingFileTemplate
+        {
+            get { return this.CurrentJobInfo?.WorkingTemplate?.JobFiles?.FirstOrDefault(); }
         }
 
         /// <summary>
@@ -42,7 +81,7 @@ namespace De.Lantavo.Client.XamlTools.ViewModels
         /// <summary>
         /// Gets the selected job items.
         /// </summary>
-        public ObservableCollection<object> SelectedItems
+        public LantavoObservableCollection<ILantavoJobCreationListItem> SelectedItems
         {
             get { return this.SelectedItemsHolder.SelectedItems; }
         }
@@ -71,16 +110,19 @@ namespace De.Lantavo.Client.XamlTools.ViewModels
         /// <summary>
         /// Gets or sets whether the job can be reset.
         /// </summary>
-        public bool IsResetJobEnabled
+        public bool ResetJobEnabled
         {
             get
             {
-                return this.isResetJobEnabled;
+                return this.resetJobEnabled;
             }
 
             set
             {
-                this.Set(nameof(this.IsResetJobEnabled), ref this.isResetJobEnabled, value);
+                if (this.Set(nameof(this.ResetJobEnabled), ref this.resetJobEnabled, value))
+                {
+                    this.ResetJobCommand.RaiseCanExecuteChanged();
+                }
             }
         }
 
@@ -139,11 +181,11 @@ namespace De.Lantavo.Client.XamlTools.ViewModels
         }
 
         /// <summary>
-        /// Sets <see cref="IsResetJobEnabled"/>: the job can be reset when it has files.
+        /// Sets <see cref="ResetJobEnabled"/>: the job can be reset when it has files.
         /// </summary>
         protected virtual void UpdateResetJobEnabled()
         {
-            this.IsResetJobEnabled = this.CurrentJobItem != null && this.CurrentJobItem.JobFiles != null && this.CurrentJobItem.JobFiles.Count > 0;
+            this.ResetJobEnabled = this.CurrentJobItem != null && this.CurrentJobItem.JobFiles != null && this.CurrentJobItem.JobFiles.Count > 0;
         }
 
         /// <summary>
@@ -186,12 +228,40 @@ namespace De.Lantavo.Client.XamlTools.ViewModels
         }
 
         /// <summary>
+        /// Follows the job info's working template.
+        /// </summary>
+        protected override void RegisterJobInfo(ILantavoClientJobInfoReadOnly jobInfo)
+        {
+            base.RegisterJobInfo(jobInfo);
+            jobInfo.PropertyChanged += this.JobInfo_PropertyChanged;
+            this.RaisePropertyChanged(nameof(this.WorkingFileTemplate));
+        }
+
+        /// <summary>
+        /// Stops following the job info's working template.
+        /// </summary>
+        protected override void UnregisterJobInfo(ILantavoClientJobInfoReadOnly jobInfo)
+        {
+            base.UnregisterJobInfo(jobInfo);
+            jobInfo.PropertyChanged -= this.JobInfo_PropertyChanged;
+            this.RaisePropertyChanged(nameof(this.WorkingFileTemplate));
+        }
+
+        /// <summary>
         /// Updates the reset state when the job item changed.
         /// </summary>
         protected override void HandleJobItemChanged()
         {
             base.HandleJobItemChanged();
             this.UpdateResetJobEnabled();
+        }
+
+        private void JobInfo_PropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName == nameof(ILantavoClientJobInfoReadOnly.WorkingTemplate))
+            {
+                this.RaisePropertyChanged(nameof(this.WorkingFileTemplate));
+            }
         }
 
         private void SelectedItemsHolder_SelectedItemsChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)

@@ -1,0 +1,9 @@
+namespace De.DorraRo.Model
+{
+    /// <summary>
+    /// An item of the job creator's list that the user selects: a job file, page or area.
+    /// </summary>
+    public interface ILantavoJobCreationListItem
+    {
+    }
+}
