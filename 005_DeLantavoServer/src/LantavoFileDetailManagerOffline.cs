@@ -329,9 +329,9 @@ namespace De.Lantavo.Server
                 return;
             }
 
-            // Page i is queued as order 1 + i, so page 0 shares order 1 with the init step. The
-            // index also picks the slot in FileDetail.PageDetails, which grows only by appending.
-            detectionCard.AddSubProcess(false, 1 + indexWithinPageDetails, card =>
+            // Page i is queued as order 2 + i, after the init step (order 1). The index also picks
+            // the slot in FileDetail.PageDetails, which grows only by appending.
+            detectionCard.AddSubProcess(false, 2 + indexWithinPageDetails, card =>
             {
                 card.AdjustPageDetailData(pageDetail, indexWithinPageDetails, true);
                 NotifyClientPageDetailFinished(card, indexWithinPageDetails);
@@ -363,10 +363,10 @@ namespace De.Lantavo.Server
             }
 
             // The order numbers keep the steps of one detection in sequence: init is 1, page i is
-            // 1 + i, and this final step sits after every page. With 3 pages it gets order 4; with
-            // 0 pages Math.Max still gives 2, so a detection with no pages finishes after init. It
-            // is the only step added as final.
-            detectionCard.AddSubProcess(true, 1 + Math.Max(1, fileDetail.TotalNumberOfPages), card =>
+            // 2 + i, and this final step sits after every page. With 3 pages it gets order 5; with
+            // 0 pages it gets 2, so a detection with no pages finishes after init. It is the only
+            // step added as final.
+            detectionCard.AddSubProcess(true, 2 + fileDetail.TotalNumberOfPages, card =>
             {
                 detectionCard.SizeDetectFinishedReceived();
                 detectionCard.AdjustFileDetailData(fileDetail, false);

@@ -16,8 +16,6 @@ namespace De.DorraRo
         [EnumMember]
         AddFileAsTemplate,
         [EnumMember]
-        AddFileAsFirstTemplate,
-        [EnumMember]
         AddFileInExtendedFileSizeDetectionInClient,
         [EnumMember]
         AddFileWithOfflineSizeDetection,
@@ -56,6 +54,7 @@ namespace De.DorraRo
         [EnumMember]
         UpdatePackage,
         FileAdd = FileForAdd,
+        AddFileAsFirstTemplate = FileForAdd,
         JobFileForAdding = FileForAdd,
         AddFileWithoutSizeDetection = AddFileWithoutFileSizeDetection,
         AddWithoutSizeDetection = AddFileWithoutFileSizeDetection,

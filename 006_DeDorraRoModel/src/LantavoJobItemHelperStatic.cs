@@ -49,18 +49,17 @@ namespace De.DorraRo.Model
 
         /// <summary>
         /// A file for <paramref name="fileDetail"/>: one page per detected page, each made after the
-        /// template file's first page.
+        /// template file's first page. Without a detail yet (a file still to be detected) the file has no pages.
         /// </summary>
         public static LantavoJobFile CreateJobFileStructure(LantavoFileDetail fileDetail, string filePath, LantavoJobFile templateJobFile)
         {
-            if (fileDetail == null) throw new ArgumentNullException(nameof(fileDetail));
             var jobFile = CreateJobFileStructure(templateJobFile);
             var templatePage = templateJobFile.JobPages.FirstOrDefault();
             jobFile.JobPages.Clear();
             jobFile.FileDetail = fileDetail;
             jobFile.OriginalFileName = filePath;
-            jobFile.HashCode = fileDetail.HashCode;
-            if (templatePage != null)
+            jobFile.HashCode = fileDetail?.HashCode;
+            if (templatePage != null && fileDetail != null)
             {
                 foreach (var pageDetail in fileDetail.PageDetails.OrderBy(x => x.PageIndex))
                 {
