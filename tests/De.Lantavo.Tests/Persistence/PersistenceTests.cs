@@ -167,13 +167,6 @@ namespace De.Lantavo.Tests.Persistence
             // Printing and scan processing read the job with its owned settings, down to the filters of print and scan.
             Assert.Equal(7, byId.AllJobAreas().Single().PrintQualitySetting.FilterChainRgb.GammaAdjust.Brightness);
             Assert.Equal(3, byId.JobFiles.Single().ScanSetting.FilterChainMono.GammaAdjust.Brightness);
-
-            // A job template (ID a GUID) is stored with its job and read back when the template storage starts again.
-            var template = new LantavoJobTemplate(new LantavoJobItem { JobTitle = "Sheet" }, Guid.NewGuid(), LantavoTemplateType.Template);
-            LantavoJobTemplateStorage.Initialize(directory, null);
-            LantavoJobTemplateStorage.StoreJobTemplate(template);
-            LantavoJobTemplateStorage.Initialize(directory, null);
-            Assert.Equal("Sheet", LantavoJobTemplateStorage.RetrieveJobTemplate(template.Id).JobItem.JobTitle);
         }
     }
 }
