@@ -24,8 +24,10 @@ namespace De.DorraRo
         [EnumMember]
         Idle = 4,
 
-        [EnumMember]
-        Normal = 5,
+        /// <summary>
+        /// The client's name for the awake printer it asks for: the same as <see cref="Idle"/>.
+        /// </summary>
+        Normal = Idle,
 
         [EnumMember]
         PowerSaveMode = 6,

@@ -41,7 +41,8 @@ namespace De.Lantavo.Tests.Server
             hostPrinter.PrinterStateInfo.State.Activities = LantavoPrinterActivities.PrintEngineAsleep;
             Assert.Equal(LantavoPrinterPowerState.Warm, manager.PrinterPowerState);
 
-            manager.ChangePrinterPowerStateRequest(LantavoPrinterPowerState.Idle);
+            // The client asks to wake the printer as "Normal".
+            manager.ChangePrinterPowerStateRequest(LantavoPrinterPowerState.Normal);
 
             Assert.Equal(LantavoOpenApiExecuteFunction.CancelSleep, functions.Last());
             manager.Dispose();
