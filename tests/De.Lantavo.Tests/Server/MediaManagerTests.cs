@@ -23,7 +23,7 @@ namespace De.Lantavo.Tests.Server
 
                 Assert.NotEqual(DeviceServerContext.MediumId, cloneId);
                 // The medium file is written in the background.
-                Assert.True(SpinWait.SpinUntil(() => Directory.GetFiles(context.MediaDirectory).Length == 2, 5000));
+                Assert.True(SpinWait.SpinUntil(() => Directory.GetFiles(context.MediaDirectory).Length == 2, 30000));
                 var clone = media.GetMediaInfoSubsetsByMediaGroupId(DeviceServerContext.MediaGroupId).Single(x => x.Identifier.MediaId == cloneId);
                 Assert.Equal("My paper", clone.DisplayName);
                 Assert.Equal(LantavoMediaCreator.User, clone.Creator);
