@@ -21,7 +21,7 @@ namespace De.Lantavo.Server.Logic
 
         void RegisterSessionInfos()
         {
-            var interestingSessions = _sessionManager.GetClientsByType(LantavoClientTypes.WindowsDesktopApp);
+            var interestingSessions = _sessionManager.GetClientsByType(LantavoClientTypes.Native);
 
             lock (_registeredSessionInfos)
             {
