@@ -5,6 +5,7 @@ using System.Collections.Specialized;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
+using System.Text;
 using System.Threading;
 using De.DorraRo;
 using De.DorraRo.Model;
@@ -80,9 +81,8 @@ namespace De.Lantavo.Tests.Server
                     string message;
                     Assert.True(sink.Messages.TryTake(out message, TimeSpan.FromSeconds(30)));
                     Assert.Contains("Subject: Job created", message);
-                    Assert.Contains("Meter Report", message);
-                    Assert.Contains(".pdf", message);
-                    Assert.Contains("accountingtiers.csv", message);
+                    Assert.StartsWith("%PDF", Encoding.ASCII.GetString(Attachment(message, ".pdf")));
+                    Assert.StartsWith("Tier,2026-11", Encoding.UTF8.GetString(Attachment(message, "accountingtiers.csv")).TrimStart('\uFEFF'));
                 }
             }
         }
@@ -118,6 +118,19 @@ namespace De.Lantavo.Tests.Server
                 MailboxServerContext.Answer<ILantavoListEntryProvider<LantavoAccountingTierEntry>>(call =>
                     call.MethodName == "get_ActiveListEntries" ? new ObservableCollection<LantavoAccountingTierEntry> { tier } : null),
                 new LantavoEmailSender());
+        }
+
+        /// <summary>
+        /// The content of the first base64 attachment of the message whose name ends with <paramref name="nameEnd"/>.
+        /// </summary>
+        private static byte[] Attachment(string message, string nameEnd)
+        {
+            var lines = message.Replace("\r", string.Empty).Split('\n');
+            var start = Array.FindIndex(lines, x => x.Contains("name=") && x.TrimEnd('"').EndsWith(nameEnd, StringComparison.Ordinal));
+            Assert.True(start >= 0, "no attachment " + nameEnd);
+            var body = Array.FindIndex(lines, start, x => x.Length == 0) + 1;
+            var content = string.Concat(lines.Skip(body).TakeWhile(x => x.Length > 0 && !x.StartsWith("--", StringComparison.Ordinal)));
+            return Convert.FromBase64String(content);
         }
 
         private static System.Runtime.Remoting.Messaging.IMethodCallMessage WaitForCallback(MailboxServerContext context, string methodName)
