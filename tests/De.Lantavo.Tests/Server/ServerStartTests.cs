@@ -74,8 +74,10 @@ namespace De.Lantavo.Tests.Server
                     clientChannel.ServiceLogOn(Guid.NewGuid(), LantavoClientTypes.RichClient);
                     Assert.Contains(clientChannel.ServiceGetPrintServiceInfos(), x => x.ClientId == printServiceId);
 
-                    // Log-off closes the print service's session; the server then drops it.
+                    // Log-off ends the print service's session: the server closes its side and the client lets its
+                    // channel go; the server then drops the session.
                     printServiceChannel.ServiceLogOff();
+                    ((ICommunicationObject)printServiceChannel).Abort();
                     var stopwatch = Stopwatch.StartNew();
                     while (clientChannel.ServiceGetPrintServiceInfos().Any(x => x.ClientId == printServiceId) && stopwatch.Elapsed < TimeSpan.FromSeconds(10))
                     {
