@@ -2,6 +2,8 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.ServiceModel;
 using System.Threading;
 using De.DorraRo;
@@ -41,9 +43,32 @@ namespace De.Lantavo.Tests.Server
             }
         }
 
+        /// <summary>
+        /// Waits until no other server holds the service port (servers of other test runs on this machine).
+        /// </summary>
+        private static void WaitForFreePort()
+        {
+            var stopwatch = Stopwatch.StartNew();
+            while (stopwatch.Elapsed < TimeSpan.FromMinutes(3))
+            {
+                var listener = new TcpListener(IPAddress.Any, 9888);
+                try
+                {
+                    listener.Start();
+                    listener.Stop();
+                    return;
+                }
+                catch (SocketException)
+                {
+                    Thread.Sleep(1000);
+                }
+            }
+        }
+
         [Fact]
         public void ClientLogsOnGetsTheVersionClaimAndLogsOff()
         {
+            WaitForFreePort();
             var dataDirectory = Path.Combine(Path.GetTempPath(), "lantavo-server-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dataDirectory);
             var configurationFile = Path.Combine(dataDirectory, "server.config");
