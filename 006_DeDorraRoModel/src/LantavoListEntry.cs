@@ -158,12 +158,13 @@ namespace De.DorraRo.Model
         }
 
         /// <summary>
-        /// System entries go into the system file of their list, all others into the user file.
+        /// System entries (and the mailboxes the server presets, tagged <see cref="LantavoTagType.Preset"/>) go into
+        /// the system file of their list, all others into the user file.
         /// </summary>
         [XmlIgnore]
         public LantavoClassificationType Classification
         {
-            get { return this.TagType == LantavoTagType.System ? LantavoClassificationType.System : LantavoClassificationType.User; }
+            get { return this.TagType == LantavoTagType.System || this.TagType == LantavoTagType.Preset ? LantavoClassificationType.System : LantavoClassificationType.User; }
         }
 
         [XmlIgnore]

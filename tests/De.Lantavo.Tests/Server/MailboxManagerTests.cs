@@ -90,5 +90,24 @@ namespace De.Lantavo.Tests.Server
                 Assert.Equal(2, response.Counter);
             }
         }
+
+        [Fact]
+        public void SystemMailboxesOfAnOnlineServerAreTheSameAfterARestart()
+        {
+            using (var context = new MailboxServerContext())
+            {
+                for (var start = 0; start < 2; start++)
+                {
+                    using (var manager = new MidaNorManager(context.SessionManager, context.SettingManager, context.FileTransferManager, context.CallbackManager))
+                    {
+                        manager.Initialize();
+                        Assert.Equal(new[] { "1 Service", "2 Sample Images", "3 Photo Sample Images", "4 Scans" },
+                            manager.Presets.Select(x => x.Id + " " + x.DisplayName).OrderBy(x => x).ToArray());
+                    }
+                }
+
+                Assert.Equal(4, Directory.GetDirectories(context.ServerSetting.MailboxDirectory).Length);
+            }
+        }
 }
 }
