@@ -507,7 +507,7 @@ namespace De.Lantavo.Server.Logic
 			if (affectedJobObjectSubsetsCount > 0)
 			{
 				InformPendingJobsChange();
-				OnPendingJobsQueueStatusChanged();
+				OnPendingJobsWaitingReasonsChanged();
 			}
 		}
 
@@ -584,7 +584,7 @@ namespace De.Lantavo.Server.Logic
 			if (affectedJobObjectSubsetsCount > 0)
 			{
 				InformPendingJobsChange();
-				OnPendingJobsQueueStatusChanged();
+				OnPendingJobsWaitingReasonsChanged();
 			}
 		}
     }

@@ -472,7 +472,7 @@ namespace De.Lantavo.Server.Logic
                 if (jobItemSubsetsChanged > 0)
                 {
                     InformPendingJobsChange();
-                    OnPendingJobsQueueStatusChanged();
+                    OnPendingJobsWaitingReasonsChanged();
                 }
             }
             catch (Exception ex)
@@ -512,7 +512,7 @@ namespace De.Lantavo.Server.Logic
                     if (jobItemSubsetChanged > 0)
                     {
                         InformPendingJobsChange();
-                        OnPendingJobsQueueStatusChanged();
+                        OnPendingJobsWaitingReasonsChanged();
                     }
                 }
             }

@@ -239,7 +239,7 @@ namespace De.Lantavo.Server.Logic
             if (adjustCount > 0)
             {
                 InformPendingJobsChange();
-                OnPendingJobsQueueStatusChanged();
+                OnPendingJobsWaitingReasonsChanged();
             }
         }
 
@@ -337,7 +337,7 @@ namespace De.Lantavo.Server.Logic
             if (adjustCount > 0)
             {
                 InformPendingJobsChange();
-                OnPendingJobsQueueStatusChanged();
+                OnPendingJobsWaitingReasonsChanged();
             }
         }
     }
