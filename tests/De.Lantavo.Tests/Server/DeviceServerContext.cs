@@ -15,12 +15,22 @@ namespace De.Lantavo.Tests.Server
     /// <summary>
     /// The server's printer and media managers as the host manager starts them (printer modules, target manager, tags,
     /// media storage and media manager), on a temporary data folder whose static printer folder holds one printer model
-    /// (template 1, media group 7) with one medium.
+    /// (template 1, media group 7) with one medium (tagged with a media tag, its print mode with a print-mode tag).
     /// </summary>
     public sealed class DeviceServerContext : IDisposable
     {
         public const int MediaGroupId = 7;
         public const long MediumId = 1;
+
+        /// <summary>
+        /// The system media tag the medium carries.
+        /// </summary>
+        public const int MediaTagId = 3;
+
+        /// <summary>
+        /// The print-mode tag (one of the server's default print-mode tags) its print mode carries.
+        /// </summary>
+        public const int PrintModeTagId = 2;
 
         public DeviceServerContext()
         {
@@ -51,7 +61,7 @@ namespace De.Lantavo.Tests.Server
                 DisplayName = "Paper",
                 Creator = LantavoMediaCreator.Printer,
                 UserTags = new List<int>(),
-                SystemTags = new List<int>(),
+                SystemTags = new List<int> { MediaTagId },
                 MediaInfoVersions = new Collection<LantavoMediaInfoVersion>
                 {
                     new LantavoMediaInfoVersion
@@ -70,7 +80,7 @@ namespace De.Lantavo.Tests.Server
                                     {
                                         Id = 1,
                                         DisplayName = "Normal",
-                                        SystemTags = new List<int>(),
+                                        SystemTags = new List<int> { PrintModeTagId },
                                         UserTags = new List<int>(),
                                         PrintModeVersions = new Collection<LantavoPrintModeVersion> { new LantavoPrintModeVersion { Id = 1, PrinterParams = "<p/>" } }
                                     }

@@ -1,7 +1,9 @@
 using System.IO;
 using System.Threading;
 using System.Linq;
+using De.DorraRo;
 using De.DorraRo.Model;
+using De.Lantavo.Server.Logic;
 using Xunit;
 
 namespace De.Lantavo.Tests.Server
@@ -33,6 +35,28 @@ namespace De.Lantavo.Tests.Server
                 var renamed = media.GetMediaInfo(new LantavoMediaIdentifier { MediaGroupId = DeviceServerContext.MediaGroupId, MediaId = cloneId, MediaVersionId = 1 });
                 Assert.Equal("Our paper", renamed.DisplayName);
                 Assert.Equal("Paper", media.GetMediaInfoSubsetsByMediaGroupId(DeviceServerContext.MediaGroupId).Single(x => x.Identifier.MediaId == DeviceServerContext.MediumId).DisplayName);
+            }
+        }
+
+        [Fact]
+        public void JobAreaChoosingMediumAndPrintModeByTagGetsTheTaggedOnes()
+        {
+            using (var context = new DeviceServerContext())
+            {
+                var jobArea = new LantavoJobArea
+                {
+                    MediaIdentifier = new LantavoMediaIdentifier { TagType = LantavoTagType.SystemTag, TagId = DeviceServerContext.MediaTagId },
+                    PrintModeIdentifier = new LantavoPrintModeIdentifier { PrintModeId = -1, TagType = LantavoTagType.SystemTag, TagId = DeviceServerContext.PrintModeTagId },
+                    UsedMediaIdentifier = new LantavoMediaIdentifier(),
+                    UsedPrintModeIdentifier = new LantavoPrintModeIdentifier()
+                };
+
+                new LantavoDefaultClusterJobTargeting().ResolveMediaAndPrintModeIdentifier(jobArea, context.MediaManager.GetMediaInfoSubsetsByMediaGroupId(DeviceServerContext.MediaGroupId));
+
+                Assert.Equal(DeviceServerContext.MediumId, jobArea.UsedMediaIdentifier.MediaId);
+                Assert.Equal(DeviceServerContext.MediaGroupId, jobArea.UsedMediaIdentifier.MediaGroupId);
+                Assert.Equal(1, jobArea.UsedPrintModeIdentifier.PrintModeId);
+                Assert.Equal(1, jobArea.UsedPrintModeIdentifier.PrintModeVersionId);
             }
         }
     }
