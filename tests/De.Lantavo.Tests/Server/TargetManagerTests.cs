@@ -60,7 +60,7 @@ namespace De.Lantavo.Tests.Server
 
                 targets.ResetHostPrinterCounter(LantavoHostPrinterCounterReset.SetToZero);
 
-                Assert.Single(Directory.GetFiles(context.ServerSetting.PrinterDirectory, "*.ctr").Where(x => Path.GetFileName(x) != "hostprinter.ctr"));
+                Assert.Single(Directory.GetFiles(context.ServerSetting.PrinterDirectory, "*.ctr"), x => Path.GetFileName(x) != "hostprinter.ctr");
                 var counter = LantavoXmlManager.DeserializeFrom<LantavoOpenApiCounters>(Path.Combine(context.ServerSetting.PrinterDirectory, "hostprinter.ctr"));
                 Assert.Equal(42, counter.TotalCounter);
             }
