@@ -15,7 +15,7 @@ namespace De.Lantavo.Tests.Server
     /// <summary>
     /// The server's printer and media managers as the host manager starts them (printer modules, target manager, tags,
     /// media storage and media manager), on a temporary data folder whose static printer folder holds one printer model
-    /// (template 1, media group 7) with one medium (tagged with a media tag, its print mode with a print-mode tag).
+    /// (template 1, media group 7) with one medium and a media template of its type (tagged with a media tag, its print mode with a print-mode tag).
     /// </summary>
     public sealed class DeviceServerContext : IDisposable
     {
@@ -91,6 +91,10 @@ namespace De.Lantavo.Tests.Server
                 }
             };
             File.WriteAllText(Path.Combine(this.MediaDirectory, "paper.xml"), this.PrinterModuleManager.GetPrinterMediaManager(MediaGroupId).SerializeMediaInfo(medium));
+            // The same medium, as the media template of its type, in the template folder.
+            medium.MediaId = 50;
+            medium.DisplayName = "Paper template";
+            File.WriteAllText(Path.Combine(modelDirectory, "MediaTemplates", "paper.xml"), this.PrinterModuleManager.GetPrinterMediaManager(MediaGroupId).SerializeMediaInfo(medium));
 
             this.ServerSetting = new LantavoServerSetting
             {

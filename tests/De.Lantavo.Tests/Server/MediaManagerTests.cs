@@ -11,6 +11,7 @@ namespace De.Lantavo.Tests.Server
     /// <summary>
     /// The media of a printer model are read from its media folder; a user clones and renames a medium.
     /// </summary>
+    [Collection(DeviceServerCollection.Name)]
     public class MediaManagerTests
     {
         [Fact]
@@ -57,6 +58,23 @@ namespace De.Lantavo.Tests.Server
                 Assert.Equal(DeviceServerContext.MediaGroupId, jobArea.UsedMediaIdentifier.MediaGroupId);
                 Assert.Equal(1, jobArea.UsedPrintModeIdentifier.PrintModeId);
                 Assert.Equal(1, jobArea.UsedPrintModeIdentifier.PrintModeVersionId);
+            }
+        }
+
+        [Fact]
+        public void MediumIsMadeFromTheTemplateOfItsType()
+        {
+            using (var context = new DeviceServerContext())
+            {
+                var printerId = context.TargetManager.AddTarget(context.TargetManager.AvailablePrinterInfos.Single().ToInstalledPrinter());
+
+                var newId = context.MediaManager.CloneMediaByTemplate(printerId, "Paper", "Plain", "Banner paper", false);
+
+                var created = context.MediaManager.GetMediaInfoSubsetsByTargetId(printerId).Single(x => x.Identifier.MediaId == newId);
+                Assert.Equal("Banner paper", created.DisplayName);
+                Assert.Equal("Paper", created.MediaType.MediaTypeParameter);
+                Assert.Equal(LantavoMediaCreator.User, created.Creator);
+                Assert.True(SpinWait.SpinUntil(() => Directory.GetFiles(context.MediaDirectory).Length == 2, 30000));
             }
         }
     }

@@ -11,6 +11,7 @@ namespace De.Lantavo.Tests.Server
     /// Printers are installed from the printer models of the static printer folder, kept as files in the printer
     /// folder and given to the clients as copies.
     /// </summary>
+    [Collection(DeviceServerCollection.Name)]
     public class TargetManagerTests
     {
         [Fact]
