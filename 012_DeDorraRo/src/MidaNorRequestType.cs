@@ -20,10 +20,11 @@ namespace De.DorraRo
         Upload,
         /// <summary>The same as <see cref="Upload"/> (both spellings are used).</summary>
         FileUpload = Upload,
-        [EnumMember]
-        Copy,
-        /// <summary>The same as <see cref="Copy"/> (both spellings are used).</summary>
-        CopyFile = Copy,
+        /// <summary>A copy into the server (a client's file into the file pool, with its file interaction) runs as a
+        /// <see cref="Download"/> from its source.</summary>
+        Copy = Download,
+        /// <summary>A file copied into a mailbox runs as an <see cref="Upload"/> into it.</summary>
+        CopyFile = Upload,
         [EnumMember]
         TestConnection,
         [EnumMember]
