@@ -334,6 +334,7 @@ namespace De.Lantavo.Server.Logic
                     if (_sessionManager != null)
                     {
                         _sessionManager.ClientLogOff -= SessionManager_ClientLogOff;
+                        _sessionManager.ClientLogOn -= SessionManager_ClientLogOn;
                     }
                     if (_serverSetting!=null)
                     {
@@ -349,6 +350,7 @@ namespace De.Lantavo.Server.Logic
                         _pendingJobs.CollectionChanged -= PendingJobs_CollectionChanged;
                     }
 
+                    _jobTicketImportTimer?.Dispose();
                     if (_initializationThreadTimer != null)
                     {
                         // Fields are set to null after disposal so no later code in this class
