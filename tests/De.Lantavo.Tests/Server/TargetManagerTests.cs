@@ -11,6 +11,7 @@ namespace De.Lantavo.Tests.Server
     /// Printers are installed from the printer models of the static printer folder, kept as files in the printer
     /// folder and given to the clients as copies.
     /// </summary>
+    [Collection(DeviceServerCollection.Name)]
     public class TargetManagerTests
     {
         [Fact]
@@ -60,7 +61,7 @@ namespace De.Lantavo.Tests.Server
 
                 targets.ResetHostPrinterCounter(LantavoHostPrinterCounterReset.SetToZero);
 
-                Assert.Single(Directory.GetFiles(context.ServerSetting.PrinterDirectory, "*.ctr").Where(x => Path.GetFileName(x) != "hostprinter.ctr"));
+                Assert.Single(Directory.GetFiles(context.ServerSetting.PrinterDirectory, "*.ctr"), x => Path.GetFileName(x) != "hostprinter.ctr");
                 var counter = LantavoXmlManager.DeserializeFrom<LantavoOpenApiCounters>(Path.Combine(context.ServerSetting.PrinterDirectory, "hostprinter.ctr"));
                 Assert.Equal(42, counter.TotalCounter);
             }
