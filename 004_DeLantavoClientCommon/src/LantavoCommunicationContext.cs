@@ -110,9 +110,7 @@ namespace De.Lantavo.Client.Common
         return;
       }
 
-      // Callbacks are handled on worker threads and may arrive while a service call waits.
       _channelFactory = new DuplexChannelFactory<ILantavoService>(new InstanceContext(_serviceCallback), binding, new EndpointAddress(address));
-      _channelFactory.Endpoint.Behaviors.Add(new CallbackBehaviorAttribute { UseSynchronizationContext = false, ConcurrencyMode = ConcurrencyMode.Multiple });
       _service = _channelFactory.CreateChannel();
 
       var channel = CommunicationChannel;

@@ -732,7 +732,8 @@ namespace De.Lantavo.Client.Common
                                                  || ClientType.HasFlag(LantavoClientTypes.Installer);
 
             _programVersion = GetType().Assembly.GetName().Version.ToString();
-            _deploymentHost = DetermineClickOnceDeploymentHost();
+            // ClickOnce deployments (System.Deployment) exist on Windows only.
+            _deploymentHost = LantavoNewTools.IsWindows() ? DetermineClickOnceDeploymentHost() : null;
         }
 
         [LantavoTraceEntryExit]

@@ -36,7 +36,11 @@ namespace De.Lantavo.Client.Common
                                   Security = { Mode = (setting.UseSecuredConnection ? SecurityMode.Transport : SecurityMode.None) }
                               };
             binding.Security.Transport.ClientCredentialType = TcpClientCredentialType.None;
-            binding.ReliableSession.InactivityTimeout = TwoMinuteInactivityTimeout;
+            // Mono's binding has no reliable session object (reliable sessions are off on both sides).
+            if (binding.ReliableSession != null)
+            {
+                binding.ReliableSession.InactivityTimeout = TwoMinuteInactivityTimeout;
+            }
 
             return binding;
         }
