@@ -44,9 +44,16 @@ namespace De.Lantavo.Tests.Client
 
         public void Dispose()
         {
+            // The server's domain stays loaded: unloading a domain whose threads (host, engine pipes) are still
+            // ending can bring down the test process under Mono.
             _server.Shutdown();
-            AppDomain.Unload(_serverDomain);
-            Directory.Delete(_dataDirectory, true);
+            try
+            {
+                Directory.Delete(_dataDirectory, true);
+            }
+            catch (IOException)
+            {
+            }
         }
 
         /// <summary>
