@@ -387,7 +387,7 @@ namespace De.Lantavo.Client.RichClient.Views
                 }
                 catch (InvalidOperationException exception)
                 {
-                    LantavoTracer.TraceException(LantavoTraceLevels.Information, exception);
+                    LantavoTracer.TraceException(LantavoTraceLevels.Info, exception);
                 }
               
                 // Page sort criteria are tried first; a field that maps to none falls through to
@@ -415,7 +415,7 @@ namespace De.Lantavo.Client.RichClient.Views
                     }
                     catch (InvalidOperationException exception)
                     {
-                        LantavoTracer.TraceException(LantavoTraceLevels.Information, exception);
+                        LantavoTracer.TraceException(LantavoTraceLevels.Info, exception);
                     }
 
                     if (sortFilesBy == LantavoSortFilesBy.None)
