@@ -13,7 +13,6 @@ namespace De.Lantavo.Tests.Offline
     /// The client's offline server manager runs the offline server (ElroNex) in a second application domain whose settings
     /// file names a temporary data folder, where the offline server keeps its SQLite database.
     /// </summary>
-    [Collection(AccountingDatabaseCollection.Name)]
     public class OfflineServerTests
     {
         // Mono listens on a net.pipe address through a Unix socket of this name in the temporary folder.
