@@ -92,10 +92,20 @@ namespace De.Lantavo.Server
         }
 
         /// <summary>
-        /// The file is on the server already; it is copied to the target of the request if one is given.
+        /// A file of the server is copied to the target of the request; a client's file (not on the server) is sent by
+        /// the client through its file interaction into the target, and the download ends when it is saved.
         /// </summary>
         public void DownloadFile(MidaNorRequest mailboxRequest, Guid? interactionId, Action<bool> callbackProcessTransferNeeded)
         {
+            if (!File.Exists(mailboxRequest.SourceMailboxObject.FullPath) && interactionId.HasValue && this._fileTransferManager != null)
+            {
+                this._fileTransferManager.HandleInitiateSaveFile(interactionId.Value, null, mailboxRequest.TargetMailboxObject.FullPath,
+                    mailboxRequest.SourceMailboxObject.Size,
+                    saved => this.DownloadFinished?.Invoke(this, new LantavoDownloadFinishedEventArgs(mailboxRequest, saved)));
+                callbackProcessTransferNeeded?.Invoke(true);
+                return;
+            }
+
             var successful = this.CopyFile(mailboxRequest);
             callbackProcessTransferNeeded?.Invoke(false);
             this.DownloadFinished?.Invoke(this, new LantavoDownloadFinishedEventArgs(mailboxRequest, successful));
