@@ -103,9 +103,9 @@ namespace De.Lantavo.Tests.Server
             var container = _manager.AuthenticateUser(new LantavoCredential { Identifier = "Carol", Password = "c4rol" }, session);
 
             var features = container.Claims.Where(x => x.ClaimType == "http://www.vendor.example/claims/allowedfeature").Select(x => (string)x.Resource).ToList();
-            Assert.Contains("UserAdmin", features);
-            Assert.DoesNotContain("Pdf", features);
-            Assert.DoesNotContain("Hpgl", features);
+            // Nothing is licensed, so no feature of the user's roles passes the licence check.
+            Assert.NotEmpty(container.User.GetFeatures());
+            Assert.Empty(features);
             Assert.Contains(container.Claims, x => x.ClaimType == LantavoClaim.AuthenticationClaimType);
         }
     }
