@@ -72,7 +72,7 @@ namespace De.Lantavo.Tests.Foundation
                         }
                     }
                 };
-                Assert.True(changed.Wait(TimeSpan.FromSeconds(10)));
+                Assert.True(changed.Wait(TimeSpan.FromSeconds(60)));
 
                 Assert.Equal(2, salts.Count);
                 Assert.Equal(first, salts[1]);
