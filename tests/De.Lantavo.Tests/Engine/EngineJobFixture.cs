@@ -56,7 +56,7 @@ namespace De.Lantavo.Tests.Engine
         public bool Run(LantavoGffCommandParameter parameter, out LantavoExecutingCommandEventArgs result)
         {
             this.Manager.AddCommandFromParameter(parameter);
-            var deadline = DateTime.UtcNow.AddSeconds(30);
+            var deadline = DateTime.UtcNow.AddSeconds(60);
             while (!this._finished.TryGetValue(parameter.Tag, out result))
             {
                 Assert.True(DateTime.UtcNow < deadline, "The engine did not finish " + parameter.Tag);

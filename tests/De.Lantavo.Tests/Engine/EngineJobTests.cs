@@ -171,7 +171,7 @@ namespace De.Lantavo.Tests.Engine
         [Fact]
         public void InterruptFromTheProgressHandlerStopsTheEngineCall()
         {
-            var printObject = this.PrintObject(this._engine.CreatePng("interrupt.tif", 2000, 1000, 100));
+            var printObject = this.PrintObject(this._engine.CreatePng("interrupt.tif", 8000, 4000, 100));
             string output = Path.Combine(this._engine.Folder, "interrupt.pgf");
             var parameter = new LantavoGffCommandParameterDither(LantavoGffCommandPriority.Normal, printObject, output, new LantavoIccContainer(), "interrupt",
                 (s, e) => e.DoInterrupt = true);

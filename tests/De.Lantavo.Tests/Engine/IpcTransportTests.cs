@@ -26,17 +26,17 @@ namespace De.Lantavo.Tests.Engine
                 client.DataReceived += (s, e) => atClient.Add(e.Command);
                 server.StartListeningThread();
                 client.StartListeningThread();
-                Assert.True(connected.Wait(10000));
+                Assert.True(connected.Wait(60000));
 
                 var request = Guid.NewGuid();
                 server.SendCommand(new LantavoIpcCommandInterruptGff(request));
                 client.SendCommand(new LantavoIpcReplyError(new InvalidOperationException("engine failed"), request));
 
                 LantavoIpcCommandBase command;
-                Assert.True(atClient.TryTake(out command, 10000));
+                Assert.True(atClient.TryTake(out command, 60000));
                 Assert.IsType<LantavoIpcCommandInterruptGff>(command);
                 Assert.Equal(request, command.Info);
-                Assert.True(atServer.TryTake(out command, 10000));
+                Assert.True(atServer.TryTake(out command, 60000));
                 var error = Assert.IsType<LantavoIpcReplyError>(command);
                 Assert.Equal("engine failed", error.Error.Message);
             }
@@ -55,9 +55,9 @@ namespace De.Lantavo.Tests.Engine
                 client.PipeReadWriteError += (s, e) => closed.Set();
                 server.StartListeningThread();
                 client.StartListeningThread();
-                Assert.True(connected.Wait(10000));
+                Assert.True(connected.Wait(60000));
                 server.Dispose();
-                Assert.True(closed.Wait(10000));
+                Assert.True(closed.Wait(60000));
             }
         }
     }

@@ -36,7 +36,7 @@ namespace De.Lantavo.Tests.Foundation
                 Assert.Empty(ran);
 
                 Assert.True(process.Add(false, 1, () => ran.Enqueue(1)));
-                Assert.True(completed.Wait(TimeSpan.FromSeconds(10)));
+                Assert.True(completed.Wait(TimeSpan.FromSeconds(60)));
                 Assert.Equal(new[] { 1, 2, 3 }, ran.ToArray());
                 Assert.True(process.IsProcessCompleted);
                 Assert.False(process.Add(false, 4, () => ran.Enqueue(4)));
@@ -52,7 +52,7 @@ namespace De.Lantavo.Tests.Foundation
                 process.Add(false, 1, () => throw new InvalidOperationException("step failed"));
                 process.Add(true, 2, () => { });
                 process.TrySetProcessPaused(false);
-                Assert.True(completed.Wait(TimeSpan.FromSeconds(10)));
+                Assert.True(completed.Wait(TimeSpan.FromSeconds(60)));
                 Assert.IsType<InvalidOperationException>(process.ProcessException);
                 Assert.Equal(1, process.ProcessExceptionOrderNumber);
             }

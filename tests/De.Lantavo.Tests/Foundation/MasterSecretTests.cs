@@ -53,7 +53,7 @@ namespace De.Lantavo.Tests.Foundation
         public void ANewSessionSaltComesFirstAndThePreviousStaysValid()
         {
             using (var changed = new ManualResetEventSlim())
-            using (var sessionSalt = new LantavoPeriodicChangingSessionSalt(_dataDirectory, TimeSpan.FromSeconds(1), new LantavoStandardSaltGenerator()))
+            using (var sessionSalt = new LantavoPeriodicChangingSessionSalt(_dataDirectory, TimeSpan.FromSeconds(5), new LantavoStandardSaltGenerator()))
             {
                 var first = sessionSalt.GetActualSalt();
                 List<byte[]> salts = null;

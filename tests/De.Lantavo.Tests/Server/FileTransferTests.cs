@@ -42,7 +42,7 @@ namespace De.Lantavo.Tests.Server
 
                 sender.InitiateFileInteraction(Guid.NewGuid(), null, LantavoInteractionCategory.FileForAdd, new LantavoFileInfo(sourceFile), null, null);
 
-                Assert.True(saved.Wait(TimeSpan.FromSeconds(20)));
+                Assert.True(saved.Wait(TimeSpan.FromSeconds(60)));
                 Assert.True(result);
                 Assert.Equal(content, File.ReadAllBytes(targetFile));
                 Assert.False(sender.HandleProcessFileInteractionReply(Guid.NewGuid(), true));

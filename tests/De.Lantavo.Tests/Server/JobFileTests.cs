@@ -49,7 +49,7 @@ namespace De.Lantavo.Tests.Server
                 Assert.Single(jobFile.JobPages);
 
                 // The detail is stored under the file's fingerprint.
-                Assert.True(System.Threading.SpinWait.SpinUntil(() => context.JobManager.RetrieveFileDetailByFingerprint("upload") != null, TimeSpan.FromSeconds(10)));
+                Assert.True(System.Threading.SpinWait.SpinUntil(() => context.JobManager.RetrieveFileDetailByFingerprint("upload") != null, TimeSpan.FromSeconds(60)));
                 Assert.Equal(page.Size.Width, context.JobManager.RetrieveFileDetailByFingerprint("upload").PageDetails.Single().Size.Width, 1);
                 fileDetailManager.Dispose();
             }

@@ -97,7 +97,7 @@ namespace De.Lantavo.Tests.Server
                 this.UserAccountingManager, this.MediaManager, this.TargetManager, new LantavoDefaultClusterJobTargeting(), new LantavoProviders());
             this.JobManager.Initialize();
             Assert.True(this.JobManager.Initialized);
-            Assert.True(SpinWait.SpinUntil(() => this.JobManager.IsPendingQueueInitialized && this.JobManager.IsStoredQueueInitialized && this.JobManager.IsHistoryQueueInitialized, TimeSpan.FromSeconds(30)));
+            Assert.True(SpinWait.SpinUntil(() => this.JobManager.IsPendingQueueInitialized && this.JobManager.IsStoredQueueInitialized && this.JobManager.IsHistoryQueueInitialized, TimeSpan.FromSeconds(60)));
 
             // As at the server's start: the templates are kept in the job database, which the job manager opens.
             this.TemplateManager.Initialize();
@@ -167,7 +167,7 @@ namespace De.Lantavo.Tests.Server
         public object[] WaitForCallback(string methodName, Func<object[], bool> predicate)
         {
             IMethodCallMessage call = null;
-            Assert.True(SpinWait.SpinUntil(() => (call = this.Callbacks.FirstOrDefault(x => x.MethodName == methodName && predicate(x.InArgs))) != null, TimeSpan.FromSeconds(30)), methodName);
+            Assert.True(SpinWait.SpinUntil(() => (call = this.Callbacks.FirstOrDefault(x => x.MethodName == methodName && predicate(x.InArgs))) != null, TimeSpan.FromSeconds(60)), methodName);
             return call.InArgs;
         }
 

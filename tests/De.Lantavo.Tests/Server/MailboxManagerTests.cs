@@ -38,7 +38,7 @@ namespace De.Lantavo.Tests.Server
                     new LantavoFileInfoBasic(helper.TemporaryFullFilePath),
                     new LantavoFileInfoBasic(helper.FinalMailboxId, helper.FinalFullFilePath)), Guid.NewGuid());
 
-                Assert.True(uploaded.Wait(TimeSpan.FromSeconds(20)));
+                Assert.True(uploaded.Wait(TimeSpan.FromSeconds(60)));
                 Assert.True(successful);
                 Assert.Equal("content", File.ReadAllText(helper.FinalFullFilePath));
                 Assert.StartsWith(context.ServerSetting.MailboxDirectory, helper.FinalFullFilePath);

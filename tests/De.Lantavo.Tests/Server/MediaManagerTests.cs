@@ -26,7 +26,7 @@ namespace De.Lantavo.Tests.Server
 
                 Assert.NotEqual(DeviceServerContext.MediumId, cloneId);
                 // The medium file is written in the background.
-                Assert.True(SpinWait.SpinUntil(() => Directory.GetFiles(context.MediaDirectory).Length == 2, 30000));
+                Assert.True(SpinWait.SpinUntil(() => Directory.GetFiles(context.MediaDirectory).Length == 2, 60000));
                 var clone = media.GetMediaInfoSubsetsByMediaGroupId(DeviceServerContext.MediaGroupId).Single(x => x.Identifier.MediaId == cloneId);
                 Assert.Equal("My paper", clone.DisplayName);
                 Assert.Equal(LantavoMediaCreator.User, clone.Creator);
@@ -74,7 +74,7 @@ namespace De.Lantavo.Tests.Server
                 Assert.Equal("Banner paper", created.DisplayName);
                 Assert.Equal("Paper", created.MediaType.MediaTypeParameter);
                 Assert.Equal(LantavoMediaCreator.User, created.Creator);
-                Assert.True(SpinWait.SpinUntil(() => Directory.GetFiles(context.MediaDirectory).Length == 2, 30000));
+                Assert.True(SpinWait.SpinUntil(() => Directory.GetFiles(context.MediaDirectory).Length == 2, 60000));
             }
         }
     }

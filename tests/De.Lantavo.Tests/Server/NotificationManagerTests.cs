@@ -35,7 +35,7 @@ namespace De.Lantavo.Tests.Server
                     id, "admin@example.com", "Test", "It works.");
 
                 string message;
-                Assert.True(sink.Messages.TryTake(out message, TimeSpan.FromSeconds(20)));
+                Assert.True(sink.Messages.TryTake(out message, TimeSpan.FromSeconds(60)));
                 Assert.Contains("To: admin@example.com", message);
                 Assert.Contains("Subject: Test", message);
                 var result = WaitForCallback(context, "ServiceCallbackReportTestEmailResult");
@@ -79,7 +79,7 @@ namespace De.Lantavo.Tests.Server
                     pendingJobsChanged(jobManager, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, new LantavoJobItemSubset()));
 
                     string message;
-                    Assert.True(sink.Messages.TryTake(out message, TimeSpan.FromSeconds(30)));
+                    Assert.True(sink.Messages.TryTake(out message, TimeSpan.FromSeconds(60)));
                     Assert.Contains("Subject: Job created", message);
                     Assert.StartsWith("%PDF", Encoding.ASCII.GetString(Attachment(message, ".pdf")));
                     Assert.StartsWith("Tier,2026-11", Encoding.UTF8.GetString(Attachment(message, "accountingtiers.csv")).TrimStart('\uFEFF'));

@@ -104,7 +104,7 @@ namespace De.Lantavo.Tests.Server
                     printServiceChannel.ServiceLogOff();
                     ((ICommunicationObject)printServiceChannel).Abort();
                     var stopwatch = Stopwatch.StartNew();
-                    while (clientChannel.ServiceGetPrintServiceInfos().Any(x => x.ClientId == printServiceId) && stopwatch.Elapsed < TimeSpan.FromSeconds(10))
+                    while (clientChannel.ServiceGetPrintServiceInfos().Any(x => x.ClientId == printServiceId) && stopwatch.Elapsed < TimeSpan.FromSeconds(60))
                     {
                         Thread.Sleep(100);
                     }

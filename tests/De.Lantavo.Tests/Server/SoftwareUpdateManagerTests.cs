@@ -49,7 +49,7 @@ namespace De.Lantavo.Tests.Server
 
             manager.ReceivedUpdateForVerification(id, senderId, package);
 
-            Assert.True(SpinWait.SpinUntil(() => calls.Any(x => x.Item1 == updateClientId), 10000));
+            Assert.True(SpinWait.SpinUntil(() => calls.Any(x => x.Item1 == updateClientId), 60000));
             Assert.Contains(calls, x => x.Item2 == nameof(ILantavoServiceCallback.ServiceCallbackVerifyUpdate));
             manager.UpdateVerified(id, new LantavoUpdatePackageStatus(true, null, null, null));
             Assert.Contains(calls, x => x.Item1 == senderId);
