@@ -4,7 +4,7 @@ namespace De.DorraRo.Model
     using System.Runtime.Serialization;
 
     /// <summary>
-    /// Kind of paper feeder of a printer.
+    /// Kind of paper feeder of a printer. As a job area's request, None (also named Auto) asks for no kind: any feeder serves.
     /// </summary>
     [DataContract]
     public enum LantavoFeederType
@@ -12,8 +12,7 @@ namespace De.DorraRo.Model
         [EnumMember]
         None = 0,
 
-        [EnumMember]
-        Auto = 1,
+        Auto = None,
 
         [EnumMember]
         Automatic = 2,

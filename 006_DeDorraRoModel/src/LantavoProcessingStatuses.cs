@@ -4,7 +4,7 @@ namespace De.DorraRo.Model
     using System.Runtime.Serialization;
 
     /// <summary>
-    /// Processing states of job objects (and scan states of job files). A job's status is the union of its objects' states. Names that mean the same state share one value: a submitted object waiting to be printed is Waiting (also named Queued, WaitPrint).
+    /// Processing states of job objects (and scan states of job files). A job's status is the union of its objects' states. Names that mean the same state share one value: a submitted object waiting to be printed is Waiting (also named WaitPrint); taken from the queue for a printer, it is Open (also named Queued) until its print set is made; printed, it is Finished (also named Done, Successful).
     /// </summary>
     [Flags]
     [DataContract]
@@ -60,8 +60,7 @@ namespace De.DorraRo.Model
         Exported = 1L << 22,
         [EnumMember]
         Completed = 1L << 23,
-        [EnumMember]
-        Done = 1L << 24,
+        Done = Finished,
         [EnumMember]
         PartiallyDone = 1L << 25,
         [EnumMember]
@@ -80,8 +79,7 @@ namespace De.DorraRo.Model
         Aborted = 1L << 32,
         [EnumMember]
         AbortRequested = 1L << 33,
-        [EnumMember]
-        Successful = 1L << 34,
+        Successful = Finished,
         [EnumMember]
         Stopped = 1L << 35,
         [EnumMember]
@@ -133,7 +131,7 @@ namespace De.DorraRo.Model
         [EnumMember]
         AllNotCompleted = 1L << 59,
         PausedFromOpened = Paused,
-        Queued = Waiting,
+        Queued = Open,
         WaitPrint = Waiting,
         READY_FOR_PRINT = Waiting,
         FINISHED = Finished,

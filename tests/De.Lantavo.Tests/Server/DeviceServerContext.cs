@@ -32,6 +32,8 @@ namespace De.Lantavo.Tests.Server
         /// </summary>
         public const int PrintModeTagId = 2;
 
+        private static readonly object MediaCacheCreation = new object();
+
         public DeviceServerContext()
         {
             this.DataDirectory = Path.Combine(Path.GetTempPath(), "lantavo-devices-" + Guid.NewGuid().ToString("N"));
@@ -122,7 +124,11 @@ namespace De.Lantavo.Tests.Server
 
             this.TargetManager = new LantavoTargetManager(this.PrinterModuleManager, this.SessionManager, callbackManager, this.SettingManager, new LantavoProviders());
             this.TagManager = new LantavoTagManager(this.SessionManager, this.SettingManager);
-            this.MediaManager = new LantavoMediaManager(new LantavoMediaStorage(this.PrinterModuleManager), this.TargetManager, this.SessionManager, this.TagManager, this.SettingManager, this.PrinterModuleManager);
+            // The media caches read their configuration section when made: one at a time, also beside tests of other collections.
+            lock (MediaCacheCreation)
+            {
+                this.MediaManager = new LantavoMediaManager(new LantavoMediaStorage(this.PrinterModuleManager), this.TargetManager, this.SessionManager, this.TagManager, this.SettingManager, this.PrinterModuleManager);
+            }
             this.TargetManager.Initialize();
             this.TagManager.Initialize();
             this.MediaManager.Initialize(MailboxServerContext.Answer<ILantavoFileTransferManager>(call => null));

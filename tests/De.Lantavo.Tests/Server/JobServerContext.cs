@@ -22,6 +22,14 @@ namespace De.Lantavo.Tests.Server
     public sealed class JobServerContext : IDisposable
     {
         public JobServerContext()
+            : this(null, null)
+        {
+        }
+
+        /// <summary>
+        /// The job flow on the given printer and media managers (those of a <see cref="DeviceServerContext"/>).
+        /// </summary>
+        public JobServerContext(ILantavoTargetManager targetManager, ILantavoMediaManager mediaManager)
         {
             this.DataDirectory = Path.Combine(Path.GetTempPath(), "lantavo-jobs-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(this.DataDirectory);
@@ -46,6 +54,9 @@ namespace De.Lantavo.Tests.Server
                     case "get_ServerSetting": return this.ServerSetting;
                     case "get_ServerType": return LantavoServerType.Online;
                     case "get_ServerDataDirectory": return this.DataDirectory;
+                    case "get_CurrentCulture": return System.Globalization.CultureInfo.InvariantCulture;
+                    case "get_NetworkSetting": return new LantavoNetworkSetting { HostName = "controller" };
+                    case "get_ScanCounter": return new LantavoScanCounter();
                     default: return null;
                 }
             });
@@ -61,18 +72,14 @@ namespace De.Lantavo.Tests.Server
             var callback = Answer<ILantavoServiceCallback>(call =>
             {
                 this.Callbacks.Enqueue(call);
-                return null;
+                return this.CallbackAnswer?.Invoke(call);
             });
             this.CallbackManager = Answer<ILantavoCallbackManager>(call =>
             {
-                if (call.MethodName == "Execute" && call.InArgs[1] is Action<ILantavoServiceCallback> action)
-                {
-                    action(callback);
-                }
-
-                return null;
+                // Both forms: an action, and a function whose answer is returned (print services accept print sets so).
+                return call.MethodName == "Execute" && call.InArgs[1] is Delegate method ? method.DynamicInvoke(callback) : null;
             });
-            this.TargetManager = Answer<ILantavoTargetManager>(call =>
+            this.TargetManager = targetManager ?? Answer<ILantavoTargetManager>(call =>
             {
                 switch (call.MethodName)
                 {
@@ -80,7 +87,7 @@ namespace De.Lantavo.Tests.Server
                     default: return null;
                 }
             });
-            this.MediaManager = Answer<ILantavoMediaManager>(call => call.MethodName == "GetMediaInfoSubsetsByTargetId" ? new List<LantavoMediaInfoSubset>() : null);
+            this.MediaManager = mediaManager ?? Answer<ILantavoMediaManager>(call => call.MethodName == "GetMediaInfoSubsetsByTargetId" ? new List<LantavoMediaInfoSubset>() : null);
             this.UserAccountingManager = Answer<ILantavoUserAccountingManager>(call => null);
             this.ImagePresetManager = Initialized(new LantavoImagePresetManager(this.SessionManager, this.SettingManager));
             this.StampPresetManager = Initialized(new LantavoStampPresetManager(this.SessionManager, this.SettingManager, this.ImagePresetManager));
@@ -157,6 +164,9 @@ namespace De.Lantavo.Tests.Server
         public LantavoTemplateManager TemplateManager { get; }
 
         public LantavoJobManager JobManager { get; }
+
+        /// <summary> The client's answers to the server's calls (null: none). </summary>
+        public Func<IMethodCallMessage, object> CallbackAnswer { get; set; }
 
         /// <summary> The calls of the client callback, in their order. </summary>
         public ConcurrentQueue<IMethodCallMessage> Callbacks { get; } = new ConcurrentQueue<IMethodCallMessage>();
