@@ -83,6 +83,12 @@ namespace De.Lantavo.Client.RichClient
             Bind<ILantavoScannerListManager>().To<LantavoScannerListManager>().InSingletonScope();
             Bind<ILantavoScannerController>().To<LantavoScannerControllerLocal>().InSingletonScope();
             Bind<ILantavoGraphicsCoreCommandManager>().To<LantavoGraphicsCoreCommandManager>().InSingletonScope();
+            Bind<ILantavoFilterChainManager>().To<LantavoFilterChainManager>().InSingletonScope();
+            Bind<ILantavoGraphicsEngineProvider>().ToMethod(c => new LantavoClientGraphicsEngineProvider(
+                c.Kernel.Get<ILantavoGraphicsCoreCommandManager>(), c.Kernel.Get<ILantavoFileSystemFactory>(), c.Kernel.Get<ILantavoClientSettingController<IZendaZaSetting>>(),
+                c.Kernel.Get<ILantavoSettingController>(), c.Kernel.TryGet<ILantavoColorProfileProvider>(), c.Kernel.Get<ILantavoProviders>(),
+                c.Kernel.Get<ILantavoFilterChainManager>())).InSingletonScope();
+            Bind<ILantavoGraphicsEngineController>().To<LantavoGraphicsEngineController>().InSingletonScope();
             Bind<ILantavoClientMediaIccManager>().To<LantavoClientMediaIccManager>().InSingletonScope();
             Bind<ILantavoScanAccountingController>().To<LantavoScanAccountingManager>().InSingletonScope();
 

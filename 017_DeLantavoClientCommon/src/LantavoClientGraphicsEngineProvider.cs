@@ -348,7 +348,7 @@ namespace De.Lantavo.Client.Common
             // never through the tile bounds.
             if (!(pageDetail is LantavoHpglPageDetail) &&
                 LantavoPreviewSetting.EnableUpscaleDownscalePreviewMode &&
-                fileDetail.IsVector() &&
+                fileDetail.IsVector &&
                 previewSizeWithAoiAndScaling.OriginalSizeToTargetSizeRatio > 1)
                 {
                 // the target size is the original size, so the target resolution has to be doubled in order to have the scaling take effect
@@ -452,7 +452,7 @@ namespace De.Lantavo.Client.Common
             LantavoMillimeterSize aoiOffset;
 
             // stretch vector only
-            if (pageDetail is LantavoHpglPageDetail || fileDetail.IsRaster())
+            if (pageDetail is LantavoHpglPageDetail || fileDetail.IsRaster)
                 {
                 previewUsedAbsoluteRectangle = new LantavoPixelRectangle(0, 0, pixelWidth, pixelHeight);
                 previewUsedMillimeterRectangle = new LantavoMillimeterRectangle(0d, 0d, pageDetail.Size.Width, pageDetail.Size.Height);
@@ -480,7 +480,7 @@ namespace De.Lantavo.Client.Common
                     // The tiles are modified in place, so the caller's tile objects carry the
                     // doubled rectangles and halved scaling after this call.
                     if (LantavoPreviewSetting.EnableUpscaleDownscalePreviewMode &&
-                        fileDetail.IsVector() &&
+                        fileDetail.IsVector &&
                         previewSizeWithAoiAndScaling.OriginalSizeToTargetSizeRatio > 1)
                         {
                         // in case of DWFx / PDF / ... no size detection has been done, so the target size is the physical size of the paper. for better preview quality, the paper size should be doubled and downscaled (for anti aliasing) later

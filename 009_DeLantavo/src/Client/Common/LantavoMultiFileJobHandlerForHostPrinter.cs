@@ -196,9 +196,9 @@ namespace De.Lantavo.Client.Common
                 // If PrintModeTags is null this throws, and if it is empty no print mode gets set.
                 foreach (var tagId in PrintModeTags)
                 {
-                    // Subsets whose tag type is Unknown never match, even when their tag id is
+                    // Subsets whose tag type is None never match, even when their tag id is
                     // equal.
-                    lastfound = mediaInfoSubset.PrintModeSubsets.FirstOrDefault(x => x.Identifier.TagId == tagId && x.Identifier.TagType != LantavoPrintModeTagType.Unknown);
+                    lastfound = mediaInfoSubset.PrintModeSubsets.FirstOrDefault(x => x.Identifier.TagId == tagId && x.Identifier.TagType != LantavoTagType.None);
                     if (lastfound != null)
                     {
                         break;
