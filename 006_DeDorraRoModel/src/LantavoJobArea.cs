@@ -10,7 +10,7 @@ namespace De.DorraRo.Model
     /// An area of a page that is printed with one set of settings on one target; its panels are the pieces printed.
     /// </summary>
     [DataContract(IsReference = true)]
-    public class LantavoJobArea : LantavoJobDefinitionEntityBase, ILantavoEntityId, ILantavoEntityId<long>, ILantavoJobDefinitionEntity<LantavoJobArea>, ILantavoDeepCloneWithoutParent<LantavoJobArea>, ILantavoJobCreationListItem
+    public class LantavoJobArea : LantavoUnitaryJobPropertiesBase, ILantavoEntityId, ILantavoEntityId<long>, ILantavoJobDefinitionEntity<LantavoJobArea>, ILantavoDeepCloneWithoutParent<LantavoJobArea>, ILantavoJobCreationListItem
     {
         private LantavoChildCollection<LantavoJobPanel> _jobPanels;
 
@@ -311,6 +311,39 @@ namespace De.DorraRo.Model
         private static bool IsInRange(LantavoMillimeterRange range, double value)
         {
             return range == null || (value >= range.Minimum && value <= range.Maximum);
+        }
+
+        /// <summary>
+        /// True when the area, scaled, does not fit on the widest media of its target even when turned; false when the
+        /// target or its media width is unknown.
+        /// </summary>
+        public bool IsOversized()
+        {
+            var maximumSize = this.Providers?.TargetProvider?.GetMaximumSize(this.TargetId, this.MediaIdentifier);
+            if (maximumSize == null || maximumSize.Width <= 0)
+                return false;
+            var size = this.EffectiveAbsoluteRectangle.Size;
+            return Math.Min(size.Width, size.Height) > maximumSize.Width;
+        }
+
+        /// <summary>
+        /// Tells listeners that the print quality the area is shown with may have changed (after its page details or
+        /// providers were replaced).
+        /// </summary>
+        public void UpdateUnitaryPrintQualitySetting()
+        {
+            this.OnPropertyChanged(nameof(this.PrintQualitySetting));
+        }
+
+        /// <summary>
+        /// After the media of the targets changed: a chosen media entry that no longer names the area's media is
+        /// dropped, so that it is resolved again; listeners are told.
+        /// </summary>
+        public void UpdateUnitaryMediaInfoSubsets()
+        {
+            if (this.UnitaryMediaInfoSubset != null && (this.MediaIdentifier == null || !this.MediaIdentifier.IsSameMedia(this.UnitaryMediaInfoSubset.Identifier)))
+                this.UnitaryMediaInfoSubset = null;
+            this.OnPropertyChanged(nameof(this.UnitaryMediaInfoSubset));
         }
 
         /// <summary>

@@ -9,7 +9,7 @@ namespace De.DorraRo.Model
     /// A file of a job with its pages and the details the size detection found.
     /// </summary>
     [DataContract(IsReference = true)]
-    public class LantavoJobFile : LantavoJobDefinitionEntityBase, ILantavoEntityId, ILantavoEntityId<long>, ILantavoJobDefinitionEntity<LantavoJobFile>, ILantavoDeepCloneWithoutParent<LantavoJobFile>, ILantavoJobCreationListItem
+    public class LantavoJobFile : LantavoUnitaryJobPropertiesBase, ILantavoEntityId, ILantavoEntityId<long>, ILantavoJobDefinitionEntity<LantavoJobFile>, ILantavoDeepCloneWithoutParent<LantavoJobFile>, ILantavoJobCreationListItem
     {
         private LantavoChildCollection<LantavoJobPage> _jobPages;
         private LantavoFileDetail _fileDetail;

@@ -12,7 +12,7 @@ namespace De.DorraRo.Model
     /// union of its objects' statuses; the SetStatuses* methods move objects from one state to the next.
     /// </summary>
     [DataContract(IsReference = true)]
-    public class LantavoJobItem : LantavoJobDefinitionEntityBase, ILantavoEntityId, ILantavoEntityId<long>, ILantavoJobDefinitionEntity<LantavoJobItem>, ILantavoDeepCloneWithoutParent<LantavoJobItem>
+    public class LantavoJobItem : LantavoUnitaryJobPropertiesBase, ILantavoEntityId, ILantavoEntityId<long>, ILantavoJobDefinitionEntity<LantavoJobItem>, ILantavoDeepCloneWithoutParent<LantavoJobItem>
     {
         private LantavoChildCollection<LantavoJobFile> _jobFiles;
         private LantavoChildCollection<LantavoJobPage> _jobPages;

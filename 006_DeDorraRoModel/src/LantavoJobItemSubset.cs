@@ -95,6 +95,46 @@ namespace De.DorraRo.Model
         [DataMember]
         public virtual ICollection<LantavoJobFileSubset> JobFileSubsets { get; set; }
 
+        /// <summary>
+        /// The providers the subset was completed with; not part of the contract.
+        /// </summary>
+        public ILantavoProviders Providers { get; set; }
+
+        /// <summary>
+        /// Gives the providers to the subset of the job (its parts have none).
+        /// </summary>
+        public void SetProvidersRecursively(ILantavoProviders providers)
+        {
+            this.Providers = providers;
+        }
+
+        /// <summary>
+        /// Completes the subset after it arrived: every part gets its parent again.
+        /// </summary>
+        public void InitializeManuallyRecursively()
+        {
+            foreach (var jobFileSubset in this.JobFileSubsets ?? Enumerable.Empty<LantavoJobFileSubset>())
+            {
+                jobFileSubset.JobItemSubset = this;
+                foreach (var jobPageSubset in jobFileSubset.JobPageSubsets ?? Enumerable.Empty<LantavoJobPageSubset>())
+                {
+                    jobPageSubset.JobFileSubset = jobFileSubset;
+                    foreach (var jobAreaSubset in jobPageSubset.JobAreaSubsets ?? Enumerable.Empty<LantavoJobAreaSubset>())
+                    {
+                        jobAreaSubset.JobPageSubset = jobPageSubset;
+                        foreach (var jobPanelSubset in jobAreaSubset.JobPanelSubsets ?? Enumerable.Empty<LantavoJobPanelSubset>())
+                        {
+                            jobPanelSubset.JobAreaSubset = jobAreaSubset;
+                            foreach (var jobObjectSubset in jobPanelSubset.JobObjectSubsets ?? Enumerable.Empty<LantavoJobObjectSubset>())
+                            {
+                                jobObjectSubset.JobPanelSubset = jobPanelSubset;
+                            }
+                        }
+                    }
+                }
+            }
+        }
+
         public IEnumerable<LantavoJobAreaSubset> AllJobAreaSubsets()
         {
             return this.JobFileSubsets.SelectMany(x => x.JobPageSubsets).SelectMany(x => x.JobAreaSubsets);

@@ -4,12 +4,13 @@ namespace De.DorraRo.Model
     using System.Collections.ObjectModel;
     using System.Linq;
     using System.Runtime.Serialization;
+    using De.DorraRo.FileSystem;
 
     /// <summary>
     /// A page of a job file with its areas. A page belongs to its file and, in print order, to the job.
     /// </summary>
     [DataContract(IsReference = true)]
-    public class LantavoJobPage : LantavoJobDefinitionEntityBase, ILantavoEntityId, ILantavoEntityId<long>, ILantavoJobDefinitionEntity<LantavoJobPage>, ILantavoDeepCloneWithoutParent<LantavoJobPage>, ILantavoJobCreationListItem
+    public class LantavoJobPage : LantavoUnitaryJobPropertiesBase, ILantavoEntityId, ILantavoEntityId<long>, ILantavoJobDefinitionEntity<LantavoJobPage>, ILantavoDeepCloneWithoutParent<LantavoJobPage>, ILantavoJobCreationListItem
     {
         private LantavoChildCollection<LantavoJobArea> _jobAreas;
         private string _displayName;
@@ -17,6 +18,17 @@ namespace De.DorraRo.Model
         public LantavoJobPage()
         {
             this.Id = LantavoIdGenerator.NewId64();
+        }
+
+        /// <summary>
+        /// A placeholder page that stands for <paramref name="fileInfo"/> while the file is added.
+        /// </summary>
+        public LantavoJobPage(ILantavoFileInfoBasic fileInfo)
+            : this()
+        {
+            this.DisplayName = fileInfo?.DisplayName;
+            this.Title = fileInfo?.DisplayName;
+            this.PlaceholderSetting = new LantavoJobPagePlaceholderSetting();
         }
 
         [DataMember]
@@ -69,6 +81,11 @@ namespace De.DorraRo.Model
         /// </summary>
         [DataMember]
         public LantavoJobPagePlaceholderSetting PlaceholderSetting { get; set; }
+
+        /// <summary>
+        /// The size a placeholder page is shown in until the file's page details are known.
+        /// </summary>
+        public LantavoMillimeterSize SizeInfo { get; set; }
 
         public bool IsPlaceholderItem
         {

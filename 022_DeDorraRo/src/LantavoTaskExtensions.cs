@@ -70,6 +70,14 @@ namespace De.DorraRo
         }
 
         /// <summary>
+        /// Lets the task run without waiting for it; a failure is observed but not traced.
+        /// </summary>
+        public static void WaitNotWithoutTracing(this Task task)
+        {
+            task?.ContinueWith(t => t.Exception, TaskContinuationOptions.OnlyOnFaulted);
+        }
+
+        /// <summary>
         /// Lets the task run without waiting for it; a failure is traced with the name when asked and handed to
         /// onError, and onCompleted runs after the task whatever its end.
         /// </summary>

@@ -421,6 +421,32 @@ namespace De.Lantavo.Client.Common.Controllers
             }
         }
 
+        /// <summary>
+        /// The templates the jobs of the catalog are worked on with, one entry per template.
+        /// </summary>
+        private List<LantavoJobTemplateSubset> CreateJobAreaSubsetForJobInfoCatalog()
+        {
+            lock (_jobCatalogLock)
+            {
+                return _jobInfoCatalog.Values.Where(x => x.JobItem != null && x.TemplateId != Guid.Empty)
+                    .GroupBy(x => x.TemplateId)
+                    .Select(x => new LantavoJobTemplateSubset { Id = x.Key, JobType = x.First().JobItem.JobType, DisplayName = x.First().JobItem.JobTitle })
+                    .ToList();
+            }
+        }
+
+        /// <summary>
+        /// Writes which templates the open jobs were modified with, for the offline server; traced when it cannot be written.
+        /// </summary>
+        private Task WriteJobModifyInfoFileAsync(IEnumerable<LantavoJobTemplateSubset> jobTemplateSubsets)
+        {
+            return Task.Run(() =>
+            {
+                if (!CommunicationContext.WriteXmlFile(jobTemplateSubsets).HasValue)
+                    LantavoTracer.TraceDebug("{0}: writing XML file not possible.", "LantavoJobTemplateSubset");
+            });
+        }
+
         private void FileTransferController_FileInteractionReplyProcessed(object sender, LantavoFileInteractionReplyProcessedEventArgs e)
         {
             try
