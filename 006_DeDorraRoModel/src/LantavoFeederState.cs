@@ -45,5 +45,11 @@ namespace De.DorraRo.Model
                 }
             }
         }
+
+        /// <summary>
+        /// How the state may be updated by the clients.
+        /// </summary>
+        [DataMember]
+        public LantavoUpdateMode UpdateMode { get; set; }
     }
 }

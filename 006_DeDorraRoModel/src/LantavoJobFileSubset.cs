@@ -2,6 +2,7 @@ namespace De.DorraRo.Model
 {
     using System;
     using System.Collections.Generic;
+    using System.ComponentModel;
     using System.Linq;
     using System.Runtime.Serialization;
 
@@ -9,8 +10,13 @@ namespace De.DorraRo.Model
     /// The part of a job file that the job queues need: its file in the pool, size and scan state.
     /// </summary>
     [DataContract(IsReference = true)]
-    public class LantavoJobFileSubset : ILantavoEntityId, ILantavoEntityId<long>
+    public class LantavoJobFileSubset : ILantavoEntityId, ILantavoEntityId<long>, INotifyPropertyChanged
     {
+        /// <summary>
+        /// Raised by <see cref="RefreshUnitaryProperties"/> for the scan state.
+        /// </summary>
+        public event PropertyChangedEventHandler PropertyChanged;
+
         public LantavoJobFileSubset()
         {
             this.JobPageSubsets = new List<LantavoJobPageSubset>();
@@ -52,5 +58,15 @@ namespace De.DorraRo.Model
 
         [DataMember]
         public virtual ICollection<LantavoJobPageSubset> JobPageSubsets { get; set; }
+
+        /// <summary>
+        /// Tells the views that the scan state (status, end, file name) may have changed.
+        /// </summary>
+        public void RefreshUnitaryProperties()
+        {
+            this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(this.ScanStatus)));
+            this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(this.ScanFinishedAt)));
+            this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(this.ScanFileName)));
+        }
     }
 }

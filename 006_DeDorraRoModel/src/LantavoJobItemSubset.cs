@@ -2,6 +2,7 @@ namespace De.DorraRo.Model
 {
     using System;
     using System.Collections.Generic;
+    using System.ComponentModel;
     using System.Linq;
     using System.Runtime.Serialization;
     using De.DorraRo;
@@ -10,8 +11,13 @@ namespace De.DorraRo.Model
     /// The part of a job that the job queues show and sort by: its identity, owner, priority and its objects' statuses.
     /// </summary>
     [DataContract(IsReference = true)]
-    public class LantavoJobItemSubset : ILantavoEntityId, ILantavoEntityId<long>
+    public class LantavoJobItemSubset : ILantavoEntityId, ILantavoEntityId<long>, INotifyPropertyChanged
     {
+        /// <summary>
+        /// Raised by <see cref="RefreshUnitaryProperties"/>.
+        /// </summary>
+        public event PropertyChangedEventHandler PropertyChanged;
+
         public LantavoJobItemSubset()
         {
             this.JobFileSubsets = new List<LantavoJobFileSubset>();
@@ -103,6 +109,14 @@ namespace De.DorraRo.Model
         public IEnumerable<LantavoJobObjectSubset> AllJobObjectSubsets()
         {
             return this.AllJobAreaSubsets().SelectMany(x => x.JobPanelSubsets).SelectMany(x => x.JobObjectSubsets);
+        }
+
+        /// <summary>
+        /// Tells the views that the job's values, which follow its files, may have changed.
+        /// </summary>
+        public void RefreshUnitaryProperties()
+        {
+            this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(string.Empty));
         }
     }
 }

@@ -132,6 +132,8 @@ namespace De.DorraRo.Model
         WasReopened = 1L << 58,
         [EnumMember]
         AllNotCompleted = 1L << 59,
+        [EnumMember]
+        OnScanner = 1L << 60,
         PausedFromOpened = Paused,
         Queued = Waiting,
         WaitPrint = Waiting,

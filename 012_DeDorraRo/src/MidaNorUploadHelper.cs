@@ -9,6 +9,19 @@ namespace De.DorraRo
     [DataContract]
     public class MidaNorUploadHelper
     {
+        public MidaNorUploadHelper()
+        {
+        }
+
+        public MidaNorUploadHelper(bool temporaryFilePathNeeded, string temporaryFullFilePath, string finalFileNameWithExtension, string finalFullFilePath, int finalMailboxId)
+        {
+            this.TemporaryFilePathNeeded = temporaryFilePathNeeded;
+            this.TemporaryFullFilePath = temporaryFullFilePath;
+            this.FinalFileNameWithExtension = finalFileNameWithExtension;
+            this.FinalFullFilePath = finalFullFilePath;
+            this.FinalMailboxId = finalMailboxId;
+        }
+
         [DataMember]
         public int FinalMailboxId { get; set; }
 

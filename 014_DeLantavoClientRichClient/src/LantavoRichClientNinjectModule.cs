@@ -62,6 +62,11 @@ namespace De.Lantavo.Client.RichClient
             Bind<ILantavoMediaInfoController>().To<LantavoMediaInfoController>().InSingletonScope();
             Bind<ILantavoPageSizeController>().To<LantavoPageSizeController>().InSingletonScope();
             Bind<ILantavoListEntryController<LantavoPsPreset>>().To<LantavoPsPresetController>().InSingletonScope();
+            Bind<LantavoLocalStampPresetController>().ToSelf().InSingletonScope();
+            Bind<ILantavoStampPresetProvider>().ToMethod(c => c.Kernel.Get<LantavoLocalStampPresetController>());
+            Bind<ILantavoListEntryController<LantavoStampPreset>>().ToMethod(c => c.Kernel.Get<LantavoLocalStampPresetController>());
+            Bind<ILantavoListEntryController<LantavoFontEntry>>().To<LantavoFontPresetLocalController>().InSingletonScope();
+            Bind<ILantavoListEntryController<LantavoImageEntry>>().To<LantavoLocalStampImageController>().InSingletonScope();
             Bind<ILantavoImportExportPresetsProvider>().ToMethod(c => new LantavoImportExportPresetsProvider(
                 c.Kernel.Get<ILantavoPageSizeController>(),
                 c.Kernel.TryGet<ILantavoListEntryController<LantavoPrintQualityPreset>>(),
@@ -85,6 +90,7 @@ namespace De.Lantavo.Client.RichClient
             Bind<ILantavoGraphicsCoreCommandManager>().To<LantavoGraphicsCoreCommandManager>().InSingletonScope();
             Bind<ILantavoClientMediaIccManager>().To<LantavoClientMediaIccManager>().InSingletonScope();
             Bind<ILantavoScanAccountingController>().To<LantavoScanAccountingManager>().InSingletonScope();
+            Bind<ILantavoClientScanJobManager>().To<LantavoClientScanJobManager>().InSingletonScope();
 
             Bind<LantavoImageProUiViewModel>().ToSelf().InSingletonScope();
             Bind<LantavoServerConnectionViewModel>().ToSelf().InSingletonScope();
@@ -92,6 +98,8 @@ namespace De.Lantavo.Client.RichClient
             Bind<LantavoClientJobCreatorViewModel>().ToSelf().InSingletonScope();
             Bind<LantavoClientJobMonitorViewModel>().ToSelf().InSingletonScope();
             Bind<LantavoClientJobHistoryViewModel>().ToSelf().InSingletonScope();
+            Bind<LantavoServerStatusViewModel>().ToSelf().InSingletonScope();
+            Bind<LantavoStampsViewModel>().ToSelf().InSingletonScope();
         }
     }
 }

@@ -255,7 +255,7 @@ namespace De.Lantavo.Client.RichClient.ViewModels
 			// usable preset is selected.
 			AllowUseStampForScan =
 				(ScanSetting != null) &&
-				(ScanSetting.ScanStatus != LantavoScanStatus.OnScanner) &&
+				(ScanSetting.ScanStatus != LantavoProcessingStatuses.OnScanner) &&
 				(StampPresetsWrapper.SelectedItem != null) &&
 				(StampPresetsWrapper.SelectedItem.Value.IconKey != LantavoStampPresetIconKey.DeleteListEntry);
 		}
