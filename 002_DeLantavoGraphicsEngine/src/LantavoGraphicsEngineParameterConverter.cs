@@ -2147,6 +2147,7 @@ namespace De.Lantavo.GraphicsEngine {
 			LantavoFileType fileType = commandParameterExtended.FileType;
 			switch (fileType) {
 				case LantavoFileType.PixelBasedFile:
+				case LantavoFileType.Raster:
 				case LantavoFileType.Dithered:
 					fileReadSetup = GetGraphicsEngineSetupFileReadRasterString(
 						commandParameterExtended.InputFile,
