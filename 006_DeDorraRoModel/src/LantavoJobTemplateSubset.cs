@@ -26,6 +26,7 @@ namespace De.DorraRo.Model
             this.DisplayName = template.DisplayName;
             this.TemplateType = template.TemplateType;
             this.JobType = template.JobItem?.JobType ?? LantavoJobTypes.None;
+            this.UserSid = template.JobItem?.AccountingSetting?.UserSid;
         }
 
         [DataMember]
@@ -41,6 +42,12 @@ namespace De.DorraRo.Model
         public LantavoJobTypes JobType { get; set; }
 
         /// <summary>
+        /// The SID of the user whose job the template was made from.
+        /// </summary>
+        [DataMember]
+        public string UserSid { get; set; }
+
+        /// <summary>
         /// Takes over the values of another subset.
         /// </summary>
         public void CopyContentFrom(LantavoJobTemplateSubset other)
@@ -50,6 +57,7 @@ namespace De.DorraRo.Model
             this.DisplayName = other.DisplayName;
             this.TemplateType = other.TemplateType;
             this.JobType = other.JobType;
+            this.UserSid = other.UserSid;
         }
 
         private sealed class LantavoJobTemplateSubsetIdComparer : IEqualityComparer<LantavoJobTemplateSubset>

@@ -8,6 +8,7 @@ using De.Lantavo.Client.Common.Controllers;
 using De.Lantavo.Client.Common.Views;
 using De.Lantavo.Client.RichClient.ViewModels;
 using De.Lantavo.Client.XamlTools;
+using De.Lantavo.Client.XamlTools.ViewModels;
 using De.Lantavo.GraphicsEngine;
 using Ninject;
 using Ninject.Modules;
@@ -100,6 +101,7 @@ namespace De.Lantavo.Client.RichClient
             Bind<LantavoClientJobHistoryViewModel>().ToSelf().InSingletonScope();
             Bind<LantavoServerStatusViewModel>().ToSelf().InSingletonScope();
             Bind<LantavoStampsViewModel>().ToSelf().InSingletonScope();
+            Bind<LantavoTemplateAdministrationViewModel>().ToSelf().InSingletonScope();
         }
     }
 }

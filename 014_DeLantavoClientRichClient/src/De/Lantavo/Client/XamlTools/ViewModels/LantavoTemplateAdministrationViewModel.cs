@@ -189,7 +189,7 @@ namespace De.Lantavo.Client.XamlTools.ViewModels
             // Without a signed-in user, "-1" is used as the SID, so only presets stored with that
             // SID match.
             var currentUserSid = _authenticationProvider.Authentication?.User?.Sid ?? "-1";
-            var shownTemplates = _featureManager.FeatureActive("PresetAdmin")
+            IEnumerable<LantavoJobTemplateSubset> shownTemplates = _featureManager.FeatureActive("PresetAdmin")
                 ? _jobItemsController.JobTemplateSubsets
                 : _featureManager.FeatureActive("TemplateSetup")
                     ? _jobItemsController.JobTemplateSubsets.Where(x => x.UserSid == currentUserSid).ToList()
