@@ -1,5 +1,6 @@
 namespace De.DorraRo.Model
 {
+    using System;
     using System.Collections.Generic;
     using System.Collections.ObjectModel;
     using System.Linq;
@@ -89,6 +90,23 @@ namespace De.DorraRo.Model
             }
 
             return this.ScaledAbsoluteOutputRectangle.Size.Height <= hostPrinterSetting.MaximumImageLength;
+        }
+
+        /// <summary>
+        /// Makes one job object per set and copy (set count x panel copies) without adding them to the panel, e.g. to
+        /// preview the print.
+        /// </summary>
+        public IReadOnlyList<LantavoJobObject> CreateJobObjects(int setCount)
+        {
+            var result = new List<LantavoJobObject>();
+            for (int set = 0; set < Math.Max(1, setCount); set++)
+            {
+                for (int copy = 0; copy < Math.Max(1, this.Copies); copy++)
+                {
+                    result.Add(new LantavoJobObject { SetNumber = set, CopyNumber = copy, Status = LantavoProcessingStatuses.Open });
+                }
+            }
+            return result;
         }
 
         [DataMember]

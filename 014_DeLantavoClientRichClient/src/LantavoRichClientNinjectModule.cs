@@ -108,6 +108,8 @@ namespace De.Lantavo.Client.RichClient
             Bind<LantavoServerStatusViewModel>().ToSelf().InSingletonScope();
             Bind<LantavoStampsViewModel>().ToSelf().InSingletonScope();
             Bind<LantavoTemplateAdministrationViewModel>().ToSelf().InSingletonScope();
+            Bind<LantavoHostPrinterViewModel>().ToSelf().InSingletonScope();
+            Bind<LantavoRollPreviewViewModel>().ToSelf().InSingletonScope();
         }
     }
 }

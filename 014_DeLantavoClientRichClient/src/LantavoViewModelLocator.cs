@@ -1,5 +1,6 @@
 using System;
 using De.Lantavo.Client.RichClient.ViewModels;
+using De.Lantavo.Client.XamlTools.ViewModels;
 using Ninject;
 
 namespace De.Lantavo.Client.RichClient
@@ -36,6 +37,14 @@ namespace De.Lantavo.Client.RichClient
         public static LantavoClientJobCreatorViewModel ClientJobCreatorViewModelStatic
         {
             get { return Kernel.Get<LantavoClientJobCreatorViewModel>(); }
+        }
+
+        /// <summary>
+        /// Gets the view model of the printer this client drives.
+        /// </summary>
+        public static LantavoHostPrinterViewModel HostPrinterViewModelStatic
+        {
+            get { return Kernel.Get<LantavoHostPrinterViewModel>(); }
         }
 
         /// <summary>
