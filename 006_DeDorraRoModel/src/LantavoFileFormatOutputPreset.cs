@@ -36,6 +36,15 @@ namespace De.DorraRo.Model
         }
 
         /// <summary>
+        /// True when another output preset has the same name, icon and setting (ids are not compared).
+        /// </summary>
+        public bool ContentEquals(LantavoFileFormatOutputPreset other)
+        {
+            return other != null && this.DisplayName == other.DisplayName && this.IconKey == other.IconKey
+                && (this.Setting == null ? other.Setting == null : this.Setting.ContentEquals(other.Setting));
+        }
+
+        /// <summary>
         /// Copies the entry; the setting of another output preset is copied, not shared.
         /// </summary>
         public override void CopyContentFrom(ILantavoListEntry other)

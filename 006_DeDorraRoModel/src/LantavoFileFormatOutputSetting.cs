@@ -258,11 +258,25 @@ namespace De.DorraRo.Model
         /// </summary>
         public bool ContentEquals(LantavoFileFormatOutputSetting other)
         {
+            return this.ContentEquals(other, ConfirmOnSubmissionHandling.Compare);
+        }
+
+        /// <summary>
+        /// True when another setting writes the same file (ids are not compared; the "confirm on
+        /// submission" flags only when asked).
+        /// </summary>
+        public bool ContentEquals(LantavoFileFormatOutputSetting other, ConfirmOnSubmissionHandling confirmOnSubmissionHandling)
+        {
             if (other == null)
                 return false;
             var thisCopy = LantavoDataContractCloner.Clone(this);
             var otherCopy = LantavoDataContractCloner.Clone(other);
             thisCopy.Id = otherCopy.Id = 0;
+            if (confirmOnSubmissionHandling == ConfirmOnSubmissionHandling.Ignore)
+            {
+                ClearConfirmOnSubmission(thisCopy);
+                ClearConfirmOnSubmission(otherCopy);
+            }
             return LantavoDataContractCloner.ToXml(thisCopy) == LantavoDataContractCloner.ToXml(otherCopy);
         }
 
@@ -280,6 +294,15 @@ namespace De.DorraRo.Model
             if (text.Length == 0 || text.IndexOfAny(new[] { ' ', '\t', '\r', '\n', '(', ')' }) >= 0)
                 text = "\"" + text + "\"";
             return "/" + name + "=" + text + " ";
+        }
+
+        private static void ClearConfirmOnSubmission(LantavoFileFormatOutputSetting setting)
+        {
+            foreach (var property in typeof(LantavoFileFormatOutputSetting).GetProperties())
+            {
+                var value = property.GetIndexParameters().Length == 0 ? property.GetValue(setting) : null;
+                value?.GetType().GetProperty("ConfirmOnSubmission")?.SetValue(value, false);
+            }
         }
 
         private static string TextParameter(string name, LantavoConfirmableValue<string> value)

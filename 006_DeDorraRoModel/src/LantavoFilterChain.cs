@@ -7,6 +7,8 @@ namespace De.DorraRo.Model
     /// of the engine (see LantavoGraphicsEngineParameterConverter.GetGraphicsEngineSetupFilterChain).
     /// </summary>
     [DataContract]
+    [KnownType(typeof(LantavoScanFilterChainColor))]
+    [KnownType(typeof(LantavoScanFilterChainMono))]
     public class LantavoFilterChain
     {
         /// <summary>Creates a chain with every filter in its neutral state.</summary>

@@ -42,6 +42,12 @@ namespace De.DorraRo.Model
             get { return this.Width * this.Height; }
         }
 
+        /// <summary>Landscape when the size is wider than high, else portrait.</summary>
+        public LantavoOrientation Orientation
+        {
+            get { return this.Width > this.Height ? LantavoOrientation.Landscape : LantavoOrientation.Portrait; }
+        }
+
         #endregion
 
         #region Methods
@@ -51,6 +57,13 @@ namespace De.DorraRo.Model
         {
             this.Width = width;
             this.Height = height;
+        }
+
+        /// <summary>Takes over width and height of another size.</summary>
+        public void UpdateFrom(LantavoMillimeterSize other)
+        {
+            if (other == null) throw new ArgumentNullException(nameof(other));
+            this.Update(other.Width, other.Height);
         }
 
         /// <summary>Converts the size into pixels at the given resolution.</summary>

@@ -132,6 +132,9 @@ namespace De.DorraRo.Model
         WasReopened = 1L << 58,
         [EnumMember]
         AllNotCompleted = 1L << 59,
+        [EnumMember]
+        ScanToFileSkipped = 1L << 61,
+        Default = None,
         PausedFromOpened = Paused,
         Queued = Waiting,
         WaitPrint = Waiting,

@@ -8,6 +8,7 @@ using De.Lantavo.Client.Common.Controllers;
 using De.Lantavo.Client.Common.Views;
 using De.Lantavo.Client.RichClient.ViewModels;
 using De.Lantavo.Client.XamlTools;
+using De.Lantavo.Client.XamlTools.ViewModels;
 using De.Lantavo.GraphicsEngine;
 using Ninject;
 using Ninject.Modules;
@@ -92,6 +93,7 @@ namespace De.Lantavo.Client.RichClient
             Bind<LantavoClientJobCreatorViewModel>().ToSelf().InSingletonScope();
             Bind<LantavoClientJobMonitorViewModel>().ToSelf().InSingletonScope();
             Bind<LantavoClientJobHistoryViewModel>().ToSelf().InSingletonScope();
+            Bind<LantavoFileFormatOutputPresetAdministrationViewModel>().ToSelf().InSingletonScope();
         }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using De.Lantavo.Client.RichClient.ViewModels;
+using De.Lantavo.Client.XamlTools.ViewModels;
 using Ninject;
 
 namespace De.Lantavo.Client.RichClient
@@ -61,6 +62,14 @@ namespace De.Lantavo.Client.RichClient
         public static LantavoClientJobHistoryViewModel ClientJobHistoryViewModelStatic
         {
             get { return Kernel.Get<LantavoClientJobHistoryViewModel>(); }
+        }
+
+        /// <summary>
+        /// Gets the editor of the output file settings that the file setting ribbon group works with.
+        /// </summary>
+        public static LantavoFileFormatOutputPresetAdministrationViewModel FileFormatOutputPresetWorkingViewModelStatic
+        {
+            get { return Kernel.Get<LantavoFileFormatOutputPresetAdministrationViewModel>(); }
         }
     }
 }

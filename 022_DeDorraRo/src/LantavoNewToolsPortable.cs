@@ -147,7 +147,7 @@ namespace De.DorraRo
         /// <summary>
         /// Returns the full type name of the object, or "null".
         /// </summary>
-        public static string GetTypeRepresentation(object value)
+        public static string GetTypeRepresentation(this object value)
         {
             return value == null ? "null" : value.GetType().FullName;
         }
@@ -601,6 +601,14 @@ namespace De.DorraRo
         public static bool AlmostNull(double value, double epsilon)
         {
             return Math.Abs(value) < epsilon;
+        }
+
+        /// <summary>
+        /// True if the two values differ by less than epsilon.
+        /// </summary>
+        public static bool AlmostEquals(this double value, double other, double epsilon)
+        {
+            return AlmostNull(value - other, epsilon);
         }
 
         /// <summary>

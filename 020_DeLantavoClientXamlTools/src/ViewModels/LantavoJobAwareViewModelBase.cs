@@ -1,4 +1,6 @@
 using System;
+using System.ComponentModel;
+using System.Linq;
 using De.DorraRo;
 using De.DorraRo.Model;
 using De.Lantavo.Client.Common.Controllers;
@@ -73,6 +75,14 @@ namespace De.Lantavo.Client.XamlTools.ViewModels
             {
                 this.SetCurrentJobInfo(value);
             }
+        }
+
+        /// <summary>
+        /// Gets the file of the current job's working template, whose scan setting the next scans take, or null.
+        /// </summary>
+        public LantavoJobFile WorkingFileTemplate
+        {
+            get { return this.currentJobInfo?.WorkingTemplate?.JobFiles.FirstOrDefault(); }
         }
 
         /// <summary>
@@ -166,16 +176,27 @@ namespace De.Lantavo.Client.XamlTools.ViewModels
             {
                 if (this.currentJobInfo != null)
                 {
+                    this.currentJobInfo.PropertyChanged -= this.CurrentJobInfo_PropertyChanged;
                     this.UnregisterJobInfo(this.currentJobInfo);
                 }
 
                 this.currentJobInfo = jobInfo;
                 if (jobInfo != null)
                 {
+                    jobInfo.PropertyChanged += this.CurrentJobInfo_PropertyChanged;
                     this.RegisterJobInfo(jobInfo);
                 }
 
                 this.RaisePropertyChanged(nameof(this.CurrentJobInfo));
+                this.RaisePropertyChanged(nameof(this.WorkingFileTemplate));
+            }
+        }
+
+        private void CurrentJobInfo_PropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName == nameof(ILantavoClientJobInfoReadOnly.WorkingTemplate) || string.IsNullOrEmpty(e.PropertyName))
+            {
+                this.RaisePropertyChanged(nameof(this.WorkingFileTemplate));
             }
         }
 
