@@ -133,6 +133,8 @@ namespace De.DorraRo.Model
         [EnumMember]
         AllNotCompleted = 1L << 59,
         [EnumMember]
+        OnScanner = 1L << 60,
+        [EnumMember]
         ScanToFileSkipped = 1L << 61,
         Default = None,
         PausedFromOpened = Paused,
