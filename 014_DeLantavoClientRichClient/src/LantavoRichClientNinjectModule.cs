@@ -107,6 +107,7 @@ namespace De.Lantavo.Client.RichClient
             Bind<LantavoClientJobHistoryViewModel>().ToSelf().InSingletonScope();
             Bind<LantavoServerStatusViewModel>().ToSelf().InSingletonScope();
             Bind<LantavoStampsViewModel>().ToSelf().InSingletonScope();
+            Bind<LantavoTemplateAdministrationViewModel>().ToSelf().InSingletonScope();
             Bind<LantavoFileFormatOutputPresetAdministrationViewModel>().ToSelf().InSingletonScope();
         }
     }
