@@ -101,7 +101,7 @@ namespace De.Lantavo.Client.RichClient
 
                 // If any file is still unscanned, a deep clone is queued for scanning so the scan
                 // queue and the submitted job do not share one object graph.
-                if (jobItem.JobFiles.Any(x => x.ScanSetting.ScanStatus != LantavoScanStatus.Scaned))
+                if (jobItem.JobFiles.Any(x => x.ScanSetting.ScanStatus != LantavoProcessingStatuses.Scanned))
                 {
                     var cloneJobItem = LantavoNewTools.DeepClone(jobItem);
                     // The clone needs the providers set again before it is used.

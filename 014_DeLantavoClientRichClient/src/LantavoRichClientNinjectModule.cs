@@ -91,6 +91,17 @@ namespace De.Lantavo.Client.RichClient
             Bind<ILantavoClientMediaIccManager>().To<LantavoClientMediaIccManager>().InSingletonScope();
             Bind<ILantavoScanAccountingController>().To<LantavoScanAccountingManager>().InSingletonScope();
             Bind<ILantavoClientScanJobManager>().To<LantavoClientScanJobManager>().InSingletonScope();
+            // The job items of the client: scan and print jobs go to its local scan queue; accounting kept per job type;
+            // pages come with their file. A graphics engine controller or job transfer manager is used when one is bound.
+            Bind<LantavoJobItemsScanLocalController>().ToMethod(c => new LantavoJobItemsScanLocalController(
+                c.Kernel.Get<ILantavoCommunicationContext>(), c.Kernel.Get<ILantavoChangesManager>(), c.Kernel.Get<ILantavoConnectionController>(),
+                c.Kernel.Get<ILantavoSettingController>(), c.Kernel.Get<ILantavoTargetController>(), c.Kernel.Get<ILantavoFileTransferController>(),
+                c.Kernel.Get<ILantavoUserAccountingController>(), c.Kernel.Get<ILantavoMediaInfoController>(), c.Kernel.Get<ILantavoFileSystemFactory>(),
+                c.Kernel.TryGet<ILantavoGraphicsEngineController>(), c.Kernel.TryGet<ILantavoJobTransferManager>(), c.Kernel.Get<ILantavoClientScanJobManager>(),
+                c.Kernel.Get<ILantavoScanAccountingController>(), c.Kernel.Get<ILantavoAuthenticationProvider>(), false, LantavoAccountingStorageKey.JobType,
+                c.Kernel.Get<ILantavoProviders>())).InSingletonScope();
+            Bind<ILantavoJobItemsController>().ToMethod(c => c.Kernel.Get<LantavoJobItemsScanLocalController>());
+            Bind<ILantavoJobTemplateSubsetProvider>().ToMethod(c => c.Kernel.Get<LantavoJobItemsScanLocalController>());
 
             Bind<LantavoImageProUiViewModel>().ToSelf().InSingletonScope();
             Bind<LantavoServerConnectionViewModel>().ToSelf().InSingletonScope();

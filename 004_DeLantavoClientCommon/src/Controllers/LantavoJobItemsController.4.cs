@@ -288,7 +288,7 @@ namespace De.Lantavo.Client.Common.Controllers
         }
 
         protected void CreateInteractionCard(Guid? customId, Guid interactionId, LantavoInteractionCategory interactionCategory, int? fileIndex, 
-            IEnumerable<Guid> blockingInteractions, Func<LantavoProcessSynchronizer<Guid>, Task> startingTask, LantavoJobPage placeholderJobPage)
+            IEnumerable<Guid> blockingInteractions, Func<LantavoProcessSynchronizer<Guid>, Task> startingTask, LantavoJobPage placeholderJobPage = null)
         {
             if (customId != null)
             {
