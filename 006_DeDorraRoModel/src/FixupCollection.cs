@@ -6,6 +6,7 @@ namespace De.DorraRo.Model
     /// <summary>
     /// Ein ObservableCollection, das beim Hinzufügen überprüft, ob der Eintrag schon in der Collection vorhanden ist.
     /// </summary>
+    [System.Serializable]
     public class FixupCollection<T> : ObservableCollection<T>
     {
         protected override void ClearItems()

@@ -5,10 +5,12 @@ namespace De.DorraRo.Model
 
     /// <summary>
     /// The children of a job definition entity: sets an added child's parent link to the owner and clears it when the
-    /// child is removed.
+    /// child is removed. A copy of the collection made by serialization links nothing.
     /// </summary>
+    [Serializable]
     public class LantavoChildCollection<T> : FixupCollection<T> where T : class
     {
+        [NonSerialized]
         private readonly Action<T, bool> _setParent;
 
         /// <summary>
@@ -29,12 +31,12 @@ namespace De.DorraRo.Model
         {
             if (e.OldItems != null)
             {
-                foreach (T item in e.OldItems) _setParent(item, false);
+                foreach (T item in e.OldItems) _setParent?.Invoke(item, false);
             }
 
             if (e.NewItems != null)
             {
-                foreach (T item in e.NewItems) _setParent(item, true);
+                foreach (T item in e.NewItems) _setParent?.Invoke(item, true);
             }
 
             base.OnCollectionChanged(e);

@@ -23,6 +23,8 @@ namespace De.DorraRo.Model
             this.FileFingerprint = jobFile.FileDetail?.HashCode ?? jobFile.HashCode;
             this.FilePoolFileName = jobFile.FileDetail?.FilePoolFileName;
             this.FileSizeInBytes = jobFile.FileDetail?.FileSizeInBytes ?? 0;
+            this.ScanStatus = jobFile.ScanSetting?.ScanStatus ?? default(LantavoProcessingStatuses);
+            this.ScanFinishedAt = jobFile.ScanSetting?.FinishedAt;
             this.JobPageSubsets = jobFile.JobPages.Select(x => new LantavoJobPageSubset(x, this)).ToList();
         }
 

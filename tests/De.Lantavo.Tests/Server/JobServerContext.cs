@@ -46,6 +46,9 @@ namespace De.Lantavo.Tests.Server
                     case "get_ServerSetting": return this.ServerSetting;
                     case "get_ServerType": return LantavoServerType.Online;
                     case "get_ServerDataDirectory": return this.DataDirectory;
+                    case "get_NetworkSetting": return new LantavoNetworkSetting { HostName = "controller" };
+                    case "get_ScanCounter": return new LantavoScanCounter();
+                    case "get_CurrentCulture": return System.Globalization.CultureInfo.GetCultureInfo("en-US");
                     default: return null;
                 }
             });
