@@ -8,6 +8,7 @@ using De.Lantavo.Client.Common.Controllers;
 using De.Lantavo.Client.Common.Views;
 using De.Lantavo.Client.RichClient.ViewModels;
 using De.Lantavo.Client.XamlTools;
+using De.Lantavo.Client.XamlTools.ViewModels;
 using De.Lantavo.GraphicsEngine;
 using Ninject;
 using Ninject.Modules;
@@ -88,6 +89,12 @@ namespace De.Lantavo.Client.RichClient
             Bind<ILantavoScannerListManager>().To<LantavoScannerListManager>().InSingletonScope();
             Bind<ILantavoScannerController>().To<LantavoScannerControllerLocal>().InSingletonScope();
             Bind<ILantavoGraphicsCoreCommandManager>().To<LantavoGraphicsCoreCommandManager>().InSingletonScope();
+            Bind<ILantavoFilterChainManager>().To<LantavoFilterChainManager>().InSingletonScope();
+            Bind<ILantavoGraphicsEngineProvider>().ToMethod(c => new LantavoClientGraphicsEngineProvider(
+                c.Kernel.Get<ILantavoGraphicsCoreCommandManager>(), c.Kernel.Get<ILantavoFileSystemFactory>(), c.Kernel.Get<ILantavoClientSettingController<IZendaZaSetting>>(),
+                c.Kernel.Get<ILantavoSettingController>(), c.Kernel.TryGet<ILantavoColorProfileProvider>(), c.Kernel.Get<ILantavoProviders>(),
+                c.Kernel.Get<ILantavoFilterChainManager>())).InSingletonScope();
+            Bind<ILantavoGraphicsEngineController>().To<LantavoGraphicsEngineController>().InSingletonScope();
             Bind<ILantavoClientMediaIccManager>().To<LantavoClientMediaIccManager>().InSingletonScope();
             Bind<ILantavoScanAccountingController>().To<LantavoScanAccountingManager>().InSingletonScope();
             Bind<ILantavoClientScanJobManager>().To<LantavoClientScanJobManager>().InSingletonScope();
@@ -111,6 +118,7 @@ namespace De.Lantavo.Client.RichClient
             Bind<LantavoClientJobHistoryViewModel>().ToSelf().InSingletonScope();
             Bind<LantavoServerStatusViewModel>().ToSelf().InSingletonScope();
             Bind<LantavoStampsViewModel>().ToSelf().InSingletonScope();
+            Bind<LantavoTemplateAdministrationViewModel>().ToSelf().InSingletonScope();
         }
     }
 }
