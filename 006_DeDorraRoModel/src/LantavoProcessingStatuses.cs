@@ -134,6 +134,9 @@ namespace De.DorraRo.Model
         AllNotCompleted = 1L << 59,
         [EnumMember]
         OnScanner = 1L << 60,
+        [EnumMember]
+        ScanToFileSkipped = 1L << 61,
+        Default = None,
         PausedFromOpened = Paused,
         Queued = Waiting,
         WaitPrint = Waiting,

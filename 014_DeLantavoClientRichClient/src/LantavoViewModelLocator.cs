@@ -71,5 +71,13 @@ namespace De.Lantavo.Client.RichClient
         {
             get { return Kernel.Get<LantavoClientJobHistoryViewModel>(); }
         }
+
+        /// <summary>
+        /// Gets the editor of the output file settings that the file setting ribbon group works with.
+        /// </summary>
+        public static LantavoFileFormatOutputPresetAdministrationViewModel FileFormatOutputPresetWorkingViewModelStatic
+        {
+            get { return Kernel.Get<LantavoFileFormatOutputPresetAdministrationViewModel>(); }
+        }
     }
 }
