@@ -136,13 +136,13 @@ namespace Gff
             return this._scannerInitialized ? Ok : Failed;
         }
 
-        /// <summary>Scans the test picture with the scan setup (/bits, /dpi, /xsize, /ysize in pixels; A4 where not given), streams it and writes it to <paramref name="outputFile"/> if given.</summary>
-        public int Scan(string setup, string outputFile, GffCallbacks callbacks)
+        /// <summary>Scans the test picture with the scan setup (/bits, /dpi, /xsize, /ysize in pixels; A4 where not given), streams it and writes it as the processing setup says (/scale, /config x_dpi, /writer and /out; nothing for /out_dummy).</summary>
+        public int Scan(string setup, string processingSetup, GffCallbacks callbacks)
         {
             this._interrupt = false;
             callbacks = callbacks ?? new GffCallbacks();
             var log = new StringBuilder();
-            log.AppendLine("scan: " + setup + " " + this._scannerJobParameter);
+            log.AppendLine("scan: " + setup + " " + this._scannerJobParameter).AppendLine("processing: " + processingSetup);
             try
             {
                 if (!this._scannerInitialized) throw new InvalidOperationException("scanner not initialized");
@@ -155,7 +155,18 @@ namespace Gff
                 {
                     this.Progress(callbacks, 50);
                     Stream(picture, callbacks);
-                    if (!string.IsNullOrEmpty(outputFile)) GffImaging.Save(picture, outputFile, null);
+                    var processing = GffSetup.Parse(processingSetup ?? string.Empty);
+                    var writer = processing.Group("writer");
+                    var outGroup = processing.Group("out");
+                    if (writer != null && outGroup != null)
+                    {
+                        var scaled = Scale(picture, processing.Group("scale"));
+                        var resolution = processing.Groups("config").LastOrDefault(x => x.Has("x_dpi"));
+                        if (resolution != null) scaled.SetResolution((float)resolution.Number("x_dpi", 0), (float)resolution.Number("y_dpi", 0));
+                        GffImaging.Save(scaled, outGroup.Value("name"), writer.Value("type"));
+                        if (!ReferenceEquals(scaled, picture)) scaled.Dispose();
+                        log.AppendLine("written " + outGroup.Value("name"));
+                    }
                 }
                 this.Progress(callbacks, 100);
                 return Ok;
@@ -306,7 +317,8 @@ namespace Gff
                 return factor > 0 && factor != 1 ? GffImaging.Scale(page, factor, factor) : page;
             }
             double f = scale.Number("factor", 1);
-            return f > 0 && f != 1 ? GffImaging.Scale(page, f, f) : page;
+            double fx = scale.Number("x_factor", f), fy = scale.Number("y_factor", f);
+            return fx > 0 && fy > 0 && (fx != 1 || fy != 1) ? GffImaging.Scale(page, fx, fy) : page;
         }
 
         private void Write(Bitmap page, int index, GffSetup output, GffCallbacks callbacks, StringBuilder log)

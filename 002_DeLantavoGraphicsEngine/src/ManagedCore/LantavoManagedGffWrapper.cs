@@ -177,7 +177,8 @@ namespace De.Lantavo.GraphicsEngine.ManagedCore
             }
 
         /// <summary>
-        /// Scans with the scan setup of the request and writes the scan to the parameter's output file.
+        /// Scans with the scan setup of the request; a main scan is written to the parameter's output file as the scan
+        /// processing setup says.
         /// </summary>
         protected bool EngineCallScan(LantavoGffCommandParameterScan commandParameter, EventHandler<LantavoExecutingCommandProgressEventArgs> progressEventHandler,
             EventHandler<LantavoGraphicDataReceivedEventArgs> dataReceivedEventHandler, EventHandler<LantavoGraphicDataInitEventArgs> dataInitEventHandler, bool isMainScan)
@@ -185,7 +186,8 @@ namespace De.Lantavo.GraphicsEngine.ManagedCore
             string setup = LantavoGraphicsEngineSetupCreatorScan.GetGraphicsEngineScanParameter(commandParameter.ScanParameter, commandParameter.ScannerInfo, null);
             var callbacks = this.Callbacks(commandParameter, progressEventHandler);
             this.AddDataCallbacks(callbacks, 0, dataReceivedEventHandler, dataInitEventHandler);
-            int result = this._engine.Scan(setup, isMainScan ? commandParameter.OutputFileName : null, callbacks);
+            string processing = isMainScan ? LantavoGraphicsEngineSetupCreatorScan.GetGraphicsEngineSetupScanProcessing(commandParameter.ScanParameter, commandParameter.ScannerInfo, commandParameter.OutputFileName) : "/out_dummy";
+            int result = this._engine.Scan(setup, processing, callbacks);
             commandParameter.LogFile = this._engine.LastLogFile;
             return result == GffEngine.Ok;
             }

@@ -42,18 +42,19 @@ namespace De.Lantavo.Tests.Server
                 Assert.True(scanCore.SetActiveScanner(scanner));
                 Assert.True(SpinWait.SpinUntil(() => scanCore.RetrieveScannerStatus()?.HardwareStatus == LantavoScannerHardwareStatus.Ready, TimeSpan.FromSeconds(60)));
 
-                // A fixed size of 2 x 1 inch at 100 dpi.
+                // A fixed size of 2 x 1 inch, enlarged twice to 100 dpi: the scanner scans with 200 dpi.
                 Assert.True(scanCore.SetScanRequest(new LantavoScanRequest
                 {
-                    OutputResolution = 100, ScalingFactor = 1, ColorMode = LantavoColorMode.Color, ScanSize = new LantavoMillimeterSize(50.8, 25.4),
+                    OutputResolution = 100, ScalingFactor = 2, ColorMode = LantavoColorMode.Color, ScanSize = new LantavoMillimeterSize(50.8, 25.4),
                     Margins = new LantavoMillimeterBorder(0)
                 }));
                 Assert.True(SpinWait.SpinUntil(() => scanCore.RetrieveState() == LantavoScanState.Finished && scanCore.RetrieveScanResult().ScanSuccessful, TimeSpan.FromSeconds(60)),
                     scanCore.RetrieveState().ToString());
 
                 var info = scanCore.RetrievePreviewInfo();
-                Assert.Equal(200u, info.SamplesPerRow);
-                Assert.Equal(100u, info.RowsPerImage);
+                Assert.Equal(400u, info.SamplesPerRow);
+                Assert.Equal(200u, info.RowsPerImage);
+                Assert.Equal(200, info.DpiX);
                 var result = scanCore.RetrieveScanResult();
                 Assert.True(File.Exists(result.FullFileName));
                 Assert.True(result.FileSize > 0);
