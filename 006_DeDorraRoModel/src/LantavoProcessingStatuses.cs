@@ -130,6 +130,11 @@ namespace De.DorraRo.Model
         WasReopened = 1L << 58,
         [EnumMember]
         AllNotCompleted = 1L << 59,
+        [EnumMember]
+        OnScanner = 1L << 60,
+        [EnumMember]
+        ScanToFileSkipped = 1L << 61,
+        Default = None,
         PausedFromOpened = Paused,
         Queued = Open,
         WaitPrint = Waiting,
