@@ -10,7 +10,7 @@ namespace De.Lantavo.Tests.Client
     /// <summary>
     /// The client library connects to the running server over net.tcp and logs on.
     /// </summary>
-    [Collection(AccountingDatabaseCollection.Name)]
+    [Collection(RunningServerCollection.Name)]
     public class ClientConnectionTests : IClassFixture<ClientServerFixture>
     {
         private readonly ClientServerFixture _fixture;

@@ -20,6 +20,7 @@ namespace De.Lantavo.Tests.Client
 
         public ClientServerFixture()
         {
+            RunningServerCollection.WaitForFreePort();
             _dataDirectory = Path.Combine(Path.GetTempPath(), "lantavo-client-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(_dataDirectory);
             var configurationFile = Path.Combine(_dataDirectory, "server.config");

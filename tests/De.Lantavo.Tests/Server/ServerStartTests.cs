@@ -2,8 +2,6 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.ServiceModel;
 using System.Threading;
 using De.DorraRo;
@@ -17,6 +15,7 @@ namespace De.Lantavo.Tests.Server
     /// The server starts the way its program starts it (host manager for the online server type, Create, Shutdown),
     /// with its settings file naming a temporary data folder, and a duplex client logs on and off through the service.
     /// </summary>
+    [Collection(RunningServerCollection.Name)]
     public class ServerStartTests
     {
         private const string Address = "net.tcp://localhost:9888/LantavoServiceTcp/1.0.0.0";
@@ -43,32 +42,10 @@ namespace De.Lantavo.Tests.Server
             }
         }
 
-        /// <summary>
-        /// Waits until no other server holds the service port (servers of other test runs on this machine).
-        /// </summary>
-        private static void WaitForFreePort()
-        {
-            var stopwatch = Stopwatch.StartNew();
-            while (stopwatch.Elapsed < TimeSpan.FromMinutes(3))
-            {
-                var listener = new TcpListener(IPAddress.Any, 9888);
-                try
-                {
-                    listener.Start();
-                    listener.Stop();
-                    return;
-                }
-                catch (SocketException)
-                {
-                    Thread.Sleep(1000);
-                }
-            }
-        }
-
         [Fact]
         public void ClientLogsOnGetsTheVersionClaimAndLogsOff()
         {
-            WaitForFreePort();
+            RunningServerCollection.WaitForFreePort();
             var dataDirectory = Path.Combine(Path.GetTempPath(), "lantavo-server-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dataDirectory);
             var configurationFile = Path.Combine(dataDirectory, "server.config");
