@@ -139,16 +139,20 @@ namespace De.DorraRo.Model
             }
         }
 
+        /// <summary>
+        /// New ids for the entities and the settings they own (not the shared file and page details), so that a structure
+        /// made after a stored template is stored as new.
+        /// </summary>
         private static void RenewIds(LantavoJobDefinitionEntityBase root)
         {
-            root.CallOnObjectGraph(entity =>
+            root.CallOnObjectGraph(null, null, entity =>
             {
                 var property = entity.GetType().GetProperty("Id");
                 if (property != null && property.PropertyType == typeof(long) && property.CanWrite)
                 {
                     property.SetValue(entity, LantavoIdGenerator.NewId64());
                 }
-            });
+            }, x => x is LantavoFileDetail || x is LantavoPageDetail);
         }
     }
 }

@@ -117,9 +117,10 @@ namespace De.Lantavo.Tests.Server
                     scanJobManager.Initialize();
                     context.JobManager.StoreSubmittedJobItem(jobItem, LantavoSubmissionMode.PrintPreferActive, new LantavoSessionAuthenticationInfo(null));
 
-                    // The queue shows the file done once its output is in the mailbox.
+                    // The queue shows the file done once its output is in the mailbox; the stored job says so too.
                     Assert.True(SpinWait.SpinUntil(() => context.JobManager.RetrievePendingJobs().Single(x => x.Id == jobItem.Id).JobFileSubsets.Single().ScanStatus == LantavoProcessingStatuses.ScanDone,
                         TimeSpan.FromSeconds(60)));
+                    Assert.Equal(LantavoProcessingStatuses.ScanDone, context.JobManager.GetJobItem(jobItem.Id).JobFiles.Single().ScanSetting.ScanStatus);
                 }
 
                 var output = Directory.GetFiles(mailboxContext.ServerSetting.MailboxDirectory, "drawing.tif", SearchOption.AllDirectories).Single();
