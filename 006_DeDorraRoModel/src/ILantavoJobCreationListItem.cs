@@ -5,5 +5,9 @@ namespace De.DorraRo.Model
     /// </summary>
     public interface ILantavoJobCreationListItem
     {
+        /// <summary>
+        /// Gets the item above this one (page: its file, file: its job), or null.
+        /// </summary>
+        ILantavoJobCreationListItem Parent { get; }
     }
 }

@@ -38,6 +38,11 @@ namespace De.DorraRo.Model
         [DataMember]
         public virtual LantavoJobPage JobPage { get; set; }
 
+        ILantavoJobCreationListItem ILantavoJobCreationListItem.Parent
+        {
+            get { return this.JobPage; }
+        }
+
         [DataMember]
         public string DisplayName { get; set; }
 

@@ -28,6 +28,11 @@ namespace De.DorraRo.Model
         [DataMember]
         public virtual LantavoJobItem JobItem { get; set; }
 
+        ILantavoJobCreationListItem ILantavoJobCreationListItem.Parent
+        {
+            get { return this.JobItem; }
+        }
+
         [DataMember]
         public string DisplayName
         {
@@ -217,7 +222,7 @@ namespace De.DorraRo.Model
         public virtual LantavoScanSetting ScanSetting { get; set; }
 
         [DataMember]
-        public virtual Collection<LantavoJobPage> JobPages
+        public virtual ObservableCollection<LantavoJobPage> JobPages
         {
             get { return _jobPages ?? (_jobPages = new LantavoChildCollection<LantavoJobPage>((x, add) => x.JobFile = add ? this : null)); }
             set

@@ -12,7 +12,7 @@ namespace De.DorraRo.Model
     /// union of its objects' statuses; the SetStatuses* methods move objects from one state to the next.
     /// </summary>
     [DataContract(IsReference = true)]
-    public class LantavoJobItem : LantavoUnitaryJobPropertiesBase, ILantavoEntityId, ILantavoEntityId<long>, ILantavoJobDefinitionEntity<LantavoJobItem>, ILantavoDeepCloneWithoutParent<LantavoJobItem>
+    public class LantavoJobItem : LantavoUnitaryJobPropertiesBase, ILantavoEntityId, ILantavoEntityId<long>, ILantavoJobDefinitionEntity<LantavoJobItem>, ILantavoDeepCloneWithoutParent<LantavoJobItem>, ILantavoJobCreationListItem
     {
         private LantavoChildCollection<LantavoJobFile> _jobFiles;
         private LantavoChildCollection<LantavoJobPage> _jobPages;
@@ -109,7 +109,7 @@ namespace De.DorraRo.Model
         public bool DoPrintSetSeparator { get; set; }
 
         [DataMember]
-        public virtual Collection<LantavoJobFile> JobFiles
+        public virtual ObservableCollection<LantavoJobFile> JobFiles
         {
             get { return _jobFiles ?? (_jobFiles = new LantavoChildCollection<LantavoJobFile>((x, add) => { x.JobItem = add ? this : null; this.OnPreparationStatusChanged(); })); }
             set { this.ReplaceChildren(this.JobFiles, value); }
@@ -119,7 +119,7 @@ namespace De.DorraRo.Model
         /// All pages of the job in print order (each belongs to one of <see cref="JobFiles"/>).
         /// </summary>
         [DataMember]
-        public virtual Collection<LantavoJobPage> JobPages
+        public virtual ObservableCollection<LantavoJobPage> JobPages
         {
             get { return _jobPages ?? (_jobPages = new LantavoChildCollection<LantavoJobPage>((x, add) => x.JobItem = add ? this : null)); }
             set { this.ReplaceChildren(this.JobPages, value); }
@@ -175,6 +175,69 @@ namespace De.DorraRo.Model
         public IEnumerable<LantavoJobFile> Children
         {
             get { return this.JobFiles; }
+        }
+
+        ILantavoJobCreationListItem ILantavoJobCreationListItem.Parent
+        {
+            get { return null; }
+        }
+
+        /// <summary>
+        /// The number of files of the job.
+        /// </summary>
+        public int ChildrenCount
+        {
+            get { return this.JobFiles.Count; }
+        }
+
+        /// <summary>
+        /// True: each scanned file of a copy job is printed as soon as it is there (the job type's
+        /// <see cref="LantavoJobTypes.ConcurrentPrint"/> flag).
+        /// </summary>
+        public bool ConcurrentPrint
+        {
+            get { return this.JobType.HasFlag(LantavoJobTypes.ConcurrentPrint); }
+            set { this.JobType = value ? this.JobType | LantavoJobTypes.ConcurrentPrint : this.JobType & ~LantavoJobTypes.ConcurrentPrint; }
+        }
+
+        /// <summary>
+        /// Orders the files by name, size or date (the pages follow their files).
+        /// </summary>
+        public void SortJobFiles(LantavoSortFilesBy sortBy, bool descending)
+        {
+            Func<LantavoJobFile, object> key;
+            switch (sortBy)
+            {
+                case LantavoSortFilesBy.Name: key = x => x.DisplayName; break;
+                case LantavoSortFilesBy.Size: key = x => x.FileDetail?.FileSizeInBytes ?? 0L; break;
+                case LantavoSortFilesBy.Date: key = x => x.FileDetail?.FilePoolFileLastModified ?? DateTime.MinValue; break;
+                default: return;
+            }
+
+            Reorder(this.JobFiles, descending ? this.JobFiles.OrderByDescending(key).ToList() : this.JobFiles.OrderBy(key).ToList());
+            Reorder(this.JobPages, this.JobFiles.SelectMany(x => x.JobPages).Where(this.JobPages.Contains).ToList());
+        }
+
+        /// <summary>
+        /// Orders the pages of each file, and the pages of the job, by name, size or index.
+        /// </summary>
+        public void SortJobPages(LantavoSortPagesBy sortBy, bool descending)
+        {
+            Func<LantavoJobPage, object> key;
+            switch (sortBy)
+            {
+                case LantavoSortPagesBy.Name: key = x => x.DisplayName; break;
+                case LantavoSortPagesBy.Size: key = x => x.SizeInfo?.Area ?? 0.0; break;
+                case LantavoSortPagesBy.Index: key = x => x.PageIndex; break;
+                default: return;
+            }
+
+            foreach (var jobFile in this.JobFiles)
+            {
+                Reorder(jobFile.JobPages, descending ? jobFile.JobPages.OrderByDescending(key).ToList() : jobFile.JobPages.OrderBy(key).ToList());
+            }
+
+            Reorder(this.JobPages, descending ? this.JobPages.OrderByDescending(key).ToList() : this.JobPages.OrderBy(key).ToList());
         }
 
         /// <summary>
@@ -432,6 +495,16 @@ namespace De.DorraRo.Model
         }
 
         #endregion
+
+        private static void Reorder<T>(ObservableCollection<T> target, IList<T> order)
+        {
+            for (var i = 0; i < order.Count; i++)
+            {
+                var oldIndex = target.IndexOf(order[i]);
+                if (oldIndex != i && oldIndex >= 0)
+                    target.Move(oldIndex, i);
+            }
+        }
 
         private void ReplaceChildren<T>(Collection<T> target, IEnumerable<T> source)
         {

@@ -37,6 +37,19 @@ namespace De.DorraRo.Model
         [DataMember]
         public virtual LantavoJobFile JobFile { get; set; }
 
+        ILantavoJobCreationListItem ILantavoJobCreationListItem.Parent
+        {
+            get { return this.JobFile; }
+        }
+
+        /// <summary>
+        /// The areas of the page.
+        /// </summary>
+        public IEnumerable<LantavoJobArea> Children
+        {
+            get { return this.JobAreas; }
+        }
+
         [DataMember]
         public virtual LantavoJobItem JobItem { get; set; }
 

@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using System.Globalization;
 using System.Runtime.Serialization;
 
@@ -8,7 +9,7 @@ namespace De.DorraRo.Model
     /// A size in millimetres.
     /// </summary>
     [DataContract]
-    public class LantavoMillimeterSize
+    public class LantavoMillimeterSize : INotifyPropertyChanged
     {
         #region Ctor
 
@@ -28,13 +29,37 @@ namespace De.DorraRo.Model
 
         #region Properties
 
+        private double _width;
+        private double _height;
+
+        /// <summary>Raised when width or height change.</summary>
+        public event PropertyChangedEventHandler PropertyChanged;
+
         /// <summary>The width in millimetres.</summary>
         [DataMember]
-        public double Width { get; set; }
+        public double Width
+        {
+            get { return this._width; }
+            set
+            {
+                if (this._width == value) return;
+                this._width = value;
+                this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(this.Width)));
+            }
+        }
 
         /// <summary>The height in millimetres.</summary>
         [DataMember]
-        public double Height { get; set; }
+        public double Height
+        {
+            get { return this._height; }
+            set
+            {
+                if (this._height == value) return;
+                this._height = value;
+                this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(this.Height)));
+            }
+        }
 
         /// <summary>The area in square millimetres (width times height).</summary>
         public double Area

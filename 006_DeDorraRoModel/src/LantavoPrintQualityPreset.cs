@@ -78,6 +78,20 @@ namespace De.DorraRo.Model
         }
 
         /// <summary>
+        /// Creates an unnamed preset from the print quality setting and print mode tag of a job area (copies).
+        /// </summary>
+        public static LantavoPrintQualityPreset ExtractPrintQualityPreset(LantavoJobArea jobArea)
+        {
+            if (jobArea == null)
+                throw new ArgumentNullException(nameof(jobArea));
+            return new LantavoPrintQualityPreset
+            {
+                Setting = (jobArea.PrintQualitySetting ?? new LantavoPrintQualitySetting()).DeepClone().CreateFilters(),
+                PrintModeTagId = jobArea.PrintModeIdentifier != null ? (int)jobArea.PrintModeIdentifier.TagId : -1
+            };
+        }
+
+        /// <summary>
         /// True when the preset describes the given setting: the same colour mode and colour management space, for the
         /// given print mode tag (a preset without tag, -1, fits every tag).
         /// </summary>

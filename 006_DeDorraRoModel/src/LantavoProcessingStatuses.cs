@@ -136,6 +136,8 @@ namespace De.DorraRo.Model
         OnScanner = 1L << 60,
         [EnumMember]
         ScanToFileSkipped = 1L << 61,
+        [EnumMember]
+        DiskSpaceWarningScanNotAllowed = 1L << 62,
         Default = None,
         PausedFromOpened = Paused,
         Queued = Waiting,

@@ -28,5 +28,13 @@ namespace De.DorraRo.Model
         /// <summary>The size, as fractions of the page.</summary>
         [DataMember]
         public LantavoMillimeterSize Size { get; set; }
+
+        /// <summary>Takes over position and size of another rectangle (as copies).</summary>
+        public void CopyContentFrom(LantavoRelativeRectangle other)
+        {
+            if (other == null) throw new System.ArgumentNullException(nameof(other));
+            this.Position = new LantavoMillimeterPosition(other.Position?.Left ?? 0, other.Position?.Top ?? 0);
+            this.Size = new LantavoMillimeterSize(other.Size?.Width ?? 0, other.Size?.Height ?? 0);
+        }
     }
 }

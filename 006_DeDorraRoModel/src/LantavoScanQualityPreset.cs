@@ -99,6 +99,67 @@ namespace De.DorraRo.Model
         }
 
         /// <summary>
+        /// Creates an unnamed preset from the scan setting of a job file (copies), offered for the file's colour mode
+        /// and scanner.
+        /// </summary>
+        public static LantavoScanQualityPreset ExtractScanQualityPreset(LantavoJobFile jobFile)
+        {
+            var scanSetting = jobFile?.ScanSetting;
+            if (scanSetting == null)
+                throw new ArgumentNullException(nameof(jobFile));
+            var isColor = scanSetting.ColorMode == LantavoColorMode.Rgb;
+            return new LantavoScanQualityPreset
+            {
+                ColorActive = isColor,
+                BlackAndWhiteOrGrayActive = !isColor,
+                BlackAndWhiteOrGrayMode = isColor ? LantavoColorMode.Gray : scanSetting.ColorMode,
+                ScannerId = scanSetting.ScannerId,
+                ScannerSetting = LantavoDataContractCloner.Clone(scanSetting.ScannerSettingMonochrome) ?? new LantavoScannerSpecificSetting(),
+                FilterChainMono = (LantavoDataContractCloner.Clone(scanSetting.FilterChainMono) ?? new LantavoFilterChain()).CreateFilters(),
+                FilterChainColor = (LantavoDataContractCloner.Clone(scanSetting.FilterChainColor) ?? new LantavoFilterChain()).CreateFilters()
+            };
+        }
+
+        /// <summary>
+        /// True when the preset describes the given scan setting: offered for its colour mode and scanner, with the
+        /// same filters (ids are not compared) and, for mono scans, the same scanner options.
+        /// </summary>
+        public bool IsFitting(LantavoScanSetting scanSetting)
+        {
+            if (scanSetting == null || (this.ScannerId != -1 && this.ScannerId != scanSetting.ScannerId))
+                return false;
+            if (scanSetting.ColorMode == LantavoColorMode.Rgb)
+                return this.ColorActive && ContentXml(this.FilterChainColor) == ContentXml(scanSetting.FilterChainColor);
+            return this.BlackAndWhiteOrGrayActive && this.BlackAndWhiteOrGrayMode == scanSetting.ColorMode
+                && ContentXml(this.FilterChainMono) == ContentXml(scanSetting.FilterChainMono)
+                && ContentXml(this.ScannerSetting) == ContentXml(scanSetting.ScannerSettingMonochrome);
+        }
+
+        private static string ContentXml(object value)
+        {
+            if (value == null)
+                return null;
+            var copy = LantavoDataContractCloner.Clone(value);
+            if (copy is LantavoFilterChain)
+            {
+                // A chain is compared as a plain chain without ids (a scan chain type or other ids do not count).
+                var chain = new LantavoFilterChain();
+                LantavoDataContractCloner.CopyDataMembers(copy, chain);
+                chain.Id = 0;
+                foreach (var property in typeof(LantavoFilterChain).GetProperties())
+                {
+                    var filter = property.PropertyType.IsClass ? property.GetValue(chain) : null;
+                    var id = filter?.GetType().GetProperty("Id");
+                    id?.SetValue(filter, Convert.ChangeType(0, id.PropertyType));
+                }
+
+                copy = chain;
+            }
+
+            return LantavoDataContractCloner.ToXml(copy);
+        }
+
+        /// <summary>
         /// Copies the entry; settings and filter chains of another scan quality preset are copied,
         /// not shared.
         /// </summary>

@@ -35,6 +35,8 @@ namespace De.DorraRo.Model
         private double _scalingFactor = 1.0;
         private string _topLabel;
         private LantavoScanQualitySetting _scanQuality = new LantavoScanQualitySetting();
+        private int _scannerId = -1;
+        private LantavoScannerSpecificSetting _scannerSettingMonochrome = new LantavoScannerSpecificSetting();
         private int _stampId;
         private LantavoStampPreset _stamp;
         private LantavoFileFormatOutputSetting _fileFormatOutputSetting = new LantavoFileFormatOutputSetting();
@@ -202,6 +204,26 @@ namespace De.DorraRo.Model
                 this.OnPropertyChanged(nameof(this.ScanQuality));
                 this.OnPropertyChanged();
             }
+        }
+
+        /// <summary>
+        /// The scanner the setting is made for, -1 for any scanner.
+        /// </summary>
+        [DataMember]
+        public int ScannerId
+        {
+            get { return this._scannerId; }
+            set { this.SetField(ref this._scannerId, value); }
+        }
+
+        /// <summary>
+        /// The scanner's own options for black-and-white scans (threshold, background, ...).
+        /// </summary>
+        [DataMember]
+        public LantavoScannerSpecificSetting ScannerSettingMonochrome
+        {
+            get { return this._scannerSettingMonochrome; }
+            set { this.SetField(ref this._scannerSettingMonochrome, value); }
         }
 
         [DataMember]
@@ -380,6 +402,8 @@ namespace De.DorraRo.Model
             this.ScalingFactor = copy.ScalingFactor;
             this.TopLabel = copy.TopLabel;
             this.ScanQuality = copy.ScanQuality;
+            this.ScannerId = copy.ScannerId;
+            this.ScannerSettingMonochrome = copy.ScannerSettingMonochrome;
             this.StampId = copy.StampId;
             this.Stamp = copy.Stamp;
             this.FileFormatOutputSetting = copy.FileFormatOutputSetting;

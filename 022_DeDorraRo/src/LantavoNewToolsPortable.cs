@@ -690,6 +690,34 @@ namespace De.DorraRo
         }
 
         /// <summary>
+        /// Moves the items (in the order given) to the index <paramref name="value"/>, or by <paramref name="value"/>
+        /// places if <paramref name="relative"/>; items not in the collection are skipped.
+        /// </summary>
+        public static void Move<T>(this ObservableCollection<T> collection, IEnumerable<T> items, int value, bool relative = false)
+        {
+            if (collection == null)
+            {
+                throw new ArgumentNullException(nameof(collection));
+            }
+
+            var target = value;
+            foreach (var item in (relative && value > 0 ? items.Reverse() : items).ToList())
+            {
+                var oldIndex = collection.IndexOf(item);
+                if (oldIndex < 0)
+                {
+                    continue;
+                }
+
+                var newIndex = Math.Max(0, Math.Min(collection.Count - 1, relative ? oldIndex + value : target++));
+                if (newIndex != oldIndex)
+                {
+                    collection.Move(oldIndex, newIndex);
+                }
+            }
+        }
+
+        /// <summary>
         /// Disposes the object if it is disposable.
         /// </summary>
         public static void DisposeIfDisposable(this object value)

@@ -53,6 +53,28 @@ namespace De.Lantavo.Client.RichClient.ViewModels
             }
          }
       }
+
+      private bool _isTemplate;
+
+      /// <summary>
+      /// Whether the scan setting is the one of a template (edited in the template editor) rather than of a job.
+      /// </summary>
+      public bool IsTemplate
+      {
+         get
+         {
+            return _isTemplate;
+         }
+
+         set
+         {
+            if (_isTemplate != value)
+            {
+               _isTemplate = value;
+               RaisePropertyChanged(nameof(IsTemplate));
+            }
+         }
+      }
       #endregion
 
       #region Events

@@ -497,20 +497,20 @@ namespace De.Lantavo.Client.RichClient.ViewModels
 
                 switch (propertyName)
                 {
-                    case nameof(ScanSettingWrapper.ColorMode):
+                    case nameof(ScanSetting.ColorMode):
                         UpdateFilteredScanQualityPresets();
                         AdjustScanQualityPresetIsChecked();
                         break;
-                    case nameof(ScanSettingWrapper.ScannerId):
+                    case nameof(ScanSetting.ScannerId):
                         AdjustScanQualityPresetIsChecked();
                         break;
 
-                    case nameof(ScanSettingWrapper.FilterChainColor):
+                    case nameof(ScanSetting.FilterChainColor):
                         CopyDataFromSettingToViewModel(ref _interlockedColor, base.ScanSetting?.FilterChainColor, ((LantavoFilterRgbPresetAdministrationViewModel)FilterRgbPresetAdministrationViewModel).CopyDataFromItemToViewModel);
                         AdjustScanQualityPresetIsChecked();
                         break;
 
-                    case nameof(ScanSettingWrapper.FilterChainMono):
+                    case nameof(ScanSetting.FilterChainMono):
                         // The mono chain feeds both the grey and the black view model, each under
                         // its own flag.
                         CopyDataFromSettingToViewModel(ref _interlockedGray, base.ScanSetting?.FilterChainMono, ((LantavoFilterGrayPresetAdministrationViewModel)FilterGrayPresetAdministrationViewModel).CopyDataFromItemToViewModel);
@@ -518,7 +518,7 @@ namespace De.Lantavo.Client.RichClient.ViewModels
                         AdjustScanQualityPresetIsChecked();
                         break;
 
-                    case nameof(ScanSettingWrapper.ScannerSettingMonochrome):
+                    case nameof(ScanSetting.ScannerSettingMonochrome):
                         CopyDataFromSettingToViewModel(ref _interlockedBlack, base.ScanSetting?.ScannerSettingMonochrome);
                         AdjustScanQualityPresetIsChecked();
                         break;

@@ -1731,7 +1731,7 @@ namespace De.Lantavo.Client.RichClient.ViewModels
             {
                 switch (e.PropertyName)
                 {
-                    case nameof(LantavoJobAccountingSetting.Valid):
+                    case nameof(LantavoAccountingSetting.Valid):
                         CalculateScanButtonEnabled();
                         break;
                 }
@@ -2401,7 +2401,7 @@ namespace De.Lantavo.Client.RichClient.ViewModels
                 return false;
             }
 
-            if (!CurrentJobItem.JobFiles.Any(x => x.ScanSetting.ScanStatus != LantavoScanStatus.DiskSpaceWarningScanNotAllowed))
+            if (!CurrentJobItem.JobFiles.Any(x => x.ScanSetting.ScanStatus != LantavoProcessingStatuses.DiskSpaceWarningScanNotAllowed))
             {
                 return true;
             }
@@ -2653,7 +2653,7 @@ namespace De.Lantavo.Client.RichClient.ViewModels
         protected void UpdateFullFileName()
         {
             // Under the disk-space-warning status no file name is shown.
-            if (CurrentScanSetting == null || CurrentScanSetting.ScanStatus == LantavoScanStatus.DiskSpaceWarningScanNotAllowed)
+            if (CurrentScanSetting == null || CurrentScanSetting.ScanStatus == LantavoProcessingStatuses.DiskSpaceWarningScanNotAllowed)
             {
                 FullFileName = string.Empty;
                 return;

@@ -32,6 +32,22 @@ namespace De.Lantavo.Client.XamlTools.ViewModels
     
 
         /// <summary>
+        /// Gets the job area of the selection: the selected area, or the first area of the selected page or of the
+        /// selected file's first page; null when nothing (or, if asked, more than one item) is selected.
+        /// </summary>
+        protected LantavoJobArea GetCurrentJobAreaFromSelection(bool requireSingleSelection = true)
+        {
+            if (requireSingleSelection && this.SelectedItemsHolder.SelectedItems.Count != 1)
+            {
+                return null;
+            }
+
+            var selectedItem = this.SelectedItemsHolder.SelectedItems.FirstOrDefault();
+            var jobPage = selectedItem as LantavoJobPage ?? (selectedItem as LantavoJobFile)?.JobPages.FirstOrDefault();
+            return selectedItem as LantavoJobArea ?? jobPage?.JobAreas.FirstOrDefault();
+        }
+
+        /// <summary>
         /// Gets the job item the first selected file, page or area belongs to, or null.
         /// </summary>
         protected LantavoJobItem GetCurrentJobItemFromSelection()
