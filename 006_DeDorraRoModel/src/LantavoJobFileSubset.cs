@@ -31,6 +31,7 @@ namespace De.DorraRo.Model
             this.FileSizeInBytes = jobFile.FileDetail?.FileSizeInBytes ?? 0;
             this.ScanStatus = jobFile.ScanSetting?.ScanStatus ?? default(LantavoProcessingStatuses);
             this.ScanFinishedAt = jobFile.ScanSetting?.FinishedAt;
+            this.ScanFileName = jobFile.ScanSetting?.FileName;
             this.JobPageSubsets = jobFile.JobPages.Select(x => new LantavoJobPageSubset(x, this)).ToList();
         }
 
