@@ -40,6 +40,14 @@ namespace De.Lantavo.Client.RichClient
         }
 
         /// <summary>
+        /// Gets the view model of the printer this client drives.
+        /// </summary>
+        public static LantavoHostPrinterViewModel HostPrinterViewModelStatic
+        {
+            get { return Kernel.Get<LantavoHostPrinterViewModel>(); }
+        }
+
+        /// <summary>
         /// Gets the view model of the main ribbon.
         /// </summary>
         public static LantavoMainRibbonControlViewModel MainRibbonControlViewModelStatic
