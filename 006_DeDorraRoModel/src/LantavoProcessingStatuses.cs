@@ -132,6 +132,13 @@ namespace De.DorraRo.Model
         WasReopened = 1L << 58,
         [EnumMember]
         AllNotCompleted = 1L << 59,
+        [EnumMember]
+        OnScanner = 1L << 60,
+        [EnumMember]
+        ScanToFileSkipped = 1L << 61,
+        [EnumMember]
+        DiskSpaceWarningScanNotAllowed = 1L << 62,
+        Default = None,
         PausedFromOpened = Paused,
         Queued = Waiting,
         WaitPrint = Waiting,
