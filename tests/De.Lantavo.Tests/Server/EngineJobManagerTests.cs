@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
@@ -16,8 +17,9 @@ using Xunit;
 namespace De.Lantavo.Tests.Server
 {
     /// <summary>
-    /// A submitted print job is turned by the engine job manager into a print set for the printer's print service,
-    /// which prints it with the graphics engine to the printer's folder and reports the objects printed.
+    /// Print jobs for a folder printer hosted by a print service, whose reported state has a roll of the job's medium
+    /// loaded: the engine job manager turns a submitted job into a print set for the print service, which prints it with
+    /// the graphics engine and reports the objects printed; the job queue follows the printer state that is reported.
     /// </summary>
     [Collection(AccountingDatabaseCollection.Name)]
     public class EngineJobManagerTests
@@ -29,40 +31,7 @@ namespace De.Lantavo.Tests.Server
             using (var jobs = new JobServerContext(devices.TargetManager, devices.MediaManager))
             using (var engine = new EngineJobFixture())
             {
-                // The printer, hosted by a print service, prints into a folder; its service reports a roll of the medium loaded.
-                var printServiceId = Guid.NewGuid();
-                var printer = devices.TargetManager.AvailablePrinterInfos.Single().ToInstalledPrinter();
-                printer.IsAvailable = true;
-                printer.PrintServiceId = printServiceId;
-                printer.ActiveConnection = new LantavoConnectionFolder { FolderName = Path.Combine(engine.Folder, "printed") };
-                printer.MaximumSize = new LantavoSizeTupleBidi { X = 1000, Y = 10000 };
-                printer.PrinterDescription = new LantavoPrinterDescription { SupportsColor = true };
-                long printerId = devices.TargetManager.AddTarget(printer);
-                var roll = new LantavoMediaSize { Id = 4, DisplayName = "36 inch roll", X = 914, Y = 50000, CutType = LantavoMediaCutType.Continuous };
-                var state = new LantavoPrinterStateInfo
-                {
-                    MediaSizes = new LantavoMediaSizeList { MediaSizes = new ObservableCollection<LantavoMediaSize> { roll } },
-                    ExitTray = new ObservableCollection<LantavoExitTray>(),
-                    PrinterSpecific = new LantavoPrinterSpecific()
-                };
-                state.Feeders = new ObservableCollection<LantavoFeeder>
-                {
-                    new LantavoFeeder
-                    {
-                        Index = 1,
-                        Type = LantavoFeederType.RollFeeder,
-                        Installed = new LantavoInstallInfoBidi { Installed = true },
-                        State = new LantavoFeederState(),
-                        MaximumSize = new LantavoSizeTupleBidi { X = 1000, Y = 10000 },
-                        LoadedMedia = new LantavoLoadedMedia
-                        {
-                            MediaSize = new LantavoMediaSizeBidi { Id = roll.Id, X = roll.X, Y = roll.Y },
-                            RemainingPaper = new LantavoRemainingPaperBidi { Unit = LantavoFeederUnit.Length, Value = 50000, Capacity = 50000 },
-                            MediaIdBidi = new LantavoMediaIdBidi { MediaId = DeviceServerContext.MediumId.ToString() }
-                        }
-                    }
-                };
-                devices.TargetManager.UpdatePrinterStateInfo(state, printerId, LantavoClientTypes.PrinterHosting);
+                long printerId = AddPrinter(devices, engine.Folder, LantavoPrinterErrors.None);
 
                 // The print service takes every print set offered for its printer.
                 var printSets = new ConcurrentQueue<LantavoPrintSet>();
@@ -74,37 +43,12 @@ namespace De.Lantavo.Tests.Server
                 };
                 var engineJobManager = new LantavoEngineJobManager(devices.MediaManager, jobs.JobManager, devices.TargetManager, jobs.CallbackManager, jobs.StampPresetManager,
                     new LantavoLicenseManager(jobs.SettingManager), jobs.UserAccountingManager, jobs.SettingManager,
-                    MailboxServerContext.Answer<ILantavoAccountingLogManager>(call => call.MethodName == "get_SenderNames" ? new System.Collections.Generic.Dictionary<LantavoClientTypes, string>() : null),
+                    MailboxServerContext.Answer<ILantavoAccountingLogManager>(call => call.MethodName == "get_SenderNames" ? new Dictionary<LantavoClientTypes, string>() : null),
                     jobs.HpglPresetManager, jobs.PsPresetManager, jobs.PrintQualityPresetManager, new LantavoColorProfileManager(jobs.SessionManager, jobs.SettingManager));
                 engineJobManager.Initialize();
 
-                // A raster file of 50.8 x 25.4 mm is submitted for the printer.
                 string file = engine.CreatePng("plan.tif", 200, 100, 100);
-                var templateId = jobs.TemplateManager.CreateTemplate(jobs.TemplateManager.GetDefaultTemplate(LantavoJobTypes.JobScan).JobItem, 0, "Print", "-1", false);
-                var customId = Guid.NewGuid();
-                jobs.JobManager.ConstructNewJobItem(customId, new LantavoTemplateRequestOption { JobType = LantavoJobTypes.Print, RequestedTemplateType = LantavoTemplateType.Specific, TemplateId = templateId });
-                var jobItem = (LantavoJobItem)jobs.WaitForCallback("ServiceCallbackHandleJobItemResult", x => (Guid)x[1] == customId)[2];
-                var fileDetail = new LantavoFileDetail { HashCode = "plan", OriginalFileName = "plan.tif", FilePoolFileName = file, FileType = LantavoFileType.Tiff, ImageDataFormat = LantavoImageDataFormat.Tif };
-                var page = new LantavoRasterPageDetail { PageIndex = 0, Resolution = new LantavoResolution(100), ColorMode = LantavoColorMode.Color, SizePixel = new LantavoPixelSize(200, 100) };
-                page.Size.Update(50.8, 25.4);
-                fileDetail.PageDetails.Add(page);
-                jobs.JobManager.StoreFileDetail(fileDetail);
-                var jobFile = jobs.JobManager.ConstructNewJobFile(jobs.JobManager.RetrieveFileDetailByFingerprint("plan"), "plan.tif", templateId);
-                jobItem.JobFiles.Add(jobFile);
-                foreach (var jobPage in jobFile.JobPages)
-                {
-                    jobItem.JobPages.Add(jobPage);
-                }
-
-                // The area asks for the printer and for the medium and print mode by their tags.
-                foreach (var jobArea in jobItem.AllJobAreas())
-                {
-                    jobArea.TargetId = printerId;
-                    jobArea.MediaIdentifier = new LantavoMediaIdentifier { TagType = LantavoTagType.SystemTag, TagId = DeviceServerContext.MediaTagId };
-                    jobArea.PrintModeIdentifier = new LantavoPrintModeIdentifier { PrintModeId = -1, TagType = LantavoTagType.SystemTag, TagId = DeviceServerContext.PrintModeTagId };
-                }
-
-                jobs.JobManager.StoreSubmittedJobItem(jobItem, LantavoSubmissionMode.Print, new LantavoSessionAuthenticationInfo(null));
+                var jobItem = SubmitJob(jobs, printerId, file);
 
                 // The print service prints each print object of the set it got (dithered, then sent to the printer) and reports it done.
                 LantavoPrintSet printSet = null;
@@ -132,6 +76,110 @@ namespace De.Lantavo.Tests.Server
                 Assert.Contains(jobs.JobManager.ClonedAllFinishedJobs, x => x.Id == jobItem.Id);
                 engineJobManager.Dispose();
             }
+        }
+
+        [Fact]
+        public void JobWaitsWhileItsPrinterReportsAnErrorAndIsReleasedWhenTheErrorIsGone()
+        {
+            using (var devices = new DeviceServerContext())
+            using (var jobs = new JobServerContext(devices.TargetManager, devices.MediaManager))
+            {
+                long printerId = AddPrinter(devices, jobs.DataDirectory, LantavoPrinterErrors.None);
+                var jobItem = SubmitJob(jobs, printerId, Path.Combine(jobs.DataDirectory, "plan.tif"));
+                Func<LantavoWaitingReasons> waitingReasons = () => jobs.JobManager.RetrievePendingJobs().Single(x => x.Id == jobItem.Id).GetWaitingReasons();
+                Assert.Equal(LantavoWaitingReasons.None, waitingReasons());
+
+                devices.TargetManager.UpdatePrinterStateInfo(PrinterState(LantavoPrinterErrors.DEVICE_DRIVER_COMMUNICATION_ERROR_OR_INTERNAL_ERROR_B), printerId, LantavoClientTypes.PrinterHosting);
+
+                Assert.Equal(LantavoWaitingReasons.PrinterHoldsJob, waitingReasons());
+                Assert.Contains(devices.SessionCalls, x => x.MethodName == "AddChangeInfoToAllClients" && (LantavoChanges)x.InArgs[0] == LantavoChanges.Printer);
+
+                devices.TargetManager.UpdatePrinterStateInfo(PrinterState(LantavoPrinterErrors.None), printerId, LantavoClientTypes.PrinterHosting);
+
+                Assert.Equal(LantavoWaitingReasons.None, waitingReasons());
+            }
+        }
+
+        /// <summary>
+        /// Installs the printer model as a printer, available, hosted by a print service and printing into the folder
+        /// "printed" of the given folder, with the state its print service reports.
+        /// </summary>
+        private static long AddPrinter(DeviceServerContext devices, string folder, LantavoPrinterErrors errors)
+        {
+            var printer = devices.TargetManager.AvailablePrinterInfos.Single().ToInstalledPrinter();
+            printer.IsAvailable = true;
+            printer.PrintServiceId = Guid.NewGuid();
+            printer.ActiveConnection = new LantavoConnectionFolder { FolderName = Path.Combine(folder, "printed") };
+            printer.MaximumSize = new LantavoSizeTupleBidi { X = 1000, Y = 10000 };
+            printer.PrinterDescription = new LantavoPrinterDescription { SupportsColor = true };
+            long printerId = devices.TargetManager.AddTarget(printer);
+            devices.TargetManager.UpdatePrinterStateInfo(PrinterState(errors), printerId, LantavoClientTypes.PrinterHosting);
+            return printerId;
+        }
+
+        /// <summary>
+        /// A printer state with the given errors and one roll feeder holding a 914 mm roll of the medium.
+        /// </summary>
+        private static LantavoPrinterStateInfo PrinterState(LantavoPrinterErrors errors)
+        {
+            var roll = new LantavoMediaSize { Id = 4, DisplayName = "36 inch roll", X = 914, Y = 50000, CutType = LantavoMediaCutType.Continuous };
+            var state = new LantavoPrinterStateInfo
+            {
+                MediaSizes = new LantavoMediaSizeList { MediaSizes = new ObservableCollection<LantavoMediaSize> { roll } },
+                ExitTray = new ObservableCollection<LantavoExitTray>(),
+                PrinterSpecific = new LantavoPrinterSpecific()
+            };
+            state.State.Errors = errors;
+            state.Feeders = new ObservableCollection<LantavoFeeder>
+            {
+                new LantavoFeeder
+                {
+                    Index = 1,
+                    Type = LantavoFeederType.RollFeeder,
+                    Installed = new LantavoInstallInfoBidi { Installed = true },
+                    State = new LantavoFeederState(),
+                    LoadedMedia = new LantavoLoadedMedia
+                    {
+                        MediaSize = new LantavoMediaSizeBidi { Id = roll.Id, X = roll.X, Y = roll.Y },
+                        RemainingPaper = new LantavoRemainingPaperBidi { Unit = LantavoFeederUnit.Length, Value = 50000, Capacity = 50000 },
+                        MediaIdBidi = new LantavoMediaIdBidi { MediaId = DeviceServerContext.MediumId.ToString() },
+                        MediaTypeBidi = new LantavoMediaTypeBidi { MediaTypeDisplayName = "Paper" }
+                    }
+                }
+            };
+            return state;
+        }
+
+        /// <summary>
+        /// Submits a print job of a raster file of 50.8 x 25.4 mm for the printer, its medium and print mode asked for by their tags.
+        /// </summary>
+        private static LantavoJobItem SubmitJob(JobServerContext jobs, long printerId, string file)
+        {
+            var templateId = jobs.TemplateManager.CreateTemplate(jobs.TemplateManager.GetDefaultTemplate(LantavoJobTypes.JobScan).JobItem, 0, "Print", "-1", false);
+            var customId = Guid.NewGuid();
+            jobs.JobManager.ConstructNewJobItem(customId, new LantavoTemplateRequestOption { JobType = LantavoJobTypes.Print, RequestedTemplateType = LantavoTemplateType.Specific, TemplateId = templateId });
+            var jobItem = (LantavoJobItem)jobs.WaitForCallback("ServiceCallbackHandleJobItemResult", x => (Guid)x[1] == customId)[2];
+            var fileDetail = new LantavoFileDetail { HashCode = "plan", OriginalFileName = "plan.tif", FilePoolFileName = file, FileType = LantavoFileType.Tiff, ImageDataFormat = LantavoImageDataFormat.Tif };
+            var page = new LantavoRasterPageDetail { PageIndex = 0, Resolution = new LantavoResolution(100), ColorMode = LantavoColorMode.Color, SizePixel = new LantavoPixelSize(200, 100) };
+            page.Size.Update(50.8, 25.4);
+            fileDetail.PageDetails.Add(page);
+            jobs.JobManager.StoreFileDetail(fileDetail);
+            var jobFile = jobs.JobManager.ConstructNewJobFile(jobs.JobManager.RetrieveFileDetailByFingerprint("plan"), "plan.tif", templateId);
+            jobItem.JobFiles.Add(jobFile);
+            foreach (var jobPage in jobFile.JobPages)
+            {
+                jobItem.JobPages.Add(jobPage);
+            }
+
+            foreach (var jobArea in jobItem.AllJobAreas())
+            {
+                jobArea.TargetId = printerId;
+                jobArea.MediaIdentifier = new LantavoMediaIdentifier { TagType = LantavoTagType.SystemTag, TagId = DeviceServerContext.MediaTagId };
+                jobArea.PrintModeIdentifier = new LantavoPrintModeIdentifier { PrintModeId = -1, TagType = LantavoTagType.SystemTag, TagId = DeviceServerContext.PrintModeTagId };
+            }
+
+            jobs.JobManager.StoreSubmittedJobItem(jobItem, LantavoSubmissionMode.Print, new LantavoSessionAuthenticationInfo(null));
+            return jobItem;
         }
     }
 }
