@@ -811,7 +811,7 @@ namespace De.Lantavo.Client.RichClient.ViewModels
                 if (e.PropertyName != nameof(this.FilterLabPresetAdministrationViewModel.CurrentColorPickerMode)
                     && e.PropertyName != nameof(this.FilterLabPresetAdministrationViewModel.PreviewAvailable))
                 {
-                    CopyDataFromViewModelToSetting(
+                    CopyDataFromViewModelToSetting<LantavoFilterChain>(
                         ref this._interlockedLab,
                         this.FilterLabPresetAdministrationViewModel.CopyDataFromViewModelToItem,
                         filterChain => this.SelectedItemsHolder.UnitaryPrintQualitySetting.FilterChainLab = filterChain);
@@ -835,7 +835,7 @@ namespace De.Lantavo.Client.RichClient.ViewModels
                 if (e.PropertyName != nameof(this.FilterRgbPresetAdministrationViewModel.CurrentColorPickerMode)
                     && e.PropertyName != nameof(this.FilterRgbPresetAdministrationViewModel.PreviewAvailable))
                 {
-                    CopyDataFromViewModelToSetting(
+                    CopyDataFromViewModelToSetting<LantavoFilterChain>(
                         ref this._interlockedRgb,
                         this.FilterRgbPresetAdministrationViewModel.CopyDataFromViewModelToItem,
                         filterChain => this.SelectedItemsHolder.UnitaryPrintQualitySetting.FilterChainRgb = filterChain);
@@ -859,7 +859,7 @@ namespace De.Lantavo.Client.RichClient.ViewModels
                 if (e.PropertyName != nameof(this.FilterGrayPresetAdministrationViewModel.CurrentColorPickerMode)
                     && e.PropertyName != nameof(this.FilterGrayPresetAdministrationViewModel.PreviewAvailable))
                 {
-                    CopyDataFromViewModelToSetting(
+                    CopyDataFromViewModelToSetting<LantavoFilterChain>(
                         ref this._interlockedGray,
                         this.FilterGrayPresetAdministrationViewModel.CopyDataFromViewModelToItem,
                         filterChain => this.SelectedItemsHolder.UnitaryPrintQualitySetting.FilterChainGray = filterChain);
@@ -882,7 +882,7 @@ namespace De.Lantavo.Client.RichClient.ViewModels
             {
                 // The black editor has no view-only properties, so every change rebuilds and
                 // stores its chain.
-                CopyDataFromViewModelToSetting(
+                CopyDataFromViewModelToSetting<LantavoFilterChain>(
                     ref this._interlockedBlack,
                     this.FilterBlackPresetAdministrationViewModel.CopyDataFromViewModelToItem,
                     filterChain => this.SelectedItemsHolder.UnitaryPrintQualitySetting.FilterChainBlack = filterChain);

@@ -13,6 +13,8 @@ using De.Lantavo.Client.XamlTools;
 using De.Lantavo.Client.XamlTools.ViewModelHelpers;
 using De.Lantavo.Client.XamlTools.Views;
 using De.DorraRo;
+using De.DorraRo.Model;
+using De.Lantavo.Client.RichClient.ViewModels;
 
 using GalaSoft.MvvmLight.Messaging;
 

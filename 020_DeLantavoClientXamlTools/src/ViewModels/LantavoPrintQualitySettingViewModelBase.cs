@@ -17,5 +17,16 @@ namespace De.Lantavo.Client.XamlTools.ViewModels
             : base(providers)
         {
         }
+
+        /// <summary>
+        /// Gets or sets the print quality preset chosen for the selection, or null when its setting is personal.
+        /// </summary>
+        public LantavoPrintQualityPreset SelectedPrintQualityPreset
+        {
+            get { return this.selectedPrintQualityPreset; }
+            set { this.Set(nameof(this.SelectedPrintQualityPreset), ref this.selectedPrintQualityPreset, value); }
+        }
+
+        private LantavoPrintQualityPreset selectedPrintQualityPreset;
     }
 }
