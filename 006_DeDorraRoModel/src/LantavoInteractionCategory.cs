@@ -34,8 +34,6 @@ namespace De.DorraRo
         [EnumMember]
         ClientPreview,
         [EnumMember]
-        GffPreviewDownloadFromServer,
-        [EnumMember]
         GraphicsEnginePackage,
         [EnumMember]
         IccData,
@@ -62,6 +60,7 @@ namespace De.DorraRo
         StampImage = AddOrUpdateImageStamp,
         ImageForStamp = ImageDownload,
         GraphicsEngine = GraphicsEnginePackage,
+        GffPreviewDownloadFromServer = ClientPreview,
         IccProfile = IccData,
     }
 }
