@@ -55,6 +55,23 @@ namespace De.DorraRo.Model
         }
 
         /// <summary>
+        /// Sets the media of every area of the file.
+        /// </summary>
+        public LantavoMediaInfoSubset UnitaryMediaInfoSubset
+        {
+            set
+            {
+                foreach (var jobArea in this.UnitaryJobAreas())
+                {
+                    jobArea.MediaIdentifier = value == null ? null : LantavoDataContractCloner.Clone(value.Identifier);
+                    jobArea.UnitaryMediaInfoSubset = value;
+                }
+
+                this.OnPropertyChanged(nameof(this.UnitaryMediaInfoSubset));
+            }
+        }
+
+        /// <summary>
         /// How far the client has prepared the file; not part of the contract.
         /// </summary>
         public LantavoPreparationStatuses PreparationStatus

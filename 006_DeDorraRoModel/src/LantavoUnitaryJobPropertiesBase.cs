@@ -50,6 +50,75 @@ namespace De.DorraRo.Model
         }
 
         /// <summary>
+        /// Sets the target of every area of the entity (none: no target).
+        /// </summary>
+        public ILantavoTarget UnitaryTarget
+        {
+            set
+            {
+                foreach (var jobArea in this.UnitaryJobAreas())
+                {
+                    jobArea.TargetId = value?.Id ?? 0;
+                }
+
+                this.OnPropertyChanged(nameof(this.UnitaryTarget));
+            }
+        }
+
+        /// <summary>
+        /// The print quality of the areas of the entity, edited as one.
+        /// </summary>
+        public LantavoUnitaryPrintQualitySetting UnitaryPrintQualitySetting
+        {
+            get { return new LantavoUnitaryPrintQualitySetting(this.UnitaryJobAreas().Select(x => x.PrintQualitySetting)); }
+        }
+
+        /// <summary>
+        /// Sets the print mode (and the tag it was chosen by) of every area of the entity.
+        /// </summary>
+        public LantavoPrintModeSubset UnitaryPrintModeSubset
+        {
+            set
+            {
+                foreach (var jobArea in this.UnitaryJobAreas())
+                {
+                    jobArea.PrintModeIdentifier = jobArea.PrintModeIdentifier ?? new LantavoPrintModeIdentifier();
+                    jobArea.PrintModeIdentifier.UpdateComplexFrom(value?.Identifier);
+                }
+
+                this.OnPropertyChanged(nameof(this.UnitaryPrintModeSubset));
+            }
+        }
+
+        /// <summary>
+        /// The scaling of the areas of the entity, edited as one.
+        /// </summary>
+        public LantavoUnitaryScalingSetting UnitaryScalingSetting
+        {
+            get { return new LantavoUnitaryScalingSetting(this.UnitaryJobAreas().Select(x => x.ScalingSetting)); }
+        }
+
+        /// <summary>
+        /// The placement of the areas of the entity, edited as one.
+        /// </summary>
+        public LantavoUnitaryPlacementSetting UnitaryPlacementSetting
+        {
+            get { return new LantavoUnitaryPlacementSetting(this.UnitaryJobAreas().Select(x => x.PlacementSetting)); }
+        }
+
+        /// <summary>
+        /// Sets whether only the inked area of every page of the entity is printed.
+        /// </summary>
+        public bool UnitaryIsInkedArea
+        {
+            set
+            {
+                this.CallOnObjectGraph(x => ((LantavoJobPage)x).IsInkedArea = value, x => x is LantavoJobPage, null, null);
+                this.OnPropertyChanged(nameof(this.UnitaryIsInkedArea));
+            }
+        }
+
+        /// <summary>
         /// Takes over the unitary values (target, media, rotation, scaling, placement, ...) of the first area of
         /// <paramref name="source"/> into every area of this entity; ids, children and parents stay.
         /// </summary>

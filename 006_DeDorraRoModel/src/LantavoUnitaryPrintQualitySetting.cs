@@ -1,0 +1,71 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Linq;
+
+namespace De.DorraRo.Model
+{
+    /// <summary>
+    /// The print quality of several job areas edited as one: a value reads as the value all areas
+    /// share (Undefined or None where they differ), and writing a value writes it to every area.
+    /// </summary>
+    public class LantavoUnitaryPrintQualitySetting : INotifyPropertyChanged
+    {
+        private readonly List<LantavoPrintQualitySetting> _settings = new List<LantavoPrintQualitySetting>();
+
+        public LantavoUnitaryPrintQualitySetting()
+        {
+        }
+
+        public LantavoUnitaryPrintQualitySetting(IEnumerable<LantavoPrintQualitySetting> settings)
+        {
+            this.SetSettings(settings);
+        }
+
+        public LantavoColorMode ColorMode
+        {
+            get { return this.Common(x => x.ColorMode, LantavoColorMode.Undefined); }
+            set { this.SetAll(x => x.ColorMode = value); }
+        }
+
+        public LantavoColorManagementColorSpace ColorManagementColorSpace
+        {
+            get { return this.Common(x => x.ColorManagementColorSpace, LantavoColorManagementColorSpace.None); }
+            set { this.SetAll(x => x.ColorManagementColorSpace = value); }
+        }
+
+        /// <summary>
+        /// Replaces the settings that are edited; every value may have changed.
+        /// </summary>
+        public void SetSettings(IEnumerable<LantavoPrintQualitySetting> settings)
+        {
+            this._settings.Clear();
+            if (settings != null)
+                this._settings.AddRange(settings.Where(x => x != null));
+            this.OnPropertyChanged(string.Empty);
+        }
+
+        private TValue Common<TValue>(Func<LantavoPrintQualitySetting, TValue> read, TValue nonUnitary)
+        {
+            var values = this._settings.Select(read).Distinct().ToList();
+            return values.Count == 1 ? values[0] : nonUnitary;
+        }
+
+        private void SetAll(Action<LantavoPrintQualitySetting> write, [System.Runtime.CompilerServices.CallerMemberName] string propertyName = null)
+        {
+            this._settings.ForEach(write);
+            this.OnPropertyChanged(propertyName);
+        }
+
+        #region INotifyPropertyChanged
+
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        protected void OnPropertyChanged(string propertyName)
+        {
+            this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+        }
+
+        #endregion INotifyPropertyChanged
+    }
+}
