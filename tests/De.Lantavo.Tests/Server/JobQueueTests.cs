@@ -17,7 +17,7 @@ namespace De.Lantavo.Tests.Server
     {
         private const long PrinterId = 5;
 
-        private static LantavoJobItem SubmitPrintJob(JobServerContext context, Guid templateId, string fileName)
+        internal static LantavoJobItem SubmitPrintJob(JobServerContext context, Guid templateId, string fileName)
         {
             var customId = Guid.NewGuid();
             context.JobManager.ConstructNewJobItem(customId, new LantavoTemplateRequestOption { JobType = LantavoJobTypes.Print, RequestedTemplateType = LantavoTemplateType.Specific, TemplateId = templateId });
