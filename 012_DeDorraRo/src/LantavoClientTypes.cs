@@ -4,7 +4,8 @@ namespace De.DorraRo
     using System.Runtime.Serialization;
 
     /// <summary>
-    /// The kinds of clients that connect to the server; combinable.
+    /// The kinds of clients that connect to the server; combinable. A print service, the client that hosts printers, is
+    /// PrinterHosting (also named LocalPrinter).
     /// </summary>
     [DataContract]
     [Flags]
@@ -80,8 +81,7 @@ namespace De.DorraRo
         WindowsAndHpIppDriver = 1L << 32,
         [EnumMember]
         LinuxDriver = 1L << 33,
-        [EnumMember]
-        LocalPrinter = 1L << 34,
+        LocalPrinter = PrinterHosting,
         [EnumMember]
         PrinterHosting = 1L << 35,
         [EnumMember]

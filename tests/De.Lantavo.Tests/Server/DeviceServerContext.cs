@@ -120,7 +120,11 @@ namespace De.Lantavo.Tests.Server
                 this.SessionCalls.Enqueue(call);
                 return null;
             });
-            var callbackManager = MailboxServerContext.Answer<ILantavoCallbackManager>(call => null);
+            var callbackManager = MailboxServerContext.Answer<ILantavoCallbackManager>(call =>
+            {
+                this.CallbackCalls.Enqueue(call);
+                return null;
+            });
 
             this.TargetManager = new LantavoTargetManager(this.PrinterModuleManager, this.SessionManager, callbackManager, this.SettingManager, new LantavoProviders());
             this.TagManager = new LantavoTagManager(this.SessionManager, this.SettingManager);
@@ -148,6 +152,11 @@ namespace De.Lantavo.Tests.Server
         /// The calls the managers made on the session manager (print services, changes announced to the clients).
         /// </summary>
         public ConcurrentQueue<IMethodCallMessage> SessionCalls { get; } = new ConcurrentQueue<IMethodCallMessage>();
+
+        /// <summary>
+        /// The calls the managers made on the callback manager (calls to clients).
+        /// </summary>
+        public ConcurrentQueue<IMethodCallMessage> CallbackCalls { get; } = new ConcurrentQueue<IMethodCallMessage>();
 
         public LantavoPrinterModuleManager PrinterModuleManager { get; }
 

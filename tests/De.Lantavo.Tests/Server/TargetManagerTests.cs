@@ -1,8 +1,10 @@
+using System;
 using System.IO;
 using System.Linq;
 using De.DorraRo;
 using De.DorraRo.Model;
 using De.Lantavo.Printer;
+using De.Lantavo.Server;
 using Xunit;
 
 namespace De.Lantavo.Tests.Server
@@ -64,6 +66,33 @@ namespace De.Lantavo.Tests.Server
                 Assert.Single(Directory.GetFiles(context.ServerSetting.PrinterDirectory, "*.ctr"), x => Path.GetFileName(x) != "hostprinter.ctr");
                 var counter = LantavoXmlManager.DeserializeFrom<LantavoOpenApiCounters>(Path.Combine(context.ServerSetting.PrinterDirectory, "hostprinter.ctr"));
                 Assert.Equal(42, counter.TotalCounter);
+            }
+        }
+
+        [Fact]
+        public void PrintServiceLoggingOnHostsTheHostPrinterAndLoggingOffLeavesItUnavailable()
+        {
+            using (var context = new DeviceServerContext())
+            {
+                var targets = context.TargetManager;
+                var printer = targets.AvailablePrinterInfos.Single().ToInstalledPrinter();
+                printer.IsHostPrinter = true;
+                printer.PrinterStateInfo.PrinterSpecific = new LantavoPrinterSpecific();
+                var id = targets.AddTarget(printer);
+                Assert.False(targets.GetTarget(id).IsAvailable);
+                Func<string, EventHandler<LantavoClientLogOnOffEventArgs>> handler = name =>
+                    (EventHandler<LantavoClientLogOnOffEventArgs>)context.SessionCalls.Single(x => x.MethodName == name).InArgs[0];
+                var printServiceId = Guid.NewGuid();
+
+                handler("add_ClientLogOn")(context.SessionManager, new LantavoClientLogOnOffEventArgs(printServiceId, LantavoClientTypes.PrinterHosting));
+
+                Assert.Equal(printServiceId, targets.HostPrinter.PrintServiceId);
+                Assert.True(targets.GetTarget(id).IsAvailable);
+                Assert.Contains(context.CallbackCalls, x => x.MethodName == "Execute" && (Guid)x.InArgs[0] == printServiceId);
+
+                handler("add_ClientLogOff")(context.SessionManager, new LantavoClientLogOnOffEventArgs(printServiceId, LantavoClientTypes.PrinterHosting));
+
+                Assert.False(targets.GetTarget(id).IsAvailable);
             }
         }
     }
