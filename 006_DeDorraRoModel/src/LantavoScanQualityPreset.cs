@@ -129,34 +129,10 @@ namespace De.DorraRo.Model
             if (scanSetting == null || (this.ScannerId != -1 && this.ScannerId != scanSetting.ScannerId))
                 return false;
             if (scanSetting.ColorMode == LantavoColorMode.Rgb)
-                return this.ColorActive && ContentXml(this.FilterChainColor) == ContentXml(scanSetting.FilterChainColor);
+                return this.ColorActive && this.FilterChainColor.ContentEquals(scanSetting.FilterChainColor);
             return this.BlackAndWhiteOrGrayActive && this.BlackAndWhiteOrGrayMode == scanSetting.ColorMode
-                && ContentXml(this.FilterChainMono) == ContentXml(scanSetting.FilterChainMono)
-                && ContentXml(this.ScannerSetting) == ContentXml(scanSetting.ScannerSettingMonochrome);
-        }
-
-        private static string ContentXml(object value)
-        {
-            if (value == null)
-                return null;
-            var copy = LantavoDataContractCloner.Clone(value);
-            if (copy is LantavoFilterChain)
-            {
-                // A chain is compared as a plain chain without ids (a scan chain type or other ids do not count).
-                var chain = new LantavoFilterChain();
-                LantavoDataContractCloner.CopyDataMembers(copy, chain);
-                chain.Id = 0;
-                foreach (var property in typeof(LantavoFilterChain).GetProperties())
-                {
-                    var filter = property.PropertyType.IsClass ? property.GetValue(chain) : null;
-                    var id = filter?.GetType().GetProperty("Id");
-                    id?.SetValue(filter, Convert.ChangeType(0, id.PropertyType));
-                }
-
-                copy = chain;
-            }
-
-            return LantavoDataContractCloner.ToXml(copy);
+                && this.FilterChainMono.ContentEquals(scanSetting.FilterChainMono)
+                && LantavoDataContractCloner.ToXml(this.ScannerSetting) == LantavoDataContractCloner.ToXml(scanSetting.ScannerSettingMonochrome);
         }
 
         /// <summary>

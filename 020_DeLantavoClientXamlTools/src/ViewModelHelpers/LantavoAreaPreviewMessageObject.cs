@@ -21,7 +21,7 @@ namespace De.Lantavo.Client.XamlTools.ViewModelHelpers
         public LantavoJobArea JobArea { get; private set; }
 
         /// <summary>
-        /// Gets whether the preview takes the area as its selected one.
+        /// Gets whether the area is to be shown selected (asked for by the user) rather than only shown.
         /// </summary>
         public bool SelectArea { get; private set; }
 

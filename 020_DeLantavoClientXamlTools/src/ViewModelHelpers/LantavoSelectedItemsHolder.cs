@@ -24,6 +24,8 @@ namespace De.Lantavo.Client.XamlTools.ViewModelHelpers
         {
             this.SelectedItems = new LantavoObservableCollection<ILantavoJobCreationListItem>();
             this.UnitaryScalingSetting = new LantavoUnitaryScalingSetting();
+            this.UnitaryPrintQualitySetting = new LantavoUnitaryPrintQualitySetting();
+            this.UnitaryPlacementSetting = new LantavoUnitaryPlacementSetting();
             this.SelectedItems.CollectionChanged += this.SelectedItems_CollectionChanged;
         }
 
@@ -120,6 +122,16 @@ namespace De.Lantavo.Client.XamlTools.ViewModelHelpers
         public LantavoUnitaryScalingSetting UnitaryScalingSetting { get; private set; }
 
         /// <summary>
+        /// Gets the print quality setting of the selected areas.
+        /// </summary>
+        public LantavoUnitaryPrintQualitySetting UnitaryPrintQualitySetting { get; private set; }
+
+        /// <summary>
+        /// Gets the placement setting of the selected areas.
+        /// </summary>
+        public LantavoUnitaryPlacementSetting UnitaryPlacementSetting { get; private set; }
+
+        /// <summary>
         /// Resolves the target and stamp of the selection through the program's providers.
         /// </summary>
         public void UpdateUnitaryValues(ILantavoProviders providers)
@@ -139,6 +151,8 @@ namespace De.Lantavo.Client.XamlTools.ViewModelHelpers
         private void SelectedItems_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
             this.UnitaryScalingSetting.SetSettings(this.SelectedAreas.Select(x => x.ScalingSetting).Where(x => x != null));
+            this.UnitaryPrintQualitySetting.SetSettings(this.SelectedAreas.Select(x => x.PrintQualitySetting));
+            this.UnitaryPlacementSetting.SetSettings(this.SelectedAreas.Select(x => x.PlacementSetting));
             this.SelectedItemsChanged?.Invoke(this, e);
             this.RaisePropertyChanged(nameof(this.HasChildren));
             this.RaisePropertyChanged(nameof(this.ChildrenCount));

@@ -214,7 +214,7 @@ namespace De.Lantavo.Client.XamlTools.ViewModels
         {
             try
             {
-                if (messageObject != null && messageObject.SelectArea && messageObject.JobType.HasAny(this.JobType))
+                if (messageObject != null && messageObject.JobType.HasAny(this.JobType))
                 {
                     this.SelectedJobArea = messageObject.JobArea;
                 }
