@@ -58,8 +58,15 @@ namespace De.Lantavo.Tests.Server
                 var result = scanCore.RetrieveScanResult();
                 Assert.True(File.Exists(result.FullFileName));
                 Assert.True(result.FileSize > 0);
+                File.Delete(result.FullFileName);
             }
-            Directory.Delete(folder, true);
+            try
+            {
+                Directory.Delete(folder, true);
+            }
+            catch (IOException)
+            {
+            }
         }
 
         [Fact]
@@ -118,7 +125,7 @@ namespace De.Lantavo.Tests.Server
                     context.JobManager.StoreSubmittedJobItem(jobItem, LantavoSubmissionMode.PrintPreferActive, new LantavoSessionAuthenticationInfo(null));
 
                     // The queue shows the file done once its output is in the mailbox; the stored job says so too.
-                    Assert.True(SpinWait.SpinUntil(() => context.JobManager.RetrievePendingJobs().Single(x => x.Id == jobItem.Id).JobFileSubsets.Single().ScanStatus == LantavoProcessingStatuses.ScanDone,
+                    Assert.True(SpinWait.SpinUntil(() => context.JobManager.RetrievePendingJobs().FirstOrDefault(x => x.Id == jobItem.Id)?.JobFileSubsets.Single().ScanStatus == LantavoProcessingStatuses.ScanDone,
                         TimeSpan.FromSeconds(60)));
                     Assert.Equal(LantavoProcessingStatuses.ScanDone, context.JobManager.GetJobItem(jobItem.Id).JobFiles.Single().ScanSetting.ScanStatus);
                 }
