@@ -17,7 +17,7 @@ namespace De.DalnoVel
     {
     #region Private Fields
 
-        /// <summary>Resolution of the histograms; enough to count the colours of an area.</summary>
+        /// <summary>Resolution of the histograms of rendered pages (raster pages are read at their own); enough to count the colours of an area.</summary>
         private const double _histogramResolution = 50;
 
         /// <summary>Part of the pixels that may lie beyond an adaptive black or white point.</summary>
@@ -61,7 +61,8 @@ namespace De.DalnoVel
         /// <inheritdoc />
         public void EnqueueLabColorPickerCalculation(LantavoJobArea jobArea, LantavoPrintQualitySetting printQualitySetting, LantavoRelativeRectangle rectangle, Action<LantavoHistogram, LantavoJobArea> finishCallback)
         {
-            this.Enqueue(new LantavoFilterChainManagerQueueItem(jobArea, rectangle, finishCallback), printQualitySetting?.ColorManagementColorSpace ?? LantavoColorManagementColorSpace.Lab);
+            // The colours are counted in Lab whatever the print quality's colour space, as its Lab chain exchanges them.
+            this.Enqueue(new LantavoFilterChainManagerQueueItem(jobArea, rectangle, finishCallback), LantavoColorManagementColorSpace.CieLab);
         }
 
         /// <inheritdoc />
@@ -190,7 +191,7 @@ namespace De.DalnoVel
             this._queueItems[id] = queueItem;
             this._graphicsCoreCommandManager.AddCommandFromParameter(new LantavoGffCommandParameterHistogram(
                 LantavoGffCommandPriority.ClientHigherPriority, inputFile, fileDetail.FileType, fileDetail.ImageDataFormat, jobPage.PageIndex, rectangle, id,
-                new LantavoResolution(_histogramResolution), colorSpace, null, null));
+                (pageDetail as LantavoRasterPageDetail)?.Resolution ?? new LantavoResolution(_histogramResolution), colorSpace, null, null));
         }
 
         private void GraphicsCoreCommandManager_ExecutingCommandDone(object sender, LantavoExecutingCommandEventArgs e)
