@@ -8,6 +8,7 @@ using System.Threading;
 using De.DorraRo;
 using De.DorraRo.Model;
 using De.Lantavo.GraphicsEngine;
+using De.Lantavo.Persistence;
 using De.Lantavo.Printer;
 using De.Lantavo.Server;
 using De.Lantavo.Server.Logic;
@@ -74,6 +75,13 @@ namespace De.Lantavo.Tests.Server
                 Assert.Single(Directory.GetFiles(Path.Combine(engine.Folder, "printed")));
                 Assert.DoesNotContain(jobs.JobManager.RetrievePendingJobs(), x => x.Id == jobItem.Id);
                 Assert.Contains(jobs.JobManager.ClonedAllFinishedJobs, x => x.Id == jobItem.Id);
+
+                // The job is in the job database too: it is read back once it has left the storage cache.
+                Assert.True(SpinWait.SpinUntil(() =>
+                {
+                    LantavoJobStorage.RemoveJobItemsFromCache(new[] { jobItem.Id }, false);
+                    return jobs.JobManager.GetJobItem(jobItem.Id) != null;
+                }, TimeSpan.FromSeconds(30)), "The submitted job was not stored in the job database.");
                 engineJobManager.Dispose();
             }
         }
