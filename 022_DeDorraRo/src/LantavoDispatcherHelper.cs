@@ -51,7 +51,7 @@ namespace De.DorraRo
             var dispatcher = GetDispatcher();
             if (dispatcher != null && !dispatcher.CheckAccess())
             {
-                return dispatcher.InvokeAsync(func, priority).Task;
+                return InvokeOnDispatcher(dispatcher, func, priority);
             }
 
             var completion = new TaskCompletionSource<T>();
@@ -77,6 +77,16 @@ namespace De.DorraRo
                 // No WPF here (Mono): the calling thread is used.
                 return null;
             }
+        }
+
+        /// <summary>
+        /// Kept apart so that the operation type of the dispatcher, which Mono's WindowsBase lacks, is loaded only when
+        /// there is a dispatcher.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static Task<T> InvokeOnDispatcher<T>(Dispatcher dispatcher, Func<T> func, DispatcherPriority priority)
+        {
+            return dispatcher.InvokeAsync(func, priority).Task;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
