@@ -28,6 +28,11 @@ namespace De.DorraRo.Model
         [DataMember]
         public virtual LantavoJobItem JobItem { get; set; }
 
+        ILantavoJobCreationListItem ILantavoJobCreationListItem.Parent
+        {
+            get { return this.JobItem; }
+        }
+
         [DataMember]
         public string DisplayName
         {
@@ -52,6 +57,23 @@ namespace De.DorraRo.Model
         {
             get { return _fileDetail; }
             set { this.SetProperty(ref _fileDetail, value, nameof(this.FileDetail)); }
+        }
+
+        /// <summary>
+        /// Sets the media of every area of the file.
+        /// </summary>
+        public LantavoMediaInfoSubset UnitaryMediaInfoSubset
+        {
+            set
+            {
+                foreach (var jobArea in this.UnitaryJobAreas())
+                {
+                    jobArea.MediaIdentifier = value == null ? null : LantavoDataContractCloner.Clone(value.Identifier);
+                    jobArea.UnitaryMediaInfoSubset = value;
+                }
+
+                this.OnPropertyChanged(nameof(this.UnitaryMediaInfoSubset));
+            }
         }
 
         /// <summary>
@@ -217,7 +239,7 @@ namespace De.DorraRo.Model
         public virtual LantavoScanSetting ScanSetting { get; set; }
 
         [DataMember]
-        public virtual Collection<LantavoJobPage> JobPages
+        public virtual ObservableCollection<LantavoJobPage> JobPages
         {
             get { return _jobPages ?? (_jobPages = new LantavoChildCollection<LantavoJobPage>((x, add) => x.JobFile = add ? this : null)); }
             set

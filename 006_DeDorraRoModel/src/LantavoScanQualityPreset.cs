@@ -99,6 +99,43 @@ namespace De.DorraRo.Model
         }
 
         /// <summary>
+        /// Creates an unnamed preset from the scan setting of a job file (copies), offered for the file's colour mode
+        /// and scanner.
+        /// </summary>
+        public static LantavoScanQualityPreset ExtractScanQualityPreset(LantavoJobFile jobFile)
+        {
+            var scanSetting = jobFile?.ScanSetting;
+            if (scanSetting == null)
+                throw new ArgumentNullException(nameof(jobFile));
+            var isColor = scanSetting.ColorMode == LantavoColorMode.Rgb;
+            return new LantavoScanQualityPreset
+            {
+                ColorActive = isColor,
+                BlackAndWhiteOrGrayActive = !isColor,
+                BlackAndWhiteOrGrayMode = isColor ? LantavoColorMode.Gray : scanSetting.ColorMode,
+                ScannerId = scanSetting.ScannerId,
+                ScannerSetting = LantavoDataContractCloner.Clone(scanSetting.ScannerSettingMonochrome) ?? new LantavoScannerSpecificSetting(),
+                FilterChainMono = (LantavoDataContractCloner.Clone(scanSetting.FilterChainMono) ?? new LantavoFilterChain()).CreateFilters(),
+                FilterChainColor = (LantavoDataContractCloner.Clone(scanSetting.FilterChainColor) ?? new LantavoFilterChain()).CreateFilters()
+            };
+        }
+
+        /// <summary>
+        /// True when the preset describes the given scan setting: offered for its colour mode and scanner, with the
+        /// same filters (ids are not compared) and, for mono scans, the same scanner options.
+        /// </summary>
+        public bool IsFitting(LantavoScanSetting scanSetting)
+        {
+            if (scanSetting == null || (this.ScannerId != -1 && this.ScannerId != scanSetting.ScannerId))
+                return false;
+            if (scanSetting.ColorMode == LantavoColorMode.Rgb)
+                return this.ColorActive && this.FilterChainColor.ContentEquals(scanSetting.FilterChainColor);
+            return this.BlackAndWhiteOrGrayActive && this.BlackAndWhiteOrGrayMode == scanSetting.ColorMode
+                && this.FilterChainMono.ContentEquals(scanSetting.FilterChainMono)
+                && LantavoDataContractCloner.ToXml(this.ScannerSetting) == LantavoDataContractCloner.ToXml(scanSetting.ScannerSettingMonochrome);
+        }
+
+        /// <summary>
         /// Copies the entry; settings and filter chains of another scan quality preset are copied,
         /// not shared.
         /// </summary>

@@ -119,6 +119,9 @@ namespace De.Lantavo.Client.RichClient
             Bind<LantavoServerStatusViewModel>().ToSelf().InSingletonScope();
             Bind<LantavoStampsViewModel>().ToSelf().InSingletonScope();
             Bind<LantavoTemplateAdministrationViewModel>().ToSelf().InSingletonScope();
+            Bind<LantavoHostPrinterViewModel>().ToSelf().InSingletonScope();
+            Bind<LantavoRollPreviewViewModel>().ToSelf().InSingletonScope();
+            Bind<LantavoFileFormatOutputPresetAdministrationViewModel>().ToSelf().InSingletonScope();
         }
     }
 }

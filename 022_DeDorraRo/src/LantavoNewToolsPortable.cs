@@ -147,7 +147,7 @@ namespace De.DorraRo
         /// <summary>
         /// Returns the full type name of the object, or "null".
         /// </summary>
-        public static string GetTypeRepresentation(object value)
+        public static string GetTypeRepresentation(this object value)
         {
             return value == null ? "null" : value.GetType().FullName;
         }
@@ -604,6 +604,14 @@ namespace De.DorraRo
         }
 
         /// <summary>
+        /// True if the two values differ by less than epsilon.
+        /// </summary>
+        public static bool AlmostEquals(this double value, double other, double epsilon)
+        {
+            return AlmostNull(value - other, epsilon);
+        }
+
+        /// <summary>
         /// Brings an angle in degrees into the range [0, 360).
         /// </summary>
         public static double NormalizeAngle(double angle)
@@ -679,6 +687,34 @@ namespace De.DorraRo
 
             collection.Move(index, newIndex);
             return true;
+        }
+
+        /// <summary>
+        /// Moves the items (in the order given) to the index <paramref name="value"/>, or by <paramref name="value"/>
+        /// places if <paramref name="relative"/>; items not in the collection are skipped.
+        /// </summary>
+        public static void Move<T>(this ObservableCollection<T> collection, IEnumerable<T> items, int value, bool relative = false)
+        {
+            if (collection == null)
+            {
+                throw new ArgumentNullException(nameof(collection));
+            }
+
+            var target = value;
+            foreach (var item in (relative && value > 0 ? items.Reverse() : items).ToList())
+            {
+                var oldIndex = collection.IndexOf(item);
+                if (oldIndex < 0)
+                {
+                    continue;
+                }
+
+                var newIndex = Math.Max(0, Math.Min(collection.Count - 1, relative ? oldIndex + value : target++));
+                if (newIndex != oldIndex)
+                {
+                    collection.Move(oldIndex, newIndex);
+                }
+            }
         }
 
         /// <summary>

@@ -42,23 +42,31 @@ namespace De.Lantavo.Tests.Server
                 Assert.True(scanCore.SetActiveScanner(scanner));
                 Assert.True(SpinWait.SpinUntil(() => scanCore.RetrieveScannerStatus()?.HardwareStatus == LantavoScannerHardwareStatus.Ready, TimeSpan.FromSeconds(60)));
 
-                // A fixed size of 2 x 1 inch at 100 dpi.
+                // A fixed size of 2 x 1 inch, enlarged twice to 100 dpi: the scanner scans with 200 dpi.
                 Assert.True(scanCore.SetScanRequest(new LantavoScanRequest
                 {
-                    OutputResolution = 100, ScalingFactor = 1, ColorMode = LantavoColorMode.Color, ScanSize = new LantavoMillimeterSize(50.8, 25.4),
+                    OutputResolution = 100, ScalingFactor = 2, ColorMode = LantavoColorMode.Color, ScanSize = new LantavoMillimeterSize(50.8, 25.4),
                     Margins = new LantavoMillimeterBorder(0)
                 }));
                 Assert.True(SpinWait.SpinUntil(() => scanCore.RetrieveState() == LantavoScanState.Finished && scanCore.RetrieveScanResult().ScanSuccessful, TimeSpan.FromSeconds(60)),
                     scanCore.RetrieveState().ToString());
 
                 var info = scanCore.RetrievePreviewInfo();
-                Assert.Equal(200u, info.SamplesPerRow);
-                Assert.Equal(100u, info.RowsPerImage);
+                Assert.Equal(400u, info.SamplesPerRow);
+                Assert.Equal(200u, info.RowsPerImage);
+                Assert.Equal(200, info.DpiX);
                 var result = scanCore.RetrieveScanResult();
                 Assert.True(File.Exists(result.FullFileName));
                 Assert.True(result.FileSize > 0);
+                File.Delete(result.FullFileName);
             }
-            Directory.Delete(folder, true);
+            try
+            {
+                Directory.Delete(folder, true);
+            }
+            catch (IOException)
+            {
+            }
         }
 
         [Fact]
@@ -116,9 +124,10 @@ namespace De.Lantavo.Tests.Server
                     scanJobManager.Initialize();
                     context.JobManager.StoreSubmittedJobItem(jobItem, LantavoSubmissionMode.PrintPreferActive, new LantavoSessionAuthenticationInfo(null));
 
-                    // The queue shows the file done once its output is in the mailbox.
-                    Assert.True(SpinWait.SpinUntil(() => context.JobManager.RetrievePendingJobs().Single(x => x.Id == jobItem.Id).JobFileSubsets.Single().ScanStatus == LantavoProcessingStatuses.ScanDone,
+                    // The queue shows the file done once its output is in the mailbox; the stored job says so too.
+                    Assert.True(SpinWait.SpinUntil(() => context.JobManager.RetrievePendingJobs().FirstOrDefault(x => x.Id == jobItem.Id)?.JobFileSubsets.Single().ScanStatus == LantavoProcessingStatuses.ScanDone,
                         TimeSpan.FromSeconds(60)));
+                    Assert.Equal(LantavoProcessingStatuses.ScanDone, context.JobManager.GetJobItem(jobItem.Id).JobFiles.Single().ScanSetting.ScanStatus);
                 }
 
                 var output = Directory.GetFiles(mailboxContext.ServerSetting.MailboxDirectory, "drawing.tif", SearchOption.AllDirectories).Single();
