@@ -345,6 +345,11 @@ namespace De.Lantavo.Client.Common.Controllers
         private const string THIS_CLASS = nameof(LantavoJobItemsController);
 
         /// <summary>
+        /// How long a request waits for the server's answer with the job item.
+        /// </summary>
+        private static readonly TimeSpan JobItemAnswerTimeout = TimeSpan.FromSeconds(60);
+
+        /// <summary>
         /// Runs on the thread pool. It creates the entry without color detection and without
         /// skipping the file extension check, and sends the request only when logged on. It returns
         /// the item stored for the key afterwards, which can still be null.
@@ -420,6 +425,13 @@ namespace De.Lantavo.Client.Common.Controllers
                                 service => service.ServiceOpenJobItem(newCustomId, jobItemId.Value, true, securityToken),
                                 "service.ServiceOpenJobItem(newCustomId, jobItemId.Value, true, securityToken)",
                                 "RequestJobItemPost");
+                        }
+                        // The server answers through its callback after the call returned: the request's custom id is
+                        // cleared when the result arrived.
+                        var answerDeadline = DateTime.UtcNow + JobItemAnswerTimeout;
+                        while (DateTime.UtcNow < answerDeadline && _jobInfoCatalog.TryGetValue(jobKey, out var requestedJobInfo) && requestedJobInfo.CustomId == newCustomId)
+                        {
+                            await Task.Delay(50);
                         }
                     }
                 
