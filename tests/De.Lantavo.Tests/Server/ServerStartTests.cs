@@ -120,8 +120,9 @@ namespace De.Lantavo.Tests.Server
             }
             finally
             {
+                // The server's domain stays loaded: under Mono a domain unloaded after it ran the server's shared
+                // generic code breaks that code for the next domain that runs it (the offline server's).
                 server.Shutdown();
-                AppDomain.Unload(serverDomain);
                 Directory.Delete(dataDirectory, true);
             }
         }
