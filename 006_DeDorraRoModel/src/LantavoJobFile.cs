@@ -9,7 +9,7 @@ namespace De.DorraRo.Model
     /// A file of a job with its pages and the details the size detection found.
     /// </summary>
     [DataContract(IsReference = true)]
-    public class LantavoJobFile : LantavoJobDefinitionEntityBase, ILantavoEntityId, ILantavoEntityId<long>, ILantavoJobDefinitionEntity<LantavoJobFile>, ILantavoDeepCloneWithoutParent<LantavoJobFile>, ILantavoJobCreationListItem
+    public class LantavoJobFile : LantavoUnitaryJobPropertiesBase, ILantavoEntityId, ILantavoEntityId<long>, ILantavoJobDefinitionEntity<LantavoJobFile>, ILantavoDeepCloneWithoutParent<LantavoJobFile>, ILantavoJobCreationListItem
     {
         private LantavoChildCollection<LantavoJobPage> _jobPages;
         private LantavoFileDetail _fileDetail;
@@ -27,6 +27,11 @@ namespace De.DorraRo.Model
 
         [DataMember]
         public virtual LantavoJobItem JobItem { get; set; }
+
+        ILantavoJobCreationListItem ILantavoJobCreationListItem.Parent
+        {
+            get { return this.JobItem; }
+        }
 
         [DataMember]
         public string DisplayName
@@ -217,7 +222,7 @@ namespace De.DorraRo.Model
         public virtual LantavoScanSetting ScanSetting { get; set; }
 
         [DataMember]
-        public virtual Collection<LantavoJobPage> JobPages
+        public virtual ObservableCollection<LantavoJobPage> JobPages
         {
             get { return _jobPages ?? (_jobPages = new LantavoChildCollection<LantavoJobPage>((x, add) => x.JobFile = add ? this : null)); }
             set

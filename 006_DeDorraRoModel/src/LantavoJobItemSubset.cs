@@ -2,6 +2,7 @@ namespace De.DorraRo.Model
 {
     using System;
     using System.Collections.Generic;
+    using System.ComponentModel;
     using System.Linq;
     using System.Runtime.Serialization;
     using De.DorraRo;
@@ -10,8 +11,13 @@ namespace De.DorraRo.Model
     /// The part of a job that the job queues show and sort by: its identity, owner, priority and its objects' statuses.
     /// </summary>
     [DataContract(IsReference = true)]
-    public class LantavoJobItemSubset : ILantavoEntityId, ILantavoEntityId<long>
+    public class LantavoJobItemSubset : ILantavoEntityId, ILantavoEntityId<long>, INotifyPropertyChanged
     {
+        /// <summary>
+        /// Raised by <see cref="RefreshUnitaryProperties"/>.
+        /// </summary>
+        public event PropertyChangedEventHandler PropertyChanged;
+
         public LantavoJobItemSubset()
         {
             this.JobFileSubsets = new List<LantavoJobFileSubset>();
@@ -95,6 +101,46 @@ namespace De.DorraRo.Model
         [DataMember]
         public virtual ICollection<LantavoJobFileSubset> JobFileSubsets { get; set; }
 
+        /// <summary>
+        /// The providers the subset was completed with; not part of the contract.
+        /// </summary>
+        public ILantavoProviders Providers { get; set; }
+
+        /// <summary>
+        /// Gives the providers to the subset of the job (its parts have none).
+        /// </summary>
+        public void SetProvidersRecursively(ILantavoProviders providers)
+        {
+            this.Providers = providers;
+        }
+
+        /// <summary>
+        /// Completes the subset after it arrived: every part gets its parent again.
+        /// </summary>
+        public void InitializeManuallyRecursively()
+        {
+            foreach (var jobFileSubset in this.JobFileSubsets ?? Enumerable.Empty<LantavoJobFileSubset>())
+            {
+                jobFileSubset.JobItemSubset = this;
+                foreach (var jobPageSubset in jobFileSubset.JobPageSubsets ?? Enumerable.Empty<LantavoJobPageSubset>())
+                {
+                    jobPageSubset.JobFileSubset = jobFileSubset;
+                    foreach (var jobAreaSubset in jobPageSubset.JobAreaSubsets ?? Enumerable.Empty<LantavoJobAreaSubset>())
+                    {
+                        jobAreaSubset.JobPageSubset = jobPageSubset;
+                        foreach (var jobPanelSubset in jobAreaSubset.JobPanelSubsets ?? Enumerable.Empty<LantavoJobPanelSubset>())
+                        {
+                            jobPanelSubset.JobAreaSubset = jobAreaSubset;
+                            foreach (var jobObjectSubset in jobPanelSubset.JobObjectSubsets ?? Enumerable.Empty<LantavoJobObjectSubset>())
+                            {
+                                jobObjectSubset.JobPanelSubset = jobPanelSubset;
+                            }
+                        }
+                    }
+                }
+            }
+        }
+
         public IEnumerable<LantavoJobAreaSubset> AllJobAreaSubsets()
         {
             return this.JobFileSubsets.SelectMany(x => x.JobPageSubsets).SelectMany(x => x.JobAreaSubsets);
@@ -103,6 +149,14 @@ namespace De.DorraRo.Model
         public IEnumerable<LantavoJobObjectSubset> AllJobObjectSubsets()
         {
             return this.AllJobAreaSubsets().SelectMany(x => x.JobPanelSubsets).SelectMany(x => x.JobObjectSubsets);
+        }
+
+        /// <summary>
+        /// Tells the views that the job's values, which follow its files, may have changed.
+        /// </summary>
+        public void RefreshUnitaryProperties()
+        {
+            this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(string.Empty));
         }
     }
 }

@@ -8,6 +8,7 @@ using De.Lantavo.Client.Common.Controllers;
 using De.Lantavo.Client.Common.Views;
 using De.Lantavo.Client.RichClient.ViewModels;
 using De.Lantavo.Client.XamlTools;
+using De.Lantavo.Client.XamlTools.ViewModels;
 using De.Lantavo.GraphicsEngine;
 using Ninject;
 using Ninject.Modules;
@@ -62,6 +63,11 @@ namespace De.Lantavo.Client.RichClient
             Bind<ILantavoMediaInfoController>().To<LantavoMediaInfoController>().InSingletonScope();
             Bind<ILantavoPageSizeController>().To<LantavoPageSizeController>().InSingletonScope();
             Bind<ILantavoListEntryController<LantavoPsPreset>>().To<LantavoPsPresetController>().InSingletonScope();
+            Bind<LantavoLocalStampPresetController>().ToSelf().InSingletonScope();
+            Bind<ILantavoStampPresetProvider>().ToMethod(c => c.Kernel.Get<LantavoLocalStampPresetController>());
+            Bind<ILantavoListEntryController<LantavoStampPreset>>().ToMethod(c => c.Kernel.Get<LantavoLocalStampPresetController>());
+            Bind<ILantavoListEntryController<LantavoFontEntry>>().To<LantavoFontPresetLocalController>().InSingletonScope();
+            Bind<ILantavoListEntryController<LantavoImageEntry>>().To<LantavoLocalStampImageController>().InSingletonScope();
             Bind<ILantavoImportExportPresetsProvider>().ToMethod(c => new LantavoImportExportPresetsProvider(
                 c.Kernel.Get<ILantavoPageSizeController>(),
                 c.Kernel.TryGet<ILantavoListEntryController<LantavoPrintQualityPreset>>(),
@@ -83,8 +89,26 @@ namespace De.Lantavo.Client.RichClient
             Bind<ILantavoScannerListManager>().To<LantavoScannerListManager>().InSingletonScope();
             Bind<ILantavoScannerController>().To<LantavoScannerControllerLocal>().InSingletonScope();
             Bind<ILantavoGraphicsCoreCommandManager>().To<LantavoGraphicsCoreCommandManager>().InSingletonScope();
+            Bind<ILantavoFilterChainManager>().To<LantavoFilterChainManager>().InSingletonScope();
+            Bind<ILantavoGraphicsEngineProvider>().ToMethod(c => new LantavoClientGraphicsEngineProvider(
+                c.Kernel.Get<ILantavoGraphicsCoreCommandManager>(), c.Kernel.Get<ILantavoFileSystemFactory>(), c.Kernel.Get<ILantavoClientSettingController<IZendaZaSetting>>(),
+                c.Kernel.Get<ILantavoSettingController>(), c.Kernel.TryGet<ILantavoColorProfileProvider>(), c.Kernel.Get<ILantavoProviders>(),
+                c.Kernel.Get<ILantavoFilterChainManager>())).InSingletonScope();
+            Bind<ILantavoGraphicsEngineController>().To<LantavoGraphicsEngineController>().InSingletonScope();
             Bind<ILantavoClientMediaIccManager>().To<LantavoClientMediaIccManager>().InSingletonScope();
             Bind<ILantavoScanAccountingController>().To<LantavoScanAccountingManager>().InSingletonScope();
+            Bind<ILantavoClientScanJobManager>().To<LantavoClientScanJobManager>().InSingletonScope();
+            // The job items of the client: scan and print jobs go to its local scan queue; accounting kept per job type;
+            // pages come with their file. A graphics engine controller or job transfer manager is used when one is bound.
+            Bind<LantavoJobItemsScanLocalController>().ToMethod(c => new LantavoJobItemsScanLocalController(
+                c.Kernel.Get<ILantavoCommunicationContext>(), c.Kernel.Get<ILantavoChangesManager>(), c.Kernel.Get<ILantavoConnectionController>(),
+                c.Kernel.Get<ILantavoSettingController>(), c.Kernel.Get<ILantavoTargetController>(), c.Kernel.Get<ILantavoFileTransferController>(),
+                c.Kernel.Get<ILantavoUserAccountingController>(), c.Kernel.Get<ILantavoMediaInfoController>(), c.Kernel.Get<ILantavoFileSystemFactory>(),
+                c.Kernel.TryGet<ILantavoGraphicsEngineController>(), c.Kernel.TryGet<ILantavoJobTransferManager>(), c.Kernel.Get<ILantavoClientScanJobManager>(),
+                c.Kernel.Get<ILantavoScanAccountingController>(), c.Kernel.Get<ILantavoAuthenticationProvider>(), false, LantavoAccountingStorageKey.JobType,
+                c.Kernel.Get<ILantavoProviders>())).InSingletonScope();
+            Bind<ILantavoJobItemsController>().ToMethod(c => c.Kernel.Get<LantavoJobItemsScanLocalController>());
+            Bind<ILantavoJobTemplateSubsetProvider>().ToMethod(c => c.Kernel.Get<LantavoJobItemsScanLocalController>());
 
             Bind<LantavoImageProUiViewModel>().ToSelf().InSingletonScope();
             Bind<LantavoServerConnectionViewModel>().ToSelf().InSingletonScope();
@@ -92,6 +116,12 @@ namespace De.Lantavo.Client.RichClient
             Bind<LantavoClientJobCreatorViewModel>().ToSelf().InSingletonScope();
             Bind<LantavoClientJobMonitorViewModel>().ToSelf().InSingletonScope();
             Bind<LantavoClientJobHistoryViewModel>().ToSelf().InSingletonScope();
+            Bind<LantavoServerStatusViewModel>().ToSelf().InSingletonScope();
+            Bind<LantavoStampsViewModel>().ToSelf().InSingletonScope();
+            Bind<LantavoTemplateAdministrationViewModel>().ToSelf().InSingletonScope();
+            Bind<LantavoHostPrinterViewModel>().ToSelf().InSingletonScope();
+            Bind<LantavoRollPreviewViewModel>().ToSelf().InSingletonScope();
+            Bind<LantavoFileFormatOutputPresetAdministrationViewModel>().ToSelf().InSingletonScope();
         }
     }
 }

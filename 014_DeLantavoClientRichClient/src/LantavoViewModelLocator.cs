@@ -1,5 +1,6 @@
 using System;
 using De.Lantavo.Client.RichClient.ViewModels;
+using De.Lantavo.Client.XamlTools.ViewModels;
 using Ninject;
 
 namespace De.Lantavo.Client.RichClient
@@ -39,6 +40,14 @@ namespace De.Lantavo.Client.RichClient
         }
 
         /// <summary>
+        /// Gets the view model of the printer this client drives.
+        /// </summary>
+        public static LantavoHostPrinterViewModel HostPrinterViewModelStatic
+        {
+            get { return Kernel.Get<LantavoHostPrinterViewModel>(); }
+        }
+
+        /// <summary>
         /// Gets the view model of the main ribbon.
         /// </summary>
         public static LantavoMainRibbonControlViewModel MainRibbonControlViewModelStatic
@@ -61,6 +70,14 @@ namespace De.Lantavo.Client.RichClient
         public static LantavoClientJobHistoryViewModel ClientJobHistoryViewModelStatic
         {
             get { return Kernel.Get<LantavoClientJobHistoryViewModel>(); }
+        }
+
+        /// <summary>
+        /// Gets the editor of the output file settings that the file setting ribbon group works with.
+        /// </summary>
+        public static LantavoFileFormatOutputPresetAdministrationViewModel FileFormatOutputPresetWorkingViewModelStatic
+        {
+            get { return Kernel.Get<LantavoFileFormatOutputPresetAdministrationViewModel>(); }
         }
     }
 }
