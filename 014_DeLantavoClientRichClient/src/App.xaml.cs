@@ -19,7 +19,8 @@ namespace De.Lantavo.Client.RichClient
         private void Application_Startup(object sender, StartupEventArgs e)
         {
             var clientSetting = LoadClientSetting();
-            _kernel = new StandardKernel(new LantavoRichClientNinjectModule(clientSetting));
+            // The client works offline (its default connection is online/offline automatic): it runs an offline server.
+            _kernel = new StandardKernel(new LantavoClientNinjectModule(true), new LantavoRichClientNinjectModule(clientSetting));
             LantavoViewModelLocator.Kernel = _kernel;
             _kernel.Get<ILantavoConnectionController>().BeginLogOn();
         }

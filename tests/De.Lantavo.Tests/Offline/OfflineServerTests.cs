@@ -11,7 +11,7 @@ namespace De.Lantavo.Tests.Offline
     /// <summary>
     /// The client's offline server manager runs the offline server (ElroNex) in a second application domain whose settings
     /// file names a temporary data folder, where the offline server keeps its SQLite database and its trace.
-    /// It runs alone: unloading an application domain under Mono must not meet the other tests' threads.
+    /// It runs alone and last (<see cref="OfflineServerLastOrderer"/>): stopping the offline server unloads its domain.
     /// </summary>
     [Collection(nameof(OfflineServerTests))]
     public class OfflineServerTests

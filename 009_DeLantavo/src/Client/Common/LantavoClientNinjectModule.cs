@@ -3,8 +3,8 @@ using Ninject.Modules;
 namespace De.Lantavo.Client.Common
 {
 	/// <summary>
-	/// Binds the client's communication with the server: the communication context and, for a client that can work
-	/// offline, the manager of its offline server.
+	/// Binds the manager of the client's offline server for a client that can work offline; the client's own module
+	/// hands it (or null) to its client setting controller and communication context.
 	/// </summary>
 	public sealed class LantavoClientNinjectModule : NinjectModule
 	{
@@ -28,7 +28,6 @@ namespace De.Lantavo.Client.Common
 			// mirrors data into its database (its write methods answer null).
 			this.Bind<ILantavoClientOfflineServerManager>().ToTarget(this._workingOfflineSupported, null,
 				x => x.To<LantavoClientOfflineServerManager>().InSingletonScope());
-			this.Bind<ILantavoCommunicationContext>().To<LantavoCommunicationContext>().InSingletonScope();
 		}
 	}
 }
