@@ -155,6 +155,30 @@ namespace De.DorraRo.Model
         public LantavoMediaInfoSubset UnitaryMediaInfoSubset { get; set; }
 
         /// <summary>
+        /// The rotation the area is printed with: the effective rotation, else the user's.
+        /// </summary>
+        public LantavoRotation UnitaryEffectiveRotation
+        {
+            get { return this.EffectiveScalingPlacement?.OutputRotation ?? this.UserRotation; }
+        }
+
+        /// <summary>
+        /// The scaling the area is printed with, in percent.
+        /// </summary>
+        public double UnitaryScalingPercentage
+        {
+            get { return (this.EffectiveScalingPlacement?.ScalingFactor ?? 1.0d) * 100.0d; }
+        }
+
+        /// <summary>
+        /// The size of the page the area lies on (from its page detail), or null.
+        /// </summary>
+        public LantavoMillimeterSize SelectedPageSize
+        {
+            get { return this.JobPage?.PageDetail?.Size; }
+        }
+
+        /// <summary>
         /// The area in mm on the page.
         /// </summary>
         public LantavoMillimeterRectangle AbsoluteRectangle
@@ -258,6 +282,8 @@ namespace De.DorraRo.Model
             }
 
             this.EffectiveScalingPlacement = result;
+            this.OnPropertyChanged(nameof(this.UnitaryEffectiveRotation));
+            this.OnPropertyChanged(nameof(this.UnitaryScalingPercentage));
         }
 
         private double CalculateScalingFactor(double width, double height)

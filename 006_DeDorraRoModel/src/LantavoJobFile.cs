@@ -60,10 +60,12 @@ namespace De.DorraRo.Model
         }
 
         /// <summary>
-        /// Sets the media of every area of the file.
+        /// The media entry all areas of the file use (null where they differ); setting it sets the media of every
+        /// area of the file.
         /// </summary>
         public LantavoMediaInfoSubset UnitaryMediaInfoSubset
         {
+            get { return this.Unitary(x => x.UnitaryMediaInfoSubset, null); }
             set
             {
                 foreach (var jobArea in this.UnitaryJobAreas())

@@ -54,6 +54,12 @@ namespace De.DorraRo.Model
         /// </summary>
         public ILantavoTarget UnitaryTarget
         {
+            get
+            {
+                var targetId = this.Unitary(x => x.TargetId, 0L);
+                return targetId != 0 ? this.Providers?.TargetProvider?.GetTargetById(targetId) : null;
+            }
+
             set
             {
                 foreach (var jobArea in this.UnitaryJobAreas())
@@ -78,6 +84,12 @@ namespace De.DorraRo.Model
         /// </summary>
         public LantavoPrintModeSubset UnitaryPrintModeSubset
         {
+            get
+            {
+                var identifier = this.Unitary(x => x.PrintModeIdentifier, null);
+                return identifier != null ? new LantavoPrintModeSubset { Identifier = LantavoDataContractCloner.Clone(identifier) } : null;
+            }
+
             set
             {
                 foreach (var jobArea in this.UnitaryJobAreas())
@@ -119,6 +131,61 @@ namespace De.DorraRo.Model
         }
 
         /// <summary>
+        /// The rotation the user chose for all areas of the entity (None where they differ); setting it rotates every
+        /// area.
+        /// </summary>
+        public LantavoRotation UnitaryUserRotation
+        {
+            get { return this.Unitary(x => x.UserRotation, LantavoRotation.None); }
+            set
+            {
+                foreach (var jobArea in this.UnitaryJobAreas())
+                {
+                    jobArea.UserRotation = value;
+                }
+
+                this.OnPropertyChanged(nameof(this.UnitaryUserRotation));
+            }
+        }
+
+        /// <summary>
+        /// The mirroring of all areas of the entity (None where they differ); setting it mirrors every area.
+        /// </summary>
+        public LantavoMirroring UnitaryMirroring
+        {
+            get { return this.Unitary(x => x.Mirroring, LantavoMirroring.None); }
+            set
+            {
+                foreach (var jobArea in this.UnitaryJobAreas())
+                {
+                    jobArea.Mirroring = value;
+                }
+
+                this.OnPropertyChanged(nameof(this.UnitaryMirroring));
+            }
+        }
+
+        /// <summary>
+        /// The media size all areas of the entity request from the feeder, or -1.
+        /// </summary>
+        public int UnitaryFeederMediaSizeId
+        {
+            get { return this.Unitary(x => x.RequestedFeederMediaSizeId, -1); }
+        }
+
+        /// <summary>
+        /// The stamp preset all areas of the entity use, or null.
+        /// </summary>
+        public LantavoStampPreset UnitaryStamp
+        {
+            get
+            {
+                var stampId = this.Unitary(x => x.StampId, 0L);
+                return stampId != 0 ? this.Providers?.StampPresetProvider?.FindActiveListEntryById((int)stampId) : null;
+            }
+        }
+
+        /// <summary>
         /// Takes over the unitary values (target, media, rotation, scaling, placement, ...) of the first area of
         /// <paramref name="source"/> into every area of this entity; ids, children and parents stay.
         /// </summary>
@@ -133,6 +200,15 @@ namespace De.DorraRo.Model
             }
 
             this.OnPropertyChanged(string.Empty);
+        }
+
+        /// <summary>
+        /// The value all areas of the entity share, or <paramref name="nonUnitary"/> where they differ or there are none.
+        /// </summary>
+        protected TValue Unitary<TValue>(System.Func<LantavoJobArea, TValue> read, TValue nonUnitary)
+        {
+            var values = this.UnitaryJobAreas().Select(read).Distinct().Take(2).ToList();
+            return values.Count == 1 ? values[0] : nonUnitary;
         }
 
         /// <summary>

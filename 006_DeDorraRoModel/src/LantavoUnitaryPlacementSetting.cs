@@ -65,6 +65,19 @@ namespace De.DorraRo.Model
         }
 
         /// <summary>
+        /// For a sheet fed by the bypass, turns the placement page to the orientation of the page as the user rotated
+        /// it; roll placements keep their orientation.
+        /// </summary>
+        public void AdjustPageSizeOrientation(bool isBypassSelected, LantavoRotation userRotation, LantavoMillimeterSize pageSize)
+        {
+            if (!isBypassSelected || pageSize == null)
+                return;
+            var turned = userRotation == LantavoRotation.Rotate90 || userRotation == LantavoRotation.Rotate270;
+            var orientation = pageSize.Orientation;
+            this.PageSizeOrientation = !turned ? orientation : orientation == LantavoOrientation.Landscape ? LantavoOrientation.Portrait : LantavoOrientation.Landscape;
+        }
+
+        /// <summary>
         /// Replaces the settings that are edited; every value may have changed.
         /// </summary>
         public void SetSettings(IEnumerable<LantavoPlacementSetting> settings)

@@ -15,9 +15,11 @@ namespace De.DorraRo.Model
 
         public LantavoUnitaryPrintQualitySetting()
         {
+            this.UnitaryIccSetting = new LantavoUnitaryIccSetting();
         }
 
         public LantavoUnitaryPrintQualitySetting(IEnumerable<LantavoPrintQualitySetting> settings)
+            : this()
         {
             this.SetSettings(settings);
         }
@@ -35,6 +37,47 @@ namespace De.DorraRo.Model
         }
 
         /// <summary>
+        /// The colour management of the areas, edited as one (the same object while the areas change).
+        /// </summary>
+        public LantavoUnitaryIccSetting UnitaryIccSetting { get; private set; }
+
+        /// <summary>
+        /// The black filter chain all areas share (null where they differ); setting it gives every area a copy.
+        /// </summary>
+        public LantavoFilterChain FilterChainBlack
+        {
+            get { return this.CommonChain(x => x.FilterChainBlack); }
+            set { this.SetAll(x => x.FilterChainBlack = LantavoDataContractCloner.Clone(value)); }
+        }
+
+        /// <summary>
+        /// The gray filter chain all areas share (null where they differ); setting it gives every area a copy.
+        /// </summary>
+        public LantavoFilterChain FilterChainGray
+        {
+            get { return this.CommonChain(x => x.FilterChainGray); }
+            set { this.SetAll(x => x.FilterChainGray = LantavoDataContractCloner.Clone(value)); }
+        }
+
+        /// <summary>
+        /// The RGB filter chain all areas share (null where they differ); setting it gives every area a copy.
+        /// </summary>
+        public LantavoFilterChain FilterChainRgb
+        {
+            get { return this.CommonChain(x => x.FilterChainRgb); }
+            set { this.SetAll(x => x.FilterChainRgb = LantavoDataContractCloner.Clone(value)); }
+        }
+
+        /// <summary>
+        /// The Lab filter chain all areas share (null where they differ); setting it gives every area a copy.
+        /// </summary>
+        public LantavoFilterChain FilterChainLab
+        {
+            get { return this.CommonChain(x => x.FilterChainLab); }
+            set { this.SetAll(x => x.FilterChainLab = LantavoDataContractCloner.Clone(value)); }
+        }
+
+        /// <summary>
         /// Replaces the settings that are edited; every value may have changed.
         /// </summary>
         public void SetSettings(IEnumerable<LantavoPrintQualitySetting> settings)
@@ -42,6 +85,7 @@ namespace De.DorraRo.Model
             this._settings.Clear();
             if (settings != null)
                 this._settings.AddRange(settings.Where(x => x != null));
+            this.UnitaryIccSetting.SetSettings(this._settings.Select(x => x.IccSetting));
             this.OnPropertyChanged(string.Empty);
         }
 
@@ -49,6 +93,12 @@ namespace De.DorraRo.Model
         {
             var values = this._settings.Select(read).Distinct().ToList();
             return values.Count == 1 ? values[0] : nonUnitary;
+        }
+
+        private LantavoFilterChain CommonChain(Func<LantavoPrintQualitySetting, LantavoFilterChain> read)
+        {
+            var first = this._settings.Select(read).FirstOrDefault();
+            return this._settings.Skip(1).All(x => read(x).ContentEquals(first)) ? first : null;
         }
 
         private void SetAll(Action<LantavoPrintQualitySetting> write, [System.Runtime.CompilerServices.CallerMemberName] string propertyName = null)

@@ -122,6 +122,9 @@ namespace De.Lantavo.Client.RichClient
             Bind<LantavoHostPrinterViewModel>().ToSelf().InSingletonScope();
             Bind<LantavoRollPreviewViewModel>().ToSelf().InSingletonScope();
             Bind<LantavoFileFormatOutputPresetAdministrationViewModel>().ToSelf().InSingletonScope();
+            Bind<LantavoScanViewModel>().ToSelf().InSingletonScope();
+            Bind<LantavoCopyViewModel>().ToSelf().InSingletonScope();
+            Bind<LantavoClientFilesRenameCreatorViewModel>().ToSelf().InSingletonScope();
         }
     }
 }

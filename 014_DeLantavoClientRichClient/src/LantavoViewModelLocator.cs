@@ -79,5 +79,29 @@ namespace De.Lantavo.Client.RichClient
         {
             get { return Kernel.Get<LantavoFileFormatOutputPresetAdministrationViewModel>(); }
         }
+
+        /// <summary>
+        /// Gets the view model of the scan job creator.
+        /// </summary>
+        public static LantavoScanViewModel ScanViewModelStatic
+        {
+            get { return Kernel.Get<LantavoScanViewModel>(); }
+        }
+
+        /// <summary>
+        /// Gets the view model of the copy job creator.
+        /// </summary>
+        public static LantavoCopyViewModel CopyViewModelStatic
+        {
+            get { return Kernel.Get<LantavoCopyViewModel>(); }
+        }
+
+        /// <summary>
+        /// Gets the view model of the file rename job creator.
+        /// </summary>
+        public static LantavoClientFilesRenameCreatorViewModel ClientFilesRenameCreatorViewModelStatic
+        {
+            get { return Kernel.Get<LantavoClientFilesRenameCreatorViewModel>(); }
+        }
     }
 }
