@@ -2,6 +2,7 @@ using System;
 using System.Configuration;
 using System.Windows;
 using De.DorraRo;
+using De.DorraRo.Model;
 using De.Lantavo.Client.Common;
 using De.Lantavo.Client.Common.Controllers;
 using Ninject;
@@ -21,6 +22,7 @@ namespace De.Lantavo.Client.RichClient
             var clientSetting = LoadClientSetting();
             _kernel = new StandardKernel(new LantavoRichClientNinjectModule(clientSetting));
             LantavoViewModelLocator.Kernel = _kernel;
+            _kernel.Get<ILantavoPreviewProvider>();
             _kernel.Get<ILantavoConnectionController>().BeginLogOn();
         }
 

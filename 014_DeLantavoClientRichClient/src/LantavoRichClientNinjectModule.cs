@@ -109,6 +109,17 @@ namespace De.Lantavo.Client.RichClient
                 c.Kernel.Get<ILantavoProviders>())).InSingletonScope();
             Bind<ILantavoJobItemsController>().ToMethod(c => c.Kernel.Get<LantavoJobItemsScanLocalController>());
             Bind<ILantavoJobTemplateSubsetProvider>().ToMethod(c => c.Kernel.Get<LantavoJobItemsScanLocalController>());
+            // The client's previews: the manager serves the model's preview requests and takes the preview files the server sends.
+            Bind<ILantavoPreviewProxy>().To<LantavoPreviewProxy>().InSingletonScope();
+            Bind<LantavoClientPreviewManager>().ToMethod(c =>
+            {
+                var previewManager = new LantavoClientPreviewManager(c.Kernel.Get<ILantavoPreviewProxy>(), System.IO.Path.Combine(LantavoClientSetting.TempDirectoryPath, "Preview"),
+                    c.Kernel.TryGet<ILantavoGraphicsEngineController>(), c.Kernel.Get<ILantavoJobItemsController>());
+                c.Kernel.Get<ILantavoProviders>().PreviewProvider = previewManager;
+                c.Kernel.Get<ILantavoFileTransferController>().RegisterDownloadAcceptor(LantavoInteractionCategory.ClientPreview, previewManager);
+                return previewManager;
+            }).InSingletonScope();
+            Bind<ILantavoPreviewProvider>().ToMethod(c => c.Kernel.Get<LantavoClientPreviewManager>());
 
             Bind<LantavoImageProUiViewModel>().ToSelf().InSingletonScope();
             Bind<LantavoServerConnectionViewModel>().ToSelf().InSingletonScope();
