@@ -60,6 +60,25 @@ namespace De.DorraRo.Model
         }
 
         /// <summary>
+        /// The media entry all areas of the file use (null where they differ); setting it sets the media of every
+        /// area of the file.
+        /// </summary>
+        public LantavoMediaInfoSubset UnitaryMediaInfoSubset
+        {
+            get { return this.Unitary(x => x.UnitaryMediaInfoSubset, null); }
+            set
+            {
+                foreach (var jobArea in this.UnitaryJobAreas())
+                {
+                    jobArea.MediaIdentifier = value == null ? null : LantavoDataContractCloner.Clone(value.Identifier);
+                    jobArea.UnitaryMediaInfoSubset = value;
+                }
+
+                this.OnPropertyChanged(nameof(this.UnitaryMediaInfoSubset));
+            }
+        }
+
+        /// <summary>
         /// How far the client has prepared the file; not part of the contract.
         /// </summary>
         public LantavoPreparationStatuses PreparationStatus

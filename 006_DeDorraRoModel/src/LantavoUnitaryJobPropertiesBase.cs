@@ -50,6 +50,142 @@ namespace De.DorraRo.Model
         }
 
         /// <summary>
+        /// Sets the target of every area of the entity (none: no target).
+        /// </summary>
+        public ILantavoTarget UnitaryTarget
+        {
+            get
+            {
+                var targetId = this.Unitary(x => x.TargetId, 0L);
+                return targetId != 0 ? this.Providers?.TargetProvider?.GetTargetById(targetId) : null;
+            }
+
+            set
+            {
+                foreach (var jobArea in this.UnitaryJobAreas())
+                {
+                    jobArea.TargetId = value?.Id ?? 0;
+                }
+
+                this.OnPropertyChanged(nameof(this.UnitaryTarget));
+            }
+        }
+
+        /// <summary>
+        /// The print quality of the areas of the entity, edited as one.
+        /// </summary>
+        public LantavoUnitaryPrintQualitySetting UnitaryPrintQualitySetting
+        {
+            get { return new LantavoUnitaryPrintQualitySetting(this.UnitaryJobAreas().Select(x => x.PrintQualitySetting)); }
+        }
+
+        /// <summary>
+        /// Sets the print mode (and the tag it was chosen by) of every area of the entity.
+        /// </summary>
+        public LantavoPrintModeSubset UnitaryPrintModeSubset
+        {
+            get
+            {
+                var identifier = this.Unitary(x => x.PrintModeIdentifier, null);
+                return identifier != null ? new LantavoPrintModeSubset { Identifier = LantavoDataContractCloner.Clone(identifier) } : null;
+            }
+
+            set
+            {
+                foreach (var jobArea in this.UnitaryJobAreas())
+                {
+                    jobArea.PrintModeIdentifier = jobArea.PrintModeIdentifier ?? new LantavoPrintModeIdentifier();
+                    jobArea.PrintModeIdentifier.UpdateComplexFrom(value?.Identifier);
+                }
+
+                this.OnPropertyChanged(nameof(this.UnitaryPrintModeSubset));
+            }
+        }
+
+        /// <summary>
+        /// The scaling of the areas of the entity, edited as one.
+        /// </summary>
+        public LantavoUnitaryScalingSetting UnitaryScalingSetting
+        {
+            get { return new LantavoUnitaryScalingSetting(this.UnitaryJobAreas().Select(x => x.ScalingSetting)); }
+        }
+
+        /// <summary>
+        /// The placement of the areas of the entity, edited as one.
+        /// </summary>
+        public LantavoUnitaryPlacementSetting UnitaryPlacementSetting
+        {
+            get { return new LantavoUnitaryPlacementSetting(this.UnitaryJobAreas().Select(x => x.PlacementSetting)); }
+        }
+
+        /// <summary>
+        /// Sets whether only the inked area of every page of the entity is printed.
+        /// </summary>
+        public bool UnitaryIsInkedArea
+        {
+            set
+            {
+                this.CallOnObjectGraph(x => ((LantavoJobPage)x).IsInkedArea = value, x => x is LantavoJobPage, null, null);
+                this.OnPropertyChanged(nameof(this.UnitaryIsInkedArea));
+            }
+        }
+
+        /// <summary>
+        /// The rotation the user chose for all areas of the entity (None where they differ); setting it rotates every
+        /// area.
+        /// </summary>
+        public LantavoRotation UnitaryUserRotation
+        {
+            get { return this.Unitary(x => x.UserRotation, LantavoRotation.None); }
+            set
+            {
+                foreach (var jobArea in this.UnitaryJobAreas())
+                {
+                    jobArea.UserRotation = value;
+                }
+
+                this.OnPropertyChanged(nameof(this.UnitaryUserRotation));
+            }
+        }
+
+        /// <summary>
+        /// The mirroring of all areas of the entity (None where they differ); setting it mirrors every area.
+        /// </summary>
+        public LantavoMirroring UnitaryMirroring
+        {
+            get { return this.Unitary(x => x.Mirroring, LantavoMirroring.None); }
+            set
+            {
+                foreach (var jobArea in this.UnitaryJobAreas())
+                {
+                    jobArea.Mirroring = value;
+                }
+
+                this.OnPropertyChanged(nameof(this.UnitaryMirroring));
+            }
+        }
+
+        /// <summary>
+        /// The media size all areas of the entity request from the feeder, or -1.
+        /// </summary>
+        public int UnitaryFeederMediaSizeId
+        {
+            get { return this.Unitary(x => x.RequestedFeederMediaSizeId, -1); }
+        }
+
+        /// <summary>
+        /// The stamp preset all areas of the entity use, or null.
+        /// </summary>
+        public LantavoStampPreset UnitaryStamp
+        {
+            get
+            {
+                var stampId = this.Unitary(x => x.StampId, 0L);
+                return stampId != 0 ? this.Providers?.StampPresetProvider?.FindActiveListEntryById((int)stampId) : null;
+            }
+        }
+
+        /// <summary>
         /// Takes over the unitary values (target, media, rotation, scaling, placement, ...) of the first area of
         /// <paramref name="source"/> into every area of this entity; ids, children and parents stay.
         /// </summary>
@@ -64,6 +200,15 @@ namespace De.DorraRo.Model
             }
 
             this.OnPropertyChanged(string.Empty);
+        }
+
+        /// <summary>
+        /// The value all areas of the entity share, or <paramref name="nonUnitary"/> where they differ or there are none.
+        /// </summary>
+        protected TValue Unitary<TValue>(System.Func<LantavoJobArea, TValue> read, TValue nonUnitary)
+        {
+            var values = this.UnitaryJobAreas().Select(read).Distinct().Take(2).ToList();
+            return values.Count == 1 ? values[0] : nonUnitary;
         }
 
         /// <summary>

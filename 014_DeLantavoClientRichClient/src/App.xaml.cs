@@ -2,6 +2,7 @@ using System;
 using System.Configuration;
 using System.Windows;
 using De.DorraRo;
+using De.DorraRo.Model;
 using De.Lantavo.Client.Common;
 using De.Lantavo.Client.Common.Controllers;
 using Ninject;
@@ -22,6 +23,7 @@ namespace De.Lantavo.Client.RichClient
             // The client works offline (its default connection is online/offline automatic): it runs an offline server.
             _kernel = new StandardKernel(new LantavoClientNinjectModule(true), new LantavoRichClientNinjectModule(clientSetting));
             LantavoViewModelLocator.Kernel = _kernel;
+            _kernel.Get<ILantavoPreviewProvider>();
             _kernel.Get<ILantavoConnectionController>().BeginLogOn();
         }
 

@@ -32,6 +32,8 @@ namespace De.Lantavo.Tests.Server
         /// </summary>
         public const int PrintModeTagId = 2;
 
+        private static readonly object MediaCacheCreation = new object();
+
         public DeviceServerContext()
         {
             this.DataDirectory = Path.Combine(Path.GetTempPath(), "lantavo-devices-" + Guid.NewGuid().ToString("N"));
@@ -118,11 +120,19 @@ namespace De.Lantavo.Tests.Server
                 this.SessionCalls.Enqueue(call);
                 return null;
             });
-            var callbackManager = MailboxServerContext.Answer<ILantavoCallbackManager>(call => null);
+            var callbackManager = MailboxServerContext.Answer<ILantavoCallbackManager>(call =>
+            {
+                this.CallbackCalls.Enqueue(call);
+                return null;
+            });
 
             this.TargetManager = new LantavoTargetManager(this.PrinterModuleManager, this.SessionManager, callbackManager, this.SettingManager, new LantavoProviders());
             this.TagManager = new LantavoTagManager(this.SessionManager, this.SettingManager);
-            this.MediaManager = new LantavoMediaManager(new LantavoMediaStorage(this.PrinterModuleManager), this.TargetManager, this.SessionManager, this.TagManager, this.SettingManager, this.PrinterModuleManager);
+            // The media caches read their configuration section when made: one at a time, also beside tests of other collections.
+            lock (MediaCacheCreation)
+            {
+                this.MediaManager = new LantavoMediaManager(new LantavoMediaStorage(this.PrinterModuleManager), this.TargetManager, this.SessionManager, this.TagManager, this.SettingManager, this.PrinterModuleManager);
+            }
             this.TargetManager.Initialize();
             this.TagManager.Initialize();
             this.MediaManager.Initialize(MailboxServerContext.Answer<ILantavoFileTransferManager>(call => null));
@@ -142,6 +152,11 @@ namespace De.Lantavo.Tests.Server
         /// The calls the managers made on the session manager (print services, changes announced to the clients).
         /// </summary>
         public ConcurrentQueue<IMethodCallMessage> SessionCalls { get; } = new ConcurrentQueue<IMethodCallMessage>();
+
+        /// <summary>
+        /// The calls the managers made on the callback manager (calls to clients).
+        /// </summary>
+        public ConcurrentQueue<IMethodCallMessage> CallbackCalls { get; } = new ConcurrentQueue<IMethodCallMessage>();
 
         public LantavoPrinterModuleManager PrinterModuleManager { get; }
 
