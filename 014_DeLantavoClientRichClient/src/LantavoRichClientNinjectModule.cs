@@ -58,6 +58,7 @@ namespace De.Lantavo.Client.RichClient
             Bind<LantavoUserAccountingController>().ToSelf().InSingletonScope();
             Bind<ILantavoUserAccountingController>().ToMethod(c => c.Kernel.Get<LantavoUserAccountingController>());
             Bind<ILantavoAuthenticationProvider>().ToMethod(c => c.Kernel.Get<LantavoUserAccountingController>());
+            Bind<ILantavoUserAccountingProvider>().ToMethod(c => c.Kernel.Get<LantavoUserAccountingController>());
             Bind<ILantavoFileSystemFactory>().To<LantavoFileSystemFactory>().InSingletonScope();
             Bind<ILantavoFileTransferController>().To<LantavoFileTransferController>().InSingletonScope();
             Bind<ILantavoMediaInfoController>().To<LantavoMediaInfoController>().InSingletonScope();
