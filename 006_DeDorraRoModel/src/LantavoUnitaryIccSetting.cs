@@ -1,7 +1,4 @@
 using System;
-using System.Collections.Generic;
-using System.ComponentModel;
-using System.Linq;
 
 namespace De.DorraRo.Model
 {
@@ -9,10 +6,8 @@ namespace De.DorraRo.Model
     /// The colour management of several job areas edited as one: a value reads as the value all areas share (null,
     /// or the default for intent and profiles, where they differ); <see cref="Update"/> writes a setting to every area.
     /// </summary>
-    public class LantavoUnitaryIccSetting : INotifyPropertyChanged
+    public class LantavoUnitaryIccSetting : LantavoUnitarySettingBase<LantavoIccSetting>
     {
-        private readonly List<LantavoIccSetting> _settings = new List<LantavoIccSetting>();
-
         public LantavoRenderingIntent RenderingIntent
         {
             get { return this.Common(x => (LantavoRenderingIntent?)x.RenderingIntent) ?? default(LantavoRenderingIntent); }
@@ -59,24 +54,13 @@ namespace De.DorraRo.Model
         }
 
         /// <summary>
-        /// Replaces the settings that are edited; every value may have changed.
-        /// </summary>
-        public void SetSettings(IEnumerable<LantavoIccSetting> settings)
-        {
-            this._settings.Clear();
-            if (settings != null)
-                this._settings.AddRange(settings.Where(x => x != null));
-            this.OnPropertyChanged(string.Empty);
-        }
-
-        /// <summary>
         /// Writes every value of the given setting to the settings of all areas.
         /// </summary>
         public void Update(LantavoIccSetting setting)
         {
             if (setting == null)
                 throw new ArgumentNullException(nameof(setting));
-            foreach (var target in this._settings)
+            foreach (var target in this.Settings)
             {
                 target.RenderingIntent = setting.RenderingIntent;
                 target.RgbInputProfileId = setting.RgbInputProfileId;
@@ -91,24 +75,5 @@ namespace De.DorraRo.Model
 
             this.OnPropertyChanged(string.Empty);
         }
-
-        private TValue? Common<TValue>(Func<LantavoIccSetting, TValue?> read) where TValue : struct
-        {
-            if (this._settings.Count == 0)
-                return null;
-            var first = read(this._settings[0]);
-            return this._settings.Skip(1).All(x => Nullable.Equals(read(x), first)) ? first : null;
-        }
-
-        #region INotifyPropertyChanged
-
-        public event PropertyChangedEventHandler PropertyChanged;
-
-        protected void OnPropertyChanged(string propertyName)
-        {
-            this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
-        }
-
-        #endregion INotifyPropertyChanged
     }
 }

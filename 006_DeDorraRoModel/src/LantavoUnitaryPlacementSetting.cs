@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.ComponentModel;
-using System.Linq;
 
 namespace De.DorraRo.Model
 {
@@ -9,10 +7,8 @@ namespace De.DorraRo.Model
     /// The placement of several job areas edited as one: a value reads as the value all areas share
     /// (null where they differ), and writing a value writes it to every area.
     /// </summary>
-    public class LantavoUnitaryPlacementSetting : INotifyPropertyChanged
+    public class LantavoUnitaryPlacementSetting : LantavoUnitarySettingBase<LantavoPlacementSetting>
     {
-        private readonly List<LantavoPlacementSetting> _settings = new List<LantavoPlacementSetting>();
-
         public LantavoUnitaryPlacementSetting()
         {
         }
@@ -76,47 +72,5 @@ namespace De.DorraRo.Model
             var orientation = pageSize.Orientation;
             this.PageSizeOrientation = !turned ? orientation : orientation == LantavoOrientation.Landscape ? LantavoOrientation.Portrait : LantavoOrientation.Landscape;
         }
-
-        /// <summary>
-        /// Replaces the settings that are edited; every value may have changed.
-        /// </summary>
-        public void SetSettings(IEnumerable<LantavoPlacementSetting> settings)
-        {
-            this._settings.Clear();
-            if (settings != null)
-                this._settings.AddRange(settings.Where(x => x != null));
-            this.OnPropertyChanged(string.Empty);
-        }
-
-        private TValue? Common<TValue>(Func<LantavoPlacementSetting, TValue?> read) where TValue : struct
-        {
-            if (this._settings.Count == 0)
-                return null;
-            var first = read(this._settings[0]);
-            return this._settings.Skip(1).All(x => Nullable.Equals(read(x), first)) ? first : null;
-        }
-
-        /// <summary>
-        /// Writes a value to every setting; null (values that differ) writes nothing.
-        /// </summary>
-        private void SetAll<TValue>(TValue? value, Action<LantavoPlacementSetting, TValue> write, [System.Runtime.CompilerServices.CallerMemberName] string propertyName = null) where TValue : struct
-        {
-            if (!value.HasValue)
-                return;
-            foreach (var setting in this._settings)
-                write(setting, value.Value);
-            this.OnPropertyChanged(propertyName);
-        }
-
-        #region INotifyPropertyChanged
-
-        public event PropertyChangedEventHandler PropertyChanged;
-
-        protected void OnPropertyChanged(string propertyName)
-        {
-            this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
-        }
-
-        #endregion INotifyPropertyChanged
     }
 }

@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.ComponentModel;
-using System.Linq;
 
 namespace De.DorraRo.Model
 {
@@ -10,7 +8,7 @@ namespace De.DorraRo.Model
     /// (null, or <see cref="NonUnitaryFactor"/> for the factor, where they differ), and writing a
     /// value writes it to every area.
     /// </summary>
-    public class LantavoUnitaryScalingSetting : INotifyPropertyChanged
+    public class LantavoUnitaryScalingSetting : LantavoUnitarySettingBase<LantavoScalingSetting>
     {
         public const string ScaleByPropertyName = nameof(ScaleBy);
         public const string FactorPropertyName = nameof(Factor);
@@ -20,8 +18,6 @@ namespace De.DorraRo.Model
         /// </summary>
         public const double NonUnitaryFactor = -1.0;
 
-        private readonly List<LantavoScalingSetting> _settings = new List<LantavoScalingSetting>();
-
         public LantavoUnitaryScalingSetting()
         {
         }
@@ -29,14 +25,6 @@ namespace De.DorraRo.Model
         public LantavoUnitaryScalingSetting(IEnumerable<LantavoScalingSetting> settings)
         {
             this.SetSettings(settings);
-        }
-
-        /// <summary>
-        /// The scaling settings of the areas that are edited.
-        /// </summary>
-        public IReadOnlyList<LantavoScalingSetting> Settings
-        {
-            get { return this._settings; }
         }
 
         public LantavoScaleBy? ScaleBy
@@ -68,47 +56,5 @@ namespace De.DorraRo.Model
             get { return this.Common(x => (bool?)x.DoFitToPlacementPage); }
             set { this.SetAll(value, (x, v) => x.DoFitToPlacementPage = v); }
         }
-
-        /// <summary>
-        /// Replaces the settings that are edited; every value may have changed.
-        /// </summary>
-        public void SetSettings(IEnumerable<LantavoScalingSetting> settings)
-        {
-            this._settings.Clear();
-            if (settings != null)
-                this._settings.AddRange(settings.Where(x => x != null));
-            this.OnPropertyChanged(string.Empty);
-        }
-
-        private TValue? Common<TValue>(Func<LantavoScalingSetting, TValue?> read) where TValue : struct
-        {
-            if (this._settings.Count == 0)
-                return null;
-            var first = read(this._settings[0]);
-            return this._settings.Skip(1).All(x => Nullable.Equals(read(x), first)) ? first : null;
-        }
-
-        /// <summary>
-        /// Writes a value to every setting; null (values that differ) writes nothing.
-        /// </summary>
-        private void SetAll<TValue>(TValue? value, Action<LantavoScalingSetting, TValue> write, [System.Runtime.CompilerServices.CallerMemberName] string propertyName = null) where TValue : struct
-        {
-            if (!value.HasValue)
-                return;
-            foreach (var setting in this._settings)
-                write(setting, value.Value);
-            this.OnPropertyChanged(propertyName);
-        }
-
-        #region INotifyPropertyChanged
-
-        public event PropertyChangedEventHandler PropertyChanged;
-
-        protected void OnPropertyChanged(string propertyName)
-        {
-            this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
-        }
-
-        #endregion INotifyPropertyChanged
     }
 }
