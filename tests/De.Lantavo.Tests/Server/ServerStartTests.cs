@@ -7,6 +7,7 @@ using System.Threading;
 using De.DorraRo;
 using De.DorraRo.Model;
 using De.Lantavo.Server;
+using De.Lantavo.Tests.Client;
 using Xunit;
 
 namespace De.Lantavo.Tests.Server
@@ -22,26 +23,6 @@ namespace De.Lantavo.Tests.Server
 
         private static readonly NetTcpBinding Binding = new NetTcpBinding(SecurityMode.None) { MaxReceivedMessageSize = int.MaxValue };
 
-        /// <summary>
-        /// Runs the server in its own application domain, whose settings file is the one given.
-        /// </summary>
-        public sealed class ServerRunner : MarshalByRefObject
-        {
-            private LantavoServiceHostManager _hostManager;
-
-            public void Start()
-            {
-                _hostManager = new LantavoServiceHostManager(LantavoServerType.Online);
-                _hostManager.Create();
-            }
-
-            public void Shutdown()
-            {
-                _hostManager.Shutdown();
-                _hostManager.Dispose();
-            }
-        }
-
         [Fact]
         public void ClientLogsOnGetsTheVersionClaimAndLogsOff()
         {
@@ -55,7 +36,7 @@ namespace De.Lantavo.Tests.Server
                 "<add key=\"UseTransportSecurity\" value=\"False\" />" +
                 "</appSettings></configuration>");
             var serverDomain = AppDomain.CreateDomain("LantavoServer", null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory, ConfigurationFile = configurationFile });
-            var server = (ServerRunner)serverDomain.CreateInstanceAndUnwrap(typeof(ServerRunner).Assembly.FullName, typeof(ServerRunner).FullName);
+            var server = (ClientServerFixture.ServerRunner)serverDomain.CreateInstanceAndUnwrap(typeof(ClientServerFixture.ServerRunner).Assembly.FullName, typeof(ClientServerFixture.ServerRunner).FullName);
             try
             {
                 server.Start();
