@@ -10,6 +10,7 @@ using De.Lantavo.Client.RichClient.ViewModels;
 using De.Lantavo.Client.XamlTools;
 using De.Lantavo.Client.XamlTools.ViewModels;
 using De.Lantavo.GraphicsEngine;
+using System.Windows.Media.Imaging;
 using Ninject;
 using Ninject.Modules;
 
@@ -134,6 +135,7 @@ namespace De.Lantavo.Client.RichClient
             Bind<LantavoHostPrinterViewModel>().ToSelf().InSingletonScope();
             Bind<LantavoRollPreviewViewModel>().ToSelf().InSingletonScope();
             Bind<LantavoFileFormatOutputPresetAdministrationViewModel>().ToSelf().InSingletonScope();
+            Bind<ILantavoScanPreviewManager<BitmapSource>>().To<LantavoDotNetScanManager>().InSingletonScope();
             Bind<LantavoScanViewModel>().ToSelf().InSingletonScope();
             Bind<LantavoCopyViewModel>().ToSelf().InSingletonScope();
             Bind<LantavoClientFilesRenameCreatorViewModel>().ToSelf().InSingletonScope();
