@@ -10,6 +10,7 @@ using De.Lantavo.Client.RichClient.ViewModels;
 using De.Lantavo.Client.XamlTools;
 using De.Lantavo.Client.XamlTools.ViewModels;
 using De.Lantavo.GraphicsEngine;
+using De.Lantavo.ScanService;
 using System.Windows.Media.Imaging;
 using Ninject;
 using Ninject.Modules;
@@ -90,6 +91,8 @@ namespace De.Lantavo.Client.RichClient
             Bind<ILantavoFilePickerWindowProvider>().To<LantavoFilePickerWindowProvider>().InSingletonScope();
             Bind<ILantavoScannerListManager>().To<LantavoScannerListManager>().InSingletonScope();
             Bind<ILantavoScannerController>().To<LantavoScannerControllerLocal>().InSingletonScope();
+            Bind<ILantavoScanService>().To<LantavoScanCoreLocal>().InSingletonScope();
+            Bind<ILantavoScanController>().To<LantavoScanController>().InSingletonScope();
             Bind<ILantavoGraphicsCoreCommandManager>().To<LantavoGraphicsCoreCommandManager>().InSingletonScope();
             Bind<ILantavoFilterChainManager>().To<LantavoFilterChainManager>().InSingletonScope();
             Bind<ILantavoGraphicsEngineProvider>().ToMethod(c => new LantavoClientGraphicsEngineProvider(

@@ -136,8 +136,9 @@ namespace De.Lantavo.Client.RichClient
 
         private void HandleScanFinished(Boolean success, LantavoGffCommandParameterScan commandParameter)
         {
-            DoScanFinished(success);
+            // The result is set before the state, which the scan controller polls to read it.
             ScanResult.ScanSuccessful = success;
+            DoScanFinished(success);
 
             // commandParameter is null if the finished command was not a
             // LantavoGffCommandParameterScan; that exception is caught and traced by the event

@@ -19,6 +19,7 @@ namespace De.Lantavo.Tests.Engine
     /// The client's local graphics engine, taken from the rich client's bindings: a picked file is detected and previewed
     /// through the helper process.
     /// </summary>
+    [Collection(nameof(ClientGraphicsEngineProviderTests))]
     public class ClientGraphicsEngineProviderTests
     {
         [Fact]

@@ -1,0 +1,81 @@
+using System;
+using System.Configuration;
+using System.IO;
+using System.Threading;
+using System.Xml.Serialization;
+using De.DorraRo;
+using De.DorraRo.Model;
+using De.Lantavo.Client.Common;
+using De.Lantavo.Client.Common.Controllers;
+using De.Lantavo.Client.RichClient;
+using De.Lantavo.Client.RichClient.ViewModels;
+using De.Lantavo.GraphicsEngine;
+using Ninject;
+using Xunit;
+
+namespace De.Lantavo.Tests.Client
+{
+    /// <summary>
+    /// The scan tab of the WPF client, taken from the rich client's bindings: its scan controller drives the client's
+    /// local scan core with the active scanner of the scanner controller.
+    /// </summary>
+    [Collection(nameof(Engine.ClientGraphicsEngineProviderTests))]
+    public class ScanControllerTests
+    {
+        [Fact]
+        public void TheScanViewModelsControllerScansWithTheActiveScannerThroughTheLocalScanCore()
+        {
+            var staticData = new LantavoClientSettingStaticData(LantavoClientTypes.RichClient, Environment.SpecialFolder.LocalApplicationData, "LantavoClientTests", "scan.dat", false, null, null);
+            var folder = Path.Combine(Path.GetTempPath(), "LantavoClientScan", Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            LantavoClientSetting.DetermineBasicData(new AppSettingsReader(), staticData);
+
+            // The scanner the client finds in its static scanner folder and keeps as its active one.
+            var scanner = new LantavoScannerInfo { ScannerIndex = 1, MaximumSize = new LantavoSizeTuple { X = 914, Y = 10000 }, Resolution = new LantavoScannerResolution(),
+                ScannerSpeedSlow = new LantavoAvailableProperty() };
+            scanner.ScannerDescription.DisplayName = "Scanner";
+            scanner.Resolution.Resolutions.Add(new LantavoScannerResolutionTuple(200, 200));
+            using (var stream = File.Create(Path.Combine(folder, "scanner.xml")))
+            {
+                new XmlSerializer(typeof(LantavoScannerInfo)).Serialize(stream, scanner);
+            }
+            var clientSetting = new LantavoImageProClientSetting { StaticScannerDirectory = folder, ActiveScannerId = 1 };
+
+            using (var kernel = new StandardKernel(new LantavoRichClientNinjectModule(clientSetting)))
+            {
+                // As the program's start does: the view models take the shared ones from the locator.
+                LantavoViewModelLocator.Kernel = kernel;
+                var provider = kernel.Get<ILantavoGraphicsEngineProvider>();
+                try
+                {
+                    provider.Initialize();
+                    var viewModel = kernel.Get<LantavoScanViewModel>();
+
+                    // The scanner's state reaches the view model through its scan controller.
+                    Assert.True(SpinWait.SpinUntil(() => viewModel.ScannerHardwareStatus == LantavoScannerHardwareStatus.Ready, TimeSpan.FromMinutes(1)),
+                        viewModel.ScannerHardwareStatus.ToString());
+                    Assert.Equal(ConnectionStatus.Connected, viewModel.ScannerConnectionStatus);
+                    Assert.Equal("Scanner", viewModel.ScannerInformation.DisplayName);
+
+                    // The scan the view model starts for its template's scan setting: 2 x 1 inch at 100 dpi.
+                    var scanSetting = new LantavoScanSetting { OutputResolution = 100, ColorMode = LantavoColorMode.Color, ScanSize = new LantavoMillimeterSize(50.8, 25.4) };
+                    var scanResult = kernel.Get<ILantavoScanController>().StartScanAsync(scanSetting, false, LantavoDocumentFormatType.None, LantavoScanSpeed.Normal, 1.0);
+                    Assert.True(scanResult.Wait(TimeSpan.FromMinutes(1)), "The scan did not finish.");
+
+                    Assert.True(scanResult.Result.ScanSuccessful);
+                    Assert.True(File.Exists(scanResult.Result.FullFileName));
+                    Assert.Equal(new FileInfo(scanResult.Result.FullFileName).Length, scanResult.Result.FileSize);
+                    Assert.False(viewModel.ScanInProgress);
+                    File.Delete(scanResult.Result.FullFileName);
+                }
+                finally
+                {
+                    provider.StopGraphicsEngine();
+                    BelriVoFactory.GraphicsEngineFolder = null;
+                    LantavoViewModelLocator.Kernel = null;
+                }
+            }
+            Directory.Delete(folder, true);
+        }
+    }
+}
