@@ -35,6 +35,14 @@ namespace De.Lantavo.Tests.Client
         }
 
         /// <summary>
+        /// The test folder: the server's settings file, and its data folder "Data".
+        /// </summary>
+        public string DataDirectory
+        {
+            get { return _dataDirectory; }
+        }
+
+        /// <summary>
         /// A client of the library: communication context, changes manager, client setting with a net.tcp connection to
         /// the local server, connection controller.
         /// </summary>

@@ -6,7 +6,6 @@ using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using System.Text;
-using System.Threading;
 using De.DorraRo;
 using De.DorraRo.Model;
 using De.Lantavo.Server;
@@ -16,34 +15,12 @@ using Xunit;
 namespace De.Lantavo.Tests.Server
 {
     /// <summary>
-    /// The notification manager sends its e-mails through the e-mail sender to an SMTP server (a local sink here):
-    /// the test e-mail reports its SMTP result to the client, and a job event sends the notifications configured
-    /// for it with the meter report (PDF) and the accounting tiers (CSV).
+    /// The notification manager sends its e-mails through the e-mail sender to an SMTP server (a local sink here): a
+    /// job event sends the notifications configured for it with the meter report (PDF) and the accounting tiers (CSV)
+    /// (the test e-mail from the running server: MailboxServiceTests).
     /// </summary>
     public class NotificationManagerTests
     {
-        [Fact]
-        public void TestEmailReachesTheSmtpServerAndItsResultIsCalledBack()
-        {
-            using (var context = new MailboxServerContext())
-            using (var sink = new SmtpSink())
-            using (var manager = CreateManager(context, null))
-            {
-                manager.Initialize();
-                var id = Guid.NewGuid();
-                manager.SendTestEmail(new LantavoSmtpSetting { ServerName = "127.0.0.1", PortNumber = (uint)sink.Port, SenderName = "printer@example.com" },
-                    id, "admin@example.com", "Test", "It works.");
-
-                string message;
-                Assert.True(sink.Messages.TryTake(out message, TimeSpan.FromSeconds(60)));
-                Assert.Contains("To: admin@example.com", message);
-                Assert.Contains("Subject: Test", message);
-                var result = WaitForCallback(context, "ServiceCallbackReportTestEmailResult");
-                Assert.Equal(id, result.InArgs[0]);
-                Assert.Equal(LantavoEmailSender.SmtpResultSuccess, result.InArgs[1]);
-            }
-        }
-
         [Fact]
         public void JobCreatedSendsTheNotificationWithMeterReportAndTierReport()
         {
@@ -131,22 +108,6 @@ namespace De.Lantavo.Tests.Server
             var body = Array.FindIndex(lines, start, x => x.Length == 0) + 1;
             var content = string.Concat(lines.Skip(body).TakeWhile(x => x.Length > 0 && !x.StartsWith("--", StringComparison.Ordinal)));
             return Convert.FromBase64String(content);
-        }
-
-        private static System.Runtime.Remoting.Messaging.IMethodCallMessage WaitForCallback(MailboxServerContext context, string methodName)
-        {
-            for (var i = 0; i < 200; i++)
-            {
-                var call = context.Callbacks.FirstOrDefault(x => x.MethodName == methodName);
-                if (call != null)
-                {
-                    return call;
-                }
-
-                Thread.Sleep(100);
-            }
-
-            return null;
         }
     }
 }

@@ -1,0 +1,119 @@
+using System;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.ServiceModel;
+using De.DorraRo;
+using De.DorraRo.FileSystem;
+using De.DorraRo.Model;
+using De.Lantavo.Server;
+using De.Lantavo.Tests.Client;
+using Xunit;
+
+namespace De.Lantavo.Tests.Server
+{
+    /// <summary>
+    /// Mailboxes, e-mail and the log upload of the running server, driven by a client over the service: a new folder
+    /// mailbox takes a file into its folder, the test e-mail reaches the SMTP sink, the system log archive lands in a
+    /// mailbox.
+    /// </summary>
+    [Collection(RunningServerCollection.Name)]
+    public class MailboxServiceTests : IClassFixture<ClientServerFixture>
+    {
+        private const string Address = "net.tcp://localhost:9888/LantavoServiceTcp/1.0.0.0";
+
+        private static readonly NetTcpBinding Binding = new NetTcpBinding(SecurityMode.None) { MaxReceivedMessageSize = int.MaxValue };
+
+        private readonly ClientServerFixture _fixture;
+
+        public MailboxServiceTests(ClientServerFixture fixture)
+        {
+            _fixture = fixture;
+        }
+
+        /// <summary>
+        /// Runs <paramref name="test"/> with a logged-on rich client's service channel and the recorder of its
+        /// callbacks; the channel is dropped afterwards.
+        /// </summary>
+        private static void WithClient(Action<ILantavoService, ServiceCallbackRecorder> test)
+        {
+            var recorder = new ServiceCallbackRecorder();
+            var factory = new DuplexChannelFactory<ILantavoService>(new InstanceContext(recorder.CreateServiceCallback()), Binding, new EndpointAddress(Address));
+            try
+            {
+                var service = factory.CreateChannel();
+                service.ServiceLogOn(Guid.NewGuid(), LantavoClientTypes.RichClient);
+                test(service, recorder);
+            }
+            finally
+            {
+                factory.Abort();
+            }
+        }
+
+        private static MidaNorInfo CreateFolderMailbox(ILantavoService service)
+        {
+            return service.ServiceCreateMailbox(service.ServiceGetAvailableMailboxModules().Single(x => x.MailboxTypeId == 1));
+        }
+
+        [Fact]
+        public void NewMailboxTakesAFileIntoItsFolderAndListsIt()
+        {
+            WithClient((service, recorder) =>
+            {
+                var mailbox = CreateFolderMailbox(service);
+                Assert.Contains(service.ServiceGetMailboxes(), x => x.Id == mailbox.Id);
+                var source = Path.Combine(_fixture.DataDirectory, "report.txt");
+                File.WriteAllText(source, "content");
+
+                service.ServiceMailboxRequest(new MidaNorRequest(MidaNorRequestType.Upload, new LantavoFileInfoBasic(source), new LantavoFileInfoBasic(mailbox.Id, "report.txt")));
+                var request = new MidaNorRequest(MidaNorRequestType.GetChildren, new LantavoFileInfoBasic(mailbox.Id, string.Empty), null);
+                service.ServiceMailboxRequest(request);
+
+                var response = (MidaNorResponse)recorder.WaitFor("ServiceCallbackHandleMailboxResponseMailboxObjects", x => (Guid)x[0] == request.RequestId)[1];
+                var listed = Assert.Single(response.MailboxObjects);
+                Assert.Equal("report.txt", listed.DisplayName);
+                Assert.Equal("content", File.ReadAllText(Directory.GetFiles(Path.Combine(_fixture.DataDirectory, "Data", "Mailbox"), "report.txt", SearchOption.AllDirectories).Single()));
+            });
+        }
+
+        [Fact]
+        public void TestEmailReachesTheSmtpSinkAndItsResultIsCalledBack()
+        {
+            using (var sink = new SmtpSink())
+            {
+                WithClient((service, recorder) =>
+                {
+                    var id = Guid.NewGuid();
+                    service.ServiceSendTestEmail(new LantavoSmtpSetting { ServerName = "127.0.0.1", PortNumber = (uint)sink.Port, SenderName = "printer@example.com" },
+                        id, "admin@example.com", "Test", "It works.");
+
+                    string message;
+                    Assert.True(sink.Messages.TryTake(out message, TimeSpan.FromSeconds(60)));
+                    Assert.Contains("To: admin@example.com", message);
+                    Assert.Contains("Subject: Test", message);
+                    Assert.Equal(LantavoEmailSender.SmtpResultSuccess, recorder.WaitFor("ServiceCallbackReportTestEmailResult", x => (Guid)x[0] == id)[1]);
+                });
+            }
+        }
+
+        [Fact]
+        public void SystemLogArchiveLandsInTheMailbox()
+        {
+            WithClient((service, recorder) =>
+            {
+                var mailbox = CreateFolderMailbox(service);
+                var requestId = Guid.NewGuid();
+
+                service.ServiceCustomFilesToMailbox(requestId, LantavoCustomUploadCategory.SystemLogFiles, mailbox.Id, string.Empty);
+
+                Assert.True((bool)recorder.WaitFor("ServiceCallbackHandleServerFileUpload", x => (Guid)x[0] == requestId)[1]);
+                var archive = Directory.GetFiles(Path.Combine(_fixture.DataDirectory, "Data", "Mailbox"), "SystemLog*.zip", SearchOption.AllDirectories).Single();
+                using (var zip = ZipFile.OpenRead(archive))
+                {
+                    Assert.Contains(zip.Entries, x => x.FullName.EndsWith("user_mailboxes.xml", StringComparison.Ordinal));
+                }
+            });
+        }
+    }
+}
