@@ -2,6 +2,7 @@ using System;
 using System.Configuration;
 using System.Windows;
 using De.DorraRo;
+using De.DorraRo.Model;
 using De.Lantavo.Client.Common;
 using De.Lantavo.Client.Common.Controllers;
 using Ninject;
@@ -19,8 +20,10 @@ namespace De.Lantavo.Client.RichClient
         private void Application_Startup(object sender, StartupEventArgs e)
         {
             var clientSetting = LoadClientSetting();
-            _kernel = new StandardKernel(new LantavoRichClientNinjectModule(clientSetting));
+            // The client works offline (its default connection is online/offline automatic): it runs an offline server.
+            _kernel = new StandardKernel(new LantavoClientNinjectModule(true), new LantavoRichClientNinjectModule(clientSetting));
             LantavoViewModelLocator.Kernel = _kernel;
+            _kernel.Get<ILantavoPreviewProvider>();
             _kernel.Get<ILantavoConnectionController>().BeginLogOn();
         }
 
