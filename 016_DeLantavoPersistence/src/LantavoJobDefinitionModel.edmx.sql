@@ -337,6 +337,7 @@ CREATE TABLE [LantavoPrintQualitySettings] (
 GO
 CREATE TABLE [LantavoFilterChains] (
     [Id] bigint NOT NULL,
+    [Discriminator] nvarchar(128) NOT NULL,
     [AutoThreshold_Id] bigint NULL,
     [BlackWhitePoint_Id] bigint NULL,
     [ColorExchange_Id] bigint NULL,

@@ -362,6 +362,7 @@ CREATE TABLE [LantavoPrintQualitySettings] (
 GO
 CREATE TABLE [LantavoFilterChains] (
     [Id] integer NOT NULL,
+    [Discriminator] nvarchar NOT NULL,
     [AutoThreshold_Id] integer NULL,
     [BlackWhitePoint_Id] integer NULL,
     [ColorExchange_Id] integer NULL,

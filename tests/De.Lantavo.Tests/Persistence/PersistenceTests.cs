@@ -130,7 +130,8 @@ namespace De.Lantavo.Tests.Persistence
             jobArea.PrintQualitySetting.FilterChainRgb.GammaAdjust.Brightness = 7;
             jobFile.ScanSetting = new LantavoScanSetting();
             jobFile.ScanSetting.FileFormatOutputSetting.ImageDataFormat = LantavoImageDataOutputFormat.Jpeg;
-            jobFile.ScanSetting.FilterChainMono = new LantavoFilterChain();
+            // The scan quality setting of the client gives a scan its own filter chains.
+            jobFile.ScanSetting.FilterChainMono = new LantavoScanFilterChainMono();
             jobFile.ScanSetting.FilterChainMono.GammaAdjust.Brightness = 3;
             var jobPanel = new LantavoJobPanel();
             jobItem.JobFiles.Add(jobFile);
@@ -166,7 +167,7 @@ namespace De.Lantavo.Tests.Persistence
             Assert.Equal(jobPanel.Id, byId.AllJobPanels().Single().Id);
             // Printing and scan processing read the job with its owned settings, down to the filters of print and scan.
             Assert.Equal(7, byId.AllJobAreas().Single().PrintQualitySetting.FilterChainRgb.GammaAdjust.Brightness);
-            Assert.Equal(3, byId.JobFiles.Single().ScanSetting.FilterChainMono.GammaAdjust.Brightness);
+            Assert.Equal(3, Assert.IsType<LantavoScanFilterChainMono>(byId.JobFiles.Single().ScanSetting.FilterChainMono).GammaAdjust.Brightness);
         }
     }
 }
