@@ -10,6 +10,8 @@ using De.Lantavo.Client.RichClient.ViewModels;
 using De.Lantavo.Client.XamlTools;
 using De.Lantavo.Client.XamlTools.ViewModels;
 using De.Lantavo.GraphicsEngine;
+using De.Lantavo.ScanService;
+using System.Windows.Media.Imaging;
 using Ninject;
 using Ninject.Modules;
 
@@ -89,6 +91,8 @@ namespace De.Lantavo.Client.RichClient
             Bind<ILantavoFilePickerWindowProvider>().To<LantavoFilePickerWindowProvider>().InSingletonScope();
             Bind<ILantavoScannerListManager>().To<LantavoScannerListManager>().InSingletonScope();
             Bind<ILantavoScannerController>().To<LantavoScannerControllerLocal>().InSingletonScope();
+            Bind<ILantavoScanService>().To<LantavoScanCoreLocal>().InSingletonScope();
+            Bind<ILantavoScanController>().To<LantavoScanController>().InSingletonScope();
             Bind<ILantavoGraphicsCoreCommandManager>().To<LantavoGraphicsCoreCommandManager>().InSingletonScope();
             Bind<ILantavoFilterChainManager>().To<LantavoFilterChainManager>().InSingletonScope();
             Bind<ILantavoGraphicsEngineProvider>().ToMethod(c => new LantavoClientGraphicsEngineProvider(
@@ -134,6 +138,7 @@ namespace De.Lantavo.Client.RichClient
             Bind<LantavoHostPrinterViewModel>().ToSelf().InSingletonScope();
             Bind<LantavoRollPreviewViewModel>().ToSelf().InSingletonScope();
             Bind<LantavoFileFormatOutputPresetAdministrationViewModel>().ToSelf().InSingletonScope();
+            Bind<ILantavoScanPreviewManager<BitmapSource>>().To<LantavoDotNetScanManager>().InSingletonScope();
             Bind<LantavoScanViewModel>().ToSelf().InSingletonScope();
             Bind<LantavoCopyViewModel>().ToSelf().InSingletonScope();
             Bind<LantavoClientFilesRenameCreatorViewModel>().ToSelf().InSingletonScope();
