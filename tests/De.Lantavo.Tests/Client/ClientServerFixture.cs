@@ -35,6 +35,14 @@ namespace De.Lantavo.Tests.Client
         }
 
         /// <summary>
+        /// The test folder: the server's settings file, and its data folder "Data".
+        /// </summary>
+        public string DataDirectory
+        {
+            get { return _dataDirectory; }
+        }
+
+        /// <summary>
         /// A client of the library: communication context, changes manager, client setting with a net.tcp connection to
         /// the local server, connection controller.
         /// </summary>
@@ -121,13 +129,14 @@ namespace De.Lantavo.Tests.Client
 
             public LantavoConnectionController<TestClientSetting> Connection { get; }
 
+            /// <summary>
+            /// Lets the channel go without a log-off: under Mono closing a duplex channel waits for its timeout (the
+            /// server drops the session once the channel is gone).
+            /// </summary>
             public void Dispose()
             {
-                if (Connection.IsLoggedOn)
-                {
-                    Connection.LogOff();
-                }
                 Connection.Dispose();
+                Context.Dispose();
             }
         }
     }
