@@ -230,10 +230,16 @@ namespace De.Lantavo.Client.RichClient
             // In a ClickOnce deployment the active scanner id set just above is replaced by
             // "ActiveScannerIdClickOnce", which falls back to 0 (no active scanner). This applies
             // only to newly created settings, not loaded ones.
-            if (ApplicationDeployment.IsNetworkDeployed)
+            if (LantavoNewTools.IsWindows() && IsNetworkDeployed())
             {
                 ActiveScannerId = LantavoNewTools.ReadNonEnumValue(reader, "ActiveScannerIdClickOnce", ACTIVE_SCANNER_ID_DEFAULT_CLICKONCE);
             }
+        }
+
+        /// <summary>Whether the program runs as a ClickOnce deployment (read on Windows only: the deployment types exist there).</summary>
+        private static bool IsNetworkDeployed()
+        {
+            return ApplicationDeployment.IsNetworkDeployed;
         }
 
         #endregion

@@ -252,7 +252,7 @@ namespace De.DorraRo
         public static bool UpdateFrom<T>(this ObservableCollection<T> target, IEnumerable<T> source, IEqualityComparer<T> comparer, Func<T, T, bool> copy)
         {
             var copied = false;
-            var changed = UpdateFrom(target, source, comparer, (entry, other) => copied |= copy(entry, other));
+            var changed = UpdateFrom(target, source, comparer, copy == null ? null : new Action<T, T>((entry, other) => copied |= copy(entry, other)));
             return changed || copied;
         }
 
