@@ -57,6 +57,14 @@ namespace De.Lantavo.Client.RichClient
     
 
         /// <summary>
+        /// Gets the view model of the template editor.
+        /// </summary>
+        public static LantavoTemplateAdministrationViewModel TemplateAdministrationViewModelStatic
+        {
+            get { return Kernel.Get<LantavoTemplateAdministrationViewModel>(); }
+        }
+
+        /// <summary>
         /// Gets the view model of the job monitor (the pending jobs).
         /// </summary>
         public static LantavoClientJobMonitorViewModel ClientJobMonitorViewModelStatic

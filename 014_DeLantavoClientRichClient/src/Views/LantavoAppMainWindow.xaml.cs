@@ -93,6 +93,11 @@ namespace De.Lantavo.Client.RichClient.Views
                                        "PersistTheme",
                                        PersistTheme,
                                        false);
+            Messenger.Default
+                     .Register<Type>(this,
+                                     "OpenPresetAdministration",
+                                     OpenPresetAdministration,
+                                     false);
             // This registration has no token, so it also receives the visibility messages that
             // LayoutPersistor_OperationExecuted sends. Those carry Visibility true, so
             // ShowContentPane ignores them.
@@ -284,6 +289,17 @@ namespace De.Lantavo.Client.RichClient.Views
         private void RenameTab_Selected(object sender, RoutedEventArgs e)
         {
             uctrMainRibbonControl.SelectedTab = uctrMainRibbonControl.ribtabiHomeForRename;
+        }
+
+        /// <summary>
+        /// Opens the editor of the presets of the type the main ribbon asks for: the template editor for templates.
+        /// </summary>
+        private void OpenPresetAdministration(Type listEntryType)
+        {
+            if (listEntryType == typeof(LantavoJobTemplateSubset))
+            {
+                new LantavoJobTemplateEditorWindow { Owner = this }.ShowDialog();
+            }
         }
 
         internal void ShowJobCreator()

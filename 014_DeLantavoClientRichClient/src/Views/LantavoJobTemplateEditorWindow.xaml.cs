@@ -1,4 +1,5 @@
 using De.Lantavo.Client.XamlTools.ViewHelpers;
+using System.Linq;
 using System.Windows;
 
 namespace De.Lantavo.Client.RichClient.Views
@@ -20,5 +21,13 @@ namespace De.Lantavo.Client.RichClient.Views
 		}
 
 		#endregion [constructors]
+
+		/// <summary>
+		/// Hands the selected templates to the view model (the list's selection cannot be bound).
+		/// </summary>
+		private void igdgSelectableItems_SelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
+		{
+			((XamlTools.ViewModels.LantavoTemplateAdministrationViewModel)DataContext).BindableSelectedItems = igdgSelectableItems.SelectedItems.Cast<object>().ToArray();
+		}
 	}
 }

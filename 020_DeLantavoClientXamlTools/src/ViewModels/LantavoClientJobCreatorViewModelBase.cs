@@ -32,6 +32,10 @@ namespace De.Lantavo.Client.XamlTools.ViewModels
             this.JobKey = Guid.NewGuid();
             this.AddFilesCommand = new RelayCommand(this.AddFiles, () => this.CurrentJobItem != null);
             this.SubmitJobCommand = new RelayCommand(() => this.SubmitJob(LantavoSubmissionMode.PrintPreferActive, this.UserAccountingController?.Authentication?.AuthenticationToken ?? Guid.Empty), () => this.CurrentJobItem != null);
+            if (connectionController != null)
+            {
+                connectionController.PropertyChanged += this.ConnectionController_PropertyChanged;
+            }
         }
 
         /// <summary>Gets the connection controller.</summary>
@@ -92,6 +96,15 @@ namespace De.Lantavo.Client.XamlTools.ViewModels
         }
 
         /// <summary>
+        /// Starts the next print job once the job was submitted.
+        /// </summary>
+        protected override void DoWorkAfterJobSubmission()
+        {
+            base.DoWorkAfterJobSubmission();
+            this.ConstructJob();
+        }
+
+        /// <summary>
         /// Sets the command states when the print job changed.
         /// </summary>
         protected override void HandleJobItemChanged()
@@ -99,6 +112,21 @@ namespace De.Lantavo.Client.XamlTools.ViewModels
             base.HandleJobItemChanged();
             this.AddFilesCommand.RaiseCanExecuteChanged();
             this.SubmitJobCommand.RaiseCanExecuteChanged();
+        }
+
+        private void ConnectionController_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
+        {
+            try
+            {
+                if (e.PropertyName == nameof(ILantavoConnectionController.IsLoggedOn) && this.ConnectionController.IsLoggedOn && this.CurrentJobItem == null)
+                {
+                    this.ConstructJob();
+                }
+            }
+            catch (Exception ex)
+            {
+                LantavoTracer.TraceException(ex);
+            }
         }
 
         private void AddFiles()
