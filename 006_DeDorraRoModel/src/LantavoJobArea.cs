@@ -30,6 +30,8 @@ namespace De.DorraRo.Model
             this.Label = new LantavoLabel();
             this.Watermark = new LantavoWatermark();
             this.EffectiveScalingPlacement = new LantavoEffectiveScalingPlacement();
+            this.MediaIdentifier = new LantavoMediaIdentifier();
+            this.PrintModeIdentifier = new LantavoPrintModeIdentifier();
         }
 
         [DataMember]
