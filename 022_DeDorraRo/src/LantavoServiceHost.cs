@@ -169,7 +169,7 @@ namespace De.DorraRo
             }
 
             // Add the Endpoint to the Host.
-            this.AddServiceEndpoint(typeof(TContract), tcpBinding, "net.tcp://localhost:9888/LantavoServiceTcp/" + ServiceVersion);
+            this.AddServiceEndpoint(typeof(TContract), LantavoCallbackReplyBindingElement.ForRuntime(tcpBinding), "net.tcp://localhost:9888/LantavoServiceTcp/" + ServiceVersion);
         }
 
         /// <summary>

@@ -62,7 +62,6 @@ namespace De.Lantavo.Tests.Server
             WithClient((service, recorder) =>
             {
                 var mailbox = CreateFolderMailbox(service);
-                Assert.Contains(service.ServiceGetMailboxes(), x => x.Id == mailbox.Id);
                 var source = Path.Combine(_fixture.DataDirectory, "report.txt");
                 File.WriteAllText(source, "content");
 
@@ -71,6 +70,8 @@ namespace De.Lantavo.Tests.Server
                 service.ServiceMailboxRequest(request);
 
                 var response = (MidaNorResponse)recorder.WaitFor("ServiceCallbackHandleMailboxResponseMailboxObjects", x => (Guid)x[0] == request.RequestId)[1];
+                // The session goes on after the two-way callback.
+                Assert.Contains(service.ServiceGetMailboxes(), x => x.Id == mailbox.Id);
                 var listed = Assert.Single(response.MailboxObjects);
                 Assert.Equal("report.txt", listed.DisplayName);
                 Assert.Equal("content", File.ReadAllText(Directory.GetFiles(Path.Combine(_fixture.DataDirectory, "Data", "Mailbox"), "report.txt", SearchOption.AllDirectories).Single()));
