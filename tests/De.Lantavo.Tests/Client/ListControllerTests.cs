@@ -5,6 +5,7 @@ using System.Threading;
 using De.DorraRo;
 using De.DorraRo.Model;
 using De.Lantavo.Client.Common.Controllers;
+using De.Lantavo.Printer;
 using Xunit;
 
 namespace De.Lantavo.Tests.Client
@@ -38,6 +39,26 @@ namespace De.Lantavo.Tests.Client
                                             && pageSizes.PageSizeGroupHelperController.AllListEntries.Any()));
                 Assert.Same(pageSizes.PageSizeHelperController, client.Providers.PageSizeProvider.PageSizeHelperProvider);
                 Assert.Same(psPresets, client.Providers.PsPresetProvider);
+            }
+        }
+
+        [Fact]
+        public void PrinterAddedThroughTheServiceIsListedByTheTargetControllerOfAnotherClient()
+        {
+            using (var first = _fixture.CreateClient())
+            using (var second = _fixture.CreateClient())
+            {
+                first.Connection.LogOn();
+                var printer = new LantavoInstalledPrinter { DisplayName = "Plotter", Template = new LantavoPrinterInfoTemplate { Id = 1, MediaGroupId = 7 } };
+                printer.Id = first.Context.ExecuteNoCatch(service => service.ServiceAddInstalledPrinter(printer));
+                Assert.True(printer.Id > 0);
+
+                second.Connection.LogOn();
+                var secondTargets = new LantavoTargetController(second.Context, second.Changes, second.Connection, second.Providers);
+
+                Assert.True(WaitUntil(() => secondTargets.InstalledPrinters.Any(x => x.Id == printer.Id)));
+                Assert.Equal("Plotter", secondTargets.InstalledPrinters.Single(x => x.Id == printer.Id).DisplayName);
+                secondTargets.DeleteTarget(printer);
             }
         }
 
