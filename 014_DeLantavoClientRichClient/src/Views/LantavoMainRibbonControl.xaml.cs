@@ -179,6 +179,26 @@ namespace De.Lantavo.Client.RichClient.Views
             Application.Current.Shutdown();
         }
 
+        private void btnImport_Click(object sender, RoutedEventArgs e)
+        {
+            // The presets are imported from the file the user picks.
+            var dialog = new Microsoft.Win32.OpenFileDialog { CheckFileExists = true };
+            if (dialog.ShowDialog() == true)
+            {
+                _mainRibbonControlViewModel?.ImportPresetsCommand.Execute(dialog.FileName);
+            }
+        }
+
+        private void btnExport_Click(object sender, RoutedEventArgs e)
+        {
+            // The presets are exported into the file the user names.
+            var dialog = new Microsoft.Win32.SaveFileDialog();
+            if (dialog.ShowDialog() == true)
+            {
+                _mainRibbonControlViewModel?.ExportPresetsCommand.Execute(dialog.FileName);
+            }
+        }
+
         private void btnResetUI_Click(object sender, RoutedEventArgs e)
         {
             // true is sent together with the current interface mode. Undefined is sent when no
