@@ -219,6 +219,10 @@ namespace De.Lantavo.Client.Common
 
     #region execute
 
+    private static readonly bool IsMono = Type.GetType("Mono.Runtime") != null;
+
+    private readonly object _requestLock = new object();
+
     /// <inheritdoc />
     public T ExecuteNoCatch<T>(Func<ILantavoService, T> operation, string operationText = null, string caller = null)
     {
@@ -227,7 +231,16 @@ namespace De.Lantavo.Client.Common
       {
         throw new InvalidOperationException("There is no channel to the server for {0}.".ExceptionFormat(operationText ?? caller));
       }
-      return operation(service);
+      if (!IsMono)
+      {
+        return operation(service);
+      }
+      // One request at a time on the duplex channel: Mono's client hands the replies to the waiting requests in the
+      // order the requests were sent, not by the request they answer.
+      lock (_requestLock)
+      {
+        return operation(service);
+      }
     }
 
     /// <inheritdoc />

@@ -32,6 +32,8 @@ namespace De.DorraRo.Model
             this.EffectiveScalingPlacement = new LantavoEffectiveScalingPlacement();
             this.MediaIdentifier = new LantavoMediaIdentifier();
             this.PrintModeIdentifier = new LantavoPrintModeIdentifier();
+            this.UsedMediaIdentifier = new LantavoMediaIdentifier();
+            this.UsedPrintModeIdentifier = new LantavoPrintModeIdentifier();
         }
 
         [DataMember]
