@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
@@ -14,8 +15,8 @@ namespace De.Lantavo.Tests.Server
 {
     /// <summary>
     /// Mailboxes, e-mail and the log upload of the running server, driven by a client over the service: a new folder
-    /// mailbox takes a file into its folder, the test e-mail reaches the SMTP sink, the system log archive lands in a
-    /// mailbox.
+    /// mailbox takes a file into its folder, the test e-mail and a submitted job's notification reach the SMTP sink, the
+    /// system log archive lands in a mailbox.
     /// </summary>
     [Collection(RunningServerCollection.Name)]
     public class MailboxServiceTests : IClassFixture<ClientServerFixture>
@@ -94,6 +95,42 @@ namespace De.Lantavo.Tests.Server
                     Assert.Contains("To: admin@example.com", message);
                     Assert.Contains("Subject: Test", message);
                     Assert.Equal(LantavoEmailSender.SmtpResultSuccess, recorder.WaitFor("ServiceCallbackReportTestEmailResult", x => (Guid)x[0] == id)[1]);
+                });
+            }
+        }
+
+        [Fact]
+        public void SubmittedJobSendsTheJobCreatedNotification()
+        {
+            using (var sink = new SmtpSink())
+            {
+                WithClient((service, recorder) =>
+                {
+                    service.ServiceAddInstalledPrinter(service.ServiceGetAvailablePrinterInfos().Single().ToInstalledPrinter());
+                    var setting = service.ServiceGetServerSetting();
+                    setting.SmtpSetting = new LantavoSmtpSetting { ServerName = "127.0.0.1", PortNumber = (uint)sink.Port, SenderName = "printer@example.com" };
+                    service.ServiceUpdateServerSetting(setting);
+                    service.ServiceAddUpdateNotifications(new[]
+                    {
+                        new LantavoNotificationEntry
+                        {
+                            DisplayName = "Jobs", IsActive = true, Notifications = LantavoNotificationTypes.JobCreated,
+                            Recipients = new List<string> { "admin@example.com" }, Subject = "Job created", Text = "A job was created."
+                        }
+                    });
+                    var customId = Guid.NewGuid();
+                    service.ServiceConstructNewJobItem(customId, new LantavoTemplateRequestOption { JobType = LantavoJobTypes.Print, RequestedTemplateType = LantavoTemplateType.Default });
+                    var jobItem = (LantavoJobItem)recorder.WaitFor("ServiceCallbackHandleJobItemResult", x => (Guid)x[1] == customId)[2];
+
+                    // The job is submitted for a local user that signed in.
+                    service.ServiceSaveUsers(new[] { new LantavoUser { DisplayName = "Mail user", Password = "ma1l" } }, false);
+                    var authentication = service.ServiceAuthenticateUser(new LantavoCredential { Identifier = "Mail user", Password = "ma1l" });
+                    service.ServiceSubmitJobItem(jobItem, LantavoSubmissionMode.Print, authentication.AuthenticationToken);
+
+                    string message;
+                    Assert.True(sink.Messages.TryTake(out message, TimeSpan.FromSeconds(60)));
+                    Assert.Contains("To: admin@example.com", message);
+                    Assert.Contains("Subject: Job created", message);
                 });
             }
         }

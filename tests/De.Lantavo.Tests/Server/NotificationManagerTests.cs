@@ -17,7 +17,7 @@ namespace De.Lantavo.Tests.Server
     /// <summary>
     /// The notification manager sends its e-mails through the e-mail sender to an SMTP server (a local sink here): a
     /// job event sends the notifications configured for it with the meter report (PDF) and the accounting tiers (CSV)
-    /// (the test e-mail from the running server: MailboxServiceTests).
+    /// (the test e-mail and a submitted job's notification from the running server: MailboxServiceTests).
     /// </summary>
     public class NotificationManagerTests
     {

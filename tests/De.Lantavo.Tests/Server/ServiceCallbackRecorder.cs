@@ -4,14 +4,15 @@ using System.Diagnostics;
 using System.Linq;
 using System.Threading;
 using De.DorraRo;
+using De.DorraRo.Model;
 
 namespace De.Lantavo.Tests.Server
 {
     /// <summary>
-    /// The mailbox and setting handlers of a client's service callback: keeps every call with its
+    /// The mailbox, setting and job management handlers of a client's service callback: keeps every call with its
     /// arguments, in their order.
     /// </summary>
-    public sealed class ServiceCallbackRecorder : ILantavoServiceCallbackMailbox, ILantavoServiceCallbackSetting
+    public sealed class ServiceCallbackRecorder : ILantavoServiceCallbackMailbox, ILantavoServiceCallbackSetting, ILantavoServiceCallbackJobManagement
     {
         private readonly ConcurrentQueue<Tuple<string, object[]>> _calls = new ConcurrentQueue<Tuple<string, object[]>>();
 
@@ -21,7 +22,7 @@ namespace De.Lantavo.Tests.Server
         public LantavoStandardServiceCallback CreateServiceCallback()
         {
             var callback = new LantavoStandardServiceCallback();
-            callback.InitializeServiceCallbackHandlers(null, null, null, null, null, null, null, this, this, null, null, null);
+            callback.InitializeServiceCallbackHandlers(null, null, null, null, null, null, this, this, this, null, null, null);
             return callback;
         }
 
@@ -69,6 +70,11 @@ namespace De.Lantavo.Tests.Server
         public void ServiceCallbackReportTestEmailResult(Guid interactionId, int smtpResult)
         {
             this.Add(nameof(this.ServiceCallbackReportTestEmailResult), interactionId, smtpResult);
+        }
+
+        public void ServiceCallbackHandleJobItemResult(LantavoJobItemResult result, Guid customId, LantavoJobItem jobItem, Guid templateId, LantavoJobItem templateJob)
+        {
+            this.Add(nameof(this.ServiceCallbackHandleJobItemResult), result, customId, jobItem, templateId, templateJob);
         }
 
         private void Add(string name, params object[] arguments)
