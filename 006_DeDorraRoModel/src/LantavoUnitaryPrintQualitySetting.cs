@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.ComponentModel;
 using System.Linq;
 
 namespace De.DorraRo.Model
@@ -9,10 +8,8 @@ namespace De.DorraRo.Model
     /// The print quality of several job areas edited as one: a value reads as the value all areas
     /// share (Undefined or None where they differ), and writing a value writes it to every area.
     /// </summary>
-    public class LantavoUnitaryPrintQualitySetting : INotifyPropertyChanged
+    public class LantavoUnitaryPrintQualitySetting : LantavoUnitarySettingBase<LantavoPrintQualitySetting>
     {
-        private readonly List<LantavoPrintQualitySetting> _settings = new List<LantavoPrintQualitySetting>();
-
         public LantavoUnitaryPrintQualitySetting()
         {
             this.UnitaryIccSetting = new LantavoUnitaryIccSetting();
@@ -78,44 +75,30 @@ namespace De.DorraRo.Model
         }
 
         /// <summary>
-        /// Replaces the settings that are edited; every value may have changed.
+        /// The colour management follows the replaced settings.
         /// </summary>
-        public void SetSettings(IEnumerable<LantavoPrintQualitySetting> settings)
+        protected override void OnSettingsReplaced()
         {
-            this._settings.Clear();
-            if (settings != null)
-                this._settings.AddRange(settings.Where(x => x != null));
-            this.UnitaryIccSetting.SetSettings(this._settings.Select(x => x.IccSetting));
-            this.OnPropertyChanged(string.Empty);
+            this.UnitaryIccSetting.SetSettings(this.Settings.Select(x => x.IccSetting));
         }
 
         private TValue Common<TValue>(Func<LantavoPrintQualitySetting, TValue> read, TValue nonUnitary)
         {
-            var values = this._settings.Select(read).Distinct().ToList();
+            var values = this.Settings.Select(read).Distinct().ToList();
             return values.Count == 1 ? values[0] : nonUnitary;
         }
 
         private LantavoFilterChain CommonChain(Func<LantavoPrintQualitySetting, LantavoFilterChain> read)
         {
-            var first = this._settings.Select(read).FirstOrDefault();
-            return this._settings.Skip(1).All(x => read(x).ContentEquals(first)) ? first : null;
+            var first = this.Settings.Select(read).FirstOrDefault();
+            return this.Settings.Skip(1).All(x => read(x).ContentEquals(first)) ? first : null;
         }
 
         private void SetAll(Action<LantavoPrintQualitySetting> write, [System.Runtime.CompilerServices.CallerMemberName] string propertyName = null)
         {
-            this._settings.ForEach(write);
+            foreach (var setting in this.Settings)
+                write(setting);
             this.OnPropertyChanged(propertyName);
         }
-
-        #region INotifyPropertyChanged
-
-        public event PropertyChangedEventHandler PropertyChanged;
-
-        protected void OnPropertyChanged(string propertyName)
-        {
-            this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
-        }
-
-        #endregion INotifyPropertyChanged
     }
 }

@@ -29,7 +29,15 @@ namespace De.DorraRo.Model
             this._settings.Clear();
             if (settings != null)
                 this._settings.AddRange(settings.Where(x => x != null));
+            this.OnSettingsReplaced();
             this.OnPropertyChanged(string.Empty);
+        }
+
+        /// <summary>
+        /// Called when the edited settings were replaced, before the change is told.
+        /// </summary>
+        protected virtual void OnSettingsReplaced()
+        {
         }
 
         protected TValue? Common<TValue>(Func<TSetting, TValue?> read) where TValue : struct
