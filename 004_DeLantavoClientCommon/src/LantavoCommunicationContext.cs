@@ -219,8 +219,6 @@ namespace De.Lantavo.Client.Common
 
     #region execute
 
-    private static readonly bool IsMono = Type.GetType("Mono.Runtime") != null;
-
     private readonly object _requestLock = new object();
 
     /// <inheritdoc />
@@ -231,7 +229,7 @@ namespace De.Lantavo.Client.Common
       {
         throw new InvalidOperationException("There is no channel to the server for {0}.".ExceptionFormat(operationText ?? caller));
       }
-      if (!IsMono)
+      if (!LantavoNewTools.IsMono())
       {
         return operation(service);
       }

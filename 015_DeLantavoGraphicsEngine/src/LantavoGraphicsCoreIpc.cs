@@ -79,7 +79,7 @@ namespace De.Lantavo.GraphicsEngine
             string exe = BelriVoFactory.ClientProcessPath();
             string arguments = "\"" + pipeId + "\" \"" + prefix + "\"";
             var startInfo = new ProcessStartInfo(exe, arguments) { UseShellExecute = false, CreateNoWindow = true };
-            if (Type.GetType("Mono.Runtime") != null)
+            if (LantavoNewTools.IsMono())
             {
                 startInfo.FileName = "mono";
                 startInfo.Arguments = "\"" + exe + "\" " + arguments;

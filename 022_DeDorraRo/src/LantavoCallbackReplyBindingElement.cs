@@ -21,7 +21,7 @@ namespace De.DorraRo
         /// </summary>
         public static Binding ForRuntime(Binding binding)
         {
-            if (Type.GetType("Mono.Runtime") == null)
+            if (!LantavoNewTools.IsMono())
             {
                 return binding;
             }

@@ -439,6 +439,16 @@ namespace De.DorraRo
             return Environment.OSVersion.Platform == PlatformID.Win32NT;
         }
 
+        private static readonly bool RunsUnderMono = Type.GetType("Mono.Runtime") != null;
+
+        /// <summary>
+        /// Whether this process runs under Mono.
+        /// </summary>
+        public static bool IsMono()
+        {
+            return RunsUnderMono;
+        }
+
         /// <summary>
         /// The first IPv4 address of an operational network interface of the type, or null.
         /// </summary>
