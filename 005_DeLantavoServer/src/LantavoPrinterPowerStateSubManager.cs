@@ -242,13 +242,13 @@ namespace De.Lantavo.Server
       {
         LantavoTargetChangeTypes changeType = e.ChangeType;
 
-        // printer side changes only
+        // a new host printer or a changed printer only
         // ignore server side change
         if (changeType == LantavoTargetChangeTypes.HostName || changeType == LantavoTargetChangeTypes.RemotePortNumber)
         {
           // ignore
         }
-        else if (changeType == LantavoTargetChangeTypes.PrinterSide)
+        else if ((changeType & (LantavoTargetChangeTypes.HostPrinter | LantavoTargetChangeTypes.Changed)) != 0)
         {
           // get hostPrinter registered on target manager
           RegisterHostPrinter(_targetManager.HostPrinter);

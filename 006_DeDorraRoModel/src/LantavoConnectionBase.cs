@@ -1,6 +1,7 @@
 namespace De.DorraRo.Model
 {
     using System.Runtime.Serialization;
+    using System.Xml.Serialization;
 
     /// <summary>
     /// How a printer is reached.
@@ -13,6 +14,7 @@ namespace De.DorraRo.Model
     [KnownType(typeof(LantavoConnectionDorrelor))]
     [KnownType(typeof(LantavoConnectionFolder))]
     [KnownType(typeof(LantavoConnectionOpenApi))]
+    [XmlInclude(typeof(LantavoConnectionFolder))]
     public abstract class LantavoConnectionBase
     {
     }

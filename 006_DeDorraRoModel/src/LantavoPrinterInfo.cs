@@ -1,6 +1,7 @@
 namespace De.DorraRo.Model
 {
     using System;
+    using System.Collections.ObjectModel;
     using System.Runtime.Serialization;
 
     /// <summary>
@@ -46,6 +47,12 @@ namespace De.DorraRo.Model
         [DataMember]
         public LantavoSizeTupleBidi MinimumSize { get; set; }
 
+        /// <summary>
+        /// The colorants the printer can print a monochrome plane with.
+        /// </summary>
+        [DataMember]
+        public Collection<LantavoColorantColor> PossibleMonochromePlaneColorants { get; set; }
+
         [DataMember]
         public string GffSetup { get; set; }
 
@@ -90,6 +97,8 @@ namespace De.DorraRo.Model
         public De.Lantavo.Printer.LantavoInstalledPrinter ToInstalledPrinter()
         {
             var model = LantavoDataContractCloner.Clone(this);
+            model.PrinterStateInfo = model.PrinterStateInfo ?? new LantavoPrinterStateInfo();
+            model.PrinterStateInfo.PrinterSpecific = model.PrinterStateInfo.PrinterSpecific ?? new LantavoPrinterSpecific();
             return new De.Lantavo.Printer.LantavoInstalledPrinter
             {
                 Id = model.Id,
@@ -98,9 +107,10 @@ namespace De.DorraRo.Model
                 Timestamp = model.Timestamp,
                 Template = model.Template,
                 PrinterDescription = model.PrinterDescription,
-                PrinterStateInfo = model.PrinterStateInfo ?? new LantavoPrinterStateInfo(),
+                PrinterStateInfo = model.PrinterStateInfo,
                 MaximumSize = model.MaximumSize,
                 MinimumSize = model.MinimumSize,
+                PossibleMonochromePlaneColorants = model.PossibleMonochromePlaneColorants,
                 GffSetup = model.GffSetup,
                 GffSetupEx = model.GffSetupEx,
                 IsHostPrinter = model.IsHostPrinter,

@@ -98,6 +98,11 @@ namespace De.DorraRo.Model
                 changes |= LantavoTargetChangeTypes.PrinterInformationChanged;
             }
 
+            if (!(this.PrinterSpecific?.PrinterStatePrinterSpecificOpenApi?.SupportedScannerIds ?? new Collection<long>()).SequenceEqual(other.PrinterSpecific?.PrinterStatePrinterSpecificOpenApi?.SupportedScannerIds ?? new Collection<long>()))
+            {
+                changes |= LantavoTargetChangeTypes.ScannerData;
+            }
+
             return changes;
         }
 

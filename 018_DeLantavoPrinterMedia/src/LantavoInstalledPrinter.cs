@@ -47,9 +47,6 @@ namespace De.Lantavo.Printer
         [DataMember]
         public LantavoExitTrayConfiguration ExitTrayConfiguration { get; set; }
 
-        [DataMember]
-        public Collection<LantavoColorantColor> PossibleMonochromePlaneColorants { get; set; }
-
         /// <summary>
         /// The edges of the sheet the printer cannot print on (mm); null when the printer reports none.
         /// </summary>

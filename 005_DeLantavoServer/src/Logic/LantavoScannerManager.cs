@@ -96,7 +96,7 @@ namespace De.Lantavo.Server.Logic
             //handle events
             _targetManager.TargetChanged += TargetManager_TargetChanged;
 
-            // The list is built once here; afterwards only ScannerData changes rebuild it.
+            // The list is built once here; afterwards host printer and ScannerData changes rebuild it.
             FilterAvailableScanner(_targetManager.HostPrinter);
 
             // Set last, so a failure above leaves the instance uninitialized.
@@ -139,8 +139,8 @@ namespace De.Lantavo.Server.Logic
         {
             try
             {
-                // Other change types leave the scanner list untouched.
-                if (e.ChangeType.HasFlag(LantavoTargetChangeTypes.ScannerData))
+                // A new host printer or its changed scanner data rebuild the list; other change types leave it untouched.
+                if ((e.ChangeType & (LantavoTargetChangeTypes.ScannerData | LantavoTargetChangeTypes.HostPrinter)) != 0)
                 {
                     FilterAvailableScanner(_targetManager.HostPrinter);
                 }

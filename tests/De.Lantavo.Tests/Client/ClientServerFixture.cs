@@ -29,11 +29,6 @@ namespace De.Lantavo.Tests.Client
                 "<add key=\"ServerDataDirectory\" value=\"" + Path.Combine(_dataDirectory, "Data") + "\" />" +
                 "<add key=\"UseTransportSecurity\" value=\"False\" />" +
                 "</appSettings></configuration>");
-            // One printer model in the server's static printer folder, so that a printer can be installed.
-            using (var devices = new Server.DeviceServerContext())
-            {
-                LantavoNewTools.Copy(new DirectoryInfo(Path.Combine(devices.DataDirectory, "StaticPrinter")), Path.Combine(_dataDirectory, "Data", "StaticPrinter"), true, true);
-            }
             _serverDomain = AppDomain.CreateDomain("LantavoServer", null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory, ConfigurationFile = configurationFile });
             _server = (ServerRunner)_serverDomain.CreateInstanceAndUnwrap(typeof(ServerRunner).Assembly.FullName, typeof(ServerRunner).FullName);
             _server.Start();

@@ -1,10 +1,7 @@
 using System;
 using System.Collections.Concurrent;
-using System.Collections.Generic;
-using System.Collections.ObjectModel;
 using System.IO;
 using System.Runtime.Remoting.Messaging;
-using System.Xml.Serialization;
 using De.DorraRo;
 using De.DorraRo.Model;
 using De.Lantavo.Server;
@@ -14,8 +11,8 @@ namespace De.Lantavo.Tests.Server
 {
     /// <summary>
     /// The server's printer and media managers as the host manager starts them (printer modules, target manager, tags,
-    /// media storage and media manager), on a temporary data folder whose static printer folder holds one printer model
-    /// (template 1, media group 7) with one medium and a media template of its type (tagged with a media tag, its print mode with a print-mode tag).
+    /// media storage and media manager), on a temporary data folder, into whose static printer folder the target manager copies the shipped printer
+    /// model (template 1, media group 7) with one medium and a media template of its type (tagged with a media tag, its print mode with a print-mode tag).
     /// </summary>
     public sealed class DeviceServerContext : IDisposable
     {
@@ -38,65 +35,9 @@ namespace De.Lantavo.Tests.Server
         {
             this.DataDirectory = Path.Combine(Path.GetTempPath(), "lantavo-devices-" + Guid.NewGuid().ToString("N"));
             var printerDirectory = Path.Combine(this.DataDirectory, "Printer");
-            var modelDirectory = Path.Combine(this.DataDirectory, "StaticPrinter", "Model");
-            this.MediaDirectory = Path.Combine(modelDirectory, "Media");
             Directory.CreateDirectory(printerDirectory);
-            Directory.CreateDirectory(this.MediaDirectory);
-            Directory.CreateDirectory(Path.Combine(modelDirectory, "MediaTemplates"));
-
-            var model = new LantavoPrinterInfo
-            {
-                Id = 1,
-                DisplayName = "Model",
-                LantavoHeader = new LantavoHeader { XmlFile = new LantavoHeaderXmlFile { Name = "printer.xml", Version = "1.0.0.0" } },
-                Template = new LantavoPrinterInfoTemplate { Id = 1, MediaGroupId = MediaGroupId, MediaPath = "Media", MediaTemplatesPath = "MediaTemplates" }
-            };
-            using (var stream = File.Create(Path.Combine(modelDirectory, "printer.xml")))
-            {
-                new XmlSerializer(typeof(LantavoPrinterInfo), new[] { typeof(LantavoPrinterStatePrinterSpecificOpenApi) }).Serialize(stream, model);
-            }
-
+            this.MediaDirectory = Path.Combine(this.DataDirectory, "StaticPrinter", "StandInPrinter", "Media");
             this.PrinterModuleManager = new LantavoPrinterModuleManager();
-            var medium = new LantavoMediaInfo
-            {
-                MediaId = MediumId,
-                DisplayName = "Paper",
-                Creator = LantavoMediaCreator.Printer,
-                UserTags = new List<int>(),
-                SystemTags = new List<int> { MediaTagId },
-                MediaInfoVersions = new Collection<LantavoMediaInfoVersion>
-                {
-                    new LantavoMediaInfoVersion
-                    {
-                        Id = 1,
-                        DisplayName = "Paper",
-                        MediaType = new LantavoMediaType { MediaTypeParameter = "Paper", MediaSubTypeParameter = "Plain" },
-                        MediaColorantCompatibilities = new Collection<LantavoMediaColorantCompatibility>
-                        {
-                            new LantavoMediaColorantCompatibility
-                            {
-                                ColorantTypes = LantavoColorantTypes.Color,
-                                PrintModes = new Collection<LantavoPrintMode>
-                                {
-                                    new LantavoPrintMode
-                                    {
-                                        Id = 1,
-                                        DisplayName = "Normal",
-                                        SystemTags = new List<int> { PrintModeTagId },
-                                        UserTags = new List<int>(),
-                                        PrintModeVersions = new Collection<LantavoPrintModeVersion> { new LantavoPrintModeVersion { Id = 1, PrinterParams = "<p/>" } }
-                                    }
-                                }
-                            }
-                        }
-                    }
-                }
-            };
-            File.WriteAllText(Path.Combine(this.MediaDirectory, "paper.xml"), this.PrinterModuleManager.GetPrinterMediaManager(MediaGroupId).SerializeMediaInfo(medium));
-            // The same medium, as the media template of its type, in the template folder.
-            medium.MediaId = 50;
-            medium.DisplayName = "Paper template";
-            File.WriteAllText(Path.Combine(modelDirectory, "MediaTemplates", "paper.xml"), this.PrinterModuleManager.GetPrinterMediaManager(MediaGroupId).SerializeMediaInfo(medium));
 
             this.ServerSetting = new LantavoServerSetting
             {

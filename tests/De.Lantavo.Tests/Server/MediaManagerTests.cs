@@ -68,11 +68,11 @@ namespace De.Lantavo.Tests.Server
             {
                 var printerId = context.TargetManager.AddTarget(context.TargetManager.AvailablePrinterInfos.Single().ToInstalledPrinter());
 
-                var newId = context.MediaManager.CloneMediaByTemplate(printerId, "Paper", "Plain", "Banner paper", false);
+                var newId = context.MediaManager.CloneMediaByTemplate(printerId, "1", "Plain", "Banner paper", false);
 
                 var created = context.MediaManager.GetMediaInfoSubsetsByTargetId(printerId).Single(x => x.Identifier.MediaId == newId);
                 Assert.Equal("Banner paper", created.DisplayName);
-                Assert.Equal("Paper", created.MediaType.MediaTypeParameter);
+                Assert.Equal("1", created.MediaType.MediaTypeParameter);
                 Assert.Equal(LantavoMediaCreator.User, created.Creator);
                 Assert.True(SpinWait.SpinUntil(() => Directory.GetFiles(context.MediaDirectory).Length == 2, 60000));
             }
