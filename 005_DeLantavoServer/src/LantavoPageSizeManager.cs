@@ -540,7 +540,10 @@ namespace De.Lantavo.Server
             _readerWriterLock.EnterWriteLock();
             try
             {
-                return _pageSizeSubManager.UpdateEntry(entry);
+                // The list stores its own type (as AddPageSizeInternal does), so its file can be written.
+                var entryCopy = new LantavoPageSize();
+                entryCopy.CopyContentFrom(entry, false);
+                return _pageSizeSubManager.UpdateEntry(entryCopy);
             }
             catch (ArgumentNullException ex)
             {
@@ -560,7 +563,9 @@ namespace De.Lantavo.Server
             _readerWriterLock.EnterWriteLock();
             try
             {
-                return _pageSizeGroupSubManager.UpdateEntry(entry);
+                var entryCopy = new LantavoPageSizeGroup();
+                entryCopy.CopyContentFrom(entry, false);
+                return _pageSizeGroupSubManager.UpdateEntry(entryCopy);
             }
             catch (ArgumentNullException ex)
             {
