@@ -259,7 +259,7 @@ namespace De.Lantavo.Server
         if (Initialized)
         {
           listEntry = ListOfEntries.FirstOrDefault(item =>
-            string.Compare(imageEntry.DisplayName, item.DisplayName, StringComparison.OrdinalIgnoreCase) == 0);
+            string.Compare(imageEntry.RelativeFileName, item.RelativeFileName, StringComparison.OrdinalIgnoreCase) == 0);
         }
 
         if (listEntry == null)
@@ -295,7 +295,7 @@ namespace De.Lantavo.Server
           {
             if (!listEntry.ContentEquals(imageEntry))
             {
-              LantavoTracer.TraceWarning("Image list-entry with same DisplayName {0} does not match image info!", imageEntry.DisplayName);
+              LantavoTracer.TraceWarning("Image list-entry with same file {0} does not match image info!", imageEntry.RelativeFileName);
             }
           }
         }

@@ -73,7 +73,6 @@ namespace De.DorraRo.Model
         public bool ContentEquals(LantavoImageEntry other)
         {
             return other != null
-                && string.Equals(this.DisplayName, other.DisplayName, StringComparison.OrdinalIgnoreCase)
                 && string.Equals(this.RelativeFileName, other.RelativeFileName, StringComparison.OrdinalIgnoreCase)
                 && this.ImageWidth.Equals(other.ImageWidth)
                 && this.ImageHeight.Equals(other.ImageHeight);

@@ -1,3 +1,5 @@
+using System.Drawing;
+using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
 using System.Xml.Linq;
@@ -11,7 +13,7 @@ namespace De.Lantavo.Tests.Server
 {
     /// <summary>
     /// Presets added through a preset manager are written to the list files of the data directory
-    /// and read back by the next start of the manager.
+    /// and read back by the next start of the manager; a renamed image stays one entry of its file.
     /// </summary>
     public class PresetsTests
     {
@@ -54,6 +56,33 @@ namespace De.Lantavo.Tests.Server
                     Assert.True(userPreset.IsActive);
                     Assert.Equal(0.5, userPreset.Setting.RasterDensity);
                     Assert.Equal(userPreset, manager.FindActiveListEntryById(userPreset.Id));
+                }
+            }
+        }
+
+        [Fact]
+        public void RenamedImageIsListedOnceByANewManager()
+        {
+            using (var context = new PresetsServerContext())
+            {
+                context.SettingManager.ServerSetting.ResourceDirectory = context.DataDirectory;
+                using (var manager = new LantavoImagePresetManager(context.SessionManager, context.SettingManager))
+                {
+                    manager.Initialize();
+                    var file = Path.Combine(context.DataDirectory, LantavoImagePresetManager.IMAGE_FOLDER, LantavoImagePresetManager.USER_SUBFOLDER, "logo.png");
+                    using (var bitmap = new Bitmap(30, 20))
+                    {
+                        bitmap.Save(file, ImageFormat.Png);
+                    }
+
+                    Assert.True(manager.AddImageEntry(file));
+                    manager.AddUpdatePresets(new[] { new LantavoImageEntry(manager.Presets.Single()) { DisplayName = "Company logo" } });
+                }
+
+                using (var manager = new LantavoImagePresetManager(context.SessionManager, context.SettingManager))
+                {
+                    manager.Initialize();
+                    Assert.Equal("Company logo", manager.Presets.Single(p => p.IsVisible).DisplayName);
                 }
             }
         }
