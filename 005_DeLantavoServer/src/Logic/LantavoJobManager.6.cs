@@ -146,6 +146,13 @@ namespace De.Lantavo.Server.Logic
                         });
                     }
                     break;
+                case LantavoSecurePrintingMode.WithSecurityToken:
+                    // Held until ReleasePendingJobsWithSecurityToken is called with its token.
+                    jobObjectSubsets.ForEach(jo =>
+                        {
+                            jo.WaitingReason |= LantavoWaitingReasons.WaitingForSecurityRelease;
+                        });
+                    break;
                 default: break;
             }
 

@@ -10,14 +10,14 @@ namespace De.Lantavo.Tests.Server
 {
     /// <summary>
     /// Print jobs through the server's job manager: built from a template, given a file, submitted into the pending
-    /// queue, moved, held back by a paused queue and handed to their printer.
+    /// queue, moved, held back by a paused queue or until their security token releases them, and handed to their printer.
     /// </summary>
     [Collection(AccountingDatabaseCollection.Name)]
     public class JobQueueTests
     {
         private const long PrinterId = 5;
 
-        internal static LantavoJobItem SubmitPrintJob(JobServerContext context, Guid templateId, string fileName)
+        internal static LantavoJobItem SubmitPrintJob(JobServerContext context, Guid templateId, string fileName, string securityToken = null)
         {
             var customId = Guid.NewGuid();
             context.JobManager.ConstructNewJobItem(customId, new LantavoTemplateRequestOption { JobType = LantavoJobTypes.Print, RequestedTemplateType = LantavoTemplateType.Specific, TemplateId = templateId });
@@ -39,6 +39,12 @@ namespace De.Lantavo.Tests.Server
             foreach (var jobArea in jobItem.AllJobAreas())
             {
                 jobArea.TargetId = PrinterId;
+            }
+
+            if (securityToken != null)
+            {
+                jobItem.SecurePrintingMode = LantavoSecurePrintingMode.Token;
+                jobItem.SecurePrintingToken = securityToken;
             }
 
             context.JobManager.StoreSubmittedJobItem(jobItem, LantavoSubmissionMode.Print, new LantavoSessionAuthenticationInfo(null));
@@ -74,6 +80,25 @@ namespace De.Lantavo.Tests.Server
                 var next = context.JobManager.GetNextJobItemForPrinter(PrinterId);
                 Assert.Equal(second.Id, next.Id);
                 Assert.All(next.AllJobObjects(), x => Assert.Equal(LantavoProcessingStatuses.Open, x.Status));
+            }
+        }
+
+        [Fact]
+        public void TokenJobIsHeldUntilItsTokenReleasesIt()
+        {
+            using (var context = new JobServerContext())
+            {
+                var templateId = context.TemplateManager.CreateTemplate(context.TemplateManager.GetDefaultTemplate(LantavoJobTypes.JobScan).JobItem, 0, "Print", "-1", false);
+                var jobItem = SubmitPrintJob(context, templateId, "plan.pdf", "4711");
+
+                Assert.Equal(LantavoWaitingReasons.WaitingForSecurityRelease, context.JobManager.RetrievePendingJobs().Single(x => x.Id == jobItem.Id).GetWaitingReasons());
+                context.JobManager.ResetNextJobItemForPrinter(PrinterId);
+                Assert.Null(context.JobManager.GetNextJobItemForPrinter(PrinterId));
+
+                context.JobManager.ReleasePendingJobsWithSecurityToken("4711", new[] { jobItem.Id });
+
+                context.JobManager.ResetNextJobItemForPrinter(PrinterId);
+                Assert.Equal(jobItem.Id, context.JobManager.GetNextJobItemForPrinter(PrinterId).Id);
             }
         }
     }
