@@ -2180,6 +2180,7 @@ namespace De.Lantavo.GraphicsEngine {
 						commandParameterExtended.Rectangle);
 					break;
 
+				case LantavoFileType.Pdf:
 				case LantavoFileType.Ps:
 				case LantavoFileType.PsPdf: {
 						int index = commandParameterExtended.PageIndex;

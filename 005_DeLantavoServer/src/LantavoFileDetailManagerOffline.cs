@@ -46,11 +46,11 @@ namespace De.Lantavo.Server
             if (interactionCard == null) throw new ArgumentNullException(nameof(interactionCard));
             if (interactionCard.TemplateId == null) throw new ArgumentException(@"The ID of the template must not be null.", nameof(interactionCard));
             if (interactionCard.InteractionCategory != LantavoInteractionCategory.AddFileWithoutSizeDetection &&
-                interactionCard.InteractionCategory != LantavoInteractionCategory.AddFileWithOfflineSizeDetection)
+                interactionCard.InteractionCategory != LantavoInteractionCategory.AddFileInExtendedFileSizeDetectionInClient)
                 throw new ArgumentException(LantavoNewToolsPortable.ExceptionFormat(@"InteractionCategory is '{0}' instead of '{1}' or '{2}'.",
                     interactionCard.InteractionCategory,
                     LantavoInteractionCategory.AddFileWithoutSizeDetection,
-                    LantavoInteractionCategory.AddFileWithOfflineSizeDetection),
+                    LantavoInteractionCategory.AddFileInExtendedFileSizeDetectionInClient),
                     nameof(interactionCard));
 
             //this needs to be before the card is added to the _offlineDetectionCards
@@ -59,7 +59,7 @@ namespace De.Lantavo.Server
             // except on offline print servers, where it is skipped and a new one is built later.
             // This has to happen before the card is created, because the card copies its paths and
             // size from it.
-            if (interactionCard.InteractionCategory == LantavoInteractionCategory.AddFileWithOfflineSizeDetection)
+            if (interactionCard.InteractionCategory == LantavoInteractionCategory.AddFileInExtendedFileSizeDetectionInClient)
             {
                 if (LantavoNewToolsPortable.IsOfflineWithPrint(SettingManager.ServerType)) //ignore FileDetails in monitored Version chain (OffLine PRINT Version chain)
                 {
@@ -87,15 +87,15 @@ namespace De.Lantavo.Server
             }
 
             //for offline size detection, the download is already complete
-            if (interactionCard.InteractionCategory == LantavoInteractionCategory.AddFileWithOfflineSizeDetection)
+            if (interactionCard.InteractionCategory == LantavoInteractionCategory.AddFileInExtendedFileSizeDetectionInClient)
                 detectionCard.DownloadComplete();
 
             LantavoTracer.TraceInfo(@"Requesting file size detection from client for '{0}'. InteractionCategory: {1}.",
                 detectionCard.FileInfoBasic.DisplayName, interactionCard.InteractionCategory);
             CallbackManager.Execute(detectionCard.ClientId, service =>
                 service.ServiceCallbackRequestFileDetailDetection(detectionCard.InteractionId,
-                    detectionCard.CustomId, detectionCard.FileInfoBasic,
-                    interactionCard.InteractionCategory == LantavoInteractionCategory.AddFileWithOfflineSizeDetection,
+                    detectionCard.CustomId, LantavoFileInfoBasic.CreateFrom(detectionCard.FileInfoBasic),
+                    interactionCard.InteractionCategory == LantavoInteractionCategory.AddFileInExtendedFileSizeDetectionInClient,
                     interactionCard.DetectColor));
         }
 

@@ -458,12 +458,20 @@ namespace De.Lantavo.Server
                         1.0
                     );
 
-                    // A tiled preview is queued only when the target file does not exist yet.
-                    if (!File.Exists(previewFilePath))
+                    // Tile files named without a folder are written to the preview folder, from
+                    // where they are handed to the client. A tiled preview is queued only when one of
+                    // its tile files does not exist yet; otherwise the files are handed over as they are.
+                    command.Tiles.ForEach(x => x.UpdateOutputFileName(Path.Combine(_previewDirectoryPath, x.OutputFileName)));
+                    if (!command.Tiles.All(x => File.Exists(x.OutputFileName)))
                     {
                         //enqueue generation of preview
                         LantavoTracer.TraceInfo("Starting PreviewGeneration for file '{1}'. [ID '{0}']", customId, command.InputFile);
                         _graphicsCoreCommandManager.AddCommandFromParameter(command);
+                    }
+                    else
+                    {
+                        LantavoTracer.TraceInfo("Simulating PreviewGeneration for file '{1}'. [ID '{0}']", customId, command.InputFile);
+                        Task.Factory.StartNew(() => FakePreviewGeneration(command));
                     }
                 }
                 catch (Exception exception)
@@ -506,7 +514,7 @@ namespace De.Lantavo.Server
         }
 
         [LantavoTraceEntryExit]
-        private void FakePreviewGeneration(LantavoGffCommandParameterPreview commandParameterPreview)
+        private void FakePreviewGeneration(LantavoGffCommandParameterExtended commandParameterPreview)
         {
             HandlePreviewCommandExecutingFinished(commandParameterPreview);
         }
@@ -592,14 +600,14 @@ namespace De.Lantavo.Server
             LantavoTracer.TraceInfo("Deleted {0} orphaned preview files out of {1} previews", deletedPreviewFilesCount, fileNames.Count());
         }
 
-        private void HandlePreviewCommandExecutingFinished(LantavoGffCommandParameterPreview commandParameterPreview)
+        private void HandlePreviewCommandExecutingFinished(LantavoGffCommandParameterExtended commandParameterPreview)
         {
             if (commandParameterPreview == null) return;
 
-            var previewFilePath = commandParameterPreview.OutputFile;
+            var previewMgrRequestCard = ((LantavoPreviewManagerPreviewRequestCard)commandParameterPreview.Tag);
+            var previewFilePath = PreviewFilePath(previewMgrRequestCard.FileFingerprint, previewMgrRequestCard.PageIndex, previewMgrRequestCard.PreviewSize);
             try
             {
-                var previewMgrRequestCard = ((LantavoPreviewManagerPreviewRequestCard)commandParameterPreview.Tag);
                 // The card is removed before the transfer starts, so this request counts as
                 // completed and can no longer be cancelled.
                 _previewRequests.Remove(previewMgrRequestCard);
@@ -608,8 +616,12 @@ namespace De.Lantavo.Server
                 // kept and only the log is stored.
                 if (previewMgrRequestCard.ClientId != Guid.Empty)
                 {
-                    var fileInfo = new LantavoFileInfo(previewFilePath, previewMgrRequestCard.FileFingerprint);
-                    _fileTransferManager.InitiateFileInteraction(previewMgrRequestCard.ClientId, previewMgrRequestCard.CustomId, LantavoInteractionCategory.GffPreviewDownloadFromServer, fileInfo, null, null);
+                    // A tiled preview hands each of its tile files to the client.
+                    foreach (var outputFile in (commandParameterPreview as LantavoGffCommandParameterPreviewTiles)?.Tiles.Select(x => x.OutputFileName) ?? new[] { previewFilePath })
+                    {
+                        var fileInfo = new LantavoFileInfo(outputFile, previewMgrRequestCard.FileFingerprint);
+                        _fileTransferManager.InitiateFileInteraction(previewMgrRequestCard.ClientId, previewMgrRequestCard.CustomId, LantavoInteractionCategory.GffPreviewDownloadFromServer, fileInfo, null, null);
+                    }
                 }
 
                 StoreGffLogFile(commandParameterPreview.LogFile, Path.GetFileName(commandParameterPreview.InputFile), true, ((LantavoPreviewManagerPreviewRequestCard)commandParameterPreview.Tag));
@@ -622,17 +634,17 @@ namespace De.Lantavo.Server
             }
         }
 
-        private void HandlePreviewCommandExecutingError(LantavoGffCommandParameterPreview commandParameterPreview)
+        private void HandlePreviewCommandExecutingError(LantavoGffCommandParameterExtended commandParameterPreview)
         {
-            // The handlers receive the parameter through an "as" cast, so any non-preview command
-            // arrives as null and is ignored here.
+            // The handlers receive the parameter through "as" casts, so any command other than a
+            // preview or tiled preview arrives as null and is ignored here.
             if (commandParameterPreview == null) return;
 
-            var previewFilePath = commandParameterPreview.OutputFile;
+            var previewMgrRequestCard = ((LantavoPreviewManagerPreviewRequestCard)commandParameterPreview.Tag);
+            var previewFilePath = PreviewFilePath(previewMgrRequestCard.FileFingerprint, previewMgrRequestCard.PageIndex, previewMgrRequestCard.PreviewSize);
             try
             {
                 LantavoTracer.TraceWarning("Not yet really implemented!");
-                var previewMgrRequestCard = ((LantavoPreviewManagerPreviewRequestCard)commandParameterPreview.Tag);
                 // Removing the card makes a failed request count as finished for cancellation and
                 // progress checks.
                 RemovePreviewRequestCard(previewMgrRequestCard);
@@ -722,7 +734,7 @@ namespace De.Lantavo.Server
                 }
                 else
                 {
-                    HandlePreviewCommandExecutingFinished(e.CommandParameter as LantavoGffCommandParameterPreview);
+                    HandlePreviewCommandExecutingFinished(e.CommandParameter as LantavoGffCommandParameterPreview ?? (LantavoGffCommandParameterExtended)(e.CommandParameter as LantavoGffCommandParameterPreviewTiles));
                 }
             }
             catch (Exception exception)
@@ -744,7 +756,7 @@ namespace De.Lantavo.Server
                 }
                 else
                 {
-                    HandlePreviewCommandExecutingError(e.CommandParameter as LantavoGffCommandParameterPreview);
+                    HandlePreviewCommandExecutingError(e.CommandParameter as LantavoGffCommandParameterPreview ?? (LantavoGffCommandParameterExtended)(e.CommandParameter as LantavoGffCommandParameterPreviewTiles));
                 }
             }
             catch (Exception exception)

@@ -88,12 +88,10 @@ namespace De.DorraRo
         void ServiceCallbackHandlePageDetailFinished(Guid interactionId, Guid? customId, LantavoJobPage jobPage, LantavoPageDetail pageDetail, int indexWithinPageDetails);
 
         /// <summary>
-        /// Uses the interface type ILantavoFileInfoBasic, unlike the concrete type in
-        /// ServiceCallbackInitiateFileInteraction; the concrete type must be resolvable through the
-        /// known types.
+        /// Carries the concrete LantavoFileInfoBasic, as ServiceCallbackInitiateFileInteraction does.
         /// </summary>
         [System.ServiceModel.OperationContract(IsOneWay = true)]
-        void ServiceCallbackRequestFileDetailDetection(Guid interactionId, Guid? customId, ILantavoFileInfoBasic fileInfoBasic,
+        void ServiceCallbackRequestFileDetailDetection(Guid interactionId, Guid? customId, LantavoFileInfoBasic fileInfoBasic,
             bool isExtended, bool detectColor);
 
         /// <summary>

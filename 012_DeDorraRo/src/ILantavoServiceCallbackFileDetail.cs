@@ -21,7 +21,7 @@ namespace De.DorraRo
         /// <summary>
         /// isExtended and detectColor select which detail detection to run.
         /// </summary>
-        void ServiceCallbackRequestFileDetailDetection(Guid interactionId, Guid? customId, ILantavoFileInfoBasic fileInfoBasic, bool isExtended, bool detectColor);
+        void ServiceCallbackRequestFileDetailDetection(Guid interactionId, Guid? customId, LantavoFileInfoBasic fileInfoBasic, bool isExtended, bool detectColor);
         /// <summary>
         /// Cancels detection for many interactions in one call; an empty sequence cancels nothing.
         /// </summary>

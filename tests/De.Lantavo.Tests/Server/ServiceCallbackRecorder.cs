@@ -2,15 +2,17 @@ using System;
 using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.Linq;
+using System.ServiceModel;
 using System.Threading;
 using De.DorraRo;
+using De.DorraRo.FileSystem;
 using De.DorraRo.Model;
 
 namespace De.Lantavo.Tests.Server
 {
     /// <summary>
-    /// The mailbox, setting and job management handlers of a client's service callback: keeps every call with its
-    /// arguments, in their order.
+    /// The file detail, file transfer, mailbox, setting and job management handlers of a client's service callback:
+    /// keeps every call with its arguments, in their order.
     /// </summary>
     public sealed class ServiceCallbackRecorder : ILantavoServiceCallbackMailbox, ILantavoServiceCallbackSetting, ILantavoServiceCallbackJobManagement
     {
@@ -22,8 +24,51 @@ namespace De.Lantavo.Tests.Server
         public LantavoStandardServiceCallback CreateServiceCallback()
         {
             var callback = new LantavoStandardServiceCallback();
-            callback.InitializeServiceCallbackHandlers(null, null, null, null, null, null, this, this, this, null, null, null);
+            callback.InitializeServiceCallbackHandlers(this.Recording<ILantavoServiceCallbackFileDetail>(), this.Recording<ILantavoServiceCallbackFileTransfer>(), null, null, null, null, this, this, this,
+                null, null, null);
             return callback;
+        }
+
+        /// <summary>
+        /// Runs <paramref name="test"/> with a logged-on rich client's service channel (to the server on the service
+        /// port) and the recorder of its callbacks; the channel is dropped afterwards.
+        /// </summary>
+        public static void WithClient(Action<ILantavoService, ServiceCallbackRecorder> test)
+        {
+            var recorder = new ServiceCallbackRecorder();
+            var factory = new DuplexChannelFactory<ILantavoService>(new InstanceContext(recorder.CreateServiceCallback()),
+                new NetTcpBinding(SecurityMode.None) { MaxReceivedMessageSize = int.MaxValue }, new EndpointAddress("net.tcp://localhost:9888/LantavoServiceTcp/1.0.0.0"));
+            try
+            {
+                var service = factory.CreateChannel();
+                service.ServiceLogOn(Guid.NewGuid(), LantavoClientTypes.RichClient);
+                test(service, recorder);
+            }
+            finally
+            {
+                factory.Abort();
+            }
+        }
+
+        /// <summary>
+        /// Adds <paramref name="file"/> (under a new fingerprint) to a print job as the client library does (the server
+        /// on this machine copies the file from its path into its pool and detects it) and returns the job file the
+        /// server sends back; the server's printer model is installed first where no printer is.
+        /// </summary>
+        public LantavoJobFile AddFile(ILantavoService service, string file)
+        {
+            if (!service.ServiceGetInstalledPrinters().Any())
+            {
+                service.ServiceAddInstalledPrinter(service.ServiceGetAvailablePrinterInfos().Single().ToInstalledPrinter());
+            }
+
+            var customId = Guid.NewGuid();
+            service.ServiceConstructNewJobItem(customId, new LantavoTemplateRequestOption { JobType = LantavoJobTypes.Print, RequestedTemplateType = LantavoTemplateType.Default });
+            var templateId = (Guid)this.WaitFor(nameof(this.ServiceCallbackHandleJobItemResult), x => (Guid)x[1] == customId)[3];
+            var interactionId = Guid.NewGuid();
+            service.ServiceInitiateFileInteraction(interactionId, customId, LantavoInteractionCategory.FileAdd, LantavoFileInfoBasic.CreateFrom(new LantavoFileInfo(file, Guid.NewGuid().ToString("N"))),
+                new LantavoFileDetectionOption(templateId, false));
+            return (LantavoJobFile)this.WaitFor("ServiceCallbackHandleFileDetailFinished", x => (Guid)x[0] == interactionId)[2];
         }
 
         /// <summary>
@@ -75,6 +120,15 @@ namespace De.Lantavo.Tests.Server
         public void ServiceCallbackHandleJobItemResult(LantavoJobItemResult result, Guid customId, LantavoJobItem jobItem, Guid templateId, LantavoJobItem templateJob)
         {
             this.Add(nameof(this.ServiceCallbackHandleJobItemResult), result, customId, jobItem, templateId, templateJob);
+        }
+
+        private T Recording<T>()
+        {
+            return MailboxServerContext.Answer<T>(call =>
+            {
+                this.Add(call.MethodName, call.InArgs);
+                return null;
+            });
         }
 
         private void Add(string name, params object[] arguments)
