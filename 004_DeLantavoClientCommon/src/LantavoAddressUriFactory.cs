@@ -40,6 +40,8 @@ namespace De.Lantavo.Client.Common
         {
           switch (setting.ClientConnectionType)
           {
+            // Online the automatic type connects as net.tcp.
+            case LantavoClientConnectionType.OnlineOfflineAuto:
             case LantavoClientConnectionType.NetTcp:
               // A host containing ':', as an IPv6 literal does, is bracketed.
               if (setting.ServerHost.Contains(":"))

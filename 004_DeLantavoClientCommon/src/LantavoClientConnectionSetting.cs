@@ -583,7 +583,7 @@ namespace De.Lantavo.Client.Common
     public static bool ConnectionValueEquals(ILantavoClientConnectionSettingReadOnly setting1, ILantavoClientConnectionSettingReadOnly setting2)
     {
       // Ignores DisplayName, UseSecuredConnection and LocalFileTransmissionMode. Host, port, MAC
-      // address, type, SoftwareVersion, IsColor and template settings must still match.
+      // address, type, WorkingOffline, SoftwareVersion, IsColor and template settings must still match.
       return ValueEquals(setting1, setting2, true);
     }
 
@@ -631,7 +631,9 @@ namespace De.Lantavo.Client.Common
 
       var result = true;
 
-      // WorkingOffline, ServerIsOnline and ServerIsConnectable are never compared.
+      // ServerIsOnline and ServerIsConnectable are never compared; WorkingOffline only for the
+      // connection, whose channel then leads to the offline server.
+      result = result && (setting1.WorkingOffline == setting2.WorkingOffline || !connectionOnly);
       result = result && (setting1.DisplayName == setting2.DisplayName || connectionOnly);
       result = result && setting1.ClientConnectionType == setting2.ClientConnectionType;
       result = result && setting1.ServerHost == setting2.ServerHost;

@@ -10,7 +10,7 @@ using Ninject;
 namespace De.Lantavo.Client.RichClient
 {
     /// <summary>
-    /// The WPF client: loads the client setting, builds the kernel with the client's bindings for the view models and
+    /// The WPF client: starts the tracer (its file is named in the settings file), loads the client setting, builds the kernel with the client's bindings for the view models and
     /// logs on to the active server; the main window opens from the start URI.
     /// </summary>
     public partial class App : Application
@@ -19,6 +19,7 @@ namespace De.Lantavo.Client.RichClient
 
         private void Application_Startup(object sender, StartupEventArgs e)
         {
+            LantavoTracer.Init(new LantavoTracerCore(null));
             var clientSetting = LoadClientSetting();
             // The client works offline (its default connection is online/offline automatic): it runs an offline server.
             _kernel = new StandardKernel(new LantavoClientNinjectModule(true), new LantavoRichClientNinjectModule(clientSetting));
@@ -50,6 +51,7 @@ namespace De.Lantavo.Client.RichClient
             finally
             {
                 _kernel?.Dispose();
+                LantavoTracer.Quit();
             }
         }
 

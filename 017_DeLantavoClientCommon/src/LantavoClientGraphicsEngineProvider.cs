@@ -94,6 +94,13 @@ namespace De.Lantavo.Client.Common
             _filterChainManager = filterChainManager;
             _graphicsCoreCommandManager = graphicsCoreCommandManager;
 
+            // The engine folder is a static shared setting and must be set before the engine
+            // controller erases it or downloads into it and before the command manager starts,
+            // since EraseGraphicsEngine, EraseGraphicsEngineVersion and the version lookup all
+            // read it back.
+            BelriVoFactory.GraphicsEngineFolder = Path.Combine(LantavoClientSetting.DataDirectoryPath, _graphicsEngineSubFolderName);
+            LantavoTracer.TraceInfo("Graphics Engine folder was set to {0}.", BelriVoFactory.GraphicsEngineFolder);
+
             // Falls back to the bundled sRGB profile name when the screen reports no ICM profile
             // or the query throws, so the display profile is never null.
             _icmDisplayProfileName = GetIcmDisplayProfileName() ?? "sRGB_IEC61966-2-1_noBPC.icc";
@@ -149,12 +156,6 @@ namespace De.Lantavo.Client.Common
                 {
                 throw new InvalidOperationException(LantavoNewToolsPortable.ExceptionFormat(DorraRoResource.SingletonAlreadyInitialized, GetType().FullName));
                 }
-
-            // The engine folder is a static shared setting and must be set before the command
-            // manager starts, since EraseGraphicsEngine, EraseGraphicsEngineVersion and the
-            // version lookup all read it back.
-            BelriVoFactory.GraphicsEngineFolder = Path.Combine(LantavoClientSetting.DataDirectoryPath, _graphicsEngineSubFolderName);
-            LantavoTracer.TraceInfo("Graphics Engine folder was set to {0}.", BelriVoFactory.GraphicsEngineFolder);
 
             IZendaZaSetting graphicsEngineClientSetting = _clientSettingController.ClientSetting;
 

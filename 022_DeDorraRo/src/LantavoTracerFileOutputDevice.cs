@@ -152,6 +152,8 @@ namespace De.DorraRo
             // null stream.
             if (!string.IsNullOrEmpty(_fileName))
             {
+                // The folder may not exist yet (e.g. a program's data folder before its first start).
+                Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(_fileName)));
                 UpdateHistoryFile(initial);
                 _stream = new StreamWriter(_fileName);
             }

@@ -1,8 +1,15 @@
 using System;
+using System.Configuration;
+using System.IO;
 using System.Linq;
+using System.Threading;
 using De.DorraRo;
 using De.DorraRo.Model;
 using De.Lantavo.Client.Common;
+using De.Lantavo.Client.Common.Controllers;
+using De.Lantavo.Client.RichClient;
+using De.Lantavo.GraphicsEngine;
+using Ninject;
 using Xunit;
 
 namespace De.Lantavo.Tests.Client
@@ -36,6 +43,55 @@ namespace De.Lantavo.Tests.Client
 
                 client.Connection.LogOff();
                 Assert.False(client.Connection.IsLoggedOn);
+            }
+        }
+
+        [Fact]
+        public void TheClientsDefaultSettingLogsOnOverNetTcp()
+        {
+            // A new client setting, as the program's start creates it: its default connection is online/offline automatic.
+            var setting = LantavoClientSetting.CreateFromDefault<LantavoImageProClientSetting>(new LantavoImageProClientSetting().GetExternalInitializationData());
+            Assert.Equal(LantavoClientConnectionType.OnlineOfflineAuto, setting.ActiveConnectionSetting.ClientConnectionType);
+            using (var kernel = new StandardKernel(new LantavoClientNinjectModule(false), new LantavoRichClientNinjectModule(setting)))
+            {
+                var connection = kernel.Get<ILantavoConnectionController>();
+
+                connection.BeginLogOn();
+
+                Assert.True(SpinWait.SpinUntil(() => connection.IsLoggedOn, TimeSpan.FromSeconds(60)));
+                Assert.Equal("net.tcp", kernel.Get<ILantavoCommunicationContext>().CommunicationChannel.RemoteAddress.Uri.Scheme);
+            }
+        }
+
+        [Fact]
+        public void AtLogOnTheGraphicsEngineIsErasedAndDownloadedInTheClientsDataFolder()
+        {
+            LantavoClientSetting.DetermineBasicData(new AppSettingsReader(), new LantavoClientSettingStaticData(LantavoClientTypes.RichClient, Environment.SpecialFolder.LocalApplicationData,
+                "LantavoClientTests", "client.dat", false, null, null));
+            var setting = LantavoClientSetting.CreateFromDefault<LantavoImageProClientSetting>(new LantavoImageProClientSetting().GetExternalInitializationData());
+            var engineFolder = Path.Combine(LantavoClientSetting.DataDirectoryPath, "GraphicsEngine");
+            var oldEngineFile = Path.Combine(engineFolder, "OldEngine.dll");
+            Directory.CreateDirectory(engineFolder);
+            File.WriteAllText(oldEngineFile, "old engine");
+            using (var kernel = new StandardKernel(new LantavoClientNinjectModule(false), new LantavoRichClientNinjectModule(setting)))
+            {
+                kernel.Get<ILantavoGraphicsEngineController>();
+                // Checked before the log-on, which erases the engine folder: the test's own binaries lie in the program's folder.
+                Assert.Equal(engineFolder, BelriVoFactory.GraphicsEngineFolder);
+                try
+                {
+                    kernel.Get<ILantavoConnectionController>().BeginLogOn();
+
+                    // The old engine is erased and the server's requested: its package is unpacked into the engine folder, which
+                    // the engine starts from.
+                    Assert.True(SpinWait.SpinUntil(() => !File.Exists(oldEngineFile), TimeSpan.FromSeconds(60)));
+                    Assert.Equal(engineFolder, BelriVoFactory.GraphicsEngineFolder);
+                }
+                finally
+                {
+                    kernel.Get<ILantavoGraphicsEngineProvider>().StopGraphicsEngine();
+                    BelriVoFactory.GraphicsEngineFolder = null;
+                }
             }
         }
     }

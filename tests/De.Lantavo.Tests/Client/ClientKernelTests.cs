@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.Threading;
 using De.DorraRo;
 using De.DorraRo.Model;
@@ -21,6 +22,9 @@ namespace De.Lantavo.Tests.Client
         [Fact]
         public void TheViewModelsOfTheClientsJobsWorkOnTheKernelsControllers()
         {
+            // The client's folders, as the program's start reads them.
+            LantavoClientSetting.DetermineBasicData(new AppSettingsReader(), new LantavoClientSettingStaticData(LantavoClientTypes.RichClient, Environment.SpecialFolder.LocalApplicationData,
+                "LantavoClientTests", "client.dat", false, null, null));
             var setting = LantavoClientSetting.CreateFromDefault<LantavoImageProClientSetting>(new LantavoImageProClientSetting().GetExternalInitializationData());
             using (var kernel = new StandardKernel(new LantavoClientNinjectModule(false), new LantavoRichClientNinjectModule(setting)))
             {

@@ -28,6 +28,7 @@ namespace De.Lantavo.Tests.Client
                 "<?xml version=\"1.0\" encoding=\"utf-8\"?><configuration><appSettings>" +
                 "<add key=\"ServerDataDirectory\" value=\"" + Path.Combine(_dataDirectory, "Data") + "\" />" +
                 "<add key=\"UseTransportSecurity\" value=\"False\" />" +
+                "<add key=\"TraceDevice_File\" value=\"FILENAME=" + Path.Combine(_dataDirectory, "Data", "LantavoServer.log") + "\" />" +
                 "</appSettings></configuration>");
             // One printer model in the server's static printer folder, so that a printer can be installed.
             using (var devices = new Server.DeviceServerContext())
@@ -71,7 +72,7 @@ namespace De.Lantavo.Tests.Client
         }
 
         /// <summary>
-        /// Runs the server in its application domain.
+        /// Runs the server in its application domain, with the tracer its program starts.
         /// </summary>
         public sealed class ServerRunner : MarshalByRefObject
         {
@@ -79,6 +80,7 @@ namespace De.Lantavo.Tests.Client
 
             public void Start()
             {
+                LantavoTracer.Init(new LantavoTracerCore(null));
                 _hostManager = new LantavoServiceHostManager(LantavoServerType.Online);
                 _hostManager.Create();
             }
@@ -87,6 +89,7 @@ namespace De.Lantavo.Tests.Client
             {
                 _hostManager.Shutdown();
                 _hostManager.Dispose();
+                LantavoTracer.Quit();
             }
         }
 

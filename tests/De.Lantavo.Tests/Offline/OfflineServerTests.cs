@@ -4,13 +4,17 @@ using System.IO;
 using System.Threading;
 using De.DorraRo.Model;
 using De.Lantavo.Client.Common;
+using De.Lantavo.Client.Common.Controllers;
+using De.Lantavo.Client.RichClient;
+using Ninject;
 using Xunit;
 
 namespace De.Lantavo.Tests.Offline
 {
     /// <summary>
     /// The client's offline server manager runs the offline server (ElroNex) in a second application domain whose settings
-    /// file names a temporary data folder, where the offline server keeps its SQLite database and its trace.
+    /// file names a temporary data folder, where the offline server keeps its SQLite database and its trace; the client
+    /// starts it when it works offline.
     /// It runs alone and last (<see cref="OfflineServerLastOrderer"/>): stopping the offline server unloads its domain.
     /// </summary>
     [Collection(nameof(OfflineServerTests))]
@@ -35,9 +39,17 @@ namespace De.Lantavo.Tests.Offline
                 "<add key=\"DirectFlush\" value=\"True\" />" +
                 "</appSettings></configuration>");
             var manager = new LantavoClientOfflineServerManager(configurationFile);
+            var setting = LantavoClientSetting.CreateFromDefault<LantavoImageProClientSetting>(new LantavoImageProClientSetting().GetExternalInitializationData());
+            var kernel = new StandardKernel(new LantavoClientNinjectModule(true), new LantavoRichClientNinjectModule(setting));
+            kernel.Rebind<ILantavoClientOfflineServerManager>().ToConstant(manager);
             try
             {
-                manager.StartOfflineServer(LantavoServerType.Offline);
+                // The client, built as its program's start builds it, logs on online (no server answers; under Mono the channel
+                // connects as it is made, so the log-on throws), then works offline: its channel goes over to the offline
+                // server, which its manager starts.
+                Record.Exception(() => kernel.Get<ILantavoConnectionController>().LogOn());
+                setting.SetConnectionSettingWorkingOffline(setting.ActiveConnectionSetting.DisplayName, true);
+                Assert.Equal(LantavoServerType.Offline, kernel.Get<ILantavoCommunicationContext>().ServerType);
                 Assert.True(manager.IsOfflineServerRunning);
 
                 // The server starts in its domain's worker thread: it creates its database, then opens its endpoint
@@ -52,6 +64,7 @@ namespace De.Lantavo.Tests.Offline
             }
             finally
             {
+                kernel.Dispose();
                 manager.StopOfflineServer();
             }
             Assert.False(manager.IsOfflineServerRunning);

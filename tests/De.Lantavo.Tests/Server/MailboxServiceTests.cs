@@ -150,6 +150,8 @@ namespace De.Lantavo.Tests.Server
                 using (var zip = ZipFile.OpenRead(archive))
                 {
                     Assert.Contains(zip.Entries, x => x.FullName.EndsWith("user_mailboxes.xml", StringComparison.Ordinal));
+                    // The server's trace, which its settings file names in its data folder.
+                    Assert.Contains(zip.Entries, x => x.FullName.EndsWith("LantavoServer.log", StringComparison.Ordinal));
                 }
             });
         }

@@ -61,10 +61,11 @@ namespace De.Lantavo.Client.Common
                 }
                 else
                 {
-                    // Connection types other than NetTcp and Pipes leave the binding null, and the error
-                    // trace below reports it.
+                    // Online the automatic type connects as NetTcp; other types than these and Pipes leave
+                    // the binding null, and the error trace below reports it.
                     switch (setting.ClientConnectionType)
                     {
+                        case LantavoClientConnectionType.OnlineOfflineAuto:
                         case LantavoClientConnectionType.NetTcp:
                             binding = BindingConfiguratorLocator.GetConfiguratorFor<NetTcpBinding>().CreateAndConfigureBinding(setting);
                             break;
