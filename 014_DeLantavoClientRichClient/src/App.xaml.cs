@@ -10,8 +10,9 @@ using Ninject;
 namespace De.Lantavo.Client.RichClient
 {
     /// <summary>
-    /// The WPF client: starts the tracer (its file is named in the settings file), loads the client setting, builds the kernel with the client's bindings for the view models and
-    /// logs on to the active server; the main window opens from the start URI.
+    /// The WPF client: starts the tracer (its file is named in the settings file), loads the client setting, builds the
+    /// kernel with the client's bindings for the view models and logs on to the active server; the main window opens from
+    /// the start URI.
     /// </summary>
     public partial class App : Application
     {
