@@ -142,6 +142,48 @@ namespace De.Lantavo.Client.RichClient
             Bind<LantavoScanViewModel>().ToSelf().InSingletonScope();
             Bind<LantavoCopyViewModel>().ToSelf().InSingletonScope();
             Bind<LantavoClientFilesRenameCreatorViewModel>().ToSelf().InSingletonScope();
+
+            // What the setting groups, status panes and preferences need: page sizes, file name macros, scale factors, the
+            // presets the client library keeps; the groups that follow a job work on the print tab's job.
+            Bind<ILantavoPageSizeProvider>().ToMethod(c => c.Kernel.Get<ILantavoPageSizeController>());
+            Bind<ILantavoListEntryProvider<LantavoFilenameMacro>>().To<LantavoFilenameMacroManager>().InSingletonScope();
+            Bind<ILantavoScaleFactorsProvider>().To<LantavoScaleFactorsProvider>().InSingletonScope();
+            Bind<ILantavoFileFormatOutputPresetController>().To<LantavoFileFormatOutputPresetController>().InSingletonScope();
+            Bind<LantavoScanQualityPresetController>().ToSelf().InSingletonScope();
+            Bind<ILantavoScanQualityPresetProvider>().ToMethod(c => c.Kernel.Get<LantavoScanQualityPresetController>());
+            Bind<ILantavoListEntryController<LantavoScanQualityPreset>>().ToMethod(c => c.Kernel.Get<LantavoScanQualityPresetController>());
+            Bind<ILantavoColorProfileProvider>().To<LantavoColorProfileController>().InSingletonScope();
+            Bind<LantavoRibbonGroupOriginalSettingViewModel>().ToMethod(c =>
+            {
+                // The page size controller makes itself the providers' page size provider, which the view model reads.
+                c.Kernel.Get<ILantavoPageSizeController>();
+                return new LantavoRibbonGroupOriginalSettingViewModel(c.Kernel.Get<ILantavoProviders>(), c.Kernel.Get<ILantavoScannerController>(), c.Kernel.Get<ILantavoScanController>());
+            }).InSingletonScope();
+            Bind<LantavoRibbonGroupCutModeViewModel>().ToSelf().InSingletonScope();
+            Bind<LantavoRibbonGroupMediaSizeViewModel>().ToSelf().InSingletonScope();
+            Bind<LantavoRibbonGroupFileSettingViewModel>().ToMethod(c =>
+            {
+                // The file format output preset controller makes itself the providers' preset provider, which the view model reads.
+                c.Kernel.Get<ILantavoFileFormatOutputPresetController>();
+                return new LantavoRibbonGroupFileSettingViewModel(c.Kernel.Get<ILantavoJobItemsController>(), c.Kernel.Get<ILantavoUserAccountingController>(),
+                    c.Kernel.Get<ILantavoListEntryProvider<LantavoFilenameMacro>>(), c.Kernel.Get<ILantavoProviders>(), c.Kernel.Get<ILantavoFeatureManager>())
+                    { JobKey = c.Kernel.Get<LantavoClientJobCreatorViewModel>().JobKey };
+            }).InSingletonScope();
+            Bind<LantavoRibbonGroupAccountingViewModel>().ToMethod(c => new LantavoRibbonGroupAccountingViewModel(c.Kernel.Get<ILantavoUserAccountingController>(),
+                c.Kernel.Get<ILantavoConnectionController>(), c.Kernel.Get<ILantavoJobItemsController>(), c.Kernel.Get<ILantavoProviders>())
+                { JobKey = c.Kernel.Get<LantavoClientJobCreatorViewModel>().JobKey }).InSingletonScope();
+            Bind<LantavoRibbonGroupManipulateScanViewModel>().ToSelf().InSingletonScope();
+            Bind<LantavoNestingSettingViewModel>().ToMethod(c => new LantavoNestingSettingViewModel(c.Kernel.Get<ILantavoJobItemsController>())
+                { JobKey = c.Kernel.Get<LantavoClientJobCreatorViewModel>().JobKey }).InSingletonScope();
+            Bind<LantavoPanelSettingViewModel>().ToSelf().InSingletonScope();
+            Bind<LantavoTechnicalLabelSettingViewModel>().ToSelf().InSingletonScope();
+            Bind<LantavoScalingPlacementViewModel>().ToSelf().InSingletonScope();
+            Bind<LantavoScannerStatusViewModel>().ToSelf().InSingletonScope();
+            Bind<LantavoClientJobInformationViewModel>().ToMethod(c => new LantavoClientJobInformationViewModel(c.Kernel.Get<ILantavoJobItemsController>(),
+                c.Kernel.Get<ILantavoPageSizeProvider>(), c.Kernel.Get<ILantavoSettingController>())
+                { JobKey = c.Kernel.Get<LantavoClientJobCreatorViewModel>().JobKey }).InSingletonScope();
+            Bind<LantavoScannerAdministrationViewModel>().ToSelf().InSingletonScope();
+            Bind<LantavoClientConnectionSettingControlViewModel>().ToSelf().InSingletonScope();
         }
     }
 }

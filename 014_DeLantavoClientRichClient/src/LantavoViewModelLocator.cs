@@ -111,5 +111,134 @@ namespace De.Lantavo.Client.RichClient
         {
             get { return Kernel.Get<LantavoClientFilesRenameCreatorViewModel>(); }
         }
+    
+
+        /// <summary>
+        /// Gets the view model of the original settings ribbon group (the scan size of the selected page).
+        /// </summary>
+        public static LantavoRibbonGroupOriginalSettingViewModel RibbonGroupOriginalSettingViewModelStatic
+        {
+            get { return Kernel.Get<LantavoRibbonGroupOriginalSettingViewModel>(); }
+        }
+
+        /// <summary>
+        /// Gets the view model of the cut mode ribbon group.
+        /// </summary>
+        public static LantavoRibbonGroupCutModeViewModel RibbonGroupCutModeViewModelStatic
+        {
+            get { return Kernel.Get<LantavoRibbonGroupCutModeViewModel>(); }
+        }
+
+        /// <summary>
+        /// Gets the view model of the media size ribbon group.
+        /// </summary>
+        public static LantavoRibbonGroupMediaSizeViewModel RibbonGroupMediaSizeViewModelStatic
+        {
+            get { return Kernel.Get<LantavoRibbonGroupMediaSizeViewModel>(); }
+        }
+
+        /// <summary>
+        /// Gets the view model of the file settings ribbon group.
+        /// </summary>
+        public static LantavoRibbonGroupFileSettingViewModel RibbonGroupFileSettingViewModelStatic
+        {
+            get { return Kernel.Get<LantavoRibbonGroupFileSettingViewModel>(); }
+        }
+
+        /// <summary>
+        /// Gets the view model of the accounting ribbon group.
+        /// </summary>
+        public static LantavoRibbonGroupAccountingViewModel RibbonGroupAccountingViewModelStatic
+        {
+            get { return Kernel.Get<LantavoRibbonGroupAccountingViewModel>(); }
+        }
+
+        /// <summary>
+        /// Gets the view model of the scan menus of the manipulate ribbon group.
+        /// </summary>
+        public static LantavoRibbonGroupManipulateScanViewModel RibbonGroupManipulateScanViewModelStatic
+        {
+            get { return Kernel.Get<LantavoRibbonGroupManipulateScanViewModel>(); }
+        }
+
+        /// <summary>
+        /// Gets the view model of the nesting ribbon group.
+        /// </summary>
+        public static LantavoNestingSettingViewModel NestingSettingViewModelStatic
+        {
+            get { return Kernel.Get<LantavoNestingSettingViewModel>(); }
+        }
+
+        /// <summary>
+        /// Gets the view model of the paneling ribbon group.
+        /// </summary>
+        public static LantavoPanelSettingViewModel PanelSettingViewModelStatic
+        {
+            get { return Kernel.Get<LantavoPanelSettingViewModel>(); }
+        }
+
+        /// <summary>
+        /// Gets the view model of the technical label ribbon group.
+        /// </summary>
+        public static LantavoTechnicalLabelSettingViewModel TechnicalLabelSettingViewModelStatic
+        {
+            get { return Kernel.Get<LantavoTechnicalLabelSettingViewModel>(); }
+        }
+
+        /// <summary>
+        /// Gets the view model of the scaling and placement ribbon groups.
+        /// </summary>
+        public static LantavoScalingPlacementViewModel ScalingPlacementViewModelStatic
+        {
+            get { return Kernel.Get<LantavoScalingPlacementViewModel>(); }
+        }
+
+        /// <summary>
+        /// Gets the view model of the printer status pane (the server's status).
+        /// </summary>
+        public static LantavoServerStatusViewModel ServerStatusViewModelStatic
+        {
+            get { return Kernel.Get<LantavoServerStatusViewModel>(); }
+        }
+
+        /// <summary>
+        /// Gets the view model of the scanner status pane.
+        /// </summary>
+        public static LantavoScannerStatusViewModel ScannerStatusViewModelStatic
+        {
+            get { return Kernel.Get<LantavoScannerStatusViewModel>(); }
+        }
+
+        /// <summary>
+        /// Gets the view model of the roll preview pane.
+        /// </summary>
+        public static LantavoRollPreviewViewModel RollPreviewViewModelStatic
+        {
+            get { return Kernel.Get<LantavoRollPreviewViewModel>(); }
+        }
+
+        /// <summary>
+        /// Gets the view model of the information pane (the print tab's job).
+        /// </summary>
+        public static LantavoClientJobInformationViewModel ClientJobInformationViewModelStatic
+        {
+            get { return Kernel.Get<LantavoClientJobInformationViewModel>(); }
+        }
+
+        /// <summary>
+        /// Gets the view model of the scanner administration preferences.
+        /// </summary>
+        public static LantavoScannerAdministrationViewModel ScannerAdministrationViewModelStatic
+        {
+            get { return Kernel.Get<LantavoScannerAdministrationViewModel>(); }
+        }
+
+        /// <summary>
+        /// Gets the view model of the preferences, template and job validation settings of the client setting.
+        /// </summary>
+        public static LantavoClientConnectionSettingControlViewModel ClientConnectionSettingControlViewModelStatic
+        {
+            get { return Kernel.Get<LantavoClientConnectionSettingControlViewModel>(); }
+        }
     }
 }
