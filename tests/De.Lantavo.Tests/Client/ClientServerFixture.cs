@@ -28,6 +28,7 @@ namespace De.Lantavo.Tests.Client
                 "<?xml version=\"1.0\" encoding=\"utf-8\"?><configuration><appSettings>" +
                 "<add key=\"ServerDataDirectory\" value=\"" + Path.Combine(_dataDirectory, "Data") + "\" />" +
                 "<add key=\"UseTransportSecurity\" value=\"False\" />" +
+                "<add key=\"TraceDevice_File\" value=\"FILENAME=" + Path.Combine(_dataDirectory, "Data", "LantavoServer.log") + "\" />" +
                 "</appSettings></configuration>");
             _serverDomain = AppDomain.CreateDomain("LantavoServer", null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory, ConfigurationFile = configurationFile });
             _server = (ServerRunner)_serverDomain.CreateInstanceAndUnwrap(typeof(ServerRunner).Assembly.FullName, typeof(ServerRunner).FullName);
@@ -66,7 +67,7 @@ namespace De.Lantavo.Tests.Client
         }
 
         /// <summary>
-        /// Runs the server in its application domain.
+        /// Runs the server in its application domain, with the tracer its program starts.
         /// </summary>
         public sealed class ServerRunner : MarshalByRefObject
         {
@@ -74,6 +75,7 @@ namespace De.Lantavo.Tests.Client
 
             public void Start()
             {
+                LantavoTracer.Init(new LantavoTracerCore(null));
                 _hostManager = new LantavoServiceHostManager(LantavoServerType.Online);
                 _hostManager.Create();
             }
@@ -82,6 +84,7 @@ namespace De.Lantavo.Tests.Client
             {
                 _hostManager.Shutdown();
                 _hostManager.Dispose();
+                LantavoTracer.Quit();
             }
         }
 
