@@ -3,6 +3,7 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
+using System.ServiceModel;
 using System.Threading;
 using De.DorraRo;
 using De.DorraRo.FileSystem;
@@ -10,6 +11,8 @@ using De.DorraRo.Model;
 using De.Lantavo.Client.Common;
 using De.Lantavo.Client.Common.Controllers;
 using De.Lantavo.Client.RichClient;
+using De.Lantavo.Printer;
+using De.Lantavo.Tests.Server;
 using Xunit;
 
 namespace De.Lantavo.Tests.Client
@@ -59,13 +62,27 @@ namespace De.Lantavo.Tests.Client
                 bitmap.Save(file, ImageFormat.Png);
             }
 
-            // Another client installs the printer of the server's default templates (its change is not told to the client below).
+            // Another client installs the host printer from the server's printer model (its change is not told to the client below).
+            long printerId;
+            LantavoInstalledPrinter printer;
             using (var installer = _fixture.CreateClient())
             {
                 installer.Connection.LogOn();
-                var printer = installer.Context.Execute(service => service.ServiceGetAvailablePrinterInfos(), "service.ServiceGetAvailablePrinterInfos()").Single().ToInstalledPrinter();
-                installer.Context.Execute(service => service.ServiceAddInstalledPrinter(printer), "service.ServiceAddInstalledPrinter(printer)");
+                printer = installer.Context.Execute(service => service.ServiceGetAvailablePrinterInfos(), "service.ServiceGetAvailablePrinterInfos()").Single().ToInstalledPrinter();
+                printer.IsHostPrinter = true;
+                printerId = installer.Context.Execute(service => service.ServiceAddInstalledPrinter(printer), "service.ServiceAddInstalledPrinter(printer)");
             }
+
+            // Its print service logs on, hosts it and reports its state: a roll of its medium loaded, its scanner supported.
+            var printService = new ServiceCallbackRecorder();
+            var printServiceChannel = new DuplexChannelFactory<ILantavoService>(new InstanceContext(printService.CreateServiceCallback()),
+                new NetTcpBinding(SecurityMode.None) { MaxReceivedMessageSize = int.MaxValue }, new EndpointAddress("net.tcp://localhost:9888/LantavoServiceTcp/1.0.0.0")).CreateChannel();
+            printServiceChannel.ServiceLogOn(Guid.NewGuid(), LantavoClientTypes.PrinterHosting);
+            Assert.NotNull(printService.WaitFor(nameof(ILantavoServiceCallbackPrintServicePrinter.OnServiceAddPrinter), x => true));
+            var state = EngineJobManagerTests.PrinterState(LantavoPrinterErrors.None);
+            state.PrinterSpecific = printer.PrinterStateInfo.PrinterSpecific;
+            printServiceChannel.ServiceUpdatePrinterStateInfo(state, printerId);
+            Assert.Contains(printServiceChannel.ServiceGetAvailableScanners(), x => x.ScannerIndex == 1);
 
             using (var client = _fixture.CreateClient())
             {
@@ -108,6 +125,8 @@ namespace De.Lantavo.Tests.Client
                 var queue = client.Context.Execute(service => service.ServiceGetJobsInQueue(LantavoJobQueue.Queue), "service.ServiceGetJobsInQueue(Queue)").ToList();
                 Assert.Contains(queue, x => x.Id == jobItem.Id && x.JobFileSubsets.Count == 1);
             }
+
+            ((ICommunicationObject)printServiceChannel).Abort();
 
             File.Delete(file);
         }

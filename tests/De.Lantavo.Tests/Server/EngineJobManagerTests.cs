@@ -128,7 +128,7 @@ namespace De.Lantavo.Tests.Server
         /// <summary>
         /// A printer state with the given errors and one roll feeder holding a 914 mm roll of the medium.
         /// </summary>
-        private static LantavoPrinterStateInfo PrinterState(LantavoPrinterErrors errors)
+        internal static LantavoPrinterStateInfo PrinterState(LantavoPrinterErrors errors)
         {
             var roll = new LantavoMediaSize { Id = 4, DisplayName = "36 inch roll", X = 914, Y = 50000, CutType = LantavoMediaCutType.Continuous };
             var state = new LantavoPrinterStateInfo
@@ -144,6 +144,7 @@ namespace De.Lantavo.Tests.Server
                 {
                     Index = 1,
                     Type = LantavoFeederType.RollFeeder,
+                    MaximumSize = new LantavoSizeTupleBidi { X = roll.X, Y = roll.Y },
                     Installed = new LantavoInstallInfoBidi { Installed = true },
                     State = new LantavoFeederState(),
                     LoadedMedia = new LantavoLoadedMedia

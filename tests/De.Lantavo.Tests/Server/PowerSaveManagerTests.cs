@@ -10,8 +10,9 @@ namespace De.Lantavo.Tests.Server
 {
     /// <summary>
     /// The power save manager sends the sleep and wake functions to the host printer and follows the power state the
-    /// printer reports.
+    /// printer reports, also of a host printer added while it runs.
     /// </summary>
+    [Collection(DeviceServerCollection.Name)]
     public class PowerSaveManagerTests
     {
         [Fact]
@@ -46,6 +47,26 @@ namespace De.Lantavo.Tests.Server
 
             Assert.Equal(LantavoOpenApiExecuteFunction.CancelSleep, functions.Last());
             manager.Dispose();
+        }
+
+        [Fact]
+        public void PowerStateFollowsAHostPrinterAddedWhileTheServerRuns()
+        {
+            using (var devices = new DeviceServerContext())
+            {
+                var sessionManager = MailboxServerContext.Answer<ILantavoSessionManager>(call => call.MethodName == nameof(ILantavoSessionManager.GetClientsByType) ? new LantavoSessionInfo[0] : null);
+                var manager = new LantavoPowerSaveManager(devices.SettingManager, MailboxServerContext.Answer<ILantavoCallbackManager>(call => null), devices.TargetManager,
+                    MailboxServerContext.Answer<ILantavoJobManager>(call => null), sessionManager);
+                manager.Initialize();
+                Assert.Equal(LantavoPrinterPowerState.Unknown, manager.PrinterPowerState);
+                var printer = devices.TargetManager.AvailablePrinterInfos.Single().ToInstalledPrinter();
+                printer.IsHostPrinter = true;
+
+                devices.TargetManager.AddTarget(printer);
+
+                Assert.Equal(LantavoPrinterPowerState.Idle, manager.PrinterPowerState);
+                manager.Dispose();
+            }
         }
     }
 }

@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Xml.Serialization;
 using De.DalnoVel;
+using De.DorraRo;
 using De.DorraRo.Model;
 using De.Lantavo.Printer;
 using De.Lantavo.Server;
@@ -13,8 +14,10 @@ using Xunit;
 namespace De.Lantavo.Tests.Server
 {
     /// <summary>
-    /// The scanners offered are those of the static scanner folder that the host printer supports.
+    /// The scanners offered are those of the static scanner folder that the host printer supports, as its model or its
+    /// print service tells.
     /// </summary>
+    [Collection(DeviceServerCollection.Name)]
     public class ScannerManagerTests
     {
         [Fact]
@@ -50,6 +53,34 @@ namespace De.Lantavo.Tests.Server
             finally
             {
                 Directory.Delete(directory, true);
+            }
+        }
+
+        [Fact]
+        public void ScannerListFollowsTheHostPrinterAndTheScannersItsPrintServiceReports()
+        {
+            using (var devices = new DeviceServerContext())
+            {
+                devices.ServerSetting.StaticScannerDirectory = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "StaticScanner");
+                using (var manager = new LantavoScannerManager(devices.SettingManager, devices.TargetManager, new LantavoScannerListManager()))
+                {
+                    manager.Initialize();
+                    Assert.Empty(manager.AvailableScanners);
+                    var printer = devices.TargetManager.AvailablePrinterInfos.Single().ToInstalledPrinter();
+                    printer.IsHostPrinter = true;
+
+                    var printerId = devices.TargetManager.AddTarget(printer);
+
+                    Assert.Equal(new[] { 1 }, manager.AvailableScanners.Select(x => x.ScannerIndex).ToArray());
+
+                    // Its print service reports that it supports no scanner.
+                    var state = EngineJobManagerTests.PrinterState(LantavoPrinterErrors.None);
+                    state.PrinterSpecific = printer.PrinterStateInfo.DeepClone().PrinterSpecific;
+                    state.PrinterSpecific.PrinterStatePrinterSpecificOpenApi.SupportedScannerIds.Clear();
+                    devices.TargetManager.UpdatePrinterStateInfo(state, printerId, LantavoClientTypes.PrinterHosting);
+
+                    Assert.Empty(manager.AvailableScanners);
+                }
             }
         }
     }

@@ -9,10 +9,11 @@ using De.DorraRo.Model;
 namespace De.Lantavo.Tests.Server
 {
     /// <summary>
-    /// The mailbox, setting and job management handlers of a client's service callback: keeps every call with its
-    /// arguments, in their order.
+    /// The mailbox, setting, job management and print service handlers of a client's service callback: keeps every call
+    /// with its arguments, in their order; as a print service it takes every print set.
     /// </summary>
-    public sealed class ServiceCallbackRecorder : ILantavoServiceCallbackMailbox, ILantavoServiceCallbackSetting, ILantavoServiceCallbackJobManagement
+    public sealed class ServiceCallbackRecorder : ILantavoServiceCallbackMailbox, ILantavoServiceCallbackSetting, ILantavoServiceCallbackJobManagement,
+        ILantavoServiceCallbackPrintServiceJob, ILantavoServiceCallbackPrintServicePrinter
     {
         private readonly ConcurrentQueue<Tuple<string, object[]>> _calls = new ConcurrentQueue<Tuple<string, object[]>>();
 
@@ -22,7 +23,7 @@ namespace De.Lantavo.Tests.Server
         public LantavoStandardServiceCallback CreateServiceCallback()
         {
             var callback = new LantavoStandardServiceCallback();
-            callback.InitializeServiceCallbackHandlers(null, null, null, null, null, null, this, this, this, null, null, null);
+            callback.InitializeServiceCallbackHandlers(null, null, this, this, null, null, this, this, this, null, null, null);
             return callback;
         }
 
@@ -75,6 +76,48 @@ namespace De.Lantavo.Tests.Server
         public void ServiceCallbackHandleJobItemResult(LantavoJobItemResult result, Guid customId, LantavoJobItem jobItem, Guid templateId, LantavoJobItem templateJob)
         {
             this.Add(nameof(this.ServiceCallbackHandleJobItemResult), result, customId, jobItem, templateId, templateJob);
+        }
+
+        public bool? OnServiceSubmitPrintSet(LantavoPrintSetReceivedEventArgs e)
+        {
+            this.Add(nameof(this.OnServiceSubmitPrintSet), e);
+            return true;
+        }
+
+        public bool? OnServiceTestSubmitPrintSet(LantavoPrintSetTestEventArgs e)
+        {
+            this.Add(nameof(this.OnServiceTestSubmitPrintSet), e);
+            return true;
+        }
+
+        public void OnServiceInterruptPrintJobProcessing(LantavoPrintJobInterruptedEventArgs e)
+        {
+            this.Add(nameof(this.OnServiceInterruptPrintJobProcessing), e);
+        }
+
+        public void OnServiceAddPrinter(LantavoPrinterChangedEventArgs e)
+        {
+            this.Add(nameof(this.OnServiceAddPrinter), e);
+        }
+
+        public void OnServiceDeletePrinter(LantavoPrinterDeletedEventArgs e)
+        {
+            this.Add(nameof(this.OnServiceDeletePrinter), e);
+        }
+
+        public void OnServiceUpdatePrinter(LantavoPrinterChangedEventArgs e)
+        {
+            this.Add(nameof(this.OnServiceUpdatePrinter), e);
+        }
+
+        public void OnServiceExecuteHostPrinterFunction(LantavoHostPrinterFunctionEventArgs e)
+        {
+            this.Add(nameof(this.OnServiceExecuteHostPrinterFunction), e);
+        }
+
+        public void OnServiceExecuteHostPrinterResetCounter(LantavoHostPrinterResetCounterEventArgs e)
+        {
+            this.Add(nameof(this.OnServiceExecuteHostPrinterResetCounter), e);
         }
 
         private void Add(string name, params object[] arguments)

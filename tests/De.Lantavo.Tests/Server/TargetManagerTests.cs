@@ -54,10 +54,7 @@ namespace De.Lantavo.Tests.Server
                 var targets = context.TargetManager;
                 var printer = targets.AvailablePrinterInfos.Single().ToInstalledPrinter();
                 printer.IsHostPrinter = true;
-                printer.PrinterStateInfo.PrinterSpecific = new LantavoPrinterSpecific
-                {
-                    PrinterStatePrinterSpecificOpenApi = new LantavoPrinterStatePrinterSpecificOpenApi { Status = new LantavoOpenApiStatus(), Setting = new LantavoOpenApiSetting(), Counter = new LantavoOpenApiCounters { TotalCounter = 42 } }
-                };
+                printer.PrinterStateInfo.PrinterSpecific.PrinterStatePrinterSpecificOpenApi.Counter.TotalCounter = 42;
                 targets.AddTarget(printer);
                 Assert.Same(printer, targets.HostPrinter);
 
@@ -70,6 +67,22 @@ namespace De.Lantavo.Tests.Server
         }
 
         [Fact]
+        public void PrinterOfAModelWithoutPrinterSpecificStateIsInstalledAsHostPrinter()
+        {
+            using (var context = new DeviceServerContext())
+            {
+                var model = context.TargetManager.AvailablePrinterInfos.Single();
+                model.PrinterStateInfo.PrinterSpecific = null;
+                var printer = model.ToInstalledPrinter();
+                printer.IsHostPrinter = true;
+
+                context.TargetManager.AddTarget(printer);
+
+                Assert.Same(printer, context.TargetManager.HostPrinter);
+            }
+        }
+
+        [Fact]
         public void PrintServiceLoggingOnHostsTheHostPrinterAndLoggingOffLeavesItUnavailable()
         {
             using (var context = new DeviceServerContext())
@@ -77,7 +90,6 @@ namespace De.Lantavo.Tests.Server
                 var targets = context.TargetManager;
                 var printer = targets.AvailablePrinterInfos.Single().ToInstalledPrinter();
                 printer.IsHostPrinter = true;
-                printer.PrinterStateInfo.PrinterSpecific = new LantavoPrinterSpecific();
                 var id = targets.AddTarget(printer);
                 Assert.False(targets.GetTarget(id).IsAvailable);
                 Func<string, EventHandler<LantavoClientLogOnOffEventArgs>> handler = name =>
