@@ -11,10 +11,11 @@ using De.DorraRo.Model;
 namespace De.Lantavo.Tests.Server
 {
     /// <summary>
-    /// The file detail, file transfer, mailbox, setting and job management handlers of a client's service callback:
-    /// keeps every call with its arguments, in their order.
+    /// The file detail, file transfer, mailbox, setting, job management and print service handlers of a client's service
+    /// callback: keeps every call with its arguments, in their order; as a print service it takes every print set.
     /// </summary>
-    public sealed class ServiceCallbackRecorder : ILantavoServiceCallbackMailbox, ILantavoServiceCallbackSetting, ILantavoServiceCallbackJobManagement
+    public sealed class ServiceCallbackRecorder : ILantavoServiceCallbackMailbox, ILantavoServiceCallbackSetting, ILantavoServiceCallbackJobManagement,
+        ILantavoServiceCallbackPrintServiceJob, ILantavoServiceCallbackPrintServicePrinter
     {
         private readonly ConcurrentQueue<Tuple<string, object[]>> _calls = new ConcurrentQueue<Tuple<string, object[]>>();
 
@@ -24,7 +25,7 @@ namespace De.Lantavo.Tests.Server
         public LantavoStandardServiceCallback CreateServiceCallback()
         {
             var callback = new LantavoStandardServiceCallback();
-            callback.InitializeServiceCallbackHandlers(this.Recording<ILantavoServiceCallbackFileDetail>(), this.Recording<ILantavoServiceCallbackFileTransfer>(), null, null, null, null, this, this, this,
+            callback.InitializeServiceCallbackHandlers(this.Recording<ILantavoServiceCallbackFileDetail>(), this.Recording<ILantavoServiceCallbackFileTransfer>(), this, this, null, null, this, this, this,
                 null, null, null);
             return callback;
         }
@@ -129,6 +130,48 @@ namespace De.Lantavo.Tests.Server
                 this.Add(call.MethodName, call.InArgs);
                 return null;
             });
+        }
+
+        public bool? OnServiceSubmitPrintSet(LantavoPrintSetReceivedEventArgs e)
+        {
+            this.Add(nameof(this.OnServiceSubmitPrintSet), e);
+            return true;
+        }
+
+        public bool? OnServiceTestSubmitPrintSet(LantavoPrintSetTestEventArgs e)
+        {
+            this.Add(nameof(this.OnServiceTestSubmitPrintSet), e);
+            return true;
+        }
+
+        public void OnServiceInterruptPrintJobProcessing(LantavoPrintJobInterruptedEventArgs e)
+        {
+            this.Add(nameof(this.OnServiceInterruptPrintJobProcessing), e);
+        }
+
+        public void OnServiceAddPrinter(LantavoPrinterChangedEventArgs e)
+        {
+            this.Add(nameof(this.OnServiceAddPrinter), e);
+        }
+
+        public void OnServiceDeletePrinter(LantavoPrinterDeletedEventArgs e)
+        {
+            this.Add(nameof(this.OnServiceDeletePrinter), e);
+        }
+
+        public void OnServiceUpdatePrinter(LantavoPrinterChangedEventArgs e)
+        {
+            this.Add(nameof(this.OnServiceUpdatePrinter), e);
+        }
+
+        public void OnServiceExecuteHostPrinterFunction(LantavoHostPrinterFunctionEventArgs e)
+        {
+            this.Add(nameof(this.OnServiceExecuteHostPrinterFunction), e);
+        }
+
+        public void OnServiceExecuteHostPrinterResetCounter(LantavoHostPrinterResetCounterEventArgs e)
+        {
+            this.Add(nameof(this.OnServiceExecuteHostPrinterResetCounter), e);
         }
 
         private void Add(string name, params object[] arguments)
