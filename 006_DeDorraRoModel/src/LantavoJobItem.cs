@@ -352,6 +352,9 @@ namespace De.DorraRo.Model
                     jobArea.CopySettingsFrom(referenceArea);
                 }
             }
+
+            // The settings are copies of the job's and get ids of their own when stored, so they do not take the job's rows.
+            this.CallOnObjectGraph(null, null, x => { var id = x.GetType().GetProperty("Id"); if (!(x is LantavoJobDefinitionEntityBase) && id?.PropertyType == typeof(long)) id.SetValue(x, 0L); }, null);
         }
 
         /// <summary>

@@ -37,5 +37,21 @@ namespace De.Lantavo.Tests.Server
                 restarted.Dispose();
             }
         }
+
+        [Fact]
+        public void TwoTemplatesAreCreatedFromOneJob()
+        {
+            using (var context = new JobServerContext())
+            {
+                var templateId = context.TemplateManager.CreateTemplate(context.TemplateManager.GetDefaultTemplate(LantavoJobTypes.JobScan).JobItem, 0, "Print", "-1", false);
+                var jobItem = JobQueueTests.SubmitPrintJob(context, templateId, "plan.pdf");
+
+                var first = context.TemplateManager.CreateTemplate(jobItem, 0, "First", "-1", false);
+                var second = context.TemplateManager.CreateTemplate(jobItem, 0, "Second", "-1", false);
+
+                Assert.Equal("Second", context.TemplateManager.GetTemplate(second).DisplayName);
+                Assert.NotEqual(first, second);
+            }
+        }
     }
 }
