@@ -65,6 +65,6 @@ namespace De.DorraRo
         [EnumMember]
         JobNotifications = JobReceived | JobCreated | JobCompleted | JobDone | JobError | JobFailed,
         [EnumMember]
-        EVERYTHING = (1 << 25) - 1 | MaskValidation
+        EVERYTHING = (1 << 24) - 1 | MaskValidation
     }
 }

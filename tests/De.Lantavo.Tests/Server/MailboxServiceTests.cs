@@ -16,7 +16,7 @@ namespace De.Lantavo.Tests.Server
     /// <summary>
     /// Mailboxes, e-mail and the log upload of the running server, driven by a client over the service: a new folder
     /// mailbox takes a file into its folder, the test e-mail and a submitted job's notification reach the SMTP sink, the
-    /// system log archive lands in a mailbox.
+    /// notification placeholders are listed, the system log archive lands in a mailbox.
     /// </summary>
     [Collection(RunningServerCollection.Name)]
     public class MailboxServiceTests : IClassFixture<ClientServerFixture>
@@ -55,6 +55,12 @@ namespace De.Lantavo.Tests.Server
         private static MidaNorInfo CreateFolderMailbox(ILantavoService service)
         {
             return service.ServiceCreateMailbox(service.ServiceGetAvailableMailboxModules().Single(x => x.MailboxTypeId == 1));
+        }
+
+        [Fact]
+        public void NotificationPlaceholdersAreListed()
+        {
+            WithClient((service, recorder) => Assert.Contains(service.ServiceGetNotificationPlaceholders(), x => x.NotificationEvents != LantavoNotificationTypes.None));
         }
 
         [Fact]
