@@ -235,6 +235,13 @@ namespace De.Lantavo.Client.Common
       }
       // One request at a time on the duplex channel: Mono's client hands the replies to the waiting requests in the
       // order the requests were sent, not by the request they answer.
+      // A callback runs on the thread that reads the channel, so a request sent from inside it could not get its reply
+      // before the callback returns: it is sent after the open request, whose reply it does not wait for.
+      if (OperationContext.Current != null)
+      {
+        Task.Run(() => Execute(operation, operationText, caller));
+        return default(T);
+      }
       lock (_requestLock)
       {
         return operation(service);

@@ -264,6 +264,8 @@ namespace De.Lantavo.Client.Common.Controllers
                 }
 
                 var fileDetectOptions = new LantavoFileDetectionOption(templateId, GetDoDetectColor(doColorDetection));
+                // The server names the file's pool copy and the job file's hash by its fingerprint.
+                fileInfo.Fingerprint = Guid.NewGuid().ToString();
 
                 _fileTransferController.InitiateFileInteraction(jobKey, interactionCategory, fileInfo, fileDetectOptions,
                     (cId, iId) =>

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
@@ -16,8 +17,8 @@ namespace De.Lantavo.Tests.Client
 {
     /// <summary>
     /// The client library's user accounting and job items controllers against the running server: a user saved through
-    /// the library logs on; a print job is constructed from the server's template, a file is uploaded into it and
-    /// detected, and the job submitted for the user waits in the server's queue.
+    /// the library logs on; a print job is constructed from the server's template, two files are uploaded into it and
+    /// detected and their previews sent, and the job submitted for the user waits in the server's queue.
     /// </summary>
     [Collection(RunningServerCollection.Name)]
     public class JobItemsControllerTests : IClassFixture<ClientServerFixture>
@@ -51,13 +52,9 @@ namespace De.Lantavo.Tests.Client
         }
 
         [Fact]
-        public void ConstructedJobWithAnUploadedFileIsSubmittedIntoTheServersQueue()
+        public void ConstructedJobWithTwoUploadedFilesIsSubmittedIntoTheServersQueue()
         {
-            var file = Path.Combine(Path.GetTempPath(), "lantavo-jobitems-" + Guid.NewGuid().ToString("N") + ".png");
-            using (var bitmap = new Bitmap(600, 300, PixelFormat.Format24bppRgb))
-            {
-                bitmap.Save(file, ImageFormat.Png);
-            }
+            var files = new[] { CreatePng(600, 300), CreatePng(300, 600) };
 
             // Another client installs the printer of the server's default templates (its change is not told to the client below).
             using (var installer = _fixture.CreateClient())
@@ -78,8 +75,9 @@ namespace De.Lantavo.Tests.Client
                 var masterSecret = new LantavoMasterSecretClientController(client.Context, client.Changes, client.Connection, client.Providers);
                 var userAccounting = new LantavoUserAccountingController(client.Context, client.Changes, client.Connection, settingController, masterSecret, client.Providers);
                 var scanAccounting = new LantavoScanAccountingManager(userAccounting, new LantavoClientSettingController<LantavoImageProClientSetting>(new LantavoImageProClientSetting(), null));
+                var fileTransfer = new LantavoFileTransferController(client.Context, fileSystemFactory);
                 var controller = new LantavoJobItemsController(client.Context, client.Changes, client.Connection, settingController, targetController,
-                    new LantavoFileTransferController(client.Context, fileSystemFactory), userAccounting,
+                    fileTransfer, userAccounting,
                     new LantavoMediaInfoController(client.Context, client.Changes, client.Connection, targetController), fileSystemFactory,
                     null, null, scanAccounting, false, LantavoAccountingStorageKey.JobType, client.Providers);
                 Assert.True(SpinWait.SpinUntil(() => settingController.IsInitialized && masterSecret.IsInitialized && userAccounting.IsInitialized && controller.IsInitialized,
@@ -92,13 +90,34 @@ namespace De.Lantavo.Tests.Client
                 Assert.NotNull(constructed.Result);
                 Assert.Same(constructed.Result, controller.GetJobItemOrNullByKey(jobKey));
 
-                // The file is uploaded; the server detects its size and sends back the job file with its page.
-                var added = controller.TriggerAddFilesToJobItemAsync(jobKey, LantavoJobTypes.Print, controller.CreateFileInfosFromFilePaths(new[] { file }));
+                // The files are uploaded; the server detects their sizes and sends back the job files with their pages, each
+                // page of its own file's size.
+                var added = controller.TriggerAddFilesToJobItemAsync(jobKey, LantavoJobTypes.Print, controller.CreateFileInfosFromFilePaths(files));
                 Assert.True(added.Wait(TimeSpan.FromSeconds(60)));
                 var jobItem = controller.GetJobItemOrNullByKey(jobKey);
-                Assert.True(SpinWait.SpinUntil(() => jobItem.JobFiles.Count == 1 && jobItem.JobPages.Count == 1 && jobItem.PreparationStatus == LantavoPreparationStatuses.AllReady,
+                Assert.True(SpinWait.SpinUntil(() => jobItem.JobFiles.Count == 2 && jobItem.JobPages.Count == 2 && jobItem.PreparationStatus == LantavoPreparationStatuses.AllReady,
                                                TimeSpan.FromSeconds(60)));
-                Assert.Equal(600 / 96.0 * 25.4, jobItem.JobPages.Single().PageDetail.Size.Width, 1);
+                var widths = jobItem.JobPages.Select(x => x.PageDetail.Size.Width).OrderByDescending(x => x).ToList();
+                Assert.Equal(600 / 96.0 * 25.4, widths[0], 1);
+                Assert.Equal(300 / 96.0 * 25.4, widths[1], 1);
+
+                // The previews of the two files arrive through the server's file interaction callback, each of its own file.
+                var previewManager = new LantavoClientPreviewManager(new LantavoPreviewProxy(client.Context), Path.Combine(Path.GetTempPath(), "lantavo-previews-" + Guid.NewGuid().ToString("N")), null, controller);
+                fileTransfer.RegisterDownloadAcceptor(LantavoInteractionCategory.ClientPreview, previewManager);
+                var previews = new ConcurrentDictionary<double, string>();
+                foreach (var jobFile in jobItem.JobFiles)
+                {
+                    var width = jobFile.FileDetail.PageDetails.Single().Size.Width;
+                    previewManager.RequestPreview(jobFile.FileDetail, 0, LantavoStandardPreviewSize.Small, path => previews[width] = path);
+                }
+                Assert.True(SpinWait.SpinUntil(() => previews.Count == 2, TimeSpan.FromSeconds(60)));
+                foreach (var preview in previews)
+                {
+                    using (var image = Image.FromFile(preview.Value))
+                    {
+                        Assert.Equal(preview.Key > (widths[0] + widths[1]) / 2, image.Width > image.Height);
+                    }
+                }
 
                 // The job is submitted for a user that logged on.
                 SaveUser(userAccounting, "Printer user", "pr1nt");
@@ -106,10 +125,20 @@ namespace De.Lantavo.Tests.Client
                 Assert.True(controller.SubmitJobItem(jobKey, LantavoSubmissionMode.Print, authentication.AuthenticationToken));
                 Assert.Null(controller.GetJobItemOrNullByKey(jobKey));
                 var queue = client.Context.Execute(service => service.ServiceGetJobsInQueue(LantavoJobQueue.Queue), "service.ServiceGetJobsInQueue(Queue)").ToList();
-                Assert.Contains(queue, x => x.Id == jobItem.Id && x.JobFileSubsets.Count == 1);
+                Assert.Contains(queue, x => x.Id == jobItem.Id && x.JobFileSubsets.Count == 2);
             }
 
-            File.Delete(file);
+            Array.ForEach(files, File.Delete);
+        }
+
+        private static string CreatePng(int width, int height)
+        {
+            var file = Path.Combine(Path.GetTempPath(), "lantavo-jobitems-" + Guid.NewGuid().ToString("N") + ".png");
+            using (var bitmap = new Bitmap(width, height, PixelFormat.Format24bppRgb))
+            {
+                bitmap.Save(file, ImageFormat.Png);
+            }
+            return file;
         }
 
         private static void SaveUser(LantavoUserAccountingController userAccounting, string name, string password)

@@ -15,7 +15,8 @@ namespace De.Lantavo.Tests.Server
     /// <summary>
     /// The server's printer and media managers as the host manager starts them (printer modules, target manager, tags,
     /// media storage and media manager), on a temporary data folder whose static printer folder holds one printer model
-    /// (template 1, media group 7) with one medium and a media template of its type (tagged with a media tag, its print mode with a print-mode tag).
+    /// (template 1, media group 7) with one medium and a media template of its type (tagged with a media tag, its print mode with a print-mode tag
+    /// and an ICC profile).
     /// </summary>
     public sealed class DeviceServerContext : IDisposable
     {
@@ -43,6 +44,9 @@ namespace De.Lantavo.Tests.Server
             Directory.CreateDirectory(printerDirectory);
             Directory.CreateDirectory(this.MediaDirectory);
             Directory.CreateDirectory(Path.Combine(modelDirectory, "MediaTemplates"));
+            // The ICC profile of the print mode, in the model's resource folder.
+            Directory.CreateDirectory(Path.Combine(modelDirectory, "Resources"));
+            File.WriteAllBytes(Path.Combine(modelDirectory, "Resources", "paper.icc"), new byte[] { 1, 2, 3, 4 });
 
             var model = new LantavoPrinterInfo
             {
@@ -84,7 +88,7 @@ namespace De.Lantavo.Tests.Server
                                         DisplayName = "Normal",
                                         SystemTags = new List<int> { PrintModeTagId },
                                         UserTags = new List<int>(),
-                                        PrintModeVersions = new Collection<LantavoPrintModeVersion> { new LantavoPrintModeVersion { Id = 1, PrinterParams = "<p/>" } }
+                                        PrintModeVersions = new Collection<LantavoPrintModeVersion> { new LantavoPrintModeVersion { Id = 1, PrinterParams = "<p/>", IccFile = "paper.icc" } }
                                     }
                                 }
                             }

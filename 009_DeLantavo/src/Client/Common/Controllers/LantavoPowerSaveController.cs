@@ -27,7 +27,7 @@ namespace De.Lantavo.Client.Common.Controllers
         /// <summary>
         /// Holds the printer power state which was requested.
         /// </summary>
-        private LantavoPrinterPowerState _printerPowerStateRequested;
+        private LantavoPrinterPowerState _printerPowerStateRequested = LantavoPrinterPowerState.Unknown;
 
         /// <summary>
         /// Holds a value indicating whether the power save timer is in need to be reset after loggin on. 
