@@ -833,7 +833,7 @@ namespace De.Lantavo.Client.RichClient.ViewModels
                 var jobItem = GetCurrentJobItemFromSelection();
                 // Recomputed on every selection change, even when the item is unchanged.
                 // SetPlacement and SetScaling do nothing unless this is true.
-                _isCopyJob = jobItem?.JobType.HasAny(LantavoJobTypes.CopyAndScan) == true;
+                _isCopyJob = jobItem?.JobType.HasAny(LantavoJobTypes.Copy | LantavoJobTypes.Scan) == true;
                 // Handlers are moved only when the item really changes, so the same item is never
                 // subscribed twice.
                 if (jobItem != _lastJobItem)

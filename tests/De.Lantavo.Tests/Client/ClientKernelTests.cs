@@ -1,10 +1,16 @@
 using System;
+using System.Configuration;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
+using System.Linq;
 using System.Threading;
 using De.DorraRo;
 using De.DorraRo.Model;
 using De.Lantavo.Client.Common;
 using De.Lantavo.Client.Common.Controllers;
 using De.Lantavo.Client.RichClient;
+using De.Lantavo.Client.XamlTools.ViewModelHelpers;
 using Ninject;
 using Xunit;
 
@@ -14,10 +20,17 @@ namespace De.Lantavo.Tests.Client
     /// The WPF client's kernel, built as the program's start builds it: the view models its views take from the locator
     /// are joined to the client library's controllers.
     /// </summary>
-    /// <remarks>In the collection of the other tests that set the locator's kernel.</remarks>
-    [Collection(nameof(Engine.ClientGraphicsEngineProviderTests))]
-    public class ClientKernelTests
+    /// <remarks>With the running server's tests, apart from all other tests (others set the locator's kernel too).</remarks>
+    [Collection(RunningServerCollection.Name)]
+    public class ClientKernelTests : IClassFixture<ClientServerFixture>
     {
+        private readonly ClientServerFixture _fixture;
+
+        public ClientKernelTests(ClientServerFixture fixture)
+        {
+            _fixture = fixture;
+        }
+
         [Fact]
         public void TheViewModelsOfTheClientsJobsWorkOnTheKernelsControllers()
         {
@@ -74,6 +87,112 @@ namespace De.Lantavo.Tests.Client
                     LantavoViewModelLocator.Kernel = null;
                 }
             }
+        }
+    
+
+        [Fact]
+        public void TheSettingGroupsPanesAndPreferencesWorkOnTheJobOfTheLoggedOnClient()
+        {
+            var file = Path.Combine(Path.GetTempPath(), "lantavo-kernel-" + Guid.NewGuid().ToString("N") + ".png");
+            using (var bitmap = new Bitmap(600, 300, PixelFormat.Format24bppRgb))
+            {
+                bitmap.Save(file, ImageFormat.Png);
+            }
+
+            // The printer of the server's default templates, installed by another client.
+            using (var installer = _fixture.CreateClient())
+            {
+                installer.Connection.LogOn();
+                var printer = installer.Context.Execute(service => service.ServiceGetAvailablePrinterInfos(), "service.ServiceGetAvailablePrinterInfos()").Single().ToInstalledPrinter();
+                installer.Context.Execute(service => service.ServiceAddInstalledPrinter(printer), "service.ServiceAddInstalledPrinter(printer)");
+            }
+
+            // The rich client's setting, as the program loads it, with its connection to the running server.
+            var staticData = new LantavoClientSettingStaticData(LantavoClientTypes.RichClient, Environment.SpecialFolder.LocalApplicationData, "LantavoClientTests", "kernel.dat",
+                false, null, connection =>
+                {
+                    connection.ClientConnectionType = LantavoClientConnectionType.NetTcp;
+                    connection.ServerHost = "localhost";
+                    connection.ServerPort = 9888;
+                });
+            LantavoClientSetting.DetermineBasicData(new AppSettingsReader(), staticData);
+            var setting = LantavoClientSetting.CreateFromDefault<LantavoImageProClientSetting>(staticData);
+            using (var kernel = new StandardKernel(new LantavoClientNinjectModule(false), new LantavoRichClientNinjectModule(setting)))
+            {
+                LantavoViewModelLocator.Kernel = kernel;
+                try
+                {
+                    // As the program starts: the window's views take their view models, then the log-on starts the print tab's job.
+                    kernel.Get<ILantavoPreviewProvider>();
+                    var print = LantavoViewModelLocator.ClientJobCreatorViewModelStatic;
+                    var serverStatus = LantavoViewModelLocator.ServerStatusViewModelStatic;
+                    var scannerStatus = LantavoViewModelLocator.ScannerStatusViewModelStatic;
+                    var rollPreview = LantavoViewModelLocator.RollPreviewViewModelStatic;
+                    var information = LantavoViewModelLocator.ClientJobInformationViewModelStatic;
+                    var nesting = LantavoViewModelLocator.NestingSettingViewModelStatic;
+                    var accounting = LantavoViewModelLocator.RibbonGroupAccountingViewModelStatic;
+                    var fileSetting = LantavoViewModelLocator.RibbonGroupFileSettingViewModelStatic;
+                    var cutMode = LantavoViewModelLocator.RibbonGroupCutModeViewModelStatic;
+                    var scalingPlacement = LantavoViewModelLocator.ScalingPlacementViewModelStatic;
+                    var panel = LantavoViewModelLocator.PanelSettingViewModelStatic;
+                    var technicalLabel = LantavoViewModelLocator.TechnicalLabelSettingViewModelStatic;
+                    var mediaSize = LantavoViewModelLocator.RibbonGroupMediaSizeViewModelStatic;
+                    var manipulateScan = LantavoViewModelLocator.RibbonGroupManipulateScanViewModelStatic;
+                    var originalSetting = LantavoViewModelLocator.RibbonGroupOriginalSettingViewModelStatic;
+                    var preferences = LantavoViewModelLocator.ClientConnectionSettingControlViewModelStatic;
+                    var scannerAdministration = LantavoViewModelLocator.ScannerAdministrationViewModelStatic;
+                    kernel.Get<ILantavoConnectionController>().LogOn();
+                    var jobItems = kernel.Get<ILantavoJobItemsController>();
+                    Assert.True(SpinWait.SpinUntil(() => print.CurrentJobItem != null, TimeSpan.FromSeconds(90)), "The print tab has no job.");
+                    var job = print.CurrentJobItem;
+
+                    // A copy job with one page, selected (the cut mode group works on copy and scan jobs).
+                    var copyKey = Guid.NewGuid();
+                    var copy = jobItems.ConstructNewJobItemAsync(copyKey, LantavoJobTypes.Copy);
+                    Assert.True(copy.Wait(TimeSpan.FromSeconds(90)) && copy.Result != null);
+                    Assert.True(jobItems.TriggerAddFilesToJobItemAsync(copyKey, LantavoJobTypes.Copy, jobItems.CreateFileInfosFromFilePaths(new[] { file })).Wait(TimeSpan.FromSeconds(60)));
+                    var copyJob = jobItems.GetJobItemOrNullByKey(copyKey);
+                    Assert.True(SpinWait.SpinUntil(() => copyJob.JobPages.Count == 1 && copyJob.PreparationStatus == LantavoPreparationStatuses.AllReady, TimeSpan.FromSeconds(60)));
+                    var page = copyJob.JobPages.Single();
+                    var area = page.JobAreas.Single();
+                    LantavoSelectedItemsHolder.Current.SelectedItems.ReplaceAllRange(new ILantavoJobCreationListItem[] { page });
+
+                    // Status panes: the server's status, the scanner's, the roll preview of the host printer, the print tab's job.
+                    Assert.True(serverStatus.ConnectionController.IsLoggedOn);
+                    Assert.True(SpinWait.SpinUntil(() => serverStatus.ConnectionController.ServerStatusTextTuple != null, TimeSpan.FromSeconds(30)));
+                    Assert.NotEqual(ConnectionStatus.Connected, scannerStatus.ScannerConnectionStatus);
+                    Assert.Same(LantavoViewModelLocator.HostPrinterViewModelStatic, rollPreview.HostPrinterViewModel);
+                    Assert.Same(job, information.CurrentJobItem);
+
+                    // Ribbon groups: nesting, accounting and file settings follow the print tab's job; the others the selected page.
+                    nesting.DoNest = true;
+                    Assert.Equal(LantavoNestMode.NestLikeDocuments, job.PrintSetting.NestingMode);
+                    Assert.Same(job, accounting.CurrentJobItem);
+                    Assert.Same(print.WorkingFileTemplate?.ScanSetting, fileSetting.ScanSetting);
+                    cutMode.SetScalingFactorCommand.Execute(2.0);
+                    Assert.Equal(LantavoScaleBy.Scale, area.ScalingSetting.ScaleBy);
+                    Assert.Equal(2.0, area.ScalingSetting.Factor);
+                    scalingPlacement.SelectedItemsHolder.UnitaryPlacementSetting.DoCropOnPrinterMargins = true;
+                    Assert.True(area.PlacementSetting.DoCropOnPrinterMargins);
+                    Assert.Same(area, panel.SelectedItemsHolder.SelectedAreas.Single());
+                    Assert.Same(area, technicalLabel.SelectedItemsHolder.SelectedAreas.Single());
+                    Assert.Same(area, mediaSize.SelectedItemsHolder.SelectedAreas.Single());
+                    Assert.False(manipulateScan.ColorModeColorAllowed);
+                    Assert.Same(page.JobFile.ScanSetting, originalSetting.ScanSetting);
+                    Assert.True(SpinWait.SpinUntil(() => originalSetting.SelectablePageSizesWrapper.Items.Count > 0, TimeSpan.FromSeconds(30)));
+
+                    // Preferences: the client setting and the scanner administration.
+                    Assert.Same(setting, preferences.ClientSettingController.ClientSetting);
+                    Assert.NotEmpty(scannerAdministration.AvailableScanners);
+                }
+                finally
+                {
+                    LantavoSelectedItemsHolder.Current.SelectedItems.Clear();
+                    LantavoViewModelLocator.Kernel = null;
+                }
+            }
+
+            File.Delete(file);
         }
     }
 }
