@@ -142,6 +142,12 @@ namespace De.Lantavo.Client.RichClient
             Bind<LantavoScanViewModel>().ToSelf().InSingletonScope();
             Bind<LantavoCopyViewModel>().ToSelf().InSingletonScope();
             Bind<LantavoClientFilesRenameCreatorViewModel>().ToSelf().InSingletonScope();
+            // The print tab's submit and template ribbon groups work on the print job creator's job.
+            Bind<LantavoRibbonGroupSubmitViewModel>().ToMethod(c => new LantavoRibbonGroupSubmitViewModel(c.Kernel.Get<ILantavoConnectionController>(), c.Kernel.Get<ILantavoJobItemsController>(),
+                c.Kernel.Get<ILantavoAuthenticationProvider>(), c.Kernel.Get<ILantavoSettingController>(), c.Kernel.Get<ILantavoJobQueuesController>(),
+                c.Kernel.Get<ILantavoClientSettingController<LantavoWpfClientSettingBase>>()) { JobKey = c.Kernel.Get<LantavoClientJobCreatorViewModel>().JobKey }).InSingletonScope();
+            Bind<LantavoRibbonGroupTemplateViewModel>().ToMethod(c => new LantavoRibbonGroupTemplateViewModel(c.Kernel.Get<ILantavoJobItemsController>(), c.Kernel.Get<ILantavoJobTemplateSubsetProvider>(),
+                c.Kernel.Get<ILantavoAuthenticationProvider>(), c.Kernel.Get<ILantavoFeatureManager>(), c.Kernel.Get<ILantavoProviders>()) { JobKey = c.Kernel.Get<LantavoClientJobCreatorViewModel>().JobKey }).InSingletonScope();
         }
     }
 }

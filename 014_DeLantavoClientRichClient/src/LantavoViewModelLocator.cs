@@ -111,5 +111,21 @@ namespace De.Lantavo.Client.RichClient
         {
             get { return Kernel.Get<LantavoClientFilesRenameCreatorViewModel>(); }
         }
+
+        /// <summary>
+        /// Gets the view model of the submit ribbon group, on the print tab's job.
+        /// </summary>
+        public static LantavoRibbonGroupSubmitViewModel RibbonGroupSubmitViewModelStatic
+        {
+            get { return Kernel.Get<LantavoRibbonGroupSubmitViewModel>(); }
+        }
+
+        /// <summary>
+        /// Gets the view model of the template ribbon group, on the print tab's job.
+        /// </summary>
+        public static LantavoRibbonGroupTemplateViewModel RibbonGroupTemplateViewModelStatic
+        {
+            get { return Kernel.Get<LantavoRibbonGroupTemplateViewModel>(); }
+        }
     }
 }

@@ -2,16 +2,19 @@ namespace De.Lantavo.Client.Common.Controllers
 {
     using System;
     using System.ComponentModel;
+    using System.IO;
     using System.Threading;
     using System.Threading.Tasks;
     using De.DorraRo;
     using De.DorraRo.Model;
     using De.Lantavo.Scanner;
     using De.Lantavo.ScanService;
+    using System.Windows.Media.Imaging;
 
     /// <summary>
     /// Scans with the active scanner of the scanner controller through the scan service (the client's local scan core)
-    /// and keeps the scanner's state, read from the scan service at a fixed interval.
+    /// and keeps the scanner's state, read from the scan service at a fixed interval; while a scan runs, the rows read so
+    /// far from the scan service's preview stream are shown by the scan preview manager.
     /// </summary>
     public class LantavoScanController : LantavoControllerBase, ILantavoScanController, IDisposable
     {
@@ -22,6 +25,7 @@ namespace De.Lantavo.Client.Common.Controllers
 
         private readonly ILantavoScanService _scanService;
         private readonly ILantavoScannerController _scannerController;
+        private readonly ILantavoScanPreviewManager<BitmapSource> _scanPreviewManager;
         private readonly Timer _statusTimer;
         private ConnectionStatus _scanServiceConnectionStatus = ConnectionStatus.Unconnected;
         private LantavoScannerDocumentStatus _scannerDocumentStatus = LantavoScannerDocumentStatus.Unknown;
@@ -36,13 +40,14 @@ namespace De.Lantavo.Client.Common.Controllers
 
         /// <summary>
         /// Initializes a new instance of the <see cref="LantavoScanController"/> class; the scan service gets the scanner
-        /// controller's active scanner now and whenever it changes.
+        /// controller's active scanner now and whenever it changes; the preview manager shows the running scan.
         /// </summary>
-        public LantavoScanController(ILantavoScanService scanService, ILantavoScannerController scannerController)
+        public LantavoScanController(ILantavoScanService scanService, ILantavoScannerController scannerController, ILantavoScanPreviewManager<BitmapSource> scanPreviewManager)
             : base(true)
         {
             this._scanService = scanService ?? throw new ArgumentNullException(nameof(scanService));
             this._scannerController = scannerController ?? throw new ArgumentNullException(nameof(scannerController));
+            this._scanPreviewManager = scanPreviewManager ?? throw new ArgumentNullException(nameof(scanPreviewManager));
             this.ScannerInformation = new LantavoScannerInformation();
             this.ScannerStateInfo = new LantavoScannerStateInfo();
             this._scannerController.PropertyChanged += this.ScannerController_PropertyChanged;
@@ -174,20 +179,49 @@ namespace De.Lantavo.Client.Common.Controllers
         #region Private methods
 
         /// <summary>
-        /// Hands the request to the scan service, waits until it has finished or failed and returns its result.
+        /// Hands the request to the scan service, waits until it has finished or failed and returns its result; the rows
+        /// the scan service has sent meanwhile go to the preview.
         /// </summary>
         private LantavoScanResult Scan(LantavoScanRequest scanRequest)
         {
             this._scanService.SetScanRequest(scanRequest);
+            var previewRows = new MemoryStream();
             LantavoScanState state;
             while ((state = this._scanService.RetrieveState()) != LantavoScanState.Finished && state != LantavoScanState.Error)
             {
+                this.UpdatePreview(state, previewRows);
                 Thread.Sleep(ScanStatePollingInterval);
             }
 
+            this.UpdatePreview(state, previewRows);
             var scanResult = this._scanService.RetrieveScanResult();
             this._scanService.CloseScan();
             return scanResult;
+        }
+
+        /// <summary>
+        /// Once the scan's format is known, reads the rows the preview stream holds now (without waiting) and shows all rows
+        /// read so far; a preview that fails is traced, the scan goes on.
+        /// </summary>
+        private void UpdatePreview(LantavoScanState state, MemoryStream previewRows)
+        {
+            try
+            {
+                var previewStream = state == LantavoScanState.ReadyToSend || state == LantavoScanState.Finished ? this._scanService.RetrievePreviewStream() : null;
+                var available = previewStream != null ? (int)previewStream.Length : 0;
+                if (available > 0)
+                {
+                    var buffer = new byte[available];
+                    previewRows.Write(buffer, 0, previewStream.Read(buffer, 0, available));
+                    var previewInfo = this._scanService.RetrievePreviewInfo();
+                    this._scanPreviewManager.UpdatePreview(previewRows.ToArray(), previewInfo, previewInfo.SamplesPerRow / previewInfo.DpiX * 25.4,
+                                                           previewInfo.RowsPerImage / previewInfo.DpiY * 25.4);
+                }
+            }
+            catch (Exception ex)
+            {
+                LantavoTracer.TraceException(ex);
+            }
         }
 
         private void ScannerController_PropertyChanged(object sender, PropertyChangedEventArgs e)

@@ -16,7 +16,8 @@ namespace De.Lantavo.Client.XamlTools.ViewModels
     public abstract class LantavoClientJobCreatorViewModelBase : LantavoJobCreatorViewModelBase
     {
         /// <summary>
-        /// Initializes the view model with the controllers it works with and starts its print job.
+        /// Initializes the view model with the controllers it works with and starts its print job (now when the client is
+        /// logged on, else at the log-on).
         /// </summary>
         protected LantavoClientJobCreatorViewModelBase(ILantavoConnectionController connectionController, ILantavoUserAccountingController userAccountingController, ILantavoJobItemsController jobItemsController, ILantavoTargetController targetController, ILantavoFilePickerWindowProvider filePickerWindowProvider, ILantavoSettingController settingController, ILantavoClientSettingController<LantavoWpfClientSettingBase> clientSettingController, ILantavoFeatureManager featureManager, ILantavoProviders providers)
             : base(jobItemsController, providers)
@@ -35,6 +36,10 @@ namespace De.Lantavo.Client.XamlTools.ViewModels
             if (connectionController != null)
             {
                 connectionController.PropertyChanged += this.ConnectionController_PropertyChanged;
+                if (connectionController.IsLoggedOn)
+                {
+                    this.ConstructJob();
+                }
             }
         }
 

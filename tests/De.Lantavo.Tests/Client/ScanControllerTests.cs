@@ -1,6 +1,7 @@
 using System;
 using System.Configuration;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using System.Xml.Serialization;
 using De.DorraRo;
@@ -17,7 +18,8 @@ namespace De.Lantavo.Tests.Client
 {
     /// <summary>
     /// The scan tab of the WPF client, taken from the rich client's bindings: its scan controller drives the client's
-    /// local scan core with the active scanner of the scanner controller.
+    /// local scan core with the active scanner of the scanner controller; the rows the scan core sends meanwhile are the
+    /// preview the scan view model shows.
     /// </summary>
     [Collection(nameof(Engine.ClientGraphicsEngineProviderTests))]
     public class ScanControllerTests
@@ -59,13 +61,20 @@ namespace De.Lantavo.Tests.Client
 
                     // The scan the view model starts for its template's scan setting: 2 x 1 inch at 100 dpi.
                     var scanSetting = new LantavoScanSetting { OutputResolution = 100, ColorMode = LantavoColorMode.Color, ScanSize = new LantavoMillimeterSize(50.8, 25.4) };
-                    var scanResult = kernel.Get<ILantavoScanController>().StartScanAsync(scanSetting, false, LantavoDocumentFormatType.None, LantavoScanSpeed.Normal, 1.0);
+                    var scanController = kernel.Get<ILantavoScanController>();
+                    var previewWhileScanning = false;
+                    var previewManager = (System.ComponentModel.INotifyPropertyChanged)kernel.Get(typeof(LantavoDotNetScanManager).GetInterfaces().Single(x => x.Name.StartsWith("ILantavoScanPreviewManager")));
+                    previewManager.PropertyChanged += (sender, e) =>
+                        previewWhileScanning |= e.PropertyName == "ImageSource" && scanController.ScanInProgress;
+                    var scanResult = scanController.StartScanAsync(scanSetting, false, LantavoDocumentFormatType.None, LantavoScanSpeed.Normal, 1.0);
                     Assert.True(scanResult.Wait(TimeSpan.FromMinutes(1)), "The scan did not finish.");
 
                     Assert.True(scanResult.Result.ScanSuccessful);
                     Assert.True(File.Exists(scanResult.Result.FullFileName));
                     Assert.Equal(new FileInfo(scanResult.Result.FullFileName).Length, scanResult.Result.FileSize);
                     Assert.False(viewModel.ScanInProgress);
+                    Assert.True(previewWhileScanning);
+                    Assert.True(SpinWait.SpinUntil(() => typeof(LantavoScanViewModel).GetProperty("ImageSource").GetValue(viewModel) != null, TimeSpan.FromSeconds(10)));
                     File.Delete(scanResult.Result.FullFileName);
                 }
                 finally

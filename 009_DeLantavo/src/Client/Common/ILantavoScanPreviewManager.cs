@@ -1,4 +1,5 @@
 using System.ComponentModel;
+using De.DorraRo;
 
 namespace De.Lantavo.Client.Common
 {
@@ -16,5 +17,10 @@ namespace De.Lantavo.Client.Common
         double DocumentHeight { get; }
 
         uint CurrentHeight { get; }
+
+        /// <summary>
+        /// Shows the scan lines received so far of a document of the size (mm).
+        /// </summary>
+        void UpdatePreview(byte[] imageData, LantavoPreviewInfoResponse previewInfo, double documentWidth, double documentHeight);
     }
 }

@@ -54,8 +54,12 @@ namespace De.Lantavo.Client.Common
 				                                    imageData,
 				                                    Convert.ToInt32(currentPreviewInfo.BytesPerRow));
 				// Freezing makes the bitmap immutable, so it can be used on a thread other than
-				// the one that built it, such as the UI thread.
-				tmpBitmap.Freeze();
+				// the one that built it, such as the UI thread. Mono's WindowsBase does not implement
+				// freezing (no WPF thread runs there).
+				if (!LantavoNewTools.IsMono())
+				{
+					tmpBitmap.Freeze();
+				}
 				ImageSource = tmpBitmap;
 			}
 			else

@@ -45,9 +45,7 @@ namespace De.Lantavo.Client.Common
             }
         }
 
-        /// <summary>
-        /// Shows the scan lines received so far of a document of the size (mm).
-        /// </summary>
+        /// <inheritdoc />
         /// <param name="imageData">The rows received so far, <see cref="LantavoPreviewInfoResponse.BytesPerRow"/> bytes each.</param>
         /// <param name="previewInfo">The format of the rows.</param>
         /// <param name="documentWidth">The width of the document.</param>
