@@ -129,7 +129,18 @@ namespace De.Lantavo.Client.RichClient
             Bind<LantavoImageProUiViewModel>().ToSelf().InSingletonScope();
             Bind<LantavoServerConnectionViewModel>().ToSelf().InSingletonScope();
             Bind<LantavoMainRibbonControlViewModel>().ToSelf().InSingletonScope();
-            Bind<LantavoClientJobCreatorViewModel>().ToSelf().InSingletonScope();
+            // The print tab's jobs are the server's: its own job items controller uploads their files and submits them into
+            // the server's queue (the local one keeps scan and copy jobs).
+            Bind<LantavoJobItemsController>().ToMethod(c => new LantavoJobItemsController(
+                c.Kernel.Get<ILantavoCommunicationContext>(), c.Kernel.Get<ILantavoChangesManager>(), c.Kernel.Get<ILantavoConnectionController>(),
+                c.Kernel.Get<ILantavoSettingController>(), c.Kernel.Get<ILantavoTargetController>(), c.Kernel.Get<ILantavoFileTransferController>(),
+                c.Kernel.Get<ILantavoUserAccountingController>(), c.Kernel.Get<ILantavoMediaInfoController>(), c.Kernel.Get<ILantavoFileSystemFactory>(),
+                null, c.Kernel.TryGet<ILantavoJobTransferManager>(), c.Kernel.Get<ILantavoScanAccountingController>(), false, LantavoAccountingStorageKey.JobType,
+                c.Kernel.Get<ILantavoProviders>())).InSingletonScope();
+            Bind<LantavoClientJobCreatorViewModel>().ToMethod(c => new LantavoClientJobCreatorViewModel(c.Kernel.Get<ILantavoConnectionController>(),
+                c.Kernel.Get<ILantavoUserAccountingController>(), c.Kernel.Get<LantavoJobItemsController>(), c.Kernel.Get<ILantavoTargetController>(),
+                c.Kernel.Get<ILantavoFilePickerWindowProvider>(), c.Kernel.Get<ILantavoSettingController>(), c.Kernel.Get<ILantavoClientSettingController<LantavoWpfClientSettingBase>>(),
+                c.Kernel.Get<ILantavoFeatureManager>(), c.Kernel.Get<ILantavoProviders>())).InSingletonScope();
             Bind<LantavoClientJobMonitorViewModel>().ToSelf().InSingletonScope();
             Bind<LantavoClientJobHistoryViewModel>().ToSelf().InSingletonScope();
             Bind<LantavoServerStatusViewModel>().ToSelf().InSingletonScope();
@@ -142,11 +153,11 @@ namespace De.Lantavo.Client.RichClient
             Bind<LantavoScanViewModel>().ToSelf().InSingletonScope();
             Bind<LantavoCopyViewModel>().ToSelf().InSingletonScope();
             Bind<LantavoClientFilesRenameCreatorViewModel>().ToSelf().InSingletonScope();
-            // The print tab's submit and template ribbon groups work on the print job creator's job.
-            Bind<LantavoRibbonGroupSubmitViewModel>().ToMethod(c => new LantavoRibbonGroupSubmitViewModel(c.Kernel.Get<ILantavoConnectionController>(), c.Kernel.Get<ILantavoJobItemsController>(),
+            // The print tab's submit and template ribbon groups work on the print job creator's job and its controller.
+            Bind<LantavoRibbonGroupSubmitViewModel>().ToMethod(c => new LantavoRibbonGroupSubmitViewModel(c.Kernel.Get<ILantavoConnectionController>(), c.Kernel.Get<LantavoJobItemsController>(),
                 c.Kernel.Get<ILantavoAuthenticationProvider>(), c.Kernel.Get<ILantavoSettingController>(), c.Kernel.Get<ILantavoJobQueuesController>(),
                 c.Kernel.Get<ILantavoClientSettingController<LantavoWpfClientSettingBase>>()) { JobKey = c.Kernel.Get<LantavoClientJobCreatorViewModel>().JobKey }).InSingletonScope();
-            Bind<LantavoRibbonGroupTemplateViewModel>().ToMethod(c => new LantavoRibbonGroupTemplateViewModel(c.Kernel.Get<ILantavoJobItemsController>(), c.Kernel.Get<ILantavoJobTemplateSubsetProvider>(),
+            Bind<LantavoRibbonGroupTemplateViewModel>().ToMethod(c => new LantavoRibbonGroupTemplateViewModel(c.Kernel.Get<LantavoJobItemsController>(), c.Kernel.Get<ILantavoJobTemplateSubsetProvider>(),
                 c.Kernel.Get<ILantavoAuthenticationProvider>(), c.Kernel.Get<ILantavoFeatureManager>(), c.Kernel.Get<ILantavoProviders>()) { JobKey = c.Kernel.Get<LantavoClientJobCreatorViewModel>().JobKey }).InSingletonScope();
         }
     }
