@@ -29,8 +29,10 @@ namespace De.DorraRo
         /// </summary>
         Normal = Idle,
 
-        [EnumMember]
-        PowerSaveMode = 6,
+        /// <summary>
+        /// The client's name for the sleeping printer it wakes: the server's warm sleep, <see cref="Warm"/>.
+        /// </summary>
+        PowerSaveMode = Warm,
 
         [EnumMember]
         Warm = 7,

@@ -155,7 +155,7 @@ namespace De.Lantavo.Client.RichClient
             Bind<LantavoClientFilesRenameCreatorViewModel>().ToSelf().InSingletonScope();
 
             // What the setting groups, status panes and preferences need: page sizes, file name macros, scale factors, the
-            // presets the client library keeps; the groups that follow a job work on the print tab's job.
+            // presets the client library keeps; the groups that follow a job work on the print tab's job and its controller.
             Bind<ILantavoPageSizeProvider>().ToMethod(c => c.Kernel.Get<ILantavoPageSizeController>());
             Bind<ILantavoListEntryProvider<LantavoFilenameMacro>>().To<LantavoFilenameMacroManager>().InSingletonScope();
             Bind<ILantavoScaleFactorsProvider>().To<LantavoScaleFactorsProvider>().InSingletonScope();
@@ -176,21 +176,21 @@ namespace De.Lantavo.Client.RichClient
             {
                 // The file format output preset controller makes itself the providers' preset provider, which the view model reads.
                 c.Kernel.Get<ILantavoFileFormatOutputPresetController>();
-                return new LantavoRibbonGroupFileSettingViewModel(c.Kernel.Get<ILantavoJobItemsController>(), c.Kernel.Get<ILantavoUserAccountingController>(),
+                return new LantavoRibbonGroupFileSettingViewModel(c.Kernel.Get<LantavoJobItemsController>(), c.Kernel.Get<ILantavoUserAccountingController>(),
                     c.Kernel.Get<ILantavoListEntryProvider<LantavoFilenameMacro>>(), c.Kernel.Get<ILantavoProviders>(), c.Kernel.Get<ILantavoFeatureManager>())
                     { JobKey = c.Kernel.Get<LantavoClientJobCreatorViewModel>().JobKey };
             }).InSingletonScope();
             Bind<LantavoRibbonGroupAccountingViewModel>().ToMethod(c => new LantavoRibbonGroupAccountingViewModel(c.Kernel.Get<ILantavoUserAccountingController>(),
-                c.Kernel.Get<ILantavoConnectionController>(), c.Kernel.Get<ILantavoJobItemsController>(), c.Kernel.Get<ILantavoProviders>())
+                c.Kernel.Get<ILantavoConnectionController>(), c.Kernel.Get<LantavoJobItemsController>(), c.Kernel.Get<ILantavoProviders>())
                 { JobKey = c.Kernel.Get<LantavoClientJobCreatorViewModel>().JobKey }).InSingletonScope();
             Bind<LantavoRibbonGroupManipulateScanViewModel>().ToSelf().InSingletonScope();
-            Bind<LantavoNestingSettingViewModel>().ToMethod(c => new LantavoNestingSettingViewModel(c.Kernel.Get<ILantavoJobItemsController>())
+            Bind<LantavoNestingSettingViewModel>().ToMethod(c => new LantavoNestingSettingViewModel(c.Kernel.Get<LantavoJobItemsController>())
                 { JobKey = c.Kernel.Get<LantavoClientJobCreatorViewModel>().JobKey }).InSingletonScope();
             Bind<LantavoPanelSettingViewModel>().ToSelf().InSingletonScope();
             Bind<LantavoTechnicalLabelSettingViewModel>().ToSelf().InSingletonScope();
             Bind<LantavoScalingPlacementViewModel>().ToSelf().InSingletonScope();
             Bind<LantavoScannerStatusViewModel>().ToSelf().InSingletonScope();
-            Bind<LantavoClientJobInformationViewModel>().ToMethod(c => new LantavoClientJobInformationViewModel(c.Kernel.Get<ILantavoJobItemsController>(),
+            Bind<LantavoClientJobInformationViewModel>().ToMethod(c => new LantavoClientJobInformationViewModel(c.Kernel.Get<LantavoJobItemsController>(),
                 c.Kernel.Get<ILantavoPageSizeProvider>(), c.Kernel.Get<ILantavoSettingController>())
                 { JobKey = c.Kernel.Get<LantavoClientJobCreatorViewModel>().JobKey }).InSingletonScope();
             Bind<LantavoScannerAdministrationViewModel>().ToSelf().InSingletonScope();

@@ -45,7 +45,7 @@ namespace De.Lantavo.Tests.Client
                     new LantavoMediaIdentifier { MediaGroupId = Server.DeviceServerContext.MediaGroupId, MediaId = Server.DeviceServerContext.MediumId, ColorantType = LantavoColorantTypes.Color },
                     new LantavoPrintModeIdentifier { PrintModeId = 1, PrintModeVersionId = 1 });
 
-                Assert.Equal(new byte[] { 1, 2, 3, 4 }, File.ReadAllBytes(icc));
+                Assert.Equal(File.ReadAllBytes(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "StaticPrinter", "StandInPrinter", "Resources", "paper.icc")), File.ReadAllBytes(icc));
             }
         }
 
@@ -64,9 +64,14 @@ namespace De.Lantavo.Tests.Client
                     var context = kernel.Get<ILantavoCommunicationContext>();
                     var powerSave = kernel.Get<LantavoPowerSaveController>();
                     kernel.Get<ILantavoConnectionController>().LogOn();
-                    InstallPrinter(context, true);
-                    // The print service that hosts the host printer logs on.
-                    printService.CreateChannel().ServiceLogOn(Guid.NewGuid(), LantavoClientTypes.PrinterHosting);
+                    var printerId = InstallPrinter(context, true);
+                    // The print service that hosts the host printer logs on and reports its print engine asleep.
+                    var printServiceChannel = printService.CreateChannel();
+                    printServiceChannel.ServiceLogOn(Guid.NewGuid(), LantavoClientTypes.PrinterHosting);
+                    var state = Server.EngineJobManagerTests.PrinterState(LantavoPrinterErrors.None);
+                    state.State.Activities |= LantavoPrinterActivities.PrintEngineAsleep;
+                    printServiceChannel.ServiceUpdatePrinterStateInfo(state, printerId);
+                    Assert.True(SpinWait.SpinUntil(() => powerSave.PrinterPowerState == LantavoPrinterPowerState.PowerSaveMode, TimeSpan.FromSeconds(30)));
 
                     powerSave.PowerSaveTimerReset();
 
@@ -91,9 +96,6 @@ namespace De.Lantavo.Tests.Client
             var connection = (LantavoClientConnectionSetting)setting.ActiveConnectionSetting;
             connection.ClientConnectionType = LantavoClientConnectionType.NetTcp;
             connection.ServerHost = "localhost";
-            // The graphics engine the client replaces at log-on goes below the server's settings file, where it cannot be
-            // unpacked: the client keeps no engine of its own, and its previews come from the server.
-            BelriVoFactory.GraphicsEngineFolder = Path.Combine(_fixture.DataDirectory, "server.config", "GraphicsEngine");
             var kernel = new StandardKernel(new LantavoClientNinjectModule(true), new LantavoRichClientNinjectModule(setting));
             kernel.Get<ILantavoPreviewProvider>();
             return kernel;
