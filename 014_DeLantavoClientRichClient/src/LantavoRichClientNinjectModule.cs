@@ -129,18 +129,7 @@ namespace De.Lantavo.Client.RichClient
             Bind<LantavoImageProUiViewModel>().ToSelf().InSingletonScope();
             Bind<LantavoServerConnectionViewModel>().ToSelf().InSingletonScope();
             Bind<LantavoMainRibbonControlViewModel>().ToSelf().InSingletonScope();
-            // The print tab's jobs are the server's: its own job items controller uploads their files and submits them into
-            // the server's queue (the local one keeps scan and copy jobs).
-            Bind<LantavoJobItemsController>().ToMethod(c => new LantavoJobItemsController(
-                c.Kernel.Get<ILantavoCommunicationContext>(), c.Kernel.Get<ILantavoChangesManager>(), c.Kernel.Get<ILantavoConnectionController>(),
-                c.Kernel.Get<ILantavoSettingController>(), c.Kernel.Get<ILantavoTargetController>(), c.Kernel.Get<ILantavoFileTransferController>(),
-                c.Kernel.Get<ILantavoUserAccountingController>(), c.Kernel.Get<ILantavoMediaInfoController>(), c.Kernel.Get<ILantavoFileSystemFactory>(),
-                null, c.Kernel.TryGet<ILantavoJobTransferManager>(), c.Kernel.Get<ILantavoScanAccountingController>(), false, LantavoAccountingStorageKey.JobType,
-                c.Kernel.Get<ILantavoProviders>())).InSingletonScope();
-            Bind<LantavoClientJobCreatorViewModel>().ToMethod(c => new LantavoClientJobCreatorViewModel(c.Kernel.Get<ILantavoConnectionController>(),
-                c.Kernel.Get<ILantavoUserAccountingController>(), c.Kernel.Get<LantavoJobItemsController>(), c.Kernel.Get<ILantavoTargetController>(),
-                c.Kernel.Get<ILantavoFilePickerWindowProvider>(), c.Kernel.Get<ILantavoSettingController>(), c.Kernel.Get<ILantavoClientSettingController<LantavoWpfClientSettingBase>>(),
-                c.Kernel.Get<ILantavoFeatureManager>(), c.Kernel.Get<ILantavoProviders>())).InSingletonScope();
+            Bind<LantavoClientJobCreatorViewModel>().ToSelf().InSingletonScope();
             Bind<LantavoClientJobMonitorViewModel>().ToSelf().InSingletonScope();
             Bind<LantavoClientJobHistoryViewModel>().ToSelf().InSingletonScope();
             Bind<LantavoServerStatusViewModel>().ToSelf().InSingletonScope();
@@ -155,7 +144,7 @@ namespace De.Lantavo.Client.RichClient
             Bind<LantavoClientFilesRenameCreatorViewModel>().ToSelf().InSingletonScope();
 
             // What the setting groups, status panes and preferences need: page sizes, file name macros, scale factors, the
-            // presets the client library keeps; the groups that follow a job work on the print tab's job and its controller.
+            // presets the client library keeps; the groups that follow a job work on the print tab's job.
             Bind<ILantavoPageSizeProvider>().ToMethod(c => c.Kernel.Get<ILantavoPageSizeController>());
             Bind<ILantavoListEntryProvider<LantavoFilenameMacro>>().To<LantavoFilenameMacroManager>().InSingletonScope();
             Bind<ILantavoScaleFactorsProvider>().To<LantavoScaleFactorsProvider>().InSingletonScope();
@@ -176,30 +165,30 @@ namespace De.Lantavo.Client.RichClient
             {
                 // The file format output preset controller makes itself the providers' preset provider, which the view model reads.
                 c.Kernel.Get<ILantavoFileFormatOutputPresetController>();
-                return new LantavoRibbonGroupFileSettingViewModel(c.Kernel.Get<LantavoJobItemsController>(), c.Kernel.Get<ILantavoUserAccountingController>(),
+                return new LantavoRibbonGroupFileSettingViewModel(c.Kernel.Get<ILantavoJobItemsController>(), c.Kernel.Get<ILantavoUserAccountingController>(),
                     c.Kernel.Get<ILantavoListEntryProvider<LantavoFilenameMacro>>(), c.Kernel.Get<ILantavoProviders>(), c.Kernel.Get<ILantavoFeatureManager>())
                     { JobKey = c.Kernel.Get<LantavoClientJobCreatorViewModel>().JobKey };
             }).InSingletonScope();
             Bind<LantavoRibbonGroupAccountingViewModel>().ToMethod(c => new LantavoRibbonGroupAccountingViewModel(c.Kernel.Get<ILantavoUserAccountingController>(),
-                c.Kernel.Get<ILantavoConnectionController>(), c.Kernel.Get<LantavoJobItemsController>(), c.Kernel.Get<ILantavoProviders>())
+                c.Kernel.Get<ILantavoConnectionController>(), c.Kernel.Get<ILantavoJobItemsController>(), c.Kernel.Get<ILantavoProviders>())
                 { JobKey = c.Kernel.Get<LantavoClientJobCreatorViewModel>().JobKey }).InSingletonScope();
             Bind<LantavoRibbonGroupManipulateScanViewModel>().ToSelf().InSingletonScope();
-            Bind<LantavoNestingSettingViewModel>().ToMethod(c => new LantavoNestingSettingViewModel(c.Kernel.Get<LantavoJobItemsController>())
+            Bind<LantavoNestingSettingViewModel>().ToMethod(c => new LantavoNestingSettingViewModel(c.Kernel.Get<ILantavoJobItemsController>())
                 { JobKey = c.Kernel.Get<LantavoClientJobCreatorViewModel>().JobKey }).InSingletonScope();
             Bind<LantavoPanelSettingViewModel>().ToSelf().InSingletonScope();
             Bind<LantavoTechnicalLabelSettingViewModel>().ToSelf().InSingletonScope();
             Bind<LantavoScalingPlacementViewModel>().ToSelf().InSingletonScope();
             Bind<LantavoScannerStatusViewModel>().ToSelf().InSingletonScope();
-            Bind<LantavoClientJobInformationViewModel>().ToMethod(c => new LantavoClientJobInformationViewModel(c.Kernel.Get<LantavoJobItemsController>(),
+            Bind<LantavoClientJobInformationViewModel>().ToMethod(c => new LantavoClientJobInformationViewModel(c.Kernel.Get<ILantavoJobItemsController>(),
                 c.Kernel.Get<ILantavoPageSizeProvider>(), c.Kernel.Get<ILantavoSettingController>())
                 { JobKey = c.Kernel.Get<LantavoClientJobCreatorViewModel>().JobKey }).InSingletonScope();
             Bind<LantavoScannerAdministrationViewModel>().ToSelf().InSingletonScope();
             Bind<LantavoClientConnectionSettingControlViewModel>().ToSelf().InSingletonScope();
-            // The print tab's submit and template ribbon groups work on the print job creator's job and its controller.
-            Bind<LantavoRibbonGroupSubmitViewModel>().ToMethod(c => new LantavoRibbonGroupSubmitViewModel(c.Kernel.Get<ILantavoConnectionController>(), c.Kernel.Get<LantavoJobItemsController>(),
+            // The print tab's submit and template ribbon groups work on the print job creator's job.
+            Bind<LantavoRibbonGroupSubmitViewModel>().ToMethod(c => new LantavoRibbonGroupSubmitViewModel(c.Kernel.Get<ILantavoConnectionController>(), c.Kernel.Get<ILantavoJobItemsController>(),
                 c.Kernel.Get<ILantavoAuthenticationProvider>(), c.Kernel.Get<ILantavoSettingController>(), c.Kernel.Get<ILantavoJobQueuesController>(),
                 c.Kernel.Get<ILantavoClientSettingController<LantavoWpfClientSettingBase>>()) { JobKey = c.Kernel.Get<LantavoClientJobCreatorViewModel>().JobKey }).InSingletonScope();
-            Bind<LantavoRibbonGroupTemplateViewModel>().ToMethod(c => new LantavoRibbonGroupTemplateViewModel(c.Kernel.Get<LantavoJobItemsController>(), c.Kernel.Get<ILantavoJobTemplateSubsetProvider>(),
+            Bind<LantavoRibbonGroupTemplateViewModel>().ToMethod(c => new LantavoRibbonGroupTemplateViewModel(c.Kernel.Get<ILantavoJobItemsController>(), c.Kernel.Get<ILantavoJobTemplateSubsetProvider>(),
                 c.Kernel.Get<ILantavoAuthenticationProvider>(), c.Kernel.Get<ILantavoFeatureManager>(), c.Kernel.Get<ILantavoProviders>()) { JobKey = c.Kernel.Get<LantavoClientJobCreatorViewModel>().JobKey }).InSingletonScope();
         }
     }

@@ -69,6 +69,7 @@ namespace De.Lantavo.Tests.Client
                     var printServiceChannel = printService.CreateChannel();
                     printServiceChannel.ServiceLogOn(Guid.NewGuid(), LantavoClientTypes.PrinterHosting);
                     var state = Server.EngineJobManagerTests.PrinterState(LantavoPrinterErrors.None);
+                    state.PrinterSpecific = context.Execute(service => service.ServiceGetAvailablePrinterInfos(), "service.ServiceGetAvailablePrinterInfos()").Single().PrinterStateInfo.PrinterSpecific;
                     state.State.Activities |= LantavoPrinterActivities.PrintEngineAsleep;
                     printServiceChannel.ServiceUpdatePrinterStateInfo(state, printerId);
                     Assert.True(SpinWait.SpinUntil(() => powerSave.PrinterPowerState == LantavoPrinterPowerState.PowerSaveMode, TimeSpan.FromSeconds(30)));
@@ -108,7 +109,6 @@ namespace De.Lantavo.Tests.Client
         {
             var printer = context.Execute(service => service.ServiceGetAvailablePrinterInfos(), "service.ServiceGetAvailablePrinterInfos()").Single().ToInstalledPrinter();
             printer.IsHostPrinter = isHostPrinter;
-            printer.PrinterStateInfo.PrinterSpecific = new LantavoPrinterSpecific();
             return context.Execute(service => service.ServiceAddInstalledPrinter(printer), "service.ServiceAddInstalledPrinter(printer)");
         }
 

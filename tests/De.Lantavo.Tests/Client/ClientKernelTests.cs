@@ -55,11 +55,9 @@ namespace De.Lantavo.Tests.Client
                     Assert.True(server.LogOnCommand.CanExecute(null));
                     Assert.False(server.LogOffCommand.CanExecute(null));
 
-                    // Print and rename: the tabs' jobs are jobs of the job items controllers (the print tab's jobs are the server's);
-                    // the print job comes with the log-on.
+                    // Print and rename: the tabs' jobs are jobs of the job items controller; the print job comes with the log-on.
                     var print = LantavoViewModelLocator.ClientJobCreatorViewModelStatic;
-                    Assert.Same(kernel.Get<LantavoJobItemsController>(), print.JobItemsController);
-                    Assert.IsType<LantavoJobItemsController>(print.JobItemsController);
+                    Assert.Same(jobItems, print.JobItemsController);
                     Assert.Null(print.CurrentJobItem);
                     Assert.False(print.AddFilesCommand.CanExecute(null));
                     var rename = LantavoViewModelLocator.ClientFilesRenameCreatorViewModelStatic;
