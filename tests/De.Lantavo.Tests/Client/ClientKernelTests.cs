@@ -149,7 +149,9 @@ namespace De.Lantavo.Tests.Client
                     Assert.True(SpinWait.SpinUntil(() => print.CurrentJobItem != null, TimeSpan.FromSeconds(90)), "The print tab has no job.");
                     var job = print.CurrentJobItem;
 
-                    // A copy job with one page, selected (the cut mode group works on copy and scan jobs).
+                    // A copy job with one page, selected (the cut mode group works on copy and scan jobs); its file is detected by the
+                    // client's graphics engine, which the log-on downloads and starts.
+                    Assert.True(SpinWait.SpinUntil(() => kernel.Get<ILantavoGraphicsEngineController>().GraphicsEngineProvider != null, TimeSpan.FromSeconds(90)));
                     var copyKey = Guid.NewGuid();
                     var copy = jobItems.ConstructNewJobItemAsync(copyKey, LantavoJobTypes.Copy);
                     Assert.True(copy.Wait(TimeSpan.FromSeconds(90)) && copy.Result != null);
