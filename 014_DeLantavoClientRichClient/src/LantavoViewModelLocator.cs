@@ -111,7 +111,6 @@ namespace De.Lantavo.Client.RichClient
         {
             get { return Kernel.Get<LantavoClientFilesRenameCreatorViewModel>(); }
         }
-    
 
         /// <summary>
         /// Gets the view model of the original settings ribbon group (the scan size of the selected page).

@@ -10,7 +10,6 @@ using De.DorraRo.Model;
 using De.Lantavo.Client.Common;
 using De.Lantavo.Client.Common.Controllers;
 using De.Lantavo.Client.RichClient;
-using De.Lantavo.GraphicsEngine;
 using De.Lantavo.Printer;
 using Ninject;
 using Xunit;

@@ -1,8 +1,5 @@
 using System;
 using System.Configuration;
-using System.Drawing;
-using System.Drawing.Imaging;
-using System.IO;
 using System.Linq;
 using System.Threading;
 using De.DorraRo;
@@ -91,7 +88,6 @@ namespace De.Lantavo.Tests.Client
                 }
             }
         }
-    
 
         [Fact]
         public void TheSettingGroupsPanesAndPreferencesWorkOnTheJobOfTheLoggedOnClient()

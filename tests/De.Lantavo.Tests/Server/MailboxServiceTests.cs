@@ -21,35 +21,11 @@ namespace De.Lantavo.Tests.Server
     [Collection(RunningServerCollection.Name)]
     public class MailboxServiceTests : IClassFixture<ClientServerFixture>
     {
-        private const string Address = "net.tcp://localhost:9888/LantavoServiceTcp/1.0.0.0";
-
-        private static readonly NetTcpBinding Binding = new NetTcpBinding(SecurityMode.None) { MaxReceivedMessageSize = int.MaxValue };
-
         private readonly ClientServerFixture _fixture;
 
         public MailboxServiceTests(ClientServerFixture fixture)
         {
             _fixture = fixture;
-        }
-
-        /// <summary>
-        /// Runs <paramref name="test"/> with a logged-on rich client's service channel and the recorder of its
-        /// callbacks; the channel is dropped afterwards.
-        /// </summary>
-        private static void WithClient(Action<ILantavoService, ServiceCallbackRecorder> test)
-        {
-            var recorder = new ServiceCallbackRecorder();
-            var factory = new DuplexChannelFactory<ILantavoService>(new InstanceContext(recorder.CreateServiceCallback()), Binding, new EndpointAddress(Address));
-            try
-            {
-                var service = factory.CreateChannel();
-                service.ServiceLogOn(Guid.NewGuid(), LantavoClientTypes.RichClient);
-                test(service, recorder);
-            }
-            finally
-            {
-                factory.Abort();
-            }
         }
 
         private static MidaNorInfo CreateFolderMailbox(ILantavoService service)
@@ -60,13 +36,13 @@ namespace De.Lantavo.Tests.Server
         [Fact]
         public void NotificationPlaceholdersAreListed()
         {
-            WithClient((service, recorder) => Assert.Contains(service.ServiceGetNotificationPlaceholders(), x => x.NotificationEvents != LantavoNotificationTypes.None));
+            ServiceCallbackRecorder.WithClient((service, recorder) => Assert.Contains(service.ServiceGetNotificationPlaceholders(), x => x.NotificationEvents != LantavoNotificationTypes.None));
         }
 
         [Fact]
         public void NewMailboxTakesAFileIntoItsFolderAndListsIt()
         {
-            WithClient((service, recorder) =>
+            ServiceCallbackRecorder.WithClient((service, recorder) =>
             {
                 var mailbox = CreateFolderMailbox(service);
                 var source = Path.Combine(_fixture.DataDirectory, "report.txt");
@@ -90,7 +66,7 @@ namespace De.Lantavo.Tests.Server
         {
             using (var sink = new SmtpSink())
             {
-                WithClient((service, recorder) =>
+                ServiceCallbackRecorder.WithClient((service, recorder) =>
                 {
                     var id = Guid.NewGuid();
                     service.ServiceSendTestEmail(new LantavoSmtpSetting { ServerName = "127.0.0.1", PortNumber = (uint)sink.Port, SenderName = "printer@example.com" },
@@ -110,7 +86,7 @@ namespace De.Lantavo.Tests.Server
         {
             using (var sink = new SmtpSink())
             {
-                WithClient((service, recorder) =>
+                ServiceCallbackRecorder.WithClient((service, recorder) =>
                 {
                     service.ServiceAddInstalledPrinter(service.ServiceGetAvailablePrinterInfos().Single().ToInstalledPrinter());
                     var setting = service.ServiceGetServerSetting();
@@ -144,7 +120,7 @@ namespace De.Lantavo.Tests.Server
         [Fact]
         public void SystemLogArchiveLandsInTheMailbox()
         {
-            WithClient((service, recorder) =>
+            ServiceCallbackRecorder.WithClient((service, recorder) =>
             {
                 var mailbox = CreateFolderMailbox(service);
                 var requestId = Guid.NewGuid();
