@@ -54,9 +54,9 @@ namespace De.Lantavo.Tests.Client
                     var viewModel = kernel.Get<LantavoScanViewModel>();
 
                     // The scanner's state reaches the view model through its scan controller.
-                    Assert.True(SpinWait.SpinUntil(() => viewModel.ScannerHardwareStatus == LantavoScannerHardwareStatus.Ready, TimeSpan.FromMinutes(1)),
-                        viewModel.ScannerHardwareStatus.ToString());
-                    Assert.Equal(ConnectionStatus.Connected, viewModel.ScannerConnectionStatus);
+                    // (The controller reports the hardware status before the connection status.)
+                    Assert.True(SpinWait.SpinUntil(() => viewModel.ScannerHardwareStatus == LantavoScannerHardwareStatus.Ready
+                        && viewModel.ScannerConnectionStatus == ConnectionStatus.Connected, TimeSpan.FromMinutes(1)), viewModel.ScannerHardwareStatus + " " + viewModel.ScannerConnectionStatus);
                     Assert.Equal("Scanner", viewModel.ScannerInformation.DisplayName);
 
                     // The scan the view model starts for its template's scan setting: 2 x 1 inch at 100 dpi.
