@@ -21,7 +21,8 @@ namespace De.Lantavo.Tests.Client
     /// <summary>
     /// The client library's user accounting and job items controllers against the running server: a user saved through
     /// the library logs on; a print job is constructed from the server's template, two files are uploaded into it and
-    /// detected and their previews sent, and the job submitted for the user waits in the server's queue.
+    /// detected and their previews sent, and the job submitted for the user waits in the server's queue and reaches the
+    /// host printer's print service as a print set.
     /// </summary>
     [Collection(RunningServerCollection.Name)]
     public class JobItemsControllerTests : IClassFixture<ClientServerFixture>
@@ -136,13 +137,17 @@ namespace De.Lantavo.Tests.Client
                     }
                 }
 
-                // The job is submitted for a user that logged on.
+                // The job is submitted for a user that logged on and goes to the print service as a print set.
                 SaveUser(userAccounting, "Printer user", "pr1nt");
                 var authentication = userAccounting.AuthenticateUser(new LantavoCredential { Identifier = "Printer user", Password = "pr1nt" });
                 Assert.True(controller.SubmitJobItem(jobKey, LantavoSubmissionMode.Print, authentication.AuthenticationToken));
                 Assert.Null(controller.GetJobItemOrNullByKey(jobKey));
                 var queue = client.Context.Execute(service => service.ServiceGetJobsInQueue(LantavoJobQueue.Queue), "service.ServiceGetJobsInQueue(Queue)").ToList();
                 Assert.Contains(queue, x => x.Id == jobItem.Id && x.JobFileSubsets.Count == 2);
+                var printSet = (LantavoPrintSetReceivedEventArgs)printService.WaitFor(nameof(ILantavoServiceCallbackPrintServiceJob.OnServiceSubmitPrintSet), x => true)?[0];
+                Assert.Equal(printerId, printSet?.PrintSet.PrinterId);
+                Assert.Equal(jobItem.Id, printSet.PrintSet.JobId);
+                Assert.Equal(2, printSet.PrintSet.PrintObjectCount);
             }
 
             ((ICommunicationObject)printServiceChannel).Abort();
