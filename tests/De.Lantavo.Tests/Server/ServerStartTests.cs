@@ -14,7 +14,8 @@ namespace De.Lantavo.Tests.Server
 {
     /// <summary>
     /// The server starts the way its program starts it (host manager for the online server type, Create, Shutdown),
-    /// with its settings file naming a temporary data folder, and a duplex client logs on and off through the service.
+    /// with its settings file naming a temporary data folder, and a duplex client logs on and off through the service; it
+    /// starts again with the host printer a client installed from its printer model.
     /// </summary>
     [Collection(RunningServerCollection.Name)]
     public class ServerStartTests
@@ -83,6 +84,58 @@ namespace De.Lantavo.Tests.Server
                 server.Shutdown();
                 Directory.Delete(dataDirectory, true);
             }
+        }
+
+        [Fact]
+        public void ServerStartsAgainWithTheHostPrinterInstalledFromItsPrinterModel()
+        {
+            var dataDirectory = Path.Combine(Path.GetTempPath(), "lantavo-server-" + Guid.NewGuid().ToString("N"));
+            long printerId = 0;
+            var server = StartServer(dataDirectory);
+            try
+            {
+                ServiceCallbackRecorder.WithClient((service, recorder) =>
+                {
+                    var printer = service.ServiceGetAvailablePrinterInfos().Single().ToInstalledPrinter();
+                    printer.IsHostPrinter = true;
+                    printerId = service.ServiceAddInstalledPrinter(printer);
+                });
+            }
+            finally
+            {
+                server.Shutdown();
+            }
+
+            server = StartServer(dataDirectory);
+            try
+            {
+                ServiceCallbackRecorder.WithClient((service, recorder) => Assert.Contains(service.ServiceGetInstalledPrinters(), x => x.Id == printerId && x.IsHostPrinter));
+            }
+            finally
+            {
+                server.Shutdown();
+                Directory.Delete(dataDirectory, true);
+            }
+        }
+
+        /// <summary>
+        /// Starts the server in an application domain of its own, with its settings file naming the data folder "Data"
+        /// of <paramref name="dataDirectory"/>.
+        /// </summary>
+        private static ClientServerFixture.ServerRunner StartServer(string dataDirectory)
+        {
+            RunningServerCollection.WaitForFreePort();
+            Directory.CreateDirectory(dataDirectory);
+            var configurationFile = Path.Combine(dataDirectory, "server.config");
+            File.WriteAllText(configurationFile,
+                "<?xml version=\"1.0\" encoding=\"utf-8\"?><configuration><appSettings>" +
+                "<add key=\"ServerDataDirectory\" value=\"" + Path.Combine(dataDirectory, "Data") + "\" />" +
+                "<add key=\"UseTransportSecurity\" value=\"False\" />" +
+                "</appSettings></configuration>");
+            var serverDomain = AppDomain.CreateDomain("LantavoServer", null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory, ConfigurationFile = configurationFile });
+            var server = (ClientServerFixture.ServerRunner)serverDomain.CreateInstanceAndUnwrap(typeof(ClientServerFixture.ServerRunner).Assembly.FullName, typeof(ClientServerFixture.ServerRunner).FullName);
+            server.Start();
+            return server;
         }
     }
 }
