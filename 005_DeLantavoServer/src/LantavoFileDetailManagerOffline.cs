@@ -635,7 +635,11 @@ namespace De.Lantavo.Server
                 // the card already holds by page, never swapped in.
                 if (adjustFileDetail)
                     if (FileDetail == null)
+                    {
+                        // Mono reads the pages of a detail the client sent as a fixed-size array; the detected pages are added to them.
+                        fileDetail.PageDetails = fileDetail.PageDetails.ToList();
                         FileDetail = fileDetail; //set detailed data in the DetectionCard
+                    }
             }
 
             /// <summary>

@@ -12,8 +12,6 @@ namespace De.DorraRo
         [EnumMember]
         FileForAdd,
         [EnumMember]
-        FileAddAndExtendedFileDetection,
-        [EnumMember]
         AddFileAsTemplate,
         [EnumMember]
         AddFileInExtendedFileSizeDetectionInClient,
@@ -56,6 +54,7 @@ namespace De.DorraRo
         JobFileForAdding = FileForAdd,
         AddFileWithoutSizeDetection = AddFileWithoutFileSizeDetection,
         AddWithoutSizeDetection = AddFileWithoutFileSizeDetection,
+        FileAddAndExtendedFileDetection = AddFileWithoutFileSizeDetection,
         ExtendedFileDetection = ExtendedFileSizeDetection,
         StampImage = AddOrUpdateImageStamp,
         ImageForStamp = ImageDownload,

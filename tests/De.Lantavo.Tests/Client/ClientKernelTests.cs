@@ -1,5 +1,8 @@
 using System;
 using System.Configuration;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
 using System.Linq;
 using System.Threading;
 using De.DorraRo;
@@ -92,6 +95,12 @@ namespace De.Lantavo.Tests.Client
         [Fact]
         public void TheSettingGroupsPanesAndPreferencesWorkOnTheJobOfTheLoggedOnClient()
         {
+            var file = Path.Combine(Path.GetTempPath(), "lantavo-kernel-" + Guid.NewGuid().ToString("N") + ".png");
+            using (var bitmap = new Bitmap(600, 300, PixelFormat.Format24bppRgb))
+            {
+                bitmap.Save(file, ImageFormat.Png);
+            }
+
             // The printer of the server's default templates, installed by another client.
             using (var installer = _fixture.CreateClient())
             {
@@ -135,8 +144,22 @@ namespace De.Lantavo.Tests.Client
                     var preferences = LantavoViewModelLocator.ClientConnectionSettingControlViewModelStatic;
                     var scannerAdministration = LantavoViewModelLocator.ScannerAdministrationViewModelStatic;
                     kernel.Get<ILantavoConnectionController>().LogOn();
+                    var jobItems = kernel.Get<ILantavoJobItemsController>();
                     Assert.True(SpinWait.SpinUntil(() => print.CurrentJobItem != null, TimeSpan.FromSeconds(90)), "The print tab has no job.");
                     var job = print.CurrentJobItem;
+
+                    // A copy job with one page, selected (the cut mode group works on copy and scan jobs); its file is detected by the
+                    // client's graphics engine, which the log-on downloads and starts.
+                    Assert.True(SpinWait.SpinUntil(() => kernel.Get<ILantavoGraphicsEngineController>().GraphicsEngineProvider != null, TimeSpan.FromSeconds(90)));
+                    var copyKey = Guid.NewGuid();
+                    var copy = jobItems.ConstructNewJobItemAsync(copyKey, LantavoJobTypes.Copy);
+                    Assert.True(copy.Wait(TimeSpan.FromSeconds(90)) && copy.Result != null);
+                    Assert.True(jobItems.TriggerAddFilesToJobItemAsync(copyKey, LantavoJobTypes.Copy, jobItems.CreateFileInfosFromFilePaths(new[] { file })).Wait(TimeSpan.FromSeconds(60)));
+                    var copyJob = jobItems.GetJobItemOrNullByKey(copyKey);
+                    Assert.True(SpinWait.SpinUntil(() => copyJob.JobPages.Count == 1 && copyJob.PreparationStatus == LantavoPreparationStatuses.AllReady, TimeSpan.FromSeconds(60)));
+                    var page = copyJob.JobPages.Single();
+                    var area = page.JobAreas.Single();
+                    LantavoSelectedItemsHolder.Current.SelectedItems.ReplaceAllRange(new ILantavoJobCreationListItem[] { page });
 
                     // Status panes: the server's status, the scanner's, the roll preview of the host printer, the print tab's job.
                     Assert.True(serverStatus.ConnectionController.IsLoggedOn);
@@ -145,11 +168,21 @@ namespace De.Lantavo.Tests.Client
                     Assert.Same(LantavoViewModelLocator.HostPrinterViewModelStatic, rollPreview.HostPrinterViewModel);
                     Assert.Same(job, information.CurrentJobItem);
 
-                    // Ribbon groups: nesting, accounting and file settings follow the print tab's job; the original settings offer the page sizes.
+                    // Ribbon groups: nesting, accounting and file settings follow the print tab's job; the others the selected page.
                     nesting.DoNest = true;
                     Assert.Equal(LantavoNestMode.NestLikeDocuments, job.PrintSetting.NestingMode);
                     Assert.Same(job, accounting.CurrentJobItem);
                     Assert.Same(print.WorkingFileTemplate?.ScanSetting, fileSetting.ScanSetting);
+                    cutMode.SetScalingFactorCommand.Execute(2.0);
+                    Assert.Equal(LantavoScaleBy.Scale, area.ScalingSetting.ScaleBy);
+                    Assert.Equal(2.0, area.ScalingSetting.Factor);
+                    scalingPlacement.SelectedItemsHolder.UnitaryPlacementSetting.DoCropOnPrinterMargins = true;
+                    Assert.True(area.PlacementSetting.DoCropOnPrinterMargins);
+                    Assert.Same(area, panel.SelectedItemsHolder.SelectedAreas.Single());
+                    Assert.Same(area, technicalLabel.SelectedItemsHolder.SelectedAreas.Single());
+                    Assert.Same(area, mediaSize.SelectedItemsHolder.SelectedAreas.Single());
+                    Assert.False(manipulateScan.ColorModeColorAllowed);
+                    Assert.Same(page.JobFile.ScanSetting, originalSetting.ScanSetting);
                     Assert.True(SpinWait.SpinUntil(() => originalSetting.SelectablePageSizesWrapper.Items.Count > 0, TimeSpan.FromSeconds(30)));
 
                     // Preferences: the client setting and the scanner administration.
@@ -162,6 +195,8 @@ namespace De.Lantavo.Tests.Client
                     LantavoViewModelLocator.Kernel = null;
                 }
             }
+
+            File.Delete(file);
         }
     }
 }
