@@ -588,6 +588,10 @@ namespace De.Lantavo.Server.Logic
                     {
                         LantavoTracer.TraceWarning("Informing {0} with ID {1} about {2}-shutdown failed: {3}.", info.ClientType, info.ClientId, reason, ce.MessageAndType());
                     }
+                    catch (ObjectDisposedException oe)
+                    {
+                        LantavoTracer.TraceWarning("Informing {0} with ID {1} about {2}-shutdown failed: {3}.", info.ClientType, info.ClientId, reason, oe.MessageAndType());
+                    }
                 }
             }
             finally

@@ -11,8 +11,9 @@ using De.DorraRo.Model;
 namespace De.Lantavo.Tests.Server
 {
     /// <summary>
-    /// The file detail, file transfer, mailbox, setting, job management and print service handlers of a client's service
-    /// callback: keeps every call with its arguments, in their order; as a print service it takes every print set.
+    /// The file detail, file transfer, connection, mailbox, setting, job management, software update and print service
+    /// handlers of a client's service callback: keeps every call with its arguments, in their order; as a print service it
+    /// takes every print set.
     /// </summary>
     public sealed class ServiceCallbackRecorder : ILantavoServiceCallbackMailbox, ILantavoServiceCallbackSetting, ILantavoServiceCallbackJobManagement,
         ILantavoServiceCallbackPrintServiceJob, ILantavoServiceCallbackPrintServicePrinter
@@ -25,16 +26,17 @@ namespace De.Lantavo.Tests.Server
         public LantavoStandardServiceCallback CreateServiceCallback()
         {
             var callback = new LantavoStandardServiceCallback();
-            callback.InitializeServiceCallbackHandlers(this.Recording<ILantavoServiceCallbackFileDetail>(), this.Recording<ILantavoServiceCallbackFileTransfer>(), this, this, null, null, this, this, this,
-                null, null, null);
+            callback.InitializeServiceCallbackHandlers(this.Recording<ILantavoServiceCallbackFileDetail>(), this.Recording<ILantavoServiceCallbackFileTransfer>(), this, this, null,
+                this.Recording<ILantavoServiceCallbackConnection>(), this, this, this, this.Recording<ILantavoServiceCallbackSoftwareUpdate>(), null, null);
             return callback;
         }
 
         /// <summary>
-        /// Runs <paramref name="test"/> with a logged-on rich client's service channel (to the server on the service
-        /// port) and the recorder of its callbacks; the channel is dropped afterwards.
+        /// Runs <paramref name="test"/> with a logged-on client's service channel (to the server on the service port; a
+        /// rich client unless <paramref name="clientType"/> names another) and the recorder of its callbacks; the
+        /// channel is dropped afterwards.
         /// </summary>
-        public static void WithClient(Action<ILantavoService, ServiceCallbackRecorder> test)
+        public static void WithClient(Action<ILantavoService, ServiceCallbackRecorder> test, LantavoClientTypes clientType = LantavoClientTypes.RichClient)
         {
             var recorder = new ServiceCallbackRecorder();
             var factory = new DuplexChannelFactory<ILantavoService>(new InstanceContext(recorder.CreateServiceCallback()),
@@ -42,7 +44,7 @@ namespace De.Lantavo.Tests.Server
             try
             {
                 var service = factory.CreateChannel();
-                service.ServiceLogOn(Guid.NewGuid(), LantavoClientTypes.RichClient);
+                service.ServiceLogOn(Guid.NewGuid(), clientType);
                 test(service, recorder);
             }
             finally

@@ -6,16 +6,26 @@ using System.Threading;
 using De.DorraRo;
 using De.DorraRo.Model;
 using De.Lantavo.Server;
+using De.Lantavo.Tests.Client;
 using Xunit;
 
 namespace De.Lantavo.Tests.Server
 {
     /// <summary>
     /// An update package goes to the update client for verification, its status back to the client that sent it,
-    /// and a refused install deletes the package.
+    /// and a refused install deletes the package; a confirmed install on the running server reaches the update client
+    /// though a client went away without logging off.
     /// </summary>
-    public class SoftwareUpdateManagerTests
+    [Collection(RunningServerCollection.Name)]
+    public class SoftwareUpdateManagerTests : IClassFixture<ClientServerFixture>
     {
+        private readonly ClientServerFixture _fixture;
+
+        public SoftwareUpdateManagerTests(ClientServerFixture fixture)
+        {
+            _fixture = fixture;
+        }
+
         [Fact]
         public void PackageIsVerifiedByTheUpdateClientAndDeletedWhenTheInstallIsRefused()
         {
@@ -58,6 +68,24 @@ namespace De.Lantavo.Tests.Server
             manager.ConfirmUpdateInstall(id, false);
 
             Assert.False(File.Exists(package));
+        }
+
+        [Fact]
+        public void ConfirmedInstallInformsTheClientsAndTriggersTheUpdateClientThoughAClientWentAway()
+        {
+            using (var gone = _fixture.CreateClient())
+            {
+                gone.Connection.LogOn();
+            }
+
+            var id = Guid.NewGuid();
+            ServiceCallbackRecorder.WithClient((updateClient, recorder) =>
+            {
+                ServiceCallbackRecorder.WithClient((service, _) => service.ServiceConfirmUpdateInstall(id, true));
+
+                Assert.NotNull(recorder.WaitFor(nameof(ILantavoServiceCallback.ServiceCallbackInformAboutServerShutdown), x => (LantavoShutdownReason)x[0] == LantavoShutdownReason.ProductUpdate));
+                Assert.NotNull(recorder.WaitFor(nameof(ILantavoServiceCallback.ServiceCallbackTriggerUpdate), x => (Guid)x[0] == id));
+            }, LantavoClientTypes.UpdateClient);
         }
     }
 }
