@@ -20,7 +20,8 @@ namespace De.Lantavo.Tests.Server
     /// <summary>
     /// Print jobs for a folder printer hosted by a print service, whose reported state has a roll of the job's medium
     /// loaded: the engine job manager turns a submitted job into a print set for the print service, which prints it with
-    /// the graphics engine and reports the objects printed; the job queue follows the printer state that is reported.
+    /// the graphics engine and reports the objects printed; the job queue follows the printer state that is reported; a
+    /// job for a printer installed from the model, before its state is reported, gets its printing time.
     /// </summary>
     [Collection(AccountingDatabaseCollection.Name)]
     public class EngineJobManagerTests
@@ -105,6 +106,19 @@ namespace De.Lantavo.Tests.Server
                 devices.TargetManager.UpdatePrinterStateInfo(PrinterState(LantavoPrinterErrors.None), printerId, LantavoClientTypes.PrinterHosting);
 
                 Assert.Equal(LantavoWaitingReasons.None, waitingReasons());
+            }
+        }
+
+        [Fact]
+        public void SubmittedJobForAPrinterInstalledFromTheModelGetsItsPrintingTime()
+        {
+            using (var devices = new DeviceServerContext())
+            using (var jobs = new JobServerContext(devices.TargetManager, devices.MediaManager))
+            {
+                long printerId = devices.TargetManager.AddTarget(devices.TargetManager.AvailablePrinterInfos.Single().ToInstalledPrinter());
+                var jobItem = SubmitJob(jobs, printerId, Path.Combine(jobs.DataDirectory, "plan.tif"));
+
+                Assert.True(jobs.JobManager.RetrievePendingJobs().Single(x => x.Id == jobItem.Id).PrintingTime > TimeSpan.Zero);
             }
         }
 
