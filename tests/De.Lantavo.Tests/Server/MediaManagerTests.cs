@@ -33,8 +33,8 @@ namespace De.Lantavo.Tests.Server
 
                 media.RenameMedia(cloneId, DeviceServerContext.MediaGroupId, "Our paper");
 
-                var renamed = media.GetMediaInfo(new LantavoMediaIdentifier { MediaGroupId = DeviceServerContext.MediaGroupId, MediaId = cloneId, MediaVersionId = 1 });
-                Assert.Equal("Our paper", renamed.DisplayName);
+                // The renamed medium is stored in the background too; what is read back is the stored one.
+                Assert.True(SpinWait.SpinUntil(() => media.GetMediaInfo(new LantavoMediaIdentifier { MediaGroupId = DeviceServerContext.MediaGroupId, MediaId = cloneId, MediaVersionId = 1 }).DisplayName == "Our paper", 60000));
                 Assert.Equal("Paper", media.GetMediaInfoSubsetsByMediaGroupId(DeviceServerContext.MediaGroupId).Single(x => x.Identifier.MediaId == DeviceServerContext.MediumId).DisplayName);
             }
         }
