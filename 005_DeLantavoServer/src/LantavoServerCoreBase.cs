@@ -151,10 +151,14 @@ namespace De.Lantavo.Server
             return session != null;
         }
 
+        /// <summary>
+        /// Gets the authentication of the token in the caller's session; a token no user was authenticated with (a client
+        /// without a logged-on user sends Guid.Empty) is the anonymous user, whose jobs get the anonymous owner.
+        /// </summary>
         private LantavoSessionAuthenticationInfo GetAuthentication(Guid authenticationToken, string methodName)
         {
             LantavoSessionInfo session;
-            return TryGetCurrentSessionInfo(out session, methodName) ? session.GetAuthentications(authenticationToken).FirstOrDefault() : null;
+            return TryGetCurrentSessionInfo(out session, methodName) ? session.GetAuthentications(authenticationToken).FirstOrDefault() ?? new LantavoSessionAuthenticationInfo(null) : null;
         }
 
         private static void RunMaybeAsynchronously(bool asynchronously, Action action)

@@ -18,8 +18,11 @@ namespace De.DorraRo.Model
         Token = 3,
         [EnumMember]
         Automatic = 4,
+        /// <summary>
+        /// The client's name for the unsecured mode it allows while secured printing is not enforced.
+        /// </summary>
         [EnumMember]
-        Anonymous = 5,
+        Anonymous = None,
         [EnumMember]
         ManualUser = 6,
         [EnumMember]

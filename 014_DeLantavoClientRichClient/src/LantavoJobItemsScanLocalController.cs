@@ -80,9 +80,9 @@ namespace De.Lantavo.Client.RichClient
 
         protected override bool DoSubmitJob(LantavoJobItem jobItem, LantavoSubmissionMode submissionMode, Guid authenticationToken)
         {
-            // Print and scan jobs are queued locally and also submitted to the base in Update
-            // mode, whatever mode the caller asked for.
-            if (jobItem != null && jobItem.JobType.HasAny(LantavoJobTypes.Print | LantavoJobTypes.Scan))
+            // Print and scan jobs with a scan part are queued locally and also submitted to the base
+            // in Update mode, whatever mode the caller asked for; a print job without one goes to the server's queue.
+            if (jobItem != null && jobItem.JobType.HasAny(LantavoJobTypes.Print | LantavoJobTypes.Scan) && jobItem.JobType.HasAny(LantavoJobTypes.AnyScan))
             {
                 bool result = true;
                 SetUserToScanJob(jobItem);

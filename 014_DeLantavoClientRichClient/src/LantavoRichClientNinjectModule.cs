@@ -103,7 +103,7 @@ namespace De.Lantavo.Client.RichClient
             Bind<ILantavoClientMediaIccManager>().To<LantavoClientMediaIccManager>().InSingletonScope();
             Bind<ILantavoScanAccountingController>().To<LantavoScanAccountingManager>().InSingletonScope();
             Bind<ILantavoClientScanJobManager>().To<LantavoClientScanJobManager>().InSingletonScope();
-            // The job items of the client: scan and print jobs go to its local scan queue; accounting kept per job type;
+            // The job items of the client: scan jobs go to its local scan queue, print jobs to the server's; accounting kept per job type;
             // pages come with their file. A graphics engine controller or job transfer manager is used when one is bound.
             Bind<LantavoJobItemsScanLocalController>().ToMethod(c => new LantavoJobItemsScanLocalController(
                 c.Kernel.Get<ILantavoCommunicationContext>(), c.Kernel.Get<ILantavoChangesManager>(), c.Kernel.Get<ILantavoConnectionController>(),

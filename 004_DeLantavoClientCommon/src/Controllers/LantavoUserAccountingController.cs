@@ -1823,6 +1823,7 @@ namespace De.Lantavo.Client.Common.Controllers
             switch (container.Restriction)
             {
                 case LantavoAccountingFieldRestriction.None:
+                case LantavoAccountingFieldRestriction.Optionally:
 
                     return true;
 

@@ -1,5 +1,8 @@
 using System;
 using System.Configuration;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
 using System.Linq;
 using System.Threading;
 using De.DorraRo;
@@ -162,6 +165,68 @@ namespace De.Lantavo.Tests.Client
                     LantavoViewModelLocator.Kernel = null;
                 }
             }
+        }
+
+        [Fact]
+        public void ThePrintTabsJobWithTwoFilesIsSubmittedIntoTheServersQueueAndListedInTheMonitor()
+        {
+            using (var installer = _fixture.CreateClient())
+            {
+                installer.Connection.LogOn();
+                var printer = installer.Context.Execute(service => service.ServiceGetAvailablePrinterInfos(), "service.ServiceGetAvailablePrinterInfos()").Single().ToInstalledPrinter();
+                installer.Context.Execute(service => service.ServiceAddInstalledPrinter(printer), "service.ServiceAddInstalledPrinter(printer)");
+            }
+            var staticData = new LantavoClientSettingStaticData(LantavoClientTypes.RichClient, Environment.SpecialFolder.LocalApplicationData, "LantavoClientTests", "print.dat",
+                false, null, connection =>
+                {
+                    connection.ClientConnectionType = LantavoClientConnectionType.NetTcp;
+                    connection.ServerHost = "localhost";
+                    connection.ServerPort = 9888;
+                });
+            LantavoClientSetting.DetermineBasicData(new AppSettingsReader(), staticData);
+            var setting = LantavoClientSetting.CreateFromDefault<LantavoImageProClientSetting>(staticData);
+            var folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "lantavo-print-" + Guid.NewGuid().ToString("N"))).FullName;
+            var files = new[] { CreatePng(folder, "wide.png", 600, 300), CreatePng(folder, "tall.png", 300, 600) };
+            using (var kernel = new StandardKernel(new LantavoClientNinjectModule(false), new LantavoRichClientNinjectModule(setting)))
+            {
+                LantavoViewModelLocator.Kernel = kernel;
+                try
+                {
+                    kernel.Get<ILantavoPreviewProvider>();
+                    var print = LantavoViewModelLocator.ClientJobCreatorViewModelStatic;
+                    var submit = LantavoViewModelLocator.RibbonGroupSubmitViewModelStatic;
+                    var monitor = LantavoViewModelLocator.ClientJobMonitorViewModelStatic;
+                    kernel.Get<ILantavoConnectionController>().LogOn();
+                    Assert.True(SpinWait.SpinUntil(() => print.CurrentJobItem != null, TimeSpan.FromSeconds(90)), "The print tab has no job.");
+                    var job = print.CurrentJobItem;
+
+                    // The files the print tab's add command takes from its file picker; the submit group's print button, once
+                    // enabled, submits through the controller (its validation window is WPF's, which Mono lacks). The job
+                    // goes into the server's queue, not the local scan queue, and the job monitor lists it by its name.
+                    Assert.True(print.JobItemsController.TriggerAddFilesToJobItemAsync(print.JobKey, print.JobType, print.JobItemsController.CreateFileInfosFromFilePaths(files)).Wait(TimeSpan.FromSeconds(60)));
+                    Assert.True(SpinWait.SpinUntil(() => job.JobFiles.Count == 2 && submit.SubmitJobCommand.CanExecute(null), TimeSpan.FromSeconds(60)), "The print job is not submittable.");
+                    Assert.True(submit.JobItemsController.SubmitJobItem(submit.JobKey, LantavoSubmissionMode.PrintPreferActive, Guid.Empty));
+
+                    var queue = kernel.Get<ILantavoCommunicationContext>().Execute(service => service.ServiceGetJobsInQueue(LantavoJobQueue.Queue), "service.ServiceGetJobsInQueue(Queue)").ToList();
+                    Assert.Contains(queue, x => x.Id == job.Id && x.JobFileSubsets.Count == 2);
+                    Assert.True(SpinWait.SpinUntil(() => monitor.Jobs.Any(x => x.DisplayName == job.JobTitle), TimeSpan.FromSeconds(30)), "The monitor does not list the job.");
+                }
+                finally
+                {
+                    LantavoViewModelLocator.Kernel = null;
+                    Directory.Delete(folder, true);
+                }
+            }
+        }
+
+        private static string CreatePng(string folder, string name, int width, int height)
+        {
+            var file = Path.Combine(folder, name);
+            using (var bitmap = new Bitmap(width, height, PixelFormat.Format24bppRgb))
+            {
+                bitmap.Save(file, ImageFormat.Png);
+            }
+            return file;
         }
     }
 }
