@@ -12,8 +12,6 @@ namespace De.DorraRo
         [EnumMember]
         FileForAdd,
         [EnumMember]
-        FileAddAndExtendedFileDetection,
-        [EnumMember]
         AddFileAsTemplate,
         [EnumMember]
         AddFileInExtendedFileSizeDetectionInClient,
@@ -52,6 +50,7 @@ namespace De.DorraRo
         [EnumMember]
         UpdatePackage,
         FileAdd = FileForAdd,
+        FileAddAndExtendedFileDetection = FileForAdd,
         AddFileAsFirstTemplate = FileForAdd,
         JobFileForAdding = FileForAdd,
         AddFileWithoutSizeDetection = AddFileWithoutFileSizeDetection,

@@ -99,7 +99,7 @@ namespace De.DorraRo
         [EnumMember]
         ImageCopy = 1L << 42,
         [EnumMember]
-        ImageProFilesRename = 1L << 43,
+        ImageProFilesRename = JobFileRenaming,
         [EnumMember]
         ImprovedNest = 1L << 44,
         [EnumMember]

@@ -285,9 +285,9 @@ namespace De.Lantavo.Client.Common.Controllers
                             templateOptions.TemplateId = templateSetting.NewJobTemplateId;
                         }
 
-                        // ClientDefault as an override means no override. Any other value replaces
-                        // both the type and the id taken from the settings.
-                        if (overrideTemplateType != LantavoTemplateType.ClientDefault)
+                        // ClientDefault or None (a reset without template) as an override means no
+                        // override. Any other value replaces both the type and the id taken from the settings.
+                        if (overrideTemplateType != LantavoTemplateType.ClientDefault && overrideTemplateType != LantavoTemplateType.None)
                         {
                             templateOptions.RequestedTemplateType = overrideTemplateType;
                             templateOptions.TemplateId = overrideTemplateId;

@@ -339,8 +339,8 @@ namespace De.Lantavo.Client.Common.Controllers
     /// <param name="templateId"></param>
     public void ResetJobItem(Guid jobKey, LantavoJobTypes jobType, Guid? templateId)
     {
-      // Without a templateId the request uses template type None, not SelectedByServer as for a
-      // new job item.
+      // Without a templateId the request overrides no template type (None): the job gets the template of the
+      // client's setting for its type, not SelectedByServer as a new job item.
       LantavoTemplateType templateType = LantavoTemplateType.None;
       Guid guid = Guid.Empty;
       if (templateId != null)

@@ -168,7 +168,7 @@ namespace De.Lantavo.Tests.Client
         }
 
         [Fact]
-        public void ThePrintTabsJobWithTwoFilesIsSubmittedIntoTheServersQueueAndListedInTheMonitor()
+        public void ThePrintTabSubmitsTwoFilesIntoTheServersQueueAndTheRenameTabLoadsTheirFolder()
         {
             using (var installer = _fixture.CreateClient())
             {
@@ -196,6 +196,7 @@ namespace De.Lantavo.Tests.Client
                     var print = LantavoViewModelLocator.ClientJobCreatorViewModelStatic;
                     var submit = LantavoViewModelLocator.RibbonGroupSubmitViewModelStatic;
                     var monitor = LantavoViewModelLocator.ClientJobMonitorViewModelStatic;
+                    var rename = LantavoViewModelLocator.ClientFilesRenameCreatorViewModelStatic;
                     kernel.Get<ILantavoConnectionController>().LogOn();
                     Assert.True(SpinWait.SpinUntil(() => print.CurrentJobItem != null, TimeSpan.FromSeconds(90)), "The print tab has no job.");
                     var job = print.CurrentJobItem;
@@ -210,6 +211,14 @@ namespace De.Lantavo.Tests.Client
                     var queue = kernel.Get<ILantavoCommunicationContext>().Execute(service => service.ServiceGetJobsInQueue(LantavoJobQueue.Queue), "service.ServiceGetJobsInQueue(Queue)").ToList();
                     Assert.Contains(queue, x => x.Id == job.Id && x.JobFileSubsets.Count == 2);
                     Assert.True(SpinWait.SpinUntil(() => monitor.Jobs.Any(x => x.DisplayName == job.JobTitle), TimeSpan.FromSeconds(30)), "The monitor does not list the job.");
+
+                    // Rename: the folder the directory group's open button picks (its dialog is WinForms') is loaded into the
+                    // rename tab's job, which the tab gets from the server's file renaming template. (Renaming a file, by editing
+                    // its name, shows WPF's message boxes, which Mono lacks, so it is not run here.)
+                    rename.CurrentDirectory = folder;
+                    Assert.True(SpinWait.SpinUntil(() => rename.CurrentJobItem?.JobFiles.Count == 2 && rename.CurrentJobItem.PreparationStatus == LantavoPreparationStatuses.AllReady
+                                                         && rename.AddDirectoryCommand.CanExecute(null), TimeSpan.FromSeconds(60)), "The rename tab has not loaded the folder.");
+                    Assert.Equal(new[] { "tall.png", "wide.png" }, rename.CurrentJobItem.JobFiles.Select(x => x.OriginalFileNameOnly).OrderBy(x => x));
                 }
                 finally
                 {
