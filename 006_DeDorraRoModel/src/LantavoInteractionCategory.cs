@@ -50,6 +50,7 @@ namespace De.DorraRo
         [EnumMember]
         UpdatePackage,
         FileAdd = FileForAdd,
+        FileAddAndExtendedFileDetection = FileForAdd,
         AddFileAsFirstTemplate = FileForAdd,
         JobFileForAdding = FileForAdd,
         AddFileWithoutSizeDetection = AddFileWithoutFileSizeDetection,
