@@ -50,7 +50,6 @@ namespace De.DorraRo
         [EnumMember]
         UpdatePackage,
         FileAdd = FileForAdd,
-        FileAddAndExtendedFileDetection = FileForAdd,
         AddFileAsFirstTemplate = FileForAdd,
         JobFileForAdding = FileForAdd,
         AddFileWithoutSizeDetection = AddFileWithoutFileSizeDetection,
