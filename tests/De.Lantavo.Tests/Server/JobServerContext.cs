@@ -3,11 +3,13 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Runtime.Remoting.Messaging;
 using System.Runtime.Remoting.Proxies;
 using System.Threading;
 using De.DorraRo;
 using De.DorraRo.Model;
+using De.Lantavo.Persistence;
 using De.Lantavo.Server;
 using De.Lantavo.Server.Logic;
 using Xunit;
@@ -183,6 +185,10 @@ namespace De.Lantavo.Tests.Server
 
         public void Dispose()
         {
+            // The job storage writes a stored job in the background, into the database its (static) connection string names
+            // by then: the writes of this server are waited for, so none of its jobs lands in the next one's database.
+            var databaseWrites = (LantavoTaskExecutionHelper)typeof(LantavoJobStorage).GetField("_executorDequeueDatabaseTasks", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            databaseWrites.RunAsync().Wait(TimeSpan.FromSeconds(60));
             this.JobManager.Dispose();
             this.TemplateManager.Dispose();
             try
