@@ -85,6 +85,8 @@ namespace De.Lantavo.Tests.Client
                     // The old engine is erased and the server's requested: its package is unpacked into the engine folder, which
                     // the engine starts from.
                     Assert.True(SpinWait.SpinUntil(() => !File.Exists(oldEngineFile), TimeSpan.FromSeconds(60)));
+                    Assert.True(SpinWait.SpinUntil(() => kernel.Get<ILantavoGraphicsEngineController>().GraphicsEngineProvider != null, TimeSpan.FromSeconds(90)));
+                    Assert.True(File.Exists(Path.Combine(engineFolder, "GraphicsEngineFiles.xml")));
                     Assert.Equal(engineFolder, BelriVoFactory.GraphicsEngineFolder);
                 }
                 finally
