@@ -887,7 +887,8 @@ namespace De.Lantavo.Client.Common.Controllers
          LantavoTracer.TraceWarning("Received information about an upcoming server shutdown due to {0}.", reason);
 
          _shutdownPending = true;
-         DoLogOffSync(true);
+         // The log-off waits for its reply, which the channel's reading thread (running this callback) has to read.
+         DoLogOff(true);
          ServerShutdownPending.Raise(this, EventArgs.Empty);
       }
 

@@ -84,6 +84,28 @@ namespace De.Lantavo.Tests.Client
             }
         }
 
+        [Fact]
+        public void TheClientLogsOffWhenTheServerShutsDownForAConfirmedUpdateInstall()
+        {
+            using (var kernel = CreateKernel())
+            {
+                var connection = kernel.Get<ILantavoConnectionController>();
+                var shutdownPending = false;
+                connection.ServerShutdownPending += (sender, e) => shutdownPending = true;
+                connection.LogOn();
+                var id = Guid.NewGuid();
+                Server.ServiceCallbackRecorder.WithClient((updateClient, recorder) =>
+                {
+                    Server.ServiceCallbackRecorder.WithClient((service, _) => service.ServiceConfirmUpdateInstall(id, true));
+
+                    Assert.NotNull(recorder.WaitFor(nameof(ILantavoServiceCallback.ServiceCallbackTriggerUpdate), x => (Guid)x[0] == id));
+                    // The notice is taken at once; the log-off ends when the channel is closed (under Mono after its close timeout).
+                    Assert.True(SpinWait.SpinUntil(() => shutdownPending, TimeSpan.FromSeconds(10)));
+                    Assert.True(SpinWait.SpinUntil(() => !connection.IsLoggedOn, TimeSpan.FromSeconds(90)));
+                }, LantavoClientTypes.UpdateClient);
+            }
+        }
+
         /// <summary>
         /// The kernel as the client's start builds it (<c>App.Application_Startup</c>), with the client setting's connection
         /// going to the local server over net.tcp.
