@@ -16,6 +16,7 @@ namespace De.DorraRo.Model
         private LantavoPreparationStatuses _preparationStatus;
         private int _preparationProgress;
         private string _displayName;
+        private string _originalFileName;
 
         public LantavoJobFile()
         {
@@ -41,7 +42,11 @@ namespace De.DorraRo.Model
         }
 
         [DataMember]
-        public string OriginalFileName { get; set; }
+        public string OriginalFileName
+        {
+            get { return _originalFileName; }
+            set { this.SetProperty(ref _originalFileName, value, nameof(this.OriginalFileName)); }
+        }
 
         [DataMember]
         public string HashCode { get; set; }

@@ -245,12 +245,20 @@ namespace De.Lantavo.Tests.Client
                     Assert.True(SpinWait.SpinUntil(() => monitor.Jobs.Any(x => x.DisplayName == job.JobTitle), TimeSpan.FromSeconds(30)), "The monitor does not list the job.");
 
                     // Rename: the folder the directory group's open button picks (its dialog is WinForms') is loaded into the
-                    // rename tab's job, which the tab gets from the server's file renaming template. (Renaming a file, by editing
-                    // its name, shows WPF's message boxes, which Mono lacks, so it is not run here.)
+                    // rename tab's job, which the tab gets from the server's file renaming template; each file, selected in the
+                    // tab's list, is renamed on disk by editing its name there.
                     rename.CurrentDirectory = folder;
                     Assert.True(SpinWait.SpinUntil(() => rename.CurrentJobItem?.JobFiles.Count == 2 && rename.CurrentJobItem.PreparationStatus == LantavoPreparationStatuses.AllReady
                                                          && rename.AddDirectoryCommand.CanExecute(null), TimeSpan.FromSeconds(60)), "The rename tab has not loaded the folder.");
                     Assert.Equal(new[] { "tall.png", "wide.png" }, rename.CurrentJobItem.JobFiles.Select(x => x.OriginalFileNameOnly).OrderBy(x => x));
+                    foreach (var jobFile in rename.CurrentJobItem.JobFiles.ToList())
+                    {
+                        rename.SelectedItems.Clear();
+                        rename.SelectedItems.Add(jobFile);
+                        Assert.True(SpinWait.SpinUntil(() => rename.CurrentJobFile == jobFile, TimeSpan.FromSeconds(10)), "The rename tab has not selected the file.");
+                        jobFile.OriginalFileName = Path.Combine(folder, "renamed-" + jobFile.OriginalFileNameOnly);
+                    }
+                    Assert.Equal(new[] { "renamed-tall.png", "renamed-wide.png" }, Directory.GetFiles(folder).Select(Path.GetFileName).OrderBy(x => x));
                 }
                 finally
                 {

@@ -1,0 +1,17 @@
+// Stand-in for WPF's PresentationFramework under Mono, written from the message boxes of the rename view model.
+namespace System.Windows
+{
+    /// <summary>
+    /// A message box; under Mono nothing is shown and nobody answers.
+    /// </summary>
+    public static class MessageBox
+    {
+        /// <summary>
+        /// Shows nothing and gives <see cref="MessageBoxResult.None"/>.
+        /// </summary>
+        public static MessageBoxResult Show(string messageBoxText, string caption, MessageBoxButton button)
+        {
+            return MessageBoxResult.None;
+        }
+    }
+}
