@@ -101,24 +101,9 @@ namespace De.Lantavo.Tests.Client
                 bitmap.Save(file, ImageFormat.Png);
             }
 
-            // The printer of the server's default templates, installed by another client.
-            using (var installer = _fixture.CreateClient())
-            {
-                installer.Connection.LogOn();
-                var printer = installer.Context.Execute(service => service.ServiceGetAvailablePrinterInfos(), "service.ServiceGetAvailablePrinterInfos()").Single().ToInstalledPrinter();
-                installer.Context.Execute(service => service.ServiceAddInstalledPrinter(printer), "service.ServiceAddInstalledPrinter(printer)");
-            }
-
-            // The rich client's setting, as the program loads it, with its connection to the running server.
-            var staticData = new LantavoClientSettingStaticData(LantavoClientTypes.RichClient, Environment.SpecialFolder.LocalApplicationData, "LantavoClientTests", "kernel.dat",
-                false, null, connection =>
-                {
-                    connection.ClientConnectionType = LantavoClientConnectionType.NetTcp;
-                    connection.ServerHost = "localhost";
-                    connection.ServerPort = 9888;
-                });
-            LantavoClientSetting.DetermineBasicData(new AppSettingsReader(), staticData);
-            var setting = LantavoClientSetting.CreateFromDefault<LantavoImageProClientSetting>(staticData);
+            // The printer of the server's default templates, installed by another client; the rich client's setting, as the
+            // program loads it, with its connection to the running server.
+            var setting = InstallPrinterAndLoadSetting("kernel.dat");
             using (var kernel = new StandardKernel(new LantavoClientNinjectModule(false), new LantavoRichClientNinjectModule(setting)))
             {
                 LantavoViewModelLocator.Kernel = kernel;
@@ -202,21 +187,7 @@ namespace De.Lantavo.Tests.Client
         [Fact]
         public void ThePrintTabSubmitsTwoFilesIntoTheServersQueueAndTheRenameTabLoadsTheirFolder()
         {
-            using (var installer = _fixture.CreateClient())
-            {
-                installer.Connection.LogOn();
-                var printer = installer.Context.Execute(service => service.ServiceGetAvailablePrinterInfos(), "service.ServiceGetAvailablePrinterInfos()").Single().ToInstalledPrinter();
-                installer.Context.Execute(service => service.ServiceAddInstalledPrinter(printer), "service.ServiceAddInstalledPrinter(printer)");
-            }
-            var staticData = new LantavoClientSettingStaticData(LantavoClientTypes.RichClient, Environment.SpecialFolder.LocalApplicationData, "LantavoClientTests", "print.dat",
-                false, null, connection =>
-                {
-                    connection.ClientConnectionType = LantavoClientConnectionType.NetTcp;
-                    connection.ServerHost = "localhost";
-                    connection.ServerPort = 9888;
-                });
-            LantavoClientSetting.DetermineBasicData(new AppSettingsReader(), staticData);
-            var setting = LantavoClientSetting.CreateFromDefault<LantavoImageProClientSetting>(staticData);
+            var setting = InstallPrinterAndLoadSetting("print.dat");
             var folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "lantavo-print-" + Guid.NewGuid().ToString("N"))).FullName;
             var files = new[] { CreatePng(folder, "wide.png", 600, 300), CreatePng(folder, "tall.png", 300, 600) };
             using (var kernel = new StandardKernel(new LantavoClientNinjectModule(false), new LantavoRichClientNinjectModule(setting)))
@@ -266,6 +237,29 @@ namespace De.Lantavo.Tests.Client
                     Directory.Delete(folder, true);
                 }
             }
+        }
+
+        /// <summary>
+        /// Has another client install the printer of the server's default templates, and loads the rich client's setting
+        /// (from <paramref name="fileName"/>) as the program does, with its connection to the running server.
+        /// </summary>
+        private LantavoImageProClientSetting InstallPrinterAndLoadSetting(string fileName)
+        {
+            using (var installer = _fixture.CreateClient())
+            {
+                installer.Connection.LogOn();
+                var printer = installer.Context.Execute(service => service.ServiceGetAvailablePrinterInfos(), "service.ServiceGetAvailablePrinterInfos()").Single().ToInstalledPrinter();
+                installer.Context.Execute(service => service.ServiceAddInstalledPrinter(printer), "service.ServiceAddInstalledPrinter(printer)");
+            }
+            var staticData = new LantavoClientSettingStaticData(LantavoClientTypes.RichClient, Environment.SpecialFolder.LocalApplicationData, "LantavoClientTests", fileName,
+                false, null, connection =>
+                {
+                    connection.ClientConnectionType = LantavoClientConnectionType.NetTcp;
+                    connection.ServerHost = "localhost";
+                    connection.ServerPort = 9888;
+                });
+            LantavoClientSetting.DetermineBasicData(new AppSettingsReader(), staticData);
+            return LantavoClientSetting.CreateFromDefault<LantavoImageProClientSetting>(staticData);
         }
 
         private static string CreatePng(string folder, string name, int width, int height)

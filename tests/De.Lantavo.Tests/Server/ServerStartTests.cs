@@ -27,21 +27,10 @@ namespace De.Lantavo.Tests.Server
         [Fact]
         public void ClientLogsOnGetsTheVersionClaimAndLogsOff()
         {
-            RunningServerCollection.WaitForFreePort();
             var dataDirectory = Path.Combine(Path.GetTempPath(), "lantavo-server-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(dataDirectory);
-            var configurationFile = Path.Combine(dataDirectory, "server.config");
-            File.WriteAllText(configurationFile,
-                "<?xml version=\"1.0\" encoding=\"utf-8\"?><configuration><appSettings>" +
-                "<add key=\"ServerDataDirectory\" value=\"" + Path.Combine(dataDirectory, "Data") + "\" />" +
-                "<add key=\"UseTransportSecurity\" value=\"False\" />" +
-                "</appSettings></configuration>");
-            var serverDomain = AppDomain.CreateDomain("LantavoServer", null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory, ConfigurationFile = configurationFile });
-            var server = (ClientServerFixture.ServerRunner)serverDomain.CreateInstanceAndUnwrap(typeof(ClientServerFixture.ServerRunner).Assembly.FullName, typeof(ClientServerFixture.ServerRunner).FullName);
+            var server = StartServer(dataDirectory);
             try
             {
-                server.Start();
-
                 var printService = new DuplexChannelFactory<ILantavoService>(new InstanceContext(new LantavoStandardServiceCallback()), Binding, new EndpointAddress(Address));
                 var client = new DuplexChannelFactory<ILantavoService>(new InstanceContext(new LantavoStandardServiceCallback()), Binding, new EndpointAddress(Address));
                 try
