@@ -34,12 +34,13 @@ namespace De.DorraRo.Model
         }
 
         /// <summary>
-        /// A file with the settings and structure of the template's file, new ids and no file yet.
+        /// A file with the settings of the template's file, new ids and no file yet (its pages come with its detection).
         /// </summary>
         public static LantavoJobFile CreateJobFileStructure(LantavoJobFile templateJobFile)
         {
             if (templateJobFile == null) throw new ArgumentNullException(nameof(templateJobFile));
             var jobFile = CloneWithoutJob(templateJobFile);
+            jobFile.JobPages.Clear();
             jobFile.FileDetail = null;
             jobFile.OriginalFileName = null;
             jobFile.HashCode = null;
@@ -55,7 +56,6 @@ namespace De.DorraRo.Model
         {
             var jobFile = CreateJobFileStructure(templateJobFile);
             var templatePage = templateJobFile.JobPages.FirstOrDefault();
-            jobFile.JobPages.Clear();
             jobFile.FileDetail = fileDetail;
             jobFile.OriginalFileName = filePath;
             jobFile.HashCode = fileDetail?.HashCode;
@@ -98,7 +98,8 @@ namespace De.DorraRo.Model
         }
 
         /// <summary>
-        /// Takes over the job-wide settings of the template's job (not its files or type).
+        /// Takes over the job-wide settings of the template's job (not its files or type), and gives each file the job
+        /// already has (a working template's file) a copy of the scan of the template's file at its place.
         /// </summary>
         public static void FillJobItemFromJobTemplate(this LantavoJobItem jobItem, LantavoJobItem templateJobItem)
         {
@@ -116,6 +117,11 @@ namespace De.DorraRo.Model
             if (templateJobItem.AccountingSetting != null)
             {
                 jobItem.AccountingSetting.CopyContentFrom(templateJobItem.AccountingSetting);
+            }
+            foreach (var pair in jobItem.JobFiles.Zip(templateJobItem.JobFiles, Tuple.Create).Where(x => x.Item2.ScanSetting != null))
+            {
+                pair.Item1.ScanSetting = LantavoDataContractCloner.Clone(pair.Item2.ScanSetting);
+                pair.Item1.ScanSetting.Id = LantavoIdGenerator.NewId64();
             }
         }
 

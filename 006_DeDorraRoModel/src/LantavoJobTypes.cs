@@ -103,7 +103,7 @@ namespace De.DorraRo
         [EnumMember]
         ImprovedNest = 1L << 44,
         [EnumMember]
-        IpScanJob = 1L << 45,
+        IpScanJob = Scan,
         [EnumMember]
         JLRP134 = 1L << 46,
         [EnumMember]

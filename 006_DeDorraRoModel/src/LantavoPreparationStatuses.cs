@@ -30,6 +30,6 @@ namespace De.DorraRo.Model
         NotPrepared,
         [EnumMember]
         AllReady,
-        Success = Finished,
+        Success = DataAcknowledged,
     }
 }

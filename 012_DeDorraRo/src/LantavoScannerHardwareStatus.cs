@@ -37,7 +37,7 @@ namespace De.DorraRo
         NotInWorkableState = 8,
 
         [EnumMember]
-        Ok = 9,
+        Ok = Ready,
 
         [EnumMember]
         PaperJam = 10,

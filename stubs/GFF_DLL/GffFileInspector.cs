@@ -12,7 +12,7 @@ namespace Gff
     using System.Text.RegularExpressions;
 
     /// <summary>
-    /// Size detection: pages of raster (System.Drawing), PDF (/MediaBox) and PostScript (%%BoundingBox) files.
+    /// Size detection: pages of raster (System.Drawing, and this engine's own PGF scans), PDF (/MediaBox) and PostScript (%%BoundingBox) files.
     /// </summary>
     internal static class GffFileInspector
     {
@@ -120,7 +120,7 @@ namespace Gff
         private static List<GffPageInfo> Raster(string fileName, bool extended, bool detectColor)
         {
             var result = new List<GffPageInfo>();
-            using (var image = Image.FromFile(fileName))
+            using (var image = GffImaging.IsPgf(fileName) ? GffImaging.ReadPgf(fileName) : Image.FromFile(fileName))
             {
                 int frames = image.FrameDimensionsList.Contains(FrameDimension.Page.Guid) ? image.GetFrameCount(FrameDimension.Page) : 1;
                 for (int index = 0; index < frames; index++)

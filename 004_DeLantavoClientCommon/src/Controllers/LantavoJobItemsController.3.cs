@@ -276,9 +276,9 @@ namespace De.Lantavo.Client.Common.Controllers
                         else
                         {
                             templateOptions.RequestedTemplateType = templateSetting.NewJobTemplateType;
-                            // ClientDefault from the settings is never sent; it falls back to
-                            // DeviceDefault.
-                            if (templateOptions.RequestedTemplateType == LantavoTemplateType.ClientDefault)
+                            // ClientDefault and RemoteOrLocal (the server's template for a client that
+                            // is online) from the settings are never sent; they fall back to DeviceDefault.
+                            if (templateOptions.RequestedTemplateType == LantavoTemplateType.ClientDefault || templateOptions.RequestedTemplateType == LantavoTemplateType.RemoteOrLocal)
                             {
                                 templateOptions.RequestedTemplateType = LantavoTemplateType.DeviceDefault;
                             }

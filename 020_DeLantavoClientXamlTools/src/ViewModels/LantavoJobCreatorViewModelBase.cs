@@ -31,7 +31,7 @@ namespace De.Lantavo.Client.XamlTools.ViewModels
             this.Providers = providers;
             this.SelectedItemsHolder = LantavoSelectedItemsHolder.Current;
             this.SelectedItemsHolder.SelectedItemsChanged += this.SelectedItemsHolder_SelectedItemsChanged;
-            this.ResetJobCommand = new RelayCommand(() => this.ResetJob(), () => this.ResetJobEnabled);
+            this.ResetJobCommand = new RelayCommand(() => this.DoResetJob(), () => this.ResetJobEnabled);
         }
 
         /// <summary>
@@ -216,15 +216,15 @@ namespace De.Lantavo.Client.XamlTools.ViewModels
         protected virtual void ResetJob(bool resetToDefault = false)
         {
             this.JobItemsController.ResetJobItem(this.JobKey, this.JobType, null);
-            this.DoResetJob();
+            this.UpdateResetJobEnabled();
         }
 
         /// <summary>
-        /// Called after the job was reset.
+        /// Resets the job on the reset command (a view model may ask the user first).
         /// </summary>
         protected virtual void DoResetJob()
         {
-            this.UpdateResetJobEnabled();
+            this.ResetJob();
         }
 
         /// <summary>

@@ -239,9 +239,66 @@ namespace De.Lantavo.Tests.Client
             }
         }
 
+        [Fact]
+        public void TheScanTabScansWithAPreviewAndTheCopyTabSubmitsItsScannedPage()
+        {
+            var folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "lantavo-scan-" + Guid.NewGuid().ToString("N"))).FullName;
+            var setting = ScanControllerTests.WriteScannerInto(InstallPrinterAndLoadSetting("scan.dat"), folder);
+            using (var kernel = new StandardKernel(new LantavoClientNinjectModule(false), new LantavoRichClientNinjectModule(setting)))
+            {
+                LantavoViewModelLocator.Kernel = kernel;
+                try
+                {
+                    kernel.Get<ILantavoPreviewProvider>();
+                    var ui = LantavoViewModelLocator.ImageProUiViewModelStatic;
+                    var scan = LantavoViewModelLocator.ScanViewModelStatic;
+                    var copy = LantavoViewModelLocator.CopyViewModelStatic;
+                    kernel.Get<ILantavoConnectionController>().LogOn();
+                    Assert.True(SpinWait.SpinUntil(() => kernel.Get<ILantavoGraphicsEngineController>().GraphicsEngineProvider != null, TimeSpan.FromSeconds(90)));
+
+                    // The scan tab, chosen in the main window's tabs (auto start off, so that only its scan button scans): the
+                    // scan runs through the local scan core with its preview shown meanwhile, the scanned page goes into the
+                    // tab's job, which goes to the local scan queue and is stored in the folder the file settings group picks.
+                    scan.IsAutoStartActive = false;
+                    copy.IsAutoStartActive = false;
+                    ui.IsPrintTabVisible = false;
+                    ui.IsScanTabVisible = true;
+                    var previewWhileScanning = false;
+                    scan.PropertyChanged += (sender, e) => previewWhileScanning |= e.PropertyName == "ImageSource" && scan.ScanInProgress;
+                    Assert.True(SpinWait.SpinUntil(() => scan.DoScanCommand.CanExecute(null), TimeSpan.FromSeconds(90)), "The scan tab cannot scan.");
+                    var scanJob = scan.CurrentJobItem;
+                    var scans = Directory.CreateDirectory(Path.Combine(folder, "scans")).FullName;
+                    scan.WorkingFileTemplate.ScanSetting.FileDestinationFolder = scans;
+                    scan.DoScanCommand.Execute(null);
+                    Assert.True(SpinWait.SpinUntil(() => scanJob.JobFiles.Count == 1 && !scan.ScanJobInProgress, TimeSpan.FromSeconds(90)), "The scan tab's job has no scanned page.");
+                    Assert.True(previewWhileScanning);
+                    Assert.True(SpinWait.SpinUntil(() => File.Exists(Path.Combine(scans, "scan000.tif")), TimeSpan.FromSeconds(60)), "The scan is not stored.");
+
+                    // The copy tab: a scanned page in two sets, submitted by the copy group's button into the server's queue.
+                    ui.IsScanTabVisible = false;
+                    ui.IsCopyTabVisible = true;
+                    Assert.True(SpinWait.SpinUntil(() => copy.DoScanCommand.CanExecute(null), TimeSpan.FromSeconds(90)), "The copy tab cannot scan.");
+                    var copyJob = copy.CurrentJobItem;
+                    copy.WorkingFileTemplate.ScanSetting.FileDestinationFolder = scans;
+                    copyJob.SetCount = 2;
+                    copy.DoScanCommand.Execute(null);
+                    Assert.True(SpinWait.SpinUntil(() => copy.SubmitJobItemCommand.CanExecute(null), TimeSpan.FromSeconds(90)), "The copy job is not submittable.");
+                    copy.SubmitJobItemCommand.Execute(null);
+                    var context = kernel.Get<ILantavoCommunicationContext>();
+                    Assert.True(SpinWait.SpinUntil(() => context.Execute(service => service.ServiceGetJobsInQueue(LantavoJobQueue.Queue), "service.ServiceGetJobsInQueue(Queue)")
+                        .Any(x => x.Id == copyJob.Id), TimeSpan.FromSeconds(60)), "The copy job is not in the server's queue.");
+                }
+                finally
+                {
+                    LantavoViewModelLocator.Kernel = null;
+                    Directory.Delete(folder, true);
+                }
+            }
+        }
+
         /// <summary>
         /// Has another client install the printer of the server's default templates, and loads the rich client's setting
-        /// (from <paramref name="fileName"/>) as the program does, with its connection to the running server.
+        /// (from <paramref name="fileName"/>) as the program does, with the program's connection setting pointed at the running server.
         /// </summary>
         private LantavoImageProClientSetting InstallPrinterAndLoadSetting(string fileName)
         {
@@ -254,6 +311,7 @@ namespace De.Lantavo.Tests.Client
             var staticData = new LantavoClientSettingStaticData(LantavoClientTypes.RichClient, Environment.SpecialFolder.LocalApplicationData, "LantavoClientTests", fileName,
                 false, null, connection =>
                 {
+                    new LantavoImageProClientSetting().GetExternalInitializationData().AdjustConnectionSetting(connection);
                     connection.ClientConnectionType = LantavoClientConnectionType.NetTcp;
                     connection.ServerHost = "localhost";
                     connection.ServerPort = 9888;

@@ -32,16 +32,7 @@ namespace De.Lantavo.Tests.Client
             Directory.CreateDirectory(folder);
             LantavoClientSetting.DetermineBasicData(new AppSettingsReader(), staticData);
 
-            // The scanner the client finds in its static scanner folder and keeps as its active one.
-            var scanner = new LantavoScannerInfo { ScannerIndex = 1, MaximumSize = new LantavoSizeTuple { X = 914, Y = 10000 }, Resolution = new LantavoScannerResolution(),
-                ScannerSpeedSlow = new LantavoAvailableProperty() };
-            scanner.ScannerDescription.DisplayName = "Scanner";
-            scanner.Resolution.Resolutions.Add(new LantavoScannerResolutionTuple(200, 200));
-            using (var stream = File.Create(Path.Combine(folder, "scanner.xml")))
-            {
-                new XmlSerializer(typeof(LantavoScannerInfo)).Serialize(stream, scanner);
-            }
-            var clientSetting = new LantavoImageProClientSetting { StaticScannerDirectory = folder, ActiveScannerId = 1 };
+            var clientSetting = WriteScannerInto(new LantavoImageProClientSetting(), folder);
 
             using (var kernel = new StandardKernel(new LantavoRichClientNinjectModule(clientSetting)))
             {
@@ -85,6 +76,24 @@ namespace De.Lantavo.Tests.Client
                 }
             }
             Directory.Delete(folder, true);
+        }
+
+        /// <summary>
+        /// Writes the scanner the client finds in its static scanner <paramref name="folder"/> and makes it the active one of <paramref name="setting"/>.
+        /// </summary>
+        internal static LantavoImageProClientSetting WriteScannerInto(LantavoImageProClientSetting setting, string folder)
+        {
+            var scanner = new LantavoScannerInfo { ScannerIndex = 1, MaximumSize = new LantavoSizeTuple { X = 914, Y = 10000 }, Resolution = new LantavoScannerResolution(),
+                ScannerSpeedSlow = new LantavoAvailableProperty() };
+            scanner.ScannerDescription.DisplayName = "Scanner";
+            scanner.Resolution.Resolutions.Add(new LantavoScannerResolutionTuple(200, 200));
+            using (var stream = File.Create(Path.Combine(folder, "scanner.xml")))
+            {
+                new XmlSerializer(typeof(LantavoScannerInfo)).Serialize(stream, scanner);
+            }
+            setting.StaticScannerDirectory = folder;
+            setting.ActiveScannerId = 1;
+            return setting;
         }
     }
 }
