@@ -20,7 +20,8 @@ namespace De.Lantavo.Tests.Client
     /// The WPF client's kernel, built as the program's start builds it: the view models its views take from the locator
     /// are joined to the client library's controllers.
     /// </summary>
-    /// <remarks>With the running server's tests, apart from all other tests (others set the locator's kernel too).</remarks>
+    /// <remarks>With the running server's tests, apart from all other tests (others set the locator's kernel too). A client that
+    /// logged on logs off at the end, as the program's exit does, so that it holds no session of the next server.</remarks>
     [Collection(RunningServerCollection.Name)]
     public class ClientKernelTests : IClassFixture<ClientServerFixture>
     {
@@ -173,6 +174,7 @@ namespace De.Lantavo.Tests.Client
                     // Preferences: the client setting and the scanner administration.
                     Assert.Same(setting, preferences.ClientSettingController.ClientSetting);
                     Assert.NotEmpty(scannerAdministration.AvailableScanners);
+                    kernel.Get<ILantavoConnectionController>().LogOff();
                 }
                 finally
                 {
@@ -230,6 +232,7 @@ namespace De.Lantavo.Tests.Client
                         jobFile.OriginalFileName = Path.Combine(folder, "renamed-" + jobFile.OriginalFileNameOnly);
                     }
                     Assert.Equal(new[] { "renamed-tall.png", "renamed-wide.png" }, Directory.GetFiles(folder).Select(Path.GetFileName).OrderBy(x => x));
+                    kernel.Get<ILantavoConnectionController>().LogOff();
                 }
                 finally
                 {
@@ -255,6 +258,13 @@ namespace De.Lantavo.Tests.Client
                     var copy = LantavoViewModelLocator.CopyViewModelStatic;
                     kernel.Get<ILantavoConnectionController>().LogOn();
                     Assert.True(SpinWait.SpinUntil(() => kernel.Get<ILantavoGraphicsEngineController>().GraphicsEngineProvider != null, TimeSpan.FromSeconds(90)));
+
+                    // A user signs in (the scan and copy tabs scan for a signed-in user).
+                    var userAccounting = kernel.Get<LantavoUserAccountingController>();
+                    Assert.True(SpinWait.SpinUntil(() => userAccounting.IsInitialized, TimeSpan.FromSeconds(60)));
+                    var administrator = userAccounting.AvailableRoles.Single(x => x.DisplayName == "Administrator");
+                    userAccounting.SaveOrDeleteUsers(new[] { new LantavoUser { DisplayName = "Scan user", Password = "sc4n", Roles = { administrator } } }, null, false);
+                    Assert.NotNull(userAccounting.AuthenticateUser(new LantavoCredential { Identifier = "Scan user", Password = "sc4n" }));
 
                     // The scan tab, chosen in the main window's tabs (auto start off, so that only its scan button scans): the
                     // scan runs through the local scan core with its preview shown meanwhile, the scanned page goes into the
@@ -287,6 +297,7 @@ namespace De.Lantavo.Tests.Client
                     var context = kernel.Get<ILantavoCommunicationContext>();
                     Assert.True(SpinWait.SpinUntil(() => context.Execute(service => service.ServiceGetJobsInQueue(LantavoJobQueue.Queue), "service.ServiceGetJobsInQueue(Queue)")
                         .Any(x => x.Id == copyJob.Id), TimeSpan.FromSeconds(60)), "The copy job is not in the server's queue.");
+                    kernel.Get<ILantavoConnectionController>().LogOff();
                 }
                 finally
                 {
