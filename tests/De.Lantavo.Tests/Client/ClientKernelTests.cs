@@ -262,8 +262,7 @@ namespace De.Lantavo.Tests.Client
                     // A user signs in (the scan and copy tabs scan for a signed-in user).
                     var userAccounting = kernel.Get<LantavoUserAccountingController>();
                     Assert.True(SpinWait.SpinUntil(() => userAccounting.IsInitialized, TimeSpan.FromSeconds(60)));
-                    var administrator = userAccounting.AvailableRoles.Single(x => x.DisplayName == "Administrator");
-                    userAccounting.SaveOrDeleteUsers(new[] { new LantavoUser { DisplayName = "Scan user", Password = "sc4n", Roles = { administrator } } }, null, false);
+                    JobItemsControllerTests.SaveUser(userAccounting, "Scan user", "sc4n");
                     Assert.NotNull(userAccounting.AuthenticateUser(new LantavoCredential { Identifier = "Scan user", Password = "sc4n" }));
 
                     // The scan tab, chosen in the main window's tabs (auto start off, so that only its scan button scans): the

@@ -165,7 +165,7 @@ namespace De.Lantavo.Tests.Client
             return file;
         }
 
-        private static void SaveUser(LantavoUserAccountingController userAccounting, string name, string password)
+        internal static void SaveUser(LantavoUserAccountingController userAccounting, string name, string password)
         {
             var administrator = userAccounting.AvailableRoles.Single(x => x.DisplayName == "Administrator");
             userAccounting.SaveOrDeleteUsers(new[] { new LantavoUser { DisplayName = name, Password = password, Roles = { administrator } } }, null, false);
