@@ -21,6 +21,14 @@ namespace De.Lantavo.Client.Common
 
     public static string ServerStatus_ServerNewer_Format => Get(nameof(ServerStatus_ServerNewer_Format), "Disconnected: the server (V {0}) is newer than the client.");
 
+    /// <summary>
+    /// The text of the name in the tuple (a status text of the connection controller), formatted with its values.
+    /// </summary>
+    public static string Format(System.Tuple<string, object[]> nameAndValues)
+    {
+      return nameAndValues == null ? null : string.Format((string)typeof(LocalizedTexts).GetProperty(nameAndValues.Item1).GetValue(null), nameAndValues.Item2 ?? new object[0]);
+    }
+
     private static string Get(string key, string fallback)
     {
       return LantavoLocalization.GetLocalizedObject(null, key, fallback) as string ?? fallback;

@@ -327,7 +327,7 @@ namespace De.Lantavo.Server
             LantavoSessionInfo session;
             if (TryGetCurrentSessionInfo(out session, nameof(ServiceInitiateFileInteraction)))
             {
-                _fileRoutingManager.HandleInitiateFileInteraction(new LantavoFileInteractionCard(session.ClientId, interactionId, customId, interactionCategory, fileInfoBasic, fileDetectionOption.DetectColor, fileDetectionOption.TemplateId));
+                _fileRoutingManager.HandleInitiateFileInteraction(new LantavoFileInteractionCard(session.ClientId, interactionId, customId, interactionCategory, fileInfoBasic, fileDetectionOption?.DetectColor ?? false, fileDetectionOption?.TemplateId));
             }
         }
 

@@ -256,7 +256,7 @@ namespace De.DorraRo.Model
             if (string.IsNullOrWhiteSpace(this.JobTitle))
             {
                 var firstFile = this.JobFiles.OrderBy(x => x.FileIndex).FirstOrDefault();
-                this.JobTitle = firstFile == null ? this.JobTitle : System.IO.Path.GetFileName(firstFile.DisplayName ?? firstFile.OriginalFileName ?? string.Empty);
+                this.JobTitle = firstFile == null ? this.JobTitle : System.IO.Path.GetFileName(new[] { firstFile.DisplayName, firstFile.OriginalFileName }.FirstOrDefault(x => !string.IsNullOrEmpty(x)) ?? string.Empty);
             }
         }
 

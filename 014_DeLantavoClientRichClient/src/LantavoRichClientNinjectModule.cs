@@ -11,6 +11,7 @@ using De.Lantavo.Client.XamlTools;
 using De.Lantavo.Client.XamlTools.ViewModels;
 using De.Lantavo.GraphicsEngine;
 using De.Lantavo.ScanService;
+using System;
 using System.Windows.Media.Imaging;
 using Ninject;
 using Ninject.Modules;
@@ -165,9 +166,14 @@ namespace De.Lantavo.Client.RichClient
             {
                 // The file format output preset controller makes itself the providers' preset provider, which the view model reads.
                 c.Kernel.Get<ILantavoFileFormatOutputPresetController>();
-                return new LantavoRibbonGroupFileSettingViewModel(c.Kernel.Get<ILantavoJobItemsController>(), c.Kernel.Get<ILantavoUserAccountingController>(),
+                // The group stands on the print and the scan tab: it works on the scan tab's job while that tab is the working tab.
+                var ui = c.Kernel.Get<LantavoImageProUiViewModel>();
+                Func<Guid> workingJobKey = () => ui.IsScanTabVisible ? c.Kernel.Get<LantavoScanViewModel>().JobKey : c.Kernel.Get<LantavoClientJobCreatorViewModel>().JobKey;
+                var fileSetting = new LantavoRibbonGroupFileSettingViewModel(c.Kernel.Get<ILantavoJobItemsController>(), c.Kernel.Get<ILantavoUserAccountingController>(),
                     c.Kernel.Get<ILantavoListEntryProvider<LantavoFilenameMacro>>(), c.Kernel.Get<ILantavoProviders>(), c.Kernel.Get<ILantavoFeatureManager>())
-                    { JobKey = c.Kernel.Get<LantavoClientJobCreatorViewModel>().JobKey };
+                    { JobKey = workingJobKey() };
+                ui.PropertyChanged += (sender, e) => fileSetting.JobKey = workingJobKey();
+                return fileSetting;
             }).InSingletonScope();
             Bind<LantavoRibbonGroupAccountingViewModel>().ToMethod(c => new LantavoRibbonGroupAccountingViewModel(c.Kernel.Get<ILantavoUserAccountingController>(),
                 c.Kernel.Get<ILantavoConnectionController>(), c.Kernel.Get<ILantavoJobItemsController>(), c.Kernel.Get<ILantavoProviders>())

@@ -91,7 +91,7 @@ namespace De.Lantavo.Client.Common.Controllers
         bool SubmitJobItem(Guid jobKey, LantavoSubmissionMode submissionMode, Guid authenticationToken);
 
         /// <summary>
-        /// Uploads the files into the job; gives the number of files excluded by their extension.
+        /// Uploads the files into the job; gives the number of files added after the extension filter.
         /// </summary>
         Task<int> TriggerAddFilesToJobItemAsync(Guid jobKey, LantavoJobTypes jobType, IEnumerable<ILantavoFileInfoBasic> fileInfos, LantavoJobPage neighborJobPage = null,
                                                 bool? ignoreFileExtensionCheckOption = null);

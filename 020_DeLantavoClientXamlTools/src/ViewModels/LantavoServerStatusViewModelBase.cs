@@ -19,7 +19,19 @@ namespace De.Lantavo.Client.XamlTools.ViewModels
             this.ConnectionController = connectionController;
             this.JobItemsController = jobItemsController;
             this.FileTransferController = fileTransferController;
+            connectionController.PropertyChanged += (sender, e) =>
+            {
+                if (e.PropertyName == nameof(ILantavoConnectionController.ServerStatusTextTuple))
+                {
+                    RaisePropertyChanged(nameof(ServerStatusText));
+                }
+            };
         }
+
+        /// <summary>
+        /// Gets the connection controller's server status as text.
+        /// </summary>
+        public string ServerStatusText => LocalizedTexts.Format(ConnectionController.ServerStatusTextTuple);
 
         /// <summary>
         /// Gets the connection controller.

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Configuration;
 using System.Drawing;
 using System.Drawing.Imaging;
@@ -7,6 +8,7 @@ using System.Linq;
 using System.Threading;
 using De.DorraRo;
 using De.DorraRo.Model;
+using De.DorraRo.PresetImportExport;
 using De.Lantavo.Client.Common;
 using De.Lantavo.Client.Common.Controllers;
 using De.Lantavo.Client.RichClient;
@@ -149,7 +151,7 @@ namespace De.Lantavo.Tests.Client
 
                     // Status panes: the server's status, the scanner's, the roll preview of the host printer, the print tab's job.
                     Assert.True(serverStatus.ConnectionController.IsLoggedOn);
-                    Assert.True(SpinWait.SpinUntil(() => serverStatus.ConnectionController.ServerStatusTextTuple != null, TimeSpan.FromSeconds(30)));
+                    Assert.True(SpinWait.SpinUntil(() => serverStatus.ServerStatusText?.StartsWith("Connected: ") == true, TimeSpan.FromSeconds(30)), serverStatus.ServerStatusText);
                     Assert.NotEqual(ConnectionStatus.Connected, scannerStatus.ScannerConnectionStatus);
                     Assert.Same(LantavoViewModelLocator.HostPrinterViewModelStatic, rollPreview.HostPrinterViewModel);
                     Assert.Same(job, information.CurrentJobItem);
@@ -215,7 +217,7 @@ namespace De.Lantavo.Tests.Client
 
                     var queue = kernel.Get<ILantavoCommunicationContext>().Execute(service => service.ServiceGetJobsInQueue(LantavoJobQueue.Queue), "service.ServiceGetJobsInQueue(Queue)").ToList();
                     Assert.Contains(queue, x => x.Id == job.Id && x.JobFileSubsets.Count == 2);
-                    Assert.True(SpinWait.SpinUntil(() => monitor.Jobs.Any(x => x.DisplayName == job.JobTitle), TimeSpan.FromSeconds(30)), "The monitor does not list the job.");
+                    Assert.True(SpinWait.SpinUntil(() => monitor.Jobs.Any(x => x.DisplayName == job.JobFiles.OrderBy(f => f.FileIndex).First().OriginalFileNameOnly), TimeSpan.FromSeconds(30)), "The monitor does not list the job.");
 
                     // Rename: the folder the directory group's open button picks (its dialog is WinForms') is loaded into the
                     // rename tab's job, which the tab gets from the server's file renaming template; each file, selected in the
@@ -256,6 +258,7 @@ namespace De.Lantavo.Tests.Client
                     var ui = LantavoViewModelLocator.ImageProUiViewModelStatic;
                     var scan = LantavoViewModelLocator.ScanViewModelStatic;
                     var copy = LantavoViewModelLocator.CopyViewModelStatic;
+                    var fileSetting = LantavoViewModelLocator.RibbonGroupFileSettingViewModelStatic;
                     kernel.Get<ILantavoConnectionController>().LogOn();
                     Assert.True(SpinWait.SpinUntil(() => kernel.Get<ILantavoGraphicsEngineController>().GraphicsEngineProvider != null, TimeSpan.FromSeconds(90)));
 
@@ -267,7 +270,8 @@ namespace De.Lantavo.Tests.Client
 
                     // The scan tab, chosen in the main window's tabs (auto start off, so that only its scan button scans): the
                     // scan runs through the local scan core with its preview shown meanwhile, the scanned page goes into the
-                    // tab's job, which goes to the local scan queue and is stored in the folder the file settings group picks.
+                    // tab's job, which goes to the local scan queue and is stored in the folder and file type the file settings
+                    // group picks.
                     scan.IsAutoStartActive = false;
                     copy.IsAutoStartActive = false;
                     ui.IsPrintTabVisible = false;
@@ -277,11 +281,11 @@ namespace De.Lantavo.Tests.Client
                     Assert.True(SpinWait.SpinUntil(() => scan.DoScanCommand.CanExecute(null), TimeSpan.FromSeconds(90)), "The scan tab cannot scan.");
                     var scanJob = scan.CurrentJobItem;
                     var scans = Directory.CreateDirectory(Path.Combine(folder, "scans")).FullName;
-                    scan.WorkingFileTemplate.ScanSetting.FileDestinationFolder = scans;
+                    fileSetting.ScanSetting.FileDestinationFolder = scans;
                     scan.DoScanCommand.Execute(null);
                     Assert.True(SpinWait.SpinUntil(() => scanJob.JobFiles.Count == 1 && !scan.ScanJobInProgress, TimeSpan.FromSeconds(90)), "The scan tab's job has no scanned page.");
                     Assert.True(previewWhileScanning);
-                    Assert.True(SpinWait.SpinUntil(() => File.Exists(Path.Combine(scans, "scan000.tif")), TimeSpan.FromSeconds(60)), "The scan is not stored.");
+                    Assert.True(SpinWait.SpinUntil(() => Directory.GetFiles(scans, "scan000.*").Any(), TimeSpan.FromSeconds(60)), "The scan is not stored.");
 
                     // The copy tab: a scanned page in two sets, submitted by the copy group's button into the server's queue.
                     ui.IsScanTabVisible = false;
@@ -306,16 +310,95 @@ namespace De.Lantavo.Tests.Client
             }
         }
 
+        [Fact]
+        public void ImportedPresetsGiveTheServerTheirStampsAndTheStampsImages()
+        {
+            var setting = InstallPrinterAndLoadSetting("presets.dat");
+            var folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "lantavo-presets-" + Guid.NewGuid().ToString("N"))).FullName;
+            using (var kernel = new StandardKernel(new LantavoClientNinjectModule(false), new LantavoRichClientNinjectModule(setting)))
+            {
+                try
+                {
+                    // The import without the font controller, which reads WPF's system fonts (Mono lacks them).
+                    kernel.Rebind<ILantavoListEntryController<LantavoFontEntry>>().ToMethod(c => null);
+                    kernel.Get<ILantavoConnectionController>().LogOn();
+                    var provider = kernel.Get<ILantavoImportExportPresetsProvider>();
+
+                    // A presets file with two stamps and their images, as the export writes it; the main ribbon's import reads it.
+                    var stamps = new LantavoEnabledListEntriesContainer(typeof(LantavoStampPreset));
+                    var images = new LantavoListEntriesContainer(typeof(LantavoImageEntry)) { Resources = new List<LantavoBinaryEntryContainer>() };
+                    foreach (var name in new[] { "top", "bottom" })
+                    {
+                        stamps.Add(new[] { new LantavoStampPreset { DisplayName = name + " stamp", TagType = LantavoTagType.Default, Setting = { ImagePath = name + ".png" } } });
+                        images.Resources.Add(new LantavoBinaryEntryContainer(name + ".png", "STAMP_PRESET_RESOURCE_IMAGE", File.ReadAllBytes(CreatePng(folder, name + ".png", 40, 20))));
+                    }
+                    var presets = new LantavoEnabledListOfEnabledListEntriesContainer();
+                    presets.Add(stamps);
+                    var resources = new LantavoListOfListEntriesContainer();
+                    resources.Add(images);
+                    var file = Path.Combine(folder, "presets.xml");
+                    provider.ApplyExportPresets(file, presets, resources);
+                    Assert.True(provider.ImportPresets(file, setting.StampImagePath));
+
+                    var context = kernel.Get<ILantavoCommunicationContext>();
+                    Assert.True(SpinWait.SpinUntil(() => context.Execute(service => service.ServiceGetImagePresets(), "service.ServiceGetImagePresets()").Count() == 2, TimeSpan.FromSeconds(60)),
+                        "The server has not stored the stamps' images.");
+                    Assert.Equal(new[] { "bottom stamp", "top stamp" }, context.Execute(service => service.ServiceGetStampPresets(), "service.ServiceGetStampPresets()")
+                        .Select(x => x.DisplayName).Where(x => x.EndsWith(" stamp")).OrderBy(x => x));
+                    kernel.Get<ILantavoConnectionController>().LogOff();
+                }
+                finally
+                {
+                    Directory.Delete(folder, true);
+                }
+            }
+        }
+
+        [Fact]
+        public void ThePrintServicesHandlerTurnsTwoFilesIntoOneJobInTheServersQueue()
+        {
+            var setting = InstallPrinterAndLoadSetting("handler.dat", true);
+            var folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "lantavo-handler-" + Guid.NewGuid().ToString("N"))).FullName;
+            var files = new[] { CreatePng(folder, "first.png", 600, 300), CreatePng(folder, "second.png", 300, 600) };
+            using (var kernel = new StandardKernel(new LantavoClientNinjectModule(false), new LantavoRichClientNinjectModule(setting)))
+            {
+                try
+                {
+                    // A client with its host printer and its downloaded graphics engine, which detects the files after they are added.
+                    kernel.Get<ILantavoConnectionController>().LogOn();
+                    Assert.True(SpinWait.SpinUntil(() => kernel.Get<ILantavoGraphicsEngineController>().GraphicsEngineProvider != null
+                                                         && kernel.Get<ILantavoTargetController>().HostPrinter != null, TimeSpan.FromSeconds(90)));
+                    var userAccounting = kernel.Get<LantavoUserAccountingController>();
+                    Assert.True(SpinWait.SpinUntil(() => userAccounting.IsInitialized, TimeSpan.FromSeconds(60)));
+                    JobItemsControllerTests.SaveUser(userAccounting, "Print service", "pr1nt");
+                    Assert.NotNull(userAccounting.AuthenticateUser(new LantavoCredential { Identifier = "Print service", Password = "pr1nt" }));
+
+                    var handler = new LantavoMultiFileJobHandlerForHostPrinter(kernel.Get<ILantavoTargetController>(), kernel.Get<ILantavoJobItemsController>(),
+                        kernel.Get<ILantavoAuthenticationProvider>(), kernel.Get<ILantavoMediaInfoController>()) { JobName = "Two files", PrintModeTags = new List<int>() };
+                    var handled = handler.HandleFilesAsync(files, LantavoJobTypes.Print);
+                    Assert.True(handled.Wait(TimeSpan.FromSeconds(120)) && handled.Result, "The handler has not submitted the job.");
+                    var queue = kernel.Get<ILantavoCommunicationContext>().Execute(service => service.ServiceGetJobsInQueue(LantavoJobQueue.Queue), "service.ServiceGetJobsInQueue(Queue)");
+                    Assert.Contains(queue, x => x.DisplayName == "Two files" && x.JobFileSubsets.Count == 2);
+                    kernel.Get<ILantavoConnectionController>().LogOff();
+                }
+                finally
+                {
+                    Directory.Delete(folder, true);
+                }
+            }
+        }
+
         /// <summary>
-        /// Has another client install the printer of the server's default templates, and loads the rich client's setting
+        /// Has another client install the printer of the server's default templates (as host printer, if asked), and loads the rich client's setting
         /// (from <paramref name="fileName"/>) as the program does, with the program's connection setting pointed at the running server.
         /// </summary>
-        private LantavoImageProClientSetting InstallPrinterAndLoadSetting(string fileName)
+        private LantavoImageProClientSetting InstallPrinterAndLoadSetting(string fileName, bool hostPrinter = false)
         {
             using (var installer = _fixture.CreateClient())
             {
                 installer.Connection.LogOn();
                 var printer = installer.Context.Execute(service => service.ServiceGetAvailablePrinterInfos(), "service.ServiceGetAvailablePrinterInfos()").Single().ToInstalledPrinter();
+                printer.IsHostPrinter = hostPrinter;
                 installer.Context.Execute(service => service.ServiceAddInstalledPrinter(printer), "service.ServiceAddInstalledPrinter(printer)");
             }
             var staticData = new LantavoClientSettingStaticData(LantavoClientTypes.RichClient, Environment.SpecialFolder.LocalApplicationData, "LantavoClientTests", fileName,

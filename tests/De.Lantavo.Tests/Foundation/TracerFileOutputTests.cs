@@ -61,6 +61,35 @@ namespace De.Lantavo.Tests.Foundation
             Assert.Contains("new run", File.ReadAllText(fileName));
         }
 
+        [Fact]
+        public void TheRichClientStartedAsItsProgramStartsTracesIntoItsDataFolder()
+        {
+            // The tracer as the client's start starts it, with the client's App.config (the domain stays loaded, as the
+            // server's in the running server's tests).
+            var fileName = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "DORRELOR ImagePro", "LantavoClient.log");
+            var clientDomain = AppDomain.CreateDomain("LantavoClient", null, new AppDomainSetup
+            {
+                ApplicationBase = AppDomain.CurrentDomain.BaseDirectory,
+                ConfigurationFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "De.Lantavo.Client.RichClient.exe.config")
+            });
+            ((ClientStart)clientDomain.CreateInstanceAndUnwrap(typeof(ClientStart).Assembly.FullName, typeof(ClientStart).FullName)).TraceOnce(_directory);
+
+            Assert.Contains(_directory, File.ReadAllText(fileName));
+        }
+
+        /// <summary>
+        /// Starts and quits the tracer in the client's application domain, as the client's start and exit do.
+        /// </summary>
+        public sealed class ClientStart : MarshalByRefObject
+        {
+            public void TraceOnce(string text)
+            {
+                LantavoTracer.Init(new LantavoTracerCore(null));
+                LantavoTracer.TraceInfo(text);
+                LantavoTracer.Quit();
+            }
+        }
+
         /// <summary>
         /// A tracer core with one file output device (the configuration file of a test run has no trace devices).
         /// </summary>

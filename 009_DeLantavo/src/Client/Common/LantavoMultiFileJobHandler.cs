@@ -88,9 +88,9 @@ namespace De.Lantavo.Client.Common
             try
             {
                 ApplySettings(await _jobItemsController.ConstructNewJobItemAsync(jobKey, jobType));
-                int excluded = await _jobItemsController.TriggerAddFilesToJobItemAsync(jobKey, jobType, _jobItemsController.CreateFileInfosFromFilePaths(paths));
+                int added = await _jobItemsController.TriggerAddFilesToJobItemAsync(jobKey, jobType, _jobItemsController.CreateFileInfosFromFilePaths(paths));
 
-                var jobItem = await WaitForPreparedFilesAsync(jobKey, paths.Count - excluded);
+                var jobItem = await WaitForPreparedFilesAsync(jobKey, added);
                 if (jobItem == null)
                 {
                     LantavoTracer.TraceError("The files of job {0} were not prepared in time.", jobKey);
