@@ -90,6 +90,9 @@ namespace De.Lantavo.Tests.Client
                 }
                 finally
                 {
+                    // The program's automatic connection retries its log-on until disposed (the kernel stand-in does not
+                    // dispose what its methods build): it would log on to the next tests' servers.
+                    kernel.Get<ILantavoConnectionController>().Dispose();
                     LantavoViewModelLocator.Kernel = null;
                 }
             }
