@@ -2,7 +2,6 @@ namespace De.DorraRo
 {
     using System;
     using System.Collections.Concurrent;
-    using System.Diagnostics;
     using System.ServiceModel;
     using System.ServiceModel.Channels;
     using System.Threading;
@@ -75,13 +74,10 @@ namespace De.DorraRo
         }
 
         /// <summary>
-        /// The listener of the transport, giving each accepted session channel its reader. Mono's listener misses the
-        /// wake-up of a client that connects just as it starts to wait (that client would wait for the next one to connect),
-        /// so it is asked a second at a time: each call takes a waiting client first.
+        /// The listener of the transport, giving each accepted session channel its reader.
         /// </summary>
         private sealed class SessionListener : ChannelListenerBase<IDuplexSessionChannel>
         {
-            private static readonly TimeSpan AcceptSlice = TimeSpan.FromSeconds(1);
             private readonly IChannelListener<IDuplexSessionChannel> _inner;
 
             public SessionListener(IChannelListener<IDuplexSessionChannel> inner)
@@ -107,20 +103,11 @@ namespace De.DorraRo
 
             protected override void OnAbort() => _inner.Abort();
 
-            protected override IDuplexSessionChannel OnAcceptChannel(TimeSpan timeout)
-            {
-                var watch = Stopwatch.StartNew();
-                IDuplexSessionChannel channel;
-                while ((channel = _inner.AcceptChannel(timeout - watch.Elapsed < AcceptSlice ? timeout - watch.Elapsed : AcceptSlice)) == null
-                       && watch.Elapsed < timeout && _inner.State == CommunicationState.Opened)
-                {
-                }
-                return Wrap(channel);
-            }
+            protected override IDuplexSessionChannel OnAcceptChannel(TimeSpan timeout) => Wrap(_inner.AcceptChannel(timeout));
 
-            protected override IAsyncResult OnBeginAcceptChannel(TimeSpan timeout, AsyncCallback callback, object state) => RunAsync(() => OnAcceptChannel(timeout), callback, state);
+            protected override IAsyncResult OnBeginAcceptChannel(TimeSpan timeout, AsyncCallback callback, object state) => _inner.BeginAcceptChannel(timeout, callback, state);
 
-            protected override IDuplexSessionChannel OnEndAcceptChannel(IAsyncResult result) => ((Task<IDuplexSessionChannel>)result).GetAwaiter().GetResult();
+            protected override IDuplexSessionChannel OnEndAcceptChannel(IAsyncResult result) => Wrap(_inner.EndAcceptChannel(result));
 
             protected override bool OnWaitForChannel(TimeSpan timeout) => _inner.WaitForChannel(timeout);
 
