@@ -266,10 +266,7 @@ namespace De.Lantavo.Tests.Client
                     Assert.True(SpinWait.SpinUntil(() => kernel.Get<ILantavoGraphicsEngineController>().GraphicsEngineProvider != null, TimeSpan.FromSeconds(90)));
 
                     // A user signs in (the scan and copy tabs scan for a signed-in user).
-                    var userAccounting = kernel.Get<LantavoUserAccountingController>();
-                    Assert.True(SpinWait.SpinUntil(() => userAccounting.IsInitialized, TimeSpan.FromSeconds(60)));
-                    JobItemsControllerTests.SaveUser(userAccounting, "Scan user", "sc4n");
-                    Assert.NotNull(userAccounting.AuthenticateUser(new LantavoCredential { Identifier = "Scan user", Password = "sc4n" }));
+                    SignInUser(kernel, "Scan user", "sc4n");
 
                     // The scan tab, chosen in the main window's tabs (auto start off, so that only its scan button scans): the
                     // scan runs through the local scan core with its preview shown meanwhile, the scanned page goes into the
@@ -371,10 +368,7 @@ namespace De.Lantavo.Tests.Client
                     kernel.Get<ILantavoConnectionController>().LogOn();
                     Assert.True(SpinWait.SpinUntil(() => kernel.Get<ILantavoGraphicsEngineController>().GraphicsEngineProvider != null
                                                          && kernel.Get<ILantavoTargetController>().HostPrinter != null, TimeSpan.FromSeconds(90)));
-                    var userAccounting = kernel.Get<LantavoUserAccountingController>();
-                    Assert.True(SpinWait.SpinUntil(() => userAccounting.IsInitialized, TimeSpan.FromSeconds(60)));
-                    JobItemsControllerTests.SaveUser(userAccounting, "Print service", "pr1nt");
-                    Assert.NotNull(userAccounting.AuthenticateUser(new LantavoCredential { Identifier = "Print service", Password = "pr1nt" }));
+                    SignInUser(kernel, "Print service", "pr1nt");
 
                     var handler = new LantavoMultiFileJobHandlerForHostPrinter(kernel.Get<ILantavoTargetController>(), kernel.Get<ILantavoJobItemsController>(),
                         kernel.Get<ILantavoAuthenticationProvider>(), kernel.Get<ILantavoMediaInfoController>()) { JobName = "Two files", PrintModeTags = new List<int>() };
@@ -414,6 +408,17 @@ namespace De.Lantavo.Tests.Client
                 });
             LantavoClientSetting.DetermineBasicData(new AppSettingsReader(), staticData);
             return LantavoClientSetting.CreateFromDefault<LantavoImageProClientSetting>(staticData);
+        }
+
+        /// <summary>
+        /// Saves a user through the client's user accounting and signs it in.
+        /// </summary>
+        private static void SignInUser(IKernel kernel, string name, string password)
+        {
+            var userAccounting = kernel.Get<LantavoUserAccountingController>();
+            Assert.True(SpinWait.SpinUntil(() => userAccounting.IsInitialized, TimeSpan.FromSeconds(60)));
+            JobItemsControllerTests.SaveUser(userAccounting, name, password);
+            Assert.NotNull(userAccounting.AuthenticateUser(new LantavoCredential { Identifier = name, Password = password }));
         }
 
         private static string CreatePng(string folder, string name, int width, int height)
