@@ -6,6 +6,7 @@ namespace De.DorraRo
     using System.Net;
     using System.Security.Cryptography.X509Certificates;
     using System.ServiceModel;
+    using System.ServiceModel.Description;
 
     /// <summary>
     /// Class that implements a ServiceHost which is used for self-hosting the communication 
@@ -41,6 +42,13 @@ namespace De.DorraRo
             foreach (var contractDescription in this.ImplementedContracts.Values)
             {
                 contractDescription.Behaviors.Add(new LantavoInstanceProvider<THosted>(getInstance));
+            }
+
+            // Mono's dispatcher accepts no new session while as many are open as the smaller of its calls' and
+            // sessions' limits (16 and 10 by default there); the .NET Framework allows 100 sessions a processor.
+            if (LantavoNewTools.IsMono() && this.Description.Behaviors.Find<ServiceThrottlingBehavior>() == null)
+            {
+                this.Description.Behaviors.Add(new ServiceThrottlingBehavior { MaxConcurrentCalls = 100 * Environment.ProcessorCount, MaxConcurrentSessions = 100 * Environment.ProcessorCount });
             }
         }
 

@@ -3,6 +3,7 @@ using System.Configuration;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using De.DorraRo;
 using De.DorraRo.Model;
 using De.Lantavo.Client.Common;
@@ -43,6 +44,25 @@ namespace De.Lantavo.Tests.Client
 
                 client.Connection.LogOff();
                 Assert.False(client.Connection.IsLoggedOn);
+            }
+        }
+
+        [Fact]
+        public void ANewClientLogsOnWhileElevenClientsHoldTheirSessions()
+        {
+            // Mono's dispatcher took no eleventh session by default: the new client waited until another closed.
+            var clients = Enumerable.Range(0, 12).Select(x => _fixture.CreateClient()).ToList();
+            try
+            {
+                foreach (var client in clients)
+                {
+                    Assert.True(Task.Run(() => client.Connection.LogOn()).Wait(TimeSpan.FromSeconds(90)), "The server took no new client.");
+                    Assert.True(SpinWait.SpinUntil(() => client.Connection.IsLoggedOn, TimeSpan.FromSeconds(60)));
+                }
+            }
+            finally
+            {
+                clients.ForEach(x => x.Dispose());
             }
         }
 
