@@ -179,17 +179,20 @@ namespace De.Lantavo.Server.Logic
         /// <summary>
         /// Authenticates the user of the credentials for the session: the container holds the user,
         /// the claims of its features and the claim of the session token; null when the user is refused.
+        /// Credentials without an identifier ask for the anonymous session (no user, the features of the
+        /// anonymous role), which only a server that allows anonymous usage gives.
         /// </summary>
         public LantavoAuthenticationContainer AuthenticateUser(LantavoCredential credentials, LantavoSessionInfo session)
         {
             var user = GetAuthenticatedUser(credentials);
-            if (user == null)
+            var anonymousRole = user == null && string.IsNullOrEmpty(credentials.Identifier) && Data.IsAnonymousUsageAllowed ? LoadAnonymousRole() : null;
+            if (user == null && anonymousRole == null)
             {
                 return null;
             }
 
             var token = session.AddAuthentication(user);
-            var claims = _authorizationService.AuthorizeFeaturesFor(user).ToList();
+            var claims = (user != null ? _authorizationService.AuthorizeFeaturesFor(user) : _authorizationService.AuthorizeFeaturesFor(anonymousRole)).ToList();
             claims.Add(new LantavoClaim(LantavoClaim.AuthenticationClaimType, token.ToString(), "Possess"));
             return new LantavoAuthenticationContainer(user, claims);
         }

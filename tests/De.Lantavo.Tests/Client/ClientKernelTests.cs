@@ -265,8 +265,10 @@ namespace De.Lantavo.Tests.Client
                     kernel.Get<ILantavoConnectionController>().LogOn();
                     Assert.True(SpinWait.SpinUntil(() => kernel.Get<ILantavoGraphicsEngineController>().GraphicsEngineProvider != null, TimeSpan.FromSeconds(90)));
 
-                    // A user signs in (the scan and copy tabs scan for a signed-in user).
-                    SignInUser(kernel, "Scan user", "sc4n");
+                    // The log-on gives the anonymous session the server allows: an authentication without a user.
+                    var userAccounting = kernel.Get<LantavoUserAccountingController>();
+                    Assert.True(SpinWait.SpinUntil(() => userAccounting.Authentication != null, TimeSpan.FromSeconds(60)), "The client has no anonymous session.");
+                    Assert.Null(userAccounting.Authentication.User);
 
                     // The scan tab, chosen in the main window's tabs (auto start off, so that only its scan button scans): the
                     // scan runs through the local scan core with its preview shown meanwhile, the scanned page goes into the
@@ -298,9 +300,18 @@ namespace De.Lantavo.Tests.Client
                     Assert.True(SpinWait.SpinUntil(() => copy.SubmitJobItemCommand.CanExecute(null), TimeSpan.FromSeconds(90)), "The copy job is not submittable.");
                     copy.SubmitJobItemCommand.Execute(null);
                     var context = kernel.Get<ILantavoCommunicationContext>();
-                    Assert.True(SpinWait.SpinUntil(() => context.Execute(service => service.ServiceGetJobsInQueue(LantavoJobQueue.Queue), "service.ServiceGetJobsInQueue(Queue)")
-                        .Any(x => x.Id == copyJob.Id), TimeSpan.FromSeconds(60)), "The copy job is not in the server's queue.");
+                    LantavoJobItemSubset queued = null;
+                    Assert.True(SpinWait.SpinUntil(() => (queued = context.Execute(service => service.ServiceGetJobsInQueue(LantavoJobQueue.Queue), "service.ServiceGetJobsInQueue(Queue)")
+                        .FirstOrDefault(x => x.Id == copyJob.Id)) != null, TimeSpan.FromSeconds(60)), "The copy job is not in the server's queue.");
+                    Assert.Equal("-", queued.JobOwner);
                     kernel.Get<ILantavoConnectionController>().LogOff();
+
+                    // After the anonymous session's log-off, the server takes a new client.
+                    using (var other = _fixture.CreateClient())
+                    {
+                        other.Connection.LogOn();
+                        Assert.True(other.Connection.IsLoggedOn);
+                    }
                 }
                 finally
                 {

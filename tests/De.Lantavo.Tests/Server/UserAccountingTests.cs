@@ -81,6 +81,11 @@ namespace De.Lantavo.Tests.Server
             Assert.Equal("Alice", container.User.DisplayName);
             Assert.Null(_manager.AuthenticateUser(new LantavoCredential { Identifier = "Alice", Password = "wrong" }, session));
             Assert.Null(_manager.AuthenticateUser(new LantavoCredential { Identifier = "Nobody", Password = "s3cret" }, session));
+
+            // Without an identifier: the anonymous session the server allows by default, with its own token.
+            var anonymous = _manager.AuthenticateUser(new LantavoCredential(), session);
+            Assert.Null(anonymous.User);
+            Assert.NotEqual(Guid.Empty, anonymous.AuthenticationToken);
         }
 
         [Fact]
