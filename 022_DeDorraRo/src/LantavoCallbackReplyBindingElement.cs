@@ -2,6 +2,8 @@ namespace De.DorraRo
 {
     using System;
     using System.Collections.Concurrent;
+    using System.Collections.Generic;
+    using System.Reflection;
     using System.ServiceModel;
     using System.ServiceModel.Channels;
     using System.Threading;
@@ -115,7 +117,22 @@ namespace De.DorraRo
 
             protected override bool OnEndWaitForChannel(IAsyncResult result) => _inner.EndWaitForChannel(result);
 
-            private IDuplexSessionChannel Wrap(IDuplexSessionChannel channel) => channel == null ? null : new SessionChannel(this, channel);
+            private IDuplexSessionChannel Wrap(IDuplexSessionChannel channel)
+            {
+                if (channel == null)
+                {
+                    return null;
+                }
+
+                // Mono's TCP listener (under its transaction listener) keeps the channels it accepted and reads each one's
+                // peer address when it takes the next client: a channel whose peer is gone throws there and that client is
+                // lost, its log-on waits. The readers here end their sessions, so the listener keeps none of them.
+                var accepted = Field(_inner, "accepted_channels") ?? Field(Field(_inner, "inner_listener"), "accepted_channels");
+                (accepted as ICollection<IDuplexSessionChannel>)?.Remove(channel);
+                return new SessionChannel(this, channel);
+            }
+
+            private static object Field(object owner, string name) => owner?.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic)?.GetValue(owner);
         }
 
         /// <summary>
