@@ -8,13 +8,14 @@ namespace De.DorraRo
     using System.ServiceModel.Channels;
     using System.Threading;
     using System.Threading.Tasks;
+    using System.Xml;
 
     /// <summary>
     /// Lets the service's two-way callbacks receive their replies under Mono. Mono's service host reads the next
     /// request of a duplex session while a callback waits for its reply on the same session: the two reads race, the
     /// reply is taken for a request of an unknown operation and the session is lost. This element reads each session
-    /// once and hands replies (messages that relate to a sent message) to the waiting callback, all others to the
-    /// service host. The .NET Framework routes replies itself: there the binding stays as it is.
+    /// once and hands each reply (a message that relates to a sent message) to the callback that sent that message, all
+    /// others to the service host. The .NET Framework routes replies itself: there the binding stays as it is.
     /// </summary>
     public sealed class LantavoCallbackReplyBindingElement : BindingElement
     {
@@ -139,11 +140,16 @@ namespace De.DorraRo
         /// A session channel whose messages are read by one reader: replies go to <see cref="Receive(TimeSpan)"/>
         /// (the callback waiting for its reply), requests to <see cref="TryReceive"/> (the service host).
         /// </summary>
+        /// <remarks>Mono's callback proxy sends its request and then receives on the same thread, taking whatever reply
+        /// the channel gives: each thread's receive gets the reply to the message that thread sent last, so that callbacks
+        /// sent at the same time (a file transfer beside a service operation's callback) do not take each other's replies.</remarks>
         private sealed class SessionChannel : ChannelBase, IDuplexSessionChannel
         {
             private readonly IDuplexSessionChannel _inner;
             private readonly BlockingCollection<Message> _requests = new BlockingCollection<Message>();
-            private readonly BlockingCollection<Message> _replies = new BlockingCollection<Message>();
+            private readonly Dictionary<UniqueId, Message> _replies = new Dictionary<UniqueId, Message>();
+            private readonly ThreadLocal<UniqueId> _sentMessageId = new ThreadLocal<UniqueId>();
+            private bool _sessionEnded;
 
             public SessionChannel(ChannelManagerBase manager, IDuplexSessionChannel inner) : base(manager)
             {
@@ -186,7 +192,17 @@ namespace De.DorraRo
                     while (_inner.TryReceive(TimeSpan.FromDays(1), out message) && message != null)
                     {
                         // The message is read out before the next one is, since the transport reads both from one stream.
-                        (message.Headers.RelatesTo != null ? _replies : _requests).Add(message.CreateBufferedCopy(int.MaxValue).CreateMessage());
+                        var copy = message.CreateBufferedCopy(int.MaxValue).CreateMessage();
+                        if (message.Headers.RelatesTo == null)
+                        {
+                            _requests.Add(copy);
+                            continue;
+                        }
+                        lock (_replies)
+                        {
+                            _replies[message.Headers.RelatesTo] = copy;
+                            Monitor.PulseAll(_replies);
+                        }
                     }
                 }
                 catch (Exception ex) when (ex is CommunicationException || ex is TimeoutException || ex is ObjectDisposedException)
@@ -196,17 +212,30 @@ namespace De.DorraRo
                 finally
                 {
                     _requests.CompleteAdding();
-                    _replies.CompleteAdding();
+                    lock (_replies)
+                    {
+                        _sessionEnded = true;
+                        Monitor.PulseAll(_replies);
+                    }
                 }
             }
 
-            public void Send(Message message) => _inner.Send(message);
+            public void Send(Message message) => _inner.Send(Sent(message));
 
-            public void Send(Message message, TimeSpan timeout) => _inner.Send(message, timeout);
+            public void Send(Message message, TimeSpan timeout) => _inner.Send(Sent(message), timeout);
 
-            public IAsyncResult BeginSend(Message message, AsyncCallback callback, object state) => _inner.BeginSend(message, callback, state);
+            public IAsyncResult BeginSend(Message message, AsyncCallback callback, object state) => _inner.BeginSend(Sent(message), callback, state);
 
-            public IAsyncResult BeginSend(Message message, TimeSpan timeout, AsyncCallback callback, object state) => _inner.BeginSend(message, timeout, callback, state);
+            public IAsyncResult BeginSend(Message message, TimeSpan timeout, AsyncCallback callback, object state) => _inner.BeginSend(Sent(message), timeout, callback, state);
+
+            /// <summary>
+            /// Notes the id of the message this thread sends, whose reply this thread's <see cref="Receive(TimeSpan)"/> takes.
+            /// </summary>
+            private Message Sent(Message message)
+            {
+                _sentMessageId.Value = message.Headers.MessageId;
+                return message;
+            }
 
             public void EndSend(IAsyncResult result) => _inner.EndSend(result);
 
@@ -214,12 +243,22 @@ namespace De.DorraRo
 
             public Message Receive(TimeSpan timeout)
             {
-                Message message;
-                if (!_replies.TryTake(out message, ToMilliseconds(timeout)))
+                var messageId = _sentMessageId.Value;
+                var waited = System.Diagnostics.Stopwatch.StartNew();
+                lock (_replies)
                 {
-                    throw new TimeoutException("No reply to the callback within " + timeout + ".");
+                    Message message;
+                    while (messageId == null || !_replies.TryGetValue(messageId, out message))
+                    {
+                        var left = ToMilliseconds(timeout - waited.Elapsed);
+                        if (_sessionEnded || (left != Timeout.Infinite && left <= 0) || !Monitor.Wait(_replies, left))
+                        {
+                            throw new TimeoutException("No reply to the callback within " + timeout + ".");
+                        }
+                    }
+                    _replies.Remove(messageId);
+                    return message;
                 }
-                return message;
             }
 
             public IAsyncResult BeginReceive(AsyncCallback callback, object state) => BeginReceive(DefaultReceiveTimeout, callback, state);

@@ -2664,7 +2664,7 @@ namespace De.Lantavo.Client.RichClient.ViewModels
 
         /// <summary>
         /// Builds the target path as folder, then expanded name, then the format's default
-        /// extension. A folder starting with the My Documents token is resolved and written back to
+        /// extension. A folder starting with a known folder's token is resolved and written back to
         /// the setting. After the counter expansion, remaining &lt;...&gt; placeholders become
         /// format specifiers for the current time. For example "&lt;yyyyMMdd&gt;" turns into
         /// "{0:yyyyMMdd}". A stray brace or an unmatched angle bracket makes string.Format throw
@@ -2681,10 +2681,13 @@ namespace De.Lantavo.Client.RichClient.ViewModels
 
             if (destinationFolder.StartsWith("<", StringComparison.OrdinalIgnoreCase))
             {
-                destinationFolder =
-                    destinationFolder.Replace(
-                        string.Format(CultureInfo.InvariantCulture, "<{0}>", LantavoKnownFolder.CurrentUserMyDocuments),
-                        LantavoKnownFolders.GetDefaultPath(LantavoKnownFolder.CurrentUserMyDocuments));
+                foreach (LantavoKnownFolder knownFolder in Enum.GetValues(typeof(LantavoKnownFolder)))
+                {
+                    destinationFolder =
+                        destinationFolder.Replace(
+                            string.Format(CultureInfo.InvariantCulture, "<{0}>", knownFolder),
+                            LantavoKnownFolders.GetDefaultPath(knownFolder));
+                }
                 scanSetting.FileDestinationFolder = destinationFolder;
             }
 

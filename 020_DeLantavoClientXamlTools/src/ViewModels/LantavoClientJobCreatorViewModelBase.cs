@@ -101,12 +101,15 @@ namespace De.Lantavo.Client.XamlTools.ViewModels
         }
 
         /// <summary>
-        /// Starts the next print job once the job was submitted.
+        /// Starts the next print job once the job was removed, as a submission (by either print button) removes it.
         /// </summary>
-        protected override void DoWorkAfterJobSubmission()
+        protected override void HandleJobInfoChanged(LantavoJobInfoChangedAction action, Guid jobKey, ILantavoClientJobInfoReadOnly newJobInfo)
         {
-            base.DoWorkAfterJobSubmission();
-            this.ConstructJob();
+            base.HandleJobInfoChanged(action, jobKey, newJobInfo);
+            if (action == LantavoJobInfoChangedAction.Remove && this.ConnectionController != null && this.ConnectionController.IsLoggedOn)
+            {
+                this.ConstructJob();
+            }
         }
 
         /// <summary>

@@ -222,6 +222,19 @@ namespace De.Lantavo.Tests.Client
                     Assert.Contains(queue, x => x.Id == job.Id && x.JobFileSubsets.Count == 2);
                     Assert.True(SpinWait.SpinUntil(() => monitor.Jobs.Any(x => x.DisplayName == job.JobFiles.OrderBy(f => f.FileIndex).First().OriginalFileNameOnly), TimeSpan.FromSeconds(30)), "The monitor does not list the job.");
 
+                    // The submitted job was removed, and the print tab starts its next job; after a submission by its own
+                    // button, exactly one next job.
+                    Assert.True(SpinWait.SpinUntil(() => print.CurrentJobItem != null && print.CurrentJobItem != job && print.AddFilesCommand.CanExecute(null), TimeSpan.FromSeconds(60)), "The print tab has no next job.");
+                    var next = print.CurrentJobItem;
+                    var jobsAfterNext = new List<LantavoJobItem>();
+                    print.PropertyChanged += (sender, e) => { if (e.PropertyName == "CurrentJobItem" && print.CurrentJobItem != null) jobsAfterNext.Add(print.CurrentJobItem); };
+                    Assert.True(print.JobItemsController.TriggerAddFilesToJobItemAsync(print.JobKey, print.JobType, print.JobItemsController.CreateFileInfosFromFilePaths(files.Take(1))).Wait(TimeSpan.FromSeconds(60)));
+                    Assert.True(SpinWait.SpinUntil(() => next.JobFiles.Count == 1 && submit.SubmitJobCommand.CanExecute(null), TimeSpan.FromSeconds(60)), "The next print job is not submittable.");
+                    print.SubmitJobCommand.Execute(null);
+                    Assert.True(SpinWait.SpinUntil(() => jobsAfterNext.Any(), TimeSpan.FromSeconds(60)), "The print tab's own button started no next job.");
+                    Thread.Sleep(TimeSpan.FromSeconds(5));
+                    Assert.Single(jobsAfterNext);
+
                     // Rename: the folder the directory group's open button picks (its dialog is WinForms') is loaded into the
                     // rename tab's job, which the tab gets from the server's file renaming template; each file, selected in the
                     // tab's list, is renamed on disk by editing its name there.
@@ -272,8 +285,8 @@ namespace De.Lantavo.Tests.Client
 
                     // The scan tab, chosen in the main window's tabs (auto start off, so that only its scan button scans): the
                     // scan runs through the local scan core with its preview shown meanwhile, the scanned page goes into the
-                    // tab's job, which goes to the local scan queue and is stored in the folder and file type the file settings
-                    // group picks.
+                    // tab's job, which goes to the local scan queue and is stored in the file type the file settings group picks,
+                    // in the folder of the shipped template (<TempFiles>, the temp folder).
                     scan.IsAutoStartActive = false;
                     copy.IsAutoStartActive = false;
                     ui.IsPrintTabVisible = false;
@@ -282,8 +295,8 @@ namespace De.Lantavo.Tests.Client
                     scan.PropertyChanged += (sender, e) => previewWhileScanning |= e.PropertyName == "ImageSource" && scan.ScanInProgress;
                     Assert.True(SpinWait.SpinUntil(() => scan.DoScanCommand.CanExecute(null), TimeSpan.FromSeconds(90)), "The scan tab cannot scan.");
                     var scanJob = scan.CurrentJobItem;
-                    var scans = Directory.CreateDirectory(Path.Combine(folder, "scans")).FullName;
-                    fileSetting.ScanSetting.FileDestinationFolder = scans;
+                    var scans = Path.GetTempPath();
+                    Array.ForEach(Directory.GetFiles(scans, "scan000.*"), File.Delete);
                     scan.DoScanCommand.Execute(null);
                     Assert.True(SpinWait.SpinUntil(() => scanJob.JobFiles.Count == 1 && !scan.ScanJobInProgress, TimeSpan.FromSeconds(90)), "The scan tab's job has no scanned page.");
                     Assert.True(previewWhileScanning);
@@ -294,7 +307,6 @@ namespace De.Lantavo.Tests.Client
                     ui.IsCopyTabVisible = true;
                     Assert.True(SpinWait.SpinUntil(() => copy.DoScanCommand.CanExecute(null), TimeSpan.FromSeconds(90)), "The copy tab cannot scan.");
                     var copyJob = copy.CurrentJobItem;
-                    copy.WorkingFileTemplate.ScanSetting.FileDestinationFolder = scans;
                     copyJob.SetCount = 2;
                     copy.DoScanCommand.Execute(null);
                     Assert.True(SpinWait.SpinUntil(() => copy.SubmitJobItemCommand.CanExecute(null), TimeSpan.FromSeconds(90)), "The copy job is not submittable.");
@@ -317,6 +329,7 @@ namespace De.Lantavo.Tests.Client
                 {
                     LantavoViewModelLocator.Kernel = null;
                     Directory.Delete(folder, true);
+                    Array.ForEach(Directory.GetFiles(Path.GetTempPath(), "scan000.*"), File.Delete);
                 }
             }
         }
@@ -330,8 +343,10 @@ namespace De.Lantavo.Tests.Client
             {
                 try
                 {
-                    // The import without the font controller, which reads WPF's system fonts (Mono lacks them).
+                    // The import without the font controller, which reads WPF's system fonts (Mono lacks them), right after the
+                    // log-on, while the client downloads its graphics engine (the preview provider, as the program starts it).
                     kernel.Rebind<ILantavoListEntryController<LantavoFontEntry>>().ToMethod(c => null);
+                    kernel.Get<ILantavoPreviewProvider>();
                     kernel.Get<ILantavoConnectionController>().LogOn();
                     var provider = kernel.Get<ILantavoImportExportPresetsProvider>();
 
@@ -356,6 +371,7 @@ namespace De.Lantavo.Tests.Client
                         "The server has not stored the stamps' images.");
                     Assert.Equal(new[] { "bottom stamp", "top stamp" }, context.Execute(service => service.ServiceGetStampPresets(), "service.ServiceGetStampPresets()")
                         .Select(x => x.DisplayName).Where(x => x.EndsWith(" stamp")).OrderBy(x => x));
+                    Assert.True(SpinWait.SpinUntil(() => kernel.Get<ILantavoGraphicsEngineController>().GraphicsEngineProvider != null, TimeSpan.FromSeconds(90)), "The client has no graphics engine.");
                     kernel.Get<ILantavoConnectionController>().LogOff();
                 }
                 finally
