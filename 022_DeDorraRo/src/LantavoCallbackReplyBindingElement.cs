@@ -149,7 +149,6 @@ namespace De.DorraRo
             private readonly BlockingCollection<Message> _requests = new BlockingCollection<Message>();
             private readonly Dictionary<UniqueId, Message> _replies = new Dictionary<UniqueId, Message>();
             private readonly ThreadLocal<UniqueId> _sentMessageId = new ThreadLocal<UniqueId>();
-            private bool _sessionEnded;
 
             public SessionChannel(ChannelManagerBase manager, IDuplexSessionChannel inner) : base(manager)
             {
@@ -214,7 +213,6 @@ namespace De.DorraRo
                     _requests.CompleteAdding();
                     lock (_replies)
                     {
-                        _sessionEnded = true;
                         Monitor.PulseAll(_replies);
                     }
                 }
@@ -251,7 +249,7 @@ namespace De.DorraRo
                     while (messageId == null || !_replies.TryGetValue(messageId, out message))
                     {
                         var left = ToMilliseconds(timeout - waited.Elapsed);
-                        if (_sessionEnded || (left != Timeout.Infinite && left <= 0) || !Monitor.Wait(_replies, left))
+                        if (_requests.IsAddingCompleted || (left != Timeout.Infinite && left <= 0) || !Monitor.Wait(_replies, left))
                         {
                             throw new TimeoutException("No reply to the callback within " + timeout + ".");
                         }

@@ -1149,7 +1149,7 @@ namespace De.Lantavo.Client.RichClient.ViewModels
             LantavoDispatcherHelper.RunNormalPriorityAsync(() => IsIdle = value).WaitNot("SetIsIdleInUIThread");
         }
 
-        private static string ReplaceKnownFolder(string path)
+        internal static string ReplaceKnownFolder(string path)
         {
             // Paths written as "<Name>" followed by the rest are expanded with the default path of
             // that known folder. For example, "<Scans>\in" becomes that folder's default path

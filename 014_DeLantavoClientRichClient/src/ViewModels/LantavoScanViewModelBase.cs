@@ -2681,13 +2681,7 @@ namespace De.Lantavo.Client.RichClient.ViewModels
 
             if (destinationFolder.StartsWith("<", StringComparison.OrdinalIgnoreCase))
             {
-                foreach (LantavoKnownFolder knownFolder in Enum.GetValues(typeof(LantavoKnownFolder)))
-                {
-                    destinationFolder =
-                        destinationFolder.Replace(
-                            string.Format(CultureInfo.InvariantCulture, "<{0}>", knownFolder),
-                            LantavoKnownFolders.GetDefaultPath(knownFolder));
-                }
+                destinationFolder = LantavoClientFilesRenameCreatorViewModel.ReplaceKnownFolder(destinationFolder);
                 scanSetting.FileDestinationFolder = destinationFolder;
             }
 
