@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 using System.ServiceModel;
+using System.Threading;
 using System.Threading.Tasks;
 using De.DorraRo;
 using De.DorraRo.Model;
@@ -114,6 +116,7 @@ namespace De.Lantavo.Client.Common
       _service = _channelFactory.CreateChannel();
 
       var channel = CommunicationChannel;
+      channel.Closing += Channel_Closing;
       channel.Closed += Channel_Closed;
       channel.Faulted += Channel_Faulted;
       LantavoTracer.TraceInfo("Channel to {0} created.", address);
@@ -124,6 +127,7 @@ namespace De.Lantavo.Client.Common
       var channel = CommunicationChannel;
       if (channel != null)
       {
+        channel.Closing -= Channel_Closing;
         channel.Closed -= Channel_Closed;
         channel.Faulted -= Channel_Faulted;
         channel.Abort();
@@ -134,6 +138,18 @@ namespace De.Lantavo.Client.Common
       }
       _service = null;
       _channelFactory = null;
+    }
+
+    /// <summary>
+    /// Mono's duplex client channel (the sender there) waits in its close for two events that its receive loop never
+    /// sets, so every close, the log-off's too, timed out and stayed unclosed; they are set as the channel starts to close.
+    /// </summary>
+    private static void Channel_Closing(object sender, EventArgs e)
+    {
+      foreach (var name in new[] { "loop_handle", "finish_handle" })
+      {
+        (sender.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic)?.GetValue(sender) as EventWaitHandle)?.Set();
+      }
     }
 
     private void Channel_Closed(object sender, EventArgs e)

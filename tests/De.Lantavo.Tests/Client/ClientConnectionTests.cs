@@ -1,7 +1,9 @@
 using System;
 using System.Configuration;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.ServiceModel;
 using System.Threading;
 using System.Threading.Tasks;
 using De.DorraRo;
@@ -42,8 +44,12 @@ namespace De.Lantavo.Tests.Client
                 Assert.Equal(client.Connection.ProgramVersion.ToString(), (string)versionClaim.Resource);
                 Assert.Equal("net.tcp", client.Context.CommunicationChannel.RemoteAddress.Uri.Scheme);
 
+                // Under Mono the channel's close waited out its timeout (60 s) and left the channel unclosed.
+                var watch = Stopwatch.StartNew();
                 client.Connection.LogOff();
                 Assert.False(client.Connection.IsLoggedOn);
+                Assert.True(watch.Elapsed < TimeSpan.FromSeconds(10), "The log-off took " + watch.Elapsed);
+                Assert.Equal(CommunicationState.Closed, client.Context.CommunicationChannel.State);
             }
         }
 

@@ -23,7 +23,8 @@ namespace De.Lantavo.Tests.Client
     /// are joined to the client library's controllers.
     /// </summary>
     /// <remarks>With the running server's tests, apart from all other tests (others set the locator's kernel too). A client that
-    /// logged on logs off at the end, as the program's exit does, so that it holds no session of the next server.</remarks>
+    /// logged on logs off at the end, as the program's exit does, so that it holds no session of the next server, and its connection
+    /// is disposed, as the exit disposes the kernel: the closed channel starts the program's automatic reconnect.</remarks>
     [Collection(RunningServerCollection.Name)]
     public class ClientKernelTests : IClassFixture<ClientServerFixture>
     {
@@ -183,6 +184,7 @@ namespace De.Lantavo.Tests.Client
                 }
                 finally
                 {
+                    kernel.Get<ILantavoConnectionController>().Dispose();
                     LantavoSelectedItemsHolder.Current.SelectedItems.Clear();
                     LantavoViewModelLocator.Kernel = null;
                 }
@@ -254,6 +256,7 @@ namespace De.Lantavo.Tests.Client
                 }
                 finally
                 {
+                    kernel.Get<ILantavoConnectionController>().Dispose();
                     LantavoViewModelLocator.Kernel = null;
                     Directory.Delete(folder, true);
                 }
@@ -327,6 +330,7 @@ namespace De.Lantavo.Tests.Client
                 }
                 finally
                 {
+                    kernel.Get<ILantavoConnectionController>().Dispose();
                     LantavoViewModelLocator.Kernel = null;
                     Directory.Delete(folder, true);
                     Array.ForEach(Directory.GetFiles(Path.GetTempPath(), "scan000.*"), File.Delete);
@@ -376,6 +380,7 @@ namespace De.Lantavo.Tests.Client
                 }
                 finally
                 {
+                    kernel.Get<ILantavoConnectionController>().Dispose();
                     Directory.Delete(folder, true);
                 }
             }
@@ -407,6 +412,7 @@ namespace De.Lantavo.Tests.Client
                 }
                 finally
                 {
+                    kernel.Get<ILantavoConnectionController>().Dispose();
                     Directory.Delete(folder, true);
                 }
             }

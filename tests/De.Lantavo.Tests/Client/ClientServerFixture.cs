@@ -133,8 +133,7 @@ namespace De.Lantavo.Tests.Client
             public LantavoConnectionController<TestClientSetting> Connection { get; }
 
             /// <summary>
-            /// Lets the channel go without a log-off: under Mono closing a duplex channel waits for its timeout (the
-            /// server drops the session once the channel is gone).
+            /// Lets the channel go without a log-off (the server drops the session once the channel is gone).
             /// </summary>
             public void Dispose()
             {
