@@ -6,6 +6,7 @@ using System.ServiceModel;
 using System.ServiceModel.Channels;
 using System.Threading;
 using System.Threading.Tasks;
+using System.Transactions;
 using System.Xml;
 using De.DorraRo;
 using Xunit;
@@ -89,6 +90,9 @@ namespace De.Lantavo.Tests.Contract
                 channel.Abort();
                 factory.Abort();
                 host.Abort();
+                // Mono's transaction flow opens the listener and the factory inside a transaction of its own and leaves it as this
+                // thread's ambient transaction: later database work on this pool thread would enlist in it and lock its database.
+                Transaction.Current = null;
             }
         }
 
