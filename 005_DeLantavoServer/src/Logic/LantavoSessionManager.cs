@@ -677,6 +677,13 @@ namespace De.Lantavo.Server.Logic
                 // detached again in RemoveDeadClientsFromDictionary.
                 sessionInfo.ClientOperationContext.Channel.Faulted += new EventHandler(Channel_Faulted);
                 sessionInfo.ClientOperationContext.Channel.Closed += new EventHandler(Channel_Closed);
+                if (LantavoNewTools.IsMono())
+                {
+                    // Mono's service channel does not follow its session's transport, the session's instance context does:
+                    // its end aborts the channel, which closes it for the handlers above.
+                    var channel = sessionInfo.ClientOperationContext.Channel;
+                    sessionInfo.ClientOperationContext.InstanceContext.Closed += (sender, e) => channel.Abort();
+                }
 
                 TraceNewSession(sessionInfo);
 

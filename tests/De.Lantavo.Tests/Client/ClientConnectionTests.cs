@@ -54,6 +54,28 @@ namespace De.Lantavo.Tests.Client
         }
 
         [Fact]
+        public void AClientGoneWithoutALogOffLogsOnAgainWithItsSetting()
+        {
+            using (var client = _fixture.CreateClient())
+            {
+                client.Connection.LogOn();
+                Assert.True(client.Connection.IsLoggedOn);
+
+                // The client goes without a log-off, as a killed client does: its channel is dropped. Under Mono the server
+                // kept that session and refused every later log-on under the client's id ("already logged in").
+                client.Connection.Dispose();
+                client.Context.Dispose();
+                var context = new LantavoCommunicationContext(client.Providers, null);
+                using (var connection = new LantavoConnectionController<ClientServerFixture.TestClientSetting>(context, client.SettingController, null, new LantavoChangesManager(context)))
+                {
+                    Assert.True(SpinWait.SpinUntil(() => connection.LogOn() != null && connection.IsLoggedOn, TimeSpan.FromSeconds(30)), "The client's new log-on was refused.");
+                    connection.LogOff();
+                    context.Dispose();
+                }
+            }
+        }
+
+        [Fact]
         public void ANewClientLogsOnWhileElevenClientsHoldTheirSessions()
         {
             // Mono's dispatcher took no eleventh session by default: the new client waited until another closed.
