@@ -190,10 +190,7 @@ namespace Ninject
             {
                 binding.Instance = instance;
                 binding.HasInstance = true;
-                if (binding.Method == null)
-                {
-                    this._activatedSingletons.Add(instance);
-                }
+                this._activatedSingletons.Add(instance);
             }
 
             return instance;

@@ -206,7 +206,7 @@ namespace De.Lantavo.Client.XamlTools.ViewModels
             {
                 if (e.JobKey == this.jobKey)
                 {
-                    this.SetCurrentJobItem(e.NewJobItem);
+                    this.SetCurrentJobItem(this.JobItemsController.GetJobItemOrNullByKey(e.JobKey));
                     this.HandleJobItemChanged();
                 }
             }
@@ -222,7 +222,9 @@ namespace De.Lantavo.Client.XamlTools.ViewModels
             {
                 if (e.JobKey == this.jobKey)
                 {
-                    this.SetCurrentJobInfo(e.JobInfo);
+                    // The controller's job, not the event's: a handler before this one (the print tab's) may have started the
+                    // next job under the key of the job removed, and that job's events came before this removal's.
+                    this.SetCurrentJobInfo(this.JobItemsController.GetJobInfoOrNullByKey(e.JobKey));
                     this.HandleJobInfoChanged(e.Action, e.JobKey, e.JobInfo);
                 }
             }

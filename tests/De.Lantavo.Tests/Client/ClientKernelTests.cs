@@ -23,8 +23,8 @@ namespace De.Lantavo.Tests.Client
     /// are joined to the client library's controllers.
     /// </summary>
     /// <remarks>With the running server's tests, apart from all other tests (others set the locator's kernel too). A client that
-    /// logged on logs off at the end, as the program's exit does, so that it holds no session of the next server, and its connection
-    /// is disposed, as the exit disposes the kernel: the closed channel starts the program's automatic reconnect.</remarks>
+    /// logged on logs off at the end, as the program's exit does, so that it holds no session of the next server, and its kernel is
+    /// disposed, as the exit disposes it: the closed channel starts the program's automatic reconnect, which that dispose stops.</remarks>
     [Collection(RunningServerCollection.Name)]
     public class ClientKernelTests : IClassFixture<ClientServerFixture>
     {
@@ -91,12 +91,32 @@ namespace De.Lantavo.Tests.Client
                 }
                 finally
                 {
-                    // The program's automatic connection retries its log-on until disposed (the kernel stand-in does not
-                    // dispose what its methods build): it would log on to the next tests' servers.
-                    kernel.Get<ILantavoConnectionController>().Dispose();
                     LantavoViewModelLocator.Kernel = null;
                 }
             }
+        }
+
+        [Fact]
+        public void AfterTheProgramsExitTheClientStaysLoggedOff()
+        {
+            LantavoClientSetting.DetermineBasicData(new AppSettingsReader(), new LantavoClientSettingStaticData(LantavoClientTypes.RichClient, Environment.SpecialFolder.LocalApplicationData,
+                "LantavoClientTests", "exit.dat", false, null, null));
+            var setting = LantavoClientSetting.CreateFromDefault<LantavoImageProClientSetting>(new LantavoImageProClientSetting().GetExternalInitializationData());
+            var kernel = new StandardKernel(new LantavoClientNinjectModule(false), new LantavoRichClientNinjectModule(setting));
+            var connection = kernel.Get<ILantavoConnectionController>();
+            var context = kernel.Get<ILantavoCommunicationContext>();
+            connection.BeginLogOn();
+            Assert.True(SpinWait.SpinUntil(() => connection.IsLoggedOn, TimeSpan.FromSeconds(60)));
+
+            // The exit's steps: the log-off closes the channel, which starts the automatic reconnect; the kernel's dispose, the
+            // connection's and the context's among its singletons, stops it (the client logged on again 300 ms later).
+            connection.LogOff();
+            LantavoClientSetting.SaveToFile(kernel.Get<LantavoImageProClientSetting>(), LantavoClientSetting.SettingFilePath);
+            kernel.Dispose();
+            Thread.Sleep(TimeSpan.FromSeconds(2));
+            Assert.False(connection.IsLoggedOn);
+            Assert.Null(context.CommunicationChannel);
+            File.Delete(LantavoClientSetting.SettingFilePath);
         }
 
         [Fact]
@@ -184,7 +204,6 @@ namespace De.Lantavo.Tests.Client
                 }
                 finally
                 {
-                    kernel.Get<ILantavoConnectionController>().Dispose();
                     LantavoSelectedItemsHolder.Current.SelectedItems.Clear();
                     LantavoViewModelLocator.Kernel = null;
                 }
@@ -207,35 +226,45 @@ namespace De.Lantavo.Tests.Client
                     kernel.Get<ILantavoPreviewProvider>();
                     var print = LantavoViewModelLocator.ClientJobCreatorViewModelStatic;
                     var submit = LantavoViewModelLocator.RibbonGroupSubmitViewModelStatic;
+                    var fileSetting = LantavoViewModelLocator.RibbonGroupFileSettingViewModelStatic;
                     var monitor = LantavoViewModelLocator.ClientJobMonitorViewModelStatic;
                     var rename = LantavoViewModelLocator.ClientFilesRenameCreatorViewModelStatic;
                     kernel.Get<ILantavoConnectionController>().LogOn();
                     Assert.True(SpinWait.SpinUntil(() => print.CurrentJobItem != null, TimeSpan.FromSeconds(90)), "The print tab has no job.");
                     var job = print.CurrentJobItem;
 
-                    // The files the print tab's add command takes from its file picker; the submit group's print button, once
-                    // enabled, submits through the controller (its validation window is WPF's, which Mono lacks). The job
-                    // goes into the server's queue, not the local scan queue, and the job monitor lists it by its name.
+                    // The files the print tab's add command takes from its file picker; the tab's own print button, once the
+                    // submit group's is enabled, submits the job. The job goes into the server's queue, not the local scan queue,
+                    // and the job monitor lists it by its name.
                     Assert.True(print.JobItemsController.TriggerAddFilesToJobItemAsync(print.JobKey, print.JobType, print.JobItemsController.CreateFileInfosFromFilePaths(files)).Wait(TimeSpan.FromSeconds(60)));
                     Assert.True(SpinWait.SpinUntil(() => job.JobFiles.Count == 2 && submit.SubmitJobCommand.CanExecute(null), TimeSpan.FromSeconds(60)), "The print job is not submittable.");
-                    Assert.True(submit.JobItemsController.SubmitJobItem(submit.JobKey, LantavoSubmissionMode.PrintPreferActive, Guid.Empty));
-
-                    var queue = kernel.Get<ILantavoCommunicationContext>().Execute(service => service.ServiceGetJobsInQueue(LantavoJobQueue.Queue), "service.ServiceGetJobsInQueue(Queue)").ToList();
-                    Assert.Contains(queue, x => x.Id == job.Id && x.JobFileSubsets.Count == 2);
+                    print.SubmitJobCommand.Execute(null);
+                    Func<LantavoJobItem, int, bool> queued = (queuedJob, fileCount) => kernel.Get<ILantavoCommunicationContext>().Execute(service => service.ServiceGetJobsInQueue(LantavoJobQueue.Queue),
+                        "service.ServiceGetJobsInQueue(Queue)").Any(x => x.Id == queuedJob.Id && x.JobFileSubsets.Count == fileCount);
+                    Assert.True(SpinWait.SpinUntil(() => queued(job, 2), TimeSpan.FromSeconds(30)), "The print job is not in the server's queue.");
                     Assert.True(SpinWait.SpinUntil(() => monitor.Jobs.Any(x => x.DisplayName == job.JobFiles.OrderBy(f => f.FileIndex).First().OriginalFileNameOnly), TimeSpan.FromSeconds(30)), "The monitor does not list the job.");
 
-                    // The submitted job was removed, and the print tab starts its next job; after a submission by its own
-                    // button, exactly one next job.
+                    // The submitted job was removed, and the print tab starts its next job, which the ribbon's groups then hold:
+                    // the submit group's print button stays disabled while the job is empty.
                     Assert.True(SpinWait.SpinUntil(() => print.CurrentJobItem != null && print.CurrentJobItem != job && print.AddFilesCommand.CanExecute(null), TimeSpan.FromSeconds(60)), "The print tab has no next job.");
                     var next = print.CurrentJobItem;
+                    Assert.Same(next, submit.CurrentJobItem);
+                    Assert.Same(next, fileSetting.CurrentJobItem);
+                    Assert.False(submit.SubmitJobCommand.CanExecute(null));
+
+                    // The next job, submitted the submit group's way (its validation window is WPF's, which Mono lacks), is queued
+                    // with its file; exactly one next job follows, which the groups hold again.
                     var jobsAfterNext = new List<LantavoJobItem>();
                     print.PropertyChanged += (sender, e) => { if (e.PropertyName == "CurrentJobItem" && print.CurrentJobItem != null) jobsAfterNext.Add(print.CurrentJobItem); };
                     Assert.True(print.JobItemsController.TriggerAddFilesToJobItemAsync(print.JobKey, print.JobType, print.JobItemsController.CreateFileInfosFromFilePaths(files.Take(1))).Wait(TimeSpan.FromSeconds(60)));
                     Assert.True(SpinWait.SpinUntil(() => next.JobFiles.Count == 1 && submit.SubmitJobCommand.CanExecute(null), TimeSpan.FromSeconds(60)), "The next print job is not submittable.");
-                    print.SubmitJobCommand.Execute(null);
-                    Assert.True(SpinWait.SpinUntil(() => jobsAfterNext.Any(), TimeSpan.FromSeconds(60)), "The print tab's own button started no next job.");
+                    Assert.True(submit.JobItemsController.SubmitJobItem(submit.JobKey, LantavoSubmissionMode.PrintPreferActive, Guid.Empty));
+                    Assert.True(queued(next, 1), "The next print job is not in the server's queue.");
+                    Assert.True(SpinWait.SpinUntil(() => jobsAfterNext.Any(), TimeSpan.FromSeconds(60)), "The submission started no next job.");
                     Thread.Sleep(TimeSpan.FromSeconds(5));
                     Assert.Single(jobsAfterNext);
+                    Assert.Same(jobsAfterNext.Single(), submit.CurrentJobItem);
+                    Assert.Same(jobsAfterNext.Single(), fileSetting.CurrentJobItem);
 
                     // Rename: the folder the directory group's open button picks (its dialog is WinForms') is loaded into the
                     // rename tab's job, which the tab gets from the server's file renaming template; each file, selected in the
@@ -256,7 +285,6 @@ namespace De.Lantavo.Tests.Client
                 }
                 finally
                 {
-                    kernel.Get<ILantavoConnectionController>().Dispose();
                     LantavoViewModelLocator.Kernel = null;
                     Directory.Delete(folder, true);
                 }
@@ -330,7 +358,6 @@ namespace De.Lantavo.Tests.Client
                 }
                 finally
                 {
-                    kernel.Get<ILantavoConnectionController>().Dispose();
                     LantavoViewModelLocator.Kernel = null;
                     Directory.Delete(folder, true);
                     Array.ForEach(Directory.GetFiles(Path.GetTempPath(), "scan000.*"), File.Delete);
@@ -380,7 +407,6 @@ namespace De.Lantavo.Tests.Client
                 }
                 finally
                 {
-                    kernel.Get<ILantavoConnectionController>().Dispose();
                     Directory.Delete(folder, true);
                 }
             }
@@ -412,7 +438,6 @@ namespace De.Lantavo.Tests.Client
                 }
                 finally
                 {
-                    kernel.Get<ILantavoConnectionController>().Dispose();
                     Directory.Delete(folder, true);
                 }
             }
