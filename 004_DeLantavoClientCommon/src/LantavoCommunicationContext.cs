@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Net.Sockets;
 using System.Reflection;
 using System.ServiceModel;
+using System.ServiceModel.Channels;
 using System.Threading;
 using System.Threading.Tasks;
 using De.DorraRo;
@@ -28,6 +30,8 @@ namespace De.Lantavo.Client.Common
     private ILantavoClientConnectionSettingReadOnly _connectionSetting;
     private DuplexChannelFactory<ILantavoService> _channelFactory;
     private ILantavoService _service;
+    private Timer _transportWatch;
+    private const BindingFlags Internal = BindingFlags.Instance | BindingFlags.NonPublic;
 
     /// <summary>
     /// Initializes a new instance with the standard binding and address factories.
@@ -113,12 +117,26 @@ namespace De.Lantavo.Client.Common
       }
 
       _channelFactory = new DuplexChannelFactory<ILantavoService>(new InstanceContext(_serviceCallback), binding, new EndpointAddress(address));
-      _service = _channelFactory.CreateChannel();
+      try
+      {
+        _service = _channelFactory.CreateChannel();
+      }
+      catch (Exception ex) when (LantavoNewTools.IsMono() && (ex is SocketException || ex is InvalidOperationException))
+      {
+        // Mono's net.tcp channel connects as it is created (the .NET Framework's as it opens), and Mono makes no duplex
+        // net.pipe channel: a channel that cannot be made leaves none, so the log-on finds none ready.
+        LantavoTracer.TraceWarning("Channel to {0} not created: {1}", address, ex.MessageAndType());
+        return;
+      }
 
       var channel = CommunicationChannel;
       channel.Closing += Channel_Closing;
       channel.Closed += Channel_Closed;
       channel.Faulted += Channel_Faulted;
+      if (LantavoNewTools.IsMono())
+      {
+        channel.Opened += Channel_Opened;
+      }
       LantavoTracer.TraceInfo("Channel to {0} created.", address);
     }
 
@@ -130,8 +148,11 @@ namespace De.Lantavo.Client.Common
         channel.Closing -= Channel_Closing;
         channel.Closed -= Channel_Closed;
         channel.Faulted -= Channel_Faulted;
+        channel.Opened -= Channel_Opened;
         channel.Abort();
       }
+      _transportWatch?.Dispose();
+      _transportWatch = null;
       if (_channelFactory != null)
       {
         _channelFactory.Abort();
@@ -149,6 +170,50 @@ namespace De.Lantavo.Client.Common
       foreach (var name in new[] { "loop_handle", "finish_handle" })
       {
         (sender.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic)?.GetValue(sender) as EventWaitHandle)?.Set();
+      }
+    }
+
+    /// <summary>
+    /// Mono's duplex client channel does not follow its transport: it stayed open after its server had gone. Under Mono the
+    /// opened channel's TCP connection is watched, and once the server has ended it the channel faults, as it does on the
+    /// .NET Framework.
+    /// </summary>
+    private void Channel_Opened(object sender, EventArgs e)
+    {
+      _transportWatch = new Timer(WatchTransport, sender, 1000, 1000);
+    }
+
+    private static void WatchTransport(object state)
+    {
+      var channel = (CommunicationObject)state;
+      if (channel.State == CommunicationState.Opened && TransportEnded(channel))
+      {
+        // The replies that its requests wait for will not come (Mono would wait out their timeout): each gets a fault.
+        var replies = channel.GetType().GetField("ReplyHandlerQueue", Internal)?.GetValue(channel) as Queue<Action<Message>>;
+        while (replies?.Count > 0)
+        {
+          replies.Dequeue()(Message.CreateMessage(MessageVersion.Soap12WSAddressing10, MessageFault.CreateFault(new FaultCode("Receiver"), "The connection to the server has ended."), null));
+        }
+        typeof(CommunicationObject).GetMethod("Fault", Internal).Invoke(channel, null);
+      }
+    }
+
+    // The socket reads its end (nothing left to read, or reset); a read of data is left to the channel's reading loop.
+    private static bool TransportEnded(CommunicationObject channel)
+    {
+      try
+      {
+        var transport = channel.GetType().GetProperty("DuplexChannel", Internal)?.GetValue(channel);
+        var socket = (transport?.GetType().GetProperty("TcpClient", Internal)?.GetValue(transport) as TcpClient)?.Client;
+        return socket != null && socket.Poll(0, SelectMode.SelectRead) && socket.Receive(new byte[1], SocketFlags.Peek) == 0;
+      }
+      catch (SocketException ex)
+      {
+        return ex.SocketErrorCode == SocketError.ConnectionReset;
+      }
+      catch (ObjectDisposedException)
+      {
+        return false;
       }
     }
 
@@ -243,7 +308,7 @@ namespace De.Lantavo.Client.Common
       var service = _service;
       if (service == null)
       {
-        throw new InvalidOperationException("There is no channel to the server for {0}.".ExceptionFormat(operationText ?? caller));
+        throw new CommunicationException("There is no channel to the server for {0}.".ExceptionFormat(operationText ?? caller));
       }
       if (!LantavoNewTools.IsMono())
       {

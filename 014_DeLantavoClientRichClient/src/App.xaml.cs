@@ -39,6 +39,10 @@ namespace De.Lantavo.Client.RichClient
                     connectionController.LogOff();
                 }
 
+                // The log-off's closed channel starts the automatic reconnect, which the controller's dispose stops: the kernel's
+                // dispose reaches the controller last, after the graphics engine's, which takes seconds.
+                connectionController?.Dispose();
+
                 var clientSetting = _kernel?.Get<LantavoImageProClientSetting>();
                 if (clientSetting != null)
                 {

@@ -290,6 +290,13 @@ namespace De.Lantavo.Client.Common.Controllers
 
          TraceAutomatic(connectionSetting, "AutomaticLogOn - starting AutomaticReconnect...");
 
+         // Under Mono a client that works offline cannot log on (Mono has no duplex named pipes), so its reconnect runs on: an
+         // online setting starts the attempts anew, as it does on the .NET Framework after the offline log-on.
+         if (LantavoNewTools.IsMono() && !connectionSetting.WorkingOffline)
+         {
+            _reconnectTimer.Stop();
+         }
+
          if (_reconnectTimer.Start())
          {
             _offsetConnectionAttemptCounter = 0;

@@ -5,6 +5,7 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using De.DorraRo;
 using De.DorraRo.Model;
@@ -13,6 +14,7 @@ using De.Lantavo.Client.Common;
 using De.Lantavo.Client.Common.Controllers;
 using De.Lantavo.Client.RichClient;
 using De.Lantavo.Client.XamlTools.ViewModelHelpers;
+using De.Lantavo.GraphicsEngine;
 using Ninject;
 using Xunit;
 
@@ -103,19 +105,36 @@ namespace De.Lantavo.Tests.Client
                 "LantavoClientTests", "exit.dat", false, null, null));
             var setting = LantavoClientSetting.CreateFromDefault<LantavoImageProClientSetting>(new LantavoImageProClientSetting().GetExternalInitializationData());
             var kernel = new StandardKernel(new LantavoClientNinjectModule(false), new LantavoRichClientNinjectModule(setting));
-            var connection = kernel.Get<ILantavoConnectionController>();
-            var context = kernel.Get<ILantavoCommunicationContext>();
-            connection.BeginLogOn();
-            Assert.True(SpinWait.SpinUntil(() => connection.IsLoggedOn, TimeSpan.FromSeconds(60)));
+            LantavoViewModelLocator.Kernel = kernel;
+            try
+            {
+                // As the program's start builds them: the preview provider with its graphics engine, then the connection.
+                kernel.Get<ILantavoPreviewProvider>();
+                var connection = kernel.Get<ILantavoConnectionController>();
+                var context = kernel.Get<ILantavoCommunicationContext>();
+                Assert.NotNull(LantavoViewModelLocator.ClientJobCreatorViewModelStatic);
+                connection.BeginLogOn();
+                Assert.True(SpinWait.SpinUntil(() => connection.IsLoggedOn, TimeSpan.FromSeconds(60)));
+                // The engine the log-on downloads runs, as in a user's client; it takes seconds to stop.
+                Assert.True(SpinWait.SpinUntil(() => kernel.Get<ILantavoGraphicsEngineController>().GraphicsEngineProvider != null, TimeSpan.FromSeconds(90)));
+                var loggedOnAgain = false;
+                connection.PropertyChanged += (s, e) => loggedOnAgain |= e.PropertyName == nameof(connection.IsLoggedOn) && connection.IsLoggedOn;
 
-            // The exit's steps: the log-off closes the channel, which starts the automatic reconnect; the kernel's dispose, the
-            // connection's and the context's among its singletons, stops it (the client logged on again 300 ms later).
-            connection.LogOff();
-            LantavoClientSetting.SaveToFile(kernel.Get<LantavoImageProClientSetting>(), LantavoClientSetting.SettingFilePath);
-            kernel.Dispose();
-            Thread.Sleep(TimeSpan.FromSeconds(2));
-            Assert.False(connection.IsLoggedOn);
-            Assert.Null(context.CommunicationChannel);
+                // The program's exit: the log-off closes the channel, which starts the automatic reconnect; the kernel's dispose
+                // reaches the connection only after the graphics engine's (seconds), and the client had logged on again by then.
+                var app = new App();
+                typeof(App).GetField("_kernel", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(app, kernel);
+                typeof(App).GetMethod("Application_Exit", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(app, new object[] { app, null });
+                Thread.Sleep(TimeSpan.FromSeconds(2));
+                Assert.False(loggedOnAgain);
+                Assert.False(connection.IsLoggedOn);
+                Assert.Null(context.CommunicationChannel);
+            }
+            finally
+            {
+                LantavoViewModelLocator.Kernel = null;
+                BelriVoFactory.GraphicsEngineFolder = null;
+            }
             File.Delete(LantavoClientSetting.SettingFilePath);
         }
 

@@ -107,6 +107,36 @@ namespace De.Lantavo.Tests.Server
             }
         }
 
+        [Fact]
+        public void AClientNoticesItsServersEndAndLogsOnAgainWhenTheServerStartsAgain()
+        {
+            var dataDirectory = Path.Combine(Path.GetTempPath(), "lantavo-server-" + Guid.NewGuid().ToString("N"));
+            var server = StartServer(dataDirectory);
+            var client = new ClientServerFixture.ClientLibrary(dataDirectory);
+            try
+            {
+                client.Connection.LogOn();
+                Assert.True(client.Connection.IsLoggedOn);
+
+                // Under Mono the client's channel stayed open after its server had gone: no disconnected status, no reconnect.
+                server.Shutdown();
+                Assert.True(SpinWait.SpinUntil(() => !client.Connection.IsLoggedOn, TimeSpan.FromSeconds(5)), "The client did not notice its server's end.");
+                Assert.Equal("ServerStatus_Disconnected_Format", client.Connection.ServerStatusTextTuple.Item1);
+
+                // The automatic reconnect (this client has no offline server to switch to) logs on to the server started again.
+                server = StartServer(dataDirectory);
+                Assert.True(SpinWait.SpinUntil(() => client.Connection.IsLoggedOn, TimeSpan.FromSeconds(30)), "The client did not log on again.");
+                Assert.NotEmpty(client.Context.ExecuteNoCatch(service => service.ServiceGetStatus()));
+                client.Connection.LogOff();
+            }
+            finally
+            {
+                client.Dispose();
+                server.Shutdown();
+                Directory.Delete(dataDirectory, true);
+            }
+        }
+
         /// <summary>
         /// Starts the server in an application domain of its own, with its settings file naming the data folder "Data"
         /// of <paramref name="dataDirectory"/>.
