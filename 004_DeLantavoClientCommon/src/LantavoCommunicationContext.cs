@@ -169,7 +169,7 @@ namespace De.Lantavo.Client.Common
     {
       foreach (var name in new[] { "loop_handle", "finish_handle" })
       {
-        (sender.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic)?.GetValue(sender) as EventWaitHandle)?.Set();
+        (sender.GetType().GetField(name, Internal)?.GetValue(sender) as EventWaitHandle)?.Set();
       }
     }
 
