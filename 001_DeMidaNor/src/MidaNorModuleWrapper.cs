@@ -577,7 +577,7 @@ namespace De.MidaNor
 				{
 					returnValue = new Tuple<MidaNorObject, MidaNorException>(mailboxResult.Item1, mailboxResult.Item3);
 				}
-				SaveAuthenticatedStatus(returnValue != null);
+				SaveAuthenticatedStatus(returnValue.Item2 == null);
 
 				return returnValue;
 			}
@@ -869,7 +869,7 @@ namespace De.MidaNor
 					returnValue = new Tuple<System.Collections.Generic.IEnumerable<MidaNorObject>, MidaNorException>(mailboxResult.Item1, mailboxResult.Item3);
 				}
 
-				SaveAuthenticatedStatus(returnValue != null);
+				SaveAuthenticatedStatus(returnValue.Item2 == null);
 
 				return returnValue;
 			}
@@ -892,7 +892,14 @@ namespace De.MidaNor
 						foreach (var task in _requestQueue.GetConsumingEnumerable(_consumerCancellationToken.Token))
 						{
 							task.Start();
-							task.Wait();
+							try
+							{
+								task.Wait();
+							}
+							catch (AggregateException ae)
+							{
+								LantavoTracer.TraceException(ae);
+							}
 						}
 					}
 					catch (OperationCanceledException)
@@ -974,7 +981,7 @@ namespace De.MidaNor
 
 		/// <summary>
 		/// The token is cancelled first so the consumer leaves GetConsumingEnumerable, and then the
-		/// consumer gets up to one second to end. The event and queue are disposed after that. A
+		/// consumer gets up to one second to end. The event and queue are disposed only if it ended. A
 		/// second call does nothing, and later public calls throw ObjectDisposedException.
 		/// </summary>
 		private void Dispose(bool disposing)
@@ -989,19 +996,23 @@ namespace De.MidaNor
 						_consumerCancellationToken.Dispose();
 					}
 
+					bool consumerEnded = true;
 					if (_consumerTask != null)
 					{
-						_consumerTask.Wait(1000);
-						_consumerTask.Dispose();
+						consumerEnded = _consumerTask.Wait(1000);
+						if (consumerEnded)
+						{
+							_consumerTask.Dispose();
+						}
 						_consumerTask = null;
 					}
 
-					if (_resetEvent != null)
+					if (consumerEnded && _resetEvent != null)
 					{
 						_resetEvent.Dispose();
 					}
 
-					if (_requestQueue != null)
+					if (consumerEnded && _requestQueue != null)
 					{
 						_requestQueue.Dispose();
 					}

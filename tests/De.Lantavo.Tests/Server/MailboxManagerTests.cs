@@ -6,13 +6,15 @@ using De.DorraRo;
 using De.DorraRo.FileSystem;
 using De.DorraRo.Model;
 using De.Lantavo.Server;
+using De.MidaNor;
 using Xunit;
 
 namespace De.Lantavo.Tests.Server
 {
     /// <summary>
     /// The mailbox manager of an online server: a path test of a taken name answers the next free name of the naming
-    /// schema, and the system mailboxes stay the same over a restart (a mailbox taking a file: MailboxServiceTests).
+    /// schema, the system mailboxes stay the same over a restart, and a failing operation of a mailbox does not stop
+    /// the operations queued after it (a mailbox taking a file: MailboxServiceTests).
     /// </summary>
     public class MailboxManagerTests
     {
@@ -64,6 +66,28 @@ namespace De.Lantavo.Tests.Server
                 }
 
                 Assert.Equal(4, Directory.GetDirectories(context.ServerSetting.MailboxDirectory).Length);
+            }
+        }
+
+        [Fact]
+        public void OperationQueuedAfterAFailingOperationOfTheMailboxStillRuns()
+        {
+            var module = MailboxServerContext.Answer<ILantavoServerMailboxModule>(call =>
+            {
+                if (call.MethodName == "GetRoot")
+                {
+                    throw new IOException("The mailbox cannot be reached.");
+                }
+
+                return null;
+            });
+            using (var wrapper = new MidaNorModuleWrapper(module, (clientId, request, url) => { }, (mailbox, overwrite) => { }, 1000))
+            {
+                var root = wrapper.GetRootAsync(Guid.Empty);
+                var emptied = wrapper.EmptyMailboxAsync();
+
+                Assert.True(emptied.Wait(5000));
+                Assert.True(root.IsFaulted);
             }
         }
 }
