@@ -90,13 +90,13 @@ namespace De.Lantavo.GraphicsEngine {
 					rightValue = _optionReader.ReadText();
 					// The size entries reuse the left and top text read earlier. If top was not
 					// given it is still "0", so the height expression starts from zero.
-					_gffString += " /xsize=(" + rightValue + "-" + leftValue + "/40*25.4*7200)";
+					_gffString += " /xsize=((" + rightValue + "-" + leftValue + ")/40*25.4*7200)";
 				}
 				_optionReader.SkipWhitespace();
 				if (_optionReader.PeekCharOptional() == ',') {
 					_optionReader.ReadChar();
 					bottomValue = _optionReader.ReadText();
-					_gffString += " /ysize=(" + bottomValue + "-" + topValue + "/40*25.4*7200)";
+					_gffString += " /ysize=((" + bottomValue + "-" + topValue + ")/40*25.4*7200)";
 				}
 				_gffString += ")";
 			}
@@ -2977,7 +2977,7 @@ namespace De.Lantavo.GraphicsEngine {
 							break;
 					}
 					string fontFamily = string.IsNullOrWhiteSpace(stampSetting.TextFontFamily) ? null : stampSetting.TextFontFamily;
-					string stampText = stampSetting.TextContent.Trim();
+					string stampText = (stampSetting.TextContent ?? string.Empty).Trim();
 					// the graphics engine expects newlines as '\u0001'.
 					stampText = stampText.Replace("\t", " "); // remove tab
 					stampText = stampText.Replace("\r\n", "\u0001");

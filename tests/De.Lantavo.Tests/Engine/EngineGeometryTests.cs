@@ -1,3 +1,4 @@
+using System.IO;
 using De.DorraRo;
 using De.DorraRo.Model;
 using De.Lantavo.GraphicsEngine;
@@ -64,6 +65,25 @@ namespace De.Lantavo.Tests.Engine
                 LantavoGraphicsEngineParameterCreator.CreateParameterString("bits", 24) + LantavoGraphicsEngineParameterCreator.CreateParameterString("planes", 1)));
             Assert.Equal("/a=1 /b=2 ", LantavoGraphicsEngineParameterCreator.NormalizeString(" /a=1\r\n\t/b=2 "));
             Assert.Equal("50%% grey", LantavoGraphicsEngineParameterCreator.MaskPercents("50% grey"));
+        }
+
+        [Fact]
+        public void StampWithOnlyAnImageIsWrittenIntoTheStampingSetup()
+        {
+            string image = Path.GetTempFileName();
+            try
+            {
+                var stamp = new LantavoStampSetting { TextContent = null, ImagePath = image, ImageWidth = 20, ImageHeight = 10 };
+
+                string setup = LantavoGraphicsEngineParameterConverter.GetGraphicsEngineSetupStamping(stamp, new LantavoMillimeterRectangle(0, 0, 210, 297), 1,
+                    LantavoRotation.None, LantavoColorMode.Color, null);
+
+                Assert.Contains(LantavoGraphicsEngineParameterCreator.CreateParameterString("n_image", image), setup);
+            }
+            finally
+            {
+                File.Delete(image);
+            }
         }
     }
 }
