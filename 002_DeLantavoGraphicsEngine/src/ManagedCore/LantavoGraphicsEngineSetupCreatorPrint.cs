@@ -425,7 +425,7 @@ namespace De.Lantavo.GraphicsEngine.ManagedCore
 
 			LantavoMillimeterRectangle panelRectangle =
 				RotatePanelRectangle(
-				printObject.PanelRectangle,
+				new LantavoMillimeterRectangle(printObject.PanelRectangle),
 				areaRectangle,
 				printObject.EffectiveRotation);
 

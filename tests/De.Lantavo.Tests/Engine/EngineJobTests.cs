@@ -6,6 +6,7 @@ using System.Linq;
 using De.DorraRo;
 using De.DorraRo.Model;
 using De.Lantavo.GraphicsEngine;
+using De.Lantavo.GraphicsEngine.ManagedCore;
 using Xunit;
 
 namespace De.Lantavo.Tests.Engine
@@ -134,6 +135,19 @@ namespace De.Lantavo.Tests.Engine
             Assert.Single(Directory.GetFiles(Path.Combine(this._engine.Folder, "print-target")));
             Assert.InRange(costs.Single().Coverage, 1, 100);
             Assert.IsType<LantavoPrinterReturnInfo>(result.Result);
+        }
+
+        [Fact]
+        public void PrintSetupOfAZoomedPrintObjectIsTheSameEachTime()
+        {
+            var printObject = this.PrintObject(Path.Combine(this._engine.Folder, "zoom.tif"));
+            printObject.AdditionalScaleFactorX = 2;
+            printObject.AdditionalScaleFactorY = 2;
+
+            string first = LantavoGraphicsEngineSetupCreatorPrint.GetGraphicsEngineSetupPrint(printObject, "zoom.pgf");
+
+            Assert.Equal(first, LantavoGraphicsEngineSetupCreatorPrint.GetGraphicsEngineSetupPrint(printObject, "zoom.pgf"));
+            Assert.Equal(50.8, printObject.PanelRectangle.Size.Width);
         }
 
         [Fact]
