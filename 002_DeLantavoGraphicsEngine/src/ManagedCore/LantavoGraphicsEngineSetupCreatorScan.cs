@@ -233,8 +233,6 @@ namespace De.Lantavo.GraphicsEngine.ManagedCore
                      scannerSpecific.Despeckle) +
                     LantavoGraphicsEngineParameterCreator.CreateParameterString("hw_sharpness",
                      (int)scannerSpecific.Sharpness) +
-                    LantavoGraphicsEngineParameterCreator.CreateParameterString("hw_read_kind",
-                     (int)scannerSpecific.ReadKind) +
                     LantavoGraphicsEngineParameterCreator.CreateParameterString("hw_brightness",
                      (int)scannerSpecific.Threshold) +
                     CreateParameterString(scannerSpecific.DorrelorScanOriginalType) +
