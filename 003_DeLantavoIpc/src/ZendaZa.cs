@@ -492,7 +492,7 @@ namespace De.Lantavo.Ipc
                 LantavoTracer.TraceWarning("Currently already inside a gff-call!");
             }
 
-            bool success = true;
+            bool success = false;
             // Starts as null so the finally block can send a reply even if building the parameter
             // throws; LogFile is then null.
             LantavoGffCommandParameterPrint gffCommandParameter = null;
@@ -511,6 +511,7 @@ namespace De.Lantavo.Ipc
                     null, null);
                 RegisterCurrentCommandParameter(gffCommandParameter);
                 result = _gffCore.RunGraphicsEnginePrint(gffCommandParameter, CostTrackingDataAvailable, ProgressCallback);
+                success = true;
             }
             catch (LantavoGffCallFailedException)
             {
@@ -540,7 +541,7 @@ namespace De.Lantavo.Ipc
                 LantavoTracer.TraceWarning("Currently already inside a gff-call!");
             }
 
-            bool success = true;
+            bool success = false;
             LantavoGffCommandParameterSeparatorSheet gffCommandParameter = null;
 
             try
@@ -556,6 +557,7 @@ namespace De.Lantavo.Ipc
                     null);
                 RegisterCurrentCommandParameter(gffCommandParameter);
                 _gffCore.RunGraphicsEngineSeparatorSheet(gffCommandParameter, ProgressCallback);
+                success = true;
             }
             catch (LantavoGffCallFailedException)
             {
@@ -582,7 +584,7 @@ namespace De.Lantavo.Ipc
                 LantavoTracer.TraceWarning("Currently already inside a gff-call!");
             }
 
-            bool success = true;
+            bool success = false;
             LantavoGffCommandParameterScan gffCommandParameter = null;
 
             try
@@ -599,6 +601,7 @@ namespace De.Lantavo.Ipc
                     commandGffCallScan.IsFollowUpScan);
                 RegisterCurrentCommandParameter(gffCommandParameter);
                 _gffCore.RunGraphicsEngineScan(gffCommandParameter, ProgressCallback, DataReceivedCallback, DataInitCallback);
+                success = true;
             }
             catch (LantavoGffCallFailedException)
             {
@@ -702,7 +705,7 @@ namespace De.Lantavo.Ipc
                 LantavoTracer.TraceWarning("Currently already inside a gff-call!");
             }
 
-            bool success = true;
+            bool success = false;
             LantavoGffCommandParameterMultipagePsSeparation gffCommandParameter = null;
 
             try
