@@ -632,6 +632,10 @@ namespace De.Lantavo.Client.Common.Controllers
             {
                ex = invalidOpException;
             }
+            catch (Exception otherException) when (otherException is TimeoutException || otherException is ArgumentException || otherException is FormatException || otherException is OverflowException || otherException is InvalidCastException)
+            {
+               ex = otherException;
+            }
 
             if (ex != null)
             {
@@ -730,6 +734,10 @@ namespace De.Lantavo.Client.Common.Controllers
          {
             ex = ce;
          }
+         catch (TimeoutException te)
+         {
+            ex = te;
+         }
 
          try
          {
@@ -814,14 +822,21 @@ namespace De.Lantavo.Client.Common.Controllers
             }
             else
             {
-               TraceAutomatic(connectionSetting, "AutomaticLogOff - preparing logging off...");
-               foreach (var callbackPreviewLogOff in _previewLogOffCallbacks)
+               try
                {
-                  await callbackPreviewLogOff();
-               }
+                  TraceAutomatic(connectionSetting, "AutomaticLogOff - preparing logging off...");
+                  foreach (var callbackPreviewLogOff in _previewLogOffCallbacks)
+                  {
+                     await callbackPreviewLogOff();
+                  }
 
-               TraceAutomatic(connectionSetting, "AutomaticLogOff - logging off...");
-               LogOff();
+                  TraceAutomatic(connectionSetting, "AutomaticLogOff - logging off...");
+                  LogOff();
+               }
+               catch (Exception ex)
+               {
+                  LantavoTracer.TraceException(ex);
+               }
             }
          }
 
