@@ -507,6 +507,12 @@ namespace De.Lantavo.Client.Common.Controllers
                         return tmpJobTemplate;
                     }, "service.ServiceGetTemplate(templateId, createWorkingTemplate)");
 
+                if (jobTemplate?.JobItem == null)
+                {
+                    LantavoTracer.TraceWarning("Template could not be loaded.");
+                    return;
+                }
+
                 // retire the working template
                 this.CommunicationContext.Execute(service =>
                 {
