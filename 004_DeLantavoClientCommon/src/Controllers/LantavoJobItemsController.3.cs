@@ -441,7 +441,7 @@ namespace De.Lantavo.Client.Common.Controllers
                     lock (_jobCatalogLock)
                     {
                         firstJobInfoPresent = _jobInfoCatalog.TryGetValue(jobKey, out var firstJobInfo);
-                        firstJobItem = firstJobInfo.JobItem;
+                        firstJobItem = firstJobInfoPresent ? firstJobInfo.JobItem : null;
                     }
 
                     return firstJobInfoPresent ? firstJobItem : null;
