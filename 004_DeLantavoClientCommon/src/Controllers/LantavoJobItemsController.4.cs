@@ -62,7 +62,7 @@ namespace De.Lantavo.Client.Common.Controllers
                         // Scan jobs, jobs on another printer, and every job when printerId is null
                         // are removed. Only non-scan jobs on the given printer stay in the
                         // catalog.
-                        if (!printerId.HasValue || jobSubJobInfo.TargetId != printerId.Value ||
+                        if (!printerId.HasValue || jobSubJobInfo?.JobItem == null || jobSubJobInfo.TargetId != printerId.Value ||
                             jobSubJobInfo.JobItem.JobType.HasAny(LantavoJobTypes.Scan))
                         {
                             jobKeysToDelete.Add(jobKey);
@@ -148,10 +148,10 @@ namespace De.Lantavo.Client.Common.Controllers
             {
                 if (changeColorToMono.Value)
                 {
-                    // The switch tests the unmasked JobType, so only an exact Copy, Copy1To2 or
+                    // The switch tests the type without Estimate, so only a Copy, Copy1To2 or
                     // Copy2To1 value (or its Bw form) is converted. A type combined with any other
                     // flag keeps the masked type.
-                    switch (backupJobItem.JobType)
+                    switch (jobType)
                     {
                         case LantavoJobTypes.Copy:
                             jobType = LantavoJobTypes.CopyBw;
@@ -166,7 +166,7 @@ namespace De.Lantavo.Client.Common.Controllers
                 }
                 else
                 {
-                    switch (backupJobItem.JobType)
+                    switch (jobType)
                     {
                         case LantavoJobTypes.CopyBw:
                             jobType = LantavoJobTypes.Copy;
@@ -210,11 +210,14 @@ namespace De.Lantavo.Client.Common.Controllers
                         var backupJobArea = jf.AllJobAreas()?.FirstOrDefault();
                         // The restored area is retargeted to the current host printer. Without a
                         // host printer it keeps the backed-up target.
-                        if (_targetController.HostPrinter != null)
+                        if (_targetController.HostPrinter != null && backupJobArea != null)
                         {
                             backupJobArea.TargetId = _targetController.HostPrinter.Id;
                         }
-                        jobInfo.WorkingTemplate.AllJobAreas().FirstOrDefault()?.CopyContentFrom(backupJobArea);
+                        if (backupJobArea != null)
+                        {
+                            jobInfo.WorkingTemplate.AllJobAreas().FirstOrDefault()?.CopyContentFrom(backupJobArea);
+                        }
                     });
                 }
             }
