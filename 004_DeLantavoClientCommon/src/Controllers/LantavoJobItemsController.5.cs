@@ -116,8 +116,7 @@ namespace De.Lantavo.Client.Common.Controllers
 
         private void RefreshAccountingSetting()
         {
-            // Runs on the dispatcher because the refresh touches bound model objects. It assumes
-            // AccountingSetting is non-null whenever the item or template exists.
+            // Runs on the dispatcher because the refresh touches bound model objects.
             LantavoDispatcherHelper.RunNormalPriorityAsync(
                 () =>
                 {
@@ -127,11 +126,11 @@ namespace De.Lantavo.Client.Common.Controllers
                         {
                             if (item.Value.JobItem != null)
                             {
-                                item.Value.JobItem.AccountingSetting.Refresh();
+                                item.Value.JobItem.AccountingSetting?.Refresh();
                             }
                             if (item.Value.WorkingTemplate != null)
                             {
-                                item.Value.WorkingTemplate.AccountingSetting.Refresh();
+                                item.Value.WorkingTemplate.AccountingSetting?.Refresh();
                             }
                         }
                     }
