@@ -291,12 +291,12 @@ namespace De.Lantavo.Client.Common.Controllers
                         else
                         {
                             // chain this task after the preceeding _filesAddingTask
-                            _filesAddingTask.ContinueWith(completedTask =>
+                            _filesAddingTask = _filesAddingTask.ContinueWith(completedTask =>
                             {
                                 // due to the closure we can expect that the filteredFileInfos
                                 // has not yet been used when entering the then following new filesAddingTask
-                                _filesAddingTask = InitiateFilesAddingAsync(jobKey, filteredFileInfos, templateId, neighborJobPage);
-                            });
+                                return InitiateFilesAddingAsync(jobKey, filteredFileInfos, templateId, neighborJobPage);
+                            }).Unwrap();
                         }
                     }
                 }
