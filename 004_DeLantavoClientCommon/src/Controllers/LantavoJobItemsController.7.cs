@@ -139,6 +139,8 @@ namespace De.Lantavo.Client.Common.Controllers
             // Offline server types have nothing to download, so no file is written.
             if (LantavoNewToolsPortable.IsOffline(CommunicationContext.ServerType))
                 return;
+            if (latestTemplates == null)
+                return;
 
             // Only templates that include scan or fax jobs are downloaded in full. Any other job
             // type is left out of the file.
@@ -217,7 +219,7 @@ namespace De.Lantavo.Client.Common.Controllers
 
                 // call the base method
                 foreach (var x in placeholderJobPages)
-                    InitiateFileAdding(jobKey, x.Item1, templateId, x.Item2, catalogJobInfo.DoColorDetection);
+                    InitiateFileAdding(jobKey, x.Item1, templateId, x.Item2, haveCatalogJobInfo && catalogJobInfo.DoColorDetection);
             }
         }
     }
