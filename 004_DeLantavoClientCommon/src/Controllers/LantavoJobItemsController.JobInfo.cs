@@ -17,6 +17,7 @@ namespace De.Lantavo.Client.Common.Controllers
         {
             #region fields
             private readonly ILantavoSecurePrintingValidationProvider _securePrintingValidationProvider;
+            private INotifyPropertyChanged _subscribedAccountingSetting;
             #endregion fields
             #region constructors
 
@@ -321,7 +322,8 @@ namespace De.Lantavo.Client.Common.Controllers
 
                     if (_jobItem.AccountingSetting != null)
                     {
-                        _jobItem.AccountingSetting.PropertyChanged += JobItem_AccountingSetting_PropertyChanged;
+                        _subscribedAccountingSetting = _jobItem.AccountingSetting;
+                        _subscribedAccountingSetting.PropertyChanged += JobItem_AccountingSetting_PropertyChanged;
                     }
                 }
 
@@ -332,9 +334,8 @@ namespace De.Lantavo.Client.Common.Controllers
             }
 
             /// <summary>
-            /// The accounting handler is removed from the setting attached now; if
-            /// AccountingSetting was replaced after subscribing, the earlier handler stays on the
-            /// earlier object.
+            /// The accounting handler is removed from the setting it was attached to, even if
+            /// AccountingSetting was replaced after subscribing.
             /// </summary>
             private void UnsubscribeEvents()
             {
@@ -342,9 +343,10 @@ namespace De.Lantavo.Client.Common.Controllers
                 {
                     _jobItem.PropertyChanged -= JobItem_PropertyChanged;
 
-                    if (_jobItem.AccountingSetting != null)
+                    if (_subscribedAccountingSetting != null)
                     {
-                        _jobItem.AccountingSetting.PropertyChanged -= JobItem_AccountingSetting_PropertyChanged;
+                        _subscribedAccountingSetting.PropertyChanged -= JobItem_AccountingSetting_PropertyChanged;
+                        _subscribedAccountingSetting = null;
                     }
                 }
 
@@ -430,6 +432,19 @@ namespace De.Lantavo.Client.Common.Controllers
                     }
                     else if (e.PropertyName == "SecurePrintingMode")
                     {
+                        UpdateIsSubmittable();
+                    }
+                    else if (e.PropertyName == "AccountingSetting")
+                    {
+                        if (_subscribedAccountingSetting != null)
+                        {
+                            _subscribedAccountingSetting.PropertyChanged -= JobItem_AccountingSetting_PropertyChanged;
+                        }
+                        _subscribedAccountingSetting = JobItem.AccountingSetting;
+                        if (_subscribedAccountingSetting != null)
+                        {
+                            _subscribedAccountingSetting.PropertyChanged += JobItem_AccountingSetting_PropertyChanged;
+                        }
                         UpdateIsSubmittable();
                     }
                 }
