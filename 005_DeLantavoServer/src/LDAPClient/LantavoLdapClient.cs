@@ -140,9 +140,23 @@ namespace De.Lantavo.Server.LDAPClient
 
                         foreach (string attribute in entry.Attributes.AttributeNames)
                         {
-                            // Multi-valued attributes are joined with commas, so a value that
-                            // itself contains a comma cannot be split back apart.
-                            keyValues[attribute.ToUpperInvariant()] = string.Join(",", entry.Attributes[attribute].GetValues(typeof(string)));
+                            try
+                            {
+                                if (string.Equals(attribute, "OBJECTSID", StringComparison.OrdinalIgnoreCase))
+                                {
+                                    keyValues[attribute.ToUpperInvariant()] = LantavoNewToolsPortable.ConvertSid(entry.Attributes[attribute].GetValues(typeof(byte[]))[0] as byte[]);
+                                }
+                                else
+                                {
+                                    // Multi-valued attributes are joined with commas, so a value that
+                                    // itself contains a comma cannot be split back apart.
+                                    keyValues[attribute.ToUpperInvariant()] = string.Join(",", entry.Attributes[attribute].GetValues(typeof(string)));
+                                }
+                            }
+                            catch (Exception x)
+                            {
+                                LantavoTracer.TraceException(x);
+                            }
                         }
 
                         searchResults.Add(keyValues);
