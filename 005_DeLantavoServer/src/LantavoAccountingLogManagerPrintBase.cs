@@ -80,112 +80,115 @@ namespace De.Lantavo.Server {
 
 			try {
 				// CsvHelper reads the file without a header row here, so every column is taken by
-				// its fixed position; a row with too few fields or an unparsable number throws and
-				// ends the whole file.
+				// its fixed position; a row with too few fields or an unparsable number is skipped.
 				using (CsvHelper.CsvReader csvReader = new CsvHelper.CsvReader(new StreamReader(filename))) {
 					csvReader.Parser.Configuration.Delimiter = ",";
 					csvReader.Parser.Configuration.Escape = '"';
 
 					while (csvReader.Read()) {
-						LantavoPrintAccountingDataEntry result = new LantavoPrintAccountingDataEntry() {
-							JobName = csvReader.GetField(0),
-							PageNumber = csvReader.GetField<int>(1),
-							TotalPageNumber = csvReader.GetField<int>(2),
-							SetNumber = csvReader.GetField<int>(3),
-							TotalSetNumber = csvReader.GetField<int>(4),
-							UserName = csvReader.GetField(5),
-							JobNumber = csvReader.GetField(6),
-							Description = csvReader.GetField(7),
-							FileName = csvReader.GetField(8),
-							MediaName = csvReader.GetField(16),
-							MediaType = csvReader.GetField<int>(17),
-							SubMediaType = csvReader.GetField<int>(18),
-							PageSize = csvReader.GetField(20),
-							GraphicsMode = csvReader.GetField(31),
-							QualityMode = csvReader.GetField(32),
-							Sender = csvReader.GetField(35),
-							PresetName = csvReader.GetField(36)
-						};
+						try {
+							LantavoPrintAccountingDataEntry result = new LantavoPrintAccountingDataEntry() {
+								JobName = csvReader.GetField(0),
+								PageNumber = csvReader.GetField<int>(1),
+								TotalPageNumber = csvReader.GetField<int>(2),
+								SetNumber = csvReader.GetField<int>(3),
+								TotalSetNumber = csvReader.GetField<int>(4),
+								UserName = csvReader.GetField(5),
+								JobNumber = csvReader.GetField(6),
+								Description = csvReader.GetField(7),
+								FileName = csvReader.GetField(8),
+								MediaName = csvReader.GetField(16),
+								MediaType = csvReader.GetField<int>(17),
+								SubMediaType = csvReader.GetField<int>(18),
+								PageSize = csvReader.GetField(20),
+								GraphicsMode = csvReader.GetField(31),
+								QualityMode = csvReader.GetField(32),
+								Sender = csvReader.GetField(35),
+								PresetName = csvReader.GetField(36)
+							};
 
-						//Create the original size
-						result.OriginalSize = new DorraRo.Model.LantavoPixelSize();
-						result.OriginalSize.Width = Convert.ToInt64(csvReader.GetField(9), System.Globalization.CultureInfo.InvariantCulture);
-						result.OriginalSize.Height = Convert.ToInt64(csvReader.GetField(10), System.Globalization.CultureInfo.InvariantCulture);
-						result.OriginalResolution = new DorraRo.Model.LantavoResolution(Convert.ToDouble(csvReader.GetField(11), System.Globalization.CultureInfo.InvariantCulture));
+							//Create the original size
+							result.OriginalSize = new DorraRo.Model.LantavoPixelSize();
+							result.OriginalSize.Width = Convert.ToInt64(csvReader.GetField(9), System.Globalization.CultureInfo.InvariantCulture);
+							result.OriginalSize.Height = Convert.ToInt64(csvReader.GetField(10), System.Globalization.CultureInfo.InvariantCulture);
+							result.OriginalResolution = new DorraRo.Model.LantavoResolution(Convert.ToDouble(csvReader.GetField(11), System.Globalization.CultureInfo.InvariantCulture));
 
-						//Creat the print size
-						result.PrintSize = new DorraRo.Model.LantavoPixelSize();
-						result.PrintSize.Width = Convert.ToInt64(csvReader.GetField(12), System.Globalization.CultureInfo.InvariantCulture);
-						result.PrintSize.Height = Convert.ToInt64(csvReader.GetField(13), System.Globalization.CultureInfo.InvariantCulture);
-						result.PrintResolution = new DorraRo.Model.LantavoResolution(Convert.ToDouble(csvReader.GetField(14), System.Globalization.CultureInfo.InvariantCulture));
+							//Creat the print size
+							result.PrintSize = new DorraRo.Model.LantavoPixelSize();
+							result.PrintSize.Width = Convert.ToInt64(csvReader.GetField(12), System.Globalization.CultureInfo.InvariantCulture);
+							result.PrintSize.Height = Convert.ToInt64(csvReader.GetField(13), System.Globalization.CultureInfo.InvariantCulture);
+							result.PrintResolution = new DorraRo.Model.LantavoResolution(Convert.ToDouble(csvReader.GetField(14), System.Globalization.CultureInfo.InvariantCulture));
 
-						result.Area = Convert.ToDouble(csvReader.GetField(15), System.Globalization.CultureInfo.InvariantCulture);
-						result.RollSize = Convert.ToDouble(csvReader.GetField(19), System.Globalization.CultureInfo.InvariantCulture);
-						result.StartedAt = DateTime.Parse(csvReader.GetField(21), System.Globalization.CultureInfo.InvariantCulture);
-						result.FinishedAt = DateTime.Parse(csvReader.GetField(22), System.Globalization.CultureInfo.InvariantCulture);
-						result.CoverageCyan = Convert.ToDouble(csvReader.GetField(23), System.Globalization.CultureInfo.InvariantCulture);
-						result.CoverageMagenta = Convert.ToDouble(csvReader.GetField(24), System.Globalization.CultureInfo.InvariantCulture);
-						result.CoverageYellow = Convert.ToDouble(csvReader.GetField(25), System.Globalization.CultureInfo.InvariantCulture);
-						result.CoverageBlack = Convert.ToDouble(csvReader.GetField(26), System.Globalization.CultureInfo.InvariantCulture);
-						result.CoverageTotal = Convert.ToDouble(csvReader.GetField(27), System.Globalization.CultureInfo.InvariantCulture);
+							result.Area = Convert.ToDouble(csvReader.GetField(15), System.Globalization.CultureInfo.InvariantCulture);
+							result.RollSize = Convert.ToDouble(csvReader.GetField(19), System.Globalization.CultureInfo.InvariantCulture);
+							result.StartedAt = DateTime.Parse(csvReader.GetField(21), System.Globalization.CultureInfo.InvariantCulture);
+							result.FinishedAt = DateTime.Parse(csvReader.GetField(22), System.Globalization.CultureInfo.InvariantCulture);
+							result.CoverageCyan = Convert.ToDouble(csvReader.GetField(23), System.Globalization.CultureInfo.InvariantCulture);
+							result.CoverageMagenta = Convert.ToDouble(csvReader.GetField(24), System.Globalization.CultureInfo.InvariantCulture);
+							result.CoverageYellow = Convert.ToDouble(csvReader.GetField(25), System.Globalization.CultureInfo.InvariantCulture);
+							result.CoverageBlack = Convert.ToDouble(csvReader.GetField(26), System.Globalization.CultureInfo.InvariantCulture);
+							result.CoverageTotal = Convert.ToDouble(csvReader.GetField(27), System.Globalization.CultureInfo.InvariantCulture);
 
-						// Any positive value counts as set; zero or a negative value means off.
-						result.Rotation = csvReader.GetField<int>(28) > 0;
-						result.Folding = csvReader.GetField<int>(29) > 0;
+							// Any positive value counts as set; zero or a negative value means off.
+							result.Rotation = csvReader.GetField<int>(28) > 0;
+							result.Folding = csvReader.GetField<int>(29) > 0;
 
-						switch (csvReader.GetField(30)) {
-							case "P":
-								result.JobType = DorraRo.LantavoJobTypes.Print;
-								break;
+							switch (csvReader.GetField(30)) {
+								case "P":
+									result.JobType = DorraRo.LantavoJobTypes.Print;
+									break;
 
-							case "C":
-								result.JobType = DorraRo.LantavoJobTypes.Copy;
-								break;
+								case "C":
+									result.JobType = DorraRo.LantavoJobTypes.Copy;
+									break;
+							}
+
+							switch (csvReader.GetField(33)) {
+								case "E":
+									result.UnitSystem = DorraRo.LantavoUnitSystem.Imperial;
+									break;
+
+								case "M":
+									result.UnitSystem = DorraRo.LantavoUnitSystem.Metrical;
+									break;
+							}
+
+							// Any other value leaves IsColor at its default, so the row is treated by
+							// that default when matched to a tier.
+							switch (csvReader.GetField(34)) {
+								case "COLOR":
+									result.IsColor = true;
+									break;
+
+								case "MONO":
+									result.IsColor = false;
+									result.MonochromeColorant = DorraRo.Model.LantavoColorantColor.Black;
+									break;
+
+								case "CYAN":
+									result.IsColor = false;
+									result.MonochromeColorant = DorraRo.Model.LantavoColorantColor.Cyan;
+									break;
+
+								case "MAGENTA":
+									result.MonochromeColorant = DorraRo.Model.LantavoColorantColor.Magenta;
+									result.IsColor = false;
+									break;
+
+								case "YELLOW":
+									result.IsColor = false;
+									result.MonochromeColorant = DorraRo.Model.LantavoColorantColor.Yellow;
+									break;
+							}
+							resultList.Add(result);
+						} catch (Exception ex) {
+							// A row that cannot be parsed is traced and skipped; the rows after it are still read.
+							LantavoTracer.TraceException(ex);
 						}
-
-						switch (csvReader.GetField(33)) {
-							case "E":
-								result.UnitSystem = DorraRo.LantavoUnitSystem.Imperial;
-								break;
-
-							case "M":
-								result.UnitSystem = DorraRo.LantavoUnitSystem.Metrical;
-								break;
-						}
-
-						// Any other value leaves IsColor at its default, so the row is treated by
-						// that default when matched to a tier.
-						switch (csvReader.GetField(34)) {
-							case "COLOR":
-								result.IsColor = true;
-								break;
-
-							case "MONO":
-								result.IsColor = false;
-								result.MonochromeColorant = DorraRo.Model.LantavoColorantColor.Black;
-								break;
-
-							case "CYAN":
-								result.IsColor = false;
-								result.MonochromeColorant = DorraRo.Model.LantavoColorantColor.Cyan;
-								break;
-
-							case "MAGENTA":
-								result.MonochromeColorant = DorraRo.Model.LantavoColorantColor.Magenta;
-								result.IsColor = false;
-								break;
-
-							case "YELLOW":
-								result.IsColor = false;
-								result.MonochromeColorant = DorraRo.Model.LantavoColorantColor.Yellow;
-								break;
-						}
-						resultList.Add(result);
 					}
 				}
 			} catch (Exception ex) {
-				// Any parse or IO failure is only traced; the rows read before the failure are
-				// still returned, so one bad row silently truncates that file's totals.
+				// An IO failure is only traced; the rows read before the failure are still returned.
 				LantavoTracer.TraceException(ex);
 			}
 			return resultList;

@@ -13,7 +13,8 @@ namespace De.Lantavo.Tests.Server
 {
     /// <summary>
     /// The accounting log archive is uploaded into a mailbox of the mailbox manager, and the client is told that the
-    /// upload succeeded (the system log archive from the running server: MailboxServiceTests).
+    /// upload succeeded (the system log archive from the running server: MailboxServiceTests); the tier totals count
+    /// every readable row of a print accounting log.
     /// </summary>
     public class LogFileManagerTests
     {
@@ -52,6 +53,40 @@ namespace De.Lantavo.Tests.Server
                     {
                         Assert.Contains(zip.Entries, x => x.FullName.StartsWith("MonoLog-", StringComparison.Ordinal));
                     }
+                }
+            }
+        }
+
+        [Fact]
+        public void TierTotalsCountTheRowsAfterAMalformedRowOfAnAccountingLog()
+        {
+            using (var context = new MailboxServerContext())
+            {
+                context.ServerSetting.AccountingLogDirectory = Path.Combine(context.DataDirectory, "AccountingLog");
+                Directory.CreateDirectory(context.ServerSetting.AccountingLogDirectory);
+                using (var accountingLogManager = new LantavoAccountingLogManager(
+                    MailboxServerContext.Answer<ILantavoUserAccountingManager>(call => null),
+                    MailboxServerContext.Answer<ILantavoTagManager>(call => null),
+                    MailboxServerContext.Answer<ILantavoMediaManager>(call => null),
+                    MailboxServerContext.Answer<ILantavoPageSizeManager>(call => null),
+                    MailboxServerContext.Answer<ILantavoJobManager>(call => null),
+                    MailboxServerContext.Answer<ILantavoTargetManager>(call => null),
+                    MailboxServerContext.Answer<IMidaNorManager>(call => null), context.SettingManager,
+                    MailboxServerContext.Answer<ILantavoLicenseManager>(call => null),
+                    MailboxServerContext.Answer<ILantavoStampPresetManager>(call => null),
+                    MailboxServerContext.Answer<ILantavoHotFolderPresetProvider>(call => null),
+                    MailboxServerContext.Answer<ILantavoEmailPrintPresetProvider>(call => null)))
+                {
+                    accountingLogManager.Initialize();
+                    const string Row = "plan,1,1,1,1,anna,7,,plan.pdf,9000,6000,300,9000,6000,300,{0},Paper,1,0,914.00,A1,"
+                        + "01/05/26 10:00:00,01/05/26 10:01:00,10,10,10,10,40,0,0,P,Graphics,Normal,M,COLOR,HotFolder,Plans";
+                    File.WriteAllLines(Path.Combine(context.ServerSetting.AccountingLogDirectory, "ColorLog-Jan26.Log"),
+                        new[] { string.Format(Row, "1.5"), "plan,1,1,1,1,anna", string.Format(Row, "2.0") });
+                    var tier = new LantavoAccountingTierEntry { IsColor = true, MinimumCoverage = 0, MaximumCoverage = 100 };
+
+                    var tierInfo = accountingLogManager.RetrieveAccountingTierInfo(DateTime.MinValue, new[] { tier }).Single();
+
+                    Assert.Equal(3.5, tierInfo.Area, 5);
                 }
             }
         }
