@@ -81,16 +81,26 @@ namespace De.Lantavo.Server
                 {
 
                     // Prepare a new package, because the current one doesn't exist.
-                    PrepareGraphicsEnginePackage(pkgPath);
+                    try
+                    {
+                        PrepareGraphicsEnginePackage(pkgPath);
+                    }
+                    catch
+                    {
+                        File.Delete(pkgPath);
+                        throw;
+                    }
                 }
 
                 fileInfo = new LantavoFileInfo(pkgPath);
 
-                // A zero size is only traced as an error. The transfer is still started with that
-                // file info.
+                // A zero size is traced as an error. The empty file is removed so it gets rebuilt
+                // on the next request, and no transfer is started.
                 if (fileInfo.Size == 0)
                 {
                     LantavoTracer.TraceError("Graphics file package {0} not created.", pkgPath);
+                    File.Delete(pkgPath);
+                    return;
                 }
             }
 
