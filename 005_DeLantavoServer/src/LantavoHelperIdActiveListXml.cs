@@ -144,8 +144,9 @@ namespace De.Lantavo.Server
                 if (listEntry == null)
                 {
                     // The new ID is idOffset + count + 1; for example offset 100 with 5 entries
-                    // gives 106. This assumes no entry was deleted, otherwise IDs can repeat.
-                    listEntry = new LantavoHelperIdActive(this._idOffset + this.ListCount + 1, true, 0, uniqueName);
+                    // gives 106. If an entry already holds that ID or higher, the highest ID + 1 is used.
+                    Int32 maxId = this._list.Count == 0 ? 0 : this._list.Max(x => x.Id);
+                    listEntry = new LantavoHelperIdActive(Math.Max(this._idOffset + this.ListCount, maxId) + 1, true, 0, uniqueName);
                     this.UpdateOrAddEntryInList(new LantavoHelperIdActive(listEntry));
                 }
 
@@ -208,9 +209,17 @@ namespace De.Lantavo.Server
                     }
                     else
                     {
-                        // An update changes the entry in place while only the upgradeable lock is
-                        // held, not the write lock.
-                        matchingListEntry.CopyFrom(listEntrySource);
+                        // An update changes the entry in place under the write lock, so no save
+                        // under the read lock runs at the same time.
+                        this._readerWriterLock.EnterWriteLock();
+                        try
+                        {
+                            matchingListEntry.CopyFrom(listEntrySource);
+                        }
+                        finally
+                        {
+                            this._readerWriterLock.ExitWriteLock();
+                        }
                         list_changed = true;
                     }
                 }
