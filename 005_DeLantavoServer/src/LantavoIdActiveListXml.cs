@@ -223,12 +223,21 @@ namespace De.Lantavo.Server
 				_readerWriterLock.ExitUpgradeableReadLock();
 			}
 
-			// The file write and the event run after the lock is released and only on a real
+			// The file write runs under a read lock and the event runs after it, both only on a real
 			// change, so setting an identical entry returns false and does nothing. The result of
 			// the write is ignored.
 			if (updateOrAddEntrySucceed)
 			{
-				WriteXmlFile();
+				_readerWriterLock.EnterReadLock();
+				try
+				{
+					WriteXmlFile();
+				}
+				finally
+				{
+					_readerWriterLock.ExitReadLock();
+				}
+
 				OnListChanged();
 			}
 
