@@ -112,7 +112,7 @@ namespace De.Lantavo.Server
                     // names of the generic printer state error flags.
                     if (errorStrings.Any())
                         concatenatedLocalizedErrors = string.Join(", ", errorStrings);
-                    else
+                    else if (printer.PrinterStateInfo?.State != null)
                         concatenatedLocalizedErrors = LantavoLocalizationExtensions.GetLocalizedStringForFlagsEnum(CurrentCulture, printer.PrinterStateInfo.State.Errors);
                 }
                 // With no printer or no error text, the details format key is used in place of the
