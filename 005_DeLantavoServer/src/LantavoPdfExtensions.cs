@@ -127,7 +127,7 @@ namespace De.Lantavo.Server
                     var formatter = new XTextFormatter(gfx);
 
                     // draw the title
-                    formatter.DrawString(title, fontTitle, XBrushes.Black, new XRect(40, 30, pageWidth - 40, headerHeight - 40), XStringFormats.TopLeft);
+                    formatter.DrawString(title, fontTitle, XBrushes.Black, new XRect(40, 30, Math.Max(0, pageWidth - imageWidth - 70), headerHeight - 40), XStringFormats.TopLeft);
 
                     // draw line below header
                     gfx.DrawLine(XPens.Black, 0, headerHeight, pageWidth, headerHeight);
