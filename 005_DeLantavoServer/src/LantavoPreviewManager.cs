@@ -424,7 +424,7 @@ namespace De.Lantavo.Server
                     _previewLockCatalog.AcquireLock(previewFilePath);
 
                     LantavoResolution previewResolution = GetPreviewResolution(previewSizeWithScaling.TargetSize, pageDetail);
-                    var stampSetting = filterContainer.AdjustStampForPreview(_stampPresetProvider);
+                    var stampSetting = filterContainer?.AdjustStampForPreview(_stampPresetProvider);
 
                     var command = new LantavoGffCommandParameterPreviewTiles(
                         LantavoGffCommandPriority.ClientHigherPriority,
