@@ -123,8 +123,8 @@ namespace De.Lantavo.Server
 
             // step 3: create cryptographic key  
             IX509PrivateKey privateKey = (IX509PrivateKey)Activator.CreateInstance(Type.GetTypeFromProgID("X509Enrollment.CX509PrivateKey"));
-            privateKey.ProviderName = "Microsoft Strong Cryptographic Provider";
-            privateKey.Length = 1024;
+            privateKey.ProviderName = "Microsoft Enhanced RSA and AES Cryptographic Provider";
+            privateKey.Length = 2048;
             privateKey.KeySpec = X509KeySpec.XCN_AT_KEYEXCHANGE;
             privateKey.KeyUsage = X509PrivateKeyUsageFlags.XCN_NCRYPT_ALLOW_DECRYPT_FLAG | X509PrivateKeyUsageFlags.XCN_NCRYPT_ALLOW_KEY_AGREEMENT_FLAG;
             privateKey.MachineContext = true;
@@ -137,7 +137,7 @@ namespace De.Lantavo.Server
             hashobj.InitializeFromAlgorithmName(ObjectIdGroupId.XCN_CRYPT_HASH_ALG_OID_GROUP_ID,
                 ObjectIdPublicKeyFlags.XCN_CRYPT_OID_INFO_PUBKEY_ANY,
                 AlgorithmFlags.AlgorithmFlagsNone,
-                "SHA1");
+                "SHA256");
 
             // step 4: create cert request template
             CX509CertificateRequestCertificate certificateRequest = (CX509CertificateRequestCertificate)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("884E2043-217D-11DA-B2A4-000E7BBB2B09")));  
