@@ -399,8 +399,8 @@ namespace De.Lantavo.Server
             alternativeNamesExtension.InitializeEncode(alternativeNames);
 
             IX509PrivateKey privateKey = (IX509PrivateKey)Activator.CreateInstance(Type.GetTypeFromProgID("X509Enrollment.CX509PrivateKey"));
-            privateKey.ProviderName = "Microsoft Strong Cryptographic Provider";
-            privateKey.Length = 1024;
+            privateKey.ProviderName = "Microsoft Enhanced RSA and AES Cryptographic Provider";
+            privateKey.Length = 2048;
             privateKey.KeySpec = X509KeySpec.XCN_AT_KEYEXCHANGE;
             privateKey.KeyUsage = X509PrivateKeyUsageFlags.XCN_NCRYPT_ALLOW_DECRYPT_FLAG | X509PrivateKeyUsageFlags.XCN_NCRYPT_ALLOW_KEY_AGREEMENT_FLAG;
             // The key lives in a machine key container. This must match the machine enrollment
@@ -414,7 +414,7 @@ namespace De.Lantavo.Server
             hashingAlg.InitializeFromAlgorithmName(ObjectIdGroupId.XCN_CRYPT_HASH_ALG_OID_GROUP_ID,
                                                    ObjectIdPublicKeyFlags.XCN_CRYPT_OID_INFO_PUBKEY_ANY,
                                                    AlgorithmFlags.AlgorithmFlagsNone,
-                                                   "SHA1");
+                                                   "SHA256");
 
             CX509CertificateRequestCertificate certificateRequest = new CX509CertificateRequestCertificate();
             certificateRequest.InitializeFromPrivateKey(X509CertificateEnrollmentContext.ContextMachine, privateKey, "");
