@@ -253,9 +253,9 @@ namespace De.Lantavo.Server
             {
                 if (attributeNames != null && attributeNames.Any())
                 {
-                    // Disposing this DirectoryEntry is done here, while the UserPrincipal itself
-                    // stays owned by the caller.
-                    using (var idUserDe = user.GetUnderlyingObject() as DirectoryEntry)
+                    // This DirectoryEntry belongs to the UserPrincipal, which stays owned by the
+                    // caller, so it is not disposed here.
+                    if (user.GetUnderlyingObject() is DirectoryEntry idUserDe)
                     {
                         if (idUserDe != null)
                         {
@@ -423,9 +423,9 @@ namespace De.Lantavo.Server
                 {
                     lock (SyncLock)
                     {
-                        // Members lists direct members only. The cast assumes every member is a
-                        // user, so a nested group member would fail the cast.
-                        foreach (UserPrincipal user in groupPrincipal.Members)
+                        // Members lists direct members only. Members that are not users, such as
+                        // nested groups or computers, are skipped.
+                        foreach (var user in groupPrincipal.Members.OfType<UserPrincipal>())
                         {
                             result.Add(user);
                         }
@@ -456,7 +456,7 @@ namespace De.Lantavo.Server
 
                     if (groupPrincipal != null)
                     {
-                        foreach (UserPrincipal user in groupPrincipal.Members)
+                        foreach (var user in groupPrincipal.Members.OfType<UserPrincipal>())
                         {
                             result.Add(user);
                         }
@@ -623,7 +623,7 @@ namespace De.Lantavo.Server
                             // Credentials are validated with the matched user's UserPrincipalName,
                             // not with the name the caller typed. So "jdoe", a display name or a
                             // GUID all validate as the same account.
-                            if (_principalContext.ValidateCredentials(principal.UserPrincipalName, password))
+                            if (!string.IsNullOrEmpty(principal.UserPrincipalName) && _principalContext.ValidateCredentials(principal.UserPrincipalName, password))
                             {
                                 result = principal;
                             }
@@ -1178,11 +1178,17 @@ namespace De.Lantavo.Server
             string accountValue = null;
             if (!string.IsNullOrEmpty(propertyName) && !string.IsNullOrEmpty(propertyValue))
             {
-                if ((_domainSetting != null) && !string.IsNullOrWhiteSpace(propertyName))
+                string connectedServer;
+                lock (SyncLock)
+                {
+                    connectedServer = _principalContext?.ConnectedServer;
+                }
+
+                if ((_domainSetting != null) && (connectedServer != null) && !string.IsNullOrWhiteSpace(propertyName))
                 {
                     // This builds the same plain LDAP path form as GetServerPath, never the SSL
                     // port. It reads _principalContext, so it needs an open connection.
-                    var path = _domainSetting.Container == null ? "LDAP://{0}".InvariantFormat(_principalContext.ConnectedServer) : "LDAP://{0}/{1}".InvariantFormat(_principalContext.ConnectedServer, _domainSetting.Container);
+                    var path = _domainSetting.Container == null ? "LDAP://{0}".InvariantFormat(connectedServer) : "LDAP://{0}/{1}".InvariantFormat(connectedServer, _domainSetting.Container);
                     using (var directoryEntry = new DirectoryEntry(path, _domainSetting.UserName, _domainSetting.GetPassword()))
                     {
                         // The caller's value is escaped before it goes into the filter. The
@@ -1327,10 +1333,12 @@ namespace De.Lantavo.Server
                 }
             }
 
-            // This runs even when enforce is false or no context existed, so every
-            // UpdateConnection passes through NotConfigured. Subscribers to the state callback see
-            // that transition each time.
-            ConnectionState = LantavoConnectionState.NotConfigured;
+            // This runs whenever no context is left, even when enforce is false, so the following
+            // open starts from NotConfigured. A kept context keeps its state.
+            if (_principalContext == null)
+            {
+                ConnectionState = LantavoConnectionState.NotConfigured;
+            }
         }
 
         private void OpenConnection(bool useSettings)
@@ -1365,7 +1373,7 @@ namespace De.Lantavo.Server
         {
             // Opening is a no-op while a context exists. UpdateConnection therefore depends on
             // CloseConnection having cleared it first. With enforce false the old context is kept
-            // and only the state is reset.
+            // together with its state.
             if (_principalContext == null)
             {
                 LantavoTracer.TraceInfo("Open connection");
