@@ -198,9 +198,9 @@ namespace De.Lantavo.Server.Logic
                 if (openApiPrinterState != null)
                 {
                     WriteToCounterFile(openApiPrinterState.Counter);
-                    // The counter object is passed as is, not cloned, so _lastCounter references
-                    // the printer's live counters until the next rewrite.
-                    WriteUnattendFile(openApiPrinterState.Counter);
+                    // The counter object is cloned, so _lastCounter holds a snapshot and not the
+                    // printer's live counters.
+                    WriteUnattendFile(openApiPrinterState.Counter?.DeepClone());
                 }
                 else
                 {
