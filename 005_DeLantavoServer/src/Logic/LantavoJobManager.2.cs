@@ -57,6 +57,14 @@ namespace De.Lantavo.Server.Logic
             Guid customId, long jobItemId, bool onlyNotPrintedItems, bool getWorkingTemplate, string newSecurityToken, bool getLastJobTemplate, LantavoSessionInfo sessionInfo)
         {
             var jobItem = CreateJobItemStructureFromExisting(jobItemId, onlyNotPrintedItems);
+            if (jobItem == null)
+            {
+                _callbackManager.Execute(sessionInfo.ClientId, service =>
+                {
+                    service.ServiceCallbackHandleJobItemResult(LantavoJobItemResult.ErrorJobDeleted, customId, null, Guid.Empty, null);
+                });
+                return;
+            }
             // A job in Token mode opens only when the supplied token matches; on a mismatch the
             // client gets ErrorTokenMismatch and nothing else.
             if (jobItem.SecurePrintingMode == LantavoSecurePrintingMode.Token && jobItem.SecurePrintingToken != newSecurityToken)

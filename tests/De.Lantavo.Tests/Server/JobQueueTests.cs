@@ -101,5 +101,22 @@ namespace De.Lantavo.Tests.Server
                 Assert.Equal(jobItem.Id, context.JobManager.GetNextJobItemForPrinter(PrinterId).Id);
             }
         }
+
+        [Fact]
+        public void NewJobFromAJobThatIsGoneIsAnsweredAsDeleted()
+        {
+            using (var context = new JobServerContext())
+            {
+                const long goneJobId = 4711;
+                Assert.Null(context.JobManager.GetJobItem(goneJobId));
+
+                var customId = Guid.NewGuid();
+                context.JobManager.ConstructNewJobItemFromExisting(customId, goneJobId, false, false, null, false);
+
+                var result = context.WaitForCallback("ServiceCallbackHandleJobItemResult", x => (Guid)x[1] == customId);
+                Assert.Equal(LantavoJobItemResult.ErrorJobDeleted, (LantavoJobItemResult)result[0]);
+                Assert.Null(result[2]);
+            }
+        }
     }
 }
