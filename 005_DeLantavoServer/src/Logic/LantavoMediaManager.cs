@@ -383,7 +383,7 @@ namespace De.Lantavo.Server.Logic
 				mediaSubsets = (List<LantavoMediaInfoSubset>)_mediaTemplateSubsetByGroupIdCache[mediaGroupId.ToString(CultureInfo.InvariantCulture)];
 			}
 
-			return mediaSubsets;
+			return mediaSubsets ?? new List<LantavoMediaInfoSubset>();
 		}
 
 		[LantavoTraceEntryExit()]
@@ -1033,6 +1033,11 @@ namespace De.Lantavo.Server.Logic
 		private void UpdateInMediaSubsetCache(LantavoMediaInfo mediaInfo, long mediaGroupId)
 		{
 			var list = (List<LantavoMediaInfoSubset>)_mediaInfoSubsetByGroupIdCache[mediaGroupId.ToString(CultureInfo.InvariantCulture)];
+			if (list == null)
+			{
+				RebuildMediaCacheForGroupId(mediaGroupId);
+				list = (List<LantavoMediaInfoSubset>)_mediaInfoSubsetByGroupIdCache[mediaGroupId.ToString(CultureInfo.InvariantCulture)];
+			}
 
 			// This takes the write lock and then calls AddToMediaSubsetCache, which takes it
 			// again. That works only because the lock was created with SupportsRecursion.
@@ -1199,6 +1204,10 @@ namespace De.Lantavo.Server.Logic
 				return _mediaStorage.Store(mediaInfo, mediaGroupId);
 			}).WaitNot("StoreNewMedia->_mediaStorage.Store");
 
+			if (_mediaInfoSubsetByGroupIdCache[mediaGroupId.ToString(CultureInfo.InvariantCulture)] == null)
+			{
+				RebuildMediaCacheForGroupId(mediaGroupId);
+			}
 			AddToMediaSubsetCache(mediaInfo, mediaGroupId);
 		}
 		#endregion
