@@ -1793,8 +1793,8 @@ namespace De.Lantavo.Server.Logic
 
             // Tier data is loaded only when the text contains the tier placeholder in braces, or
             // when raw attachments are wanted for a metered entry. Otherwise
-            // accumulatedAccountingInfo stays null for the expander. A null Text would throw here.
-            if (notificationEntry.Text.Contains($"{{{DorraRoResource.NotificationPlaceholder_TierInfo_Name}}}") || (notificationEntry.AttachRawInfo && notificationEntry.Notifications.HasFlag(LantavoNotificationTypes.MeteredEmailSending)))
+            // accumulatedAccountingInfo stays null for the expander. A null Text counts as empty.
+            if ((notificationEntry.Text ?? string.Empty).Contains($"{{{DorraRoResource.NotificationPlaceholder_TierInfo_Name}}}") || (notificationEntry.AttachRawInfo && notificationEntry.Notifications.HasFlag(LantavoNotificationTypes.MeteredEmailSending)))
             {
                 accountingInfo = _accountingLogManager.RetrieveAccountingTierInfo(DateTime.MinValue, _accountingTierProvider.ActiveListEntries);
                 accumulatedAccountingInfo = LantavoAccountingTierInfo.AccumulateTierInfo(accountingInfo);
