@@ -23,7 +23,7 @@ namespace De.Lantavo.Server.Logic
         private bool _initialized;
         private bool _disposed;
         private readonly Dictionary<Guid, LantavoSessionInfo> _clientInfoDict = new Dictionary<Guid, LantavoSessionInfo>();
-        private ReaderWriterLockSlim _dictionaryLockSlim = new ReaderWriterLockSlim();
+        private ReaderWriterLockSlim _dictionaryLockSlim = new ReaderWriterLockSlim(LockRecursionPolicy.SupportsRecursion);
         private BackgroundWorker _sendChangesThread;
         private Timer _sendChangesThreadTimer;
         private int _nextUserClientToBeInformedPosition;
@@ -588,6 +588,10 @@ namespace De.Lantavo.Server.Logic
                     {
                         LantavoTracer.TraceWarning("Informing {0} with ID {1} about {2}-shutdown failed: {3}.", info.ClientType, info.ClientId, reason, ce.MessageAndType());
                     }
+                    catch (TimeoutException te)
+                    {
+                        LantavoTracer.TraceWarning("Informing {0} with ID {1} about {2}-shutdown failed: {3}.", info.ClientType, info.ClientId, reason, te.MessageAndType());
+                    }
                     catch (ObjectDisposedException oe)
                     {
                         LantavoTracer.TraceWarning("Informing {0} with ID {1} about {2}-shutdown failed: {3}.", info.ClientType, info.ClientId, reason, oe.MessageAndType());
@@ -1104,6 +1108,10 @@ namespace De.Lantavo.Server.Logic
 
                     if (info == null || info.Changes == LantavoChanges.None)
                     {
+                        if (dictionaryPosition == _nextUserClientToBeInformedPosition)
+                        {
+                            _nextUserClientToBeInformedPosition = FindNextUserClient(dictionaryPosition);
+                        }
                         continue;
                     }
 
@@ -1134,6 +1142,10 @@ namespace De.Lantavo.Server.Logic
                     catch (CommunicationException ce)
                     {
                         LantavoTracer.TraceWarning("Informing {0} with id {1} about the changes failed: {2}.", info.ClientType, info.ClientId, ce.MessageAndType());
+                    }
+                    catch (TimeoutException te)
+                    {
+                        LantavoTracer.TraceWarning("Informing {0} with id {1} about the changes failed: {2}.", info.ClientType, info.ClientId, te.MessageAndType());
                     }
                     catch (ObjectDisposedException oe)
                     {
