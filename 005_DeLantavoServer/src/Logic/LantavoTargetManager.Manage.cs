@@ -364,11 +364,17 @@ namespace De.Lantavo.Server.Logic
                 int collectionIndex = -1;
 
                 _targetsReaderWriterLock.EnterWriteLock();
-                collectionIndex = _targets.IndexOf(oldTarget);
-                _targets[collectionIndex] = target;
-                // The write lock is released outside a finally; an exception from the replacement
-                // leaves it held.
-                _targetsReaderWriterLock.ExitWriteLock();
+                try
+                {
+                    collectionIndex = _targets.IndexOf(oldTarget);
+                    _targets[collectionIndex] = target;
+                }
+                finally
+                {
+                    // The write lock is released in a finally, so an exception from the replacement
+                    // does not leave it held.
+                    _targetsReaderWriterLock.ExitWriteLock();
+                }
 
                 installedPrinter = target as LantavoInstalledPrinter;
                 LantavoInstalledPrinter oldInstalledPrinter = oldTarget as LantavoInstalledPrinter;
@@ -591,11 +597,15 @@ namespace De.Lantavo.Server.Logic
             catch (InvalidDataException ex)
             {
                 LantavoTracer.TraceError("File {0} could not be unpacked. Error: {1}", filePath, ex.MessageAndType());
+                DeleteUnpackedPackageFolder(unpackedFilesFolder);
+                NotifyPackageInstallationStatus(interactionId, clientId, success);
                 return;
             }
             catch (IOException ex)
             {
                 LantavoTracer.TraceError("File {0} could not be unpacked. Error: {1}", filePath, ex.MessageAndType());
+                DeleteUnpackedPackageFolder(unpackedFilesFolder);
+                NotifyPackageInstallationStatus(interactionId, clientId, success);
                 return;
             }
             finally
@@ -657,6 +667,7 @@ namespace De.Lantavo.Server.Logic
             else
             {
                 LantavoTracer.TraceInfo("Printer package {0} did not contain any printer definitions.", filePath);
+                DeleteUnpackedPackageFolder(unpackedFilesFolder);
             }
 
             // Only the remote overload reports back. The local overload passes no interaction id,
@@ -673,6 +684,32 @@ namespace De.Lantavo.Server.Logic
                         new LantavoPackageInstallationStatus(success)));
             }
 
+        }
+
+        private void NotifyPackageInstallationStatus(Guid? interactionId, Guid clientId, bool success)
+        {
+            if (interactionId != null && clientId != Guid.Empty)
+            {
+                _callbackManager.Execute(clientId,
+                    service => service.ServiceCallbackNotifyPackageInstallationStatus(
+                    interactionId.Value,
+                    new LantavoPackageInstallationStatus(success)));
+            }
+        }
+
+        private static void DeleteUnpackedPackageFolder(string unpackedFilesFolder)
+        {
+            try
+            {
+                if (Directory.Exists(unpackedFilesFolder))
+                {
+                    Directory.Delete(unpackedFilesFolder, true);
+                }
+            }
+            catch (Exception)
+            {
+                LantavoTracer.TraceWarning("Could not delete printer package temp folder at {0}", unpackedFilesFolder);
+            }
         }
 
         /// <summary>
@@ -773,6 +810,7 @@ namespace De.Lantavo.Server.Logic
                             }
 
                         }
+                    }
 
                         // Update basePath, bidi path and resource path
                         newBidiResourcePath.Clear();
@@ -918,7 +956,6 @@ namespace De.Lantavo.Server.Logic
                             // not in the package, because the whole folder is reloaded below.
                             _availablePrinterInfos.RemoveAll(x => x.Template.BasePath.ToUpperInvariant() == destinationFolder.ToUpperInvariant()); // remove old printers
                         }
-                    }
                 }
                 else
                 {
