@@ -554,7 +554,7 @@ namespace De.Lantavo.Server.Logic
         {
             if (_hostPrinter != null)
             {
-                LantavoOpenApiCounters currentCounter = _hostPrinter.PrinterStateInfo.PrinterSpecific.PrinterStatePrinterSpecificOpenApi.Counter;
+                LantavoOpenApiCounters currentCounter = _hostPrinter.PrinterStateInfo.PrinterSpecific.PrinterStatePrinterSpecificOpenApi?.Counter;
 
                 if (currentCounter != null)
                 {
