@@ -963,7 +963,7 @@ namespace De.Lantavo.Server.Logic {
                 // empty.
                 if (b) {
                     _defaultTemplatesLock.EnterWriteLock();
-                    try { _defaultTemplates.Clear(); }
+                    try { _defaultTemplates.Clear(); _defaultTemplatesCreated = false; }
                     finally { _defaultTemplatesLock.ExitWriteLock(); }
                 }
             }

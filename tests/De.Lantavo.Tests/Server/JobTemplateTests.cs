@@ -39,6 +39,23 @@ namespace De.Lantavo.Tests.Server
         }
 
         [Fact]
+        public void DefaultTemplateIsFoundByItsIdAfterThePresetsAreReordered()
+        {
+            using (var context = new JobServerContext())
+            {
+                var scanDefault = context.TemplateManager.GetDefaultTemplate(LantavoJobTypes.JobScan);
+
+                // A new order of the scan quality presets makes the defaults be built anew.
+                foreach (var preset in context.ScanQualityPresetManager.Presets)
+                {
+                    preset.Order++;
+                }
+
+                Assert.NotNull(context.TemplateManager.GetTemplate(scanDefault.Id));
+            }
+        }
+
+        [Fact]
         public void TwoTemplatesAreCreatedFromOneJob()
         {
             using (var context = new JobServerContext())
