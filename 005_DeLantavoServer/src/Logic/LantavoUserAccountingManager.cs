@@ -978,8 +978,8 @@ namespace De.Lantavo.Server.Logic
 				using (LantavoAccountingContext lantavoAccountingContext = new LantavoAccountingContext())
 				{
 					// This snapshot of all users, including deleted ones, is loaded in a separate
-					// context. It is used only for the case-insensitive name-uniqueness checks and
-					// the fallback checks below.
+					// context. It is used only for the case-insensitive name-uniqueness checks
+					// below.
 					list = lantavoAccountingContext.DbUsers.Include((LantavoUser x) => x.Roles).ToList<LantavoUser>();
 				}
 				using (LantavoAccountingContext lantavoAccountingContext2 = new LantavoAccountingContext())
@@ -1108,16 +1108,18 @@ namespace De.Lantavo.Server.Logic
 												user.DisplayName
 											});
 										}
-										// This runs on the snapshot. If no active, undeleted user
+										// This runs on the users tracked by this context, including
+										// pending changes. If no active, undeleted user
 										// other than Service holds the Administrator role, the
 										// user named "Administrator" is reactivated as the
 										// fallback.
-										flag = !(from x in list
+										List<LantavoUser> trackedUsers = lantavoAccountingContext2.DbUsers.Include((LantavoUser x) => x.Roles).ToList<LantavoUser>();
+										flag = !(from x in trackedUsers
 										where x.IsActive && !x.IsDeleted && x.DisplayName != "Service" && x.Roles.Any((LantavoRole y) => y.DisplayName == "Administrator")
 										select x).Any<LantavoUser>();
 										if (flag)
 										{
-											LantavoUser lantavoUser3 = list.FirstOrDefault((LantavoUser x) => x.DisplayName == "Administrator");
+											LantavoUser lantavoUser3 = trackedUsers.FirstOrDefault((LantavoUser x) => x.DisplayName == "Administrator");
 											if (lantavoUser3 != null)
 											{
 												lantavoUser3.DeactivatedAt = null;
@@ -1129,12 +1131,12 @@ namespace De.Lantavo.Server.Logic
 										}
 										// The same fallback applies to users holding the
 										// ServiceTechnician role.
-										flag = !(from x in list
+										flag = !(from x in trackedUsers
 										where x.IsActive && !x.IsDeleted && x.Roles.Any((LantavoRole y) => y.DisplayName == "ServiceTechnician")
 										select x).Any<LantavoUser>();
 										if (flag)
 										{
-											LantavoUser lantavoUser4 = list.FirstOrDefault((LantavoUser x) => x.DisplayName == "ServiceTechnician");
+											LantavoUser lantavoUser4 = trackedUsers.FirstOrDefault((LantavoUser x) => x.DisplayName == "ServiceTechnician");
 											if (lantavoUser4 != null)
 											{
 												lantavoUser4.DeactivatedAt = null;

@@ -100,6 +100,16 @@ namespace De.Lantavo.Tests.Server
         }
 
         [Fact]
+        public void AdministratorStaysActiveWhenNoOtherAdministratorIsLeft()
+        {
+            var administrator = _manager.GetUserByName("Administrator");
+            administrator.IsActive = false;
+            _manager.SaveUsers(new[] { administrator });
+
+            Assert.True(_manager.GetUserByName("Administrator").IsActive);
+        }
+
+        [Fact]
         public void FeatureClaimsLeaveOutLicensedFeatures()
         {
             SaveLocalUser("Carol", "c4rol");
