@@ -909,6 +909,8 @@ namespace De.Lantavo.Server
 		/// <param name="customId">Extra ID passed along to the service.</param>
 		private async void ProcessMailboxRequest(MidaNorRequest request, Guid clientId, Guid? interactionId, Guid? customId)
 		{
+			try
+			{
 			MidaNorModuleWrapper sourceModule;
 			if (request.RequestType == MidaNorRequestType.TestPath)
 			{
@@ -981,7 +983,7 @@ namespace De.Lantavo.Server
 									LantavoTracer.TraceWarning("{0} failed for request {1}", request.RequestType, request.RequestId);
 									_callbackManager.Execute(clientId, service => service.ServiceCallbackHandleMailboxResponseError(request.RequestId, exception));
 								}
-								else if (resultGetParent.Item1 != null)
+								else if (resultGetParent?.Item1 != null)
 								{
 									LantavoTracer.TraceInfo("{0} succeeded for request {1}", request.RequestType, request.RequestId);
 									_callbackManager.Execute(clientId,
@@ -1069,6 +1071,11 @@ namespace De.Lantavo.Server
 					case MidaNorRequestType.Upload:
 						{
 							var targetModule = GetMailboxModuleById(request.TargetMailboxObject.MailboxId);
+							if (targetModule == null)
+							{
+								LantavoTracer.TraceWarning("mailbox target module for id {0} not found.", request.TargetMailboxObject.MailboxId);
+								break;
+							}
 							try
 							{
 								targetModule.UploadFile(request);
@@ -1147,7 +1154,7 @@ namespace De.Lantavo.Server
 									LantavoTracer.TraceWarning("{0} failed for request {1}", request.RequestType, request.RequestId);
 									_callbackManager.Execute(clientId, service => service.ServiceCallbackHandleMailboxResponseError(request.RequestId, exception));
 								}
-								else if (resultTestPath?.Item3 != null)
+								else if (resultTestPath == null || resultTestPath.Item3 != null)
 								{
 									LantavoTracer.TraceWarning("{0} failed for request {1}", request.RequestType, request.RequestId);
 									_callbackManager.Execute(clientId, service => service.ServiceCallbackHandleMailboxResponseError(request.RequestId, resultTestPath?.Item3));
@@ -1181,7 +1188,13 @@ namespace De.Lantavo.Server
 				return;
 			}
 
-			LantavoTracer.TraceWarning("mailbox source module for id {0} not found.", request.SourceMailboxObject.MailboxId);
+			LantavoTracer.TraceWarning("mailbox source module for id {0} not found.",
+				request.RequestType == MidaNorRequestType.TestPath ? request.TestPathObject.MailboxId : request.SourceMailboxObject.MailboxId);
+			}
+			catch (Exception unhandledException)
+			{
+				LantavoTracer.TraceException(unhandledException);
+			}
 		}
 
 		/// <summary>
@@ -1205,7 +1218,14 @@ namespace De.Lantavo.Server
 
 						                  AddUpdatePreset(info);
 
-						                  action();
+						                  try
+						                  {
+							                  action();
+						                  }
+						                  catch (Exception exception)
+						                  {
+							                  LantavoTracer.TraceException(exception);
+						                  }
 
 						                  info = new MidaNorInfo(moduleWrapper.GetMailboxInfo())
 						                         {
