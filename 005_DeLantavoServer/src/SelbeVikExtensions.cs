@@ -142,6 +142,7 @@ namespace De.Lantavo.Server
             retVal &= ~LantavoWaitingReasons.NoMediaSizeFound;
             retVal &= ~LantavoWaitingReasons.RequestedMediaNotAvailable;
             retVal &= ~LantavoWaitingReasons.RequestedMediaNotLoaded;
+            retVal &= ~LantavoWaitingReasons.NoMatchingMediaLoaded;
             retVal &= ~LantavoWaitingReasons.PrinterHasNoFolder;
             retVal &= ~LantavoWaitingReasons.PrinterImageLengthExceeded;
             retVal &= ~LantavoWaitingReasons.BeyondWastageLimit;
@@ -311,7 +312,7 @@ namespace De.Lantavo.Server
                 throw new ArgumentNullException("printer");
 
             List<LantavoFeeder> result = new List<LantavoFeeder>();
-            IEnumerable<LantavoFeeder> feeders = null;
+            IEnumerable<LantavoFeeder> feeders = Enumerable.Empty<LantavoFeeder>();
 
             if (jobObject.JobPanel != null)
             {
@@ -350,8 +351,8 @@ namespace De.Lantavo.Server
                 
                 LantavoJobArea jobArea = jobObject.JobPanel.JobArea;
 
-                // When PrinterStateInfo or its Feeders is null, feeders is still null here and
-                // Where throws ArgumentNullException.
+                // When PrinterStateInfo or its Feeders is null, feeders is still empty here and
+                // no feeder is returned.
                 feeders = feeders.Where(x => String.Equals(x.LoadedMedia.MediaIdBidi.MediaId, jobArea.UsedMediaIdentifier.GetMediaIdAsString()));
 
                 result.AddRange(feeders);
