@@ -963,11 +963,11 @@ namespace De.DorraRo.Model
 
         /// <summary>
         /// Not a DataMember and has no setter, so its entries are not serialized. Because
-        /// deserialization skips field initializers, a deserialized instance returns null here.
+        /// deserialization skips field initializers, an empty dictionary is created on first read.
         /// </summary>
         public Dictionary<string, string> AuxiliaryFiles
         {
-            get { return _AuxiliaryFiles; }
+            get { return _AuxiliaryFiles ?? (_AuxiliaryFiles = new Dictionary<string, string>()); }
         }
         private Dictionary<string,string> _AuxiliaryFiles = new Dictionary<string,string>();
     }
