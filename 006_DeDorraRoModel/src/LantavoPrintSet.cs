@@ -390,8 +390,10 @@ namespace De.DorraRo.Model
                             {
                                 monochromePrintTaskSet.Add(currentTask);
                                 // Time this mono task would take at colour speed; a zero
-                                // ColorSpeed gives infinity and makes Convert.ToInt64 throw.
-                                var monoPrintTimeForMonoConversionAddition = new TimeSpan(Convert.ToInt64(Math.Round(currentItemHeight / speedEntry.ColorSpeed * 10000000)));
+                                // ColorSpeed adds no colour time.
+                                var monoPrintTimeForMonoConversionAddition = speedEntry.ColorSpeed != 0
+                                    ? new TimeSpan(Convert.ToInt64(Math.Round(currentItemHeight / speedEntry.ColorSpeed * 10000000)))
+                                    : new TimeSpan(0L);
                                 colorTimeForMonoConversion = colorTimeForMonoConversion.Add(monoPrintTimeForMonoConversionAddition);
                                 // Each run of mono tasks collects both its mono time and its time
                                 // at colour speed, so the two can be compared when the run ends.
