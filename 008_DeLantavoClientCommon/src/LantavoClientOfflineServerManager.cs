@@ -184,12 +184,21 @@ namespace De.Lantavo.Client.Common
                 {
                     LantavoTracer.TraceInfo("StartOfflineServer: Enter; ServerType={0}.", serverType);
 
-                    _offlineServerAppDomainWithMarshal = new ElroNexAppDomainWithMarshal(_offlineServerAppDomainFriendlyName, _offlineServerEvidence, _offlineServerAppDomainSetup);
+                    var appDomainWithMarshal = new ElroNexAppDomainWithMarshal(_offlineServerAppDomainFriendlyName, _offlineServerEvidence, _offlineServerAppDomainSetup);
                     // The log postfix is set only when the server shares the client's
                     // configuration file, which keeps the server's log name distinct from the
                     // client's. With a separate configuration file it stays null.
                     var logNamePostfix = _offlineServerAppDomainSetup.ConfigurationFile == AppDomain.CurrentDomain.SetupInformation.ConfigurationFile ? _OfflineServerNameAppendage : null;
-                    _offlineServerAppDomainWithMarshal.Marshal.StartOfflineServer(serverType, logNamePostfix);
+                    try
+                    {
+                        appDomainWithMarshal.Marshal.StartOfflineServer(serverType, logNamePostfix);
+                    }
+                    catch
+                    {
+                        appDomainWithMarshal.Cleanup();
+                        throw;
+                    }
+                    _offlineServerAppDomainWithMarshal = appDomainWithMarshal;
 
                     LantavoTracer.TraceInfo("StartOfflineServer: Leave.");
                 }
