@@ -386,7 +386,7 @@ namespace De.Lantavo.Client.Common.Controllers
                 {
                     // Only copies inside the storage folder are deleted, never the user's original
                     // files. The match is an exact string comparison of folder paths.
-                    if (Path.GetDirectoryName(tmpFile) == _storageFolder)
+                    if (!string.IsNullOrEmpty(tmpFile) && Path.GetDirectoryName(tmpFile) == _storageFolder)
                     {
                         try
                         {
