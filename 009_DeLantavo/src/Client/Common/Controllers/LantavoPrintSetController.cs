@@ -276,6 +276,7 @@ namespace De.Lantavo.Client.Common.Controllers
                     }
                     catch (TimeoutException exp)
                     {
+                        _collectedUpdateJobObjectStatuses = null;
                         LantavoTracer.TraceException(exp);
                     }
                 }
