@@ -336,6 +336,7 @@ namespace De.Lantavo.Client.Common
                 setting.DisplayName = newDisplayName;
                 if (ReferenceEquals(ActiveConnectionSetting, setting))
                 {
+                    _activeConnectionSettingDisplayName = ActiveConnectionSetting.DisplayName;
                     OnActiveConnectionSettingChanged(ActiveConnectionSetting, false);
                 }
                 OnClientSettingChanged();
