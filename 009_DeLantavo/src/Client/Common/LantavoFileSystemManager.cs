@@ -143,12 +143,15 @@ namespace De.Lantavo.Client.Common
             _managementEventWatcherDeletion.Start();
 
             // Save the current drives
+            lock (_devicesLock)
+            {
             foreach (DriveInfo info in GetAllRemovableDevices())
             {
                 // The initial list uses DriveInfo.Name, e.g. "E:\", the same form
                 // UpdateRootDirectories compares against through RootDirectory.FullName. This
                 // initial fill raises no DevicesChanged.
                 RemovableStorageDevices.Add(new LantavoDirectoryInfo(info.Name));
+            }
             }
 
             // Set only after both watchers have started; a second Initialize call throws.
@@ -160,6 +163,7 @@ namespace De.Lantavo.Client.Common
         private ManagementEventWatcher _managementEventWatcherDeletion;
         private bool _initialized;
         private ObservableCollection<ILantavoDirectoryInfo> _removableStorageDevices;
+        private readonly object _devicesLock = new object();
 
         /// <summary>
         /// USB drive created
@@ -194,6 +198,8 @@ namespace De.Lantavo.Client.Common
             // first, then missing ones are inserted.
             var changed = false;
 
+            lock (_devicesLock)
+            {
             // Make a copy of the old drive info list and remove outdated ones.
             foreach (var oldDrive in RemovableStorageDevices.ToList())
             {
@@ -221,6 +227,7 @@ namespace De.Lantavo.Client.Common
                     changed = true;
                 }
                 ++index;
+            }
             }
 
             // DevicesChanged fires only when an entry was added or removed. A WMI event that
