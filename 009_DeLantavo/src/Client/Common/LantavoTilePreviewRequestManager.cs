@@ -565,8 +565,12 @@ namespace De.Lantavo.Client.Common
                   {
                     // The queue is copied and then cleared, so requests enqueued after this point
                     // go into the next batch.
-                    var requests = requestQueue.ToList();
-                    requestQueue.Clear();
+                    List<LantavoTilePreviewRequestHelper> requests;
+                    lock (_queueLock)
+                    {
+                      requests = requestQueue.ToList();
+                      requestQueue.Clear();
+                    }
                     // Sending runs on a task so the timer thread is not held by provider calls.
                     Task.Factory.StartNew(() => { SendRequests(requests, filterContainer); });
                   }
@@ -772,9 +776,8 @@ namespace De.Lantavo.Client.Common
           {
             requestsForCustomId.Add(tileWithCallback);
             LantavoTracer.TraceInfo("Added preview request for {0}", tilePreviewIdentifier);
-            // Same as the first-request branch, except that the scaling factor is cast to int
-            // here.
-            tileWithCallbackResult = new LantavoGffPreviewTileWithCallback(new LantavoGffPreviewTile(tileWithCallback.GffPreviewTile.Rectangle, (int)scalingFactor, Path.Combine(customId.ToString(), Guid.NewGuid().ToString()), IMAGE_EXTENSION), (x, y) => TilePreviewCallback(tilePreviewIdentifier, x, y));
+            // Same as the first-request branch.
+            tileWithCallbackResult = new LantavoGffPreviewTileWithCallback(new LantavoGffPreviewTile(tileWithCallback.GffPreviewTile.Rectangle, scalingFactor, Path.Combine(customId.ToString(), Guid.NewGuid().ToString()), IMAGE_EXTENSION), (x, y) => TilePreviewCallback(tilePreviewIdentifier, x, y));
           }
         }
       }
