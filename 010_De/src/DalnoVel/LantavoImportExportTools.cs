@@ -198,7 +198,7 @@ namespace De.DalnoVel
                     fields.Add(EscapeField(item.DisplayName, firstSeparator, secondSeparator, ESCAPE));
                     fields.Add(item.ServerAuthenticationSecret.ByteArrayToHex());
                     fields.Add(item.ServerAuthenticationSalt.ByteArrayToHex());
-                    fields.Add(item.Password);
+                    fields.Add(EscapeField(item.Password ?? string.Empty, firstSeparator, secondSeparator, ESCAPE));
                     fields.Add(item.IsActive.ToString());
                     fields.Add(item.ClientAuthenticationSecret.ByteArrayToHex());
                     fields.Add(item.ClientAuthenticationSalt.ByteArrayToHex());
@@ -523,12 +523,12 @@ namespace De.DalnoVel
                     fields.Add(EscapeField(user.DisplayName, firstSeparator, secondSeparator, ESCAPE));
                     fields.Add(user.ServerAuthenticationSecret.ByteArrayToHex());
                     fields.Add(user.ServerAuthenticationSalt.ByteArrayToHex());
-                    fields.Add(user.Password);
-                    fields.Add(user.Email);
+                    fields.Add(EscapeField(user.Password ?? string.Empty, firstSeparator, secondSeparator, ESCAPE));
+                    fields.Add(EscapeField(user.Email ?? string.Empty, firstSeparator, secondSeparator, ESCAPE));
                     fields.Add(EscapeField(user.FirstName, firstSeparator, secondSeparator, ESCAPE));
                     fields.Add(EscapeField(user.LastName, firstSeparator, secondSeparator, ESCAPE));
-                    fields.Add(user.Language);
-                    fields.Add(user.CardNumber);
+                    fields.Add(EscapeField(user.Language ?? string.Empty, firstSeparator, secondSeparator, ESCAPE));
+                    fields.Add(EscapeField(user.CardNumber ?? string.Empty, firstSeparator, secondSeparator, ESCAPE));
                     fields.Add(user.AllowAuthenticateByCard.ToString());
                     fields.Add(user.ClientAuthenticationSecret.ByteArrayToHex());
                     fields.Add(user.ClientAuthenticationSalt.ByteArrayToHex());

@@ -1,4 +1,5 @@
 using System.Linq;
+using De.DalnoVel;
 using De.DorraRo;
 using De.DorraRo.Model;
 using De.Lantavo.Server;
@@ -87,6 +88,21 @@ namespace De.Lantavo.Tests.Model
             Assert.Equal("A2", kept.DisplayName);
             Assert.Equal(new long[] { 3 }, field.ActiveItems.Select(x => x.Id));
             Assert.False(field.Merge(latest).ItemsUpdated);
+        }
+
+        [Fact]
+        public void AccountingItemWithASeparatorInItsPasswordSurvivesExportAndImport()
+        {
+            var key = new byte[] { 0xac, 0x4e, 0xf1 };
+            var item = new LantavoAccountingItem { DisplayName = "Project 7", Password = "red,green", ServerAuthenticationSecret = key, ServerAuthenticationSalt = key,
+                ClientAuthenticationSecret = key, ClientAuthenticationSalt = key };
+
+            string line = LantavoImportExportTools.ConvertAccountingItemToLine(item, ',', ';');
+            var imported = LantavoImportExportTools.ConvertAccountingItemFromLine(line, ',', ';').Item1;
+
+            Assert.NotNull(imported);
+            Assert.Equal("Project 7", imported.DisplayName);
+            Assert.Equal("red,green", imported.Password);
         }
 
         [Fact]
