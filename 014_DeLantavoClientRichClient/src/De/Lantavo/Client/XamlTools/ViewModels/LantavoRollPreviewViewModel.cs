@@ -44,9 +44,9 @@ namespace De.Lantavo.Client.XamlTools.ViewModels
             var mediaIdentifier = SelectedFeeder?.SelectedMediaInfoSubset?.Identifier;
             var mediaSizeId = SelectedFeeder?.SelectedSize.Id;
             var feederType = SelectedFeeder?.Feeder.Type;
-            // The preview is abandoned only when all three are null. If any one is null, the
-            // .Value reads below throw.
-            if (mediaIdentifier == null && mediaSizeId == null && feederType == null)
+            // The preview is abandoned when the media size or the feeder type is null, because
+            // the .Value reads below need both.
+            if (mediaSizeId == null || feederType == null)
             {
                 return null;
             }
