@@ -119,9 +119,9 @@ namespace De.Lantavo.Client.RichClient
 					LantavoMediaIccCacheEntry cacheEntry = null;
 					try
 					{
-						// A pending entry with an empty IccFile also matches, so a second caller
-						// for the same key gets an empty result instead of sending a new request.
-						cacheEntry = _calibrationDownloads.Values.FirstOrDefault(x => x.IsFitting(targetId, mediaIdentifier, printModeIdentifier));
+						// A pending entry with an empty IccFile does not match, so a caller
+						// for the same key sends its own request and waits for a file.
+						cacheEntry = _calibrationDownloads.Values.FirstOrDefault(x => x.IsFitting(targetId, mediaIdentifier, printModeIdentifier) && !string.IsNullOrEmpty(x.IccFile));
 					}
 					finally
 					{
@@ -150,8 +150,8 @@ namespace De.Lantavo.Client.RichClient
 								{
 									// RequestIccProfile may have added a different entry with the
 									// same key, so the search matches by key and not by customId.
-									// FirstOrDefault then returns the first match it finds.
-									cacheEntry = _calibrationDownloads.Values.FirstOrDefault(x => x.IsFitting(targetId, mediaIdentifier, printModeIdentifier));
+									// FirstOrDefault then returns the first match holding a file.
+									cacheEntry = _calibrationDownloads.Values.FirstOrDefault(x => x.IsFitting(targetId, mediaIdentifier, printModeIdentifier) && !string.IsNullOrEmpty(x.IccFile));
 								}
 								finally
 								{
@@ -371,6 +371,21 @@ namespace De.Lantavo.Client.RichClient
                     finally
                     {
                         _calibrationDownloadsLock.ExitReadLock();
+                    }
+
+                    if (cacheEntry != null && canceled)
+                    {
+                        _calibrationDownloadsLock.EnterWriteLock();
+                        try
+                        {
+                            _calibrationDownloads.Remove(customId.Value);
+                        }
+                        finally
+                        {
+                            _calibrationDownloadsLock.ExitWriteLock();
+                        }
+                        LantavoTracer.TraceWarning("ICC profile download canceled");
+                        return true;
                     }
 
                     if (cacheEntry != null)
