@@ -106,11 +106,14 @@ namespace De.Lantavo.Client.RichClient
                 throw new ArgumentException("Job is empty", "jobItem");
             }
             LantavoTracer.TraceInfo("Enqueuing scan job {0}", jobItem.Id);
-            // The loop below touches ScanSetting of every file, so a file without a scan setting
-            // in an otherwise valid job still fails here.
+            // The loop below sets the status only on files that carry a scan setting; files
+            // without one are left as they are.
             foreach (LantavoJobFile jobFile in jobItem.JobFiles)
             {
-                jobFile.ScanSetting.ScanStatus = LantavoProcessingStatuses.Waiting;
+                if (jobFile.ScanSetting != null)
+                {
+                    jobFile.ScanSetting.ScanStatus = LantavoProcessingStatuses.Waiting;
+                }
                 // The pool name starts as the original file name, so no separate pool copy is
                 // named for local scans.
                 jobFile.FileDetail.FilePoolFileName = jobFile.FileDetail.OriginalFileName;
