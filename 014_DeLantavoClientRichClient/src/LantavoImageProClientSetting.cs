@@ -416,7 +416,7 @@ namespace De.Lantavo.Client.RichClient
         #region ShowOverwriteWarning Property
 
         public const String ShowOverwriteWarningPropertyName = "ShowOverwriteWarning";
-        private Boolean _showOverwriteWarning;
+        private Boolean _showOverwriteWarning = SHOW_OVERWRITE_WARNING_DEFAULT;
 
         /// <summary>
         ///     Whether a warning is shown before overwriting.
