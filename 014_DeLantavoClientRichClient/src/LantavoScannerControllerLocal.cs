@@ -219,9 +219,15 @@ namespace De.Lantavo.Client.RichClient
             }
         }
 
-        private Task InitializeAsync()
+        private async Task InitializeAsync()
         {
-            return Task.Run(() => Initialize());
+            await Task.Run(() => Initialize());
+            // These collections are filled on the calling context after the worker has loaded the list.
+            AvailableScanners.ClearAndAdd(_scannerListManager.AvailableScanners);
+            // The stored scanner id is matched against ScannerIndex; with no match the active
+            // scanner becomes null, and the stored id is left unchanged because the property is
+            // set directly.
+            ActiveScanner = AvailableScanners.FirstOrDefault(x => x.ScannerIndex == _clientSetting.ActiveScannerId);
         }
 
         private void Initialize()
@@ -237,12 +243,6 @@ namespace De.Lantavo.Client.RichClient
                 // the configured directory.
                 throw new InvalidOperationException(LantavoNewToolsPortable.ExceptionFormat("{0} not a valid path", staticScannerDirectory), ex);
             }
-            // These collections are filled on a worker thread, not the UI thread.
-            AvailableScanners.ClearAndAdd(_scannerListManager.AvailableScanners);
-            // The stored scanner id is matched against ScannerIndex; with no match the active
-            // scanner becomes null, and the stored id is left unchanged because the property is
-            // set directly.
-            ActiveScanner = AvailableScanners.FirstOrDefault(x => x.ScannerIndex == _clientSetting.ActiveScannerId);
         }
     }
 }
