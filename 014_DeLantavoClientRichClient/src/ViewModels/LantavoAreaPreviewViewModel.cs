@@ -628,7 +628,10 @@ namespace De.Lantavo.Client.RichClient.ViewModels
                 if (jobType.HasAny(LantavoJobTypes.Scan | LantavoJobTypes.Copy))
                 {
                     CurrentPrintQualitySetting = null;
-                    CurrentRotation = currentScanSetting.Rotation;
+                    if (currentScanSetting != null)
+                    {
+                        CurrentRotation = currentScanSetting.Rotation;
+                    }
                     CurrentScannerIcc = _scannerController.ActiveScanner?.IccFile;
                 }
 
