@@ -678,7 +678,7 @@ namespace De.Lantavo.Client.RichClient.ViewModels
                 ILantavoJobCreationListItem nextItem = null;
                 // The neighbour to select afterwards is chosen before anything is removed, while
                 // the indexes are still valid. It is the file after the last selected file if
-                // there is one, otherwise the file before it. For example, with 5 files and the
+                // there is one, otherwise the nearest unselected file before it. For example, with 5 files and the
                 // last selected file at index 4, the file at index 3 is chosen. With a single file
                 // in the list nothing is chosen.
                 var lastIndex = JobFiles.IndexOf(selectedJobFiles.Last());
@@ -688,7 +688,7 @@ namespace De.Lantavo.Client.RichClient.ViewModels
                 }
                 else if (lastIndex > 0 && lastIndex < JobFiles.Count())
                 {
-                    nextItem = JobFiles[lastIndex - 1];
+                    nextItem = JobFiles.Take(lastIndex).LastOrDefault(x => !selectedJobFiles.Contains(x));
                 }
                 
                 // Each file is deleted on disk first. The controller then drops all selected files
