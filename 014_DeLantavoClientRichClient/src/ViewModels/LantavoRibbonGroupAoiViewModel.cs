@@ -1065,15 +1065,22 @@ namespace De.Lantavo.Client.RichClient.ViewModels
                     AoiOffsetX = _helperRectangle.OffsetX;
                     AoiOffsetY = _helperRectangle.OffsetY;
 
+                    // Chaining is switched off before the borders are set, so that BorderTop
+                    // does not re-chain all borders with an outdated flag.
+                    if (!_helperRectangle.BordersAreChained)
+                    {
+                        AreBordersChained = false;
+                    }
+
                     BorderBottom = _helperRectangle.InnerBottom;
-                    // BorderTop is set while the previous chaining flag is still in place. If
-                    // chaining is still on, its handler re-chains all borders to this value.
+                    // If chaining is still on, the handler of BorderTop re-chains all borders to
+                    // this value, which the rectangle already holds.
                     BorderTop = _helperRectangle.InnerTop;
                     BorderLeft = _helperRectangle.InnerLeft;
                     BorderRight = _helperRectangle.InnerRight;
 
-                    // Set last, so that the border values above do not trigger chaining with an
-                    // outdated flag.
+                    // Switching chaining on is done last, so that the border values above do not
+                    // trigger chaining with an outdated value.
                     AreBordersChained = _helperRectangle.BordersAreChained;
                 });
             }
