@@ -1079,6 +1079,7 @@ namespace De.Lantavo.Client.RichClient.ViewModels
             OutputResolutionWrapper.SourceItems = null;
             OutputFileTypesWrapper.SourceItems = null;
             _fileFormatOutputPresetProvider.ActiveListEntries.CollectionChanged -= FileFormatOutputPresetController_ActiveListEntries_CollectionChanged;
+            FileFormatOutputPresetViewModel.PropertyChanged -= FileFormatOutputPresetAdministrationViewModel_PropertyChanged;
             base.Cleanup();
         }
     }
