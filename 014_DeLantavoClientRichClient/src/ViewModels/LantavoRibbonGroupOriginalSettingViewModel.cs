@@ -395,12 +395,13 @@ namespace De.Lantavo.Client.RichClient.ViewModels
             if (providers.PageSizeProvider == null)
                 throw new ArgumentException("PageSizeProvider");
             _pageSizeProvider = providers.PageSizeProvider;
-            // Page sizes arrive later through this event; the constructor itself leaves
-            // _selectablePageSizes empty.
+            // Later page size changes arrive through this event; entries already present are
+            // taken over once the wrapper is set up.
             _pageSizeProvider.PageSizeHelperProvider.ActiveListEntries.CollectionChanged += PageSizeProviderActiveListEntries_CollectionChanged;
 
             _selectablePageSizesWrapper = new LantavoSynchronizedCollectionHolder<LantavoPageSizeHelper, LantavoCheckablePreset<LantavoPageSizeHelper>>(ConvertFromPageSize, ConvertToPageSize, CleanPageSize);
             _selectablePageSizesWrapper.SourceItems = _selectablePageSizes;
+            UpdateSelectablePageSizes();
 
             _scannerController.PropertyChanged += ScannerController_PropertyChanged;
             // Limits are written to the fields directly so that This_PropertyChanged is not yet
@@ -674,13 +675,13 @@ namespace De.Lantavo.Client.RichClient.ViewModels
                 switch (e.PropertyName)
                 {
                     case CustomScanLengthPropertyName:
-                        if (ScanSetting != null)
+                        if (ScanSetting != null && ScanSetting.ScanMode == LantavoCutMode.CustomSize)
                         {
                             ScanSetting.ScanSize.Height = CustomScanLength;
                         }
                         break;
                     case CustomScanWidthPropertyName:
-                        if (ScanSetting != null)
+                        if (ScanSetting != null && ScanSetting.ScanMode == LantavoCutMode.CustomSize)
                         {
                             ScanSetting.ScanSize.Width = CustomScanWidth;
                         }
@@ -692,6 +693,10 @@ namespace De.Lantavo.Client.RichClient.ViewModels
                         if (activeEntry != null)
                         {
                             PageSizeOrientationLandscapeAllowed = Math.Max(activeEntry.Value.Width, activeEntry.Value.Height) <= MaximumScanWidth;
+                            if (!PageSizeOrientationLandscapeAllowed && SelectedPageSizeOrientation == LantavoOrientation.Landscape)
+                            {
+                                SelectedPageSizeOrientation = LantavoOrientation.Portrait;
+                            }
                         }
                         break;
                     case SelectedPageSizeOrientationPropertyName:
