@@ -84,7 +84,7 @@ namespace De.Lantavo.Client.RichClient.ViewModels
                {
                   ScanSetting.Stamp = StampPresetsWrapper.SelectedItem.Value;
                }
-               else
+               else if (!_isAdjustingIsChecked)
                {
                   ScanSetting.Stamp = null;
                }
