@@ -20,6 +20,8 @@ namespace De.Lantavo.Client.RichClient.ViewModels
     {
         private LantavoJobFile _lastWorkingFileTemplate;
 
+        private bool _rescanPending;
+
         private RelayCommand _doRescanCommand;
 
         /// <summary>
@@ -162,6 +164,14 @@ namespace De.Lantavo.Client.RichClient.ViewModels
 
         protected override void DoScan()
         {
+            // A rescan that never reached submission and left no page in the job gives back the
+            // file number it borrowed; further pages of the rescanned job keep its number.
+            if (_rescanPending && (CurrentJobItem == null || !CurrentJobItem.JobFiles.Any()))
+            {
+                NamingSchemaCounter++;
+                _rescanPending = false;
+            }
+
             base.DoScan();
         }
 
@@ -181,6 +191,7 @@ namespace De.Lantavo.Client.RichClient.ViewModels
             // The counter is advanced only after submission, so a scan that is cancelled or fails
             // does not use up a file number.
             NamingSchemaCounter++;
+            _rescanPending = false;
         }
 
         protected override void ExpandScanFilenames()
@@ -248,8 +259,13 @@ namespace De.Lantavo.Client.RichClient.ViewModels
             // The counter goes back one so the rescan reuses the previous job's file name, since
             // DoWorkAfterJobSubmission advanced it after that submission; for example, after job 7
             // the counter is 8, and the rescan uses 7 again.
-            NamingSchemaCounter--;
-            DoScan();
+            if (!_rescanPending)
+            {
+                NamingSchemaCounter--;
+                _rescanPending = true;
+            }
+
+            base.DoScan();
         }
 
         protected override void FixupTemplateBeforeScan(bool incrementCounter)
