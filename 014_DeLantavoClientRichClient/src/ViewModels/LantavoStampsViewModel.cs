@@ -73,6 +73,7 @@ namespace De.Lantavo.Client.RichClient.ViewModels
 
 		public const string UseStampForScanPropertyName = "UseStampForScan";
 		private bool _useStampForScan;
+		private bool _isReadingScanSettingStamp;
 		public bool UseStampForScan
 		{
 			get
@@ -171,10 +172,12 @@ namespace De.Lantavo.Client.RichClient.ViewModels
 						ToggleUseStampForScanCommand.RaiseCanExecuteChanged();
 						break;
 					case UseStampForScanPropertyName:
-						// Writing the toggle pushes it into the scan setting; GetScanSettingStamp
-						// writes the toggle back, which stops at the unchanged value instead of
-						// looping.
-						SetScanSettingStamp();
+						// Writing the toggle pushes it into the scan setting; when GetScanSettingStamp
+						// writes the toggle back, nothing is pushed so the stored stamp is kept.
+						if (!_isReadingScanSettingStamp)
+						{
+							SetScanSettingStamp();
+						}
 						break;
 					case ScanSettingPropertyName:
 						UpdateAllowUseStampForScan();
@@ -247,7 +250,15 @@ namespace De.Lantavo.Client.RichClient.ViewModels
 		private void GetScanSettingStamp()
 		{
 			// A DeleteListEntry stamp counts as no stamp, the same rule used when writing.
-			UseStampForScan = (ScanSetting?.Stamp != null) && (ScanSetting.Stamp.IconKey != LantavoStampPresetIconKey.DeleteListEntry);
+			_isReadingScanSettingStamp = true;
+			try
+			{
+				UseStampForScan = (ScanSetting?.Stamp != null) && (ScanSetting.Stamp.IconKey != LantavoStampPresetIconKey.DeleteListEntry);
+			}
+			finally
+			{
+				_isReadingScanSettingStamp = false;
+			}
 		}
 		private void UpdateAllowUseStampForScan()
 		{
@@ -257,6 +268,7 @@ namespace De.Lantavo.Client.RichClient.ViewModels
 				(ScanSetting != null) &&
 				(ScanSetting.ScanStatus != LantavoProcessingStatuses.OnScanner) &&
 				(StampPresetsWrapper.SelectedItem != null) &&
+				(StampPresetsWrapper.SelectedItem.Value != null) &&
 				(StampPresetsWrapper.SelectedItem.Value.IconKey != LantavoStampPresetIconKey.DeleteListEntry);
 		}
 
