@@ -226,7 +226,7 @@ namespace De.Lantavo.Client.RichClient.Views
                 ContentPane cp = sender as ContentPane;
                 uctrMainRibbonControl.UpdateCheckBox(cp, false);
 
-                Messenger.Default.Send<string>("CollapseTab", uctrMainRibbonControl.MessengerTokensAndActionsForContentPanes[cp.Name]);
+                Messenger.Default.Send<string>("CollapseTab", uctrMainRibbonControl.MessengerTokensAndActionsForContentPanes[cp.Name].Item1);
         }
 
         private void contentpane_IsKeyboardFocusWithinChanged(object sender,
