@@ -37,6 +37,7 @@ namespace De.Lantavo.Client.RichClient.Views
         private RelayCommand _cutSelectedItemsCommand;
         private RelayCommand _pasteSelectedItemsCommand;
         private int _lastMouseDownTime;
+        private int _previousMouseDownTime;
 
         #endregion
 
@@ -306,7 +307,7 @@ namespace De.Lantavo.Client.RichClient.Views
                     // Timestamps are in milliseconds. If the previous press was at 1000 and this
                     // release is at 1300, the gap of 300 is below a DoubleClickTime of 500, so the
                     // selection is cleared.
-                    var timeDiff = e.Timestamp - _lastMouseDownTime;
+                    var timeDiff = e.Timestamp - _previousMouseDownTime;
                     if (timeDiff < SystemInformation.DoubleClickTime)
                     {
                         _copyJobCreatorViewModel.SelectNoneCommand.Execute(null);
@@ -330,6 +331,7 @@ namespace De.Lantavo.Client.RichClient.Views
                     && !e.Handled
                     && e.OriginalSource is ScrollViewer)
                 {
+                    _previousMouseDownTime = _lastMouseDownTime;
                     _lastMouseDownTime = e.Timestamp;
                 }
             }
