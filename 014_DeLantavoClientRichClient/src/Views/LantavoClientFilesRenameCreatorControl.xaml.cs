@@ -136,8 +136,9 @@ namespace De.Lantavo.Client.RichClient.Views
         /// </summary>
         private void SelectCell()
         {
-            // Holding the lock keeps _activateCell stable until the dispatcher work has finished.
-            lock (_activateCellDelayLock)
+            // The cell is read under the lock; the dispatcher work then runs without holding it.
+            Cell activateCell;
+            lock (_activateCellDelayLock) activateCell = _activateCell;
             {
                 LantavoDispatcherHelper.RunNormalPriorityAsync(() =>
                 {
@@ -145,9 +146,9 @@ namespace De.Lantavo.Client.RichClient.Views
                     // the active cell is left alone.
                     if (ClientFilesRenameCreatorControl.dgrdMainRenameGrid.SelectedItems.Count() == 1)
                     {
-                        if (ClientFilesRenameCreatorControl.dgrdMainRenameGrid.ActiveCell != _activateCell)
+                        if (ClientFilesRenameCreatorControl.dgrdMainRenameGrid.ActiveCell != activateCell)
                         {
-                            ClientFilesRenameCreatorControl.dgrdMainRenameGrid.ActiveCell = _activateCell;
+                            ClientFilesRenameCreatorControl.dgrdMainRenameGrid.ActiveCell = activateCell;
                         }
                         if (ClientFilesRenameCreatorControl.dgrdMainRenameGrid.ActiveCell != null)
                         {
@@ -438,10 +439,9 @@ namespace De.Lantavo.Client.RichClient.Views
                 }
             }
 
-            // The grid's own sort is cancelled whenever a command handled the field, and also when
-            // nothing did, so the built-in sort never runs once the arguments and the page command
-            // are present.
-            e.Cancel = !e.Handled;
+            // The grid's own sort is cancelled whenever a command handled the field; otherwise the
+            // built-in sort runs.
+            e.Cancel = e.Handled;
         }
 
         private void DgrdMainRenameGrid_Sorted(object sender, SortedEventArgs e)
