@@ -828,7 +828,14 @@ namespace De.DorraRo.Crypto
 
             using (PasswordDeriveBytes pdb = new PasswordDeriveBytes(password, salt))
             {
-                clearData = DecryptData(cipherData, pdb.GetBytes(32));
+                try
+                {
+                    clearData = DecryptData(cipherData, pdb.GetBytes(32));
+                }
+                catch (CryptographicException)
+                {
+                    return false;
+                }
             }
 
             return password.Equals(Encoding.UTF8.GetString(clearData), StringComparison.InvariantCulture);
