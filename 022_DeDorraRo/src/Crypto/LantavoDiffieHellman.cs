@@ -158,6 +158,11 @@ namespace De.DorraRo.Crypto
             BigInteger mine = BigInteger.GenPseudoPrime(_bits, CONFIDENCE, _strongRng);
             BigInteger other = new BigInteger(parts[MINE_OR_GIVEN_INDEX], RADIX);
 
+            if (IsDegenerate(g, prime) || IsDegenerate(other, prime))
+            {
+                throw new ArgumentException("Unexpected value!", "request");
+            }
+
             BigInteger rest = other.ModPow(mine, prime);
             _key = rest.GetBytes();
 
@@ -242,6 +247,13 @@ namespace De.DorraRo.Crypto
             partKey.Reset();
 
             return this;
+        }
+
+        private static bool IsDegenerate(BigInteger value, BigInteger prime)
+        {
+            BigInteger reduced = value.ModPow(new BigInteger(1), prime);
+            return reduced != value || reduced == new BigInteger(0)
+                || value.ModPow(new BigInteger(2), prime) == new BigInteger(1);
         }
 
         private static string GenerateRepresentation(BigInteger g, BigInteger prime, BigInteger partKey)
