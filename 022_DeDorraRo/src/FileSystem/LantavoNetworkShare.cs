@@ -190,6 +190,11 @@ namespace De.DorraRo.FileSystem
           LantavoTracer.TraceInfo("Can't enumerate through shares, because the level parameter is set to an unsupported value.");
           result = new LantavoNetworkShareResult(LantavoNetworkShareError.GeneralError);
         }
+        else if (NERR_Success != rc)
+        {
+          LantavoTracer.TraceInfo("Can't enumerate through shares, NetShareEnum returned error code " + rc.ToString(CultureInfo.InvariantCulture) + ".");
+          result = new LantavoNetworkShareResult(LantavoNetworkShareError.GeneralError);
+        }
 
         // Success with zero entries still yields a result holding an empty list, not an error.
         if (NERR_Success == rc)
