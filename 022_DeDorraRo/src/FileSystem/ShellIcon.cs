@@ -136,7 +136,17 @@ namespace De.DorraRo.FileSystem
         IntPtr hIcon = NativeMethods.ExtractAssociatedIcon(new HandleRef(null, IntPtr.Zero), path, ref iconIndex);
         if (IntPtr.Zero != hIcon)
         {
-          return Icon.FromHandle(hIcon);
+          try
+          {
+            using (Icon shellIcon = Icon.FromHandle(hIcon))
+            {
+              return (Icon)shellIcon.Clone();
+            }
+          }
+          finally
+          {
+            NativeMethods.DestroyIcon(hIcon);
+          }
         }
       }
       
@@ -161,6 +171,15 @@ namespace De.DorraRo.FileSystem
       /// <returns> Icon that represents the executable file.</returns>
       [DllImport("shell32.dll", CharSet = CharSet.Unicode)]
       public static extern IntPtr ExtractAssociatedIcon(HandleRef instance, StringBuilder iconPath, ref int index);
+
+      /// <summary>
+      /// Destroys an icon and frees any memory the icon occupied.
+      /// </summary>
+      /// <param name="handle">Handle to the icon to be destroyed.</param>
+      /// <returns>True if the icon was destroyed.</returns>
+      [DllImport("user32.dll", SetLastError = true)]
+      [return: MarshalAs(UnmanagedType.Bool)]
+      public static extern bool DestroyIcon(IntPtr handle);
     }
   }
 }
