@@ -528,14 +528,14 @@ namespace De.DorraRo
 		public string Name { get { return "Udp"; } }
 
 		/// <summary>
-		/// Uses the first address DNS returns, which may be IPv6 even though UdpClient() is created
-		/// here without an address family.
+		/// Uses the first address DNS returns, which may be IPv6, and creates the UdpClient for
+		/// that address's family.
 		/// </summary>
 		public void Open()
 		{
 			IPAddress host = Dns.GetHostEntry(_networkTraceHost).AddressList[0];
 			_endPoint = new IPEndPoint(host, _networkTracePort);
-			_udpClient = new UdpClient();
+			_udpClient = new UdpClient(host.AddressFamily);
 		}
 
 		public void Close()
