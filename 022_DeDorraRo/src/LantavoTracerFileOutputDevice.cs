@@ -219,6 +219,10 @@ namespace De.DorraRo
             // Search, sort and remove all old history files to preserve only the allowed number of newest ones
 
             string path = Path.GetDirectoryName(_fileName);
+            if (string.IsNullOrEmpty(path))
+            {
+                path = Directory.GetCurrentDirectory();
+            }
 
             string searchPattern = Path.GetFileName(LantavoTracer.GetAdjustedFileName(_fileName, _historyAppendagePatternForSearch));
 
