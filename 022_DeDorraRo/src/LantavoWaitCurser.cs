@@ -51,7 +51,19 @@ namespace De.DorraRo
 
             if (constructAction != null)
             {
-                constructAction();
+                try
+                {
+                    constructAction();
+                }
+                catch
+                {
+                    if (Interlocked.Decrement(ref _objectCounterStatic) == 0)
+                    {
+                        System.Windows.Input.Mouse.OverrideCursor = _previousCursorStatic;
+                    }
+
+                    throw;
+                }
             }
         }
 
