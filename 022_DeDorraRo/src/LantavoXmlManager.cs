@@ -1,6 +1,7 @@
 namespace De.DorraRo
 {
     using System;
+    using System.Collections.Concurrent;
     using System.IO;
     using System.Runtime.Serialization;
     using System.Text;
@@ -24,6 +25,25 @@ namespace De.DorraRo
             NewLineOnAttributes = false,
             NewLineHandling = NewLineHandling.Entitize,
         };
+
+        /// <summary>
+        /// Serializers built with extra types, reused per type combination
+        /// </summary>
+        private static readonly ConcurrentDictionary<string, XmlSerializer> ExtraTypeSerializers = new ConcurrentDictionary<string, XmlSerializer>();
+
+        private static XmlSerializer GetSerializer(Type type, Type[] extraTypes)
+        {
+            var key = type.AssemblyQualifiedName;
+            if (extraTypes != null)
+            {
+                foreach (var extraType in extraTypes)
+                {
+                    key += "|" + (extraType == null ? string.Empty : extraType.AssemblyQualifiedName);
+                }
+            }
+
+            return ExtraTypeSerializers.GetOrAdd(key, k => new XmlSerializer(type, extraTypes));
+        }
 
         /// <summary>
         /// Tries to save an XElement into a file.
@@ -344,7 +364,7 @@ namespace De.DorraRo
             // catch that type.
             try
             {
-                using (var stream = new FileStream(filePath, FileMode.Open))
+                using (var stream = new FileStream(filePath, FileMode.Open, FileAccess.Read))
                 {
                     var serializer = new DataContractSerializer(typeof(T), knownTypes);
                     return (T)serializer.ReadObject(stream);
@@ -426,12 +446,12 @@ namespace De.DorraRo
                 try
                 {
                     outStream = new System.IO.MemoryStream();
-                    using (var sw = new StreamWriter(outStream, Encoding.UTF8))
+                    using (var sw = new StreamWriter(outStream, e))
                     {
                         // The reference is cleared once the StreamWriter owns the stream, so the
                         // finally block disposes it only if the StreamWriter could not be created.
                         outStream = null;
-                        var ser = new XmlSerializer(typeof(T), extraTypes);
+                        var ser = GetSerializer(typeof(T), extraTypes);
                         ser.Serialize(sw, entity);
 
                         // The bytes are read back before the writer is disposed, because disposing
