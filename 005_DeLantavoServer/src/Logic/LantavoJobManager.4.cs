@@ -290,6 +290,10 @@ namespace De.Lantavo.Server.Logic
             foreach (var jobItemId in jobItemIds)
             {
                 var newJob = CreateJobItemStructureFromExisting(jobItemId, onlyNotPrintedItems);
+                if (newJob == null)
+                {
+                    continue;
+                }
                 foreach (var jobFile in newJob.JobFiles)
                 {
                     if (jobFile.ScanSetting != null)
