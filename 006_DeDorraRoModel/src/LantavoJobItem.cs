@@ -18,6 +18,7 @@ namespace De.DorraRo.Model
         private LantavoChildCollection<LantavoJobPage> _jobPages;
         private bool _isVisible;
         private string _jobTitle;
+        private LantavoAccountingSetting _accountingSetting;
 
         public LantavoJobItem()
         {
@@ -69,7 +70,11 @@ namespace De.DorraRo.Model
         public LantavoPrintSetting PrintSetting { get; set; }
 
         [DataMember]
-        public LantavoAccountingSetting AccountingSetting { get; set; }
+        public LantavoAccountingSetting AccountingSetting
+        {
+            get { return _accountingSetting; }
+            set { this.SetProperty(ref _accountingSetting, value, nameof(this.AccountingSetting)); }
+        }
 
         [DataMember]
         public bool IsVisible
