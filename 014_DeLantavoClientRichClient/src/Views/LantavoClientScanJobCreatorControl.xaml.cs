@@ -54,10 +54,11 @@ namespace De.Lantavo.Client.RichClient.Views
 		private RelayCommand _pasteSelectedItemsCommand;
 
 		/// <summary>
-		/// Timestamp of the last left press on empty grid space, compared on mouse up to detect a
-		/// quick click there.
+		/// Timestamps of the last two left presses on empty grid space; the earlier one is compared
+		/// on mouse up to detect a double click there.
 		/// </summary>
 		private int _lastMouseDownTime;
+		private int _previousMouseDownTime;
 
 		#endregion [private]
 
@@ -375,7 +376,7 @@ namespace De.Lantavo.Client.RichClient.Views
 					// A second click on bare ScrollViewer space within the system double-click
 					// time clears the selection; clicks on rows are excluded because their source
 					// is not the ScrollViewer.
-					if (e.Handled == false && e.OriginalSource is ScrollViewer && (e.Timestamp - _lastMouseDownTime < SystemInformation.DoubleClickTime))
+					if (e.Handled == false && e.OriginalSource is ScrollViewer && (e.Timestamp - _previousMouseDownTime < SystemInformation.DoubleClickTime))
 					{
 						_scanViewModel.SelectNoneCommand.Execute(null);
 					}
@@ -399,6 +400,7 @@ namespace De.Lantavo.Client.RichClient.Views
 					{
 						// Only presses on empty space record a timestamp, so a row click followed
 						// by an empty-space click does not count as a double click.
+						_previousMouseDownTime = _lastMouseDownTime;
 						_lastMouseDownTime = e.Timestamp;
 					}
 				}
