@@ -433,9 +433,9 @@ namespace De.Lantavo.Server
             }
             else
             {
-                IEnumerable<LantavoFeeder> fittingFeeders2 = fittingFeeders.Where(x => String.Equals(x.LoadedMedia.MediaIdBidi.MediaId, jobArea.UsedMediaIdentifier.GetMediaIdAsString()));
+                IEnumerable<LantavoFeeder> feedersWithRequestedMedia = fittingFeeders.Where(x => String.Equals(x.LoadedMedia.MediaIdBidi.MediaId, jobArea.UsedMediaIdentifier.GetMediaIdAsString()));
 
-                if (!fittingFeeders2.Any()) // see #12591
+                if (!feedersWithRequestedMedia.Any())
                 {
                     retVal |= LantavoWaitingReasons.RequestedMediaNotLoaded;
 
@@ -445,7 +445,7 @@ namespace De.Lantavo.Server
                 {
                     // A feeder must both hold the job's media and stay within wastage; two
                     // different feeders that each meet one condition are not enough.
-                    if (!fittingFeedersWastage.Intersect(fittingFeeders2).Any()) // see #13058
+                    if (!fittingFeedersWastage.Intersect(feedersWithRequestedMedia).Any())
                     {
                         retVal |= LantavoWaitingReasons.BeyondWastageLimit;
 
