@@ -473,40 +473,40 @@ namespace De.Lantavo.Server.Logic
 		[LantavoTraceEntryExit]
 		public Tuple<IEnumerable<LantavoRole>, IEnumerable<LantavoFeature>> GetAllRolesAndFeatures()
 		{
-			List<LantavoRole> list;
-			List<LantavoFeature> list2;
+			List<LantavoRole> roles;
+			List<LantavoFeature> features;
 			using (LantavoAccountingContext lantavoAccountingContext = new LantavoAccountingContext())
 			{
 				try
 				{
 					// Database errors are traced and produce empty lists, so callers cannot tell
 					// failure from an empty database.
-					list2 = lantavoAccountingContext.DbFeatures.ToList<LantavoFeature>();
-					list = lantavoAccountingContext.DbRoles.Include((LantavoRole x) => x.Features).Where((LantavoRole x) => x.DeletedAt == null).ToList<LantavoRole>();
+					features = lantavoAccountingContext.DbFeatures.ToList<LantavoFeature>();
+					roles = lantavoAccountingContext.DbRoles.Include((LantavoRole x) => x.Features).Where((LantavoRole x) => x.DeletedAt == null).ToList<LantavoRole>();
 				}
 				catch (Exception ex)
 				{
 					LantavoTracer.TraceDebug(LantavoNewToolsPortable.MessageAndType(ex));
-					list = new List<LantavoRole>();
-					list2 = new List<LantavoFeature>();
+					roles = new List<LantavoRole>();
+					features = new List<LantavoFeature>();
 				}
 			}
-			return new Tuple<IEnumerable<LantavoRole>, IEnumerable<LantavoFeature>>(list, list2);
+			return new Tuple<IEnumerable<LantavoRole>, IEnumerable<LantavoFeature>>(roles, features);
 		}
 
 		[LantavoTraceEntryExit]
 		public virtual Tuple<IEnumerable<LantavoUser>, IEnumerable<LantavoRole>, IEnumerable<LantavoFeature>> GetAllUsersRolesAndFeatures()
 		{
-			List<LantavoUser> item;
-			List<LantavoRole> item2;
-			List<LantavoFeature> item3;
+			List<LantavoUser> users;
+			List<LantavoRole> roles;
+			List<LantavoFeature> features;
 			using (LantavoAccountingContext lantavoAccountingContext = new LantavoAccountingContext())
 			{
 				try
 				{
-					item3 = lantavoAccountingContext.DbFeatures.ToList<LantavoFeature>();
-					item2 = lantavoAccountingContext.DbRoles.Include((LantavoRole x) => x.Features).Where((LantavoRole x) => x.DeletedAt == null).ToList<LantavoRole>();
-					item = (from x in lantavoAccountingContext.DbUsers.Include((LantavoUser x) => x.Roles)
+					features = lantavoAccountingContext.DbFeatures.ToList<LantavoFeature>();
+					roles = lantavoAccountingContext.DbRoles.Include((LantavoRole x) => x.Features).Where((LantavoRole x) => x.DeletedAt == null).ToList<LantavoRole>();
+					users = (from x in lantavoAccountingContext.DbUsers.Include((LantavoUser x) => x.Roles)
 						where x.DeletedAt == null
 						orderby x.DisplayName
 						select x).ToList<LantavoUser>();
@@ -514,12 +514,12 @@ namespace De.Lantavo.Server.Logic
 				catch (Exception ex)
 				{
 					LantavoTracer.TraceDebug(LantavoNewToolsPortable.MessageAndType(ex));
-					item = new List<LantavoUser>();
-					item2 = new List<LantavoRole>();
-					item3 = new List<LantavoFeature>();
+					users = new List<LantavoUser>();
+					roles = new List<LantavoRole>();
+					features = new List<LantavoFeature>();
 				}
 			}
-			return new Tuple<IEnumerable<LantavoUser>, IEnumerable<LantavoRole>, IEnumerable<LantavoFeature>>(item, item2, item3);
+			return new Tuple<IEnumerable<LantavoUser>, IEnumerable<LantavoRole>, IEnumerable<LantavoFeature>>(users, roles, features);
 		}
 
 		[LantavoTraceEntryExit]
@@ -584,43 +584,43 @@ namespace De.Lantavo.Server.Logic
 		[LantavoTraceEntryExit]
 		public IEnumerable<LantavoAccountingFieldContainer> RetrieveAllAccountingFields()
 		{
-			List<LantavoAccountingFieldContainer> list = new List<LantavoAccountingFieldContainer>();
+			List<LantavoAccountingFieldContainer> fieldContainers = new List<LantavoAccountingFieldContainer>();
 			using (LantavoAccountingContext lantavoAccountingContext = new LantavoAccountingContext())
 			{
 				foreach (LantavoAccountingTag tag in lantavoAccountingContext.DbAccountingTags)
 				{
-					LantavoAccountingFieldContainer lantavoAccountingFieldContainer = new LantavoAccountingFieldContainer(tag);
+					LantavoAccountingFieldContainer fieldContainer = new LantavoAccountingFieldContainer(tag);
 					LantavoAccountingFieldRestriction restriction;
 					if (Data.FieldRestrictions.TryGetValue(tag.Id, out restriction))
 					{
-						lantavoAccountingFieldContainer.Restriction = restriction;
+						fieldContainer.Restriction = restriction;
 					}
 					else
 					{
 						LantavoTracer.TraceWarning("Cannot get restriction for tag {0}. Using default restriction {1}.", new object[]
 						{
 							tag.DisplayName,
-							lantavoAccountingFieldContainer.Restriction
+							fieldContainer.Restriction
 						});
 					}
-					list.Add(lantavoAccountingFieldContainer);
+					fieldContainers.Add(fieldContainer);
 				}
-				using (IEnumerator<LantavoAccountingItem> enumerator2 = (from x in lantavoAccountingContext.DbAccountingItems.Include((LantavoAccountingItem x) => x.AccountingTag)
+				using (IEnumerator<LantavoAccountingItem> itemEnumerator = (from x in lantavoAccountingContext.DbAccountingItems.Include((LantavoAccountingItem x) => x.AccountingTag)
 					orderby x.DisplayName
 					select x).GetEnumerator())
 				{
-					while (enumerator2.MoveNext())
+					while (itemEnumerator.MoveNext())
 					{
-						LantavoAccountingItem item = enumerator2.Current;
-						LantavoAccountingFieldContainer lantavoAccountingFieldContainer2 = list.FirstOrDefault((LantavoAccountingFieldContainer x) => x.TagId == item.AccountingTagId);
-						if (lantavoAccountingFieldContainer2 != null)
+						LantavoAccountingItem item = itemEnumerator.Current;
+						LantavoAccountingFieldContainer tagContainer = fieldContainers.FirstOrDefault((LantavoAccountingFieldContainer x) => x.TagId == item.AccountingTagId);
+						if (tagContainer != null)
 						{
-							lantavoAccountingFieldContainer2.AddItem(item);
+							tagContainer.AddItem(item);
 						}
 					}
 				}
 			}
-			return list;
+			return fieldContainers;
 		}
 
 		[LantavoTraceEntryExit]
@@ -648,11 +648,11 @@ namespace De.Lantavo.Server.Logic
 			// An Id above zero means an update, and anything else an insert.
 			if (role.Id > 0)
 			{
-				using (LantavoAccountingContext lantavoAccountingContext = new LantavoAccountingContext())
+				using (LantavoAccountingContext updateContext = new LantavoAccountingContext())
 				{
 					try
 					{
-						LantavoRole lantavoRole = (from x in lantavoAccountingContext.DbRoles.Include((LantavoRole x) => x.Features)
+						LantavoRole lantavoRole = (from x in updateContext.DbRoles.Include((LantavoRole x) => x.Features)
 							where x.Id == role.Id
 							select x).FirstOrDefault<LantavoRole>();
 						if (lantavoRole != null)
@@ -669,10 +669,10 @@ namespace De.Lantavo.Server.Logic
 							{
 								lantavoRole.DisplayName = displayName;
 							}
-							IEnumerable<LantavoFeature> enumerable = lantavoAccountingContext.DbFeatures.ToList<LantavoFeature>();
-							LantavoUserAccountingManager.CopyFeaturesForSave(lantavoRole, enumerable, role);
+							IEnumerable<LantavoFeature> allFeatures = updateContext.DbFeatures.ToList<LantavoFeature>();
+							LantavoUserAccountingManager.CopyFeaturesForSave(lantavoRole, allFeatures, role);
 						}
-						lantavoAccountingContext.SaveChanges();
+						updateContext.SaveChanges();
 					}
 					catch (Exception ex)
 					{
@@ -682,19 +682,19 @@ namespace De.Lantavo.Server.Logic
 			}
 			else
 			{
-				using (LantavoAccountingContext lantavoAccountingContext2 = new LantavoAccountingContext())
+				using (LantavoAccountingContext insertContext = new LantavoAccountingContext())
 				{
 					try
 					{
-						IEnumerable<LantavoFeature> enumerable2 = lantavoAccountingContext2.DbFeatures.ToList<LantavoFeature>();
+						IEnumerable<LantavoFeature> allFeatures = insertContext.DbFeatures.ToList<LantavoFeature>();
 						for (int i = 0; i < role.Features.Count<LantavoFeature>(); i++)
 						{
 							LantavoFeature roleFeature = role.Features[i];
-							role.Features[i] = enumerable2.FirstOrDefault((LantavoFeature x) => x.Id == roleFeature.Id);
+							role.Features[i] = allFeatures.FirstOrDefault((LantavoFeature x) => x.Id == roleFeature.Id);
 						}
-						LantavoUserAccountingManager.AddHiddenFeatureToNewRole(role, enumerable2);
-						lantavoAccountingContext2.DbRoles.Add(role);
-						lantavoAccountingContext2.SaveChanges();
+						LantavoUserAccountingManager.AddHiddenFeatureToNewRole(role, allFeatures);
+						insertContext.DbRoles.Add(role);
+						insertContext.SaveChanges();
 					}
 					catch (Exception ex2)
 					{
@@ -747,38 +747,38 @@ namespace De.Lantavo.Server.Logic
 		[LantavoTraceEntryExit]
 		public virtual bool SaveUsers(IEnumerable<LantavoUser> items, bool derived)
 		{
-			bool flag = false;
+			bool changed = false;
 			if (items != null && items.Any<LantavoUser>())
 			{
 				IEnumerable<LantavoUser> source = from x in items
 				where x != null
 				select x;
-				List<LantavoUser> list = (from x in source
+				List<LantavoUser> deletedUsers = (from x in source
 				where x.IsDeleted
 				select x).ToList<LantavoUser>();
-				List<LantavoUser> list2 = (from x in source
+				List<LantavoUser> undeletedUsers = (from x in source
 				where !x.IsDeleted
 				select x).ToList<LantavoUser>();
 				// Deleted entries are processed first, each chunk reloading its snapshot. A name
 				// freed by a deletion can therefore be reused by a user or rename in the same
 				// call.
-				if (list.Any<LantavoUser>())
+				if (deletedUsers.Any<LantavoUser>())
 				{
-					DoSaveUsers(list);
-					flag = true;
+					DoSaveUsers(deletedUsers);
+					changed = true;
 				}
-				if (list2.Any<LantavoUser>())
+				if (undeletedUsers.Any<LantavoUser>())
 				{
-					DoSaveUsers(list2);
-					flag = true;
+					DoSaveUsers(undeletedUsers);
+					changed = true;
 				}
 				// When derived is true, the caller sends the client notification itself.
-				if (flag && !derived)
+				if (changed && !derived)
 				{
 					SessionManager.AddChangeInfoToAllClients(LantavoChanges.Userinfo);
 				}
 			}
-			return flag;
+			return changed;
 		}
 
 		[LantavoTraceEntryExit]
@@ -789,24 +789,24 @@ namespace De.Lantavo.Server.Logic
 				IEnumerable<LantavoRole> source = from x in items
 				where x != null
 				select x;
-				List<LantavoRole> list = (from x in source
+				List<LantavoRole> deletedRoles = (from x in source
 				where x.IsDeleted
 				select x).ToList<LantavoRole>();
-				List<LantavoRole> list2 = (from x in source
+				List<LantavoRole> undeletedRoles = (from x in source
 				where !x.IsDeleted
 				select x).ToList<LantavoRole>();
-				bool flag = false;
-				if (list.Any<LantavoRole>())
+				bool changed = false;
+				if (deletedRoles.Any<LantavoRole>())
 				{
-					DoSaveRoles(list);
-					flag = true;
+					DoSaveRoles(deletedRoles);
+					changed = true;
 				}
-				if (list2.Any<LantavoRole>())
+				if (undeletedRoles.Any<LantavoRole>())
 				{
-					DoSaveRoles(list2);
-					flag = true;
+					DoSaveRoles(undeletedRoles);
+					changed = true;
 				}
-				if (flag)
+				if (changed)
 				{
 					SessionManager.AddChangeInfoToAllClients(LantavoChanges.Userinfo);
 				}
@@ -821,24 +821,24 @@ namespace De.Lantavo.Server.Logic
 				IEnumerable<LantavoAccountingItem> source = from x in items
 				where x != null
 				select x;
-				List<LantavoAccountingItem> list = (from x in source
+				List<LantavoAccountingItem> deletedItems = (from x in source
 				where x.IsDeleted
 				select x).ToList<LantavoAccountingItem>();
-				List<LantavoAccountingItem> list2 = (from x in source
+				List<LantavoAccountingItem> undeletedItems = (from x in source
 				where !x.IsDeleted
 				select x).ToList<LantavoAccountingItem>();
-				bool flag = false;
-				if (list.Any<LantavoAccountingItem>())
+				bool changed = false;
+				if (deletedItems.Any<LantavoAccountingItem>())
 				{
-					DoDeleteAccountingItems(list);
-					flag = true;
+					DoDeleteAccountingItems(deletedItems);
+					changed = true;
 				}
-				if (list2.Any<LantavoAccountingItem>())
+				if (undeletedItems.Any<LantavoAccountingItem>())
 				{
-					DoSaveAccountingItems(list2, tagId);
-					flag = true;
+					DoSaveAccountingItems(undeletedItems, tagId);
+					changed = true;
 				}
-				if (flag)
+				if (changed)
 				{
 					SessionManager.AddChangeInfoToAllClients(LantavoChanges.Userinfo);
 				}
@@ -871,12 +871,12 @@ namespace De.Lantavo.Server.Logic
 			{
 				return;
 			}
-			bool flag;
-			bool flag2;
-			// MergeSetting reports whether the file-backed settings changed (first flag) and
-			// whether the domain settings changed (second flag).
-			this.Data.MergeSetting(setting, out flag, out flag2);
-			bool flag3 = false;
+			bool settingChanged;
+			bool domainSettingChanged;
+			// MergeSetting reports whether the file-backed settings changed (settingChanged) and
+			// whether the domain settings changed (domainSettingChanged).
+			this.Data.MergeSetting(setting, out settingChanged, out domainSettingChanged);
+			bool tagNamesChanged = false;
 			if (setting.FieldNames.Any<KeyValuePair<int, string>>())
 			{
 				using (LantavoAccountingContext lantavoAccountingContext = new LantavoAccountingContext())
@@ -889,24 +889,24 @@ namespace De.Lantavo.Server.Logic
 							// Single throws for an unknown tag Id, which aborts the rest of the
 							// save.
 							LantavoAccountingTag lantavoAccountingTag = lantavoAccountingContext.DbAccountingTags.Single((LantavoAccountingTag x) => x.Id == keyValuePair.Key);
-							flag3 = (flag3 || lantavoAccountingTag.DisplayName != keyValuePair.Value);
+							tagNamesChanged = (tagNamesChanged || lantavoAccountingTag.DisplayName != keyValuePair.Value);
 							lantavoAccountingTag.DisplayName = keyValuePair.Value;
 						}
 					}
 					lantavoAccountingContext.SaveChanges();
 				}
 			}
-			if (flag)
+			if (settingChanged)
 			{
 				SaveSettingToFile();
 			}
-			if (flag2)
+			if (domainSettingChanged)
 			{
 				HandleDomainSettingChanged();
 			}
 			// Renaming a tag alone does not rewrite the settings file but still notifies listeners
 			// and clients.
-			if (flag || flag3)
+			if (settingChanged || tagNamesChanged)
 			{
 				OnSettingChanged();
 				SessionManager.AddChangeInfoToAllClients(LantavoChanges.Userinfo);
@@ -945,23 +945,23 @@ namespace De.Lantavo.Server.Logic
 			LantavoTracer.TraceInfo("DoSaveUsers ENTER.");
 			if (items != null && items.Any<LantavoUser>())
 			{
-				LantavoUser[] array = items.ToArray<LantavoUser>();
+				LantavoUser[] itemArray = items.ToArray<LantavoUser>();
 				// Items are saved in chunks of MAXIMUM_PROCESSED_ACCOUNTING_ITEMS, each with its
 				// own contexts. For example, 600 users give two chunks of 256 and one of 88.
 				// Exactly 256 gives one chunk and no remainder.
-				int num = array.Length / MAXIMUM_PROCESSED_ACCOUNTING_ITEMS;
-				int num2 = array.Length % MAXIMUM_PROCESSED_ACCOUNTING_ITEMS;
-				int num3 = 0;
-				for (int i = 0; i < num; i++)
+				int fullBatches = itemArray.Length / MAXIMUM_PROCESSED_ACCOUNTING_ITEMS;
+				int remainder = itemArray.Length % MAXIMUM_PROCESSED_ACCOUNTING_ITEMS;
+				int offset = 0;
+				for (int i = 0; i < fullBatches; i++)
 				{
-					ArraySegment<LantavoUser> items2 = new ArraySegment<LantavoUser>(array, num3, MAXIMUM_PROCESSED_ACCOUNTING_ITEMS);
-					DoSaveUsersBase(items2);
-					num3 += MAXIMUM_PROCESSED_ACCOUNTING_ITEMS;
+					ArraySegment<LantavoUser> fullBatch = new ArraySegment<LantavoUser>(itemArray, offset, MAXIMUM_PROCESSED_ACCOUNTING_ITEMS);
+					DoSaveUsersBase(fullBatch);
+					offset += MAXIMUM_PROCESSED_ACCOUNTING_ITEMS;
 				}
-				if (num2 > 0)
+				if (remainder > 0)
 				{
-					ArraySegment<LantavoUser> items3 = new ArraySegment<LantavoUser>(array, num3, num2);
-					DoSaveUsersBase(items3);
+					ArraySegment<LantavoUser> remainderBatch = new ArraySegment<LantavoUser>(itemArray, offset, remainder);
+					DoSaveUsersBase(remainderBatch);
 				}
 			}
 			LantavoTracer.TraceInfo("DoSaveUsers LEAVE.");
@@ -972,43 +972,43 @@ namespace De.Lantavo.Server.Logic
 		{
 			if (items != null && items.Any<LantavoUser>())
 			{
-				LantavoUser lantavoUser = null;
-				LantavoUser lantavoUser2 = null;
-				List<LantavoUser> list;
-				using (LantavoAccountingContext lantavoAccountingContext = new LantavoAccountingContext())
+				LantavoUser existingUser = null;
+				LantavoUser sameNameUser = null;
+				List<LantavoUser> snapshotUsers;
+				using (LantavoAccountingContext snapshotContext = new LantavoAccountingContext())
 				{
 					// This snapshot of all users, including deleted ones, is loaded in a separate
 					// context. It is used only for the case-insensitive name-uniqueness checks
 					// below.
-					list = lantavoAccountingContext.DbUsers.Include((LantavoUser x) => x.Roles).ToList<LantavoUser>();
+					snapshotUsers = snapshotContext.DbUsers.Include((LantavoUser x) => x.Roles).ToList<LantavoUser>();
 				}
-				using (LantavoAccountingContext lantavoAccountingContext2 = new LantavoAccountingContext())
+				using (LantavoAccountingContext saveContext = new LantavoAccountingContext())
 				{
-					List<LantavoRole> roles = lantavoAccountingContext2.DbRoles.ToList<LantavoRole>();
-					using (IEnumerator<LantavoUser> enumerator2 = items.GetEnumerator())
+					List<LantavoRole> roles = saveContext.DbRoles.ToList<LantavoRole>();
+					using (IEnumerator<LantavoUser> userEnumerator = items.GetEnumerator())
 					{
-						while (enumerator2.MoveNext())
+						while (userEnumerator.MoveNext())
 						{
-							LantavoUser user = enumerator2.Current;
+							LantavoUser user = userEnumerator.Current;
 							if (user != null)
 							{
 								// Names are compared via ToUpperInvariant, so "admin" and "ADMIN"
 								// collide. Only users that are not deleted block a name.
 								string upperUserName = user.DisplayName.ToUpperInvariant();
-								bool flag;
+								bool fallbackNeeded;
 								if (user.Id > 0)
 								{
-									lantavoUser = (from current in lantavoAccountingContext2.DbUsers.Include((LantavoUser x) => x.Roles)
+									existingUser = (from current in saveContext.DbUsers.Include((LantavoUser x) => x.Roles)
 										where current.Id == user.Id
 										select current).FirstOrDefault<LantavoUser>();
-									if (lantavoUser != null)
+									if (existingUser != null)
 									{
-										if (lantavoUser.Roles != null)
+										if (existingUser.Roles != null)
 										{
-											lantavoUser2 = list.FirstOrDefault((LantavoUser current) => current.DisplayName.ToUpperInvariant() == upperUserName && !current.IsDeleted);
+											sameNameUser = snapshotUsers.FirstOrDefault((LantavoUser current) => current.DisplayName.ToUpperInvariant() == upperUserName && !current.IsDeleted);
 											// A user may keep its own name. Taking the name of
 											// another user that is not deleted stops the update.
-											if (lantavoUser2 == null || lantavoUser2.Id == lantavoUser.Id)
+											if (sameNameUser == null || sameNameUser.Id == existingUser.Id)
 											{
 												try
 												{
@@ -1016,16 +1016,16 @@ namespace De.Lantavo.Server.Logic
 													// The Service user's credentials are never replaced
 													// through this path, even when a password is
 													// supplied.
-													if (user.Password != null && lantavoUser.DisplayName != "Service")
+													if (user.Password != null && existingUser.DisplayName != "Service")
 													{
 														UserAuthenticationService.CreateCredentials(user);
 													}
 													else
 													{
-														user.ServerAuthenticationSecret = lantavoUser.ServerAuthenticationSecret;
-														user.ServerAuthenticationSalt = lantavoUser.ServerAuthenticationSalt;
-														user.ClientAuthenticationSecret = lantavoUser.ClientAuthenticationSecret;
-														user.ClientAuthenticationSalt = lantavoUser.ClientAuthenticationSalt;
+														user.ServerAuthenticationSecret = existingUser.ServerAuthenticationSecret;
+														user.ServerAuthenticationSalt = existingUser.ServerAuthenticationSalt;
+														user.ClientAuthenticationSecret = existingUser.ClientAuthenticationSecret;
+														user.ClientAuthenticationSalt = existingUser.ClientAuthenticationSalt;
 													}
 													// The plain password is cleared before
 													// CopyContentFrom, so it is not copied onto the
@@ -1034,9 +1034,9 @@ namespace De.Lantavo.Server.Logic
 													// The Administrator and Service accounts cannot be
 													// renamed. Their names are forced back before
 													// copying.
-													if (lantavoUser.DisplayName == "Administrator" || lantavoUser.DisplayName == "Service")
+													if (existingUser.DisplayName == "Administrator" || existingUser.DisplayName == "Service")
 													{
-														user.DisplayName = lantavoUser.DisplayName;
+														user.DisplayName = existingUser.DisplayName;
 													}
 													if (user.DisplayName == "Service")
 													{
@@ -1049,25 +1049,25 @@ namespace De.Lantavo.Server.Logic
 														// be deleted.
 														user.DeletedAt = null;
 													}
-													lantavoUser.CopyContentFrom(user, true, true, new string[0]);
+													existingUser.CopyContentFrom(user, true, true, new string[0]);
 													// Roles of the Administrator and Service users are
 													// never changed here. For other users the role set
 													// is rebuilt from Ids.
 													if (user.DisplayName != "Administrator" && user.DisplayName != "Service")
 													{
-														lantavoUser.Roles.Clear();
-														using (IEnumerator<LantavoRole> enumerator = user.Roles.GetEnumerator())
+														existingUser.Roles.Clear();
+														using (IEnumerator<LantavoRole> userRoleEnumerator = user.Roles.GetEnumerator())
 														{
-															while (enumerator.MoveNext())
+															while (userRoleEnumerator.MoveNext())
 															{
-																LantavoRole userRole = enumerator.Current;
+																LantavoRole userRole = userRoleEnumerator.Current;
 																// Roles are taken from this context's list so that
 																// EF links existing rows rather than inserting
 																// copies. Unknown Ids are traced and skipped.
 																LantavoRole lantavoRole = roles.FirstOrDefault((LantavoRole x) => x.Id == userRole.Id);
 																if (lantavoRole != null)
 																{
-																	lantavoUser.Roles.Add(lantavoRole);
+																	existingUser.Roles.Add(lantavoRole);
 																}
 																else
 																{
@@ -1113,16 +1113,16 @@ namespace De.Lantavo.Server.Logic
 										// other than Service holds the Administrator role, the
 										// user named "Administrator" is reactivated as the
 										// fallback.
-										List<LantavoUser> trackedUsers = lantavoAccountingContext2.DbUsers.Include((LantavoUser x) => x.Roles).ToList<LantavoUser>();
-										flag = !(from x in trackedUsers
+										List<LantavoUser> trackedUsers = saveContext.DbUsers.Include((LantavoUser x) => x.Roles).ToList<LantavoUser>();
+										fallbackNeeded = !(from x in trackedUsers
 										where x.IsActive && !x.IsDeleted && x.DisplayName != "Service" && x.Roles.Any((LantavoRole y) => y.DisplayName == "Administrator")
 										select x).Any<LantavoUser>();
-										if (flag)
+										if (fallbackNeeded)
 										{
-											LantavoUser lantavoUser3 = trackedUsers.FirstOrDefault((LantavoUser x) => x.DisplayName == "Administrator");
-											if (lantavoUser3 != null)
+											LantavoUser administrator = trackedUsers.FirstOrDefault((LantavoUser x) => x.DisplayName == "Administrator");
+											if (administrator != null)
 											{
-												lantavoUser3.DeactivatedAt = null;
+												administrator.DeactivatedAt = null;
 											}
 											else
 											{
@@ -1131,15 +1131,15 @@ namespace De.Lantavo.Server.Logic
 										}
 										// The same fallback applies to users holding the
 										// ServiceTechnician role.
-										flag = !(from x in trackedUsers
+										fallbackNeeded = !(from x in trackedUsers
 										where x.IsActive && !x.IsDeleted && x.Roles.Any((LantavoRole y) => y.DisplayName == "ServiceTechnician")
 										select x).Any<LantavoUser>();
-										if (flag)
+										if (fallbackNeeded)
 										{
-											LantavoUser lantavoUser4 = trackedUsers.FirstOrDefault((LantavoUser x) => x.DisplayName == "ServiceTechnician");
-											if (lantavoUser4 != null)
+											LantavoUser serviceTechnician = trackedUsers.FirstOrDefault((LantavoUser x) => x.DisplayName == "ServiceTechnician");
+											if (serviceTechnician != null)
 											{
-												lantavoUser4.DeactivatedAt = null;
+												serviceTechnician.DeactivatedAt = null;
 											}
 											else
 											{
@@ -1159,14 +1159,14 @@ namespace De.Lantavo.Server.Logic
 								{
 									// A new user is rejected when an undeleted user of the same
 									// name exists, compared case-insensitively.
-									lantavoUser = list.FirstOrDefault((LantavoUser current) => current.DisplayName.ToUpperInvariant() == upperUserName && !current.IsDeleted);
-									if (lantavoUser == null)
+									existingUser = snapshotUsers.FirstOrDefault((LantavoUser current) => current.DisplayName.ToUpperInvariant() == upperUserName && !current.IsDeleted);
+									if (existingUser == null)
 									{
 										// If credentials already check out, they are kept.
 										// Otherwise they are created from Password when one is
 										// given.
-										bool flag2 = UserAuthenticationService.CheckCredentials(user);
-										if (!flag2 && user.Password != null)
+										bool credentialsValid = UserAuthenticationService.CheckCredentials(user);
+										if (!credentialsValid && user.Password != null)
 										{
 											UserAuthenticationService.CreateCredentials(user);
 										}
@@ -1179,12 +1179,12 @@ namespace De.Lantavo.Server.Logic
 											LantavoRole userRole = user.Roles[i];
 											user.Roles[i] = roles.FirstOrDefault((LantavoRole x) => x.Id == userRole.Id);
 										}
-										lantavoAccountingContext2.DbUsers.Add(user);
+										saveContext.DbUsers.Add(user);
 										// Each new user is saved immediately and added to the
 										// snapshot, so a second user of the same name later in the
 										// same chunk is rejected.
-										lantavoAccountingContext2.SaveChanges();
-										list.Add(user);
+										saveContext.SaveChanges();
+										snapshotUsers.Add(user);
 									}
 									else
 									{
@@ -1199,7 +1199,7 @@ namespace De.Lantavo.Server.Logic
 					}
 					// This commits the updates to existing users. New users were saved one by one
 					// above.
-					lantavoAccountingContext2.SaveChanges();
+					saveContext.SaveChanges();
 				}
 			}
 		}
@@ -1210,20 +1210,20 @@ namespace De.Lantavo.Server.Logic
 			LantavoTracer.TraceInfo("DoSaveRoles ENTER.");
 			if (items != null && items.Any<LantavoRole>())
 			{
-				LantavoRole[] array = items.ToArray<LantavoRole>();
-				int num = array.Length / MAXIMUM_PROCESSED_ACCOUNTING_ITEMS;
-				int num2 = array.Length % MAXIMUM_PROCESSED_ACCOUNTING_ITEMS;
-				int num3 = 0;
-				for (int i = 0; i < num; i++)
+				LantavoRole[] itemArray = items.ToArray<LantavoRole>();
+				int fullBatches = itemArray.Length / MAXIMUM_PROCESSED_ACCOUNTING_ITEMS;
+				int remainder = itemArray.Length % MAXIMUM_PROCESSED_ACCOUNTING_ITEMS;
+				int offset = 0;
+				for (int i = 0; i < fullBatches; i++)
 				{
-					ArraySegment<LantavoRole> items2 = new ArraySegment<LantavoRole>(array, num3, MAXIMUM_PROCESSED_ACCOUNTING_ITEMS);
-					DoSaveRolesBase(items2);
-					num3 += MAXIMUM_PROCESSED_ACCOUNTING_ITEMS;
+					ArraySegment<LantavoRole> fullBatch = new ArraySegment<LantavoRole>(itemArray, offset, MAXIMUM_PROCESSED_ACCOUNTING_ITEMS);
+					DoSaveRolesBase(fullBatch);
+					offset += MAXIMUM_PROCESSED_ACCOUNTING_ITEMS;
 				}
-				if (num2 > 0)
+				if (remainder > 0)
 				{
-					ArraySegment<LantavoRole> items3 = new ArraySegment<LantavoRole>(array, num3, num2);
-					DoSaveRolesBase(items3);
+					ArraySegment<LantavoRole> remainderBatch = new ArraySegment<LantavoRole>(itemArray, offset, remainder);
+					DoSaveRolesBase(remainderBatch);
 				}
 			}
 			LantavoTracer.TraceInfo("DoSaveRoles LEAVE.");
@@ -1234,48 +1234,48 @@ namespace De.Lantavo.Server.Logic
 		{
 			if (items != null && items.Any<LantavoRole>())
 			{
-				LantavoRole lantavoRole = null;
-				LantavoRole lantavoRole2 = null;
-				List<LantavoRole> list;
-				using (LantavoAccountingContext lantavoAccountingContext = new LantavoAccountingContext())
+				LantavoRole existingRole = null;
+				LantavoRole sameNameRole = null;
+				List<LantavoRole> snapshotRoles;
+				using (LantavoAccountingContext snapshotContext = new LantavoAccountingContext())
 				{
 					// This snapshot includes deleted roles but is used only for the
 					// name-uniqueness checks.
-					list = lantavoAccountingContext.DbRoles.Include((LantavoRole x) => x.Features).ToList<LantavoRole>();
+					snapshotRoles = snapshotContext.DbRoles.Include((LantavoRole x) => x.Features).ToList<LantavoRole>();
 				}
-				using (LantavoAccountingContext lantavoAccountingContext2 = new LantavoAccountingContext())
+				using (LantavoAccountingContext saveContext = new LantavoAccountingContext())
 				{
-					List<LantavoFeature> allFeature = lantavoAccountingContext2.DbFeatures.ToList<LantavoFeature>();
-					using (IEnumerator<LantavoRole> enumerator2 = items.GetEnumerator())
+					List<LantavoFeature> allFeature = saveContext.DbFeatures.ToList<LantavoFeature>();
+					using (IEnumerator<LantavoRole> roleEnumerator = items.GetEnumerator())
 					{
-						while (enumerator2.MoveNext())
+						while (roleEnumerator.MoveNext())
 						{
-							LantavoRole role = enumerator2.Current;
+							LantavoRole role = roleEnumerator.Current;
 							if (role != null)
 							{
 								string upperRoleName = role.DisplayName.ToUpperInvariant();
 								if (role.Id > 0)
 								{
-									lantavoRole = (from current in lantavoAccountingContext2.DbRoles.Include((LantavoRole x) => x.Features)
+									existingRole = (from current in saveContext.DbRoles.Include((LantavoRole x) => x.Features)
 										where current.Id == role.Id
 										select current).FirstOrDefault<LantavoRole>();
-									if (lantavoRole != null)
+									if (existingRole != null)
 									{
-										if (lantavoRole.Features != null)
+										if (existingRole.Features != null)
 										{
-											lantavoRole2 = list.FirstOrDefault((LantavoRole current) => current.DisplayName.ToUpperInvariant() == upperRoleName && !current.IsDeleted);
-											if (lantavoRole2 == null || lantavoRole2.Id == lantavoRole.Id)
+											sameNameRole = snapshotRoles.FirstOrDefault((LantavoRole current) => current.DisplayName.ToUpperInvariant() == upperRoleName && !current.IsDeleted);
+											if (sameNameRole == null || sameNameRole.Id == existingRole.Id)
 											{
 												try
 												{
 													// Roles marked not renamable keep their stored name,
 													// and roles marked not deletable cannot be flagged
 													// deleted.
-													if (!lantavoRole.AllowRename)
+													if (!existingRole.AllowRename)
 													{
-														role.DisplayName = lantavoRole.DisplayName;
+														role.DisplayName = existingRole.DisplayName;
 													}
-													if (!lantavoRole.AllowDelete)
+													if (!existingRole.AllowDelete)
 													{
 														role.IsDeleted = false;
 													}
@@ -1285,10 +1285,10 @@ namespace De.Lantavo.Server.Logic
 													{
 														role.DeactivatedAt = null;
 													}
-													lantavoRole.CopyContentFrom(role, true, true, new string[0]);
+													existingRole.CopyContentFrom(role, true, true, new string[0]);
 													if (role.DisplayName != "ServiceTechnician")
 													{
-														LantavoUserAccountingManager.CopyFeaturesForSave(lantavoRole, allFeature, role);
+														LantavoUserAccountingManager.CopyFeaturesForSave(existingRole, allFeature, role);
 													}
 													else
 													{
@@ -1333,8 +1333,8 @@ namespace De.Lantavo.Server.Logic
 								}
 								else
 								{
-									lantavoRole = list.FirstOrDefault((LantavoRole current) => current.DisplayName.ToUpperInvariant() == upperRoleName && !current.IsDeleted);
-									if (lantavoRole == null)
+									existingRole = snapshotRoles.FirstOrDefault((LantavoRole current) => current.DisplayName.ToUpperInvariant() == upperRoleName && !current.IsDeleted);
+									if (existingRole == null)
 									{
 										for (int i = 0; i < role.Features.Count<LantavoFeature>(); i++)
 										{
@@ -1344,11 +1344,11 @@ namespace De.Lantavo.Server.Logic
 											role.Features[i] = allFeature.FirstOrDefault((LantavoFeature x) => x.Id == roleFeature.Id);
 										}
 										LantavoUserAccountingManager.AddHiddenFeatureToNewRole(role, allFeature);
-										lantavoAccountingContext2.DbRoles.Add(role);
-										lantavoAccountingContext2.SaveChanges();
+										saveContext.DbRoles.Add(role);
+										saveContext.SaveChanges();
 										// The role is added to the snapshot so that a duplicate
 										// name later in the same chunk is rejected.
-										list.Add(role);
+										snapshotRoles.Add(role);
 									}
 									else
 									{
@@ -1361,7 +1361,7 @@ namespace De.Lantavo.Server.Logic
 							}
 						}
 					}
-					lantavoAccountingContext2.SaveChanges();
+					saveContext.SaveChanges();
 				}
 			}
 		}
@@ -1415,8 +1415,8 @@ namespace De.Lantavo.Server.Logic
 			{
 				while (enumerator.MoveNext())
 				{
-					LantavoFeature item = enumerator.Current;
-					role.Features.Add(item);
+					LantavoFeature hiddenFeature = enumerator.Current;
+					role.Features.Add(hiddenFeature);
 				}
 			}
 		}
@@ -1427,20 +1427,20 @@ namespace De.Lantavo.Server.Logic
 			LantavoTracer.TraceInfo("DoSaveAccountingItems ENTER.");
 			if (items != null && items.Any<LantavoAccountingItem>())
 			{
-				LantavoAccountingItem[] array = items.ToArray<LantavoAccountingItem>();
-				int num = array.Length / MAXIMUM_PROCESSED_ACCOUNTING_ITEMS;
-				int num2 = array.Length % MAXIMUM_PROCESSED_ACCOUNTING_ITEMS;
-				int num3 = 0;
-				for (int i = 0; i < num; i++)
+				LantavoAccountingItem[] itemArray = items.ToArray<LantavoAccountingItem>();
+				int fullBatches = itemArray.Length / MAXIMUM_PROCESSED_ACCOUNTING_ITEMS;
+				int remainder = itemArray.Length % MAXIMUM_PROCESSED_ACCOUNTING_ITEMS;
+				int offset = 0;
+				for (int i = 0; i < fullBatches; i++)
 				{
-					ArraySegment<LantavoAccountingItem> items2 = new ArraySegment<LantavoAccountingItem>(array, num3, MAXIMUM_PROCESSED_ACCOUNTING_ITEMS);
-					DoSaveAccountingItemsBase(items2, tagId);
-					num3 += MAXIMUM_PROCESSED_ACCOUNTING_ITEMS;
+					ArraySegment<LantavoAccountingItem> fullBatch = new ArraySegment<LantavoAccountingItem>(itemArray, offset, MAXIMUM_PROCESSED_ACCOUNTING_ITEMS);
+					DoSaveAccountingItemsBase(fullBatch, tagId);
+					offset += MAXIMUM_PROCESSED_ACCOUNTING_ITEMS;
 				}
-				if (num2 > 0)
+				if (remainder > 0)
 				{
-					ArraySegment<LantavoAccountingItem> items3 = new ArraySegment<LantavoAccountingItem>(array, num3, num2);
-					DoSaveAccountingItemsBase(items3, tagId);
+					ArraySegment<LantavoAccountingItem> remainderBatch = new ArraySegment<LantavoAccountingItem>(itemArray, offset, remainder);
+					DoSaveAccountingItemsBase(remainderBatch, tagId);
 				}
 			}
 			LantavoTracer.TraceInfo("DoSaveAccountingItems LEAVE.");
@@ -1451,36 +1451,36 @@ namespace De.Lantavo.Server.Logic
 		{
 			if (items != null && items.Any<LantavoAccountingItem>())
 			{
-				LantavoAccountingItem lantavoAccountingItem = null;
-				LantavoAccountingItem lantavoAccountingItem2 = null;
-				List<LantavoAccountingItem> list;
-				using (LantavoAccountingContext lantavoAccountingContext = new LantavoAccountingContext())
+				LantavoAccountingItem existingItem = null;
+				LantavoAccountingItem sameNameItem = null;
+				List<LantavoAccountingItem> snapshotItems;
+				using (LantavoAccountingContext snapshotContext = new LantavoAccountingContext())
 				{
 					// Name uniqueness for accounting items is checked only within the target tag.
-					list = (from x in lantavoAccountingContext.DbAccountingItems
+					snapshotItems = (from x in snapshotContext.DbAccountingItems
 						where x.AccountingTagId == tagId
 						select x).ToList<LantavoAccountingItem>();
 				}
-				using (LantavoAccountingContext lantavoAccountingContext2 = new LantavoAccountingContext())
+				using (LantavoAccountingContext saveContext = new LantavoAccountingContext())
 				{
-					LantavoAccountingTag lantavoAccountingTag = lantavoAccountingContext2.DbAccountingTags.Single((LantavoAccountingTag x) => x.Id == tagId);
-					using (IEnumerator<LantavoAccountingItem> enumerator2 = items.GetEnumerator())
+					LantavoAccountingTag lantavoAccountingTag = saveContext.DbAccountingTags.Single((LantavoAccountingTag x) => x.Id == tagId);
+					using (IEnumerator<LantavoAccountingItem> itemEnumerator = items.GetEnumerator())
 					{
-						while (enumerator2.MoveNext())
+						while (itemEnumerator.MoveNext())
 						{
-							LantavoAccountingItem item = enumerator2.Current;
+							LantavoAccountingItem item = itemEnumerator.Current;
 							if (item != null)
 							{
 								string upperItemName = item.DisplayName.ToUpperInvariant();
 								if (item.Id > 0)
 								{
-									lantavoAccountingItem = lantavoAccountingContext2.DbAccountingItems.FirstOrDefault((LantavoAccountingItem current) => current.Id == item.Id);
-									if (lantavoAccountingItem != null)
+									existingItem = saveContext.DbAccountingItems.FirstOrDefault((LantavoAccountingItem current) => current.Id == item.Id);
+									if (existingItem != null)
 									{
-										if (lantavoAccountingItem.AccountingTag != null && lantavoAccountingItem.AccountingTag.Id > 0)
+										if (existingItem.AccountingTag != null && existingItem.AccountingTag.Id > 0)
 										{
-											lantavoAccountingItem2 = list.FirstOrDefault((LantavoAccountingItem current) => current.DisplayName.ToUpperInvariant() == upperItemName && !current.IsDeleted);
-											if (lantavoAccountingItem2 == null || lantavoAccountingItem2.Id == lantavoAccountingItem.Id)
+											sameNameItem = snapshotItems.FirstOrDefault((LantavoAccountingItem current) => current.DisplayName.ToUpperInvariant() == upperItemName && !current.IsDeleted);
+											if (sameNameItem == null || sameNameItem.Id == existingItem.Id)
 											{
 												try
 												{
@@ -1490,23 +1490,23 @@ namespace De.Lantavo.Server.Logic
 													}
 													else
 													{
-														item.ServerAuthenticationSecret = lantavoAccountingItem.ServerAuthenticationSecret;
-														item.ServerAuthenticationSalt = lantavoAccountingItem.ServerAuthenticationSalt;
-														item.ClientAuthenticationSecret = lantavoAccountingItem.ClientAuthenticationSecret;
-														item.ClientAuthenticationSalt = lantavoAccountingItem.ClientAuthenticationSalt;
+														item.ServerAuthenticationSecret = existingItem.ServerAuthenticationSecret;
+														item.ServerAuthenticationSalt = existingItem.ServerAuthenticationSalt;
+														item.ClientAuthenticationSecret = existingItem.ClientAuthenticationSecret;
+														item.ClientAuthenticationSalt = existingItem.ClientAuthenticationSalt;
 													}
 													item.Password = null;
-													lantavoAccountingItem.CopyContentFrom(item, true, true, new string[0]);
+													existingItem.CopyContentFrom(item, true, true, new string[0]);
 													// An existing item saved under another tag is moved
 													// to tagId.
-													if (lantavoAccountingItem.AccountingTag.Id != tagId)
+													if (existingItem.AccountingTag.Id != tagId)
 													{
 														LantavoTracer.TraceDebug("Tag changed from {0} to {1}", new object[]
 														{
-															lantavoAccountingItem.AccountingTag.DisplayName,
+															existingItem.AccountingTag.DisplayName,
 															lantavoAccountingTag.DisplayName
 														});
-														lantavoAccountingItem.AccountingTag = lantavoAccountingTag;
+														existingItem.AccountingTag = lantavoAccountingTag;
 														continue;
 													}
 													continue;
@@ -1524,19 +1524,19 @@ namespace De.Lantavo.Server.Logic
 										}
 										else
 										{
-											object arg;
-											if (lantavoAccountingItem.AccountingTag != null)
+											object tagIdText;
+											if (existingItem.AccountingTag != null)
 											{
-												int id = lantavoAccountingItem.AccountingTag.Id;
-												arg = id.ToString(CultureInfo.InvariantCulture);
+												int id = existingItem.AccountingTag.Id;
+												tagIdText = id.ToString(CultureInfo.InvariantCulture);
 											}
 											else
 											{
-												arg = "<null>";
+												tagIdText = "<null>";
 											}
 											LantavoTracer.TraceWarning("AccountingTag ({0}) not set correctly, stopping operation ({1}).", new object[]
 											{
-												arg,
+												tagIdText,
 												item.DisplayName
 											});
 										}
@@ -1552,13 +1552,13 @@ namespace De.Lantavo.Server.Logic
 								}
 								else
 								{
-									lantavoAccountingItem2 = list.FirstOrDefault((LantavoAccountingItem current) => current.DisplayName.ToUpperInvariant() == upperItemName && !current.IsDeleted);
-									if (lantavoAccountingItem2 == null)
+									sameNameItem = snapshotItems.FirstOrDefault((LantavoAccountingItem current) => current.DisplayName.ToUpperInvariant() == upperItemName && !current.IsDeleted);
+									if (sameNameItem == null)
 									{
 										try
 										{
-											bool flag = AccountingItemAuthenticationService.CheckCredentials(item);
-											if (!flag && item.Password != null)
+											bool credentialsValid = AccountingItemAuthenticationService.CheckCredentials(item);
+											if (!credentialsValid && item.Password != null)
 											{
 												AccountingItemAuthenticationService.CreateCredentials(item);
 											}
@@ -1566,9 +1566,9 @@ namespace De.Lantavo.Server.Logic
 											// New items are always attached to the tag given by
 											// tagId.
 											item.AccountingTag = lantavoAccountingTag;
-											lantavoAccountingContext2.DbAccountingItems.Add(item);
-											lantavoAccountingContext2.SaveChanges();
-											list.Add(item);
+											saveContext.DbAccountingItems.Add(item);
+											saveContext.SaveChanges();
+											snapshotItems.Add(item);
 											continue;
 										}
 										catch (OptimisticConcurrencyException ex2)
@@ -1590,7 +1590,7 @@ namespace De.Lantavo.Server.Logic
 							}
 						}
 					}
-					lantavoAccountingContext2.SaveChanges();
+					saveContext.SaveChanges();
 				}
 			}
 		}
@@ -1601,20 +1601,20 @@ namespace De.Lantavo.Server.Logic
 			LantavoTracer.TraceInfo("DoDeleteAccountingItems ENTER.");
 			if (items != null && items.Any<LantavoAccountingItem>())
 			{
-				LantavoAccountingItem[] array = items.ToArray<LantavoAccountingItem>();
-				int num = array.Length / MAXIMUM_PROCESSED_ACCOUNTING_ITEMS;
-				int num2 = array.Length % MAXIMUM_PROCESSED_ACCOUNTING_ITEMS;
-				int num3 = 0;
-				for (int i = 0; i < num; i++)
+				LantavoAccountingItem[] itemArray = items.ToArray<LantavoAccountingItem>();
+				int fullBatches = itemArray.Length / MAXIMUM_PROCESSED_ACCOUNTING_ITEMS;
+				int remainder = itemArray.Length % MAXIMUM_PROCESSED_ACCOUNTING_ITEMS;
+				int offset = 0;
+				for (int i = 0; i < fullBatches; i++)
 				{
-					ArraySegment<LantavoAccountingItem> items2 = new ArraySegment<LantavoAccountingItem>(array, num3, MAXIMUM_PROCESSED_ACCOUNTING_ITEMS);
-					DoDeleteAccountingItemsBase(items2);
-					num3 += MAXIMUM_PROCESSED_ACCOUNTING_ITEMS;
+					ArraySegment<LantavoAccountingItem> fullBatch = new ArraySegment<LantavoAccountingItem>(itemArray, offset, MAXIMUM_PROCESSED_ACCOUNTING_ITEMS);
+					DoDeleteAccountingItemsBase(fullBatch);
+					offset += MAXIMUM_PROCESSED_ACCOUNTING_ITEMS;
 				}
-				if (num2 > 0)
+				if (remainder > 0)
 				{
-					ArraySegment<LantavoAccountingItem> items3 = new ArraySegment<LantavoAccountingItem>(array, num3, num2);
-					DoDeleteAccountingItemsBase(items3);
+					ArraySegment<LantavoAccountingItem> remainderBatch = new ArraySegment<LantavoAccountingItem>(itemArray, offset, remainder);
+					DoDeleteAccountingItemsBase(remainderBatch);
 				}
 			}
 			LantavoTracer.TraceInfo("DoDeleteAccountingItems LEAVE.");
@@ -1669,15 +1669,15 @@ namespace De.Lantavo.Server.Logic
 		[LantavoTraceEntryExit]
 		private void DoDeleteAllAccountingItems(int tagId)
 		{
-			bool flag = false;
+			bool removed = false;
 			using (LantavoAccountingContext lantavoAccountingContext = new LantavoAccountingContext())
 			{
-				IEnumerable<LantavoAccountingItem> enumerable = (from x in lantavoAccountingContext.DbAccountingItems
+				IEnumerable<LantavoAccountingItem> tagItems = (from x in lantavoAccountingContext.DbAccountingItems
 					where x.AccountingTagId == tagId
 					select x).ToArray<LantavoAccountingItem>();
-				if (enumerable.Any<LantavoAccountingItem>())
+				if (tagItems.Any<LantavoAccountingItem>())
 				{
-					foreach (LantavoAccountingItem current in enumerable)
+					foreach (LantavoAccountingItem current in tagItems)
 					{
 						try
 						{
@@ -1689,10 +1689,10 @@ namespace De.Lantavo.Server.Logic
 						}
 					}
 					lantavoAccountingContext.SaveChanges();
-					flag = true;
+					removed = true;
 				}
 			}
-			if (flag)
+			if (removed)
 			{
 				SessionManager.AddChangeInfoToAllClients(LantavoChanges.Userinfo);
 			}
@@ -1773,25 +1773,25 @@ namespace De.Lantavo.Server.Logic
 				try
 				{
 					DbQuery<LantavoUser> dbQuery = lantavoAccountingContext.DbUsers.Include("Roles");
-					LantavoUser lantavoUser = null;
-					LantavoUser lantavoUser2 = null;
-					foreach (LantavoUser lantavoUser3 in dbQuery)
+					LantavoUser administrator = null;
+					LantavoUser serviceUser = null;
+					foreach (LantavoUser user in dbQuery)
 					{
-						if (lantavoUser3.DisplayName.Equals("Administrator") && lantavoUser3.Roles.Any((LantavoRole x) => x.DisplayName == "Administrator"))
+						if (user.DisplayName.Equals("Administrator") && user.Roles.Any((LantavoRole x) => x.DisplayName == "Administrator"))
 						{
-							lantavoUser = lantavoUser3;
+							administrator = user;
 						}
-						if (lantavoUser3.DisplayName.Equals("Service") && lantavoUser3.Roles.Any((LantavoRole x) => x.DisplayName == "ServiceTechnician"))
+						if (user.DisplayName.Equals("Service") && user.Roles.Any((LantavoRole x) => x.DisplayName == "ServiceTechnician"))
 						{
-							lantavoUser2 = lantavoUser3;
+							serviceUser = user;
 						}
 					}
 					// If the Service user has a language set, both the Service and Administrator
 					// languages are cleared so that they use the default.
-					if (!string.IsNullOrEmpty(lantavoUser2?.Language))
+					if (!string.IsNullOrEmpty(serviceUser?.Language))
 					{
-						lantavoUser2.Language = string.Empty;
-						lantavoUser.Language = string.Empty;
+						serviceUser.Language = string.Empty;
+						administrator.Language = string.Empty;
 						lantavoAccountingContext.SaveChanges();
 					}
 				}
@@ -1804,7 +1804,7 @@ namespace De.Lantavo.Server.Logic
 
 		private void ReadSetting(bool resetSettings)
 		{
-			bool flag = false;
+			bool settingFileRead = false;
 			if (File.Exists(_accountingSettingFilePath))
 			{
 				try
@@ -1812,7 +1812,7 @@ namespace De.Lantavo.Server.Logic
 					LantavoTracer.TraceInfo("Using setting file '{0}'.", _accountingSettingFilePath);
 					LantavoUserAccountingManagerData lantavoUserAccountingManagerData = LantavoNewTools.FromFile<LantavoUserAccountingManagerData>(_accountingSettingFilePath, new Type[0]);
 					Data.Merge(lantavoUserAccountingManagerData);
-					flag = true;
+					settingFileRead = true;
 					// If EncryptPassword reports a change, the file is written again so that it
 					// only holds the encrypted form.
 					if (Data.DomainSetting.EncryptPassword())
@@ -1850,31 +1850,31 @@ namespace De.Lantavo.Server.Logic
 			resetSettings = (resetSettings || LantavoNewTools.ReadNonEnumValue<bool>(appSettingsReader, "ResetSettings", false));
 			// app.config values are used only when no settings file was read or a reset is
 			// requested. Otherwise the file wins.
-			if (!flag || resetSettings)
+			if (!settingFileRead || resetSettings)
 			{
 				Data.IsAnonymousUsageAllowed = LantavoNewTools.ReadNonEnumValue<bool>(appSettingsReader, "IsAnonymousUsageAllowed", Data.IsAnonymousUsageAllowed);
 				Data.ClearAccountingAfterSubmitPrint = LantavoNewTools.ReadNonEnumValue<bool>(appSettingsReader, "ClearAccountingAfterSubmitPrint", Data.ClearAccountingAfterSubmitPrint);
 				Data.ClearAccountingAfterSubmitCopy = LantavoNewTools.ReadNonEnumValue<bool>(appSettingsReader, "ClearAccountingAfterSubmitCopy", Data.ClearAccountingAfterSubmitCopy);
 				Data.ClearAccountingAfterSubmitScan = LantavoNewTools.ReadNonEnumValue<bool>(appSettingsReader, "ClearAccountingAfterSubmitScan", Data.ClearAccountingAfterSubmitScan);
-				LantavoAccountingTag lantavoAccountingTag = Tags.FirstOrDefault((LantavoAccountingTag x) => x.Id == 1);
-				if (lantavoAccountingTag != null)
+				LantavoAccountingTag jobNumberTag = Tags.FirstOrDefault((LantavoAccountingTag x) => x.Id == 1);
+				if (jobNumberTag != null)
 				{
 					// The key is added first because the current value is passed as the default
 					// below; reading a missing key from the dictionary would throw.
-					if (!Data.FieldRestrictions.Any((KeyValuePair<int, LantavoAccountingFieldRestriction> x) => x.Key == lantavoAccountingTag.Id))
+					if (!Data.FieldRestrictions.Any((KeyValuePair<int, LantavoAccountingFieldRestriction> x) => x.Key == jobNumberTag.Id))
 					{
-						Data.FieldRestrictions[lantavoAccountingTag.Id] = LantavoAccountingFieldRestriction.Optionally;
+						Data.FieldRestrictions[jobNumberTag.Id] = LantavoAccountingFieldRestriction.Optionally;
 					}
-					Data.FieldRestrictions[lantavoAccountingTag.Id] = LantavoNewTools.ReadEnumValue<LantavoAccountingFieldRestriction>(appSettingsReader, "JobNumberRequired", Data.FieldRestrictions[lantavoAccountingTag.Id]);
+					Data.FieldRestrictions[jobNumberTag.Id] = LantavoNewTools.ReadEnumValue<LantavoAccountingFieldRestriction>(appSettingsReader, "JobNumberRequired", Data.FieldRestrictions[jobNumberTag.Id]);
 				}
-				LantavoAccountingTag lantavoAccountingTag2 = Tags.FirstOrDefault((LantavoAccountingTag x) => x.Id == 2);
-				if (lantavoAccountingTag2 != null)
+				LantavoAccountingTag descriptionTag = Tags.FirstOrDefault((LantavoAccountingTag x) => x.Id == 2);
+				if (descriptionTag != null)
 				{
-					if (!Data.FieldRestrictions.Any((KeyValuePair<int, LantavoAccountingFieldRestriction> x) => x.Key == lantavoAccountingTag2.Id))
+					if (!Data.FieldRestrictions.Any((KeyValuePair<int, LantavoAccountingFieldRestriction> x) => x.Key == descriptionTag.Id))
 					{
-						Data.FieldRestrictions[lantavoAccountingTag2.Id] = LantavoAccountingFieldRestriction.Optionally;
+						Data.FieldRestrictions[descriptionTag.Id] = LantavoAccountingFieldRestriction.Optionally;
 					}
-					Data.FieldRestrictions[lantavoAccountingTag2.Id] = LantavoNewTools.ReadEnumValue<LantavoAccountingFieldRestriction>(appSettingsReader, "DescriptionRequired", Data.FieldRestrictions[lantavoAccountingTag2.Id]);
+					Data.FieldRestrictions[descriptionTag.Id] = LantavoNewTools.ReadEnumValue<LantavoAccountingFieldRestriction>(appSettingsReader, "DescriptionRequired", Data.FieldRestrictions[descriptionTag.Id]);
 				}
 			}
 		}
@@ -2004,7 +2004,7 @@ namespace De.Lantavo.Server.Logic
 				"Paneling",
 				"AoiEditor"
 			};
-			List<string> reassignable2 = new List<string>
+			List<string> madeReassignable = new List<string>
 			{
 				"CreateMedia"
 			};
@@ -2027,7 +2027,7 @@ namespace De.Lantavo.Server.Logic
 					{
 						lantavoFeature.IsReassignable = false;
 					}
-					if (reassignable2.Contains(lantavoFeature.Key))
+					if (madeReassignable.Contains(lantavoFeature.Key))
 					{
 						lantavoFeature.IsReassignable = true;
 					}
@@ -2070,22 +2070,22 @@ namespace De.Lantavo.Server.Logic
 
 		private void SeedRoles()
 		{
-			LantavoRole lantavoRole = new LantavoRole
+			LantavoRole anonymousRole = new LantavoRole
 			{
 				DisplayName = "Anonymous",
 				LocalizationKey = "Role_Anonymous_Name"
 			};
-			LantavoRole lantavoRole2 = new LantavoRole
+			LantavoRole administratorRole = new LantavoRole
 			{
 				DisplayName = "Administrator",
 				LocalizationKey = "Role_Administrator_Name"
 			};
-			LantavoRole lantavoRole3 = new LantavoRole
+			LantavoRole serviceTechnicianRole = new LantavoRole
 			{
 				DisplayName = "ServiceTechnician",
 				LocalizationKey = "Role_ServiceTechnician_Name"
 			};
-			LantavoRole lantavoRole4 = new LantavoRole
+			LantavoRole userRole = new LantavoRole
 			{
 				DisplayName = "User",
 				LocalizationKey = "Role_User_Name"
@@ -2099,32 +2099,32 @@ namespace De.Lantavo.Server.Logic
 						LantavoFeature lantavoFeature = enumerator.Current;
 						if (_featuresOnlyForService.Contains(lantavoFeature.Key))
 						{
-							lantavoRole3.Features.Add(lantavoFeature);
+							serviceTechnicianRole.Features.Add(lantavoFeature);
 						}
 						else if (_featuresOnlyForAdminOrHigher.Contains(lantavoFeature.Key))
 						{
-							lantavoRole3.Features.Add(lantavoFeature);
-							lantavoRole2.Features.Add(lantavoFeature);
+							serviceTechnicianRole.Features.Add(lantavoFeature);
+							administratorRole.Features.Add(lantavoFeature);
 						}
 						else if (_featuresOnlyForUserOrHigher.Contains(lantavoFeature.Key))
 						{
-							lantavoRole3.Features.Add(lantavoFeature);
-							lantavoRole2.Features.Add(lantavoFeature);
-							lantavoRole4.Features.Add(lantavoFeature);
+							serviceTechnicianRole.Features.Add(lantavoFeature);
+							administratorRole.Features.Add(lantavoFeature);
+							userRole.Features.Add(lantavoFeature);
 						}
 						else
 						{
-							lantavoRole3.Features.Add(lantavoFeature);
-							lantavoRole2.Features.Add(lantavoFeature);
-							lantavoRole4.Features.Add(lantavoFeature);
-							lantavoRole.Features.Add(lantavoFeature);
+							serviceTechnicianRole.Features.Add(lantavoFeature);
+							administratorRole.Features.Add(lantavoFeature);
+							userRole.Features.Add(lantavoFeature);
+							anonymousRole.Features.Add(lantavoFeature);
 						}
 					}
 				}
-				LantavoUserAccountingManager.AddOrUpdateRole(lantavoRole3, lantavoAccountingContext);
-				LantavoUserAccountingManager.AddOrUpdateRole(lantavoRole2, lantavoAccountingContext);
-				LantavoUserAccountingManager.AddOrUpdateRole(lantavoRole, lantavoAccountingContext);
-				LantavoUserAccountingManager.AddOrUpdateRole(lantavoRole4, lantavoAccountingContext);
+				LantavoUserAccountingManager.AddOrUpdateRole(serviceTechnicianRole, lantavoAccountingContext);
+				LantavoUserAccountingManager.AddOrUpdateRole(administratorRole, lantavoAccountingContext);
+				LantavoUserAccountingManager.AddOrUpdateRole(anonymousRole, lantavoAccountingContext);
+				LantavoUserAccountingManager.AddOrUpdateRole(userRole, lantavoAccountingContext);
 				lantavoAccountingContext.SaveChanges();
 			}
 		}
@@ -2148,7 +2148,7 @@ namespace De.Lantavo.Server.Logic
 
 		private void SeedUsers()
 		{
-			LantavoUser lantavoUser = new LantavoUser
+			LantavoUser administrator = new LantavoUser
 			{
 				FirstName = "Administrator",
 				LastName = "Administrator",
@@ -2161,9 +2161,9 @@ namespace De.Lantavo.Server.Logic
 			};
 			// Credentials are derived from Password, and the plain value is then cleared before
 			// the user is stored.
-			UserAuthenticationService.CreateCredentials(lantavoUser);
-			lantavoUser.Password = null;
-			LantavoUser lantavoUser2 = new LantavoUser
+			UserAuthenticationService.CreateCredentials(administrator);
+			administrator.Password = null;
+			LantavoUser serviceUser = new LantavoUser
 			{
 				FirstName = "Service",
 				LastName = "Technician",
@@ -2174,18 +2174,18 @@ namespace De.Lantavo.Server.Logic
 				CreatedAt = DateTime.Now,
 				Language = ""
 			};
-			UserAuthenticationService.CreateCredentials(lantavoUser2);
-			lantavoUser2.Password = null;
+			UserAuthenticationService.CreateCredentials(serviceUser);
+			serviceUser.Password = null;
 			using (LantavoAccountingContext lantavoAccountingContext = new LantavoAccountingContext())
 			{
 				List<LantavoRole> roles = lantavoAccountingContext.DbRoles.ToList<LantavoRole>();
 				// Service holds both the Administrator and the ServiceTechnician roles. Single
 				// throws if SeedRoles has not created them.
-				lantavoUser.Roles.Add(roles.Single((LantavoRole x) => x.DisplayName == "Administrator"));
-				lantavoAccountingContext.DbUsers.Add(lantavoUser);
-				lantavoUser2.Roles.Add(roles.Single((LantavoRole x) => x.DisplayName == "Administrator"));
-				lantavoUser2.Roles.Add(roles.Single((LantavoRole x) => x.DisplayName == "ServiceTechnician"));
-				lantavoAccountingContext.DbUsers.Add(lantavoUser2);
+				administrator.Roles.Add(roles.Single((LantavoRole x) => x.DisplayName == "Administrator"));
+				lantavoAccountingContext.DbUsers.Add(administrator);
+				serviceUser.Roles.Add(roles.Single((LantavoRole x) => x.DisplayName == "Administrator"));
+				serviceUser.Roles.Add(roles.Single((LantavoRole x) => x.DisplayName == "ServiceTechnician"));
+				lantavoAccountingContext.DbUsers.Add(serviceUser);
 				lantavoAccountingContext.SaveChanges();
 			}
 		}
@@ -2225,29 +2225,29 @@ namespace De.Lantavo.Server.Logic
 				// A failure for one tag is traced, and the remaining tags are still processed.
 				try
 				{
-					string text = LantavoNewToolsPortable.InvariantFormat(this._accountingItemsFilePathPattern, new object[]
+					string filePath = LantavoNewToolsPortable.InvariantFormat(this._accountingItemsFilePathPattern, new object[]
 					{
 						current.Id
 					});
-					if (File.Exists(text))
+					if (File.Exists(filePath))
 					{
-						bool c;
-						bool flag;
-						IReadOnlyList<LantavoAccountingItem> list;
+						bool canceled;
+						bool importWarning;
+						IReadOnlyList<LantavoAccountingItem> importedItems;
 						// Existing items of the tag are deleted and the file is removed only when
 						// the import succeeds. A failed import leaves the database and the file as
 						// they were, so the import is retried on the next offline start.
-						if (LantavoImportExportTools.TryImportFromCsv<LantavoAccountingItem>(text, out list, out c, out flag, null, new Func<string, char, char, Tuple<LantavoAccountingItem, bool>>(LantavoImportExportTools.ConvertAccountingItemFromLine)))
+						if (LantavoImportExportTools.TryImportFromCsv<LantavoAccountingItem>(filePath, out importedItems, out canceled, out importWarning, null, new Func<string, char, char, Tuple<LantavoAccountingItem, bool>>(LantavoImportExportTools.ConvertAccountingItemFromLine)))
 						{
 							this.DoDeleteAllAccountingItems(current.Id);
-							this.SaveAccountingItems(list, current.Id);
+							this.SaveAccountingItems(importedItems, current.Id);
 							// Deleting the file keeps a later restart from wiping and re-importing
 							// items that were edited in the meantime.
-							File.Delete(text);
+							File.Delete(filePath);
 						}
 						// The partial-import flag is reported even when the import as a whole
 						// failed.
-						if (flag)
+						if (importWarning)
 						{
 							LantavoTracer.TraceWarning("Some items could not be imported completely for '{0}'.", new object[]
 							{
