@@ -235,7 +235,7 @@ namespace De.DorraRo.Model
             }
         }
 
-        private LantavoSeparatorSheetHeightMode _separatorSheetHeightIncrement;
+        private LantavoSeparatorSheetHeightMode _separatorSheetHeightMode;
 
         /// <summary>
         /// Gets or sets the separator sheet height increment mode.
@@ -245,14 +245,14 @@ namespace De.DorraRo.Model
         {
             get
             {
-                return _separatorSheetHeightIncrement;
+                return _separatorSheetHeightMode;
             }
 
             set
             {
-                if (value != _separatorSheetHeightIncrement)
+                if (value != _separatorSheetHeightMode)
                 {
-                    _separatorSheetHeightIncrement = value;
+                    _separatorSheetHeightMode = value;
                 }
             }
         }
