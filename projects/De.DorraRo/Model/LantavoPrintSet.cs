@@ -343,7 +343,7 @@ namespace De.DorraRo.Model
                 TimeSpan monoPrintTimeForMonoConversion = new TimeSpan(0L);
                 // Holds true when the first task is in colour; a mono run then needs a switch into
                 // mono and back, so two change times count against it.
-                bool isMonochrome = PrintTasks.First().IsMonochrome == false; // start in color mode, connect monochrome modes
+                bool monoRunFollowsColor = PrintTasks.First().IsMonochrome == false; // start in color mode, connect monochrome modes
                 
                 foreach (var currentTask in this.PrintTasks)
                 {
@@ -406,7 +406,7 @@ namespace De.DorraRo.Model
                                 // 50 s colour, change time 10 gives 20 s.
                                 double totalMonoConvertionOverhead = (monoPrintTimeForMonoConversion - colorTimeForMonoConversion).TotalSeconds + speeds.ColorDepthChangeTime; // change from comono to color mode
 
-                                if (isMonochrome)
+                                if (monoRunFollowsColor)
                                 {                                    
                                     totalMonoConvertionOverhead += speeds.ColorDepthChangeTime; // change from color to comono mode
                                 }
@@ -429,7 +429,7 @@ namespace De.DorraRo.Model
                                 monoPrintTimeForMonoConversion = new TimeSpan(0L);
                                 // After the first run, every later run is bounded by colour tasks
                                 // on both sides and pays two change times.
-                                isMonochrome = true;
+                                monoRunFollowsColor = true;
                             }
                         }
 
@@ -476,7 +476,7 @@ namespace De.DorraRo.Model
                 }
 
                 // Handle the case where the set ends with monochromatic parts, which haven't been handled in the loop.
-                if (monochromePrintTaskSet.Any() && isMonochrome)
+                if (monochromePrintTaskSet.Any() && monoRunFollowsColor)
                 {
                     double totalMonoConvertionOverhead = (monoPrintTimeForMonoConversion - colorTimeForMonoConversion).TotalSeconds + speeds.ColorDepthChangeTime; // change from comono to color mode
                     if (totalMonoConvertionOverhead > 0)
