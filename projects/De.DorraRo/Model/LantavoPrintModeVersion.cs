@@ -47,9 +47,7 @@ namespace De.DorraRo.Model
         /// </summary>
         public LantavoPrintModeVersion Clone()
         {
-            var result = (LantavoPrintModeVersion)this.MemberwiseClone();
-
-            return result;
+            return (LantavoPrintModeVersion)this.MemberwiseClone();
         }
 
         public override string ToString()
