@@ -111,7 +111,7 @@ namespace De.DorraRo.Crypto
                 throw new ArgumentException(string.Format(CultureInfo.InvariantCulture, "String must consist of {0} parts", NUMBER_OF_FIELDS), "initial");
             }
 
-            BigInteger bi = new BigInteger(parts[0], RADIX);
+            BigInteger bi = new BigInteger(parts[VERSION_INDEX], RADIX);
             if (bi != VERSION)
             {
                 throw new InvalidOperationException(string.Format(CultureInfo.InvariantCulture, "Unexpected version! {0} but expected {1}", bi, VERSION));
@@ -147,7 +147,7 @@ namespace De.DorraRo.Crypto
                 throw new ArgumentException(string.Format(CultureInfo.InvariantCulture, "String must consist of {0} parts", NUMBER_OF_FIELDS), "request");
             }
 
-            BigInteger bi = new BigInteger(parts[0], RADIX);
+            BigInteger bi = new BigInteger(parts[VERSION_INDEX], RADIX);
             if (bi != VERSION)
             {
                 throw new InvalidOperationException(string.Format(CultureInfo.InvariantCulture, "Unexpected version! {0} but expected {1}", bi, VERSION));
