@@ -111,10 +111,10 @@ namespace De.DorraRo.Crypto
                 throw new ArgumentException(string.Format(CultureInfo.InvariantCulture, "String must consist of {0} parts", NUMBER_OF_FIELDS), "initial");
             }
 
-            BigInteger bi = new BigInteger(parts[VERSION_INDEX], RADIX);
-            if (bi != VERSION)
+            BigInteger receivedVersion = new BigInteger(parts[VERSION_INDEX], RADIX);
+            if (receivedVersion != VERSION)
             {
-                throw new InvalidOperationException(string.Format(CultureInfo.InvariantCulture, "Unexpected version! {0} but expected {1}", bi, VERSION));
+                throw new InvalidOperationException(string.Format(CultureInfo.InvariantCulture, "Unexpected version! {0} but expected {1}", receivedVersion, VERSION));
             }
 
             BigInteger g = new BigInteger(parts[G_INDEX], RADIX);
@@ -147,10 +147,10 @@ namespace De.DorraRo.Crypto
                 throw new ArgumentException(string.Format(CultureInfo.InvariantCulture, "String must consist of {0} parts", NUMBER_OF_FIELDS), "request");
             }
 
-            BigInteger bi = new BigInteger(parts[VERSION_INDEX], RADIX);
-            if (bi != VERSION)
+            BigInteger receivedVersion = new BigInteger(parts[VERSION_INDEX], RADIX);
+            if (receivedVersion != VERSION)
             {
-                throw new InvalidOperationException(string.Format(CultureInfo.InvariantCulture, "Unexpected version! {0} but expected {1}", bi, VERSION));
+                throw new InvalidOperationException(string.Format(CultureInfo.InvariantCulture, "Unexpected version! {0} but expected {1}", receivedVersion, VERSION));
             }
 
             BigInteger g = new BigInteger(parts[G_INDEX], RADIX);
@@ -166,9 +166,9 @@ namespace De.DorraRo.Crypto
             BigInteger rest = other.ModPow(mine, prime);
             _key = rest.GetBytes();
 
-            BigInteger ret = g.ModPow(mine, prime);
+            BigInteger partKey = g.ModPow(mine, prime);
 
-            _representation = ret.ToString(RADIX);
+            _representation = partKey.ToString(RADIX);
 
             // Tidy
             other.Reset();
@@ -176,7 +176,7 @@ namespace De.DorraRo.Crypto
             g.Reset();
             mine.Reset();
             prime.Reset();
-            ret.Reset();
+            partKey.Reset();
             return this;
         }
 
