@@ -79,11 +79,7 @@ namespace De.Lantavo.GraphicsEngine.ManagedCore
 		[LantavoTraceEntryExit]
 		public static string GetPrintSetupOutput(LantavoPrinterInfo printer, LantavoPrintObject referencePrintObject, string printerReturnInfoFileName, string printModeSetup)
 		{
-			string result = string.Empty;
-
-			result = GetGraphicsEngineSetupPrinter(printer, referencePrintObject, printerReturnInfoFileName, printModeSetup, 1);
-
-			return result;
+			return GetGraphicsEngineSetupPrinter(printer, referencePrintObject, printerReturnInfoFileName, printModeSetup, 1);
 		}
 
 		/// <summary>
@@ -853,8 +849,7 @@ namespace De.Lantavo.GraphicsEngine.ManagedCore
 				LantavoGraphicsEngineParameterCreator.CreateParameterString("dpi_x", mediaPrintModeVersionPath.PrintModeVersion.ResolutionX) +
 				LantavoGraphicsEngineParameterCreator.CreateParameterString("dpi_y", mediaPrintModeVersionPath.PrintModeVersion.ResolutionY));
 
-			string result = additionalDitherParameters + resolution;
-			return result;
+			return additionalDitherParameters + resolution;
 		}
 
 		/// <summary>
@@ -1325,8 +1320,7 @@ namespace De.Lantavo.GraphicsEngine.ManagedCore
 					break;
 			}
 
-			string returnValue = LantavoGraphicsEngineParameterCreator.CreateParameterGroup("win_label_border", parameter);
-			return returnValue;
+			return LantavoGraphicsEngineParameterCreator.CreateParameterGroup("win_label_border", parameter);
 		}
 
 		private static string GetGraphicsEngineTechnicalLabel_NgLabel(LantavoPrintObject printObject, string technicalLabelText)
@@ -1528,8 +1522,7 @@ namespace De.Lantavo.GraphicsEngine.ManagedCore
 						"text_opt",
 						LantavoGraphicsEngineParameterCreator.CreateParameterString("word_wrap", true));
 
-			string returnValue = LantavoGraphicsEngineParameterCreator.CreateParameterGroup("ng_label", parameter);
-			return returnValue;
+			return LantavoGraphicsEngineParameterCreator.CreateParameterGroup("ng_label", parameter);
 		}
 
 		private static string GetTechnicalLabelText(LantavoPrintObject printObject)
@@ -1664,9 +1657,7 @@ namespace De.Lantavo.GraphicsEngine.ManagedCore
 					LantavoGraphicsEngineParameterCreator.CreateParameterString("force_len", true) +
 					LantavoGraphicsEngineParameterCreator.CreateParameterString("force_lin", true));
 
-			string result = fileInputParameter + cutting + skip;
-
-			return result;
+			return fileInputParameter + cutting + skip;
 		}
 
 		/// <summary>
