@@ -1062,7 +1062,7 @@ namespace De.Lantavo.GraphicsEngine.ManagedCore
 		[LantavoTraceEntryExit]
 		private static string GetOutPath(LantavoConnectionBase connectionEntry, string jobTitle, string userName)
 		{
-			string lptSetup = string.Empty;
+			string outputSetup = string.Empty;
 
 			LantavoConnectionLpt connectionLpt = connectionEntry as LantavoConnectionLpt;
 			LantavoConnectionIp connectionIp = connectionEntry as LantavoConnectionIp;
@@ -1074,7 +1074,7 @@ namespace De.Lantavo.GraphicsEngine.ManagedCore
 
 			if (connectionLpt != null)
 			{
-				lptSetup =
+				outputSetup =
 					LantavoGraphicsEngineParameterCreator.CreateParameterGroup(
 						"out",
 						LantavoGraphicsEngineParameterCreator.CreateParameterString("name", "lpt" + connectionLpt.Port.ToString(CultureInfo.InvariantCulture)) +
@@ -1083,7 +1083,7 @@ namespace De.Lantavo.GraphicsEngine.ManagedCore
 
 			if (connectionIp != null)
 			{
-				lptSetup =
+				outputSetup =
 					LantavoGraphicsEngineParameterCreator.CreateParameterGroup(
 						"out",
 						LantavoGraphicsEngineParameterCreator.CreateParameterString("name", "tcpip_keep_alive:" + connectionIp.Hostname) +
@@ -1094,14 +1094,14 @@ namespace De.Lantavo.GraphicsEngine.ManagedCore
 
 			if (connectionWindowsPrinter != null)
 			{
-				lptSetup =
+				outputSetup =
 					LantavoGraphicsEngineParameterCreator.CreateParameterGroup(
 						"out",
 						LantavoGraphicsEngineParameterCreator.CreateParameterString("name", "printer:(" +
 							LantavoGraphicsEngineParameterCreator.CreateParameterString("queue", connectionWindowsPrinter.PrinterName) +
 							LantavoGraphicsEngineParameterCreator.CreateParameterString("title", jobTitle) + ")"));
 
-				lptSetup += LantavoGraphicsEngineParameterCreator.CreateParameterGroup(
+				outputSetup += LantavoGraphicsEngineParameterCreator.CreateParameterGroup(
 					"write_opt",
 					LantavoGraphicsEngineParameterCreator.CreateParameterString("max_copies", 1));
 			}
@@ -1129,32 +1129,32 @@ namespace De.Lantavo.GraphicsEngine.ManagedCore
 					lprSetup += LantavoGraphicsEngineParameterCreator.CreateParameterString("size", connectionLpr.Size);
 				}
 
-				lptSetup = LantavoGraphicsEngineParameterCreator.CreateParameterGroup(
+				outputSetup = LantavoGraphicsEngineParameterCreator.CreateParameterGroup(
 					"out",
 					lprSetup);
 
-				return lptSetup;
+				return outputSetup;
 			}
 
 			if (connectionDorrelor != null)
 			{
-				lptSetup =
+				outputSetup =
 					LantavoGraphicsEngineParameterCreator.CreateParameterString("hostname", connectionDorrelor.Hostname) +
 					LantavoGraphicsEngineParameterCreator.CreateParameterString("controller", "powerprint");
 			}
 
 			if (connectionFolder != null)
 			{
-				lptSetup =
+				outputSetup =
 					LantavoGraphicsEngineParameterCreator.CreateParameterString("directory", connectionFolder.FolderName);
 			}
 
 			if (connectionOpenApi != null)
 			{
-				lptSetup = String.Empty;
+				outputSetup = String.Empty;
 			}
 
-			return lptSetup;
+			return outputSetup;
 		}
 
 		[LantavoTraceEntryExit]
