@@ -67,9 +67,7 @@ namespace De.DorraRo.FileSystem
       {
       }
 
-      Icon result = extractedIcon;
-
-      return result;
+      return extractedIcon;
     }
 
     /// <summary>
