@@ -189,11 +189,9 @@ namespace De.DorraRo
 
                 bool moveOperationComplete = false;
 
-                // Here index counts retries and is not a collection position. It stops the loop
-                // after 10 failed attempts.
-                int index = 0;
+                int failedAttempts = 0;
 
-                while (!moveOperationComplete && index < 10)
+                while (!moveOperationComplete && failedAttempts < 10)
                 {
                     // Get the first object in the collection with a mailboxKey 
                     // greater than that of the updated mailbox object.
@@ -241,7 +239,7 @@ namespace De.DorraRo
                             // the collection at the moment when we called the 
                             // IndexOf method, but was removed from the collection 
                             // in the meantime. We simply try again.
-                            index++;
+                            failedAttempts++;
                             continue;
                         }
 
@@ -282,7 +280,7 @@ namespace De.DorraRo
                             // the collection at the moment when we called the 
                             // IndexOf method, but was removed from the collection 
                             // in the meantime. We simply try again.
-                            index++;
+                            failedAttempts++;
                             continue;
                         }
                     }
@@ -290,9 +288,9 @@ namespace De.DorraRo
 
                 // Reached only after 10 failed retries, because every successful or settled path
                 // has already returned or set moveOperationComplete.
-                if (index >= 10)
+                if (failedAttempts >= 10)
                 {
-                    LantavoTracer.TraceWarning("Tried {0} times to move the mailbox object without success.", index);
+                    LantavoTracer.TraceWarning("Tried {0} times to move the mailbox object without success.", failedAttempts);
 
                     return false;
                 }
