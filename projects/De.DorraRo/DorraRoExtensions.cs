@@ -490,21 +490,21 @@ namespace De.DorraRo
 
                 if (splitCode)
                 {
-                    // Walks the value bit by bit: index holds the value of the current bit, for
+                    // Walks the value bit by bit: bitValue is the current bit, for
                     // example 0x19 gives 0x1, 0x8 and 0x10.
-                    long val = code;
-                    long index = 1;
-                    while (val != 0)
+                    long remainingBits = code;
+                    long bitValue = 1;
+                    while (remainingBits != 0)
                     {
-                        if (val % 2 != 0)
+                        if (remainingBits % 2 != 0)
                         {
-                            list.Add(LantavoNewToolsPortable.InvariantFormat(formatPattern, prefix, index));
+                            list.Add(LantavoNewToolsPortable.InvariantFormat(formatPattern, prefix, bitValue));
                         }
                         // >> is an arithmetic shift, so a negative code fills with sign bits and
                         // never reaches 0. This loop therefore only terminates for non-negative
                         // codes.
-                        val >>= 1;
-                        index <<= 1;
+                        remainingBits >>= 1;
+                        bitValue <<= 1;
                     }
                 }
                 else
