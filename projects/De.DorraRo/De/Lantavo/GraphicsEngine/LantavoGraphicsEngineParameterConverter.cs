@@ -1806,7 +1806,7 @@ namespace De.Lantavo.GraphicsEngine {
 			// rendered.
 			Int32 renderBits = ConvertColorModeToRenderBits(color, colorSpace);
 			string renderingAreaPart = GetGraphicsEngineSetupRectangleInnerString(rectangle, resolution);
-			string createParameterGroup =
+			string gsParameters =
 				LantavoGraphicsEngineParameterCreator.CreateParameterString("in", fileName) + LantavoGraphicsEngineParameterCreator.CreateParameterString(
 					"bits",
 					renderBits) + LantavoGraphicsEngineParameterCreator.CreateParameterString("index", pageIndex) + LantavoGraphicsEngineParameterCreator.CreateParameterString(
@@ -1814,7 +1814,7 @@ namespace De.Lantavo.GraphicsEngine {
 						resolution.HorizontalDpi) + LantavoGraphicsEngineParameterCreator.CreateParameterString(
 							"y_dpi",
 							resolution.VerticalDpi) + renderingAreaPart + " " + LantavoGraphicsEngineParameterCreator.CreateParameterString("rip", true) + " " + additionalParameter;
-			return AddFilterSetupLine(LantavoGraphicsEngineParameterCreator.CreateParameterGroup("gs", createParameterGroup));
+			return AddFilterSetupLine(LantavoGraphicsEngineParameterCreator.CreateParameterGroup("gs", gsParameters));
 		}
 
 		/// <summary>
@@ -1851,8 +1851,7 @@ namespace De.Lantavo.GraphicsEngine {
 				throw new ArgumentNullException("rectangle");
 			}
 			int renderBits = ConvertColorModeToRenderBits(color, colorSpace);
-			string createParameterGroup = string.Empty;
-			createParameterGroup = LantavoGraphicsEngineParameterCreator.CreateParameterString("in", fileName) + LantavoGraphicsEngineParameterCreator.CreateParameterString(
+			string gsParameters = LantavoGraphicsEngineParameterCreator.CreateParameterString("in", fileName) + LantavoGraphicsEngineParameterCreator.CreateParameterString(
 				"bits",
 				renderBits) + LantavoGraphicsEngineParameterCreator.CreateParameterString("pages", "all") + LantavoGraphicsEngineParameterCreator.CreateParameterString(
 					"f_page_finished_stdcall",
@@ -1863,7 +1862,7 @@ namespace De.Lantavo.GraphicsEngine {
 							resolution.HorizontalDpi) + LantavoGraphicsEngineParameterCreator.CreateParameterString(
 								"y_dpi",
 								resolution.VerticalDpi) + " " + LantavoGraphicsEngineParameterCreator.CreateParameterString("rip", true) + iccParameter;
-			return AddFilterSetupLine(LantavoGraphicsEngineParameterCreator.CreateParameterGroup("gs", createParameterGroup));
+			return AddFilterSetupLine(LantavoGraphicsEngineParameterCreator.CreateParameterGroup("gs", gsParameters));
 		}
 
 		/// <summary>
