@@ -2588,19 +2588,19 @@ namespace De.Lantavo.GraphicsEngine {
 				throw new ArgumentNullException("iccSetting");
 			}
 			// The Lab profile is always declared, so Lab input needs no profile name of its own.
-			string createParameterString = LantavoGraphicsEngineParameterCreator.CreateParameterString("icc_lab", ICC_PROFILE_FILENAME_LAB);
+			string iccParameters = LantavoGraphicsEngineParameterCreator.CreateParameterString("icc_lab", ICC_PROFILE_FILENAME_LAB);
 			switch (colorSpaceIn) {
 				case LantavoColorManagementColorSpace.Rgb:
 					if (profileNameIn == null) {
 						throw new ArgumentNullException("profileNameIn");
 					}
-					createParameterString += LantavoGraphicsEngineParameterCreator.CreateParameterString("icc_rgb", profileNameIn);
+					iccParameters += LantavoGraphicsEngineParameterCreator.CreateParameterString("icc_rgb", profileNameIn);
 					break;
 				case LantavoColorManagementColorSpace.Cmyk:
 					if (profileNameIn == null) {
 						throw new ArgumentNullException("profileNameIn");
 					}
-					createParameterString += LantavoGraphicsEngineParameterCreator.CreateParameterString("icc_cmyk", profileNameIn);
+					iccParameters += LantavoGraphicsEngineParameterCreator.CreateParameterString("icc_cmyk", profileNameIn);
 					break;
 				case LantavoColorManagementColorSpace.Lab:
 					break;
@@ -2612,20 +2612,20 @@ namespace De.Lantavo.GraphicsEngine {
 					if (profileNameOut == null) {
 						throw new ArgumentNullException("profileNameOut");
 					}
-					createParameterString += LantavoGraphicsEngineParameterCreator.CreateParameterString("output", "rgb");
+					iccParameters += LantavoGraphicsEngineParameterCreator.CreateParameterString("output", "rgb");
 					break;
 				case LantavoColorManagementColorSpace.Cmyk:
 					if (profileNameOut == null) {
 						throw new ArgumentNullException("profileNameOut");
 					}
-					createParameterString += LantavoGraphicsEngineParameterCreator.CreateParameterString("output", "cmyk");
+					iccParameters += LantavoGraphicsEngineParameterCreator.CreateParameterString("output", "cmyk");
 					break;
 				default:
 					throw new ArgumentException(LantavoNewToolsPortable.ExceptionFormat("'{0}' is not valid", colorSpaceOut), "colorSpaceOut");
 			}
 			// Like the other ICC builders, missing intents are resolved by the ICM file and
 			// missing profiles are ignored.
-			createParameterString += LantavoGraphicsEngineParameterCreator.CreateParameterString("icc_out", profileNameOut) + CreateParameterString("intent", iccSetting.RenderingIntent, gamutWarning, UseCheckGamut2) + LantavoGraphicsEngineParameterCreator.CreateParameterString(
+			iccParameters += LantavoGraphicsEngineParameterCreator.CreateParameterString("icc_out", profileNameOut) + CreateParameterString("intent", iccSetting.RenderingIntent, gamutWarning, UseCheckGamut2) + LantavoGraphicsEngineParameterCreator.CreateParameterString(
 				"find_darkest_black",
 				findDarkestBlack) + LantavoGraphicsEngineParameterCreator.CreateParameterString(
 					"compensate_grey",
@@ -2635,9 +2635,9 @@ namespace De.Lantavo.GraphicsEngine {
 							"ignore_missing",
 							true);
 			if (gamutWarning) {
-				createParameterString += GetIccParameterGamutWarning();
+				iccParameters += GetIccParameterGamutWarning();
 			}
-			return LantavoGraphicsEngineParameterCreator.CreateParameterGroup("icc", createParameterString);
+			return LantavoGraphicsEngineParameterCreator.CreateParameterGroup("icc", iccParameters);
 		}
 
 		/// <summary>
