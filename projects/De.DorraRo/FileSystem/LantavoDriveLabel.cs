@@ -14,14 +14,14 @@ namespace De.DorraRo.FileSystem
 		public static string GetDriveLabel(string driveNameAsLetterColonBackslash)
 		{
 			IntPtr pidl = IntPtr.Zero;
-			uint u = 0, unusedu = 0;
+			uint attributesIn = 0, attributesOut = 0;
 			// A return value of 0 is S_OK.
-			uint r = NativeMethods.SHParseDisplayName(driveNameAsLetterColonBackslash, IntPtr.Zero, out pidl, u, out unusedu);
-			if(r == 0)
+			uint parseResult = NativeMethods.SHParseDisplayName(driveNameAsLetterColonBackslash, IntPtr.Zero, out pidl, attributesIn, out attributesOut);
+			if(parseResult == 0)
 			{
 				IntPtr name;
-				uint r1 = NativeMethods.SHGetNameFromIDList(pidl, SIGDN.NORMALDISPLAY, out name);
-				if(r1 == 0)
+				uint nameResult = NativeMethods.SHGetNameFromIDList(pidl, SIGDN.NORMALDISPLAY, out name);
+				if(nameResult == 0)
 				{
 					string nativeString = Marshal.PtrToStringUni(name);
 					// The shell allocates this string with the COM allocator, so it must be freed
