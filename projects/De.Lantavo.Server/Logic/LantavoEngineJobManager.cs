@@ -417,11 +417,11 @@ namespace De.Lantavo.Server.Logic
                     case LantavoColorMode.BlackWhite:
                     case LantavoColorMode.Gray:
                         // Send B/W filter
-                        printObject.ScanToFileFilterChain = (LantavoFilterChain)jobFile.ScanSetting.FilterChainMono;
+                        printObject.ScanToFileFilterChain = jobFile.ScanSetting.FilterChainMono;
                         break;
                     case LantavoColorMode.Color:
                         // Send Color filter
-                        printObject.ScanToFileFilterChain = (LantavoFilterChain)jobFile.ScanSetting.FilterChainColor;
+                        printObject.ScanToFileFilterChain = jobFile.ScanSetting.FilterChainColor;
                         break;
                     default:
                         // Error, no subpage should have Auto as colormode
