@@ -1271,7 +1271,7 @@ namespace De.Lantavo.Server
 			{
 				DisplayName = displayName,
 				TagType = tagType,
-				Port = (int)mailboxType.DefaultPort,
+				Port = mailboxType.DefaultPort,
 				IsVisible = false,
 				IsActive = true,
 				Status = mailboxType.CanTestConnection ? MidaNorStatus.NotInitialized : MidaNorStatus.Ready
