@@ -247,7 +247,7 @@ namespace De.Lantavo.Persistence
 			int sqlServerTimeout = LantavoDatabaseManagementHelperSQLServer.GetSqlServerTimeout(dbConnection);
 			// Asks for the maximum; SetSqlServerTimeout clamps into 5..65535 minutes. The value is
 			// read back because the server may keep another one.
-			LantavoDatabaseManagementHelperSQLServer.SetSqlServerTimeout(dbConnection, 65535);
+			LantavoDatabaseManagementHelperSQLServer.SetSqlServerTimeout(dbConnection, _SqlServerTimeoutMax);
 			int sqlServerTimeout2 = LantavoDatabaseManagementHelperSQLServer.GetSqlServerTimeout(dbConnection);
 			string format = "SqlServer timeout ('user instance timeout') is '{1}'{2}. (It was '{0}'.)";
 			object[] array = new object[3];
@@ -258,10 +258,10 @@ namespace De.Lantavo.Persistence
 			string text;
 			switch (sqlServerTimeout2)
 			{
-			case 5:
+			case _SqlServerTimeoutMin:
 				text = " (the minimum)";
 				break;
-			case 65535:
+			case _SqlServerTimeoutMax:
 				text = " (the maximum)";
 				break;
 			default:
@@ -304,7 +304,7 @@ namespace De.Lantavo.Persistence
 		}
 		private static int SetSqlServerTimeout(DbConnection dbConnection, int value)
 		{
-			int num = Math.Min(Math.Max(5, value), 65535);
+			int num = Math.Min(Math.Max(_SqlServerTimeoutMin, value), _SqlServerTimeoutMax);
 			using (DbCommand dbCommand = dbConnection.CreateCommand())
 			{
 				// 'user instance timeout' is an advanced option and can only be changed or read
