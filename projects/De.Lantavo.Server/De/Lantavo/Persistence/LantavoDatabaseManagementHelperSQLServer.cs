@@ -43,7 +43,7 @@ namespace De.Lantavo.Persistence
 		}
 		public override bool DatabaseExists(DbConnection dbConnection, bool databaseFileExistsInitially)
 		{
-			object obj;
+			object databaseId;
 			using (DbCommand dbCommand = dbConnection.CreateCommand())
 			{
 				dbCommand.CommandText = "SELECT DB_ID(@databaseName)";
@@ -51,14 +51,14 @@ namespace De.Lantavo.Persistence
 				dbParameter.ParameterName = "@databaseName";
 				dbParameter.Value = base.DatabaseName ?? string.Empty;
 				dbCommand.Parameters.Add(dbParameter);
-				obj = dbCommand.ExecuteScalar();
+				databaseId = dbCommand.ExecuteScalar();
 			}
 			// DB_ID returns NULL for an unknown name, which arrives here as DBNull.
-			return !DBNull.Value.Equals(obj);
+			return !DBNull.Value.Equals(databaseId);
 		}
 		public override bool TableExists(DbConnection dbConnection, string tableName)
 		{
-			object obj;
+			object objectId;
 			using (DbCommand dbCommand = dbConnection.CreateCommand())
 			{
 				dbCommand.CommandText = "SELECT OBJECT_ID(@tableName, 'U')";
@@ -68,9 +68,9 @@ namespace De.Lantavo.Persistence
 				// connection is not switched to this database.
 				dbParameter.Value = this.TableFullName(tableName) ?? string.Empty;
 				dbCommand.Parameters.Add(dbParameter);
-				obj = dbCommand.ExecuteScalar();
+				objectId = dbCommand.ExecuteScalar();
 			}
-			return !DBNull.Value.Equals(obj);
+			return !DBNull.Value.Equals(objectId);
 		}
 		public override void DropDatabase(DbConnection dbConnection)
 		{
@@ -134,17 +134,17 @@ namespace De.Lantavo.Persistence
 		}
 		public override void StartDatabaseServer(bool renew)
 		{
-			string str = WindowsIdentity.GetCurrent().Name.Split(new char[]
+			string userName = WindowsIdentity.GetCurrent().Name.Split(new char[]
 			{
 				'\\'
 			})[1].ToUpperInvariant();
-			string arg = "KCS_" + str;
+			string shareName = "KCS_" + userName;
 			if (renew)
 			{
 				LantavoTracer.TraceWarning("Renewing SqlServer '{0}' shared as '{1}'.", new object[]
 				{
 					"(LocalDB)\\MSSQLLocalDB",
-					arg
+					shareName
 				});
 			}
 			else
@@ -152,10 +152,10 @@ namespace De.Lantavo.Persistence
 				LantavoTracer.TraceInfo("Starting SqlServer '{0}' shared as '{1}'.", new object[]
 				{
 					"(LocalDB)\\MSSQLLocalDB",
-					arg
+					shareName
 				});
 			}
-			string text = null;
+			string batchFilePath = null;
 			// The static output buffer also acts as a guard: a second call while one is running
 			// returns at once without starting the server.
 			if (LantavoDatabaseManagementHelperSQLServer._processOutput != null)
@@ -167,11 +167,11 @@ namespace De.Lantavo.Persistence
 			{
 				LantavoDatabaseManagementHelperSQLServer._processOutput = new StringBuilder("Output from process calling SqlLocalDB:");
 				LantavoDatabaseManagementHelperSQLServer._processOutputContainsError = new bool?(false);
-				text = LantavoNewTools.GetTempFileName("bat");
+				batchFilePath = LantavoNewTools.GetTempFileName("bat");
 				// Percent signs are doubled so cmd does not expand them as variables inside the
 				// batch file.
-				string batchShareName = arg.Replace("%", "%%");
-				using (StreamWriter streamWriter = new StreamWriter(text))
+				string batchShareName = shareName.Replace("%", "%%");
+				using (StreamWriter streamWriter = new StreamWriter(batchFilePath))
 				{
 					streamWriter.WriteLine("@SETLOCAL");
 					streamWriter.WriteLine("@PROMPT $Q$G$S");
@@ -193,7 +193,7 @@ namespace De.Lantavo.Persistence
 				}
 				using (Process process = new Process())
 				{
-					process.StartInfo.FileName = text;
+					process.StartInfo.FileName = batchFilePath;
 					process.StartInfo.UseShellExecute = false;
 					process.StartInfo.RedirectStandardError = true;
 					process.StartInfo.RedirectStandardOutput = true;
@@ -219,22 +219,22 @@ namespace De.Lantavo.Persistence
 			}
 			finally
 			{
-				if (text != null)
+				if (batchFilePath != null)
 				{
-					File.Delete(text);
+					File.Delete(batchFilePath);
 				}
 				// Output is logged as an error if any line arrived on stderr, otherwise as
 				// information.
 				if (LantavoDatabaseManagementHelperSQLServer._processOutput != null)
 				{
-					string[] array = LantavoNewToolsPortable.SplitLines(LantavoDatabaseManagementHelperSQLServer._processOutput.ToString());
+					string[] outputLines = LantavoNewToolsPortable.SplitLines(LantavoDatabaseManagementHelperSQLServer._processOutput.ToString());
 					if (LantavoDatabaseManagementHelperSQLServer._processOutputContainsError.HasValue && LantavoDatabaseManagementHelperSQLServer._processOutputContainsError.Value)
 					{
-						LantavoTracer.TraceError(array);
+						LantavoTracer.TraceError(outputLines);
 					}
 					else
 					{
-						LantavoTracer.TraceInfo(array);
+						LantavoTracer.TraceInfo(outputLines);
 					}
 				}
 				// Resetting to null allows StartDatabaseServer to run again later.
@@ -244,32 +244,31 @@ namespace De.Lantavo.Persistence
 		}
 		public override void InitializeDatabaseServer(DbConnection dbConnection)
 		{
-			int sqlServerTimeout = LantavoDatabaseManagementHelperSQLServer.GetSqlServerTimeout(dbConnection);
+			int previousTimeout = LantavoDatabaseManagementHelperSQLServer.GetSqlServerTimeout(dbConnection);
 			// Asks for the maximum; SetSqlServerTimeout clamps into 5..65535 minutes. The value is
 			// read back because the server may keep another one.
 			LantavoDatabaseManagementHelperSQLServer.SetSqlServerTimeout(dbConnection, _SqlServerTimeoutMax);
-			int sqlServerTimeout2 = LantavoDatabaseManagementHelperSQLServer.GetSqlServerTimeout(dbConnection);
+			int currentTimeout = LantavoDatabaseManagementHelperSQLServer.GetSqlServerTimeout(dbConnection);
 			string format = "SqlServer timeout ('user instance timeout') is '{1}'{2}. (It was '{0}'.)";
-			object[] array = new object[3];
+			object[] formatArgs = new object[3];
 			// Minutes shown as days, hours, minutes; 65535 minutes reads as "45d 12h 15m".
-			array[0] = TimeSpan.FromMinutes((double)sqlServerTimeout).ToString("d\\d\\ h\\h\\ m\\m", CultureInfo.InvariantCulture);
-			array[1] = TimeSpan.FromMinutes((double)sqlServerTimeout2).ToString("d\\d\\ h\\h\\ m\\m", CultureInfo.InvariantCulture);
-			int num = 2;
-			string text;
-			switch (sqlServerTimeout2)
+			formatArgs[0] = TimeSpan.FromMinutes((double)previousTimeout).ToString("d\\d\\ h\\h\\ m\\m", CultureInfo.InvariantCulture);
+			formatArgs[1] = TimeSpan.FromMinutes((double)currentTimeout).ToString("d\\d\\ h\\h\\ m\\m", CultureInfo.InvariantCulture);
+			string limitNote;
+			switch (currentTimeout)
 			{
 			case _SqlServerTimeoutMin:
-				text = " (the minimum)";
+				limitNote = " (the minimum)";
 				break;
 			case _SqlServerTimeoutMax:
-				text = " (the maximum)";
+				limitNote = " (the maximum)";
 				break;
 			default:
-				text = "";
+				limitNote = "";
 				break;
 			}
-			array[num] = text;
-			LantavoTracer.TraceInfo(format, array);
+			formatArgs[2] = limitNote;
+			LantavoTracer.TraceInfo(format, formatArgs);
 		}
 		public static string GetConnectionString(string databaseName, string databaseDirectory)
 		{
@@ -304,7 +303,7 @@ namespace De.Lantavo.Persistence
 		}
 		private static int SetSqlServerTimeout(DbConnection dbConnection, int value)
 		{
-			int num = Math.Min(Math.Max(_SqlServerTimeoutMin, value), _SqlServerTimeoutMax);
+			int clampedTimeout = Math.Min(Math.Max(_SqlServerTimeoutMin, value), _SqlServerTimeoutMax);
 			using (DbCommand dbCommand = dbConnection.CreateCommand())
 			{
 				// 'user instance timeout' is an advanced option and can only be changed or read
@@ -314,15 +313,15 @@ namespace De.Lantavo.Persistence
 			}
 			using (DbCommand dbCommand2 = dbConnection.CreateCommand())
 			{
-				dbCommand2.CommandText = "sp_configure 'user instance timeout', " + num + "; RECONFIGURE";
+				dbCommand2.CommandText = "sp_configure 'user instance timeout', " + clampedTimeout + "; RECONFIGURE";
 				dbCommand2.ExecuteNonQuery();
 			}
-			return num;
+			return clampedTimeout;
 		}
 		private static int GetSqlServerTimeout(DbConnection dbConnection)
 		{
 			// -1 is returned when the value cannot be read; the failure is only traced.
-			int num = -1;
+			int timeout = -1;
 			DbDataReader dbDataReader = null;
 			try
 			{
@@ -339,7 +338,7 @@ namespace De.Lantavo.Persistence
 					dbDataReader = dbCommand2.ExecuteReader();
 				}
 				dbDataReader.Read();
-				num = (int)dbDataReader["run_value"];
+				timeout = (int)dbDataReader["run_value"];
 			}
 			catch (Exception ex)
 			{
@@ -352,7 +351,7 @@ namespace De.Lantavo.Persistence
 					dbDataReader.Close();
 				}
 			}
-			return num;
+			return timeout;
 		}
 		private static void HandleProcessDataReceived(bool isError, DataReceivedEventArgs e)
 		{
