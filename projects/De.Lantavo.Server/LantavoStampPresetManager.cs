@@ -150,7 +150,7 @@ namespace De.Lantavo.Server
             stampPreset.Setting.ScalePositionWithImage = false;
             // Null text becomes an empty string, so the setting is never null.
             stampPreset.Setting.TextContent = textContent ?? String.Empty;
-            stampPreset.Setting.TextFontColor = new LantavoColorQuad(0, 0, 0, 255);
+            stampPreset.Setting.TextFontColor = new LantavoColorQuad(INITIAL_COLOR_VALUE, INITIAL_COLOR_VALUE, INITIAL_COLOR_VALUE, FIXED_ALPHA_VALUE);
             stampPreset.Setting.TextFontFamily = String.Empty;
             stampPreset.Setting.TextFontHeight = 20.0;
             stampPreset.Setting.TextFontIsBold = false;
