@@ -523,7 +523,7 @@ namespace De.Lantavo.Server.Logic {
 		/// InvalidOperationException leaves the others in place.
 		/// </summary>
 		private bool CreateDefaultTemplates() {
-            bool b = false;
+            bool buildPassRan = false;
 
             _defaultTemplatesLock.EnterWriteLock();
 			try {
@@ -624,7 +624,7 @@ namespace De.Lantavo.Server.Logic {
                         LantavoTracer.TraceError("Default renaming file template could not be created. Error: {0}", ex.Message);
                     }
 
-                    b = true;
+                    buildPassRan = true;
                 }
             }
             finally { _defaultTemplatesLock.ExitWriteLock(); }
@@ -633,7 +633,7 @@ namespace De.Lantavo.Server.Logic {
             // allow recursion.
             UpdateMediaFormatForDefaultTemplates();
 
-            return b;
+            return buildPassRan;
         }
 
         /// <summary>
@@ -765,19 +765,19 @@ namespace De.Lantavo.Server.Logic {
             jobItem.JobType = (forCalibration ? LantavoJobTypes.JobCalibrationSheet : LantavoJobTypes.JobInfoSheet) | LantavoJobTypes.Template;
             jobItem.JobPages.First().IsInkedArea = forCalibration;
 
-            var b = GetPlacementSettingBorderForInfoOrCalibrationSheet();
+            var paperBorder = GetPlacementSettingBorderForInfoOrCalibrationSheet();
             // The largest paper margin of the host printer is used as a uniform border. For
             // example, margins of 5, 17, 5 and 5 mm give 17 mm on all four sides. Without a
             // printer, the default border is used.
-            var val = Math.Max(Math.Max(b.Top, b.Bottom), Math.Max(b.Left, b.Right));
+            var largestMargin = Math.Max(Math.Max(paperBorder.Top, paperBorder.Bottom), Math.Max(paperBorder.Left, paperBorder.Right));
 
             var jobArea = jobItem.AllJobAreas().First();
             jobArea.PlacementSetting.PlacementMode = LantavoPlacementMode.AlignImageCenterToMedia;
 
-            jobArea.PlacementSetting.Border.Top = val;
-            jobArea.PlacementSetting.Border.Bottom = val;
-            jobArea.PlacementSetting.Border.Left = val;
-            jobArea.PlacementSetting.Border.Right = val;
+            jobArea.PlacementSetting.Border.Top = largestMargin;
+            jobArea.PlacementSetting.Border.Bottom = largestMargin;
+            jobArea.PlacementSetting.Border.Left = largestMargin;
+            jobArea.PlacementSetting.Border.Right = largestMargin;
 
             return jobItem;
         }
@@ -946,22 +946,22 @@ namespace De.Lantavo.Server.Logic {
         /// </summary>
         private void Preset_PropertyChanged(object sender, PropertyChangedEventArgs e) {
             try {
-                bool b = false;
+                bool invalidateDefaults = false;
 
                 // Visibility, activity and privacy changes matter only when the preset stops being
                 // publicly visible and active. Any reordering always invalidates, because the
                 // defaults pick the first matching preset.
                 if (e.PropertyName == "IsActive" || e.PropertyName == "IsVisible" || e.PropertyName == "IsPrivate") {
-                    b = !(sender as ILantavoListEntry).IsPublicVisibleActive();
+                    invalidateDefaults = !(sender as ILantavoListEntry).IsPublicVisibleActive();
                 }
                 else if (e.PropertyName == "Order") {
-                    b = true;
+                    invalidateDefaults = true;
                 }
 
                 // Clearing the list, rather than patching it, forces CreateDefaultTemplates to
                 // rebuild all defaults on the next lookup, since it only builds while the list is
                 // empty.
-                if (b) {
+                if (invalidateDefaults) {
                     _defaultTemplatesLock.EnterWriteLock();
                     try { _defaultTemplates.Clear(); _defaultTemplatesCreated = false; }
                     finally { _defaultTemplatesLock.ExitWriteLock(); }
