@@ -611,7 +611,7 @@ namespace De.Lantavo.Server.Logic
             else
             {
                 // The Id is kept so the traces can show whether storing assigned a different Id.
-                var id1 = jobItem.Id;
+                var idBeforeStoring = jobItem.Id;
 
                 foreach (var jobArea in jobItem.AllJobAreas())
                 {
@@ -633,7 +633,7 @@ namespace De.Lantavo.Server.Logic
                 // The first store happens before panels and objects are consolidated, while the
                 // job is still in the opened state.
                 StoreJobItemViaCache(jobItem, false);
-                LantavoTracer.TraceInfo("1st StoreJobItemViaCache done. ID={0}" + (jobItem.Id == id1 ? "" : " (Id before storing: {1})"), jobItem.Id, id1);
+                LantavoTracer.TraceInfo("1st StoreJobItemViaCache done. ID={0}" + (jobItem.Id == idBeforeStoring ? "" : " (Id before storing: {1})"), jobItem.Id, idBeforeStoring);
 
                 jobItem.ConsolidateJobPanels(LantavoDb.Providers?.TargetProvider);
                 jobItem.ConsolidateJobObjects();
@@ -677,7 +677,7 @@ namespace De.Lantavo.Server.Logic
                 // The second store saves the consolidated structure together with the final
                 // statuses.
                 StoreJobItemViaCache(jobItem, true);
-                LantavoTracer.TraceInfo("2nd StoreJobItemViaCache done. ID={0}" + (jobItem.Id == id1 ? "" : " (Id before storing: {1})"), jobItem.Id, id1);
+                LantavoTracer.TraceInfo("2nd StoreJobItemViaCache done. ID={0}" + (jobItem.Id == idBeforeStoring ? "" : " (Id before storing: {1})"), jobItem.Id, idBeforeStoring);
             }
 
             // Removal uses the Id after storing, which can differ from the Id the job was opened
