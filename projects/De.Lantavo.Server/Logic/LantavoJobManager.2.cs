@@ -375,8 +375,7 @@ namespace De.Lantavo.Server.Logic
 
             lock (_syncDatabaseAccess)
             {
-                var jobItem = LantavoDb.RetrieveJobItemById(jobId);
-                return jobItem;
+                return LantavoDb.RetrieveJobItemById(jobId);
             }
         }
 
