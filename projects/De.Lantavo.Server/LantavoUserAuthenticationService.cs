@@ -51,9 +51,7 @@ namespace De.Lantavo.Server
 
             // Lookup and credential check are left wholly to the accounting manager; a null result
             // means the user was not authenticated.
-            LantavoUser user = _userAccountingManager.GetAuthenticatedUser(credentials);
-
-            return user;
+            return _userAccountingManager.GetAuthenticatedUser(credentials);
         }
 
         #endregion // Authenticate
@@ -93,12 +91,10 @@ namespace De.Lantavo.Server
                 throw new ArgumentNullException("entity");
             }
 
-            bool result = entity.ServerAuthenticationSalt != null &&
+            return entity.ServerAuthenticationSalt != null &&
                           entity.ServerAuthenticationSecret != null &&
                           entity.ClientAuthenticationSalt != null &&
                           entity.ClientAuthenticationSecret != null;
-
-            return result;
         }
 
         #endregion // CheckCredentials
