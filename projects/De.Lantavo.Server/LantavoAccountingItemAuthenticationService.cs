@@ -152,12 +152,10 @@ namespace De.Lantavo.Server
             }
 
             // Presence check only; the stored secrets are not compared with any password.
-            bool result = entity.ServerAuthenticationSalt != null &&
+            return entity.ServerAuthenticationSalt != null &&
                           entity.ServerAuthenticationSecret != null &&
                           entity.ClientAuthenticationSalt != null &&
                           entity.ClientAuthenticationSecret != null;
-
-            return result;
         }
 
         #endregion // CheckCredentials
