@@ -242,8 +242,7 @@ namespace De.Lantavo.Server.Logic
             {
                 LantavoTracer.TraceError("Client ID {0} could not be resolved to existing operation context.", clientId);
             }
-            var callBack = sessionInfo.ClientOperationContext.GetCallbackChannel<ILantavoServiceCallback>();
-            return callBack;
+            return sessionInfo.ClientOperationContext.GetCallbackChannel<ILantavoServiceCallback>();
         }
 
         /// <summary>
