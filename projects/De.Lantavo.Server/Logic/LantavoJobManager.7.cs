@@ -63,7 +63,7 @@ namespace De.Lantavo.Server.Logic
         /// </summary>
         bool IsJobForPrinter(LantavoJobItemSubset jobItemSubset, long printerId)
         {
-            var jobForPrinter = printerId == -2 ?
+            return printerId == -2 ?
                 IsScanJob(jobItemSubset)
                 :
                 !this.PendingJobsQueueStatus.HasFlag(LantavoPendingJobsQueueStatus._Stopped)
@@ -71,8 +71,6 @@ namespace De.Lantavo.Server.Logic
                     && jobItemSubset.GetWaitingReasons() == LantavoWaitingReasons.None
                     && ClusterJobTargeting_IsJobForPrinter(jobItemSubset, printerId)
             ;
-
-            return jobForPrinter;
         }
 
         static bool IsScanJob(LantavoJobItemSubset jobItemSubset)
