@@ -167,12 +167,10 @@ namespace De.Lantavo.Server
             enrollment.InstallResponse(InstallResponseRestrictionFlags.AllowUntrustedCertificate, endCert, EncodingType.XCN_CRYPT_STRING_BASE64, string.Empty);
 
             // Convert certificate
-            var certStr = Convert.FromBase64String(enrollment.CreatePFX(String.Empty, PFXExportOptions.PFXExportChainWithRoot, EncodingType.XCN_CRYPT_STRING_BASE64));
+            var pfxBytes = Convert.FromBase64String(enrollment.CreatePFX(String.Empty, PFXExportOptions.PFXExportChainWithRoot, EncodingType.XCN_CRYPT_STRING_BASE64));
             // MachineKeySet keeps the private key in the machine store, to match the
             // machine-context key created above.
-            var certPEM2 = new X509Certificate2(certStr, String.Empty, X509KeyStorageFlags.MachineKeySet | X509KeyStorageFlags.Exportable);
-
-            return certPEM2;
+            return new X509Certificate2(pfxBytes, String.Empty, X509KeyStorageFlags.MachineKeySet | X509KeyStorageFlags.Exportable);
         }
 
         private void SignTheClickOnceManifest(X509Certificate2 cert)
