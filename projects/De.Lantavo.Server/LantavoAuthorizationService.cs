@@ -44,7 +44,7 @@ namespace De.Lantavo.Server
             LantavoTracer.TraceDebug(
                 "Checking {0} features of user {1} with {2} processors", 
                 features.Count,
-                ((LantavoPasswordAccountingBase)user).DisplayName,
+                user.DisplayName,
                 _postProcessors.Length);
 
             return AuthorizeFeaturesFor(features, _postProcessors);
