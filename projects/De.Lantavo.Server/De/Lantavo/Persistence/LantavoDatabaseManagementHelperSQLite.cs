@@ -52,7 +52,7 @@ namespace De.Lantavo.Persistence
                 command.CommandText = "SELECT COUNT(*) FROM sqlite_master WHERE [type]='table' AND [name]=@tableName";
                 var parameter = command.CreateParameter();
                 parameter.ParameterName = "@tableName";
-                parameter.Value = (object)tableName ?? string.Empty;
+                parameter.Value = tableName ?? string.Empty;
                 command.Parameters.Add(parameter);
                 // The count comes back as a long from SQLite; Convert keeps this working if the
                 // boxed type differs.
