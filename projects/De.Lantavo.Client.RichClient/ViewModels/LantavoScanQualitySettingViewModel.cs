@@ -162,8 +162,7 @@ namespace De.Lantavo.Client.RichClient.ViewModels
                     var title = LantavoLocalization.CurrentCulture.Culture.GetLocalizedStringForKey("_EditorString_CantApplyAllScanQualityPresetTitle");
                     // Any answer but Yes, including closing the box, counts as No because of the
                     // default result.
-                    var result = MessageBox.Show(LantavoLocalization.CurrentCulture.Culture.GetLocalizedStringForKey("_EditorString_CantApplyAllScanQualityPresetNotification"), title, MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.No, MessageBoxOptions.DefaultDesktopOnly) == MessageBoxResult.Yes;
-                    applyToAll = result;
+                    applyToAll = MessageBox.Show(LantavoLocalization.CurrentCulture.Culture.GetLocalizedStringForKey("_EditorString_CantApplyAllScanQualityPresetNotification"), title, MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.No, MessageBoxOptions.DefaultDesktopOnly) == MessageBoxResult.Yes;
                 }
 
                 if (applyToAll)
@@ -314,7 +313,7 @@ namespace De.Lantavo.Client.RichClient.ViewModels
             // exchange only claims it when idle, so a copy from the view model that is still
             // running makes this copy skip, which stops the filter view model's change from
             // echoing back into it.
-            var next = Interlocked.CompareExchange(ref interlocked, INTERLOCKED_TO_VIEWMODEL, INTERLOCKED_IDLE);
+            var previousState = Interlocked.CompareExchange(ref interlocked, INTERLOCKED_TO_VIEWMODEL, INTERLOCKED_IDLE);
             // Entered when this call claimed the flag or an outer copy in the same direction
             // already holds it. A nested call in the same direction still runs but leaves the
             // reset to the outer call.
@@ -328,7 +327,7 @@ namespace De.Lantavo.Client.RichClient.ViewModels
                 {
                     // Only the call that moved the flag away from idle puts it back, so an outer
                     // copy keeps the flag until it ends.
-                    if (next == INTERLOCKED_IDLE)
+                    if (previousState == INTERLOCKED_IDLE)
                     {
                         Interlocked.Exchange(ref interlocked, INTERLOCKED_IDLE);
                     }
@@ -344,7 +343,7 @@ namespace De.Lantavo.Client.RichClient.ViewModels
 
             // The flag used here is always the black one, whatever is passed in, so it shares the
             // guard with the black filter chain copy made just before it in the black handler.
-            var next = Interlocked.CompareExchange(ref this._interlockedBlack, INTERLOCKED_FROM_VIEWMODEL, INTERLOCKED_IDLE);
+            var previousState = Interlocked.CompareExchange(ref this._interlockedBlack, INTERLOCKED_FROM_VIEWMODEL, INTERLOCKED_IDLE);
             if (this._interlockedBlack == INTERLOCKED_FROM_VIEWMODEL)
             {
                 try
@@ -353,7 +352,7 @@ namespace De.Lantavo.Client.RichClient.ViewModels
                 }
                 finally
                 {
-                    if (next == INTERLOCKED_IDLE)
+                    if (previousState == INTERLOCKED_IDLE)
                     {
                         Interlocked.Exchange(ref this._interlockedBlack, INTERLOCKED_IDLE);
                     }
@@ -372,7 +371,7 @@ namespace De.Lantavo.Client.RichClient.ViewModels
             // Same direction guard as the single setting overload. The flag stays at "to view
             // model" while the filter view model raises PropertyChanged, so its handlers see the
             // flag held the other way and write nothing back into the scan setting.
-            var next = Interlocked.CompareExchange(ref interlocked, INTERLOCKED_TO_VIEWMODEL, INTERLOCKED_IDLE);
+            var previousState = Interlocked.CompareExchange(ref interlocked, INTERLOCKED_TO_VIEWMODEL, INTERLOCKED_IDLE);
             if (interlocked == INTERLOCKED_TO_VIEWMODEL)
             {
                 try
@@ -381,7 +380,7 @@ namespace De.Lantavo.Client.RichClient.ViewModels
                 }
                 finally
                 {
-                    if (next == INTERLOCKED_IDLE)
+                    if (previousState == INTERLOCKED_IDLE)
                     {
                         Interlocked.Exchange(ref interlocked, INTERLOCKED_IDLE);
                     }
@@ -394,7 +393,7 @@ namespace De.Lantavo.Client.RichClient.ViewModels
             // Claims the flag in the other direction. While it is held, the ScanSettingChanged
             // raised by setFilterChain finds the flag at "from view model" and does not copy the
             // new chain back into the view model that produced it.
-            var next = Interlocked.CompareExchange(ref interlocked, INTERLOCKED_FROM_VIEWMODEL, INTERLOCKED_IDLE);
+            var previousState = Interlocked.CompareExchange(ref interlocked, INTERLOCKED_FROM_VIEWMODEL, INTERLOCKED_IDLE);
             if (interlocked == INTERLOCKED_FROM_VIEWMODEL)
             {
                 try
@@ -408,7 +407,7 @@ namespace De.Lantavo.Client.RichClient.ViewModels
                 }
                 finally
                 {
-                    if (next == INTERLOCKED_IDLE)
+                    if (previousState == INTERLOCKED_IDLE)
                     {
                         Interlocked.Exchange(ref interlocked, INTERLOCKED_IDLE);
                     }
@@ -506,15 +505,15 @@ namespace De.Lantavo.Client.RichClient.ViewModels
                         break;
 
                     case nameof(ScanSetting.FilterChainColor):
-                        CopyDataFromSettingToViewModel(ref _interlockedColor, base.ScanSetting?.FilterChainColor, ((LantavoFilterRgbPresetAdministrationViewModel)FilterRgbPresetAdministrationViewModel).CopyDataFromItemToViewModel);
+                        CopyDataFromSettingToViewModel(ref _interlockedColor, base.ScanSetting?.FilterChainColor, FilterRgbPresetAdministrationViewModel.CopyDataFromItemToViewModel);
                         AdjustScanQualityPresetIsChecked();
                         break;
 
                     case nameof(ScanSetting.FilterChainMono):
                         // The mono chain feeds both the grey and the black view model, each under
                         // its own flag.
-                        CopyDataFromSettingToViewModel(ref _interlockedGray, base.ScanSetting?.FilterChainMono, ((LantavoFilterGrayPresetAdministrationViewModel)FilterGrayPresetAdministrationViewModel).CopyDataFromItemToViewModel);
-                        CopyDataFromSettingToViewModel(ref _interlockedBlack, base.ScanSetting?.FilterChainMono, ((LantavoFilterBlackPresetAdministrationViewModel)FilterBlackPresetAdministrationViewModel).CopyDataFromItemToViewModel);
+                        CopyDataFromSettingToViewModel(ref _interlockedGray, base.ScanSetting?.FilterChainMono, FilterGrayPresetAdministrationViewModel.CopyDataFromItemToViewModel);
+                        CopyDataFromSettingToViewModel(ref _interlockedBlack, base.ScanSetting?.FilterChainMono, FilterBlackPresetAdministrationViewModel.CopyDataFromItemToViewModel);
                         AdjustScanQualityPresetIsChecked();
                         break;
 
@@ -528,9 +527,9 @@ namespace De.Lantavo.Client.RichClient.ViewModels
                     // refiltered.
                     case "":
                     case null:
-                        CopyDataFromSettingToViewModel(ref _interlockedColor, base.ScanSetting?.FilterChainColor, ((LantavoFilterRgbPresetAdministrationViewModel)FilterRgbPresetAdministrationViewModel).CopyDataFromItemToViewModel);
-                        CopyDataFromSettingToViewModel(ref _interlockedGray, base.ScanSetting?.FilterChainMono, ((LantavoFilterGrayPresetAdministrationViewModel)FilterGrayPresetAdministrationViewModel).CopyDataFromItemToViewModel);
-                        CopyDataFromSettingToViewModel(ref _interlockedBlack, base.ScanSetting?.FilterChainMono, ((LantavoFilterBlackPresetAdministrationViewModel)FilterBlackPresetAdministrationViewModel).CopyDataFromItemToViewModel);
+                        CopyDataFromSettingToViewModel(ref _interlockedColor, base.ScanSetting?.FilterChainColor, FilterRgbPresetAdministrationViewModel.CopyDataFromItemToViewModel);
+                        CopyDataFromSettingToViewModel(ref _interlockedGray, base.ScanSetting?.FilterChainMono, FilterGrayPresetAdministrationViewModel.CopyDataFromItemToViewModel);
+                        CopyDataFromSettingToViewModel(ref _interlockedBlack, base.ScanSetting?.FilterChainMono, FilterBlackPresetAdministrationViewModel.CopyDataFromItemToViewModel);
                         // The monochrome scanner setting uses the black flag just like the mono
                         // chain before it, so both copies run under the same guard.
                         CopyDataFromSettingToViewModel(ref _interlockedBlack, base.ScanSetting?.ScannerSettingMonochrome);
