@@ -148,14 +148,14 @@ namespace De.Lantavo.Client.Common.Controllers {
 			// Perform collection updates on MainWindow thread
 			var result = await LantavoDispatcherHelper.RunNormalPriorityAsync(
 				() => {
-					var result2 = new LantavoListEntryControllerDispatcherHelperResult();
+					var dispatcherResult = new LantavoListEntryControllerDispatcherHelperResult();
 					#region AllListEntriesUpdatedSuccessfully
 
-					var update = retrievedListEntries.Where(x => x != null).ToList();
+					var nonNullEntries = retrievedListEntries.Where(x => x != null).ToList();
 					// Entries are matched by Id, and matching ones take over the content of the
 					// retrieved copy, so references held by bindings keep pointing at the same
 					// objects.
-					result2.AllListEntriesUpdated = _allListEntries.UpdateFrom(update, LantavoListEntry.IdComparer , (entry, other) => entry.CopyContentFrom(other));
+					dispatcherResult.AllListEntriesUpdated = _allListEntries.UpdateFrom(nonNullEntries, LantavoListEntry.IdComparer , (entry, other) => entry.CopyContentFrom(other));
 					_allListEntries.ReorderCollection(LantavoListEntry.SortComparer);
 					#endregion
 
@@ -164,19 +164,19 @@ namespace De.Lantavo.Client.Common.Controllers {
 					// Visible is derived from the all list after it is updated, and active from
 					// visible, so this order must stay; an active entry that is hidden or excluded
 					// is never active.
-					var update2 = _allListEntries.Where(x => x.IsVisible && !_excludeFromVisibleListEntries(x)).ToList();
-					result2.VisibleListEntriesUpdated = _visibleListEntries.UpdateCollectionFrom(update2, LantavoListEntry.IdComparer);
+					var visibleEntries = _allListEntries.Where(x => x.IsVisible && !_excludeFromVisibleListEntries(x)).ToList();
+					dispatcherResult.VisibleListEntriesUpdated = _visibleListEntries.UpdateCollectionFrom(visibleEntries, LantavoListEntry.IdComparer);
 					_visibleListEntries.ReorderCollection(LantavoListEntry.SortComparer);
 					#endregion
 
 					#region ActiveListEntriesUpdated
 
-					var update3 = _visibleListEntries.Where(x => x.IsActive).ToList();
-					result2.ActiveListEntriesUpdated = _activeListEntries.UpdateCollectionFrom(update3, LantavoListEntry.IdComparer);
+					var activeEntries = _visibleListEntries.Where(x => x.IsActive).ToList();
+					dispatcherResult.ActiveListEntriesUpdated = _activeListEntries.UpdateCollectionFrom(activeEntries, LantavoListEntry.IdComparer);
 					_activeListEntries.ReorderCollection(LantavoListEntry.SortComparer);
 					#endregion
 
-					return result2;
+					return dispatcherResult;
 				});
 
 			// XML files are written only from data that really came from the service, never from
@@ -201,7 +201,7 @@ namespace De.Lantavo.Client.Common.Controllers {
 		private void WriteListEntriesIfRequired(IEnumerable<T> entries) {
 			// Files are written only for the Diginav client type and only when the server is not
 			// offline.
-			if (((LantavoClientTypes) ConnectionController.ClientType).HasFlag(LantavoClientTypes.Diginav) && !CommunicationContext.ServerType.IsOffline()) {
+			if (ConnectionController.ClientType.HasFlag(LantavoClientTypes.Diginav) && !CommunicationContext.ServerType.IsOffline()) {
 				// The switch keys on the type name; the helper types map to their plain model
 				// types before writing.
 				switch (typeof(T).Name) {
