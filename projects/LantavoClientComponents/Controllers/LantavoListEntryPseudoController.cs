@@ -88,14 +88,14 @@ namespace De.Lantavo.Client.Common.Controllers
 				// The three collections are rebuilt in order on the dispatcher: visible is derived
 				// from the updated all-list and active from the updated visible-list, so an active
 				// entry is always also visible and not excluded.
-				var source1 = retrievedListEntries.Where(x => x != null).ToList();
+				var nonNullEntries = retrievedListEntries.Where(x => x != null).ToList();
 				// Entries matched by id are updated in place through CopyContentFrom, so
 				// references held by callers stay valid; null entries are dropped first.
-				result.AllListEntriesUpdated = _allListEntries.UpdateFrom(source1, LantavoListEntry.IdComparer, (entry, other) => entry.CopyContentFrom(other));
-				var source2 = _allListEntries.Where(x => x.IsVisible && !_excludeFromVisibleListEntries(x)).ToList();
-				result.VisibleListEntriesUpdated = _visibleListEntries.UpdateCollectionFrom(source2, LantavoListEntry.IdComparer);
-				var source3 = _visibleListEntries.Where(x => x.IsActive).ToList();
-				result.ActiveListEntriesUpdated = _activeListEntries.UpdateCollectionFrom(source3, LantavoListEntry.IdComparer);
+				result.AllListEntriesUpdated = _allListEntries.UpdateFrom(nonNullEntries, LantavoListEntry.IdComparer, (entry, other) => entry.CopyContentFrom(other));
+				var visibleEntries = _allListEntries.Where(x => x.IsVisible && !_excludeFromVisibleListEntries(x)).ToList();
+				result.VisibleListEntriesUpdated = _visibleListEntries.UpdateCollectionFrom(visibleEntries, LantavoListEntry.IdComparer);
+				var activeEntries = _visibleListEntries.Where(x => x.IsActive).ToList();
+				result.ActiveListEntriesUpdated = _activeListEntries.UpdateCollectionFrom(activeEntries, LantavoListEntry.IdComparer);
 				return result;
 			});
 			// Events fire after the dispatcher work completes and only for collections that
