@@ -372,9 +372,6 @@ namespace De.Lantavo.Client.Common.Controllers
                 // setting; a secure printing mode the provider allows; and not oversized.
                 if (JobItem != null)
                 {
-                    // The casts assume every job item derives from LantavoUnitaryJobPropertiesBase;
-                    // any other item type makes the cast throw, and the event handlers then only
-                    // trace the error.
                     IsSubmittable =
                          (
                             JobItem.PreparationStatus == LantavoPreparationStatuses.AllReady
@@ -382,12 +379,12 @@ namespace De.Lantavo.Client.Common.Controllers
                             (
                                 JobItem.JobType.HasAny(LantavoJobTypes.Scan)
                                 ||
-                                ((LantavoUnitaryJobPropertiesBase)JobItem).UnitaryActive != LantavoProcessStatus.Busy
+                                JobItem.UnitaryActive != LantavoProcessStatus.Busy
                             )
                         )
                         && JobItem.JobFiles.Any() && JobItem.AccountingSetting != null && JobItem.AccountingSetting.Valid
                         && _securePrintingValidationProvider.AllowedSecurePrintingModes.Contains(JobItem.SecurePrintingMode)
-                        && ((LantavoUnitaryJobPropertiesBase)JobItem).UnitaryIsOversized == false;
+                        && JobItem.UnitaryIsOversized == false;
                 }
                 else
                 {
