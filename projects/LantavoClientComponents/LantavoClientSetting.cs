@@ -860,7 +860,7 @@ namespace De.Lantavo.Client.Common
                 return;
             }
 
-            var printerDescription = ((LantavoPrinterInfo)hostPrinter).PrinterDescription;
+            var printerDescription = hostPrinter.PrinterDescription;
             var demoDisplayName = LantavoClientConnectionSetting.GetDemoDisplayName(printerDescription == null ? null : printerDescription.DisplayName);
             // The demo connection is created offline and local and is activated before the
             // scan-only setting is removed. Removing scan-only therefore never has to pick a
