@@ -162,11 +162,7 @@ namespace De.Lantavo.Client.Common.Controllers
         {
             // While logged off, the service is not asked and the key is cleared, so a stale key
             // from an earlier session is not reused.
-            var tempValue = ConnectionController.IsLoggedOn ? await GetPublicServerMasterKeyAsync() : null;
-            
-            tempValue = tempValue ?? (String)null;
-            
-            PublicServerMasterKey = tempValue;
+            PublicServerMasterKey = ConnectionController.IsLoggedOn ? await GetPublicServerMasterKeyAsync() : null;
         }
 
         /// <summary>
