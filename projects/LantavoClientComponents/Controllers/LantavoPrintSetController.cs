@@ -94,8 +94,7 @@ namespace De.Lantavo.Client.Common.Controllers
             {
                 LantavoTracer.TraceException(exp);
 
-                bool? accepted = null;
-                return accepted;
+                return null;
             }
         }
 
@@ -126,8 +125,7 @@ namespace De.Lantavo.Client.Common.Controllers
             {
                 LantavoTracer.TraceException(exp);
 
-                bool? accepted = null;
-                return accepted;
+                return null;
             }
         }
 
