@@ -57,9 +57,7 @@ namespace De.Lantavo.Client.RichClient
 
         private bool RequestImageDownload(Guid? customId, LantavoImageEntry imageEntry)
         {
-            var result = false;
-            result = CommunicationContext.Execute(service => service.ServiceRequestStampImageDownload(customId, imageEntry), "service.ServiceRequestStampImageDownload(customId, imageEntry)", "RequestImageDownload");
-            return result;
+            return CommunicationContext.Execute(service => service.ServiceRequestStampImageDownload(customId, imageEntry), "service.ServiceRequestStampImageDownload(customId, imageEntry)", "RequestImageDownload");
         }
 
         public override Tuple<string, bool> GetDownloadPath(Guid interactionId, Guid? customId, LantavoInteractionCategory interactionCategory,  ILantavoFileInfoBasic fileInfoBasic)
