@@ -2023,8 +2023,7 @@ namespace De.Lantavo.Client.RichClient.ViewModels
                         break;
 
                     case LantavoSelectionMode.All:
-                        ILantavoJobCreationListItem[] allSelectedItems = JobPages.ToArray();
-                        newSelectedItems = allSelectedItems;
+                        newSelectedItems = JobPages.ToArray();
                         break;
 
                     case LantavoSelectionMode.Invert:
