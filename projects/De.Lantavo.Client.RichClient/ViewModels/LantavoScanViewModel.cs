@@ -196,12 +196,12 @@ namespace De.Lantavo.Client.RichClient.ViewModels
 
         protected override void ExpandScanFilenames()
         {
-            string text = ExpandToFullFilename(base.WorkingFileTemplate.ScanSetting, NamingSchemaCounter);
+            string expandedFilename = ExpandToFullFilename(base.WorkingFileTemplate.ScanSetting, NamingSchemaCounter);
             foreach (LantavoJobFile jobFile in base.CurrentJobItem.JobFiles)
             {
                 // The expanded name is stored without its extension, while the raw template name
                 // is kept separately in FileNameForTemplate.
-                jobFile.ScanSetting.FileName = Path.GetFileNameWithoutExtension(text);
+                jobFile.ScanSetting.FileName = Path.GetFileNameWithoutExtension(expandedFilename);
                 jobFile.ScanSetting.FileNameForTemplate = base.WorkingFileTemplate.ScanSetting.FileName;
                 jobFile.ScanSetting.FileDestinationFolder = base.WorkingFileTemplate.ScanSetting.FileDestinationFolder;
             }
@@ -217,15 +217,15 @@ namespace De.Lantavo.Client.RichClient.ViewModels
 
         protected override void CalculateScanButtonEnabled()
         {
-            bool flag = !ScanInProgress && !WaitingForSubmissionToComplete && ScannerReadyToScan && !WaitingForScanResult && ScanProcessFinished
+            bool isEnabled = !ScanInProgress && !WaitingForSubmissionToComplete && ScannerReadyToScan && !WaitingForScanResult && ScanProcessFinished
                 && base.CurrentJobItem != null
                 && !string.IsNullOrWhiteSpace(base.WorkingFileTemplate?.ScanSetting?.FileName)
                 && !string.IsNullOrWhiteSpace(base.WorkingFileTemplate?.ScanSetting?.FileDestinationFolder);
             // With a preview before submit on a single-page job, scanning is allowed only while
             // the job has no files yet, which means one page per job.
-            if (flag && PreviewScanBeforeSubmit && !JobIsMultiplePaged())
+            if (isEnabled && PreviewScanBeforeSubmit && !JobIsMultiplePaged())
             {
-                flag = base.CurrentJobItem != null && !base.CurrentJobItem.JobFiles.Any();
+                isEnabled = base.CurrentJobItem != null && !base.CurrentJobItem.JobFiles.Any();
             }
 
             if (base.WorkingFileTemplate != null)
@@ -233,16 +233,16 @@ namespace De.Lantavo.Client.RichClient.ViewModels
                 // A fixed dimension must be positive, while an automatic one is not checked.
                 if (!base.WorkingFileTemplate.ScanSetting.AutomaticHeight)
                 {
-                    flag = flag && base.WorkingFileTemplate.ScanSetting.ScanSize.Height > 0.0;
+                    isEnabled = isEnabled && base.WorkingFileTemplate.ScanSetting.ScanSize.Height > 0.0;
                 }
 
                 if (!base.WorkingFileTemplate.ScanSetting.AutomaticWidth)
                 {
-                    flag = flag && base.WorkingFileTemplate.ScanSetting.ScanSize.Width > 0.0;
+                    isEnabled = isEnabled && base.WorkingFileTemplate.ScanSetting.ScanSize.Width > 0.0;
                 }
             }
 
-            ScanButtonEnabled = flag;
+            ScanButtonEnabled = isEnabled;
             // Cancel is tied only to a scan in progress, whatever the scan button's state.
             CancelButtonEnabled = ScanInProgress;
         }
@@ -286,26 +286,26 @@ namespace De.Lantavo.Client.RichClient.ViewModels
             {
                 // Only the first job file's name is checked. ExpandScanFilenames gives every file
                 // in the job the same name and folder.
-                string text = base.CurrentJobItem.JobFiles.First().ScanSetting.FullFilename;
-                bool flag = false;
+                string fullFilename = base.CurrentJobItem.JobFiles.First().ScanSetting.FullFilename;
+                bool fileExists = false;
                 try
                 {
                     // File.Exists returns false for most bad paths instead of throwing. Any
                     // exception here is treated as an invalid file name and blocks the scan.
-                    flag = File.Exists(text);
+                    fileExists = File.Exists(fullFilename);
                 }
                 catch (Exception)
                 {
-                    MessageBox.Show(string.Format(LantavoLocalization.CurrentCulture.Culture, LantavoLocalization.CurrentCulture.Culture.GetLocalizedStringForKey("_DialogBox_InvalidFilename_Message"), Path.GetFileName(text)), LantavoLocalization.CurrentCulture.Culture.GetLocalizedStringForKey("_DialogBox_Error_Header"), MessageBoxButton.OK, MessageBoxImage.Hand);
+                    MessageBox.Show(string.Format(LantavoLocalization.CurrentCulture.Culture, LantavoLocalization.CurrentCulture.Culture.GetLocalizedStringForKey("_DialogBox_InvalidFilename_Message"), Path.GetFileName(fullFilename)), LantavoLocalization.CurrentCulture.Culture.GetLocalizedStringForKey("_DialogBox_Error_Header"), MessageBoxButton.OK, MessageBoxImage.Hand);
                     result = false;
                 }
 
-                // When the check above threw, flag stays false, so the result stays false and no
+                // When the check above threw, fileExists stays false, so the result stays false and no
                 // overwrite prompt follows.
-                if (flag)
+                if (fileExists)
                 {
                     // Only an explicit Yes allows the file to be overwritten.
-                    result = MessageBox.Show(string.Format(LantavoLocalization.CurrentCulture.Culture, LantavoLocalization.CurrentCulture.Culture.GetLocalizedStringForKey("_DialogBox_FileOverwrite_Message"), Path.GetFileName(text)) + "\n" + LantavoLocalization.CurrentCulture.Culture.GetLocalizedStringForKey("_DialogBox_ContinueQuestion_Message"), LantavoLocalization.CurrentCulture.Culture.GetLocalizedStringForKey("_DialogBox_Warning_Header"), MessageBoxButton.YesNo, MessageBoxImage.Exclamation) == MessageBoxResult.Yes;
+                    result = MessageBox.Show(string.Format(LantavoLocalization.CurrentCulture.Culture, LantavoLocalization.CurrentCulture.Culture.GetLocalizedStringForKey("_DialogBox_FileOverwrite_Message"), Path.GetFileName(fullFilename)) + "\n" + LantavoLocalization.CurrentCulture.Culture.GetLocalizedStringForKey("_DialogBox_ContinueQuestion_Message"), LantavoLocalization.CurrentCulture.Culture.GetLocalizedStringForKey("_DialogBox_Warning_Header"), MessageBoxButton.YesNo, MessageBoxImage.Exclamation) == MessageBoxResult.Yes;
                 }
             }
 
