@@ -413,7 +413,6 @@ namespace De.Lantavo.Client.Common.Controllers
       if (submissionMode == LantavoSubmissionMode.DroppingOnQueueAreaWithoutJobItem)
       {
         // Store should not be activated if secureFileShredding is switched on.
-        // TFS-7972
         if (_settingController.Setting.HistoryQueueSetting.SecureFileShredding)
         {
           LantavoTracer.TraceWarning("Trying to store job while secure file shredding is active");
