@@ -100,7 +100,7 @@ namespace De.Lantavo.Client.Common.Controllers
 				throw new ArgumentNullException("connectionController");
 			}
 
-			// QDS-7965: Register some events and kick off the remote process validation, when required.
+			// Register some events and kick off the remote process validation, when required.
 			ConnectionController.LogOnSuccessful += ConnectionController_LogOnSuccessful;
 			FinalizeConstructor();
 		}
@@ -154,7 +154,7 @@ namespace De.Lantavo.Client.Common.Controllers
 		/// </summary>
 		public void Stop()
 		{
-			// QDS-7965: Unregister the events registered in the constructor.
+			// Unregister the events registered in the constructor.
 			ConnectionController.LogOnSuccessful -= ConnectionController_LogOnSuccessful;
 		}
 
