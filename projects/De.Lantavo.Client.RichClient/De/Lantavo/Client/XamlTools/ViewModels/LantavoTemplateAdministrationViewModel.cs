@@ -258,7 +258,7 @@ namespace De.Lantavo.Client.XamlTools.ViewModels
 
         private void EraseSelectedItems()
         {
-            foreach (var selectedItem in SelectedItems.ToList()) //ToList: Erase might change selection ==> Avoid iterator invalidation resulting in a System.InvalidOperationException: 'Collection was modified after the enumerator was instantiated.' MUBAU-694
+            foreach (var selectedItem in SelectedItems.ToList()) //ToList: Erase might change selection ==> Avoid iterator invalidation resulting in a System.InvalidOperationException: 'Collection was modified after the enumerator was instantiated.'
                 DeleteTemplate(selectedItem);
         }
 
