@@ -224,7 +224,7 @@ namespace De.Lantavo.Client.Common
                     {
                         foreach (var entryItem in entry.Entries)
                         {
-                            // See: Defect 25259 / 27009 -> GroupId ( = Id of LantavoPageSizeGroup) and Id (of LantavoPageSizeGroupHelper) which is defined within the serialized file, pointed to invalid group.
+                            // GroupId (= Id of LantavoPageSizeGroup) and Id (of LantavoPageSizeGroupHelper) stored in the file can point to an invalid group.
                             // So groupId and Id of LantavoPageSizeGroupHelper were overriden to be 0.
                             LantavoPageSizeHelper helper = (LantavoPageSizeHelper)entryItem;
                             // Every imported page size is put into group 0, whatever group the
