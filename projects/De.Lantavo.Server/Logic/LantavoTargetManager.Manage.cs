@@ -653,15 +653,8 @@ namespace De.Lantavo.Server.Logic
                 }
                 finally
                 {
-                    try
-                    {
-                        // can linger around now after folder contents were moved elsewhere, needs to go
-                        Directory.Delete(unpackedFilesFolder, true);
-                    }
-                    catch (Exception)
-                    {
-                        LantavoTracer.TraceWarning("Could not delete printer package temp folder at {0}", unpackedFilesFolder);
-                    }
+                    // can linger around now after folder contents were moved elsewhere, needs to go
+                    DeleteUnpackedPackageFolder(unpackedFilesFolder);
                 }
             }
             else
@@ -670,26 +663,19 @@ namespace De.Lantavo.Server.Logic
                 DeleteUnpackedPackageFolder(unpackedFilesFolder);
             }
 
-            // Only the remote overload reports back. The local overload passes no interaction id,
-            // so no callback is made.
-            if (interactionId != null && clientId != Guid.Empty)
-            {
-                    /*
-                     * Execute returns a PrintServer-callback instance for the given client.
-                     * This instance's function then forwards the result to the given client.
-                     */
-                    _callbackManager.Execute(clientId,
-                        service => service.ServiceCallbackNotifyPackageInstallationStatus(
-                        interactionId.Value,
-                        new LantavoPackageInstallationStatus(success)));
-            }
-
+            NotifyPackageInstallationStatus(interactionId, clientId, success);
         }
 
         private void NotifyPackageInstallationStatus(Guid? interactionId, Guid clientId, bool success)
         {
+            // Only the remote overload reports back. The local overload passes no interaction id,
+            // so no callback is made.
             if (interactionId != null && clientId != Guid.Empty)
             {
+                /*
+                 * Execute returns a PrintServer-callback instance for the given client.
+                 * This instance's function then forwards the result to the given client.
+                 */
                 _callbackManager.Execute(clientId,
                     service => service.ServiceCallbackNotifyPackageInstallationStatus(
                     interactionId.Value,
