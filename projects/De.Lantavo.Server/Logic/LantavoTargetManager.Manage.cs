@@ -798,150 +798,150 @@ namespace De.Lantavo.Server.Logic
                         }
                     }
 
-                        // Update basePath, bidi path and resource path
-                        newBidiResourcePath.Clear();
-                        newBidiResourcePath.AddRange(newAvailablePrinters.Select(x => x.Template.BidiPath).Where(x => !String.IsNullOrEmpty(x)).Distinct());
-                        newBidiResourcePath.AddRange(newAvailablePrinters.Select(x => x.Template.ResourcePath).Where(x => !String.IsNullOrEmpty(x)).Distinct());
+                    // Update basePath, bidi path and resource path
+                    newBidiResourcePath.Clear();
+                    newBidiResourcePath.AddRange(newAvailablePrinters.Select(x => x.Template.BidiPath).Where(x => !String.IsNullOrEmpty(x)).Distinct());
+                    newBidiResourcePath.AddRange(newAvailablePrinters.Select(x => x.Template.ResourcePath).Where(x => !String.IsNullOrEmpty(x)).Distinct());
+                    {
+                        List<string> mediaTemplates = newAvailablePrinters.Select(x => x.Template.MediaTemplatesPath).Where(x => !String.IsNullOrEmpty(x)).Distinct().ToList();
+                        newBidiResourcePath.AddRange(mediaTemplates);
+
+                        try
                         {
-                            List<string> mediaTemplates = newAvailablePrinters.Select(x => x.Template.MediaTemplatesPath).Where(x => !String.IsNullOrEmpty(x)).Distinct().ToList();
-                            newBidiResourcePath.AddRange(mediaTemplates);
-
-                            try
+                            // Don't copy in the source folders, delete all files form destination folders.
+                            foreach (string mediaTemplatePath in mediaTemplates)
                             {
-                                // Don't copy in the source folders, delete all files form destination folders.
-                                foreach (string mediaTemplatePath in mediaTemplates)
+                                // Paths with an extension are treated as not being folders and
+                                // are skipped.
+                                if (string.IsNullOrEmpty(Path.GetExtension(mediaTemplatePath)))
                                 {
-                                    // Paths with an extension are treated as not being folders and
-                                    // are skipped.
-                                    if (string.IsNullOrEmpty(Path.GetExtension(mediaTemplatePath)))
+                                    string mediaTemplatePathInstalled = Path.Combine(destinationFolder, Path.GetFileName(mediaTemplatePath));
+                                    DirectoryInfo sourceInfo = new DirectoryInfo(mediaTemplatePathInstalled);
+                                    LantavoTracer.TraceInfo("Delete files in \"{0}\".", mediaTemplatePathInstalled);
+                                    // Installed template files are cleared first, so templates
+                                    // removed from the package do not remain.
+                                    foreach (FileInfo fileInfo in sourceInfo.GetFiles())
                                     {
-                                        string mediaTemplatePathInstalled = Path.Combine(destinationFolder, Path.GetFileName(mediaTemplatePath));
-                                        DirectoryInfo sourceInfo = new DirectoryInfo(mediaTemplatePathInstalled);
-                                        LantavoTracer.TraceInfo("Delete files in \"{0}\".", mediaTemplatePathInstalled);
-                                        // Installed template files are cleared first, so templates
-                                        // removed from the package do not remain.
-                                        foreach (FileInfo fileInfo in sourceInfo.GetFiles())
-                                        {
-                                            fileInfo.Delete();
-                                        }
-                                    }
-                                    else
-                                    {
-                                        LantavoTracer.TraceWarning("Unexpected folder \"{0}\"!", mediaTemplatePath);
+                                        fileInfo.Delete();
                                     }
                                 }
-                            }
-                            catch (Exception exc)
-                            {
-                                LantavoTracer.TraceError("Exception while clearing media-templates-folder: {0}", exc.MessageAndType());
-                            }
-
-                            // Copy all files of media templates/resource/bidi to destination folders.
-                            try
-                            {
-                                DirectoryInfo sourceInfo = null;
-                                string destinationFolderPath = null;
-                                foreach (string path in newBidiResourcePath)
+                                else
                                 {
-                                    if (string.IsNullOrEmpty(Path.GetExtension(path)))
-                                    {
-                                        destinationFolderPath = Path.Combine(destinationFolder, Path.GetFileName(path));
-                                        sourceInfo = new DirectoryInfo(path);
-                                        LantavoTracer.TraceInfo("Copy files from \"{0}\" to \"{1}\".", sourceInfo, destinationFolderPath);
-
-                                        LantavoNewTools.Copy(sourceInfo, destinationFolderPath, true, true);
-                                    }
-                                    else
-                                    {
-                                        LantavoTracer.TraceWarning("Unexpected folder \"{0}\"!", path);
-                                    }
+                                    LantavoTracer.TraceWarning("Unexpected folder \"{0}\"!", mediaTemplatePath);
                                 }
-
-                                LantavoHeader packageHeader = null, installedHeader = null;
-                                string toInstallPath = null;
-                                bool updatePrinterMetaData;
-
-                                foreach (string xmlFileSource in xmlFiles)
-                                {
-                                    updatePrinterMetaData = true;
-                                    packageHeader = LantavoXmlManager.GetXmlHeader(xmlFileSource);
-                                    toInstallPath = Path.Combine(destinationFolder, Path.GetFileName(xmlFileSource));
-                                    if (File.Exists(toInstallPath))
-                                    {
-                                        installedHeader = LantavoXmlManager.GetXmlHeader(toInstallPath);
-                                        if (packageHeader == null)
-                                        {
-                                            // This should never happen, as only files with read header from client are handled here.
-                                            LantavoTracer.TraceError("Could not read header from {0} to be installed", xmlFileSource);
-                                            updatePrinterMetaData = false;
-                                        }
-                                        else if (installedHeader == null)
-                                        {
-                                            LantavoTracer.TraceError("Could not read header from {0} already installed.", xmlFileSource);
-                                            updatePrinterMetaData = true;
-                                        }
-                                        else
-                                        {
-                                            // A definition is copied only when strictly newer than
-                                            // the installed file; an unreadable installed header
-                                            // always allows the overwrite.
-                                            updatePrinterMetaData = (new Version(packageHeader.XmlFile.Version)).CompareTo(new Version(installedHeader.XmlFile.Version)) > 0;
-                                            if (!updatePrinterMetaData)
-                                            {
-                                                LantavoTracer.TraceInfo("Skipping update of printer definition file {0}, local version {1} is newer or same as {2}",
-                                                    Path.GetFileName(xmlFileSource),
-                                                    installedHeader.XmlFile.Version,
-                                                    packageHeader.XmlFile.Version);
-                                            }
-                                        }
-
-                                    }
-                                    if (updatePrinterMetaData)
-                                    {
-                                        File.Copy(xmlFileSource, toInstallPath, true);
-                                        LantavoTracer.TraceInfo("Updated printer definition file {0}", Path.GetFileName(xmlFileSource));
-                                    }
-                                }
-                                // copy media when update is complete to avoid overwrite of xmlfiles
-                                foreach (string file in failedMediaPackage)
-                                {
-                                    try
-                                    {
-                                        // File.Copy without overwrite fails on an existing file;
-                                        // that is traced and the remaining files continue.
-                                        File.Copy(file, Path.Combine(replacedAvailablePrinters.First().Template.MediaPath, Path.GetFileName(file)));
-                                    }
-                                    catch (IOException exc)
-                                    {
-                                        if (replacedAvailablePrinters != null && replacedAvailablePrinters.First()?.Template?.MediaPath != null)
-                                        {
-                                            LantavoTracer.TraceException(exc, "Could not copy {0} to {1}.", file, Path.Combine(replacedAvailablePrinters.First().Template.MediaPath, Path.GetFileName(file)));
-                                        }
-                                        else
-                                        {
-                                            LantavoTracer.TraceException(exc, "Could not copy {0}. Possible cause is the copy target path, as it could not be resolved for tracing, too.", file);
-                                        }
-                                    }
-
-                                }
-
-                                atLeastOneUpdateDone = true;
-                                LantavoTracer.TraceInfo("Updated printer definitions for {0}", string.Join(", ", newAvailablePrinters.Select(x => x.PrinterDescription.DisplayName)));
                             }
-                            catch (Exception exc)
-                            {
-                                LantavoTracer.TraceError("Exception while copying printer definition files: {0}", exc.MessageAndType());
-                            }
-
-                            //backup printer
-                            installedPrintersToReload.AddRange(InstalledPrinters.Where(x => newAvailablePrinters.Any(y => y.Template.Id == x.Template.Id) && !installedPrintersToReload.Contains(x)).ToList());
-
-                            // remove old definition
-                            _availablePrinterInfos.RemoveAll(x => newAvailablePrinters.Any(y => y.Template.Id == x.Template.Id)); // remove old registration
-                            // Removes every definition from the destination folder, including ones
-                            // not in the package, because the whole folder is reloaded below.
-                            _availablePrinterInfos.RemoveAll(x => x.Template.BasePath.ToUpperInvariant() == destinationFolder.ToUpperInvariant()); // remove old printers
                         }
+                        catch (Exception exc)
+                        {
+                            LantavoTracer.TraceError("Exception while clearing media-templates-folder: {0}", exc.MessageAndType());
+                        }
+
+                        // Copy all files of media templates/resource/bidi to destination folders.
+                        try
+                        {
+                            DirectoryInfo sourceInfo = null;
+                            string destinationFolderPath = null;
+                            foreach (string path in newBidiResourcePath)
+                            {
+                                if (string.IsNullOrEmpty(Path.GetExtension(path)))
+                                {
+                                    destinationFolderPath = Path.Combine(destinationFolder, Path.GetFileName(path));
+                                    sourceInfo = new DirectoryInfo(path);
+                                    LantavoTracer.TraceInfo("Copy files from \"{0}\" to \"{1}\".", sourceInfo, destinationFolderPath);
+
+                                    LantavoNewTools.Copy(sourceInfo, destinationFolderPath, true, true);
+                                }
+                                else
+                                {
+                                    LantavoTracer.TraceWarning("Unexpected folder \"{0}\"!", path);
+                                }
+                            }
+
+                            LantavoHeader packageHeader = null, installedHeader = null;
+                            string toInstallPath = null;
+                            bool updatePrinterMetaData;
+
+                            foreach (string xmlFileSource in xmlFiles)
+                            {
+                                updatePrinterMetaData = true;
+                                packageHeader = LantavoXmlManager.GetXmlHeader(xmlFileSource);
+                                toInstallPath = Path.Combine(destinationFolder, Path.GetFileName(xmlFileSource));
+                                if (File.Exists(toInstallPath))
+                                {
+                                    installedHeader = LantavoXmlManager.GetXmlHeader(toInstallPath);
+                                    if (packageHeader == null)
+                                    {
+                                        // This should never happen, as only files with read header from client are handled here.
+                                        LantavoTracer.TraceError("Could not read header from {0} to be installed", xmlFileSource);
+                                        updatePrinterMetaData = false;
+                                    }
+                                    else if (installedHeader == null)
+                                    {
+                                        LantavoTracer.TraceError("Could not read header from {0} already installed.", xmlFileSource);
+                                        updatePrinterMetaData = true;
+                                    }
+                                    else
+                                    {
+                                        // A definition is copied only when strictly newer than
+                                        // the installed file; an unreadable installed header
+                                        // always allows the overwrite.
+                                        updatePrinterMetaData = (new Version(packageHeader.XmlFile.Version)).CompareTo(new Version(installedHeader.XmlFile.Version)) > 0;
+                                        if (!updatePrinterMetaData)
+                                        {
+                                            LantavoTracer.TraceInfo("Skipping update of printer definition file {0}, local version {1} is newer or same as {2}",
+                                                Path.GetFileName(xmlFileSource),
+                                                installedHeader.XmlFile.Version,
+                                                packageHeader.XmlFile.Version);
+                                        }
+                                    }
+
+                                }
+                                if (updatePrinterMetaData)
+                                {
+                                    File.Copy(xmlFileSource, toInstallPath, true);
+                                    LantavoTracer.TraceInfo("Updated printer definition file {0}", Path.GetFileName(xmlFileSource));
+                                }
+                            }
+                            // copy media when update is complete to avoid overwrite of xmlfiles
+                            foreach (string file in failedMediaPackage)
+                            {
+                                try
+                                {
+                                    // File.Copy without overwrite fails on an existing file;
+                                    // that is traced and the remaining files continue.
+                                    File.Copy(file, Path.Combine(replacedAvailablePrinters.First().Template.MediaPath, Path.GetFileName(file)));
+                                }
+                                catch (IOException exc)
+                                {
+                                    if (replacedAvailablePrinters != null && replacedAvailablePrinters.First()?.Template?.MediaPath != null)
+                                    {
+                                        LantavoTracer.TraceException(exc, "Could not copy {0} to {1}.", file, Path.Combine(replacedAvailablePrinters.First().Template.MediaPath, Path.GetFileName(file)));
+                                    }
+                                    else
+                                    {
+                                        LantavoTracer.TraceException(exc, "Could not copy {0}. Possible cause is the copy target path, as it could not be resolved for tracing, too.", file);
+                                    }
+                                }
+
+                            }
+
+                            atLeastOneUpdateDone = true;
+                            LantavoTracer.TraceInfo("Updated printer definitions for {0}", string.Join(", ", newAvailablePrinters.Select(x => x.PrinterDescription.DisplayName)));
+                        }
+                        catch (Exception exc)
+                        {
+                            LantavoTracer.TraceError("Exception while copying printer definition files: {0}", exc.MessageAndType());
+                        }
+
+                        //backup printer
+                        installedPrintersToReload.AddRange(InstalledPrinters.Where(x => newAvailablePrinters.Any(y => y.Template.Id == x.Template.Id) && !installedPrintersToReload.Contains(x)).ToList());
+
+                        // remove old definition
+                        _availablePrinterInfos.RemoveAll(x => newAvailablePrinters.Any(y => y.Template.Id == x.Template.Id)); // remove old registration
+                        // Removes every definition from the destination folder, including ones
+                        // not in the package, because the whole folder is reloaded below.
+                        _availablePrinterInfos.RemoveAll(x => x.Template.BasePath.ToUpperInvariant() == destinationFolder.ToUpperInvariant()); // remove old printers
+                    }
                 }
                 else
                 {
