@@ -241,17 +241,9 @@ namespace De.Lantavo.Server.Logic
 
 			var mediaSubsets = new List<LantavoMediaInfoSubset>();
 
-			var mediaList = (List<LantavoMediaInfoSubset>)_mediaInfoSubsetByGroupIdCache[mediaGroupId.ToString(CultureInfo.InvariantCulture)];
-			if (mediaList == null)
-			{
-				LantavoTracer.TraceInfo("Cache-Miss media subsets for media group ID {0}. Reading from file instead.", mediaGroupId);
-
-				// If no printer info matches the group, the rebuild does nothing and the list
-				// stays null. In that case an empty result is returned after the error trace.
-				RebuildMediaCacheForGroupId(mediaGroupId);
-
-				mediaList = (List<LantavoMediaInfoSubset>)_mediaInfoSubsetByGroupIdCache[mediaGroupId.ToString(CultureInfo.InvariantCulture)];
-			}
+			// If no printer info matches the group, the rebuild does nothing and the list
+			// stays null. In that case an empty result is returned after the error trace.
+			var mediaList = GetMediaSubsetCacheOrRebuild(mediaGroupId);
 
 			if (mediaList != null)
 			{
@@ -1032,12 +1024,7 @@ namespace De.Lantavo.Server.Logic
 
 		private void UpdateInMediaSubsetCache(LantavoMediaInfo mediaInfo, long mediaGroupId)
 		{
-			var list = (List<LantavoMediaInfoSubset>)_mediaInfoSubsetByGroupIdCache[mediaGroupId.ToString(CultureInfo.InvariantCulture)];
-			if (list == null)
-			{
-				RebuildMediaCacheForGroupId(mediaGroupId);
-				list = (List<LantavoMediaInfoSubset>)_mediaInfoSubsetByGroupIdCache[mediaGroupId.ToString(CultureInfo.InvariantCulture)];
-			}
+			var list = GetMediaSubsetCacheOrRebuild(mediaGroupId);
 
 			// This takes the write lock and then calls AddToMediaSubsetCache, which takes it
 			// again. That works only because the lock was created with SupportsRecursion.
@@ -1061,6 +1048,25 @@ namespace De.Lantavo.Server.Logic
 			{
 				_mediaInfoSubsetsLock.ExitWriteLock();
 			}
+		}
+
+		/// <summary>
+		/// The cached subset list of a media group; a list that is missing or expired is rebuilt from
+		/// file first. Null when no printer info matches the group.
+		/// </summary>
+		private List<LantavoMediaInfoSubset> GetMediaSubsetCacheOrRebuild(long mediaGroupId)
+		{
+			var mediaList = (List<LantavoMediaInfoSubset>)_mediaInfoSubsetByGroupIdCache[mediaGroupId.ToString(CultureInfo.InvariantCulture)];
+			if (mediaList == null)
+			{
+				LantavoTracer.TraceInfo("Cache-Miss media subsets for media group ID {0}. Reading from file instead.", mediaGroupId);
+
+				RebuildMediaCacheForGroupId(mediaGroupId);
+
+				mediaList = (List<LantavoMediaInfoSubset>)_mediaInfoSubsetByGroupIdCache[mediaGroupId.ToString(CultureInfo.InvariantCulture)];
+			}
+
+			return mediaList;
 		}
 
 		private void RebuildMediaCacheForGroupId(long mediaGroupId)
@@ -1204,10 +1210,7 @@ namespace De.Lantavo.Server.Logic
 				return _mediaStorage.Store(mediaInfo, mediaGroupId);
 			}).WaitNot("StoreNewMedia->_mediaStorage.Store");
 
-			if (_mediaInfoSubsetByGroupIdCache[mediaGroupId.ToString(CultureInfo.InvariantCulture)] == null)
-			{
-				RebuildMediaCacheForGroupId(mediaGroupId);
-			}
+			GetMediaSubsetCacheOrRebuild(mediaGroupId);
 			AddToMediaSubsetCache(mediaInfo, mediaGroupId);
 		}
 		#endregion
