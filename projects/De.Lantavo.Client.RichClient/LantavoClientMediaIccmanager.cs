@@ -253,18 +253,23 @@ namespace De.Lantavo.Client.RichClient
 	        // entry that will never be filled.
 	        if (!result)
 	        {
-		        _calibrationDownloadsLock.EnterWriteLock();
-		        try
-		        {
-			        _calibrationDownloads.Remove(customId);
-		        }
-		        finally
-		        {
-			        _calibrationDownloadsLock.ExitWriteLock();
-		        }
+		        RemoveCalibrationDownload(customId);
 	        }
 
 	        return result;
+        }
+
+        private void RemoveCalibrationDownload(Guid customId)
+        {
+            _calibrationDownloadsLock.EnterWriteLock();
+            try
+            {
+                _calibrationDownloads.Remove(customId);
+            }
+            finally
+            {
+                _calibrationDownloadsLock.ExitWriteLock();
+            }
         }
 
         /// <summary>
@@ -375,15 +380,7 @@ namespace De.Lantavo.Client.RichClient
 
                     if (cacheEntry != null && canceled)
                     {
-                        _calibrationDownloadsLock.EnterWriteLock();
-                        try
-                        {
-                            _calibrationDownloads.Remove(customId.Value);
-                        }
-                        finally
-                        {
-                            _calibrationDownloadsLock.ExitWriteLock();
-                        }
+                        RemoveCalibrationDownload(customId.Value);
                         LantavoTracer.TraceWarning("ICC profile download canceled");
                         return true;
                     }
