@@ -138,29 +138,31 @@ namespace De.Lantavo.Client.RichClient.Views
         {
             // The cell is read under the lock; the dispatcher work then runs without holding it.
             Cell activateCell;
-            lock (_activateCellDelayLock) activateCell = _activateCell;
+            lock (_activateCellDelayLock)
             {
-                LantavoDispatcherHelper.RunNormalPriorityAsync(() =>
+                activateCell = _activateCell;
+            }
+
+            LantavoDispatcherHelper.RunNormalPriorityAsync(() =>
+            {
+                // Edit mode is only entered for a single selected item; with multi-selection
+                // the active cell is left alone.
+                if (ClientFilesRenameCreatorControl.dgrdMainRenameGrid.SelectedItems.Count() == 1)
                 {
-                    // Edit mode is only entered for a single selected item; with multi-selection
-                    // the active cell is left alone.
-                    if (ClientFilesRenameCreatorControl.dgrdMainRenameGrid.SelectedItems.Count() == 1)
+                    if (ClientFilesRenameCreatorControl.dgrdMainRenameGrid.ActiveCell != activateCell)
                     {
-                        if (ClientFilesRenameCreatorControl.dgrdMainRenameGrid.ActiveCell != activateCell)
+                        ClientFilesRenameCreatorControl.dgrdMainRenameGrid.ActiveCell = activateCell;
+                    }
+                    if (ClientFilesRenameCreatorControl.dgrdMainRenameGrid.ActiveCell != null)
+                    {
+                        if (!ClientFilesRenameCreatorControl.dgrdMainRenameGrid.ActiveCell.IsInEditMode)
                         {
-                            ClientFilesRenameCreatorControl.dgrdMainRenameGrid.ActiveCell = activateCell;
-                        }
-                        if (ClientFilesRenameCreatorControl.dgrdMainRenameGrid.ActiveCell != null)
-                        {
-                            if (!ClientFilesRenameCreatorControl.dgrdMainRenameGrid.ActiveCell.IsInEditMode)
-                            {
-                                ClientFilesRenameCreatorControl.dgrdMainRenameGrid.ExecuteCommand(
-                                    DataPresenterCommands.StartEditMode);
-                            }
+                            ClientFilesRenameCreatorControl.dgrdMainRenameGrid.ExecuteCommand(
+                                DataPresenterCommands.StartEditMode);
                         }
                     }
-                }).WaitSync();
-            }
+                }
+            }).WaitSync();
         }
 
         /// <summary>
