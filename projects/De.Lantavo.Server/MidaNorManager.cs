@@ -911,285 +911,285 @@ namespace De.Lantavo.Server
 		{
 			try
 			{
-			MidaNorModuleWrapper sourceModule;
-			if (request.RequestType == MidaNorRequestType.TestPath)
-			{
-				sourceModule = GetMailboxModuleById(request.TestPathObject.MailboxId);
-			}
-			else
-			{
-				sourceModule = GetMailboxModuleById(request.SourceMailboxObject.MailboxId);
-			}
-
-			if (sourceModule != null)
-			{
-				MidaNorException exception = null;
-				switch (request.RequestType)
+				MidaNorModuleWrapper sourceModule;
+				if (request.RequestType == MidaNorRequestType.TestPath)
 				{
-					case MidaNorRequestType.GetRoot:
-						{
-							MidaNorObject resultGetRoot = null;
-							try
-							{
-								resultGetRoot = await sourceModule.GetRootAsync(clientId);
-							}
-							catch (InvalidOperationException)
-							{
-								exception = new MidaNorException(MidaNorExceptionType.EntryPointInvalid,
-									string.Empty, sourceModule.GetMailboxInfo().Id);
-							}
-
-							try
-							{
-								if (exception != null)
-								{
-									LantavoTracer.TraceWarning("{0} failed for request {1}", request.RequestType, request.RequestId);
-									_callbackManager.Execute(clientId, service => service.ServiceCallbackHandleMailboxResponseError(request.RequestId, exception));
-								}
-								else
-								{
-									LantavoTracer.TraceInfo("{0} succeeded for request {1}", request.RequestType, request.RequestId);
-									_callbackManager.Execute(clientId,
-										service => service.ServiceCallbackHandleMailboxResponseMailboxObjects(request.RequestId,
-											new MidaNorResponse(request.RequestType,
-												resultGetRoot,
-												sourceModule.GetMailboxInfo().Id
-												)));
-								}
-							}
-							catch (InvalidOperationException exception2)
-							{
-								LantavoTracer.TraceExceptionMessageAndType(exception2);
-							}
-						}
-						break;
-					case MidaNorRequestType.GetParent:
-						{
-							Tuple<MidaNorObject, MidaNorException> resultGetParent = null;
-							try
-							{
-								resultGetParent = await sourceModule.GetParentAsync(request.SourceMailboxObject, clientId, request);
-							}
-							catch (InvalidOperationException)
-							{
-								exception = new MidaNorException(MidaNorExceptionType.EntryPointInvalid,
-									string.Empty, sourceModule.GetMailboxInfo().Id);
-							}
-
-							try
-							{
-								if (exception != null)
-								{
-									LantavoTracer.TraceWarning("{0} failed for request {1}", request.RequestType, request.RequestId);
-									_callbackManager.Execute(clientId, service => service.ServiceCallbackHandleMailboxResponseError(request.RequestId, exception));
-								}
-								else if (resultGetParent?.Item1 != null)
-								{
-									LantavoTracer.TraceInfo("{0} succeeded for request {1}", request.RequestType, request.RequestId);
-									_callbackManager.Execute(clientId,
-										service => service.ServiceCallbackHandleMailboxResponseMailboxObjects(request.RequestId,
-											new MidaNorResponse(request.RequestType,
-												resultGetParent.Item1,
-												sourceModule.GetMailboxInfo().Id
-												)));
-								}
-								else
-								{
-									LantavoTracer.TraceWarning("{0} failed for request {1}", request.RequestType, request.RequestId);
-									_callbackManager.Execute(clientId, service => service.ServiceCallbackHandleMailboxResponseError(request.RequestId, resultGetParent != null ? resultGetParent.Item2 : null));
-								}
-							}
-							catch (InvalidOperationException exception2)
-							{
-								LantavoTracer.TraceExceptionMessageAndType(exception2);
-							}
-						}
-						break;
-					case MidaNorRequestType.GetChildren:
-						{
-							Tuple<IEnumerable<MidaNorObject>, MidaNorException> resultGetChildren = null;
-							try
-							{
-								resultGetChildren = await sourceModule.GetChildrenAsync(request.SourceMailboxObject, clientId, request);
-							}
-							catch (InvalidOperationException)
-							{
-								exception = new MidaNorException(MidaNorExceptionType.EntryPointInvalid,
-									string.Empty, sourceModule.GetMailboxInfo().Id);
-							}
-
-							try
-							{
-								if (exception != null)
-								{
-									LantavoTracer.TraceWarning("{0} failed for request {1}", request.RequestType, request.RequestId);
-									_callbackManager.Execute(clientId, service => service.ServiceCallbackHandleMailboxResponseError(request.RequestId, exception));
-								}
-								else if (resultGetChildren?.Item1 != null)
-								{
-									LantavoTracer.TraceInfo("{0} succeeded for request {1}", request.RequestType, request.RequestId);
-									_callbackManager.Execute(clientId,
-										service => service.ServiceCallbackHandleMailboxResponseMailboxObjects(request.RequestId,
-											new MidaNorResponse(request.RequestType,
-												resultGetChildren.Item1,
-												sourceModule.GetMailboxInfo().Id
-												)));
-								}
-								else
-								{
-									LantavoTracer.TraceWarning("{0} failed for request {1}", request.RequestType, request.RequestId);
-									_callbackManager.Execute(clientId, service => service.ServiceCallbackHandleMailboxResponseError(request.RequestId, resultGetChildren?.Item2));
-								}
-							}
-							catch (InvalidOperationException exception2)
-							{
-								LantavoTracer.TraceExceptionMessageAndType(exception2);
-							}
-						}
-						break;
-					case MidaNorRequestType.Download:
-						{
-							Action<bool> downloadCallback = null;
-							if (interactionId.HasValue)
-							{
-								downloadCallback = transferNeeded =>
-									_fileTransferManager.CallProcessFileInteractionReply(clientId, interactionId.Value, customId, transferNeeded);
-							}
-
-							try
-							{
-								sourceModule.DownloadFile(request, interactionId, downloadCallback);
-
-								LantavoTracer.TraceInfo("{0} succeeded for request {1}", request.RequestType, request.RequestId);
-							}
-							catch (InvalidOperationException exception2)
-							{
-								LantavoTracer.TraceExceptionMessageAndType(exception2);
-							}
-						}
-						break;
-					case MidaNorRequestType.Upload:
-						{
-							var targetModule = GetMailboxModuleById(request.TargetMailboxObject.MailboxId);
-							if (targetModule == null)
-							{
-								LantavoTracer.TraceWarning("mailbox target module for id {0} not found.", request.TargetMailboxObject.MailboxId);
-								break;
-							}
-							try
-							{
-								targetModule.UploadFile(request);
-	
-								LantavoTracer.TraceInfo("{0} succeeded for request {1}", request.RequestType, request.RequestId);
-							}
-							catch (InvalidOperationException exception2)
-							{
-								LantavoTracer.TraceExceptionMessageAndType(exception2);
-							}
-						}
-						break;
-					case MidaNorRequestType.TestConnection:
-					case MidaNorRequestType.ShowDialog:
-						{
-							Tuple<bool, MidaNorException> result = null;
-							try
-							{
-								result = await sourceModule.TestConnectionAsync(clientId, request);
-							}
-							catch (InvalidOperationException)
-							{
-								exception = new MidaNorException(MidaNorExceptionType.EntryPointInvalid,
-									string.Empty, sourceModule.GetMailboxInfo().Id);
-							}
-							try
-							{
-								if (exception != null)
-								{
-									LantavoTracer.TraceWarning("{0} failed for request {1}", request.RequestType, request.RequestId);
-									_callbackManager.Execute(clientId, service => service.ServiceCallbackHandleMailboxResponseError(request.RequestId, exception));
-								}
-								else if (result != null && result.Item1)
-								{
-									LantavoTracer.TraceInfo("{0} succeeded for request {1}", request.RequestType, request.RequestId);
-									_callbackManager.Execute(clientId,
-										service => service.ServiceCallbackHandleMailboxResponseMailboxObjects(request.RequestId,
-											new MidaNorResponse(request.RequestType,
-												result.Item1,
-												sourceModule.GetMailboxInfo().Id
-												)));
-								}
-								else
-								{
-									LantavoTracer.TraceWarning("{0} failed for request {1}", request.RequestType, request.RequestId);
-									_callbackManager.Execute(clientId, service => service.ServiceCallbackHandleMailboxResponseError(request.RequestId, result?.Item2));
-								}
-							}
-							catch (InvalidOperationException exception2)
-							{
-								LantavoTracer.TraceExceptionMessageAndType(exception2);
-							}
-						}
-						break;
-					case MidaNorRequestType.TestPath:
-						{
-							Tuple<bool,
-									string,
-									MidaNorException,
-									string,
-									string,
-									int> resultTestPath = null;
-							try
-							{
-								resultTestPath = await sourceModule.TestPathAsync(clientId, request);
-							}
-							catch (InvalidOperationException)
-							{
-								exception = new MidaNorException(MidaNorExceptionType.EntryPointInvalid,
-									string.Empty, sourceModule.GetMailboxInfo().Id);
-							}
-							try
-							{
-								if (exception != null)
-								{
-									LantavoTracer.TraceWarning("{0} failed for request {1}", request.RequestType, request.RequestId);
-									_callbackManager.Execute(clientId, service => service.ServiceCallbackHandleMailboxResponseError(request.RequestId, exception));
-								}
-								else if (resultTestPath == null || resultTestPath.Item3 != null)
-								{
-									LantavoTracer.TraceWarning("{0} failed for request {1}", request.RequestType, request.RequestId);
-									_callbackManager.Execute(clientId, service => service.ServiceCallbackHandleMailboxResponseError(request.RequestId, resultTestPath?.Item3));
-								}
-								else
-								{
-									LantavoTracer.TraceInfo("{0} succeeded for request {1}", request.RequestType, request.RequestId);
-									_callbackManager.Execute(clientId,
-										service => service.ServiceCallbackHandleMailboxResponseMailboxObjects(request.RequestId,
-											new MidaNorResponse(request.RequestType,
-												resultTestPath.Item1,
-                                                resultTestPath.Item2,
-                                                resultTestPath.Item4,
-                                                resultTestPath.Item5,
-                                                resultTestPath.Item6,
-                                                sourceModule.GetMailboxInfo().Id
-												)));
-								}
-							}
-							catch (InvalidOperationException exception2)
-							{
-								LantavoTracer.TraceExceptionMessageAndType(exception2);
-							}
-						}
-						break;
-					default:
-						LantavoTracer.TraceError("unhandled {0}: '{1}'", typeof(MidaNorRequestType).Name, request.RequestType);
-						break;
+					sourceModule = GetMailboxModuleById(request.TestPathObject.MailboxId);
+				}
+				else
+				{
+					sourceModule = GetMailboxModuleById(request.SourceMailboxObject.MailboxId);
 				}
 
-				return;
-			}
+				if (sourceModule != null)
+				{
+					MidaNorException exception = null;
+					switch (request.RequestType)
+					{
+						case MidaNorRequestType.GetRoot:
+							{
+								MidaNorObject resultGetRoot = null;
+								try
+								{
+									resultGetRoot = await sourceModule.GetRootAsync(clientId);
+								}
+								catch (InvalidOperationException)
+								{
+									exception = new MidaNorException(MidaNorExceptionType.EntryPointInvalid,
+										string.Empty, sourceModule.GetMailboxInfo().Id);
+								}
 
-			LantavoTracer.TraceWarning("mailbox source module for id {0} not found.",
-				request.RequestType == MidaNorRequestType.TestPath ? request.TestPathObject.MailboxId : request.SourceMailboxObject.MailboxId);
+								try
+								{
+									if (exception != null)
+									{
+										LantavoTracer.TraceWarning("{0} failed for request {1}", request.RequestType, request.RequestId);
+										_callbackManager.Execute(clientId, service => service.ServiceCallbackHandleMailboxResponseError(request.RequestId, exception));
+									}
+									else
+									{
+										LantavoTracer.TraceInfo("{0} succeeded for request {1}", request.RequestType, request.RequestId);
+										_callbackManager.Execute(clientId,
+											service => service.ServiceCallbackHandleMailboxResponseMailboxObjects(request.RequestId,
+												new MidaNorResponse(request.RequestType,
+													resultGetRoot,
+													sourceModule.GetMailboxInfo().Id
+													)));
+									}
+								}
+								catch (InvalidOperationException exception2)
+								{
+									LantavoTracer.TraceExceptionMessageAndType(exception2);
+								}
+							}
+							break;
+						case MidaNorRequestType.GetParent:
+							{
+								Tuple<MidaNorObject, MidaNorException> resultGetParent = null;
+								try
+								{
+									resultGetParent = await sourceModule.GetParentAsync(request.SourceMailboxObject, clientId, request);
+								}
+								catch (InvalidOperationException)
+								{
+									exception = new MidaNorException(MidaNorExceptionType.EntryPointInvalid,
+										string.Empty, sourceModule.GetMailboxInfo().Id);
+								}
+
+								try
+								{
+									if (exception != null)
+									{
+										LantavoTracer.TraceWarning("{0} failed for request {1}", request.RequestType, request.RequestId);
+										_callbackManager.Execute(clientId, service => service.ServiceCallbackHandleMailboxResponseError(request.RequestId, exception));
+									}
+									else if (resultGetParent?.Item1 != null)
+									{
+										LantavoTracer.TraceInfo("{0} succeeded for request {1}", request.RequestType, request.RequestId);
+										_callbackManager.Execute(clientId,
+											service => service.ServiceCallbackHandleMailboxResponseMailboxObjects(request.RequestId,
+												new MidaNorResponse(request.RequestType,
+													resultGetParent.Item1,
+													sourceModule.GetMailboxInfo().Id
+													)));
+									}
+									else
+									{
+										LantavoTracer.TraceWarning("{0} failed for request {1}", request.RequestType, request.RequestId);
+										_callbackManager.Execute(clientId, service => service.ServiceCallbackHandleMailboxResponseError(request.RequestId, resultGetParent != null ? resultGetParent.Item2 : null));
+									}
+								}
+								catch (InvalidOperationException exception2)
+								{
+									LantavoTracer.TraceExceptionMessageAndType(exception2);
+								}
+							}
+							break;
+						case MidaNorRequestType.GetChildren:
+							{
+								Tuple<IEnumerable<MidaNorObject>, MidaNorException> resultGetChildren = null;
+								try
+								{
+									resultGetChildren = await sourceModule.GetChildrenAsync(request.SourceMailboxObject, clientId, request);
+								}
+								catch (InvalidOperationException)
+								{
+									exception = new MidaNorException(MidaNorExceptionType.EntryPointInvalid,
+										string.Empty, sourceModule.GetMailboxInfo().Id);
+								}
+
+								try
+								{
+									if (exception != null)
+									{
+										LantavoTracer.TraceWarning("{0} failed for request {1}", request.RequestType, request.RequestId);
+										_callbackManager.Execute(clientId, service => service.ServiceCallbackHandleMailboxResponseError(request.RequestId, exception));
+									}
+									else if (resultGetChildren?.Item1 != null)
+									{
+										LantavoTracer.TraceInfo("{0} succeeded for request {1}", request.RequestType, request.RequestId);
+										_callbackManager.Execute(clientId,
+											service => service.ServiceCallbackHandleMailboxResponseMailboxObjects(request.RequestId,
+												new MidaNorResponse(request.RequestType,
+													resultGetChildren.Item1,
+													sourceModule.GetMailboxInfo().Id
+													)));
+									}
+									else
+									{
+										LantavoTracer.TraceWarning("{0} failed for request {1}", request.RequestType, request.RequestId);
+										_callbackManager.Execute(clientId, service => service.ServiceCallbackHandleMailboxResponseError(request.RequestId, resultGetChildren?.Item2));
+									}
+								}
+								catch (InvalidOperationException exception2)
+								{
+									LantavoTracer.TraceExceptionMessageAndType(exception2);
+								}
+							}
+							break;
+						case MidaNorRequestType.Download:
+							{
+								Action<bool> downloadCallback = null;
+								if (interactionId.HasValue)
+								{
+									downloadCallback = transferNeeded =>
+										_fileTransferManager.CallProcessFileInteractionReply(clientId, interactionId.Value, customId, transferNeeded);
+								}
+
+								try
+								{
+									sourceModule.DownloadFile(request, interactionId, downloadCallback);
+
+									LantavoTracer.TraceInfo("{0} succeeded for request {1}", request.RequestType, request.RequestId);
+								}
+								catch (InvalidOperationException exception2)
+								{
+									LantavoTracer.TraceExceptionMessageAndType(exception2);
+								}
+							}
+							break;
+						case MidaNorRequestType.Upload:
+							{
+								var targetModule = GetMailboxModuleById(request.TargetMailboxObject.MailboxId);
+								if (targetModule == null)
+								{
+									LantavoTracer.TraceWarning("mailbox target module for id {0} not found.", request.TargetMailboxObject.MailboxId);
+									break;
+								}
+								try
+								{
+									targetModule.UploadFile(request);
+	
+									LantavoTracer.TraceInfo("{0} succeeded for request {1}", request.RequestType, request.RequestId);
+								}
+								catch (InvalidOperationException exception2)
+								{
+									LantavoTracer.TraceExceptionMessageAndType(exception2);
+								}
+							}
+							break;
+						case MidaNorRequestType.TestConnection:
+						case MidaNorRequestType.ShowDialog:
+							{
+								Tuple<bool, MidaNorException> result = null;
+								try
+								{
+									result = await sourceModule.TestConnectionAsync(clientId, request);
+								}
+								catch (InvalidOperationException)
+								{
+									exception = new MidaNorException(MidaNorExceptionType.EntryPointInvalid,
+										string.Empty, sourceModule.GetMailboxInfo().Id);
+								}
+								try
+								{
+									if (exception != null)
+									{
+										LantavoTracer.TraceWarning("{0} failed for request {1}", request.RequestType, request.RequestId);
+										_callbackManager.Execute(clientId, service => service.ServiceCallbackHandleMailboxResponseError(request.RequestId, exception));
+									}
+									else if (result != null && result.Item1)
+									{
+										LantavoTracer.TraceInfo("{0} succeeded for request {1}", request.RequestType, request.RequestId);
+										_callbackManager.Execute(clientId,
+											service => service.ServiceCallbackHandleMailboxResponseMailboxObjects(request.RequestId,
+												new MidaNorResponse(request.RequestType,
+													result.Item1,
+													sourceModule.GetMailboxInfo().Id
+													)));
+									}
+									else
+									{
+										LantavoTracer.TraceWarning("{0} failed for request {1}", request.RequestType, request.RequestId);
+										_callbackManager.Execute(clientId, service => service.ServiceCallbackHandleMailboxResponseError(request.RequestId, result?.Item2));
+									}
+								}
+								catch (InvalidOperationException exception2)
+								{
+									LantavoTracer.TraceExceptionMessageAndType(exception2);
+								}
+							}
+							break;
+						case MidaNorRequestType.TestPath:
+							{
+								Tuple<bool,
+										string,
+										MidaNorException,
+										string,
+										string,
+										int> resultTestPath = null;
+								try
+								{
+									resultTestPath = await sourceModule.TestPathAsync(clientId, request);
+								}
+								catch (InvalidOperationException)
+								{
+									exception = new MidaNorException(MidaNorExceptionType.EntryPointInvalid,
+										string.Empty, sourceModule.GetMailboxInfo().Id);
+								}
+								try
+								{
+									if (exception != null)
+									{
+										LantavoTracer.TraceWarning("{0} failed for request {1}", request.RequestType, request.RequestId);
+										_callbackManager.Execute(clientId, service => service.ServiceCallbackHandleMailboxResponseError(request.RequestId, exception));
+									}
+									else if (resultTestPath == null || resultTestPath.Item3 != null)
+									{
+										LantavoTracer.TraceWarning("{0} failed for request {1}", request.RequestType, request.RequestId);
+										_callbackManager.Execute(clientId, service => service.ServiceCallbackHandleMailboxResponseError(request.RequestId, resultTestPath?.Item3));
+									}
+									else
+									{
+										LantavoTracer.TraceInfo("{0} succeeded for request {1}", request.RequestType, request.RequestId);
+										_callbackManager.Execute(clientId,
+											service => service.ServiceCallbackHandleMailboxResponseMailboxObjects(request.RequestId,
+												new MidaNorResponse(request.RequestType,
+													resultTestPath.Item1,
+	                                                resultTestPath.Item2,
+	                                                resultTestPath.Item4,
+	                                                resultTestPath.Item5,
+	                                                resultTestPath.Item6,
+	                                                sourceModule.GetMailboxInfo().Id
+													)));
+									}
+								}
+								catch (InvalidOperationException exception2)
+								{
+									LantavoTracer.TraceExceptionMessageAndType(exception2);
+								}
+							}
+							break;
+						default:
+							LantavoTracer.TraceError("unhandled {0}: '{1}'", typeof(MidaNorRequestType).Name, request.RequestType);
+							break;
+					}
+
+					return;
+				}
+
+				LantavoTracer.TraceWarning("mailbox source module for id {0} not found.",
+					request.RequestType == MidaNorRequestType.TestPath ? request.TestPathObject.MailboxId : request.SourceMailboxObject.MailboxId);
 			}
 			catch (Exception unhandledException)
 			{

@@ -145,13 +145,13 @@ namespace De.Lantavo.Client.Common
             // Save the current drives
             lock (_devicesLock)
             {
-            foreach (DriveInfo info in GetAllRemovableDevices())
-            {
-                // The initial list uses DriveInfo.Name, e.g. "E:\", the same form
-                // UpdateRootDirectories compares against through RootDirectory.FullName. This
-                // initial fill raises no DevicesChanged.
-                RemovableStorageDevices.Add(new LantavoDirectoryInfo(info.Name));
-            }
+                foreach (DriveInfo info in GetAllRemovableDevices())
+                {
+                    // The initial list uses DriveInfo.Name, e.g. "E:\", the same form
+                    // UpdateRootDirectories compares against through RootDirectory.FullName. This
+                    // initial fill raises no DevicesChanged.
+                    RemovableStorageDevices.Add(new LantavoDirectoryInfo(info.Name));
+                }
             }
 
             // Set only after both watchers have started; a second Initialize call throws.
@@ -200,34 +200,34 @@ namespace De.Lantavo.Client.Common
 
             lock (_devicesLock)
             {
-            // Make a copy of the old drive info list and remove outdated ones.
-            foreach (var oldDrive in RemovableStorageDevices.ToList())
-            {
-                // drives is a lazy query, so the readiness filter is evaluated again for every old
-                // entry checked. The match is case-sensitive.
-                if (drives.FirstOrDefault(x => x.RootDirectory.FullName.Equals(oldDrive.Name)) == null)
+                // Make a copy of the old drive info list and remove outdated ones.
+                foreach (var oldDrive in RemovableStorageDevices.ToList())
                 {
-                    // The loop walks a ToList copy, so removing from the live collection does not
-                    // break the enumeration.
-                    RemovableStorageDevices.Remove(oldDrive);
-                    changed = true;
+                    // drives is a lazy query, so the readiness filter is evaluated again for every old
+                    // entry checked. The match is case-sensitive.
+                    if (drives.FirstOrDefault(x => x.RootDirectory.FullName.Equals(oldDrive.Name)) == null)
+                    {
+                        // The loop walks a ToList copy, so removing from the live collection does not
+                        // break the enumeration.
+                        RemovableStorageDevices.Remove(oldDrive);
+                        changed = true;
+                    }
                 }
-            }
 
-            // Insert new drive.
-            var index = 0;
-            foreach (var drive in drives)
-            {
-                if (RemovableStorageDevices.FirstOrDefault(x => x.Name.Equals(drive.RootDirectory.FullName)) == null)
+                // Insert new drive.
+                var index = 0;
+                foreach (var drive in drives)
                 {
-                    // New drives go in at their position in drive enumeration order. With [E:\,
-                    // G:\] kept and E, F, G present, F is inserted at index 1, giving [E:\, F:\,
-                    // G:\].
-                    RemovableStorageDevices.Insert(index, new LantavoDirectoryInfo(drive.RootDirectory.FullName));
-                    changed = true;
+                    if (RemovableStorageDevices.FirstOrDefault(x => x.Name.Equals(drive.RootDirectory.FullName)) == null)
+                    {
+                        // New drives go in at their position in drive enumeration order. With [E:\,
+                        // G:\] kept and E, F, G present, F is inserted at index 1, giving [E:\, F:\,
+                        // G:\].
+                        RemovableStorageDevices.Insert(index, new LantavoDirectoryInfo(drive.RootDirectory.FullName));
+                        changed = true;
+                    }
+                    ++index;
                 }
-                ++index;
-            }
             }
 
             // DevicesChanged fires only when an entry was added or removed. A WMI event that
