@@ -189,10 +189,6 @@ namespace De.Lantavo.GraphicsEngine.ManagedCore {
             if (pageData.ResolutionX > 0 && pageData.ResolutionY > 0) {
                 pageDetail.Resolution.HorizontalDpi = pageData.ResolutionX;
                 pageDetail.Resolution.VerticalDpi = pageData.ResolutionY;
-                // When both resolutions are positive the method returns here, so Size and
-                // InkedArea keep the values CopyPageDetailsBase set and the millimetre conversion
-                // below runs only on the default-resolution path.
-                return;
             } else {
                 // A missing or non-positive resolution in either direction discards both reported
                 // values and falls back to 300 dpi horizontally.
