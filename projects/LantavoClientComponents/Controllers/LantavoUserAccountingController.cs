@@ -758,8 +758,8 @@ namespace De.Lantavo.Client.Common.Controllers
 
                         UpdateAllowedSecurePrintingModes();
 
-                        // Passing the current server value leaves the server flag as it is, so the
-                        // combined allowance is not recomputed here.
+                        // Passing the current server value leaves the server flag as it is and
+                        // recomputes only the combined allowance.
                         UpdateAnonymousUsageAllowance(_isAnonymousUsageAllowedByServer, true);
 
                         break;
@@ -820,9 +820,9 @@ namespace De.Lantavo.Client.Common.Controllers
 
         /// <summary>
         /// Stores the server or client flag, recomputes the combined allowance, and raises
-        /// PropertyChanged only for values that actually changed. When a flag is unchanged, the
-        /// combined value is not recomputed, which is why EnforceSecuredPrint changes go through
-        /// This_PropertyChanged.
+        /// PropertyChanged only for values that actually changed. The combined value is recomputed
+        /// even when the flag is unchanged, so This_PropertyChanged applies EnforceSecuredPrint
+        /// changes through it.
         /// </summary>
         private void UpdateAnonymousUsageAllowance(bool value, bool byServer)
         {
@@ -847,17 +847,17 @@ namespace De.Lantavo.Client.Common.Controllers
                 }
             }
 
+            var newValue = _isAnonymousUsageAllowedByServer && _isAnonymousUsageAllowedByClient && !_enforceSecuredPrint;
+
+            if (_isAnonymousUsageAllowed != newValue)
+            {
+                _isAnonymousUsageAllowed = newValue;
+
+                OnPropertyChanged(IsAnonymousUsageAllowedPropertyName);
+            }
+
             if (isServerFlag != null)
             {
-                var newValue = _isAnonymousUsageAllowedByServer && _isAnonymousUsageAllowedByClient && !_enforceSecuredPrint;
-
-                if (_isAnonymousUsageAllowed != newValue)
-                {
-                    _isAnonymousUsageAllowed = newValue;
-
-                    OnPropertyChanged(IsAnonymousUsageAllowedPropertyName);
-                }
-                
                 OnPropertyChanged(isServerFlag.Value ? IsAnonymousUsageAllowedByServerPropertyName : IsAnonymousUsageAllowedByClientPropertyName);
             }
         }
