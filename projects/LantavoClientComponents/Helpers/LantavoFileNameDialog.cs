@@ -12,10 +12,10 @@ namespace De.Lantavo.Client.Common.Helpers
 
         public static string GetOpenFileName(string title, string filter, Window owner)
         {
-            return GetOpenFileName(title, false, filter, owner);
+            return GetOpenFileName(title, false, filter, owner)?[0];
         }
 
-        public static string GetOpenFileNames(string title, string filter, Window owner)
+        public static string[] GetOpenFileNames(string title, string filter, Window owner)
         {
             return GetOpenFileName(title, true, filter, owner);
         }
@@ -32,7 +32,7 @@ namespace De.Lantavo.Client.Common.Helpers
             return dlg.ShowDialog(owner) == true ? dlg.FileName : null;
         }
 
-        private static string GetOpenFileName(string title, bool multiselect, string filter, Window owner)
+        private static string[] GetOpenFileName(string title, bool multiselect, string filter, Window owner)
         {
             var dlg = new OpenFileDialog();
             if (multiselect)
@@ -47,7 +47,7 @@ namespace De.Lantavo.Client.Common.Helpers
             dlg.Multiselect = multiselect;
             dlg.Filter = string.IsNullOrWhiteSpace(filter) ? FILE_FILTER : filter;
 
-            return dlg.ShowDialog(owner) == true ? dlg.FileName :  null;
+            return dlg.ShowDialog(owner) == true ? dlg.FileNames :  null;
         }
     }
 }
