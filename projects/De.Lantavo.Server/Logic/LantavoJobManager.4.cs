@@ -404,10 +404,11 @@ namespace De.Lantavo.Server.Logic
             List<LantavoJobItemSubset> jobItemsForDeletion = new List<LantavoJobItemSubset>();
             var updatedIdsAndNotUpdatedIds = UpdateStoredJobItemsWithoutUpdatePending(jobItemIds, ji =>
             {
-                   // Only visible jobs whose statuses are all in the finished or failed set can be
-                   // deleted. Hiding the job and cancelling its unfinished objects happens in the
-                   // stored item, so later reads see it as deleted.
+                   // Only visible jobs whose statuses are all in the finished or failed set (those
+                   // of the history queue) can be deleted. Hiding the job and cancelling its
+                   // unfinished objects happens in the stored item, so later reads see it as deleted.
                    if (ji.IsVisible && ji.GetStatuses().HasOnly(
+                 LantavoProcessingStatuses.DisplayInJobQueueNot |
                  LantavoProcessingStatuses.Failed |
                  LantavoProcessingStatuses.Stopped |
                  LantavoProcessingStatuses.Exported |

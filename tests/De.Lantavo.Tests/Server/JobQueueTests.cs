@@ -1,8 +1,10 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using De.DorraRo;
 using De.DorraRo.Model;
+using De.Lantavo.Persistence;
 using De.Lantavo.Server;
 using Xunit;
 
@@ -99,6 +101,36 @@ namespace De.Lantavo.Tests.Server
 
                 context.JobManager.ResetNextJobItemForPrinter(PrinterId);
                 Assert.Equal(jobItem.Id, context.JobManager.GetNextJobItemForPrinter(PrinterId).Id);
+            }
+        }
+
+        [Fact]
+        public void DeleteRemovesAFinishedJobFromHistoryAndKeepsAWaitingOne()
+        {
+            using (var context = new JobServerContext())
+            {
+                var templateId = context.TemplateManager.CreateTemplate(context.TemplateManager.GetDefaultTemplate(LantavoJobTypes.JobScan).JobItem, 0, "Print", "-1", false);
+                var canceled = SubmitPrintJob(context, templateId, "plan.pdf");
+                var waiting = SubmitPrintJob(context, templateId, "site.pdf");
+                var authentication = new LantavoSessionAuthenticationInfo(null);
+
+                // The first job is canceled while it prints, which moves it to the history queue.
+                context.JobManager.ResetNextJobItemForPrinter(PrinterId);
+                foreach (var jobObject in context.JobManager.GetNextJobItemForPrinter(PrinterId).AllJobObjects())
+                {
+                    context.JobManager.UpdateJobObjectStatus(jobObject.Id, LantavoProcessingStatuses.Printing, null);
+                }
+                context.JobManager.ModifyJobStatus(new[] { canceled.Id }, LantavoJobItemModification.CancelFromPending, authentication);
+                Assert.Contains(canceled.Id, context.JobManager.RetrieveAllFinishedJobs().Select(x => x.Id));
+
+                // Left the pending queue, the job is read from the database again: its canceled state is written first.
+                var databaseWrites = (LantavoTaskExecutionHelper)typeof(LantavoJobStorage).GetField("_executorDequeueDatabaseTasks", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+                databaseWrites.RunAsync().Wait(TimeSpan.FromSeconds(60));
+
+                context.JobManager.ModifyJobStatus(new[] { canceled.Id, waiting.Id }, LantavoJobItemModification.Delete, authentication);
+                Assert.DoesNotContain(canceled.Id, context.JobManager.RetrieveAllFinishedJobs().Select(x => x.Id));
+                Assert.False(context.JobManager.GetJobItem(canceled.Id).IsVisible);
+                Assert.Contains(waiting.Id, context.JobManager.RetrievePendingJobs().Select(x => x.Id));
             }
         }
 
