@@ -40,6 +40,20 @@ namespace De.Lantavo.Tests.Model
         }
 
         [Fact]
+        public void AJobMaximumHeightLongerThanThePrinterMaximumLengthStillEndsAtThePrinterMaximumLength()
+        {
+            var jobItem = new LantavoJobItem();
+            jobItem.PrintSetting.NestingMode = LantavoNestMode.NestLikeDocuments;
+            jobItem.PrintSetting.MaximumHeight = 5000;
+            var printObjects = new[] { CreatePrintObject(400, 300), CreatePrintObject(400, 300), CreatePrintObject(400, 300), CreatePrintObject(400, 800) };
+
+            var printTasks = LantavoEngineJobManagerStatic.CreatePrintTasks(printObjects, jobItem, 1000, new LantavoWorkflowSetting());
+
+            Assert.Equal(2, printTasks.Count);
+            Assert.Equal(600, printTasks[0].Height);
+        }
+
+        [Fact]
         public void DocumentsThatAreNotNestedGetATaskEach()
         {
             var jobItem = new LantavoJobItem();

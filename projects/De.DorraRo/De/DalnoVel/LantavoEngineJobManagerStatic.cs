@@ -73,10 +73,12 @@ namespace De.DalnoVel
         CreatePrintSet(newPrintTasks, jobItem, 0, printObjects.Count(), workflowSetting);
 
         LantavoPrintSetting maximumPrintSetting = jobItem.PrintSetting.DeepClone();
-        // The larger of the job limit and the printer limit is used. This lets the nester place
-        // prints up to the printer's length, while the job's own setting stays unchanged because
-        // it is a clone.
-        maximumPrintSetting.MaximumHeight = Math.Max(maximumPrintSetting.MaximumHeight, printerMaximumHeight);
+        // The smaller of the job limit and the printer limit is used, so the nester never builds
+        // a print longer than the printer can output; a limit of zero or less means no limit, so
+        // the other one applies. The job's own setting stays unchanged because it is a clone.
+        maximumPrintSetting.MaximumHeight = (maximumPrintSetting.MaximumHeight > 0) && (printerMaximumHeight > 0)
+            ? Math.Min(maximumPrintSetting.MaximumHeight, printerMaximumHeight)
+            : Math.Max(maximumPrintSetting.MaximumHeight, printerMaximumHeight);
 
         newPrintTasks = LantavoNester.PlacePrintObjects(newPrintTasks, maximumPrintSetting, workflowSetting.RollWidthTolerance);
 
