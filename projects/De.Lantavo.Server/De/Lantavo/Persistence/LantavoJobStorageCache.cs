@@ -334,12 +334,12 @@ namespace De.Lantavo.Persistence
                 {
                     removedJobItemIds = removeJobItemIdsInCache;
                 }
-            }
 
-            // These traces read the list after the lock is released, so the counts shown may
-            // already include other threads' changes.
-            LantavoTracer.TraceInfo("Removed jobs from cache. IDs: {0}. ({1} jobs in cache now.)", String.Join(", ", removedJobItemIds), _cacheWrapper.CachedJobItems.Count);
-            LantavoTracer.TraceDebug("CachedJobItems: {0}. (Count={1})", String.Join(", ", _cacheWrapper.CachedJobItems.Select(x => x.Id)), _cacheWrapper.CachedJobItems.Count);
+                // These traces read the list while the upgradeable lock still keeps other threads
+                // from changing it.
+                LantavoTracer.TraceInfo("Removed jobs from cache. IDs: {0}. ({1} jobs in cache now.)", String.Join(", ", removedJobItemIds), _cacheWrapper.CachedJobItems.Count);
+                LantavoTracer.TraceDebug("CachedJobItems: {0}. (Count={1})", String.Join(", ", _cacheWrapper.CachedJobItems.Select(x => x.Id)), _cacheWrapper.CachedJobItems.Count);
+            }
 
             if (!allExceptSpecified)
             {
