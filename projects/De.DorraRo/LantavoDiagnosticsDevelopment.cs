@@ -32,6 +32,8 @@ namespace De.DorraRo
 		private static readonly Type[] AVAILABLE_TRACE_DEVICES =
 		{
 			typeof(LantavoTracerFileOutputDevice),
+			typeof(LantavoTracerTcpOutputDevice),
+			typeof(LantavoTracerUdpOutputDevice),
 		};
 
 		#endregion

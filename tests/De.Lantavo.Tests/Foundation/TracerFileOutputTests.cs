@@ -3,6 +3,7 @@ namespace De.Lantavo.Tests.Foundation
     using System;
     using System.Collections.Generic;
     using System.IO;
+    using System.Linq;
     using System.Reflection;
     using De.DorraRo;
     using Xunit;
@@ -77,8 +78,34 @@ namespace De.Lantavo.Tests.Foundation
             Assert.Contains(_directory, File.ReadAllText(fileName));
         }
 
+        [Fact]
+        public void TheConfiguredTcpAndUdpDevicesAreCreated()
+        {
+            var configurationFile = Path.Combine(_directory, "network.config");
+            File.WriteAllText(configurationFile,
+                "<?xml version=\"1.0\" encoding=\"utf-8\"?><configuration><appSettings>" +
+                "<add key=\"TraceDevice_Tcp\" value=\"Host=localhost;Port=9\" />" +
+                "<add key=\"TraceDevice_Udp\" value=\"Host=localhost;Port=9\" />" +
+                "</appSettings></configuration>");
+            var domain = AppDomain.CreateDomain("LantavoNetworkTrace", null, new AppDomainSetup
+            {
+                ApplicationBase = AppDomain.CurrentDomain.BaseDirectory,
+                ConfigurationFile = configurationFile
+            });
+            try
+            {
+                var names = ((ClientStart)domain.CreateInstanceAndUnwrap(typeof(ClientStart).Assembly.FullName, typeof(ClientStart).FullName)).DeviceNames();
+                Assert.Equal(new[] { "Tcp", "Udp" }, names.OrderBy(n => n));
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
+            }
+        }
+
         /// <summary>
-        /// Starts and quits the tracer in the client's application domain, as the client's start and exit do.
+        /// Starts and quits the tracer in the client's application domain, as the client's start and exit do, or lists the
+        /// devices that a tracer core creates from its domain's configuration.
         /// </summary>
         public sealed class ClientStart : MarshalByRefObject
         {
@@ -87,6 +114,11 @@ namespace De.Lantavo.Tests.Foundation
                 LantavoTracer.Init(new LantavoTracerCore(null));
                 LantavoTracer.TraceInfo(text);
                 LantavoTracer.Quit();
+            }
+
+            public string[] DeviceNames()
+            {
+                return new LantavoTracerCore(null).OutputDevices.Select(d => d.Name).ToArray();
             }
         }
 
