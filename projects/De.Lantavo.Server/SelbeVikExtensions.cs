@@ -504,14 +504,10 @@ namespace De.Lantavo.Server
                 IEnumerable<LantavoMediaSize> possibleMediaSizes = printer.PrinterStateInfo.MediaSizes.PossibleMediaSizes(printer.PrinterStateInfo.Feeders, jobObject.JobPanel.JobArea.RequestedFeederType);
                 LantavoMediaCutType cutType = jobObject.JobPanel.JobArea.RequestedFeederType.CorrespondingMediaCutType();
 
-                // A feeder type with no cut type, such as None, is checked as continuous media.
-                if (cutType == LantavoMediaCutType.Undefined)
-                {
-                    cutType = LantavoMediaCutType.Continuous;
-                }
-
+                // A feeder type with no cut type, such as None, is checked against media sizes of
+                // every cut type.
                 // Check if there is a fitting MediaSize, if the output rotation isn't auto
-                IEnumerable<LantavoMediaSize> fittingMedia = MediaSizesFittingBySize(rect, jobObject, possibleMediaSizes, margin, sizingThresholdInMM, -1).Where(x => x.CutType == cutType);
+                IEnumerable<LantavoMediaSize> fittingMedia = MediaSizesFittingBySize(rect, jobObject, possibleMediaSizes, margin, sizingThresholdInMM, -1).Where(x => cutType == LantavoMediaCutType.Undefined || x.CutType == cutType);
 
                 // Check if there is a MediaSize withing the accepted wastage rate, regard "IgnoreWastage"
                 double maximumWastage = printer.Placement.MaximumWastage;
@@ -522,7 +518,7 @@ namespace De.Lantavo.Server
                     maximumWastage = -1;
                 }
 
-                IEnumerable<LantavoMediaSize> acceptedWastageMedia = MediaSizesFittingBySize(rect, jobObject, possibleMediaSizes, margin, sizingThresholdInMM, maximumWastage).Where(x => x.CutType == cutType);
+                IEnumerable<LantavoMediaSize> acceptedWastageMedia = MediaSizesFittingBySize(rect, jobObject, possibleMediaSizes, margin, sizingThresholdInMM, maximumWastage).Where(x => cutType == LantavoMediaCutType.Undefined || x.CutType == cutType);
 
                 if (!fittingMedia.Any())
                 {

@@ -110,6 +110,28 @@ namespace De.Lantavo.Tests.Server
         }
 
         [Fact]
+        public void JobWithNoFeederTypeThatFitsOnlyACutSheetIsPrintableOnAHostPrinterInManualSelection()
+        {
+            var jobFile = new LantavoJobFile { FileDetail = new LantavoFileDetail() };
+            jobFile.FileDetail.PageDetails.Add(new LantavoPageDetail { Size = new LantavoMillimeterSize(500, 700) });
+            var jobPage = new LantavoJobPage();
+            var jobArea = new LantavoJobArea();
+            var jobPanel = new LantavoJobPanel();
+            var jobObject = new LantavoJobObject();
+            jobFile.JobPages.Add(jobPage);
+            jobPage.JobAreas.Add(jobArea);
+            jobArea.JobPanels.Add(jobPanel);
+            jobPanel.JobObjects.Add(jobObject);
+            var roll = new LantavoMediaSize { Id = 1, X = 420, Y = 50000, CutType = LantavoMediaCutType.Continuous };
+            var sheet = new LantavoMediaSize { Id = 2, X = 594, Y = 841, CutType = LantavoMediaCutType.Cut };
+            var printer = new LantavoInstalledPrinter { IsHostPrinter = true, Placement = new LantavoPlacement() };
+            printer.PrinterStateInfo = new LantavoPrinterStateInfo { MediaSizes = new LantavoMediaSizeList { MediaSizes = new ObservableCollection<LantavoMediaSize> { roll, sheet } } };
+            var setting = new LantavoHostPrinterSetting { QueueingMode = LantavoJobQueueingMode.TransferToClusterAndBufferOnClient, MediaSizeMode = LantavoHostPrinterMediaSizeMode.ManualSelection };
+
+            Assert.Equal(LantavoWaitingReasons.None, LantavoWaitingReasons.None.CheckIsPrintable(printer, jobObject, 0, setting));
+        }
+
+        [Fact]
         public void SubmittedJobForAPrinterInstalledFromTheModelGetsItsPrintingTime()
         {
             using (var devices = new DeviceServerContext())
