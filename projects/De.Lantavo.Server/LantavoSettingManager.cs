@@ -898,10 +898,10 @@ namespace De.Lantavo.Server
                 {
                     // The IPv6 values are parsed without a catch. An invalid address or gateway
                     // throws out of this method, and the IPv4, DNS and WINS changes made above
-                    // stay in place.
+                    // stay in place. An empty gateway sets no gateway.
                     LantavoNetworkInfo.SetStaticIpV6(IPAddress.Parse(setting.IpV6Address), 
                                                  setting.IpV6SubnetPrefixLength,
-                                                 IPAddress.Parse(setting.IpV6DefaultGateway));
+                                                 string.IsNullOrWhiteSpace(setting.IpV6DefaultGateway) ? null : IPAddress.Parse(setting.IpV6DefaultGateway));
 
                     LantavoTracer.TraceInfo("Obtaining IPv6 address manually: IP={0}; SubnetMaskPrefixLength={1}, Gateway={2}",
                                         setting.IpV6Address,
