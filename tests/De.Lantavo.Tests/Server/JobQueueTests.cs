@@ -1,10 +1,8 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using De.DorraRo;
 using De.DorraRo.Model;
-using De.Lantavo.Persistence;
 using De.Lantavo.Server;
 using Xunit;
 
@@ -124,8 +122,7 @@ namespace De.Lantavo.Tests.Server
                 Assert.Contains(canceled.Id, context.JobManager.RetrieveAllFinishedJobs().Select(x => x.Id));
 
                 // Left the pending queue, the job is read from the database again: its canceled state is written first.
-                var databaseWrites = (LantavoTaskExecutionHelper)typeof(LantavoJobStorage).GetField("_executorDequeueDatabaseTasks", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-                databaseWrites.RunAsync().Wait(TimeSpan.FromSeconds(60));
+                context.WaitForJobStorageWrites();
 
                 context.JobManager.ModifyJobStatus(new[] { canceled.Id, waiting.Id }, LantavoJobItemModification.Delete, authentication);
                 Assert.DoesNotContain(canceled.Id, context.JobManager.RetrieveAllFinishedJobs().Select(x => x.Id));

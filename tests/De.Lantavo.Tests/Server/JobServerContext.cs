@@ -183,12 +183,20 @@ namespace De.Lantavo.Tests.Server
             return call.InArgs;
         }
 
+        /// <summary>
+        /// Waits for the job storage's background database writes queued so far.
+        /// </summary>
+        public void WaitForJobStorageWrites()
+        {
+            var databaseWrites = (LantavoTaskExecutionHelper)typeof(LantavoJobStorage).GetField("_executorDequeueDatabaseTasks", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            databaseWrites.RunAsync().Wait(TimeSpan.FromSeconds(60));
+        }
+
         public void Dispose()
         {
             // The job storage writes a stored job in the background, into the database its (static) connection string names
             // by then: the writes of this server are waited for, so none of its jobs lands in the next one's database.
-            var databaseWrites = (LantavoTaskExecutionHelper)typeof(LantavoJobStorage).GetField("_executorDequeueDatabaseTasks", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-            databaseWrites.RunAsync().Wait(TimeSpan.FromSeconds(60));
+            this.WaitForJobStorageWrites();
             this.JobManager.Dispose();
             this.TemplateManager.Dispose();
             try
